@@ -1,0 +1,10 @@
+namespace Rennodex.VirtualChromatograph.CALNOREN.Common
+{
+    enum DiagResult
+    {
+        NotIncluded,
+        InQueue,
+        Passed,
+        NotPassed,
+    }
+}

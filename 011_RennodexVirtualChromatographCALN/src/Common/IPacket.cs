@@ -1,0 +1,9 @@
+namespace Rennodex.VirtualChromatograph.CALNOREN.Common
+{
+	interface IPacket : IComposite
+	{
+		uint Code { get; }
+
+		long MaxLength { get; }
+	}
+}

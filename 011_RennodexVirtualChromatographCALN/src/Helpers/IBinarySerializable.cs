@@ -1,0 +1,7 @@
+namespace Rennodex.VirtualChromatograph.CALNOREN.Helpers
+{
+	public interface IBinarySerializable
+	{
+		void Serialize(Wrapper wrapper);
+	}
+}

@@ -1,0 +1,49 @@
+using System.Collections.Generic;
+using System.ComponentModel.Composition;
+using Rennodex.Panel.Plugin.Common;
+using Rennodex.VirtualChromatograph.Common.Interfaces;
+using Rennodex.VirtualChromatograph.CALNOREN.Properties;
+
+namespace Rennodex.VirtualChromatograph.CALNOREN.Pumps9010
+{
+    /// <summary>
+    /// Exported through MEF alongside the quaternary and binary plugins; its Id must stay unique
+    /// among them.
+    /// </summary>
+    [Export(typeof(ILcDevicePlugin))]
+    public class IsocraticDevicePlugin : ILcDevicePlugin, IPluginMetadata
+    {
+        /// <summary>
+        /// Never assigned in the shown code, so AvailableConnections stays null unless something
+        /// outside sets it.
+        /// </summary>
+        private IEnumerable<ILcConnection> _availableConnections;
+
+        public string Id
+        {
+            // Must match IsocraticDevice.ID so the plugin and the device it creates report the
+            // same identifier.
+            get { return "CALNORENPump_Isocratic"; }
+        }
+
+        public LcDeviceClass DeviceClass
+        {
+            get { return LcDeviceClass.Pump; }
+        }
+
+        public string Name
+        {
+            get { return Resources.IsocraticPump_Device_Name; }
+        }
+
+        public IEnumerable<ILcConnection> AvailableConnections
+        {
+            get { return _availableConnections; }
+        }
+
+        public ILcRemoteDevice GetDevice()
+        {
+            return new IsocraticDevice();
+        }
+    }
+}

@@ -1,0 +1,7 @@
+namespace Analytic4.DBClient;
+
+public enum SamplesType
+{
+    y,
+    x
+}

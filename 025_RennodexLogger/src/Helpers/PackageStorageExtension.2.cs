@@ -1,0 +1,98 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.IO.Packaging;
+using System.Linq;
+
+namespace Rennodex.Logger.Helpers
+{
+    public static class PackageStorageExtension
+    {
+        public static Stream CreateStream(this Package package, string name, CompressionOption compression = CompressionOption.Normal,
+            string contentType = null)
+        {
+            if (contentType == null)
+            {
+                // The content type is derived from the name's extension when none is given.
+                contentType = Extension2ContentType.Convert(Path.GetExtension(name));
+            }
+
+            Uri uri = PackUriHelper.CreatePartUri(new Uri(name, UriKind.Relative));
+            PackagePart part = package.CreatePart(uri, contentType, compression);
+            return part?.GetStream();
+        }
+
+        public static Stream GetStream(this Package package, string name)
+        {
+            Uri uri = PackUriHelper.CreatePartUri(new Uri(name, UriKind.Relative));
+            return package.GetPart(uri).GetStream();
+        }
+
+        public static void DeleteStream(this Package package, string name)
+        {
+            Uri uri = PackUriHelper.CreatePartUri(new Uri(name, UriKind.Relative));
+            package.DeletePart(uri);
+        }
+
+        public static IEnumerable<string> GetStreamNames(this Package package)
+        {
+            // Part URIs are escaped and rooted at "/". Unescaping and trimming the slash turns
+            // them back into the names CreateStream accepts, so "/a%20b.txt" becomes "a b.txt".
+            return package.GetParts().Select(part => Uri.UnescapeDataString(part.Uri.OriginalString).TrimStart('/'));
+        }
+
+        public static void ExtractFiles(this Package package, string path)
+        {
+            // A null or empty path means the current directory. The base gets a trailing separator
+            // so that a sibling folder such as "out2" cannot pass the prefix check for "out".
+            string basePath = Path.GetFullPath(string.IsNullOrEmpty(path) ? "." : path);
+            if (!Path.EndsInDirectorySeparator(basePath))
+            {
+                basePath += Path.DirectorySeparatorChar;
+            }
+
+            foreach (string name in package.GetStreamNames())
+            {
+                // The full path is checked against the normalized base, so an entry name
+                // containing ".." that climbs out of the folder is rejected before any file is
+                // written.
+                string filename = Path.GetFullPath(Path.Combine(path, name));
+                if (!filename.StartsWith(basePath, StringComparison.Ordinal))
+                {
+                    throw new InvalidDataException($"Package entry '{name}' resolves outside of the extraction folder.");
+                }
+
+                Directory.CreateDirectory(Path.GetDirectoryName(filename) ?? string.Empty);
+
+                using (FileStream fs = new (filename, FileMode.Create, FileAccess.Write, FileShare.Read))
+                {
+                    using (Stream s = package.GetStream(name))
+                    {
+                        s.CopyTo(fs);
+                    }
+                }
+            }
+        }
+
+        public static void AddFiles(this Package package, string path, IEnumerable<string> filenames = null)
+        {
+            // The trailing backslash makes the URI a directory, so MakeRelativeUri yields
+            // "sub/f.txt" rather than a path that includes the folder's own name.
+            path = Path.GetFullPath(path) + "\\";
+
+            Uri root = new Uri(path);
+            foreach (string filename in filenames ?? Directory.EnumerateFiles(path, "*", SearchOption.AllDirectories))
+            {
+                // Any file given in filenames is expected to lie under path.
+                using (Stream s = package.CreateStream(root.MakeRelativeUri(new Uri(filename)).OriginalString))
+                {
+                    using (FileStream fs = new FileStream(filename, FileMode.Open, FileAccess.Read,
+                        FileShare.ReadWrite))
+                    {
+                        fs.CopyTo(s);
+                    }
+                }
+            }
+        }
+    }
+}

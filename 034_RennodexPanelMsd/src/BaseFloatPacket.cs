@@ -1,0 +1,44 @@
+using Rennodex.Panel.Common.ParamsModelPresenter;
+using Rennodex.Panel.Periphery.Common.Helpers;
+using System;
+
+namespace Rennodex.Panel.MSD
+{
+  public class BaseFloatPacket : NotifyPropertyChanged, IPacket<uint>, IBinarySerializable
+  {
+    private const int Id = 256;
+    private const int UiId = 11;
+    private double _value;
+    private ushort _code;
+    uint IPacket<uint>.Id => 11;
+
+    public byte MaxLength => (this as IBinarySerializable).Length();
+
+    public double Value
+    {
+      get => _value;
+      set => SetProperty(ref _value, value);
+    }
+
+    public ushort Code
+    {
+      get => _code;
+      set => SetProperty(ref _code, value);
+    }
+
+    public void Serialize(Wrapper wrapper)
+    {
+      wrapper.AsDouble<double>((Func<double>) (() => Value), (Action<double>) (d => Value = d));
+      wrapper.AsUInt16<ushort>((Func<ushort>) (() => Code), (Action<ushort>) (d => Code = d));
+      if (!(wrapper is ReaderWrapper))
+        return;
+      this.Updated?.Invoke((object) this, EventArgs.Empty);
+    }
+
+    public bool IsEqualsWith(IPacket<uint> packet) => packet is BaseFloatPacket baseFloatPacket && packet.Id == ((IPacket<uint>) this).Id && baseFloatPacket.UIId == Id;
+
+    public event EventHandler Updated;
+
+    public int UIId { get; set; } = 11;
+  }
+}

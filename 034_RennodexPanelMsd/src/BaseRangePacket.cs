@@ -1,0 +1,46 @@
+using Rennodex.Panel.Common.ParamsModelPresenter;
+using Rennodex.Panel.Periphery.Common.Helpers;
+using System;
+
+namespace Rennodex.Panel.MSD
+{
+  public class BaseRangePacket : NotifyPropertyChanged, IPacket<uint>, IBinarySerializable
+  {
+    private const int Id = 256;
+    private const int UiId = 12;
+    private Range _range = new Range();
+    private ushort _code;
+    uint IPacket<uint>.Id => 12;
+
+    public byte MaxLength => (this as IBinarySerializable).Length();
+
+    public Range Range
+    {
+      get => _range;
+      set => SetProperty(ref _range, value);
+    }
+
+    public ushort Code
+    {
+      get => _code;
+      set => SetProperty(ref _code, value);
+    }
+
+    public void Serialize(Wrapper wrapper)
+    {
+      if (this.Range == null)
+        this.Range = new Range();
+      this.Range.Serialize(wrapper);
+      wrapper.AsUInt16<ushort>((Func<ushort>) (() => Code), (Action<ushort>) (d => Code = d));
+      if (!(wrapper is ReaderWrapper))
+        return;
+      this.Updated?.Invoke((object) this, EventArgs.Empty);
+    }
+
+    public bool IsEqualsWith(IPacket<uint> packet) => packet is BaseRangePacket baseRangePacket && packet.Id == ((IPacket<uint>) this).Id && baseRangePacket.UIId == Id;
+
+    public event EventHandler Updated;
+
+    public int UIId { get; set; } = 12;
+  }
+}

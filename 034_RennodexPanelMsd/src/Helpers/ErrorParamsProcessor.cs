@@ -1,0 +1,9 @@
+namespace Rennodex.Panel.MSD.Helpers
+{
+    /// <summary>
+    /// Has no members.
+    /// </summary>
+    class ErrorParamsProcessor
+    {
+    }
+}

@@ -1,0 +1,36 @@
+using Rennodex.Panel.Common.ParamsModelPresenter;
+using Rennodex.Panel.Periphery.Common.Helpers;
+using System;
+
+namespace Rennodex.Panel.MSD
+{
+  public class IonizationPolarityPacket : NotifyPropertyChanged, IPacket<uint>, IBinarySerializable
+  {
+    private const int Id = 256;
+    private const int UiId = 14;
+    private byte _code;
+    uint IPacket<uint>.Id => 14;
+
+    public byte MaxLength => (this as IBinarySerializable).Length();
+
+    public byte Code
+    {
+      get => _code;
+      set => SetProperty(ref _code, value);
+    }
+
+    public void Serialize(Wrapper wrapper)
+    {
+      wrapper.AsByte<byte>((Func<byte>) (() => Code), (Action<byte>) (d => Code = d));
+      if (!(wrapper is ReaderWrapper))
+        return;
+      this.Updated?.Invoke((object) this, EventArgs.Empty);
+    }
+
+    public bool IsEqualsWith(IPacket<uint> packet) => packet is IonizationPolarityPacket ionizationPolarityPacket && packet.Id == ((IPacket<uint>) this).Id && ionizationPolarityPacket.UIId == Id;
+
+    public event EventHandler Updated;
+
+    public int UIId { get; set; } = 14;
+  }
+}

@@ -1,0 +1,17 @@
+using Rennodex.Panel.MSD.Model;
+
+namespace Rennodex.Panel.Msd {
+  /// <summary>
+  /// Raw value divided by 1000 for display, so a raw 4500 reads as 4.5.
+  /// </summary>
+  internal class VGH_VAC_VOLTCG1_1637_Param : CanNumberParam {
+    public VGH_VAC_VOLTCG1_1637_Param() {
+      Name = "VGH_VAC_VOLTCG1_1637";
+      Id = 1637;
+      Formula = "X/1000";
+      DestFormula = "";
+      Description = "напряжение ковектрон 1";
+      TransferMode = TransferMode.Tx;
+    }
+  }
+}

@@ -1,0 +1,26 @@
+using System.ComponentModel;
+using Rennodex.Panel.SimplePM3.Properties;
+using Rennodex.Panel3.Maintenance.Operations;
+
+
+namespace Rennodex.Panel.SimplePM3.Maintenance
+{
+    /// <summary>
+    /// Time-based task whose Limit of 30 is taken as elapsed days between gas line checks.
+    /// </summary>
+    public class GasLinesImpermeabilityOperation : TimeMaintenanceOperation
+    {
+        public GasLinesImpermeabilityOperation()
+        {
+            Limit = 30;
+        }
+        public override string Description
+        {
+            get { return Resources.GasLinesImpermeabilityOperation_Description; }
+        }
+        public override string Instruction
+        {
+            get { return Resources.GasLinesImpermeabilityOperation_Instruction; }
+        }
+    }
+}

@@ -1,0 +1,8 @@
+namespace Rennodex.ModBusServer.Model.Analytic.Component
+{
+    public enum ComponentParamSource
+    {
+        Component,
+        Group
+    }
+}

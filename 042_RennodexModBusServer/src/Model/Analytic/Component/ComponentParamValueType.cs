@@ -1,0 +1,10 @@
+namespace Rennodex.ModBusServer.Model.Analytic.Component
+{
+    public enum ComponentParamValueType
+    {
+        Float,
+        FloatInverse,
+        Double,
+        DoubleInverse,
+    }
+}

@@ -1,0 +1,10 @@
+namespace Rennodex.ModBusServer.Model
+{
+    public enum FloatingPointParamType
+    {
+        Float,
+        FloatInverse,
+        Double,
+        DoubleInverse,
+    }
+}

@@ -1,0 +1,7 @@
+namespace Rennodex.ModBusServer.Model;
+
+public enum LongParamType
+{
+    Long,
+    LongInverse
+}

@@ -1,0 +1,10 @@
+namespace Rennodex.ModBusServer.Model.Panel
+{
+    public enum PanelParamType
+    {
+        Measured,
+        Assigned,
+        Controlled,
+        Wrong
+    }
+}

@@ -1,0 +1,9 @@
+namespace Rennodex.ModBusServer.Model.Panel
+{
+    public enum SampleInfoParamType
+    {
+        SamplingPlace,
+        SampleName,
+        SamplingDate
+    }
+}

@@ -1,0 +1,12 @@
+namespace Rennodex.ModBusServer.Model.Panel;
+
+public enum SchedulerCommand
+{
+    None,
+
+    Start,
+    Stop,
+    Pause,
+    RepeatCurrent,
+    SkipCurrent
+}

@@ -1,0 +1,9 @@
+using System.Text.Json.Serialization;
+
+namespace Rennodex.Panel.SvcOps.Model
+{
+    public interface ISummarizingProcessingItem
+    {
+        void Summarize();
+    }
+}

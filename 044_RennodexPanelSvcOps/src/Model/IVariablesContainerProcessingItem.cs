@@ -1,0 +1,10 @@
+using System.Collections.Generic;
+
+namespace Rennodex.Panel.SvcOps.Model
+{
+    public interface IVariablesContainerProcessingItem
+    {
+        IEnumerable<ProcessingVariable> GetVariables();
+        void AddVariables(params ProcessingVariable[] variables);
+    }
+}

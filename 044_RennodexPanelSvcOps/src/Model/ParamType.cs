@@ -1,0 +1,11 @@
+using System.Text.Json.Serialization;
+
+namespace Rennodex.Panel.SvcOps.Model
+{
+    [JsonConverter(typeof(JsonStringEnumConverter))]
+    public enum ParamType
+    {
+        Assigned,
+        Measured
+    }
+}

@@ -1,0 +1,4 @@
+using Rennodex.AnalogTransmitter.DigitalInputPlugins;
+using Rennodex.Panel.Plugin.Common;
+
+namespace Rennodex.AnalogTransmitter.Helpers;

@@ -1,0 +1,12 @@
+namespace Rennodex.Panel3.Communication
+{
+    public enum ConnectionError
+    {
+        None,
+        ProfileNotFound,
+        AlreadyInUse,
+        Unauthorized,
+        InvalidToken,
+        LocalServerNotDetected,
+    }
+}

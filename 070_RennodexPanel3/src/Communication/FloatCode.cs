@@ -1,0 +1,32 @@
+namespace Rennodex.Panel3.Communication
+{
+    public enum FloatCode
+    {
+        FastResolutionIntercept,
+        SlowResolutionIntercept,
+        FastMassIntercept,
+        SlowMassIntercept,
+        ResolutionSlope,
+        MassSlope,
+        FastScanRate,
+        SlowScanRate,
+        IonOffsetMax,
+        IonOffsetMin,
+        MaxMass,
+        DetectorGain,
+        TransferLineTemperature,
+        IonSourceTemperature,
+        PrefilterOffset,
+        Lens3Voltage,
+        Lens2Voltage,
+        Lens1Voltage,
+        ElectronLensVoltage,
+        EmissionCurrent,
+        ElectronEnergy,
+        DcRfGain,
+        RfDetectorTemperature,
+        MultiplierVoltage,
+        BenderVoltage,
+        GeneratorFrequency,
+    }
+}

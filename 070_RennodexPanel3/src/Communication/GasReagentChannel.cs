@@ -1,0 +1,9 @@
+namespace Rennodex.Panel3.Communication
+{
+    public enum GasReagentChannel
+    {
+        None,
+        A,
+        B,
+    }
+}

@@ -1,0 +1,13 @@
+namespace Rennodex.Panel3.Communication
+{
+    /// <summary>
+    /// Модель плагина
+    /// </summary>
+    public class InstrumentPlugin
+    {
+        public string Id { get; set; }
+        public string Name { get; set; }
+        public string Icon { get; set; }
+        public Common.ConnectionParameters DefaultConnection { get; set; }
+    }
+}

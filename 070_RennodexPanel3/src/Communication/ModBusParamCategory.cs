@@ -1,0 +1,8 @@
+namespace Rennodex.Panel3.Communication
+{
+    public enum ModBusParamCategory
+    {
+        Input,
+        Holding,
+    }
+}

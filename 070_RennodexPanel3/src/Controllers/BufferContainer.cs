@@ -1,0 +1,6 @@
+namespace Rennodex.Panel3.Controllers;
+
+public class BufferContainer
+{
+	public int[] buf { get; set; }
+}

@@ -1,0 +1,7 @@
+namespace Rennodex.Panel3.Helpers
+{
+    public enum AuditRecordType
+    {
+        SchedulerMessage,
+    }
+}

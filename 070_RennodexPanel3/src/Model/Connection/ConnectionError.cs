@@ -1,0 +1,9 @@
+namespace Rennodex.Panel3.Model.Connection
+{
+    public enum ConnectionError
+    {
+        None,
+        UsedByAnotherUser,
+        Unauthorized,
+    }
+}

@@ -1,0 +1,7 @@
+namespace Rennodex.Panel3.Model.Connection;
+
+public class ConnectionInfo
+{
+    public int Port { get; set; }
+    public string? Url { get; set; }
+}

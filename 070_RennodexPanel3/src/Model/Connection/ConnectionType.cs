@@ -1,0 +1,8 @@
+namespace Rennodex.Panel3.Model.Connection
+{
+    public enum ConnectionType
+    {
+        Port,
+        Url,
+    }
+}

@@ -1,0 +1,8 @@
+namespace Rennodex.Panel3.Model.MSD
+{
+    public enum EMethodAnalysisTimeSource
+    {
+        Chromatograph,
+        User,
+    }
+}

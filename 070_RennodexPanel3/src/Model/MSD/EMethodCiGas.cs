@@ -1,0 +1,10 @@
+namespace Rennodex.Panel3.Model.MSD
+{
+    public enum EMethodCiGas
+    {
+        None,
+        Methane,
+        Isobutane,
+        Co2,
+    }
+}

@@ -1,0 +1,10 @@
+namespace Rennodex.Panel3.Model.MSD
+{
+    public enum EMethodScanFormat
+    {
+        CentroidsProfile,
+        Centroids,
+        Profile,
+        Raw,
+    }
+}

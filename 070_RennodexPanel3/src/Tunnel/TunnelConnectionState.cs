@@ -1,0 +1,9 @@
+namespace Rennodex.Panel3.Tunnel
+{
+    internal enum TunnelConnectionState
+    {
+        Connecting,
+        Open,
+        Closed,
+    }
+}

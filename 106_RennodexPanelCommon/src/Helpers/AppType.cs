@@ -1,0 +1,12 @@
+namespace Rennodex.Panel.Common.Helpers
+{
+    /// <summary>
+    /// Application kind.
+    /// </summary>
+    public enum AppType
+    {
+        Panel2,
+        Panel3,
+        PanelManager
+    }
+}

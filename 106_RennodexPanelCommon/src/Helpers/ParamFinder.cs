@@ -1,0 +1,16 @@
+namespace Rennodex.Panel.Common.Helpers;
+
+public static class ParamFinder
+{
+    private static Func<ParamId, Param> _find;
+
+    public static void Init(Func<ParamId, Param> find)
+    {
+        _find = find;
+    }
+
+    public static Param Find(ParamId paramId)
+    {
+        return _find?.Invoke(paramId);
+    }
+}

@@ -1,0 +1,6 @@
+namespace Rennodex.Panel.Common.Helpers;
+
+[AttributeUsage(AttributeTargets.Class)]
+public class ProxyAttribute : Attribute
+{
+}

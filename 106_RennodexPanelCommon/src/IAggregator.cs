@@ -1,0 +1,10 @@
+namespace Rennodex.Panel.Common
+{
+    /// <summary>
+    /// Exposes the engine that runs combined instruments.
+    /// </summary>
+    public interface IAggregator
+    {
+        IAggregatorEngine AggregatorEngine { get; }
+    }
+}

@@ -1,0 +1,10 @@
+namespace Rennodex.Panel.Common
+{
+    /// <summary>
+    /// Display name of a device.
+    /// </summary>
+    public interface IDeviceInfo
+    {
+        string Name { get; }
+    }
+}

@@ -1,0 +1,10 @@
+namespace Rennodex.Panel.Common
+{
+    public interface IInstrumentSaveConfigSupport
+    {
+        /// <summary>
+        /// Writes the current config to the device.
+        /// </summary>
+        void SaveConfigToInstrument();
+    }
+}

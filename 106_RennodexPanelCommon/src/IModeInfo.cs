@@ -1,0 +1,10 @@
+namespace Rennodex.Panel.Common
+{
+    /// <summary>
+    /// Analysis time of a channel.
+    /// </summary>
+    public interface IModeInfo
+    {
+        double GetAnalysisTime(int channel);
+    }
+}

@@ -1,0 +1,10 @@
+namespace Rennodex.Panel.Common
+{
+    /// <summary>
+    /// Sample volume for the run.
+    /// </summary>
+    public interface ISampleVolumeProvider
+    {
+        double GetSampleVolume();
+    }
+}

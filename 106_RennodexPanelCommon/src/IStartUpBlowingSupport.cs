@@ -1,0 +1,10 @@
+namespace Rennodex.Panel.Common
+{
+    /// <summary>
+    /// Whether blowing is expected at startup on the channel.
+    /// </summary>
+    public interface IStartUpBlowingSupport
+    {
+        bool IsBlowingExpected(int startChannel);
+    }
+}

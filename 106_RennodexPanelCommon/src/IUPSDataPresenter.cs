@@ -1,0 +1,10 @@
+namespace Rennodex.Panel.Common
+{
+    /// <summary>
+    /// Exposes UPS state.
+    /// </summary>
+    public interface IUPSDataPresenter
+    {
+        UPS UPS { get; }
+    }
+}

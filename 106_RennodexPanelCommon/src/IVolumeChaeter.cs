@@ -1,0 +1,10 @@
+namespace Rennodex.Panel.Common
+{
+    /// <summary>
+    /// Sets a volume.
+    /// </summary>
+    public interface IVolumeChaeter
+    {
+        void SetVolume(double volume);
+    }
+}

@@ -1,0 +1,18 @@
+namespace Rennodex.Panel.Common
+{
+    /// <summary>
+    /// Instrument kind.
+    /// </summary>
+    public enum InstrumentCategory
+    {
+        GC,
+        MSD,
+        GCDetector,
+        GCOven,
+        HPLCDetector,
+        HPLCPump,
+        HPLCOven,
+        Sensor,
+        ASLoader
+    }
+}

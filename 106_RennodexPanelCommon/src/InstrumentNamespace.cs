@@ -1,0 +1,12 @@
+using System.Security.Cryptography;
+
+namespace Rennodex.Panel.Common
+{
+    /// <summary>
+    /// The instrument families known to the panel.
+    /// </summary>
+    public enum InstrumentNamespace
+    {
+        PM3, PM2, WELNOVEL, MSDv1, MSDv2, AUX, HPLC, SUPPORTIVE
+    }
+}

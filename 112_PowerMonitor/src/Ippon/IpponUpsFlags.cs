@@ -1,0 +1,8 @@
+namespace PowerMonitor.Ippon
+{
+    [System.Flags]
+    public enum IpponUpsFlags
+    {
+        ACDown = 128
+    }
+}

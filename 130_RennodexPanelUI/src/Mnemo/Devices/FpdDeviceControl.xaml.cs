@@ -1,0 +1,43 @@
+using System.ComponentModel.Composition;
+using System.Windows;
+using System.Windows.Controls;
+using Rennodex.Panel.UI.Mnemo.Interfaces;
+
+namespace Rennodex.Panel.UI.Mnemo.Devices
+{
+    /// <summary>
+    /// Interaction logic for FpdDeviceControl.xaml
+    /// </summary>
+    [Export(typeof (IMnemoDevice))]
+    public partial class FpdDeviceControl : IMnemoDevice, IMnemoDeviceControl
+    {
+        private MnemoConnector[] _connectors;
+
+        public const string FPD_ID = "FPD";
+
+        public FpdDeviceControl()
+        {
+            InitializeComponent();
+        }
+
+        string IMnemoDevice.DeviceName
+        {
+            // This code is the device type key; it must stay unique among the exported devices.
+            get { return FPD_ID; }
+        }
+
+        IMnemoDeviceControl IMnemoDevice.DeviceControl
+        {
+            // Each read builds a new, separate control, so the single exported instance acts as a
+            // prototype and is never placed on the screen itself.
+            get { return new FpdDeviceControl(); }
+        }
+
+        MnemoConnector[] IMnemoDeviceControl.Connectors
+        {
+            // Built on first read and cached; the order connector1 to connector4 is the index
+            // order callers see, and the fields exist only after InitializeComponent.
+            get { return _connectors ?? (_connectors = new[] {_connector1, _connector2, _connector3, _connector4}); }
+        }
+    }
+}
