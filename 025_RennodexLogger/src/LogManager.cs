@@ -320,8 +320,8 @@ namespace Rennodex.Logger
 			// Only the last name segment of the source is used, so the result always lands
 			// directly under the root.
 			var path = GetSourcePath(Path.GetFileNameWithoutExtension(source));
-			// With clear set, earlier imports into the same folder are removed first; otherwise a
-			// part that already exists makes CreateNew throw.
+			// With clear set, earlier imports into the same folder are removed first; otherwise
+			// files of the same name are overwritten.
 			if (clear && Directory.Exists(path)) Directory.Delete(path, true);
 			using (var fileStream = new FileStream(filename, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
 			using (var package = Package.Open(fileStream))

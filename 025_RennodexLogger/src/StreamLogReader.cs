@@ -82,7 +82,7 @@ namespace Rennodex.Logger
 				line = _reader.ReadLine();
 				if (line == null) return false;
 			} while (line.Length <= 0);
-			var parts = line.Split(LogEntry.FieldSeparator, 4);
+			var parts = line.Split(new[] { LogEntry.FieldSeparator }, 4);
 			if (parts.Length > 0) dateTime = parts[0];
 			if (parts.Length > 1) thread = parts[1];
 			if (parts.Length > 2) level = parts[2];

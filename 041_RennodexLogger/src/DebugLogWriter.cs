@@ -37,6 +37,11 @@ namespace Rennodex.Logger
             get { return "dbg"; }
         }
 
+        public void WriteCollapsed(string type, string level, string format, params object[] arguments)
+        {
+            Write(level, format, arguments);
+        }
+
         public void Write(string level, string format, params object[] arguments)
         {
             Thread thread = Thread.CurrentThread;

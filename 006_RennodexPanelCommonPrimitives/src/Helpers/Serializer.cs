@@ -186,7 +186,7 @@ namespace Rennodex.Panel.Common.Primitives.Helpers
             // and report its Length.
             var bytes = new byte[stream.Length];
             stream.Position = 0;
-            stream.Read(bytes);
+            stream.Read(bytes, 0, bytes.Length);
             var memory = new Memory<byte>(bytes);
             var jsonReader = new Utf8JsonReader(memory.Span);
             // extraTypes is not used on the JSON path.

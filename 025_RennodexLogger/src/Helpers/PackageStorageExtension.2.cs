@@ -6,7 +6,7 @@ using System.Linq;
 
 namespace Rennodex.Logger.Helpers
 {
-    public static class PackageStorageExtension
+    public static partial class PackageStorageExtension
     {
         public static Stream CreateStream(this Package package, string name, CompressionOption compression = CompressionOption.Normal,
             string contentType = null)
@@ -46,7 +46,7 @@ namespace Rennodex.Logger.Helpers
             // A null or empty path means the current directory. The base gets a trailing separator
             // so that a sibling folder such as "out2" cannot pass the prefix check for "out".
             string basePath = Path.GetFullPath(string.IsNullOrEmpty(path) ? "." : path);
-            if (!Path.EndsInDirectorySeparator(basePath))
+            if (!basePath.EndsWith(Path.DirectorySeparatorChar.ToString()))
             {
                 basePath += Path.DirectorySeparatorChar;
             }
@@ -69,27 +69,6 @@ namespace Rennodex.Logger.Helpers
                     using (Stream s = package.GetStream(name))
                     {
                         s.CopyTo(fs);
-                    }
-                }
-            }
-        }
-
-        public static void AddFiles(this Package package, string path, IEnumerable<string> filenames = null)
-        {
-            // The trailing backslash makes the URI a directory, so MakeRelativeUri yields
-            // "sub/f.txt" rather than a path that includes the folder's own name.
-            path = Path.GetFullPath(path) + "\\";
-
-            Uri root = new Uri(path);
-            foreach (string filename in filenames ?? Directory.EnumerateFiles(path, "*", SearchOption.AllDirectories))
-            {
-                // Any file given in filenames is expected to lie under path.
-                using (Stream s = package.CreateStream(root.MakeRelativeUri(new Uri(filename)).OriginalString))
-                {
-                    using (FileStream fs = new FileStream(filename, FileMode.Open, FileAccess.Read,
-                        FileShare.ReadWrite))
-                    {
-                        fs.CopyTo(s);
                     }
                 }
             }

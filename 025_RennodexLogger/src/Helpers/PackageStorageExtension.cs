@@ -8,7 +8,7 @@ namespace Rennodex.Logger.Helpers
 	/// <summary>
 	/// Расширения System.IO.Packaging.Package 
 	/// </summary>
-	public static class PackageStorageExtension
+	public static partial class PackageStorageExtension
 	{
 		/// Заменяет все обратные слэши на прямые и удаляет слэши в начале и в конце
 		private static string ConvertPathInPack(string uriString)
@@ -29,21 +29,6 @@ namespace Rennodex.Logger.Helpers
 				if (!File.Exists(filename)) continue;
 				using (var writeStream = package.CreatePart(uri, Extension2ContentType.Convert(Path.GetExtension(filename))).GetStream())
 				using (var readStream = new FileStream(filename, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
-					readStream.CopyTo(writeStream, 1024);
-			}
-		}
-
-		public static void ExtractFiles(this Package package, string path)
-		{
-			foreach (var part in package.GetParts())
-			{
-				// Part URIs are mapped back to relative paths under the target folder. CreateNew
-				// makes an existing file throw.
-				var filename = Path.Combine(path, part.Uri.OriginalString.Trim('/').Replace(@"/", @"\"));
-				var directory = Path.GetDirectoryName(filename);
-				if (directory != null) Directory.CreateDirectory(directory);
-				using (var writeStream = new FileStream(filename, FileMode.CreateNew, FileAccess.Write, FileShare.ReadWrite))
-				using (var readStream = part.GetStream())
 					readStream.CopyTo(writeStream, 1024);
 			}
 		}

@@ -1,0 +1,34 @@
+using System.Reflection;
+using Rennodex.GlobalError.Storage;
+using Xunit;
+
+namespace Rennodex.Tests.Foundation;
+
+public class GlobalErrorsBusTests
+{
+    // A channel the program's four buses (0..3) never use, so the test leaves their files alone.
+    private const int TestChannel = 9;
+
+    // The program gets its buses from GlobalErrorsBuses.Instance; the constructor is internal.
+    private static GlobalErrorsBus CreateBus() =>
+        (GlobalErrorsBus)Activator.CreateInstance(typeof(GlobalErrorsBus), BindingFlags.NonPublic | BindingFlags.Instance, null, new object[] { TestChannel }, null);
+
+    [Fact]
+    public void FlagsSetByOneBusAreSeenByAnother()
+    {
+        using var writer = CreateBus();
+        using var reader = CreateBus();
+        var panel = (uint)Random.Shared.Next(1, int.MaxValue);
+        var analytic = writer.Analytic + 1;
+
+        writer.Panel = panel;
+        writer.Analytic = analytic;
+
+        var deadline = DateTime.Now.AddSeconds(10);
+        while ((reader.Panel != panel || reader.Analytic != analytic) && DateTime.Now < deadline)
+            Thread.Sleep(100);
+        Assert.Equal(panel, reader.Panel);
+        Assert.Equal(analytic, reader.Analytic);
+        Assert.Equal(writer.AnalogTransmitter, reader.AnalogTransmitter);
+    }
+}

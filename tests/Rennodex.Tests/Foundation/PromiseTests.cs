@@ -1,0 +1,45 @@
+using PromiseLib;
+using Xunit;
+
+namespace Rennodex.Tests.Foundation;
+
+public class PromiseTests
+{
+    [Fact]
+    public void ChainPassesEachResultToTheNextStep()
+    {
+        var result = 0;
+
+        PromiseUtils.ResolveWait(() => 2).Then(x => x * 3).Then(x => { result = x; }).Run().WaitFinishWhile();
+
+        Assert.Equal(6, result);
+    }
+
+    [Fact]
+    public void ErrorSkipsLaterStepsAndReachesCatch()
+    {
+        Exception caught = null;
+        var laterStepRan = false;
+
+        PromiseUtils.ResolveWait<int>(() => throw new InvalidOperationException("bad"))
+            .Then(x => { laterStepRan = true; })
+            .Catch(e => caught = e)
+            .Run().WaitFinishWhile();
+
+        Assert.False(laterStepRan);
+        Assert.Equal("bad", Assert.IsType<InvalidOperationException>(caught).Message);
+    }
+
+    [Fact]
+    public void AllReportsErrorsByIndex()
+    {
+        Exception caught = null;
+
+        PromiseUtils.All(new Func<int>[] { () => 1, () => throw new ArgumentException("second"), () => 3 })
+            .Catch(e => caught = e)
+            .WaitFinishWhile();
+
+        var all = Assert.IsType<AllException>(caught);
+        Assert.Equal(new[] { 1 }, all.ExceptionDic.Keys);
+    }
+}
