@@ -10,6 +10,18 @@ namespace Rennodex.Panel.Common
     public enum ConnectionType
     {
         Tcp,
-        Com
+        Com,
+        LanUdp,
+        ERNM3Net,
+
+        // Other names the plugins use for the same links.
+        TCP = Tcp,
+        Eth = Tcp,
+        Ethernet = Tcp,
+        COM = Com,
+        ComPort = Com,
+        Serial = Com,
+        SerialPort = Com,
+        Rs232 = Com
     }
 }

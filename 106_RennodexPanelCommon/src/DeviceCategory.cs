@@ -31,6 +31,20 @@ namespace Rennodex.Panel.Common
         ExternalDetector = 1 << 17,
         Auxiliary = 1 << 18,
         /// <summary>
+        /// No category: a device the parameter descriptions do not list.
+        /// </summary>
+        Undefined = 0,
+
+        // Other names the plugins use.
+        Unknown = Undefined,
+        Other = Undefined,
+        Composite = Undefined,
+        Simple = Undefined,
+        RENNODEX = Undefined,
+        Instrument = Chromatograph,
+        ASLoader = Sampler,
+        Controller = Auxiliary,
+        /// <summary>
         /// 0xFFFFF sets the low 20 bits, covering all bits through Auxiliary and one more.
         /// </summary>
         All = 0xFFFFF

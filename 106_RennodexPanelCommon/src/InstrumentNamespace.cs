@@ -7,6 +7,16 @@ namespace Rennodex.Panel.Common
     /// </summary>
     public enum InstrumentNamespace
     {
-        PM3, PM2, WELNOVEL, MSDv1, MSDv2, AUX, HPLC, SUPPORTIVE
+        PM3, PM2, WELNOVEL, MSDv1, MSDv2, AUX, HPLC, SUPPORTIVE, HOST, Root,
+
+        // Other names the plugins use for the same families.
+        Context = MSDv1,
+        MSD = MSDv2,
+        Hplc = HPLC,
+        Calnoren = HPLC,
+        HPLCDetector = HPLC,
+        ASLoader = AUX,
+        Passive = SUPPORTIVE,
+        Terminal = SUPPORTIVE
     }
 }

@@ -14,6 +14,14 @@ namespace Rennodex.Panel.Common
         Expert = 1 << 2,
         Ignition = 1 << 3,
         Cooling = 1 << 4,
+
+        // Other names callers use for the method itself.
+        Method = Mode,
+        Analysis = Mode,
+        Run = Mode,
+        UserMode = Mode,
+        PanelEdit_Restricted = Mode,
+        XmlAfterFirstLine = Mode,
         /// <summary>
         /// 0xffff covers the low 16 bits.
         /// </summary>

@@ -7,7 +7,7 @@ namespace Rennodex.Panel.Common
     /// Bit flags; None is bit 0, not zero, so None can be combined with other flags.
     /// </summary>
     [Flags]
-    public enum ParamCategory
+    public enum ParamCategory : long
     {
         None = 1 << 0,
         Config = 1 << 1,
@@ -24,6 +24,33 @@ namespace Rennodex.Panel.Common
         Postrun = 1 << 12,
         AlarmMessage = 1 << 13,
         HiddenMessage = 1 << 14,
+        Signal = 1 << 15,
+        Installed = 1 << 16,
+        Analysis = 1 << 17,
+        RandomParam = 1 << 18,
+        Common = 1 << 19,
+        GrParam = 1 << 20,
+        AnalysisData = 1 << 21,
+        Yaxis = 1 << 22,
+        ChartChannel = 1 << 23,
+        ComplexSwitchable = 1 << 24,
+        ComplexScalable = 1 << 25,
+        ComplexCascade = 1 << 26,
+        Report = 1 << 27,
+        Panel = 1 << 28,
+        Output = 1 << 29,
+        Table = 1 << 30,
+        Method = 1L << 31,
+        Measured = 1L << 32,
+        Temperature = 1L << 33,
+        CycleTime = 1L << 34,
+        AllModes = 1L << 35,
+        DeviceSetting = 1L << 36,
+        DeviceStates = 1L << 37,
+
+        // Other names callers use.
+        Analog = Signal,
+        InfoParam = Info,
 
         /// <summary>
         /// 0xffff covers the low 16 bits, so every category up to HiddenMessage is included.

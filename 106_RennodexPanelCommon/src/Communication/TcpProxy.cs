@@ -2,7 +2,7 @@ using System;
 using System.Net;
 using System.Net.Sockets;
 using System.Threading;
-using Rennodex.Logger.Common;
+using Rennodex.Converter.Logger;
 
 namespace Rennodex.Panel.Common.Communication
 {

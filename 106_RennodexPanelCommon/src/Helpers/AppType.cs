@@ -7,6 +7,11 @@ namespace Rennodex.Panel.Common.Helpers
     {
         Panel2,
         Panel3,
-        PanelManager
+        PanelManager,
+        PanelChromatic,
+
+        // Other names callers use for this program.
+        Panel = Panel3,
+        RennodexPanel = Panel3
     }
 }

@@ -23,6 +23,10 @@ namespace Rennodex.Panel.Common.ParamsModelPresenter
         /// Размер данных
         /// </summary>
         public abstract int Size { get; }
+        /// <summary>
+        /// Version of the device protocol, for packets whose layout depends on it; null when unknown.
+        /// </summary>
+        public string ProtocolVersion { get; protected set; }
         #endregion
         #region Methods
         /// <summary>

@@ -1,0 +1,213 @@
+using System;
+using System.IO;
+using System.Threading;
+using Rennodex.Converter.Logger;
+
+namespace Rennodex.Panel.Common.Communication
+{
+    /// <summary>
+    /// Link to a device. Open keeps the link up in the background: it connects, and after a drop
+    /// or a failed attempt tries again every ReconnectInterval until Close.
+    /// </summary>
+    public abstract class Client
+    {
+        private readonly object _openSync = new object();
+        private readonly object _linkSync = new object();
+        private ManualResetEvent _stop;
+        private IDisposable _link;
+
+        /// <summary>
+        /// Pause between connection attempts, in milliseconds.
+        /// </summary>
+        protected int ReconnectInterval { get; set; } = 1000;
+
+        public abstract bool IsConnected { get; }
+
+        public event EventHandler Connected;
+        public event EventHandler Disconnected;
+        public event EventHandler ConnectionFailed;
+
+        /// <summary>
+        /// Raised by Close before the link is closed.
+        /// </summary>
+        public event EventHandler Disconnecting;
+
+        public event ServerDataEventHandler DataReceived;
+        public event ServerDataExEventHandler DataReceivedEx;
+        public event Action<ArraySegment<byte>> DataReceived1;
+        public event Action<Client, ArraySegment<byte>> DataReceived2;
+
+        public void Open()
+        {
+            lock (_openSync)
+            {
+                if (_stop != null)
+                {
+                    return;
+                }
+
+                var stop = new ManualResetEvent(false);
+                _stop = stop;
+                new Thread(() => GuardConnection(stop)) { IsBackground = true, Name = GetType().Name + " " + this }.Start();
+            }
+        }
+
+        public void Close()
+        {
+            lock (_openSync)
+            {
+                _stop?.Set();
+                _stop = null;
+            }
+
+            Disconnecting?.Invoke(this, EventArgs.Empty);
+            Disconnect();
+        }
+
+        public void Write(byte[] data)
+        {
+            Write(new ArraySegment<byte>(data, 0, data.Length));
+        }
+
+        /// <summary>
+        /// Data written while there is no link is dropped.
+        /// </summary>
+        public abstract void Write(ArraySegment<byte> data);
+
+        /// <summary>
+        /// One connection attempt; true when the link is up.
+        /// </summary>
+        protected abstract bool Connect();
+
+        /// <summary>
+        /// The current link (socket, port...), null when there is none.
+        /// </summary>
+        protected T GetLink<T>() where T : class
+        {
+            return _link as T;
+        }
+
+        protected void SetLink(IDisposable link)
+        {
+            lock (_linkSync)
+            {
+                _link = link;
+            }
+        }
+
+        /// <summary>
+        /// Closes the current link, if any, and raises Disconnected for it.
+        /// </summary>
+        protected void Disconnect()
+        {
+            Drop(_link);
+        }
+
+        /// <summary>
+        /// Closes the link if it is still the current one; Disconnected is raised once per link.
+        /// </summary>
+        protected void Drop(IDisposable link)
+        {
+            lock (_linkSync)
+            {
+                if (link == null || !ReferenceEquals(link, _link))
+                {
+                    return;
+                }
+
+                _link = null;
+            }
+
+            try
+            {
+                link.Dispose();
+            }
+            catch (Exception e)
+            {
+                EventsLogger.Error(this, e, $"Closing {this} failed");
+            }
+
+            RaiseDisconnected();
+        }
+
+        /// <summary>
+        /// Writes through the link, one write at a time; a failed write drops the link.
+        /// </summary>
+        protected void WriteTo(IDisposable link, Action write)
+        {
+            try
+            {
+                lock (link)
+                {
+                    write();
+                }
+            }
+            catch (Exception e)
+            {
+                EventsLogger.Error(this, e, $"Writing to {this} failed");
+                Drop(link);
+            }
+        }
+
+        private void GuardConnection(ManualResetEvent stop)
+        {
+            do
+            {
+                try
+                {
+                    if (!IsConnected && !stop.WaitOne(0))
+                    {
+                        if (!Connect())
+                        {
+                            RaiseConnectionFailed();
+                        }
+                        else if (stop.WaitOne(0))
+                        {
+                            // Close came while this attempt was under way.
+                            Disconnect();
+                        }
+                    }
+                }
+                catch (Exception e)
+                {
+                    EventsLogger.Error(this, e, $"Connection to {this} failed");
+                }
+            }
+            while (!stop.WaitOne(ReconnectInterval));
+        }
+
+        protected virtual void RaiseConnected()
+        {
+            Connected?.Invoke(this, EventArgs.Empty);
+        }
+
+        protected void RaiseDisconnected()
+        {
+            Disconnected?.Invoke(this, EventArgs.Empty);
+        }
+
+        protected void RaiseConnectionFailed()
+        {
+            ConnectionFailed?.Invoke(this, EventArgs.Empty);
+        }
+
+        /// <summary>
+        /// The segment is valid only during the handlers' call.
+        /// </summary>
+        protected void RaiseDataReceived(ArraySegment<byte> data)
+        {
+            DataReceived1?.Invoke(data);
+            DataReceived2?.Invoke(this, data);
+
+            if (DataReceived != null)
+            {
+                DataReceived(new MemoryStream(data.Array, data.Offset, data.Count, false));
+            }
+
+            if (DataReceivedEx != null)
+            {
+                DataReceivedEx(this, new MemoryStream(data.Array, data.Offset, data.Count, false));
+            }
+        }
+    }
+}
