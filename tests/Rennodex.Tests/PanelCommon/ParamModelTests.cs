@@ -285,7 +285,8 @@ namespace Rennodex.Tests.PanelCommon
             items.Add(model);
             model.Setpoint = 1;
             model.Setpoint = 2;
-            Thread.Sleep(300);
+            SpinWait.SpinUntil(() => Volatile.Read(ref raised) > 0, 5000);
+            Thread.Sleep(200);
 
             Assert.Equal(1, raised);
         }
