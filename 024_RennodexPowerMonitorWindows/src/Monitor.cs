@@ -122,7 +122,7 @@ namespace Rennodex.PowerMonitor.Windows
 			String portName = _powerSettings.ConnectionParameters.ComPortName;
 			switch (_powerSettings.DeviceType)
 			{
-				case PowerDeviceType.Cti625:
+				case PowerDeviceType.Ippon:
 					return new IpponUpsClient(portName);
 				case PowerDeviceType.Ermak:
 					return new ErmakUpsClient(portName);

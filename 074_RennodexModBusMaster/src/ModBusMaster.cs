@@ -210,13 +210,14 @@ namespace Rennodex.ModBus.Master
 
         protected static byte[] ConstructData(byte deviceId, byte funcId, ushort address, ushort noOfRegistars, byte[] data)
         {
-            // The byte count and payload follow the CRC already appended by the short overload, so
-            // the CRC does not cover them.
-            var res = new List<byte>(ConstructData(deviceId, funcId, address, noOfRegistars)) { (byte)data.Length };
+            // The byte count and payload go before the CRC, which covers the whole frame.
+            var res = new List<byte>(ConstructData(deviceId, funcId, address, noOfRegistars));
+            res.RemoveRange(res.Count - 2, 2);
+            res.Add((byte)data.Length);
 
             res.AddRange(data);
 
-            return res.ToArray();
+            return res.Concat(BitConverter.GetBytes(Crc.CalcCrc(res))).ToArray();
         }
 
         public ModBusFuncResult ReadCoils(ushort startingAdress, ushort noOfPoints, out byte[] coils)
@@ -445,7 +446,7 @@ namespace Rennodex.ModBus.Master
 
             // Only the first six bytes, id, function, address and count, are compared with the
             // reply.
-            if (!sentData.Take(6).SequenceEqual(rec))
+            if (!sentData.Take(6).SequenceEqual(rec.Take(6)))
             {
                 return ModBusFuncResult.ErrorNotExpectedResponse;
             }

@@ -7,6 +7,10 @@ namespace Rennodex.PowerTools.Model
 		/// reordering breaks the protocol.
 		/// </summary>
 		Standard,
+		/// <summary>
+		/// The system's own supply: on the Linux panel the HID UPS (PowerSettings.UpsFileName).
+		/// </summary>
+		Hid = Standard,
 		Ippon,
 		Ermak,
 		Rucelf

@@ -204,7 +204,7 @@ namespace Rennodex.PowerTools.UpsClients
             // gives 0.5.
             Data.Percentage = Math.Max(Math.Min((values[5] - MinChargeVoltage) / (MaxChargeVoltage - MinChargeVoltage), 1), 0);
             Data.Temperature = values[6];
-            // Bit string is read most significant bit first, so ACDown (bit 6) is the second
+            // Bit string is read most significant bit first, so ACDown (bit 7) is the first
             // character.
             Data.AC = !((IpponUpsFlags)Convert.ToUInt32(flagsString, 2)).HasFlag(IpponUpsFlags.ACDown);
             Data.UpsPresent = true;
@@ -226,16 +226,5 @@ namespace Rennodex.PowerTools.UpsClients
         public virtual string Id => "Ippon";
 
         public virtual string Name => "Ippon";
-    }
-
-    /// <summary>
-    /// Bit positions in the 8-character Q1 status field.
-    /// </summary>
-    internal enum IpponUpsFlags
-    {
-        /// <summary>
-        /// 1 - AC питание отсутствует
-        /// </summary>
-        ACDown = 0x1 << 6,
     }
 }

@@ -369,10 +369,10 @@ namespace Rennodex.PowerTools.UpsClients
 			var sb = new StringBuilder("Rucelf: " + state);
 			if (measurements != null)
 				sb.Append(", ").Append(measurements);
-			sb.Append("; TX 02: " + FormatRequest(ModBusFuncs.ReadInputStatus, InputsCount) +
+			sb.Append("; TX 02: " + FormatRequest(ModBusFuncs.FuncReadInputStatus, InputsCount) +
 				"; RX 02: " + inputsReceived);
 			if (registersReceived != null)
-				sb.Append("; TX 04: " + FormatRequest(ModBusFuncs.ReadInputRegisters, RegistersCount) +
+				sb.Append("; TX 04: " + FormatRequest(ModBusFuncs.FuncReadInputRegisters, RegistersCount) +
 					"; RX 04: " + registersReceived);
 			EventsLogger.Info(this, sb.ToString());
 		}

@@ -45,12 +45,12 @@ namespace Rennodex.Panel.Common.PowerTools
 			_frameProcessor = new FrameProcessor();
 			_frameProcessor.PacketReaded = PacketReaded;
 
-			// The port is opened before the serializer is built, so a packet arriving first may
-			// find it still null.
-			_client.Open();
-
+			// The serializer is built before the port is opened: the service sends its settings
+			// as soon as a client connects.
 			_packetSerializer = new PacketSerializer<byte>(() => new PowerMonitorHeaderPacket(),
 				_upsPacket, _commandPacket, _settingsPacket);
+
+			_client.Open();
 			EventsLogger.Debug("PowerMonitorClient Ctor", "-");
 		}
 
