@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Rennodex.IO.ProjectAccess;
+using Rennodex.NaturalGas.Algorithms.GOST31369GOST31371P7;
 using Rennodex.NaturalGas.Plugins.Base;
 
 namespace Rennodex.NaturalGas.Calculations.GOST_P_53367_2009
@@ -51,7 +52,7 @@ namespace Rennodex.NaturalGas.Calculations.GOST_P_53367_2009
 			}
 		}
 
-	public class CheckP53367
+	public partial class CheckP53367
 		{
 		private const int NoFunction = -2147483092;
 
@@ -132,7 +133,7 @@ namespace Rennodex.NaturalGas.Calculations.GOST_P_53367_2009
 				foreach (KeyValuePair<string, ComponentCheckGrad> keyValuePair in gradCheck.GradDic)
 					{
 					var grad = keyValuePair.Value;
-					if (grad.Component.Detection == DetectionMethod.NoDetect)
+					if (grad.Component.Detection == IdentityMethod.Undetected)
 						AddToList(NotControledComponents, grad.Component.Name);
 
 
@@ -197,7 +198,7 @@ namespace Rennodex.NaturalGas.Calculations.GOST_P_53367_2009
 					}
 
 				if (!check.IsConcentrationTry)
-					Remarks.AddRemark(RemarksGost53367.UnknownComponentHasOthersWithSammeConcentration,
+					Remarks.AddRemark(RemarksGost53367.ConcecntrationIsNotTry,
 					                  check.Name);
 
 				HaveDefConcentration = HaveDefConcentration || (!Double.IsNaN(check.Cdef));
@@ -271,8 +272,8 @@ namespace Rennodex.NaturalGas.Calculations.GOST_P_53367_2009
 							}
 
 						controlParam = foundComponent.ResponseType == Injection.ResponseType.Area
-							               ? ControlParameter.S
-							               : ControlParameter.H;
+							               ? ControlParameter.Area
+							               : ControlParameter.Height;
 
 						double k;
 						if (foundComponent.Function == 9)
@@ -469,7 +470,7 @@ namespace Rennodex.NaturalGas.Calculations.GOST_P_53367_2009
 						// the component is detected. For functions 4 and 9 only the function type
 						// has to match.
 						if (IsNotTrueFunction(compInfo.Function) &&
-							compInfo.Detection != DetectionMethod.NoDetect &&
+							compInfo.Detection != IdentityMethod.Undetected &&
 							funcStr != BaseFunction.FunctionToString((TypeFunction) component.Function,
 								component.FunctionFactors))
 						{
@@ -501,7 +502,7 @@ namespace Rennodex.NaturalGas.Calculations.GOST_P_53367_2009
 			return BaseFunction.CalcLinear(x, new List<double>() {peak.BeginResponse, peak.EndResponse});
 			}
 
-		private void CalcResolution(ResolutionCheck resolutionCheck)
+		private static void CalcResolution(ResolutionCheck resolutionCheck)
 			{
 			// With no following peak, NaN is added as a measurement, so Resolution becomes NaN.
 			if (object.ReferenceEquals(resolutionCheck.Peak2, null))
@@ -569,7 +570,7 @@ namespace Rennodex.NaturalGas.Calculations.GOST_P_53367_2009
 		/// Height and later falls below it. If that level is never crossed, the full peak width is
 		/// returned.
 		/// </summary>
-		public double GetHalfWidth(Peak peak, Channel channel, PointD line, double part)
+		public static double GetHalfWidth(Peak peak, Channel channel, PointD line, double part)
 			{
 			var height = peak.Height * part;
 			var startFind = true;
@@ -621,7 +622,7 @@ namespace Rennodex.NaturalGas.Calculations.GOST_P_53367_2009
 				if (!firstPass)
 					{
 					if (components.Count != injection.Components.Count)
-						result += RemarksGost53367.ChromatogramsDoesnotContainsSameComponents;
+						result += RemarksGost53367.HaveDifferentComponents;
 					}
 
 				foreach (Injection.Component component in injection.Components)
@@ -640,14 +641,14 @@ namespace Rennodex.NaturalGas.Calculations.GOST_P_53367_2009
 					else
 						{
 						if (components.IndexOf(component.Name) < 0)
-							result += RemarksGost53367.ChromatogramsDoesnotContainsSameComponents;
+							result += RemarksGost53367.HaveDifferentComponents;
 						}
 					}
 				firstPass = false;
 				}
 
 			if (allComponentIsControled)
-				result += RemarksGost53367.IsAllUnknownComponents;
+				result += RemarksGost53367.DontHaveSera;
 			return result;
 			}
 

@@ -3,9 +3,9 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Forms;
 using Rennodex.IO.ProjectAccess;
+using Rennodex.NaturalGas.Algorithms.GOST31369GOST31371P7;
 using Rennodex.NaturalGas.Plugins.Base;
 using Rennodex.NaturalGas.Plugins.Utils;
-using CLToolkit;
 #pragma warning disable 1591 // disable not documented warnings
 
 namespace Rennodex.NaturalGas.Calculations.GOST_P_53367_2009
@@ -67,7 +67,7 @@ namespace Rennodex.NaturalGas.Calculations.GOST_P_53367_2009
 
         public int CountChrom { get; private set; }
 
-        private IO.ProjectAccess.Injection.Component Component { get; set; }
+        private global::Rennodex.IO.ProjectAccess.Injection.Component Component { get; set; }
 
         public string Name
         {
@@ -359,7 +359,7 @@ namespace Rennodex.NaturalGas.Calculations.GOST_P_53367_2009
                    uppName.StartsWith("DTX");
         }
 
-        private static double CalcChannel(Channel channel, int beginInterval, int endInterval)
+        public static double CalcChannel(Channel channel, int beginInterval, int endInterval)
         {
             if (beginInterval < 0)
                 return double.NaN;
@@ -548,7 +548,7 @@ namespace Rennodex.NaturalGas.Calculations.GOST_P_53367_2009
         public bool IsUndetected
             =>
                 !ReferenceEquals(Component, null) &&
-                Component.Detection == DetectionMethod.Undetected;
+                Component.Detection == IdentityMethod.Undetected;
 
         public Dictionary<Injection, CalcValues> DicCalcValues
         {

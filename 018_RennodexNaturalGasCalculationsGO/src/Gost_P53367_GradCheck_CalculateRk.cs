@@ -1,12 +1,9 @@
 using System;
 using System.Collections.Generic;
 using Rennodex.IO.ProjectAccess;
-using Rennodex.IO.ProjectAccess.Measurements;
 using Rennodex.NaturalGas.Algorithms.GOST31369GOST31371P7;
-using Rennodex.NaturalGas.Calculations.GOST31369.Properties;
 using Rennodex.NaturalGas.Plugins.Base;
 using Rennodex.NaturalGas.Plugins.Utils;
-using Rennodex.NaturalGas.Calculations.ISO6976_GOST31369P7;
 
 namespace Rennodex.NaturalGas.Calculations.GOST_P_53367_2009
 {

@@ -19,7 +19,7 @@ namespace Rennodex.NaturalGas.Calculations.GOST_P_53367_2009
         public const double MaxPressure = 1000000.0;
         public const double MinPressure = 0.0;
         protected const double DefPressure = 101.325;
-        protected const TemperatureToken DefTemperature = TemperatureToken.Temperature_20;
+        protected const TemperatureToken DefTemperature = TemperatureToken.C20;
 
         bool HaveAnalysComponent(Injection injection)
         {

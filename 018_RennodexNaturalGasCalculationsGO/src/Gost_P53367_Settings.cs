@@ -4,7 +4,6 @@ namespace Rennodex.NaturalGas.Calculations.GOST_P_53367_2009
 {
     using Rennodex.IO.ProjectAccess;
     using Rennodex.NaturalGas.Algorithms.GOST31369GOST31371P7;
-    using Rennodex.NaturalGas.Contracts;
     
     [System.Serializable]
 	public class Gost_P53367_Settings : Gost_P53367_GradCheck_Settings

@@ -3,6 +3,7 @@ using System.Drawing.Design;
 using Rennodex.NaturalGas.Algorithms.GOST31369GOST31371P7;
 using Rennodex.NaturalGas.Calculations.GOST31371P1_2.UI.Design;
 using Rennodex.NaturalGas.Calculations.GOST31371P7.UI.Design;
+using Rennodex.NaturalGas.Plugins.Base;
 using Rennodex.NaturalGas.Plugins.Utils;
 using Rennodex.NaturalGas.UI.Design;
 

@@ -123,8 +123,8 @@ namespace Rennodex.NaturalGas.Calculations.GOST_P_53367_2009
                 else if (component.Function == 4)
                 {
                     compGrad.ControlParameter = component.ResponseType == Injection.ResponseType.Area
-                                                    ? ControlParameter.LgK
-                                                    : ControlParameter.LgH;
+                                                    ? ControlParameter.Area
+                                                    : ControlParameter.Height;
                 }
                 compGrad.Function = (TypeFunction)component.Function;
 

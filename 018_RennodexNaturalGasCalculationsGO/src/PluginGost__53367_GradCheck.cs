@@ -4,7 +4,6 @@ using Rennodex.IO.ProjectAccess;
 using Rennodex.NaturalGas.IO.Reporting;
 using Rennodex.NaturalGas.Algorithms.GOST31369GOST31371P7;
 using Rennodex.NaturalGas.IO;
-using Rennodex.NaturalGas.Licensing;
 using Rennodex.NaturalGas.Plugins.Base;
 using Rennodex.NaturalGas.UI.Forms;
 

@@ -12,6 +12,7 @@ using Rennodex.NaturalGas.Plugins.Utils;
 
 
 using Rennodex.IO.ProjectAccess;
+using Rennodex.NaturalGas.Algorithms.GOST31369GOST31371P7;
 
 namespace Rennodex.NaturalGas.Calculations.GOST_P_53367_2009
 {
@@ -197,7 +198,7 @@ namespace Rennodex.NaturalGas.Calculations.GOST_P_53367_2009
                                     foreach (var component in Check.ComponentsWithFunctions)
                                     {
                                         WriteTableDataRow(component.Name,
-                                            component.Detection == DetectionMethod.Area ? "-" :
+                                            component.Detection == IdentityMethod.Undetected ? "-" :
                                                 BaseFunction.FunctionToString(
                                                     component.Function, 
                                                     component.FunctionFactors));

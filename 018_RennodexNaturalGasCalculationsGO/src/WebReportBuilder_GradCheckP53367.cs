@@ -6,13 +6,8 @@ using System.Linq;
 using System.Text;
 
 using Rennodex.IO.ProjectAccess;
-using Rennodex.NaturalGas.Core.Interfaces;
 using Rennodex.NaturalGas.IO.Reporting;
-using Rennodex.NaturalGas.Libraries.ReferenceData;
-using Rennodex.NaturalGas.Localization.Extensions;
 using Rennodex.NaturalGas.Plugins.Base;
-using Rennodex.NaturalGas.Plugins.Interfaces;
-using Rennodex.NaturalGas.Plugins.Interfaces.Calculations;
 using Rennodex.NaturalGas.Plugins.Utils;
 
 

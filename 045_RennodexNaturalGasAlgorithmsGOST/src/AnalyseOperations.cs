@@ -50,7 +50,7 @@ namespace Rennodex.NaturalGas.Algorithms.GOST31369GOST31371P7
             }
             // The target total is 1 for mole fractions and 100 otherwise, so the input must
             // already be in the units named by partUnits.
-            double metan = (partUnits == PartUnits.Mole ? 1.0 : 100.0) - GetConcentration(calc);
+            double metan = (partUnits == PartUnits.Unity ? 1.0 : 100.0) - GetConcentration(calc);
             // Methane is marked Basic, so Detection later reports it as determined by difference,
             // which the uncertainty calculation depends on.
             methan = new AnalyseComponent(Reference.Ready.Methan.Token, string.Empty, metan, double.NaN, double.NaN,
@@ -67,7 +67,7 @@ namespace Rennodex.NaturalGas.Algorithms.GOST31369GOST31371P7
         //--Расчет азота по разности при коррекции по воздуху.
         public static void DoAirCorrection(Analyse calc, AirCorrectMode mode)
         {
-            if (mode == AirCorrectMode.NoCorrection)
+            if (mode == AirCorrectMode.None)
             {
                 return;
             }
@@ -112,7 +112,7 @@ namespace Rennodex.NaturalGas.Algorithms.GOST31369GOST31371P7
         }
 
         //--Определен ли компонент по хроматограмме?
-        public static bool IsDetectedByAnalyse(AnalyseComponent component)
+        public static bool IsDetectedByAnalyse(this AnalyseComponent component)
         {
             return (Detection(component) == DetectionWay.ByAnalyse);
         }
@@ -197,7 +197,7 @@ namespace Rennodex.NaturalGas.Algorithms.GOST31369GOST31371P7
         //--Приведение хроматограммы к молярным долям.
         public static void ConvertToMolarPartsInPercent(Analyse calc, PartType ptype, PartUnits punits)
         {
-            if (punits == PartUnits.Mole)
+            if (punits == PartUnits.Unity)
             {
                 // Mole units are fractions of 1, so they are scaled by 100 before conversion to
                 // match percent input.

@@ -64,7 +64,11 @@ namespace Rennodex.NaturalGas.Algorithms.GOST31369GOST31371P7
         /// Unity means a fraction of one, Percent a share out of 100.
         /// </summary>
         Unity = 0,
-        Percent = 1
+        Percent = 1,
+        /// <summary>
+        /// Mass concentration, mg/m³.
+        /// </summary>
+        mg_per_m3 = 2
     }
 
     /// <summary>

@@ -13,7 +13,7 @@ namespace Rennodex.NaturalGas.Calculations.RFentaNix
             ITypeDescriptorContext context)
         {
             return new StandardValuesCollection(
-                new[] { AirCorrectMode.Full, AirCorrectMode.Absorbed });
+                new[] { AirCorrectMode.AirSeparate, AirCorrectMode.NoAirSeparate });
         }
     }
 }

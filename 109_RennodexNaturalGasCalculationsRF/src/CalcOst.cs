@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using Rennodex.NaturalGas.Algorithms.GOST31369GOST31371P7;
-using Rennodex.NaturalGas.Algorithms.GOST31369GOST31371P7.PartsCalc;
+using static Rennodex.NaturalGas.Algorithms.GOST31369GOST31371P7.PartsCalc;
 using Rennodex.NaturalGas.Plugins.Base;
 using Rennodex.IO.ProjectAccess;
 
@@ -220,7 +220,7 @@ namespace Rennodex.NaturalGas.Calculations.RFentaNix
 			/// </summary>
 			private double GetVolumeOST(TemperatureToken temperatureToken)
 			{
-				if (temperatureToken == TemperatureToken.C0)
+				if (temperatureToken == TemperatureToken.C00)
 				{
 					return 22.41;
 				}

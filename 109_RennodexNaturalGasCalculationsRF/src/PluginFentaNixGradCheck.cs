@@ -3,8 +3,6 @@ using Rennodex.NaturalGas.Algorithms.GOST31369GOST31371P7;
 using Rennodex.NaturalGas.Calculations.RFentaNix.Properties;
 using Rennodex.NaturalGas.IO;
 using Rennodex.NaturalGas.IO.Reporting;
-using Rennodex.NaturalGas.IO.Serialize;
-using Rennodex.NaturalGas.IO.SettingsManager.Infos;
 using Rennodex.NaturalGas.UI.Forms;
 
 namespace Rennodex.NaturalGas.Calculations.RFentaNix {
@@ -42,7 +40,7 @@ namespace Rennodex.NaturalGas.Calculations.RFentaNix {
       if (sdta.ProtectionDevice.IsActive()) {
         // The reference dictionary must be refreshed before the check is constructed, because
         // component lookups during construction read it.
-        RFentaNixDictionary.Update(opts.ReferenceSetPath);
+        RFentaNix.RFentaNixDictionary.Update(opts.ReferenceSetPath);
         var report = new WebReportBuilderRFentaNixGradCheck(new RFentaNixGradCheck(sdta.SetupResult));
         report.BuildReport(sdta);
       }

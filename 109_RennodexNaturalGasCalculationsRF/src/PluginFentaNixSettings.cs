@@ -13,8 +13,8 @@ namespace Rennodex.NaturalGas.Calculations.RFentaNix
         protected PluginFentaNixIso6968Settings(CalculationSetupData sdata)
             : base(sdata)
         {
-            TemperatureTokenBurn = TemperatureToken.T20;
-            TemperatureTokenMeasure = TemperatureToken.T0;
+            TemperatureTokenBurn = TemperatureToken.C20;
+            TemperatureTokenMeasure = TemperatureToken.C00;
         }
 
         /// <summary>
@@ -49,7 +49,7 @@ namespace Rennodex.NaturalGas.Calculations.RFentaNix
         protected PluginFentaNixOstSettings(CalculationSetupData sdata)
             : base(sdata)
         {
-            TemperatureTokenMeasureOst = TemperatureToken.T0;
+            TemperatureTokenMeasureOst = TemperatureToken.C00;
             DoCalcC3Hi = true;
             DoCalcC5Hi = true;
         }
@@ -102,7 +102,7 @@ namespace Rennodex.NaturalGas.Calculations.RFentaNix
             // and resolution are off.
             ReferenceSetPath = null;
             DoGroupSummation = true;
-            AirCorrectionMode = AirCorrectMode.Deconvolution;
+            AirCorrectionMode = AirCorrectMode.NoAirSeparate;
             DoCalcIso6976 = true;
             DoCalcSignalNoise = false;
             ZeroChrom = null;

@@ -5,7 +5,6 @@ using Rennodex.NaturalGas.Algorithms.GOST31369GOST31371P7;
 using Rennodex.NaturalGas.Calculations.GOST31371P1_2.UI.Design;
 using Rennodex.NaturalGas.Calculations.GOST31371P7;
 using Rennodex.NaturalGas.Calculations.GOST31371P7.UI.Design;
-using Rennodex.NaturalGas.Parser;
 using Rennodex.NaturalGas.Plugins.Base;
 using Rennodex.NaturalGas.UI.Design;
 

@@ -78,7 +78,7 @@ namespace Rennodex.NaturalGas.Calculations.RFentaNix
 			this.AddColumnWV( "Суммировать компоненты по группам", this.Options.DoGroupSummation );
 			// Every mode other than NotCorrect is shown simply as "да", so the specific mode is
 			// not recorded.
-			this.AddColumnWV( "Режим коррекции по воздуху", ( this.Options.AirCorrectionMode == AirCorrectMode.NotCorrect ) ? "нет коррекции" : "да" );
+			this.AddColumnWV( "Режим коррекции по воздуху", ( this.Options.AirCorrectionMode == AirCorrectMode.None ) ? "нет коррекции" : "да" );
 			this.AddColumnWV( "Выполнить расчёт ИСО6976 (ГОСТ31369)", this.Options.DoCalcIso6976 );
 			this.AddColumnWV( "Расчитать соотношение сигнал/шум", this.Options.DoCalcSignalNoise );
 			this.AddColumnWV( "Хроматограмма холостого анализа", this.ZeroChrom, TypeColumn.Nullable );

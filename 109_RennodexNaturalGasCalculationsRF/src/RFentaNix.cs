@@ -1,7 +1,7 @@
 using System;
 using Rennodex.IO.ProjectAccess;
 using Rennodex.NaturalGas.Algorithms.GOST31369GOST31371P7;
-using Rennodex.NaturalGas.Algorithms.GOST31369GOST31371P7.PartsCalc;
+using static Rennodex.NaturalGas.Algorithms.GOST31369GOST31371P7.PartsCalc;
 using Rennodex.NaturalGas.Calculations.GOST31371P7;
 using Rennodex.NaturalGas.Plugins.Base;
 using ChromInjection = Rennodex.IO.ProjectAccess.Injection;
@@ -61,8 +61,8 @@ namespace Rennodex.NaturalGas.Calculations.RFentaNix
         {
             return new CalculationOptions
             {
-                AmountPartType = PartType.Mole,
-                AmountPartUnits = PartUnits.Relative,
+                AmountPartType = PartType.Molar,
+                AmountPartUnits = PartUnits.Percent,
                 TemperatureTokenBurn = settings.TemperatureTokenBurn,
                 TemperatureTokenMeasure = settings.TemperatureTokenMeasure,
                 ReferenceSetPath = settings.ReferenceSetPath,
@@ -83,10 +83,10 @@ namespace Rennodex.NaturalGas.Calculations.RFentaNix
         {
             switch (token)
             {
-                case TemperatureToken.Zero: return 0;
-                case TemperatureToken.Fifteen: return 15;
-                case TemperatureToken.Twenty: return 20;
-                case TemperatureToken.TwentyFive: return 25;
+                case TemperatureToken.C00: return 0;
+                case TemperatureToken.C15: return 15;
+                case TemperatureToken.C20: return 20;
+                case TemperatureToken.C25: return 25;
                 default: return double.NaN;
             }
         }

@@ -71,7 +71,7 @@ namespace Rennodex.NaturalGas.Calculations.RFentaNix
 			// air-corrected, then normalised, and only normalised values feed the averages.
 			CheckGrad();
 			RecalcConcentration();
-			if (Settings.AirCorrectionMode == AirCorrectMode.O2N2Correction)
+			if (Settings.AirCorrectionMode == AirCorrectMode.AirSeparate)
 				DoAirCorrection();
 			NormalizeConcentration();
 

@@ -1,4 +1,5 @@
 using Rennodex.IO.ProjectAccess;
+using Rennodex.NaturalGas.Algorithms.GOST31369GOST31371P7;
 using Rennodex.NaturalGas.Calculations.GOST_P_53367_2009;
 using Rennodex.NaturalGas.Plugins.Utils;
 using System;
@@ -26,7 +27,7 @@ namespace Rennodex.NaturalGas.Calculations.RFentaNix
 			ParentComponent = component;
 			Concentration = ParentComponent.Concentration;
 			Area = ParentComponent.Area;
-			IsUndetected = component.Detection == DetectionMethod.Undetected;
+			IsUndetected = component.Detection == IdentityMethod.Undetected;
 			// Anything that is not a mole-fraction impurity is treated as the sulphur-type group,
 			// and is kept out of normalisation scaling.
 			IsSera = RefComponent.TypeFunction != TypeFunction.MoleFractionImpurity;

@@ -51,7 +51,7 @@ namespace Rennodex.NaturalGas.Calculations.RFentaNix {
           return;
         }
       } else {
-        if (RefComponent.IsComponentOnMyDetector(Injection.DetectorType.ПИД)) {
+        if (RefComponent.IsComponentOnMyDetector(Injection.DetectorType.FID)) {
           Info += RFentaNixGradCheckComponentInfo.NotFpd;
         }
         if (RefComponent.IsComponentOnMyDetector(Injection.DetectorType.ДПР)) {

@@ -314,7 +314,7 @@ public class WebReportBuilderRFentaNixCalculation :
             WriteLineBreak(string.Format("Набор справочных данных: {0}", string.IsNullOrEmpty(Options.ReferenceSetPath) ? "Стандартный" : Path.GetFileName(Options.ReferenceSetPath)));
             WriteLineBreak("Единицы концентрации: мол.%");
             WriteLineBreak(string.Format("Группировать компоненты: {0}", Options.DoGroupSummation.ConvertToString()));
-            WriteLineBreak(string.Format("Коррекция по воздуху: {0}", Options.AirCorrectionMode == AirCorrectMode.NoCorrection ? "нет коррекции" : "да"));
+            WriteLineBreak(string.Format("Коррекция по воздуху: {0}", Options.AirCorrectionMode == AirCorrectMode.None ? "нет коррекции" : "да"));
 
             WriteLineBreak();
             WriteLineBreak("<p><strong>Комментарии:</strong>");

@@ -5,7 +5,6 @@ using System.Collections.Generic;
 using Rennodex.IO.ProjectAccess;
 using Rennodex.NaturalGas.IO.Reporting;
 using Rennodex.NaturalGas.Plugins.Utils;
-using Rennodex.NaturalGas.Plugins.Environment;
 
 namespace Rennodex.NaturalGas.Calculations.RFentaNix
 {

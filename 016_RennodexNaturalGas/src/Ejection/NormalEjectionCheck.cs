@@ -3,7 +3,6 @@ using System.Collections.Concurrent;
 using Rennodex.Auxiliary.Collections;
 using Rennodex.Auxiliary.Mathematic;
 using Rennodex.NaturalGas.Calculations.GOST31371P1_2;
-using Rennodex.NaturalGas.Eject;
 
 namespace Rennodex.NaturalGas.Ejection
 {

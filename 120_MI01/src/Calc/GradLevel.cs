@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using Rennodex.IO.ProjectAccess.Injection;
+using static Rennodex.IO.ProjectAccess.Injection;
 using Rennodex.NaturalGas.Plugins.Base;
 using Rennodex.NaturalGas.Plugins.Utils;
 using System;

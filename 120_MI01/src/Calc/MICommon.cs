@@ -1,7 +1,6 @@
 using Rennodex.IO.ProjectAccess;
 using CommonPlugin;
 using Rennodex.NaturalGas.Algorithms.GOST31369GOST31371P7;
-using Rennodex.NaturalGas.Algorithms.GOST31369GOST31371P7.Algorithms;
 using Rennodex.NaturalGas.Calculations.GOST31371P7;
 using Rennodex.NaturalGas.Plugins.Base;
 using MI_01.Calc.Calculation;

@@ -1,5 +1,4 @@
 using Rennodex.IO.ProjectAccess;
-using Rennodex.NaturalGas.Algorithms.GOST22667.Containers;
 using Rennodex.NaturalGas.Algorithms.GOST31369GOST31371P7;
 using Rennodex.NaturalGas.Plugins.Base;
 using CommonPlugin;

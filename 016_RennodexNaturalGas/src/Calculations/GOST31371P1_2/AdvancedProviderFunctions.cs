@@ -4,6 +4,7 @@ using System.Globalization;
 using System.Linq;
 using Rennodex.IO.ProjectAccess;
 using FirebirdSql.Data.FirebirdClient;
+using Rennodex.NaturalGas.Algorithms.GOST31369GOST31371P7;
 
 namespace Rennodex.NaturalGas.Calculations.GOST31371P1_2
 {
@@ -51,7 +52,7 @@ namespace Rennodex.NaturalGas.Calculations.GOST31371P1_2
             Dictionary<string,KeyValuePair<String, Injection.Component>> intele = new Dictionary<string, KeyValuePair<String, Injection.Component>>();
             while (rdr.Read())
             {
-                if (rdr.Identification != DetectionMethod.NotIdentified)
+                if (rdr.Identification != IdentityMethod.Undetected)
                 {
                     var facts = new double[] 
                     { rdr.K0, rdr.K1, rdr.K2, rdr.K3 };
@@ -130,7 +131,7 @@ namespace Rennodex.NaturalGas.Calculations.GOST31371P1_2
                 _ownTrans.Commit();
                 // NoWait makes a conflicting update fail immediately instead of blocking on a lock
                 // held by another transaction.
-                Transaction = _ownConn.BeginTransaction(FbTransactionOptions.ReadCommitted | FbTransactionOptions.RecVersion | FbTransactionOptions.Write | FbTransactionOptions.NoWait);
+                Transaction = _ownConn.BeginTransaction(new FbTransactionOptions { TransactionBehavior = FbTransactionBehavior.ReadCommitted | FbTransactionBehavior.RecVersion | FbTransactionBehavior.Write | FbTransactionBehavior.NoWait });
                 // A culture with '.' as the decimal separator is prepared here; it is not used in
                 // the code shown.
                 cultureInfo = (CultureInfo)CultureInfo.CurrentCulture.Clone();
@@ -225,7 +226,7 @@ namespace Rennodex.NaturalGas.Calculations.GOST31371P1_2
             {
                 // The replacement transaction is read-only; the provider cannot write through it,
                 // and further writes need StartNewTransaction again.
-                _ownTrans = _ownConn.BeginTransaction(FbTransactionOptions.ReadCommitted | FbTransactionOptions.RecVersion | FbTransactionOptions.Read | FbTransactionOptions.NoWait);
+                _ownTrans = _ownConn.BeginTransaction(new FbTransactionOptions { TransactionBehavior = FbTransactionBehavior.ReadCommitted | FbTransactionBehavior.RecVersion | FbTransactionBehavior.Read | FbTransactionBehavior.NoWait });
                 // give provider new transaction
                 _tProv.InvokeMember("m_transaction", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance
                     | System.Reflection.BindingFlags.SetField, null, _prov, new Object[] { _ownTrans });
@@ -362,9 +363,9 @@ namespace Rennodex.NaturalGas.Calculations.GOST31371P1_2
             get { return SafeExtract<double>(_mData, RequestDataOrder.K3, Double.NaN, null); }
         }
 
-        public DetectionMethod Identification
+        public IdentityMethod Identification
         {
-            get { return (DetectionMethod)SafeExtract<int>(_mData, RequestDataOrder.IdentMethod, 0, String.Format("Метод идентификации компонента '{0}' не определен.", Name)); }
+            get { return (IdentityMethod)SafeExtract<int>(_mData, RequestDataOrder.IdentMethod, 0, String.Format("Метод идентификации компонента '{0}' не определен.", Name)); }
         }
 
         public double Uncertainty

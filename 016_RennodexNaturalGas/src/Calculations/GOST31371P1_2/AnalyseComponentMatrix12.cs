@@ -50,9 +50,9 @@ namespace Rennodex.NaturalGas.Calculations.GOST31371P1_2
                     if (middleComp == null)
                     {
                         middleComp = comp.Clone();
-                        if (middleComp.Identity == IdentityMethod.Internal)
+                        if (middleComp.Identity == IdentityMethod.Undetected)
                         {
-                            // An Internal component without a predefined value is not averaged at
+                            // An Undetected component without a predefined value is not averaged at
                             // all; its concentration and uncertainty remain NaN.
                             if (Double.IsNaN(middleComp.ConcentrationPredefined))
                                 middleComp.Concentration = middleComp.Uncertainty = Double.NaN;
@@ -81,10 +81,10 @@ namespace Rennodex.NaturalGas.Calculations.GOST31371P1_2
                     #endregion
 
                     #region Вычисление концентраций, неопределенностей и ответа
-                    // Internal components with uncertainty are weighted by 1/u². Example: u = 1
+                    // Undetected components with uncertainty are weighted by 1/u². Example: u = 1
                     // and u = 2 give weights 1 and 0.25, so concentrations 10 and 20 average to
                     // (10 + 5) / 1.25 = 12.
-                    if (middleComp.Identity == IdentityMethod.Internal)
+                    if (middleComp.Identity == IdentityMethod.Undetected)
                     {
                         #region Для детектируемых встроенным методом
                         if (!Double.IsNaN(middleComp.ConcentrationPredefined))
@@ -125,7 +125,7 @@ namespace Rennodex.NaturalGas.Calculations.GOST31371P1_2
                 }
 
                 #region Корректировка концентрации и погрешности для компонентов детектированных встроенным методом
-                if (middleComp.Identity == IdentityMethod.Internal)
+                if (middleComp.Identity == IdentityMethod.Undetected)
                 {
                     if (!Double.IsNaN(middleComp.Uncertainty))
                     {

@@ -26,13 +26,13 @@ namespace Rennodex.NaturalGas.Calculations.GOST31371P1_2
         /// </summary>
         public static void Normalize(Analyse12 analyse, double norm)
         {
-            // Internal components are held fixed; only the remaining components are scaled to fill
+            // Undetected components are held fixed; only the remaining components are scaled to fill
             // norm minus the fixed part.
             double internum = 0, sum = 0;
             foreach (AnalyseComponent12 comp in analyse.Components)
             {
                 sum += comp.Concentration;
-                internum += comp.Identity == IdentityMethod.Internal ? comp.Concentration : 0;
+                internum += comp.Identity == IdentityMethod.Undetected ? comp.Concentration : 0;
             }
 
             // Example: norm 100, sum 98, internal 8 give factor 92/90. If all components are
@@ -40,7 +40,7 @@ namespace Rennodex.NaturalGas.Calculations.GOST31371P1_2
             double factor = (norm - internum) / (sum - internum);
             if (factor != 1)
                 foreach (AnalyseComponent12 comp in analyse.Components)
-                    comp.Concentration *= comp.Identity == IdentityMethod.Internal ? 1 : factor;
+                    comp.Concentration *= comp.Identity == IdentityMethod.Undetected ? 1 : factor;
         }
 
         public static void EnsureMethanPresent(Analyse12 calc, PartUnits partUnits)
@@ -50,11 +50,11 @@ namespace Rennodex.NaturalGas.Calculations.GOST31371P1_2
             {
                 // Methane is filled in as the remainder to 1 for molar fractions or to 100
                 // otherwise; it is added only when no methane is present.
-                double value = (partUnits == PartUnits.Molar ? 1 : 100) - GetConcentration(calc);
+                double value = (partUnits == PartUnits.Unity ? 1 : 100) - GetConcentration(calc);
                 methan = new AnalyseComponent12(
                     Ref.Methan.Token, String.Empty, value,
                     Double.NaN, Double.NaN, Double.NaN, -1, null, null,
-                    Double.NaN, 0, IdentityMethod.Difference
+                    Double.NaN, 0, IdentityMethod.Basic
                     );
                 if (methan.Concentration < 0)
                     throw new Exception("Отрицательная концентрация метана в результате расчета по разности.");
@@ -71,9 +71,9 @@ namespace Rennodex.NaturalGas.Calculations.GOST31371P1_2
                 if (oxyg != null && nitr != null)
                 {
                     double amount = GetConcentration(calc);
-                    // Oxygen above 0.02, or Always mode, takes N2/O2 = 78/21 as the air ratio;
+                    // Oxygen above 0.02, or AirSeparate mode, takes N2/O2 = 78/21 as the air ratio;
                     // otherwise 100/21 is used. The threshold assumes percent units.
-                    double airamount = oxyg.Concentration > 0.02 || mode == AirCorrectMode.Always ? 78 : 100;
+                    double airamount = oxyg.Concentration > 0.02 || mode == AirCorrectMode.AirSeparate ? 78 : 100;
                     nitr.Concentration -= airamount / 21d * oxyg.Concentration;
                     // Oxygen is dropped, and the other components are then rescaled back to the
                     // pre-correction total.
@@ -86,23 +86,23 @@ namespace Rennodex.NaturalGas.Calculations.GOST31371P1_2
         }
 
         /// <summary>
-        /// Internal and Difference count as calculated; every other identity counts as analysed.
+        /// Undetected and Basic count as calculated; every other identity counts as analysed.
         /// </summary>
         public static DetectionWay Detection(AnalyseComponent12 component)
         {
             switch (component.Identity)
             {
-                case IdentityMethod.Internal:
-                case IdentityMethod.Difference:
-                    return DetectionWay.Cal;
+                case IdentityMethod.Undetected:
+                case IdentityMethod.Basic:
+                    return DetectionWay.ByDifference;
                 default:
-                    return DetectionWay.Anl;
+                    return DetectionWay.ByAnalyse;
             }
         }
 
         public static bool IsDetectedByAnalyse(AnalyseComponent12 component)
         {
-            return Detection(component) == DetectionWay.Anl;
+            return Detection(component) == DetectionWay.ByAnalyse;
         }
 
         /// <summary>
@@ -181,8 +181,8 @@ namespace Rennodex.NaturalGas.Calculations.GOST31371P1_2
 
         public static void ConvertToMolarPartsInPercent(Analyse12 calc, PartType ptype, PartUnits punits)
         {
-            // Molar-unit fractions are scaled to percent before the conversion.
-            if (punits == PartUnits.Molar)
+            // Unity fractions are scaled to percent before the conversion.
+            if (punits == PartUnits.Unity)
                 calc.Components.ForEach(c => c.Concentration *= 100);
             ChangeAmountPartType(calc, ptype, PartType.Molar);
         }
@@ -242,13 +242,13 @@ namespace Rennodex.NaturalGas.Calculations.GOST31371P1_2
             double undetect = 0;
             foreach (AnalyseComponent12[] row in matrix12.Values)
             {
-                if (row[0].Identity == IdentityMethod.Internal)
+                if (row[0].Identity == IdentityMethod.Undetected)
                 {
                     // wei starts at 1, not 0, so the denominator is Σw + 1.
                     double avg = 0, wei = 1;
                     foreach (AnalyseComponent12 comp in row)
                     {
-                        if (comp.Identity == IdentityMethod.Internal)
+                        if (comp.Identity == IdentityMethod.Undetected)
                         {
                             double w = 1 / comp.Uncertainty / comp.Uncertainty;
                             avg += comp.Concentration * w;
@@ -256,7 +256,7 @@ namespace Rennodex.NaturalGas.Calculations.GOST31371P1_2
                         }
                         else
                         {
-                            // If any run of the row is not Internal, the whole row contributes 0.
+                            // If any run of the row is not Undetected, the whole row contributes 0.
                             avg = 0;
                             break;
                         }
@@ -278,7 +278,7 @@ namespace Rennodex.NaturalGas.Calculations.GOST31371P1_2
                     // The oxygen threshold depends on units: 0.02 in percent, 0.0002 as a
                     // fraction.
                     double minOxyg = amountPartUnits == PartUnits.Percent ? 0.02 : 0.0002;
-                    double amount = oxyg.X > minOxyg || airCorrectionMode == AirCorrectMode.Always ? 78 : 100;
+                    double amount = oxyg.X > minOxyg || airCorrectionMode == AirCorrectMode.AirSeparate ? 78 : 100;
                     nitr.X -= amount / 21d * oxyg.X;
                     // Unlike DoAirCorrection, this does not renormalize afterwards.
                     calCompList.Remove(oxyg);

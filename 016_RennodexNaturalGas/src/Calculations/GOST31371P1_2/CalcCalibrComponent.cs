@@ -4,7 +4,7 @@ using System.Windows.Forms;
 
 using Rennodex.Auxiliary.Collections;
 using Rennodex.IO.ProjectAccess;
-using Rennodex.IO.ProjectAccess.Injection;
+using static Rennodex.IO.ProjectAccess.Injection;
 using Rennodex.NaturalGas.Algorithms.GOST31369GOST31371P7;
 
 namespace Rennodex.NaturalGas.Calculations.GOST31371P1_2

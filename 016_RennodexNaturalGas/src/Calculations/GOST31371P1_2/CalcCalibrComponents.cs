@@ -4,10 +4,6 @@ using System.Linq;
 using Rennodex.Auxiliary.Collections;
 using Rennodex.IO.ProjectAccess;
 using Rennodex.NaturalGas.Algorithms.GOST31369GOST31371P7;
-using Rennodex.NaturalGas.Eject;
-using Rennodex.NaturalGas.GSO;
-using Rennodex.NaturalGas.Watching.Ejecting;
-using Rennodex.NaturalGas.Watching;
 using System.Collections.Concurrent;
 
 namespace Rennodex.NaturalGas.Calculations.GOST31371P1_2
@@ -147,7 +143,7 @@ namespace Rennodex.NaturalGas.Calculations.GOST31371P1_2
             }
             AnalyseOperations12.CorrectAir( this, options.AirCorrectionMode, options.AmountPartUnits );
             // Air correction alters X, so the values are renormalised to the same total.
-            if( options.AirCorrectionMode != AirCorrectMode.NotCorrectAir )
+            if( options.AirCorrectionMode != AirCorrectMode.None )
             {
                 xSAvg = this.Summ( xSelector );
                 foreach( CalcCalibrComponent component in this )

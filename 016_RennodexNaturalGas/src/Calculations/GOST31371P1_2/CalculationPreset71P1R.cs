@@ -4,32 +4,6 @@ using Rennodex.NaturalGas.Algorithms.GOST31369GOST31371P7;
 namespace Rennodex.NaturalGas.Calculations.GOST31371P1_2
 {
     /// <summary>
-    /// проверка выбросов
-    /// </summary>
-    public enum EjectCheck
-    {
-        /// <summary>
-        /// Нет
-        /// </summary>
-        No,
-        /// <summary>
-        /// Критерий Граббса 1
-        /// </summary>
-        Grubs1,
-        /// <summary>
-        /// Критерий Граббса - N (все высокие или все низкие)
-        /// </summary>
-        GrubsN,
-        /// <summary>
-        /// Критерий Граббса - 2 (1 высокий и 1 низкий)
-        /// </summary>
-        Grubs2,
-        /// <summary>
-        /// на нормальность распределения
-        /// </summary>
-        Normal
-    }
-    /// <summary>
     /// Доверительная вероятность
     /// </summary>
     public enum AlphaSize

@@ -3,7 +3,6 @@ using Rennodex.Auxiliary.Collections;
 using Rennodex.Auxiliary.Mathematic;
 using Rennodex.NaturalGas.Algorithms.GOST31369GOST31371P7;
 using Rennodex.NaturalGas.Calculations.GOST31371P7;
-using Rennodex.NaturalGas.GSO;
 using Rennodex.NaturalGas.Calculations.GOST31371P1_2.Properties;
 using Rennodex.IO.ProjectAccess;
 using System.ComponentModel;

@@ -1,13 +1,10 @@
-using Rennodex.IO.ProjectAccess.Injection;
+using static Rennodex.IO.ProjectAccess.Injection;
 
-using Rennodex.NaturalGas.Shared;
-using Rennodex.NaturalGas.DataTypes;
-using Rennodex.NaturalGas.DataTypes.Project;
 using Rennodex.NaturalGas.Ejection;
 using Rennodex.NaturalGas.Algorithms.GOST31369GOST31371P7;
 using Rennodex.NaturalGas.Calculations.GOST31371P7;
 using Rennodex.NaturalGas.Calculations.GOST31371P1_2.UI.Presenters;
-using Rennodex.IO.ProjectAccess.Injection;
+using static Rennodex.IO.ProjectAccess.Injection;
 
 namespace Rennodex.NaturalGas.Calculations.GOST31371P1_2
 {

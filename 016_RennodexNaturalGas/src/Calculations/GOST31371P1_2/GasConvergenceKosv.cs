@@ -2,12 +2,8 @@ using System;
 using Rennodex.Auxiliary.Collections;
 using Rennodex.Auxiliary.Mathematic;
 using Rennodex.NaturalGas.Algorithms.GOST31369GOST31371P7;
-using Rennodex.NaturalGas.Algorithms.GOST31369GOST31371P1_2;
-using Rennodex.NaturalGas.Forms.GOST31371P1_2;
 using Rennodex.IO.ProjectAccess;
-using Rennodex.NaturalGas.GSO;
 using Rennodex.NaturalGas.Calculations.GOST31371P7;
-using Rennodex.NaturalGas.Eject;
 using Rennodex.NaturalGas.Calculations.GOST31371P1_2;
 
 namespace Rennodex.NaturalGas.Calculations.GOST31371P1_2

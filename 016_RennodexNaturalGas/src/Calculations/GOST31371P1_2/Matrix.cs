@@ -6,7 +6,7 @@ namespace Rennodex.NaturalGas.Calculations.GOST31371P1_2
         /// Gauss–Jordan inversion done in place. The input matrix is overwritten, and the returned
         /// matrix is the inverse. matr must be square.
         /// </summary>
-        internal static double[,] Invert(double[,] matr)
+        internal static double[,] Invert(this double[,] matr)
         {
             int n = matr.GetLength(0);
             double[,] unit = new double[n, n];
@@ -76,7 +76,7 @@ namespace Rennodex.NaturalGas.Calculations.GOST31371P1_2
         /// The number of columns of matr1 must equal the number of rows of matr2. For example,
         /// (2×3)·(3×4) gives a 2×4 result.
         /// </summary>
-        internal static double[,] Mult(double[,] matr1, double[,] matr2)
+        internal static double[,] Mult(this double[,] matr1, double[,] matr2)
         {
             int m = matr1.GetLength(0);
             int n = matr2.GetLength(1);
@@ -99,7 +99,7 @@ namespace Rennodex.NaturalGas.Calculations.GOST31371P1_2
         /// <summary>
         /// An m×n input gives an n×m result. For example, a 2×3 input gives a 3×2 result.
         /// </summary>
-        internal static double[,] Transp(double[,] matr)
+        internal static double[,] Transp(this double[,] matr)
         {
             int m = matr.GetLength(0);
             int n = matr.GetLength(1);

@@ -3,11 +3,9 @@ using System.Collections.Generic;
 using System.Text;
 using FirebirdSql.Data.FirebirdClient;
 
-using Rennodex.IO.ProjectAccess.Injection;
+using Rennodex.IO.ProjectAccess;
+using static Rennodex.IO.ProjectAccess.Injection;
 
-using Rennodex.NaturalGas.Database;
-using Rennodex.NaturalGas.DataTypes;
-using Rennodex.NaturalGas.DataTypes.Project;
 using Rennodex.NaturalGas.Ejection;
 using Rennodex.NaturalGas.Algorithms.GOST31369GOST31371P7;
 

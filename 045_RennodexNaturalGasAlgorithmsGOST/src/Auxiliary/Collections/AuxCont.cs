@@ -63,7 +63,7 @@ namespace Rennodex.NaturalGas.Algorithms.GOST31369GOST31371P7.Auxiliary.Collecti
         /// Left fold: result is threaded through every element in enumeration order and returned
         /// unchanged for an empty sequence.
         /// </summary>
-        public static T Compute<T, E>(IEnumerable<E> enumerable, FuncX<T, E> function, T result)
+        public static T Compute<T, E>(this IEnumerable<E> enumerable, FuncX<T, E> function, T result)
         {
             foreach (E element in enumerable) result = function(result, element);
             return result;

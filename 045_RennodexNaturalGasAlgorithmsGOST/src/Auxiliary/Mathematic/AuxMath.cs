@@ -5,7 +5,7 @@ namespace Rennodex.NaturalGas.Algorithms.GOST31369GOST31371P7.Auxiliary.Mathemat
 {
     static class AuxMath
     {
-	    public static double SwapNaN( double x, double y )
+	    public static double SwapNaN( this double x, double y )
 		{
 			// Returns x unless it is NaN, in which case y is used.
 			return !double.IsNaN( x ) ? x : y ;

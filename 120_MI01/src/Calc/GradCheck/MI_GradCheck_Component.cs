@@ -1,5 +1,5 @@
 using Rennodex.IO.ProjectAccess;
-using Rennodex.IO.ProjectAccess.Injection;
+using static Rennodex.IO.ProjectAccess.Injection;
 using Rennodex.NaturalGas.Algorithms;
 using Rennodex.NaturalGas.Plugins.Base;
 using System.Collections.Generic;

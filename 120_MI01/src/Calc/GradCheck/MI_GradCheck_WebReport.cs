@@ -4,7 +4,6 @@ using System.IO;
 using System.Linq;
 using System.Text;
 using Rennodex.IO.ProjectAccess;
-using Rennodex.NaturalGas.Engine;
 using Rennodex.NaturalGas.IO.Reporting;
 using Rennodex.NaturalGas.Plugins.Utils;
 

@@ -1,7 +1,7 @@
 using Rennodex.NaturalGas.Plugins.Utils;
 
 using Rennodex.IO.ProjectAccess;
-using Rennodex.IO.ProjectAccess.Injection;
+using static Rennodex.IO.ProjectAccess.Injection;
 
 namespace MI_01.Calc.GradCheck
 {

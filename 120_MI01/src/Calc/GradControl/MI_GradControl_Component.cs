@@ -2,7 +2,7 @@ using Rennodex.NaturalGas.Plugins.Base;
 using Rennodex.NaturalGas.Plugins.Utils;
 using System;
 using Rennodex.IO.ProjectAccess;
-using Rennodex.IO.ProjectAccess.Injection;
+using static Rennodex.IO.ProjectAccess.Injection;
 
 namespace MI_01.Calc.GradControl
 {

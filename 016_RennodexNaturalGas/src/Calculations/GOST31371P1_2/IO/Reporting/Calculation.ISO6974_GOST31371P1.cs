@@ -4,6 +4,7 @@ using System.IO;
 using System.Reflection;
 using System.Text;
 using Rennodex.NaturalGas.Algorithms;
+using GOST31369GOST31371P7 = Rennodex.NaturalGas.Algorithms.GOST31369GOST31371P7;
 
 namespace Rennodex.NaturalGas.Calculations.GOST31371P1_2.IO.Reporting
 {
@@ -194,7 +195,7 @@ namespace Rennodex.NaturalGas.Calculations.GOST31371P1_2.IO.Reporting
 								var fact = SDRoundStrBound(gl.Fact, gl.KritRound);
 								// No statistic is shown when the level is too small or a
 								// monotonicity check was made; "-" is written instead.
-								gllst.Add(gl.LevelTooSmall || gl.IsMonotChecked != GradLevel.IsMonotCheckRes.NoCheck ? "-" : fact);
+								gllst.Add(gl.LevelTooSmall || gl.IsMonotChecked != 0 ? "-" : fact);
 
 								Attr attrKrit = null;
 								if (base.Options.ReportShowSource)
@@ -216,7 +217,7 @@ namespace Rennodex.NaturalGas.Calculations.GOST31371P1_2.IO.Reporting
 									var str = (StringBuilder)fiBuilder.GetValue(attrKrit);
 									str.Append(" bgcolor=\"red\"");
 								}
-								gllst.Add(gl.LevelTooSmall || gl.IsMonotChecked != GradLevel.IsMonotCheckRes.NoCheck ? "-" : SDRoundStrBound(gl.Krit, gl.KritRound));
+								gllst.Add(gl.LevelTooSmall || gl.IsMonotChecked != 0 ? "-" : SDRoundStrBound(gl.Krit, gl.KritRound));
 								if (base.Options.ReportShowSource)
 								{
 									gllst.Add(Attr.Make.Rowspan(gl.LevelLen));

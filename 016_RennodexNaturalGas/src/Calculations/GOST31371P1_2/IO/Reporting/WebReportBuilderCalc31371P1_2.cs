@@ -5,20 +5,16 @@ using System.Collections.Generic;
 using Rennodex.IO.ProjectAccess;
 using Rennodex.Auxiliary.Mathematic;
 using Rennodex.NaturalGas.IO.Reporting;
-using Rennodex.NaturalGas.Properties;
 using Rennodex.NaturalGas.UI.Design;
 using Rennodex.NaturalGas.Calculations.GOST31371P1_2.UI.Design;
-using Rennodex.NaturalGas.Calculations.GOST31371P1_2.IO.Processing;
 using Rennodex.NaturalGas.Calculations.GOST31371P7.IO.Reporting;
 using Rennodex.NaturalGas.Calculations.GOST31371P7.UI.Design;
 using Rennodex.NaturalGas.Algorithms.GOST31369GOST31371P7;
 using Rennodex.Auxiliary.Text;
 using System.Reflection;
 using System.ComponentModel;
-using Rennodex.Auxiliary.Files;
 using System.Linq;
 using Rennodex.Auxiliary.Collections;
-using Rennodex.NaturalGas.Calculations.GOST31371P7.IO.Results;
 using Rennodex.NaturalGas.Algorithms;
 
 

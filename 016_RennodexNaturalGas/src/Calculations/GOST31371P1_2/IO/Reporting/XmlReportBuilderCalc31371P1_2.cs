@@ -5,14 +5,11 @@ using System.Linq;
 using System.Text;
 using Rennodex.Auxiliary;
 using Rennodex.Auxiliary.Collections;
-using Rennodex.Auxiliary.IO;
 using Rennodex.Auxiliary.Mathematic;
 using Rennodex.Auxiliary.Text;
 using Rennodex.IO.ProjectAccess;
 using Rennodex.NaturalGas.Algorithms.GOST31369GOST31371P7;
-using Rennodex.NaturalGas.Algorithms.GOST31369GOST31371P7.PartsCalc;
-using Rennodex.NaturalGas.Algorithms.GOST31369GOST31371P1_2;
-using Rennodex.NaturalGas.Algorithms.ISO6974_GOST31371P1_2;
+using static Rennodex.NaturalGas.Algorithms.GOST31369GOST31371P7.PartsCalc;
 using Rennodex.NaturalGas.Calculations.GOST31371P1_2.IO.Reporting;
 using Rennodex.NaturalGas.Calculations.GOST31371P1_2.UI.Design;
 using Rennodex.NaturalGas.Calculations.GOST31371P7.IO.Reporting;
@@ -670,7 +667,7 @@ namespace Rennodex.NaturalGas.Calculations.GOST31371P1_2.IO.Reporting
 
             // Stored amounts are percentages; for fraction units they are divided by 100, so 95.2
             // is written as 0.952.
-            if (_options.AmountPartUnits == PartUnits.Fraction)
+            if (_options.AmountPartUnits == PartUnits.Unity)
             {
                 foreach (Component component in Calc31369.GasParts.Components)
                     AddRow(

@@ -5,8 +5,6 @@ using GOST31371_7 = Rennodex.NaturalGas.Calculations.GOST31371P7.UI.Design;
 using GOST31371_7_Presenters = Rennodex.NaturalGas.Calculations.GOST31371P7.UI.Presenters;
 using System.ComponentModel;
 using Rennodex.NaturalGas.Calculations.GOST31371P7;
-using Rennodex.NaturalGas.UI.Default;
-using Rennodex.NaturalGas.Calculations.ISO6976;
 
 namespace Rennodex.NaturalGas.Calculations.GOST31371P1_2.UI.Presenters
 {
