@@ -7,7 +7,6 @@ using Rennodex.Analytic31.Combine.Base;
 using Rennodex.Analytic31.Combine.Properties;
 using Rennodex.Analytic31.CommonClasses;
 using Rennodex.Chromatogram.Model;
-using Rennodex.Chromatogram.Model.Extras;
 using Rennodex.Chromatogram.Model.Helpers;
 using Rennodex.Reference;
 using Rennodex.ReportHelper;

@@ -30,7 +30,7 @@ namespace Rennodex.Analytic31.CommonClasses
 			{
 				// Height above the straight baseline from Begin to End, read at the Top time; e.g.
 				// baseline 10 to 30 with top midway at 50 gives 30.
-				return Points.Top.Response - Helpers.Line.X2Y(
+				return Points.Top.Response - Chromatogram.Model.Helpers.Line.X2Y(
 					Points.Begin.Time,
 					Points.Begin.Response,
 					Points.End.Time,

@@ -24,6 +24,13 @@ namespace Rennodex.Analytic31.CommonClasses
 		/// </summary>
 		public double B;
 
+		public RGB(double r, double g, double b)
+		{
+			R = r;
+			G = g;
+			B = b;
+		}
+
 		/// <summary>
 		/// Преобразовать в Color (байтовые значения)
 		/// </summary>

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using Rennodex.A4MSD.Data.Interface;
 using Rennodex.A4MSD.Data.Scans;
 using Rennodex.A4MSD.Data.StoreUtils;
 using Rennodex.A4MSD.Model.Classes;
@@ -593,7 +592,7 @@ namespace Rennodex.A4MSD.Data
                         NumScanInGroup = tmp.NumScanInGroup
                     }
                 };
-                mids.Scan.CalcStartEndMass();
+                ((CentroidScan)mids.Scan).CalcStartEndMass();
                 return mids;
             }
 
@@ -663,7 +662,7 @@ namespace Rennodex.A4MSD.Data
                     NumSegment = lastScan.NumSegment,
                     NumScanInGroup = lastScan.NumScanInGroup
                 };
-                mids.Scan.CalcStartEndMass();
+                ((CentroidScan)mids.Scan).CalcStartEndMass();
                 return mids;
             }
 

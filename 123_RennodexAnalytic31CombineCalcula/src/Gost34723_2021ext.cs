@@ -4,7 +4,6 @@ using System.Globalization;
 using System.Linq;
 using System.Text.RegularExpressions;
 using Rennodex.Analytic31.Combine.Base;
-using Rennodex.Analytic31.Combine.Helpers;
 using Rennodex.Analytic31.CommonClasses;
 using Rennodex.Chromatogram.Model;
 using Rennodex.Chromatogram.Model.Helpers;

@@ -5,7 +5,7 @@ namespace Rennodex.Analytic31.Combine.Calculations
     /// <summary>
     /// The calibration helper_method v.
     /// </summary>
-    public class Gost31371CalibrationMethodV
+    public partial class Gost31371CalibrationMethodV
     {
         /// <summary>
         /// Gets or sets Name.

@@ -8,7 +8,7 @@ namespace Rennodex.Analytic31.Combine.Calculations
     /// <summary>
     /// Данные: создержащие информацию заставку отчёта
     /// </summary>
-    public class Gost31371DataProvider
+    public partial class Gost31371DataProvider
     {
         /// <summary>
         /// Gets or sets все пики для отчета

@@ -5,7 +5,7 @@ namespace Rennodex.Analytic31.Combine.Calculations
     /// <summary>
     /// The gost 31371 2 acceptability data.
     /// </summary>
-    public class Gost31371R2AcceptabilityValuesAndNormativ
+    public partial class Gost31371R2AcceptabilityValuesAndNormativ
     {
         /// <summary>
         /// Gets or sets conc standard.
@@ -61,7 +61,7 @@ namespace Rennodex.Analytic31.Combine.Calculations
     /// <summary>
     /// The gost 31371 2 acceptability data.
     /// </summary>
-    public class Gost31371R2AcceptabilityData
+    public partial class Gost31371R2AcceptabilityData
     {
         /// <summary>
         /// Gets or sets r.

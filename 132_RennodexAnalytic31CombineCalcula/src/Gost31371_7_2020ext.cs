@@ -7,7 +7,6 @@ using Rennodex.Analytic31.Combine.Properties;
 using Rennodex.Analytic31.CommonClasses;
 using Rennodex.Chromatogram.Model;
 using Rennodex.Chromatogram.Model.Helpers;
-using Rennodex.Chromatogram.Quantitation.Process;
 using Rennodex.ReportHelper;
 
 namespace Rennodex.Analytic31.Combine.Calculations

@@ -18,7 +18,7 @@ namespace Rennodex.A4MSD.Model.Utils
         /// </summary>
         public const double FI = 1.618; //константа Фибоначчи
 
-        public static uint GetScanId(IScanDescription desc)
+        public static uint GetScanId(this IScanDescription desc)
         {
             return GetScanId(desc.NumSegment, desc.NumScanInGroup);
         }

@@ -76,7 +76,7 @@ namespace Rennodex.A4MSD.Model.Utils
             return method;
         }
 
-        public static DeviceMethod ToDeviceMethod(A4MSDSettings settings)
+        public static DeviceMethod ToDeviceMethod(this A4MSDSettings settings)
         {
             // With no chromatograph time, double.MaxValue stands in for it and no scan-length
             // converter is passed.

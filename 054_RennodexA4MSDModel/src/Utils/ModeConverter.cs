@@ -13,7 +13,7 @@ namespace Rennodex.A4MSD.Model.Utils
         public const double ScanLengthError = 1e-6;
 
         /// <summary>Преобразование режимов.</summary>
-        public static Segment[] GetClassicSegments(A4MSDSettings settings, double analysisTime = double.MaxValue, Func<ScanConvertParam, double> scanLengthConverter = null)
+        public static Segment[] GetClassicSegments(this A4MSDSettings settings, double analysisTime = double.MaxValue, Func<ScanConvertParam, double> scanLengthConverter = null)
         {
             // ModeType 1 and 2 both read ClassicMode; 3 reads TSimChinaMode. Any other value
             // throws MSDException, and analysisTime and scanLengthConverter matter only for type

@@ -157,13 +157,13 @@ namespace Rennodex.A4MSD.Data.StoreUtils
                 {
                     // The old format carries no registration type, so converted settings get
                     // MSScan. A null result or a missing ClassicMode is passed through unchanged.
-                    settings.ClassicMode.RegistrationType = (int)RegType.MSScan;//Старый всегда был MsScan (== 2).
+                    settings.ClassicMode.RegistrationType = RegistrationType.Centroid;//Старый всегда был MsScan (== 2).
                 }
                 return settings;
             }
         }
 
-        public static void SaveToBinStream(A4MSDSettings settings, Stream stream)
+        public static void SaveToBinStream(this A4MSDSettings settings, Stream stream)
         {
             A4MSDSettings tmpSettings = settings;
 
@@ -573,7 +573,7 @@ namespace Rennodex.A4MSD.Data.StoreUtils
         {
             MSConfig msConfig = new MSConfig();
             //30.11.18 Добавление настроек ионизации
-            msConfig.ChemicalIonisationPresent = settings.IonizationType == (int)GCMSIonizationType.Chemical;
+            msConfig.ChemicalIonisationPresent = settings.IonizationType == IonizationType.CI;
             //04.12.18 Следующие свойства необходимы для формирования настроек ПО сбора данных
             msConfig.DirectInputPresent = settings.DirectInput.IsUse;
             msConfig.DirectInputType = settings.DirectInput.Type;
@@ -585,7 +585,7 @@ namespace Rennodex.A4MSD.Data.StoreUtils
             List<string> negativeChemicalList = new List<string>();
             List<string> positiveElectronList = new List<string>();
             List<string> negativeElectronList = null;
-            const GCMSIonizationType CI = GCMSIonizationType.Chemical;
+            const int CI = IonizationType.CI;
 
             var elementScanPositiveList = settings.IonizationType == (int)CI ? positiveChemicalList : positiveElectronList;
             var elementScanNegativeList = settings.IonizationType == (int)CI ? negativeChemicalList : positiveElectronList;
@@ -593,7 +593,7 @@ namespace Rennodex.A4MSD.Data.StoreUtils
             //Длина регистрации
             switch (settings.ModeType)
             {
-                case (int)ModeTypes.Mode.ClassicMode: //Классический
+                case ModeType.Classic: //Классический
                     foreach (Segment segment in settings.ClassicMode.Segments)
                     {
                         // The session must extend past the start of every segment. For example, a
@@ -605,18 +605,18 @@ namespace Rennodex.A4MSD.Data.StoreUtils
                         foreach (var scan in segment.Scans)
                         {
                             // Every polarity other than Positive is put in the negative list.
-                            if ((scan.PolarityType == (int)Polarity.Positive))
+                            if ((scan.PolarityType == PolarityType.Positive))
                                 AddUnique(elementScanPositiveList, scan.SettingsId);
                             else
                                 AddUnique(elementScanNegativeList, scan.SettingsId);
                         }
                     }
                     break;
-                case (int)ModeTypes.Mode.TSimChina: //Существенный ион (Китай)
+                case ModeType.TSimChina: //Существенный ион (Китай)
                     TSimChinaMode simChinaMode = settings.TSimChinaMode;
                     // In this mode one settings id covers all of its scans, so it is added once,
                     // by the mode's own polarity.
-                    if (simChinaMode.PolarityType == (int)Polarity.Positive)
+                    if (simChinaMode.PolarityType == PolarityType.Positive)
                         AddUnique(elementScanPositiveList, simChinaMode.SettingsId);
                     else
                         AddUnique(elementScanNegativeList, simChinaMode.SettingsId);
@@ -624,7 +624,7 @@ namespace Rennodex.A4MSD.Data.StoreUtils
                     //25.01.20 Добавление тика
                     foreach (var scan in simChinaMode.Tik)
                     {
-                        if ((scan.PolarityType == (int)Polarity.Positive))
+                        if ((scan.PolarityType == PolarityType.Positive))
                             AddUnique(elementScanPositiveList, scan.SettingsId);
                         else
                             AddUnique(elementScanNegativeList, scan.SettingsId);

@@ -20,7 +20,7 @@ namespace Rennodex.A4MSD.Data.StoreUtils {
         /// Field order here is the file format. LoadFromBinStream reads the same fields in the same
         /// order, so any change must be made in both places and needs a new Version.
         /// </summary>
-        public static void SaveToBinStream(DeviceMethod method, Stream stream) {
+        public static void SaveToBinStream(this DeviceMethod method, Stream stream) {
             // The gzip stream is created with leaveOpen true, so the caller's stream stays usable
             // after saving. Disposal runs from the inner using outward, so the writer and buffer
             // flush into gzip before gzip writes its trailer.

@@ -9,7 +9,7 @@ namespace Rennodex.A4MSD.Data.StoreUtils {
         /// short classic number (2). CentroidScan.FixedSize counts this header together with the
         /// 2-byte point count.
         /// </summary>
-        public static void WriteScanInfo(BinaryWriter binWriter, float time, ushort numSegment, ushort numScanInGroup, short classicNumber) {
+        public static void WriteScanInfo(this BinaryWriter binWriter, float time, ushort numSegment, ushort numScanInGroup, short classicNumber) {
             binWriter.Write(time);
             binWriter.Write(numSegment);
             binWriter.Write(numScanInGroup);
@@ -27,7 +27,7 @@ namespace Rennodex.A4MSD.Data.StoreUtils {
             common.NumScanInClassicMode = binReader.ReadInt16();
         }
 
-        public static void WriteProfileData(BinaryWriter binWriter, float samplesPerMass, float startMass, float[] values) {
+        public static void WriteProfileData(this BinaryWriter binWriter, float samplesPerMass, float startMass, float[] values) {
             binWriter.Write(samplesPerMass);
             binWriter.Write(startMass);
             binWriter.WriteArray(values, binWriter.Write);
@@ -43,7 +43,7 @@ namespace Rennodex.A4MSD.Data.StoreUtils {
             profileScan.ArY = binReader.ReadArray(binReader.ReadSingle);
         }
 
-        public static void WriteCentroidData(BinaryWriter binWriter, float[] values, float[] masses) {
+        public static void WriteCentroidData(this BinaryWriter binWriter, float[] values, float[] masses) {
             // If the arrays differ in length, only the shorter length is written. Extra values or
             // masses are dropped.
             var count = Math.Min(values.Length, masses.Length);
@@ -67,12 +67,12 @@ namespace Rennodex.A4MSD.Data.StoreUtils {
             }
         }
 
-        public static void WriteCentroid(BinaryWriter binWriter, CentroidScan centroid) {
+        public static void WriteCentroid(this BinaryWriter binWriter, CentroidScan centroid) {
             WriteScanInfo(binWriter, centroid);
             WriteCentroidData(binWriter, centroid.ArY, centroid.ArX);
         }
 
-        public static CentroidScan ReadCentroid(BinaryReader binReader) {
+        public static CentroidScan ReadCentroid(this BinaryReader binReader) {
             var centroid = new CentroidScan();
             ReadScanInfo(binReader, centroid);
             ReadCentroidData(binReader, centroid);
@@ -81,12 +81,12 @@ namespace Rennodex.A4MSD.Data.StoreUtils {
             return centroid;
         }
 
-        public static void WriteProfile(BinaryWriter binWriter, ProfileScan profile) {
+        public static void WriteProfile(this BinaryWriter binWriter, ProfileScan profile) {
             WriteScanInfo(binWriter, profile);
             WriteProfileData(binWriter, profile);
         }
 
-        public static ProfileScan ReadProfile(BinaryReader binReader) {
+        public static ProfileScan ReadProfile(this BinaryReader binReader) {
             var profile = new ProfileScan();
             ReadScanInfo(binReader, profile);
             ReadProfileData(binReader, profile);

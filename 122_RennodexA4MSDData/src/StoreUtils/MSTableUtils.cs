@@ -10,7 +10,7 @@ namespace Rennodex.A4MSD.Data.StoreUtils {
         internal const int Header = unchecked((int) 0x534D3441); // 'A4MS'
         internal const ushort Version = 0x0001;
 
-        public static void SaveToBinStream(MSTable table, Stream stream) {
+        public static void SaveToBinStream(this MSTable table, Stream stream) {
             using (var binWriter = stream.GetWriter()) {
                 binWriter.WriteMark(Header);
                 binWriter.WriteEnum(Version);
@@ -40,7 +40,7 @@ namespace Rennodex.A4MSD.Data.StoreUtils {
         /// offset 0x10 + index*0x14 assumes a 16-byte prefix: mark 4, version 1, data type 1, two
         /// uint sizes 8, and a segment count 2. With index 2 that gives 16 + 40 = 56.
         /// </summary>
-        public static void UpdateSegmentInStream(Stream stream, DataSegment segment, int index) {
+        public static void UpdateSegmentInStream(this Stream stream, DataSegment segment, int index) {
             var p = stream.Position;
             // The index is not checked against the stored segment count.
             stream.Position = 0x10L + index * 0x14L;
@@ -83,7 +83,7 @@ namespace Rennodex.A4MSD.Data.StoreUtils {
         /// Deep copy: each segment is a new object, so changes to the result do not affect the
         /// source.
         /// </summary>
-        public static MSTable Clone(MSTable source) {
+        public static MSTable Clone(this MSTable source) {
             var result = new MSTable {
                 DataType = source.DataType,
                 UncompressedSize = source.UncompressedSize,

@@ -48,10 +48,10 @@ namespace Analytic3Core.CheckupCalc
             // left unchanged.
             var windowWidth = halfWidth*2 + 1;
             var swap = new double[windowWidth];
-            // The window starts holding the first windowWidth samples and is shifted by one before
-            // each read. Medians already written back into samples are read again, so later
-            // windows use filtered values.
-            var win = samples.Take(windowWidth).ToArray();
+            // The window is shifted by one before each read, so it starts one sample ahead of the
+            // data: the first read sees samples 0 .. windowWidth - 1. It holds the unfiltered
+            // values, as each new sample is taken before its position is written.
+            var win = new[] { 0.0 }.Concat(samples.Take(windowWidth - 1)).ToArray();
             for (var i = 0; i <= samples.Count - windowWidth; ++i)
             {
                 Array.Copy(win, 1, win, 0, windowWidth - 1);

@@ -64,8 +64,8 @@ namespace Analytic3Core.CheckupCalc
             // The first chromatogram reveals that case for the whole set.
             if (chromatograms.First().NoiseChromatogram.Chromatogram == chromatograms.First().Chromatogram)
             {
-                ErrorList.Current.Add(Rennodex.Chromatogram.Model.Resources.SensitivityCalculation_Error_No_Noise_Chromatogram);
-                log.Warn(Rennodex.Chromatogram.Model.Resources.SensitivityCalculation_Error_No_Noise_Chromatogram, OperationManager.GetAction("CacheAdd"));
+                ErrorList.Current.Add(Analytic3Core.Resources.SensitivityCalculation_Error_No_Noise_Chromatogram);
+                log.Warn(Analytic3Core.Resources.SensitivityCalculation_Error_No_Noise_Chromatogram, OperationManager.GetAction("CacheAdd"));
             }
 
             // Collects each peak name once when its bounds fall outside the noise channel's time
@@ -81,7 +81,7 @@ namespace Analytic3Core.CheckupCalc
                     .Select(a => a.peakWrapper.Name).ToArray().Distinct().ToArray();
             if (peakNames.Any())
             {
-                ErrorList.Current.Add(string.Format(Rennodex.Chromatogram.Model.Resources.SensitivityCalculation_Error_Peak_Out_Of_Noise_Chromatogram, string.Join(", ", peakNames)));
+                ErrorList.Current.Add(string.Format(Analytic3Core.Resources.SensitivityCalculation_Error_Peak_Out_Of_Noise_Chromatogram, string.Join(", ", peakNames)));
             }
         }
 

@@ -1,10 +1,11 @@
 using System;
-using Rennodex.Chromatogram.Model;
 using System.IO;
 using System.Threading;
 
 namespace Rennodex.Analytic3
 {
+    using Rennodex.Chromatogram.Model;
+
     /// <summary>
     /// Сохранение и загрузка "хроматограммы" в бинарном файле
     /// </summary>

@@ -1,0 +1,68 @@
+using System;
+using System.Collections.Generic;
+using Rennodex.Analytic31.Combine.Base;
+using Rennodex.Analytic31.Combine.Calculations;
+using Rennodex.Chromatogram.Model;
+using Xunit;
+using ChromatogramModel = Rennodex.Chromatogram.Model.Chromatogram;
+
+namespace Rennodex.Tests.Analytic31
+{
+    public class Gost34723Tests
+    {
+        [Fact]
+        public void Regression_LogLogFitOfLevelAverages()
+        {
+            // Levels C·q = 1, 2, 4 with A = 3·(C·q)^2 (two runs at level 2): lg A = lg 3 + 2·lg(C·q).
+            var grad = new GradKoeffsWrapper
+            {
+                Name = "сероводород", Equation = new List<string>(), Koeffs = new List<double>(),
+                Values = new List<GradKoeffsValuesWrapper>
+                {
+                    new GradKoeffsValuesWrapper { Conc = 1, Vol = 1, Resp = 3 },
+                    new GradKoeffsValuesWrapper { Conc = 2, Vol = 1, Resp = 11 },
+                    new GradKoeffsValuesWrapper { Conc = 2, Vol = 1, Resp = 13 },
+                    new GradKoeffsValuesWrapper { Conc = 2, Vol = 2, Resp = 48 }
+                }
+            };
+            var names = new List<string>();
+
+            Gost34723_2021ext.CalcRegressionCoefficients(new GostP53367Settings { Round = "F3" }, new List<GradKoeffsWrapper> { grad },
+                new List<ChromatogramModel>(), new List<PeakWrapper>(), new List<PeakWrapper>(), ref names, false);
+
+            Assert.Equal(Math.Log10(3), grad.Koeffs[0], 9);
+            Assert.Equal(2, grad.Koeffs[1], 9);
+            Assert.Equal(2, grad.Equation.Count);
+        }
+
+        [Fact]
+        public void Variant1_LinearFactor_AverageOfCqOverA_NaNWithoutPoints()
+        {
+            var grad = new GradKoeffsWrapper_1
+            {
+                Name = "COS", Equation = new List<string>(), Koeffs = new List<double>(),
+                Values = new List<GradKoeffsValuesWrapper_1>
+                {
+                    new GradKoeffsValuesWrapper_1 { Conc = 2, Vol = 1, Resp = 4 },
+                    new GradKoeffsValuesWrapper_1 { Conc = 3, Vol = 2, Resp = 10 },
+                    new GradKoeffsValuesWrapper_1 { Conc = 0, Vol = 1, Resp = 7 }
+                }
+            };
+            var empty = new GradKoeffsWrapper_1
+            {
+                Name = "CS2", Equation = new List<string>(), Koeffs = new List<double>(),
+                Values = new List<GradKoeffsValuesWrapper_1> { new GradKoeffsValuesWrapper_1 { Conc = 0, Vol = 1, Resp = 0 } }
+            };
+            var names = new List<string>();
+
+            Gost34723_2021_1ext.CalcRegressionCoefficients(new GostP53367Settings_1 { Round = "F3" }, new List<GradKoeffsWrapper_1> { grad, empty },
+                new List<ChromatogramModel>(), new List<PeakWrapper>(), new List<PeakWrapper>(), ref names, true);
+
+            // K = mean(C·V/A) over points with C and A nonzero: (2/4 + 6/10) / 2.
+            Assert.Equal((0.5 + 0.6) / 2, grad.Koeffs[0], 12);
+            // No usable point: the factor stays NaN and the equation is shown as "-".
+            Assert.True(double.IsNaN(empty.Koeffs[0]));
+            Assert.Equal("-", empty.Equation[0]);
+        }
+    }
+}
