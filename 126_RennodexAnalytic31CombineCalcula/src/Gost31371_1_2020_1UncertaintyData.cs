@@ -1,6 +1,5 @@
 using Rennodex.Analytic31.Combine.Base;
 using Rennodex.Analytic31.CommonClasses;
-using Rennodex.Reference.Parametres;
 using Rennodex.Reference;
 
 namespace Rennodex.Analytic31.Combine.Calculations

@@ -1,10 +1,6 @@
 using Rennodex.Analytic31.Combine.Base;
 using Rennodex.Analytic31.CommonClasses;
-using Rennodex.Analytic31.DataProcess;
-using Rennodex.Common.Controls.Tools;
 using Rennodex.Reference;
-using Rennodex.Reference.Dialog;
-using Rennodex.Reference.Parametres;
 
 namespace Rennodex.Analytic31.Combine.Calculations
 {
