@@ -13,14 +13,11 @@ using SysavanPlugin;
 using SysavanPlugin.Controls;
 using SysavanPlugin.Helpers;
 using SysavanPlugin.Properties;
-using SysavanPlugin.ViewModels;
 using OxyPlot;
 using OxyPlot.Series;
 using PlugIn;
 using PlugIn.Connections;
 using PlugIn.Helpers;
-using PlugIn.OracleConnection;
-using PlugIn.SqlConnections;
 
 namespace CalculationPlugIn
 {
@@ -103,7 +100,7 @@ namespace CalculationPlugIn
             "C2H6", "CO",
             "CO2", "O2",
             "N2", "H20",
-            Resources.Calculation_AnalysisCalculation_Ionol
+            SysavanPlugin.Properties.Resources.Calculation_AnalysisCalculation_Ionol
         };
 
         private bool _isSolutionEquationVisibility;
@@ -152,7 +149,7 @@ namespace CalculationPlugIn
                 _selectedTransformer = value;
                 // Only power transformers set IsTransform. That flag swaps the ratio headers and
                 // is passed to each Attitude.
-                IsTransform = SelectedTransformer.DeviceType == DeviceType.PowerTransformer;
+                IsTransform = SelectedTransformer.DeviceType == DeviceType.Transformer;
                 OnPropertyChanged("SelectedTransformer");
             }
         }
@@ -489,7 +486,7 @@ namespace CalculationPlugIn
                 foreach (var analyse in Analyses.Where(analyse => analyse.IsChecked)) analyseChecked = analyse;
                 // The date is parsed day first (ru-RU) and shown in the short date format of the
                 // current culture. With no checked analyse, only the label is shown.
-                ConclusionOfDate = analyseChecked != null ? Resources.Ui_ConclusionOf + " " + DateTime.Parse(analyseChecked.AnalyseDate, new CultureInfo("ru-RU")).ToShortDateString() : Resources.Ui_ConclusionOf;
+                ConclusionOfDate = analyseChecked != null ? SysavanPlugin.Properties.Resources.Ui_ConclusionOf + " " + DateTime.Parse(analyseChecked.AnalyseDate, new CultureInfo("ru-RU")).ToShortDateString() : SysavanPlugin.Properties.Resources.Ui_ConclusionOf;
                 OnPropertyChanged("DefectTransform");
             }
         }
@@ -742,11 +739,11 @@ namespace CalculationPlugIn
                 if (calculation.IndexFreeGas == 1)
                 {
                     AbsValueHeaderOne = calculation.AbsValueHeaderOne.ToString("dd.MM.yyyy");
-                    AbsValueHeaderTwo = calculation.AbsValueHeaderTwo.ToString("dd.MM.yyyy") + Resources.EnergyViewModel_StartCalculation_Conversion;
+                    AbsValueHeaderTwo = calculation.AbsValueHeaderTwo.ToString("dd.MM.yyyy") + SysavanPlugin.Properties.Resources.EnergyViewModel_StartCalculation_Conversion;
                 }
                 else if (calculation.IndexFreeGas == 2)
                 {
-                    AbsValueHeaderOne = calculation.AbsValueHeaderOne.ToString("dd.MM.yyyy") + Resources.EnergyViewModel_StartCalculation_Conversion;
+                    AbsValueHeaderOne = calculation.AbsValueHeaderOne.ToString("dd.MM.yyyy") + SysavanPlugin.Properties.Resources.EnergyViewModel_StartCalculation_Conversion;
                     AbsValueHeaderTwo = calculation.AbsValueHeaderTwo.ToString("dd.MM.yyyy");
                 }
                 else
@@ -832,16 +829,16 @@ namespace CalculationPlugIn
                 // The count is the text after the last '=', with the unit word removed. For
                 // example, a value ending in "=6" followed by the month word adds 6 months to
                 // MaxAnalyseDate. Anything not ending in the month word is treated as days.
-                if (minTime.EndsWith(Resources.Calculation_MinimalTimeInDefect_Month))
+                if (minTime.EndsWith(SysavanPlugin.Properties.Resources.Calculation_MinimalTimeInDefect_Month))
                 {
-                    string strCount = minTime.Substring(minTime.LastIndexOf('=') + 1).Replace(Resources.Calculation_MinimalTimeInDefect_Month, "");
+                    string strCount = minTime.Substring(minTime.LastIndexOf('=') + 1).Replace(SysavanPlugin.Properties.Resources.Calculation_MinimalTimeInDefect_Month, "");
                     // int.Parse runs before the assignment, so on unparsable text NextAnalyseDate
                     // keeps its old value and the error is only logged.
                     SelectedTransformer.NextAnalyseDate = SelectedTransformer.MaxAnalyseDate.AddMonths(int.Parse(strCount));
                 }
                 else
                 {
-                    string strCount = minTime.Substring(minTime.LastIndexOf('=') + 1).Replace(Resources.Calculation_MinimalTimeInDefect_Day, "");
+                    string strCount = minTime.Substring(minTime.LastIndexOf('=') + 1).Replace(SysavanPlugin.Properties.Resources.Calculation_MinimalTimeInDefect_Day, "");
                     SelectedTransformer.NextAnalyseDate = SelectedTransformer.MaxAnalyseDate.AddDays(int.Parse(strCount));
                 }
                 // The date is written as ru-RU text, day first, so it must be read back with the

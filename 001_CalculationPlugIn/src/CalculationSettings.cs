@@ -1,5 +1,6 @@
 using System;
 using PlugIn;
+using PlugIn.Helpers;
 
 namespace CalculationPlugIn
 {

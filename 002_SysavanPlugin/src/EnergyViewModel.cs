@@ -543,7 +543,7 @@ namespace SysavanPlugin
         /// </summary>
         public void ViewReport()
         {
-            if (SelectedReportPlugin == ReportPlugin.Energy)
+            if (SelectedReportPlugin == ReportPlugin.Xlsx)
             {
                 TabItem energyReport = null;
                 foreach (var plugin in TabControlCollection)
@@ -673,7 +673,7 @@ namespace SysavanPlugin
         /// </summary>
         private void ReportPluginCheckChanged(ReportPlugin reportPlugin)
         {
-            PluginsList.First(plugin => plugin.PluginName.Equals(Properties.Resources.PlugIn_PluginName_Экспорт_отчета_в_Excel)).IsEnabled = (reportPlugin == ReportPlugin.Energy);
+            PluginsList.First(plugin => plugin.PluginName.Equals(Properties.Resources.PlugIn_PluginName_Экспорт_отчета_в_Excel)).IsEnabled = (reportPlugin == ReportPlugin.Xlsx);
             AddPluginsList();
         }
         #endregion
@@ -1272,7 +1272,7 @@ namespace SysavanPlugin
 
             // The key is persisted so the same equipment is reselected on the next start.
             LastTransformer = SelectedTransformer.Key;
-            IsTransform = SelectedTransformer.DeviceType == DeviceType.Transformator;
+            IsTransform = SelectedTransformer.DeviceType == DeviceType.Transformer;
 
             TitleName = GetTitle() + string.Format(Properties.Resources.EnergyViewModel_SelectedTransformerChanged_Title, SelectedTransformer.Station, SelectedTransformer.Place, SelectedTransformer.TransformerName);
 
@@ -3330,7 +3330,7 @@ namespace SysavanPlugin
                         ElaborationDefect = 17,
                         MainGasDefect = 28,
                         RelativeSpeedDefect = 29,
-                        DeviceType = IsTransform ? DeviceType.Transformator : DeviceType.Enter,
+                        DeviceType = IsTransform ? DeviceType.Transformer : DeviceType.Enter,
                         CreateDate = DateTime.Now,
                         BeginWorkDate = DateTime.Now,
                         NextAnalyseDate = DateTime.Now
@@ -3910,7 +3910,7 @@ namespace SysavanPlugin
                         {
                             if (b.HasValue && b.Value)
                             {
-                                if (newAnalysContext.UnitConcentration == ConcentrationUnit.Volume)
+                                if (newAnalysContext.UnitConcentration == ConcentrationUnit.VOLUMEPERCENT)
                                 {
                                     // With volume units the concentration is scaled by 1e-4, e.g.
                                     // "150+12+0.5" becomes "0.015+12+0.5". The text from the first
@@ -4195,7 +4195,7 @@ namespace SysavanPlugin
                 }
                 else
                 {
-                    MessageBox.Show(SelectedTransformer.DeviceType == DeviceType.Transformator
+                    MessageBox.Show(SelectedTransformer.DeviceType == DeviceType.Transformer
                         ? Properties.Resources.EnergyViewModel_SaveData_NotSetCapacity
                         : Properties.Resources.EnergyViewModel_SaveData_NotSetPhase);
                     return;
@@ -4223,7 +4223,7 @@ namespace SysavanPlugin
                     }
                     else
                     {
-                        if (SelectedTransformer.DeviceType == DeviceType.Transformator)
+                        if (SelectedTransformer.DeviceType == DeviceType.Transformer)
                         {
                             MessageBox.Show(Properties.Resources.EnergyViewModel_SaveData_NotSetTransformerType);
                             return;

@@ -12,6 +12,7 @@ namespace SysavanPlugin
         public MainWindow()
         {            
             InitializeComponent();
+            DataContext = new EnergyViewModel();
         }
 
         private void UserContol_OnPreviewMouseWheel(object sender, MouseWheelEventArgs e)

@@ -21,8 +21,8 @@ namespace ExportReportPlugIn
     using OfficeOpenXml;
     using OfficeOpenXml.Style;
 
-    using PlugIn;
-    using PlugIn.Helpers;
+    using global::PlugIn;
+    using global::PlugIn.Helpers;
 
     using Image = System.Drawing.Image;
     using Size = System.Drawing.Size;
@@ -1138,7 +1138,7 @@ namespace ExportReportPlugIn
                         case "[DefTransECxHyValue]":
                             // Only bushings get the sum of CH4, C2H2, C2H4 and C2H6. For example,
                             // 1 + 2 + 3 + 4 gives 10. Every other device type gets an empty cell.
-                            if (defectiveTransformer.DeviceType == DeviceType.TransformerBushing)
+                            if (defectiveTransformer.DeviceType == DeviceType.Enter)
                             {
                                     _worksheet.Cells[insertRow, col].Style.Font.Color.SetColor(defectiveTransformer.LastAnalyse.H2.Color.Equals("Black") && defectiveTransformer.LastAnalyse.C2H2.Color.Equals("Black") ? Color.Red : Color.Black);
                                     var gasSum = double.Parse(defectiveTransformer.LastAnalyse.CH4.MeasuredValue.Split('+')[0], _ru) + double.Parse(defectiveTransformer.LastAnalyse.C2H2.MeasuredValue.Split('+')[0], _ru) + double.Parse(defectiveTransformer.LastAnalyse.C2H4.MeasuredValue.Split('+')[0], _ru) + double.Parse(defectiveTransformer.LastAnalyse.C2H6.MeasuredValue.Split('+')[0], _ru);
@@ -1535,7 +1535,7 @@ namespace ExportReportPlugIn
             // two text sections are written. For example, Left writes the center and right text.
             switch (ImageHeaderFooterLocation)
             {
-                case HeaderFooterLocation.Left:
+                case HeaderFooterLocation.LEFT:
                     {
                         headerText = RightHeaderText.Length + CenterHeaderText.Length;
                         // The two text sections that do not hold the picture may total at most 209
@@ -1560,7 +1560,7 @@ namespace ExportReportPlugIn
                         break;
                     }
 
-                case HeaderFooterLocation.Center:
+                case HeaderFooterLocation.CENTER:
                     {
                         headerText = RightHeaderText.Length + LeftHeaderText.Length;
                         if (headerText >= excessMessgeLimit)
@@ -1579,7 +1579,7 @@ namespace ExportReportPlugIn
                         break;
                     }
 
-                case HeaderFooterLocation.Right:
+                case HeaderFooterLocation.RIGHT:
                     {
                         headerText = CenterHeaderText.Length + LeftHeaderText.Length;
                         if (headerText >= excessMessgeLimit)
@@ -1791,7 +1791,7 @@ namespace ExportReportPlugIn
             {
                 templateFile = _culture.Equals("rus") ? "RdTemplate.xlsx" : "RdTemplate.en.xlsx";
             }
-            else if (defaultSchemeProvider.PluginName.Equals(SysavanPlugin.Properties.Resources.EnergyViewModel_GetSetupData_СТО_34_01_23_003_2019_ПАО_Россети))
+            else if (defaultSchemeProvider.PluginName.Equals(SysavanPlugin.Properties.Resources.EnergyViewModel_GetSetupData_СТО_34_01_23_003_2019_ПАО_Zaltalix))
             {
                 templateFile = _culture.Equals("rus") ? "StoTemplate.xlsx" : "StoTemplate.en.xlsx";
             }

@@ -1,4 +1,3 @@
-using OilAnalyzerControl.ViewModels;
 using System;
 
 namespace PlugIn
@@ -44,7 +43,7 @@ namespace PlugIn
 
     public enum DeviceType
     { 
-        Transformator,
+        Transformer,
         Enter
     }
 
@@ -57,7 +56,8 @@ namespace PlugIn
         [Helpers.LocalizedDescription("ExportToXlsx", typeof(Properties.Resources))]
         Xlsx,
         [Helpers.LocalizedDescription("SmartReport", typeof(Properties.Resources))]
-        SmartReport
+        SmartReport,
+        None
     }
 
 }

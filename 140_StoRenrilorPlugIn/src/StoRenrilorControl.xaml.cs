@@ -4,6 +4,7 @@ using OxyPlot.Series;
 using PlugIn;
 using PlugIn.Connections;
 using PlugIn.Helpers;
+using CalculationPlugIn.Chart;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;

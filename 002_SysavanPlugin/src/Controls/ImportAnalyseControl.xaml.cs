@@ -7,6 +7,7 @@ using System.Windows.Controls;
 using Microsoft.Win32;
 using PlugIn;
 using PlugIn.Connections;
+using SysavanPlugin.Helpers;
 
 namespace SysavanPlugin.Controls
 {

@@ -12,6 +12,7 @@ using SysavanPlugin.Properties;
 using Microsoft.Win32;
 using PlugIn;
 using PlugIn.Connections;
+using PlugIn.Helpers;
 using TreeNode = PlugIn.Helpers.TreeNode;
 
 namespace SysavanPlugin.Controls

@@ -166,17 +166,17 @@ namespace SysavanPlugin.Helpers
             var index = sourceValue.IndexOf("+", StringComparison.Ordinal);
             var output = double.Parse((index != -1) ? sourceValue.Substring(0, index) : sourceValue, _culture);
             // The flag chooses which of the two units decides on scaling: values[3] when true,
-            // values[4] when false. Only MicroLitresPerLitre scales by 10^4.
+            // values[4] when false. Only PPM scales by 10^4.
             if((bool)values[2])
             {
-                if((ConcentrationUnit)values[3] == ConcentrationUnit.MicroLitresPerLitre)
+                if((ConcentrationUnit)values[3] == ConcentrationUnit.PPM)
                 {
                     output *= Math.Pow(10, 4);
                 }
             }
             else
             {
-                if((ConcentrationUnit)values[4] == ConcentrationUnit.MicroLitresPerLitre)
+                if((ConcentrationUnit)values[4] == ConcentrationUnit.PPM)
                 {
                     output *= Math.Pow(10, 4);
                 }

@@ -1,5 +1,4 @@
 using System.ComponentModel.DataAnnotations;
-using Microsoft.Practices.Prism.ViewModel;
 using System.Windows.Controls;
 
 namespace PlugIn.Connections

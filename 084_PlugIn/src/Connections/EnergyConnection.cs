@@ -6,8 +6,6 @@ using System.IO;
 using System.Linq;
 using PlugIn.Helpers;
 using System.Data.SQLite;
-using WpfForms.Models;
-using WpfForms.ViewModels;
 using Element = PlugIn.Helpers.Element;
 using Transformer = PlugIn.Helpers.Transformer;
 using PlugIn.Properties;
@@ -91,12 +89,14 @@ namespace PlugIn.Connections
         /// <returns></returns>
         public string SelectAnalyse(int key)
         {
+            // The analysis Volume is named explicitly: the joined passport table has a Volume column
+            // too, and SQLite would name the second one "Volume:1".
             return "SELECT AnalysPassportTable.AnalysPassportTableKey, AnalysPassportTable.SamplingPlace," +
                    " AnalysPassportTable.TransformerKey, TransformerStation.TransformerStation, TransformerPlace.TransformerPlace, TransformerPassportTable.TransformerName," +
                    " TransformerCapacity.TransformerCapacity, AnalysPassportTable.SamplingDate, SamplingOperator.SamplingOperator, OperatorAnalysis.OperatorAnalysis, AnalysOperator.AnalysOperator, SamplingReason.SamplingReason," +
                    " AnalysPassportTable.ChargeInSampling, AnalysPassportTable.OilTemperatureInSampling, AnalysPassportTable.AnalysDate, AnalysPassportTable.ChromName, AnalysPassportTable.H2," +
                    " AnalysPassportTable.CH4, AnalysPassportTable.C2H2, AnalysPassportTable.C2H4, AnalysPassportTable.C2H6, AnalysPassportTable.CO, AnalysPassportTable.CO2, AnalysPassportTable.O2," +
-                   " AnalysPassportTable.N2, AnalysPassportTable.H2O, AnalysPassportTable.Ионол, AnalysPassportTable.Volume, AnalysPassportTable.CC, AnalysPassportTable.DD, AnalysPassportTable.VOil," +
+                   " AnalysPassportTable.N2, AnalysPassportTable.H2O, AnalysPassportTable.Ионол, AnalysPassportTable.Volume AS Volume, AnalysPassportTable.CC, AnalysPassportTable.DD, AnalysPassportTable.VOil," +
                    " AnalysPassportTable.VGas, AnalysPassportTable.DOil, AnalysPassportTable.DGas, AnalysPassportTable.DChrom," +
                    " AnalysPassportTable.Buble, AnalysPassportTable.FreeGas, FactorIncrease.FactorIncrease, FactorDecrease.FactorDecrease, AnalysPassportTable.IsVerified " +
                    "FROM AnalysOperator INNER JOIN (OperatorAnalysis INNER JOIN (SamplingOperator INNER JOIN" +
@@ -244,7 +244,9 @@ namespace PlugIn.Connections
         /// </summary>
         public SQLiteDataReader GetReader(string commandText)
         {
-            // The command is not disposed here. Callers must dispose the reader.
+            // The command is not disposed here. Callers must dispose the reader. SQLite names a
+            // selected column without its table prefix (TransformerPlace.TransformerPlaceKey comes
+            // back as TransformerPlaceKey), so rows are read by the bare column name.
             var command = _connection.CreateCommand();
             command.CommandText = commandText;
             return command.ExecuteReader();
@@ -349,18 +351,18 @@ namespace PlugIn.Connections
                 while (reader.Read())
                 {
                     var defectiveTransformer = new DefectiveTransformer();
-                    defectiveTransformer.Key = Convert.ToInt32(reader["TransformerPassportTable.TransformerKey"].ToString());
-                    defectiveTransformer.Station = reader["TransformerStation.TransformerStation"].ToString();
-                    defectiveTransformer.Place = reader["TransformerPlace.TransformerPlace"].ToString();
-                    defectiveTransformer.TransformerName = reader["TransformerPassportTable.TransformerName"].ToString();
-                    defectiveTransformer.PlantNum = reader["TransformerPassportTable.PlantNum"].ToString();
+                    defectiveTransformer.Key = Convert.ToInt32(reader["TransformerKey"].ToString());
+                    defectiveTransformer.Station = reader["TransformerStation"].ToString();
+                    defectiveTransformer.Place = reader["TransformerPlace"].ToString();
+                    defectiveTransformer.TransformerName = reader["TransformerName"].ToString();
+                    defectiveTransformer.PlantNum = reader["PlantNum"].ToString();
                     // Dates are stored as text and parsed with the ru-RU culture, day first. A
                     // text that does not parse aborts the whole method.
-                    defectiveTransformer.BeginWorkDate = DateTime.Parse(reader["TransformerPassportTable.BeginWorkDate"].ToString(), _culture);
-                    defectiveTransformer.VoltageClass = reader["VoltageClass.VoltageClass"].ToString();
-                    defectiveTransformer.DeviceType = (DeviceType) int.Parse(reader["VoltageClass.Transformer"].ToString());
-                    defectiveTransformer.OilType = reader["OilType.OilType"].ToString();
-                    defectiveTransformer.OilProtectionType = reader["OilProtectionType.OilProtectionType"].ToString();
+                    defectiveTransformer.BeginWorkDate = DateTime.Parse(reader["BeginWorkDate"].ToString(), _culture);
+                    defectiveTransformer.VoltageClass = reader["VoltageClass"].ToString();
+                    defectiveTransformer.DeviceType = (DeviceType) int.Parse(reader["Transformer"].ToString());
+                    defectiveTransformer.OilType = reader["OilType"].ToString();
+                    defectiveTransformer.OilProtectionType = reader["OilProtectionType"].ToString();
 
                     defTransformers.Add(defectiveTransformer);
                 }
@@ -610,10 +612,10 @@ namespace PlugIn.Connections
                 using (var reader = GetReader(placesQuery))
                     while (reader.Read())
                     {
-                        var placeId = int.Parse(reader["TransformerPlace.TransformerPlaceKey"].ToString());
+                        var placeId = int.Parse(reader["TransformerPlaceKey"].ToString());
                         var transformerPlace = new TransformerPlace();
                         transformerPlace.PlaceKey = placeId;
-                        transformerPlace.Place = reader["TransformerPlace.TransformerPlace"].ToString();
+                        transformerPlace.Place = reader["TransformerPlace"].ToString();
                         transformerPlace.Transformers = new List<TransformerTree>(GetTransformersForMoving(stationId, placeId));
                         placesList.Add(transformerPlace);
                     }
@@ -632,11 +634,11 @@ namespace PlugIn.Connections
                 using (var reader = GetReader(query))
                     while (reader.Read())
                     {
-                        var placeWithId = int.Parse(reader["TransformerPlace.TransformerPlaceKey"].ToString());
+                        var placeWithId = int.Parse(reader["TransformerPlaceKey"].ToString());
                         var place = new Place
                         {
                             PlaceKey = placeWithId,
-                            PlaceName = reader["TransformerPlace.TransformerPlace"].ToString()
+                            PlaceName = reader["TransformerPlace"].ToString()
                         };
                         placesList.Add(place);
                     }
@@ -658,107 +660,107 @@ namespace PlugIn.Connections
                     {
                         var analyse = new Analyse
                         {
-                            Key = int.Parse(reader["AnalysPassportTable.AnalysPassportTableKey"].ToString()),
-                            SamplingDate = reader["AnalysPassportTable.SamplingDate"].ToString(),
-                            SamplingPlace = reader["AnalysPassportTable.SamplingPlace"].ToString(),
-                            SamplingOperator = reader["SamplingOperator.SamplingOperator"].ToString(),
-                            AnalyseOperator = reader["AnalysOperator.AnalysOperator"].ToString(),
-                            OperatorAnalysis = reader["OperatorAnalysis.OperatorAnalysis"].ToString(),
-                            SamplingReason = reader["SamplingReason.SamplingReason"].ToString(),
-                            ChargeInSampling = reader["AnalysPassportTable.ChargeInSampling"].ToString(),
-                            OilTemperature = reader["AnalysPassportTable.OilTemperatureInSampling"].ToString(),
-                            AnalyseDate = reader["AnalysPassportTable.AnalysDate"].ToString(),
-                            ChromName = reader["AnalysPassportTable.ChromName"].ToString(),
+                            Key = int.Parse(reader["AnalysPassportTableKey"].ToString()),
+                            SamplingDate = reader["SamplingDate"].ToString(),
+                            SamplingPlace = reader["SamplingPlace"].ToString(),
+                            SamplingOperator = reader["SamplingOperator"].ToString(),
+                            AnalyseOperator = reader["AnalysOperator"].ToString(),
+                            OperatorAnalysis = reader["OperatorAnalysis"].ToString(),
+                            SamplingReason = reader["SamplingReason"].ToString(),
+                            ChargeInSampling = reader["ChargeInSampling"].ToString(),
+                            OilTemperature = reader["OilTemperatureInSampling"].ToString(),
+                            AnalyseDate = reader["AnalysDate"].ToString(),
+                            ChromName = reader["ChromName"].ToString(),
                             H2 =
                                 new Element
                                 {
-                                    MeasuredValue = reader["AnalysPassportTable.H2"].ToString(),
+                                    MeasuredValue = reader["H2"].ToString(),
                                     Color = "Black",
                                     LimitValue = "0"
                                 },
                             CH4 =
                                 new Element
                                 {
-                                    MeasuredValue = reader["AnalysPassportTable.CH4"].ToString(),
+                                    MeasuredValue = reader["CH4"].ToString(),
                                     Color = "Black",
                                     LimitValue = "0"
                                 },
                             C2H2 =
                                 new Element
                                 {
-                                    MeasuredValue = reader["AnalysPassportTable.C2H2"].ToString(),
+                                    MeasuredValue = reader["C2H2"].ToString(),
                                     Color = "Black",
                                     LimitValue = "0"
                                 },
                             C2H4 =
                                 new Element
                                 {
-                                    MeasuredValue = reader["AnalysPassportTable.C2H4"].ToString(),
+                                    MeasuredValue = reader["C2H4"].ToString(),
                                     Color = "Black",
                                     LimitValue = "0"
                                 },
                             C2H6 =
                                 new Element
                                 {
-                                    MeasuredValue = reader["AnalysPassportTable.C2H6"].ToString(),
+                                    MeasuredValue = reader["C2H6"].ToString(),
                                     Color = "Black",
                                     LimitValue = "0"
                                 },
                             CO =
                                 new Element
                                 {
-                                    MeasuredValue = reader["AnalysPassportTable.CO"].ToString(),
+                                    MeasuredValue = reader["CO"].ToString(),
                                     Color = "Black",
                                     LimitValue = "0"
                                 },
                             CO2 =
                                 new Element
                                 {
-                                    MeasuredValue = reader["AnalysPassportTable.CO2"].ToString(),
+                                    MeasuredValue = reader["CO2"].ToString(),
                                     Color = "Black",
                                     LimitValue = "0"
                                 },
                             O2 =
                                 new Element
                                 {
-                                    MeasuredValue = reader["AnalysPassportTable.O2"].ToString(),
+                                    MeasuredValue = reader["O2"].ToString(),
                                     Color = "Black",
                                     LimitValue = "0"
                                 },
                             N2 =
                                 new Element
                                 {
-                                    MeasuredValue = reader["AnalysPassportTable.N2"].ToString(),
+                                    MeasuredValue = reader["N2"].ToString(),
                                     Color = "Black",
                                     LimitValue = "0"
                                 },
                             H2O =
                                 new Element
                                 {
-                                    MeasuredValue = reader["AnalysPassportTable.H2O"].ToString(),
+                                    MeasuredValue = reader["H2O"].ToString(),
                                     Color = "Black",
                                     LimitValue = "0"
                                 },
                             Ionol =
                                 new Element
                                 {
-                                    MeasuredValue = reader["AnalysPassportTable.Ионол"].ToString(),
+                                    MeasuredValue = reader["Ионол"].ToString(),
                                     Color = "Black",
                                     LimitValue = "0"
                                 },
-                            Volume = reader["AnalysPassportTable.Volume"].ToString(),
-                            CC = reader["AnalysPassportTable.CC"].ToString(),
-                            DD = reader["AnalysPassportTable.DD"].ToString(),
-                            VOil = reader["AnalysPassportTable.VOil"].ToString(),
-                            VGas = reader["AnalysPassportTable.VGas"].ToString(),
-                            DOil = reader["AnalysPassportTable.DOil"].ToString(),
-                            DGas = reader["AnalysPassportTable.DGas"].ToString(),
-                            DChrom = reader["AnalysPassportTable.DChrom"].ToString(),
-                            Buble = reader["AnalysPassportTable.Buble"].ToString().Equals("1"),
-                            FreeGas = reader["AnalysPassportTable.FreeGas"].ToString().Equals("1"),
-                            FactorIncrease = reader["FactorIncrease.FactorIncrease"].ToString(),
-                            FactorDecrease = reader["FactorDecrease.FactorDecrease"].ToString(),
-                            IsVerified = reader["AnalysPassportTable.IsVerified"].ToString().Equals("1")
+                            Volume = reader["Volume"].ToString(),
+                            CC = reader["CC"].ToString(),
+                            DD = reader["DD"].ToString(),
+                            VOil = reader["VOil"].ToString(),
+                            VGas = reader["VGas"].ToString(),
+                            DOil = reader["DOil"].ToString(),
+                            DGas = reader["DGas"].ToString(),
+                            DChrom = reader["DChrom"].ToString(),
+                            Buble = reader["Buble"].ToString().Equals("1"),
+                            FreeGas = reader["FreeGas"].ToString().Equals("1"),
+                            FactorIncrease = reader["FactorIncrease"].ToString(),
+                            FactorDecrease = reader["FactorDecrease"].ToString(),
+                            IsVerified = reader["IsVerified"].ToString().Equals("1")
                         };
                         analyses.Add(analyse);
                     }
@@ -854,107 +856,107 @@ namespace PlugIn.Connections
                     {
                         var analyse = new Analyse
                         {
-                            Key = int.Parse(reader["AnalysPassportTable.AnalysPassportTableKey"].ToString()),
-                            SamplingDate = reader["AnalysPassportTable.SamplingDate"].ToString(),
-                            SamplingPlace = reader["AnalysPassportTable.SamplingPlace"].ToString(),
-                            SamplingOperator = reader["SamplingOperator.SamplingOperator"].ToString(),
-                            AnalyseOperator = reader["AnalysOperator.AnalysOperator"].ToString(),
-                            OperatorAnalysis = reader["OperatorAnalysis.OperatorAnalysis"].ToString(),
-                            SamplingReason = reader["SamplingReason.SamplingReason"].ToString(),
-                            ChargeInSampling = reader["AnalysPassportTable.ChargeInSampling"].ToString(),
-                            OilTemperature = reader["AnalysPassportTable.OilTemperatureInSampling"].ToString(),
-                            AnalyseDate = reader["AnalysPassportTable.AnalysDate"].ToString(),
-                            ChromName = reader["AnalysPassportTable.ChromName"].ToString(),
+                            Key = int.Parse(reader["AnalysPassportTableKey"].ToString()),
+                            SamplingDate = reader["SamplingDate"].ToString(),
+                            SamplingPlace = reader["SamplingPlace"].ToString(),
+                            SamplingOperator = reader["SamplingOperator"].ToString(),
+                            AnalyseOperator = reader["AnalysOperator"].ToString(),
+                            OperatorAnalysis = reader["OperatorAnalysis"].ToString(),
+                            SamplingReason = reader["SamplingReason"].ToString(),
+                            ChargeInSampling = reader["ChargeInSampling"].ToString(),
+                            OilTemperature = reader["OilTemperatureInSampling"].ToString(),
+                            AnalyseDate = reader["AnalysDate"].ToString(),
+                            ChromName = reader["ChromName"].ToString(),
                             H2 =
                                 new Element
                                 {
-                                    MeasuredValue = reader["AnalysPassportTable.H2"].ToString(),
+                                    MeasuredValue = reader["H2"].ToString(),
                                     Color = "Black",
                                     LimitValue = selectedTransformer.DeviceType == DeviceType.Transformer ? oilCompareAnalyses.H2.ToString("R") : h2Germ.ToString("R")
                                 },
                             CH4 =
                                 new Element
                                 {
-                                    MeasuredValue = reader["AnalysPassportTable.CH4"].ToString(),
+                                    MeasuredValue = reader["CH4"].ToString(),
                                     Color = "Black",
                                     LimitValue = selectedTransformer.DeviceType == DeviceType.Transformer ? oilCompareAnalyses.Ch4.ToString("R") : "0"
                                 },
                             C2H2 =
                                 new Element
                                 {
-                                    MeasuredValue = reader["AnalysPassportTable.C2H2"].ToString(),
+                                    MeasuredValue = reader["C2H2"].ToString(),
                                     Color = "Black",
                                     LimitValue = selectedTransformer.DeviceType == DeviceType.Transformer ? oilCompareAnalyses.C2H2.ToString("R") : C2H2Germ.ToString("R")
                                 },
                             C2H4 =
                                 new Element
                                 {
-                                    MeasuredValue = reader["AnalysPassportTable.C2H4"].ToString(),
+                                    MeasuredValue = reader["C2H4"].ToString(),
                                     Color = "Black",
                                     LimitValue = selectedTransformer.DeviceType == DeviceType.Transformer ? oilCompareAnalyses.C2H4.ToString("R") : "0"
                                 },
                             C2H6 =
                                 new Element
                                 {
-                                    MeasuredValue = reader["AnalysPassportTable.C2H6"].ToString(),
+                                    MeasuredValue = reader["C2H6"].ToString(),
                                     Color = "Black",
                                     LimitValue = selectedTransformer.DeviceType == DeviceType.Transformer ? oilCompareAnalyses.C2H6.ToString("R") : "0"
                                 },
                             CO =
                                 new Element
                                 {
-                                    MeasuredValue = reader["AnalysPassportTable.CO"].ToString(),
+                                    MeasuredValue = reader["CO"].ToString(),
                                     Color = "Black",
                                     LimitValue = selectedTransformer.DeviceType == DeviceType.Transformer ? coNonGerm.ToString("R") : "0"
                                 },
                             CO2 =
                                 new Element
                                 {
-                                    MeasuredValue = reader["AnalysPassportTable.CO2"].ToString(),
+                                    MeasuredValue = reader["CO2"].ToString(),
                                     Color = "Black",
                                     LimitValue = selectedTransformer.DeviceType == DeviceType.Transformer ? co2NonGerm.ToString("R") : "0"
                                 },
                             O2 =
                                 new Element
                                 {
-                                    MeasuredValue = reader["AnalysPassportTable.O2"].ToString(),
+                                    MeasuredValue = reader["O2"].ToString(),
                                     Color = "Black",
                                     LimitValue = selectedTransformer.DeviceType == DeviceType.Transformer ? oilCompareAnalyses.O2.ToString("R") : "0"
                                 },
                             N2 =
                                 new Element
                                 {
-                                    MeasuredValue = reader["AnalysPassportTable.N2"].ToString(),
+                                    MeasuredValue = reader["N2"].ToString(),
                                     Color = "Black",
                                     LimitValue = selectedTransformer.DeviceType == DeviceType.Transformer ? oilCompareAnalyses.N2.ToString("R") : "0"
                                 },
                             H2O =
                                 new Element
                                 {
-                                    MeasuredValue = reader["AnalysPassportTable.H2O"].ToString(),
+                                    MeasuredValue = reader["H2O"].ToString(),
                                     Color = "Black",
                                     LimitValue = selectedTransformer.DeviceType == DeviceType.Transformer ? oilCompareAnalyses.H2O.ToString("R") : "0"
                                 },
                             Ionol =
                                 new Element
                                 {
-                                    MeasuredValue = reader["AnalysPassportTable.Ионол"].ToString(),
+                                    MeasuredValue = reader["Ионол"].ToString(),
                                     Color = "Black",
                                     LimitValue = selectedTransformer.DeviceType == DeviceType.Transformer ? oilCompareAnalyses.Ionol.ToString("R") : "0"
                                 },
-                            Volume = reader["AnalysPassportTable.Volume"].ToString(),
-                            CC = reader["AnalysPassportTable.CC"].ToString(),
-                            DD = reader["AnalysPassportTable.DD"].ToString(),
-                            VOil = reader["AnalysPassportTable.VOil"].ToString(),
-                            VGas = reader["AnalysPassportTable.VGas"].ToString(),
-                            DOil = reader["AnalysPassportTable.DOil"].ToString(),
-                            DGas = reader["AnalysPassportTable.DGas"].ToString(),
-                            DChrom = reader["AnalysPassportTable.DChrom"].ToString(),
-                            Buble = reader["AnalysPassportTable.Buble"].ToString().Equals("1"),
-                            FreeGas = reader["AnalysPassportTable.FreeGas"].ToString().Equals("1"),
-                            FactorIncrease = reader["FactorIncrease.FactorIncrease"].ToString(),
-                            FactorDecrease = reader["FactorDecrease.FactorDecrease"].ToString(),
-                            IsVerified = reader["AnalysPassportTable.IsVerified"].ToString().Equals("1")
+                            Volume = reader["Volume"].ToString(),
+                            CC = reader["CC"].ToString(),
+                            DD = reader["DD"].ToString(),
+                            VOil = reader["VOil"].ToString(),
+                            VGas = reader["VGas"].ToString(),
+                            DOil = reader["DOil"].ToString(),
+                            DGas = reader["DGas"].ToString(),
+                            DChrom = reader["DChrom"].ToString(),
+                            Buble = reader["Buble"].ToString().Equals("1"),
+                            FreeGas = reader["FreeGas"].ToString().Equals("1"),
+                            FactorIncrease = reader["FactorIncrease"].ToString(),
+                            FactorDecrease = reader["FactorDecrease"].ToString(),
+                            IsVerified = reader["IsVerified"].ToString().Equals("1")
                         };
                         analyses.Add(analyse);
                     }
@@ -1076,34 +1078,34 @@ namespace PlugIn.Connections
                     while (reader.Read())
                     {
                         var transformer = new Transformer();
-                        transformer.Key = int.Parse(reader["TransformerPassportTable.TransformerKey"].ToString());
-                        transformer.Station = reader["TransformerStation.TransformerStation"].ToString();
-                        transformer.Place = reader["TransformerPlace.TransformerPlace"].ToString();
-                        transformer.TransformerName = reader["TransformerPassportTable.TransformerName"].ToString();
-                        transformer.ReportName = reader["TransformerPassportTable.ReportName"].ToString();
-                        transformer.VoltageClass = reader["VoltageClass.VoltageClass"].ToString();
-                        var analyse = reader["TransformerPassportTable.NextAnalysDate"].ToString();
+                        transformer.Key = int.Parse(reader["TransformerKey"].ToString());
+                        transformer.Station = reader["TransformerStation"].ToString();
+                        transformer.Place = reader["TransformerPlace"].ToString();
+                        transformer.TransformerName = reader["TransformerName"].ToString();
+                        transformer.ReportName = reader["ReportName"].ToString();
+                        transformer.VoltageClass = reader["VoltageClass"].ToString();
+                        var analyse = reader["NextAnalysDate"].ToString();
                         transformer.NextAnalyseDate = DateTime.Parse(analyse, _culture);
-                        transformer.OilProtectionType = reader["OilProtectionType.OilProtectionType"].ToString();
-                        transformer.TransformerModel = reader["TransformerModel.TransformerModel"].ToString();
-                        transformer.TransformerCapacity = reader["TransformerCapacity.TransformerCapacity"].ToString();
-                        transformer.OilType = reader["OilType.OilType"].ToString();
-                        transformer.Plant = reader["Plant.Plant"].ToString();
-                        transformer.PlantNum = reader["TransformerPassportTable.PlantNum"].ToString();
-                        transformer.CreateDate = DateTime.Parse(reader["TransformerPassportTable.CreateDate"].ToString(), _culture);
-                        transformer.BeginWorkDate = DateTime.Parse(reader["TransformerPassportTable.BeginWorkDate"].ToString(), _culture);
-                        transformer.Color = reader["TransformerPassportTable.FrequentlyControlled"].ToString();
+                        transformer.OilProtectionType = reader["OilProtectionType"].ToString();
+                        transformer.TransformerModel = reader["TransformerModel"].ToString();
+                        transformer.TransformerCapacity = reader["TransformerCapacity"].ToString();
+                        transformer.OilType = reader["OilType"].ToString();
+                        transformer.Plant = reader["Plant"].ToString();
+                        transformer.PlantNum = reader["PlantNum"].ToString();
+                        transformer.CreateDate = DateTime.Parse(reader["CreateDate"].ToString(), _culture);
+                        transformer.BeginWorkDate = DateTime.Parse(reader["BeginWorkDate"].ToString(), _culture);
+                        transformer.Color = reader["FrequentlyControlled"].ToString();
                         transformer.AnalysCount = int.Parse(reader["AnalysCount"].ToString());
-                        transformer.DeviceType = (DeviceType)int.Parse(reader["VoltageClass.Transformer"].ToString());
-                        transformer.KeyDefect = int.Parse(reader["TransformerPassportTable.KeyDefect"].ToString());
-                        transformer.ViewDefect = int.Parse(reader["TransformerPassportTable.KeyViewDefect"].ToString());
-                        transformer.MainGasDefect = int.Parse(reader["TransformerPassportTable.KeyMainGasDefect"].ToString());
+                        transformer.DeviceType = (DeviceType)int.Parse(reader["Transformer"].ToString());
+                        transformer.KeyDefect = int.Parse(reader["KeyDefect"].ToString());
+                        transformer.ViewDefect = int.Parse(reader["KeyViewDefect"].ToString());
+                        transformer.MainGasDefect = int.Parse(reader["KeyMainGasDefect"].ToString());
                         transformer.RelativeSpeedDefect =
-                            int.Parse(reader["TransformerPassportTable.KeyRelativeSpeedDefect"].ToString());
-                        transformer.ElaborationDefect = int.Parse(reader["TransformerPassportTable.KeyElaboration"].ToString());
-                        transformer.Volume = reader["TransformerPassportTable.Volume"].ToString();
-                        transformer.VoltageSubclass = reader["VoltageSubclass.VoltageSubclassName"].ToString();
-                        transformer.RpnType = reader["RpnType.RpnType"].ToString();
+                            int.Parse(reader["KeyRelativeSpeedDefect"].ToString());
+                        transformer.ElaborationDefect = int.Parse(reader["KeyElaboration"].ToString());
+                        transformer.Volume = reader["Volume"].ToString();
+                        transformer.VoltageSubclass = reader["VoltageSubclassName"].ToString();
+                        transformer.RpnType = reader["RpnType"].ToString();
 
                         transformers.Add(transformer);
                     }
@@ -1156,37 +1158,37 @@ namespace PlugIn.Connections
                 using (var reader = GetReader(query))
                     while (reader.Read())
                     {
-                        transformer.Key = int.Parse(reader["TransformerPassportTable.TransformerKey"].ToString());
-                        transformer.Station = reader["TransformerStation.TransformerStation"].ToString();
-                        transformer.Place = reader["TransformerPlace.TransformerPlace"].ToString();
-                        transformer.TransformerName = reader["TransformerPassportTable.TransformerName"].ToString();
-                        transformer.ReportName = reader["TransformerPassportTable.ReportName"].ToString();
+                        transformer.Key = int.Parse(reader["TransformerKey"].ToString());
+                        transformer.Station = reader["TransformerStation"].ToString();
+                        transformer.Place = reader["TransformerPlace"].ToString();
+                        transformer.TransformerName = reader["TransformerName"].ToString();
+                        transformer.ReportName = reader["ReportName"].ToString();
                         // MaxAnalyseDate runs a second reader while this one is still open on the
                         // same connection.
                         transformer.MaxAnalyseDate = GetAnMaxAnalyseDate(indexTransformer);
-                        transformer.VoltageClass = reader["VoltageClass.VoltageClass"].ToString();
-                        var analyse = reader["TransformerPassportTable.NextAnalysDate"].ToString();
+                        transformer.VoltageClass = reader["VoltageClass"].ToString();
+                        var analyse = reader["NextAnalysDate"].ToString();
                         transformer.NextAnalyseDate = DateTime.Parse(analyse, _culture);
-                        transformer.OilProtectionType = reader["OilProtectionType.OilProtectionType"].ToString();
-                        transformer.TransformerModel = reader["TransformerModel.TransformerModel"].ToString();
-                        transformer.TransformerCapacity = reader["TransformerCapacity.TransformerCapacity"].ToString();
-                        transformer.OilType = reader["OilType.OilType"].ToString();
-                        transformer.Plant = reader["Plant.Plant"].ToString();
-                        transformer.PlantNum = reader["TransformerPassportTable.PlantNum"].ToString();
-                        transformer.CreateDate = DateTime.Parse(reader["TransformerPassportTable.CreateDate"].ToString(), _culture);
-                        transformer.BeginWorkDate = DateTime.Parse(reader["TransformerPassportTable.BeginWorkDate"].ToString() ,_culture);
-                        transformer.Color = reader["TransformerPassportTable.FrequentlyControlled"].ToString();
+                        transformer.OilProtectionType = reader["OilProtectionType"].ToString();
+                        transformer.TransformerModel = reader["TransformerModel"].ToString();
+                        transformer.TransformerCapacity = reader["TransformerCapacity"].ToString();
+                        transformer.OilType = reader["OilType"].ToString();
+                        transformer.Plant = reader["Plant"].ToString();
+                        transformer.PlantNum = reader["PlantNum"].ToString();
+                        transformer.CreateDate = DateTime.Parse(reader["CreateDate"].ToString(), _culture);
+                        transformer.BeginWorkDate = DateTime.Parse(reader["BeginWorkDate"].ToString() ,_culture);
+                        transformer.Color = reader["FrequentlyControlled"].ToString();
                         transformer.AnalysCount = int.Parse(reader["AnalysCount"].ToString());
-                        transformer.DeviceType = (DeviceType)int.Parse(reader["VoltageClass.Transformer"].ToString());
-                        transformer.KeyDefect = int.Parse(reader["TransformerPassportTable.KeyDefect"].ToString());
-                        transformer.ViewDefect = int.Parse(reader["TransformerPassportTable.KeyViewDefect"].ToString());
-                        transformer.MainGasDefect = int.Parse(reader["TransformerPassportTable.KeyMainGasDefect"].ToString());
+                        transformer.DeviceType = (DeviceType)int.Parse(reader["Transformer"].ToString());
+                        transformer.KeyDefect = int.Parse(reader["KeyDefect"].ToString());
+                        transformer.ViewDefect = int.Parse(reader["KeyViewDefect"].ToString());
+                        transformer.MainGasDefect = int.Parse(reader["KeyMainGasDefect"].ToString());
                         transformer.RelativeSpeedDefect =
-                            int.Parse(reader["TransformerPassportTable.KeyRelativeSpeedDefect"].ToString());
-                        transformer.ElaborationDefect = int.Parse(reader["TransformerPassportTable.KeyElaboration"].ToString());
-                        transformer.Volume = reader["TransformerPassportTable.Volume"].ToString();
-                        transformer.VoltageSubclass = reader["VoltageSubclass.VoltageSubclassName"].ToString();
-                        transformer.RpnType = reader["RpnType.RpnType"].ToString();
+                            int.Parse(reader["KeyRelativeSpeedDefect"].ToString());
+                        transformer.ElaborationDefect = int.Parse(reader["KeyElaboration"].ToString());
+                        transformer.Volume = reader["Volume"].ToString();
+                        transformer.VoltageSubclass = reader["VoltageSubclassName"].ToString();
+                        transformer.RpnType = reader["RpnType"].ToString();
                     }
             }
             catch (Exception e) { Logger.Write(e); }
