@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Rennodex.Panel.Common.Helpers;
 using Rennodex.Panel.Common.ParamsModelPresenter;
-using Rennodex.Panel.Plugin.Common.Enums;
 
 namespace Rennodex.Panel.PM2
 {

@@ -243,7 +243,7 @@ namespace Rennodex.Panel.Passive.HydrogenGeneratorUltra
         {
             lock (_params)
             {
-                ((IndexedObservableCollection<Id, Param>)_params).Remove(param);
+                _params.Remove(param);
             }
         }
 

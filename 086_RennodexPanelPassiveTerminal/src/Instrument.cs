@@ -38,6 +38,17 @@ namespace Rennodex.Panel.Passive.Terminal
         private readonly FrameProcessor _freFrameProcessor;
         private ClientCom _client;
 
+        public Instrument()
+        {
+            _params = new Params();
+            _paramInfos = new ParamInfos();
+            ParamInfos = _paramInfos;
+            _refParamInfos = new RefParamInfos(_paramInfos);
+            _paramInfoEngine = new ParamInfoEngine(this);
+            _freFrameProcessor = new FrameProcessor { PacketBuilded = PacketBuilded };
+            _flatParams = new FlatParams<byte>(this, this);
+        }
+
 
 
         /// <summary>
@@ -72,7 +83,7 @@ namespace Rennodex.Panel.Passive.Terminal
         
         public void Dispose()
         {
-            _client.Close();
+            _client?.Close();
         }
 
         public event Action<IDiagnosticLogSupport, ArraySegment<byte>> DiagDataRx;

@@ -42,6 +42,7 @@ namespace Rennodex.Panel.Common
         Simple = Undefined,
         RENNODEX = Undefined,
         Instrument = Chromatograph,
+        System = Chromatograph,
         ASLoader = Sampler,
         Controller = Auxiliary,
         /// <summary>

@@ -38,7 +38,9 @@ namespace Rennodex.Panel.Common
         string[] GetTunes();
         TuneDummy GetTune(string tuneName);
 
-        void RunQueue(string autoTune);
+        void RunQueue(string autoTune, int[] excludes = null);
+
+        MsdQueueEventItem[] GetQueue(string name);
         
 
         MsdConfigInfo GetConfig();

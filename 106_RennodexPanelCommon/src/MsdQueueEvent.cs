@@ -7,14 +7,21 @@ namespace Rennodex.Panel.Common
     {
         Start,
         Processing,
-        Finish
+        Finish,
+        None,
+        ItemProgress,
+        Queue,
+        Started = Start,
+        Ended = Finish,
+        Item = ItemProgress
     }
 
-    /// <summary>
-    /// Immutable: values are set only in the constructor.
-    /// </summary>
     public class MsdQueueEvent
     {
+        public MsdQueueEvent()
+        {
+        }
+
         public MsdQueueEvent(MsdQueueEventCategory category, string name)
         {
             Category = category;
@@ -22,11 +29,12 @@ namespace Rennodex.Panel.Common
         }
 
         /// <summary> Категрия события. </summary>
-        public MsdQueueEventCategory Category { get; }
+        public MsdQueueEventCategory Category { get; set; }
 
         /// <summary> Имя. </summary>
         public string Name { get; }
 
+        public MsdQueueEventItem Item { get; set; }
 
     }
 }

@@ -47,6 +47,9 @@ namespace Rennodex.Panel.Common
         AllModes = 1L << 35,
         DeviceSetting = 1L << 36,
         DeviceStates = 1L << 37,
+        Event = 1L << 38,
+        Vector = 1L << 39,
+        Other = 1L << 40,
 
         // Other names callers use.
         Analog = Signal,

@@ -12,7 +12,11 @@ namespace Rennodex.Panel.CommonPM3
         IntegerAsString = 'i',
         Integer = 'I',
         String = 's',
-        Raw = 'b'
+        Raw = 'b',
+        /// <summary>
+        /// The discovery reply's name for String (the emulators send the same reply with String).
+        /// </summary>
+        St = String
     }
 
     public enum ParamType : int
@@ -27,6 +31,13 @@ namespace Rennodex.Panel.CommonPM3
         Warning = (int) '!',
         Counter = (int) '+',
         Remove = (int) '&',
-        Info = (int) '#'
+        Info = (int) '#',
+        /// <summary>
+        /// Names that the discovery reply and the address change give to Config (the emulators send the same
+        /// SerialNumber and IPAddr commands as Config).
+        /// </summary>
+        numReadOnlyProperty = Config,
+        NetworkSettings = Config,
+        Set = Config
     }
 }

@@ -180,7 +180,7 @@ namespace Rennodex.Panel.Common.Primitives.Helpers
             }
         }
 
-        public static T? JsonDeserializeFromStream<T>(Stream stream, Type[]? extraTypes = null)
+        public static T? JsonDeserializeFromStream<T>(this Stream stream, Type[]? extraTypes = null)
         {
             // Reads the whole stream from position 0 into memory, so the stream must be seekable
             // and report its Length.
@@ -210,7 +210,7 @@ namespace Rennodex.Panel.Common.Primitives.Helpers
             }
         }
 
-        public static T? DeserializeFromString<T>(String source, Type[]? extraTypes = null)
+        public static T? DeserializeFromString<T>(this String source, Type[]? extraTypes = null)
         {
             // Null or empty input yields default(T) instead of a parse error.
             if (String.IsNullOrEmpty(source)) return default;
@@ -227,7 +227,7 @@ namespace Rennodex.Panel.Common.Primitives.Helpers
             // Base64 text decodes to XML bytes, not JSON.
             return DeserializeFromByteArray<T>(Convert.FromBase64String(source));
         }
-        public static T? JsonDeserializeFromString<T>(String source, JsonSerializerOptions? options = null)
+        public static T? JsonDeserializeFromString<T>(this String source, JsonSerializerOptions? options = null)
         {
             options = options ?? DefaultOptions;
             if (!String.IsNullOrEmpty(source))
@@ -244,7 +244,7 @@ namespace Rennodex.Panel.Common.Primitives.Helpers
             }
         }
 
-        public static T? JsonDeserializeFromByteArray<T>(Byte[] source)
+        public static T? JsonDeserializeFromByteArray<T>(this Byte[] source)
         {
             using (var ms = new MemoryStream(source))
             {

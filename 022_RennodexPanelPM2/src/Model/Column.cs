@@ -10,7 +10,7 @@ namespace Rennodex.Panel.PM2.Model;
 /// Device model for one separation column. Length and diameter travel in the shared config packet;
 /// name, manufacturer, description and type live only in the instrument settings.
 /// </summary>
-internal class Column : NotifyPropertyChanged, IDevice<byte>, IConfigDevice
+internal class Column : NotifyPropertyChanged, INamedDevice<byte>, IConfigDevice
 {
 	private const string Id = "J";
 

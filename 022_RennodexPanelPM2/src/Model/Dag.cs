@@ -9,7 +9,7 @@ namespace Rennodex.Panel.PM2.Model;
 /// Device model for the sampling unit on one channel. It pairs a set-point packet with a state
 /// packet and keeps its start mode in the shared config packet.
 /// </summary>
-internal class Dag : NotifyPropertyChanged, IModeDevice<byte>, IConfigDevice
+internal class Dag : NotifyPropertyChanged, INamedDevice<byte>, IModeDevice<byte>, IConfigDevice
 {
 	private readonly ConfigPacket _configPacket;
 	private readonly DagPacket _dagPacket;

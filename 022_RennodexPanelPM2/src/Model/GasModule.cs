@@ -4,7 +4,6 @@ using System.Linq;
 using Rennodex.Panel.Common;
 using Rennodex.Panel.Common.Helpers;
 using Rennodex.Panel.Common.ParamsModelPresenter;
-using Rennodex.Panel.Periphery.Common.Messages;
 
 namespace Rennodex.Panel.PM2.Model
 {

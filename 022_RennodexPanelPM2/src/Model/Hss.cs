@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using Rennodex.Panel.Common;
 using Rennodex.Panel.Common.Helpers;
 using Rennodex.Panel.Common.ParamsModelPresenter;
+using Rennodex.Panel.Common.Primitives;
 
 namespace Rennodex.Panel.PM2.Model
 {
@@ -101,7 +102,7 @@ namespace Rennodex.Panel.PM2.Model
         /// by 1.5, so the flag is true.
         /// </summary>
         [WarningParameter(Alias = "ProbeTemperature")]
-        public bool ProbeTempWrong => _instrument.Stage[0] != Stage.None
+        public bool ProbeTempWrong => _instrument.Stage[0] != InstrumentStage.None
                                       && Math.Abs((ProbeTempAssigned) - ProbeTempMeasured) > TempAccuracy;
 
         [AssignedParameter]
@@ -122,7 +123,7 @@ namespace Rennodex.Panel.PM2.Model
         public double TapTempControlled => TapTempAssigned;
 
         [WarningParameter(Alias = "TapTemperature")]
-        public bool TapTempWrong => _instrument.Stage[0] != Stage.None
+        public bool TapTempWrong => _instrument.Stage[0] != InstrumentStage.None
                                       && Math.Abs(TapTempControlled - TapTempMeasured) > 1;
         [AssignedParameter]
         public int SamplingTime
@@ -184,7 +185,7 @@ namespace Rennodex.Panel.PM2.Model
         public double Pressure1Controlled => Pressure1Assigned;
 
         [WarningParameter(Alias = "PressureA")]
-        public bool Pressure1Wrong => _instrument.Stage[0] != Stage.None
+        public bool Pressure1Wrong => _instrument.Stage[0] != InstrumentStage.None
                                       && Math.Abs(Pressure1Assigned - Pressure1Measured) > 1;
 
         [AssignedParameter(Alias = "PressB")]
@@ -215,7 +216,7 @@ namespace Rennodex.Panel.PM2.Model
         public double Pressure2Controlled => Pressure2Assigned;
 
         [WarningParameter(Alias = "PressureB")]
-        public bool Pressure2Wrong => _instrument.Stage[0] != Stage.None
+        public bool Pressure2Wrong => _instrument.Stage[0] != InstrumentStage.None
                                       && Math.Abs(Pressure2Assigned - Pressure2Measured) > 1;
 
         [MeasuredParameter(Alias = "P")]

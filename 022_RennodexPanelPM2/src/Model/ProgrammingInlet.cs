@@ -53,7 +53,7 @@ namespace Rennodex.Panel.PM2.Model
 			FlatParams = new(this, instrument);
 		}
 
-		[MeasuredParameter(Alias = nameof(Temperature))]
+		[MeasuredParameter(Alias = "Temperature")]
 		public double MeasuredTemperature
 		{
 			get => _measuredTemperature;
@@ -66,7 +66,7 @@ namespace Rennodex.Panel.PM2.Model
 			}
 		}
 
-		[ControlledParameter(Alias = nameof(Temperature))]
+		[ControlledParameter(Alias = "Temperature")]
 		public double ControlledTemperature
 		{
 			get => _controlledTemperature;

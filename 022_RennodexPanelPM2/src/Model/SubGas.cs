@@ -64,7 +64,7 @@ namespace Rennodex.Panel.PM2.Model
         {
             // The main gas drives this channel only for a step regulator on a capillary column; in
             // every other case changes on the main gas are ignored.
-            if (_masterGas == null || _masterGas.RegulatorType != RegulatorType.Step || Column.Type != ColumnType.Capillary) return;
+            if (_masterGas == null || (PM2.RegulatorType)_masterGas.RegulatorType != PM2.RegulatorType.Step || (ColumnType)Column.Type != ColumnType.Capillary) return;
             if (e.PropertyName == ProgramPropertyName) RecalcValue();
             if (e.PropertyName == FlowDivisionPropertyName) FlowDivision = _masterGas.FlowDivision;
             if (e.PropertyName == GasModePropertyName || e.PropertyName == GasTypePropertyName) RecalcDivision();
@@ -237,16 +237,16 @@ namespace Rennodex.Panel.PM2.Model
             // converted from kPa, or as speed. Any other mode throws.
             switch ((GasMode)_masterGas.GasMode)
             {
-                case GasMode.Consumption:
+                case PM2.GasMode.Consumption:
                     calculator.SetFlow(_masterGas.Program[0]);
                     break;
-                case GasMode.Pressure:
+                case PM2.GasMode.Pressure:
                     calculator.SetPressure(PressureConverter.Convert(_masterGas.Program[0], PressureUnits.psuKPA, PressureUnits.psuDIN));
                     break;
-                case GasMode.Speed:
+                case PM2.GasMode.Speed:
                     calculator.SetSpeed(_masterGas.Program[0]);
                     break;
-                case GasMode.Flow:
+                case PM2.GasMode.Flow:
                     calculator.SetFlow(_masterGas.Program[0]);
                     break;
                 default:

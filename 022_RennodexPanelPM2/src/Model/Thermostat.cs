@@ -419,7 +419,7 @@ namespace Rennodex.Panel.PM2.Model
             if (_instrumentType == Pm2DeviceType.ModGasochrom)
             {
                 _heatersPacket.Updated += PacketUpdated;
-                _mapper[_heatersPacket].AddMap<int>(d => { HeaterType = Heater.HeaterTypeToByte((Common.HeaterType)d); },
+                _mapper[_heatersPacket].AddMap<int>(d => { HeaterType = Heater.HeaterTypeToByte((Model.HeaterType)d); },
                     () => HeaterType,
                     d => { _heatersPacket.Heaters[(int)_thermostatType].Type = (byte)d; },
                     () => _heatersPacket.Heaters[(int)_thermostatType].Type);

@@ -58,8 +58,8 @@ internal class Valve : ValveBase, INamedDevice<byte>, IModeDevice<byte>, IConfig
                         // Both flags are written so they never disagree: 0 sets Closed, any
                         // positive value sets Opened, and reading back gives only 0 or 1, so a
                         // start position of 2 returns as 1.
-                        _configPacket.Sign2.SetFlag(ConfigSign2.Valve1Closed, v == 0);
-                        _configPacket.Sign2.SetFlag(ConfigSign2.Valve1Opened, v > 0);
+                        _configPacket.Sign2 = _configPacket.Sign2.SetFlag(ConfigSign2.Valve1Closed, v == 0);
+                        _configPacket.Sign2 = _configPacket.Sign2.SetFlag(ConfigSign2.Valve1Opened, v > 0);
                     },
                     () => _configPacket.Sign2.HasFlag(ConfigSign2.Valve1Opened) ? 1 : 0);
                 break;
@@ -68,8 +68,8 @@ internal class Valve : ValveBase, INamedDevice<byte>, IModeDevice<byte>, IConfig
                     v => StartPosition = v, () => StartPosition,
                     v =>
                     {
-                        _configPacket.Sign2.SetFlag(ConfigSign2.Valve2Closed, v == 0);
-                        _configPacket.Sign2.SetFlag(ConfigSign2.Valve2Opened, v > 0);
+                        _configPacket.Sign2 = _configPacket.Sign2.SetFlag(ConfigSign2.Valve2Closed, v == 0);
+                        _configPacket.Sign2 = _configPacket.Sign2.SetFlag(ConfigSign2.Valve2Opened, v > 0);
                     },
                     () => _configPacket.Sign2.HasFlag(ConfigSign2.Valve2Opened) ? 1 : 0);
                 break;
@@ -78,8 +78,8 @@ internal class Valve : ValveBase, INamedDevice<byte>, IModeDevice<byte>, IConfig
                     v => StartPosition = v, () => StartPosition,
                     v =>
                     {
-                        _configPacket.Sign2.SetFlag(ConfigSign2.Valve3Closed, v == 0);
-                        _configPacket.Sign2.SetFlag(ConfigSign2.Valve3Opened, v > 0);
+                        _configPacket.Sign2 = _configPacket.Sign2.SetFlag(ConfigSign2.Valve3Closed, v == 0);
+                        _configPacket.Sign2 = _configPacket.Sign2.SetFlag(ConfigSign2.Valve3Opened, v > 0);
                     },
                     () => _configPacket.Sign2.HasFlag(ConfigSign2.Valve3Opened) ? 1 : 0);
                 break;
@@ -88,8 +88,8 @@ internal class Valve : ValveBase, INamedDevice<byte>, IModeDevice<byte>, IConfig
                     v => StartPosition = v, () => StartPosition,
                     v =>
                     {
-                        _configPacket.Sign3.SetFlag(ConfigSign3.Valve4Closed, v == 0);
-                        _configPacket.Sign3.SetFlag(ConfigSign3.Valve4Opened, v > 0);
+                        _configPacket.Sign3 = _configPacket.Sign3.SetFlag(ConfigSign3.Valve4Closed, v == 0);
+                        _configPacket.Sign3 = _configPacket.Sign3.SetFlag(ConfigSign3.Valve4Opened, v > 0);
                     },
                     () => _configPacket.Sign3.HasFlag(ConfigSign3.Valve4Opened) ? 1 : 0);
                 break;

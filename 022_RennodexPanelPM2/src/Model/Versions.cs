@@ -12,7 +12,7 @@ namespace Rennodex.Panel.PM2.Model;
 /// the serial, model and center value to the supplied setters.
 /// </summary>
 [DeviceAlias(Alias = "Versions")]
-internal class Versions : NotifyPropertyChanged, IDevice<byte>
+internal class Versions : NotifyPropertyChanged, IDevice<byte>, IDisposable
 {
     private readonly Action<string> _serialSetter;
     private readonly Action<string> _modelSetter;

@@ -37,18 +37,23 @@ namespace Rennodex.Panel.Common.Communication
         public event Action<ArraySegment<byte>> DataReceived1;
         public event Action<Client, ArraySegment<byte>> DataReceived2;
 
-        public void Open()
+        /// <summary>
+        /// Starts keeping the link up; true once that runs (also when it already ran).
+        /// </summary>
+        public virtual bool Open()
         {
             lock (_openSync)
             {
                 if (_stop != null)
                 {
-                    return;
+                    return true;
                 }
 
                 var stop = new ManualResetEvent(false);
                 _stop = stop;
                 new Thread(() => GuardConnection(stop)) { IsBackground = true, Name = GetType().Name + " " + this }.Start();
+                new Thread(() => SendNeededData(stop)) { IsBackground = true, Name = GetType().Name + " data " + this }.Start();
+                return true;
             }
         }
 
@@ -146,6 +151,39 @@ namespace Rennodex.Panel.Common.Communication
             {
                 EventsLogger.Error(this, e, $"Writing to {this} failed");
                 Drop(link);
+            }
+        }
+
+        /// <summary>
+        /// Asked about every millisecond while the link is up: what the handlers write into the
+        /// stream is sent.
+        /// </summary>
+        public event ServerDataEventHandler NeedData;
+
+        private void SendNeededData(ManualResetEvent stop)
+        {
+            var stream = new MemoryStream();
+            while (!stop.WaitOne(1))
+            {
+                var handler = NeedData;
+                if (handler == null || !IsConnected)
+                {
+                    continue;
+                }
+
+                try
+                {
+                    stream.SetLength(0);
+                    handler(stream);
+                    if (stream.Length > 0)
+                    {
+                        Write(new ArraySegment<byte>(stream.GetBuffer(), 0, (int)stream.Length));
+                    }
+                }
+                catch (Exception e)
+                {
+                    EventsLogger.Error(this, e, $"Data for {this} failed");
+                }
             }
         }
 

@@ -76,6 +76,15 @@ namespace Rennodex.Panel.Common.Communication
             await Connection.StopAsync();
         }
 
+        /// <summary>
+        /// Closes the connection and releases it; the client cannot be opened again.
+        /// </summary>
+        public async Task Dispose()
+        {
+            await Close();
+            await Connection.DisposeAsync();
+        }
+
         protected virtual void OnConnected()
         {
             Connected?.Invoke(this);

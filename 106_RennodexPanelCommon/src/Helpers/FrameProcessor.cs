@@ -25,8 +25,8 @@ namespace Rennodex.Panel.Common.Helpers
         private bool _escaped;
 
         /// <summary>
-        /// Gets the payload of each frame read, CRC removed; the segment shares the receive buffer
-        /// and is valid only during the call.
+        /// Gets each frame read, unescaped, as payload followed by its two CRC bytes (the callers
+        /// drop them); the segment shares the receive buffer and is valid only during the call.
         /// </summary>
         public Action<ArraySegment<byte>> PacketReaded { get; set; }
 
@@ -56,7 +56,7 @@ namespace Rennodex.Panel.Common.Helpers
                                 EventsLogger.Info(this, "Crc Error");
                             }
 
-                            PacketReaded?.Invoke(new ArraySegment<byte>(_receiveBuffer, 0, payloadLength));
+                            PacketReaded?.Invoke(new ArraySegment<byte>(_receiveBuffer, 0, _position));
                         }
 
                         Reset();

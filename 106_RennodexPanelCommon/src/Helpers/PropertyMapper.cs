@@ -41,13 +41,15 @@ namespace Rennodex.Panel.Common.Helpers
         private readonly List<IPropertyMap> _maps = new List<IPropertyMap>();
 
         /// <summary>
-        /// Adding a map copies the member's current value onto the owner at once.
+        /// Adding a map copies the member's current value onto the owner at once. Returns this map, so
+        /// that maps can be added one after another.
         /// </summary>
-        public void AddMap<T>(Action<T> ownerSetter, Func<T> ownerGetter, Action<T> memberSetter, Func<T> memberGetter)
+        public ObjectMap AddMap<T>(Action<T> ownerSetter, Func<T> ownerGetter, Action<T> memberSetter, Func<T> memberGetter)
         {
             var map = new PropertyMap<T>(ownerSetter, ownerGetter, memberSetter, memberGetter);
             _maps.Add(map);
             map.ToOwner();
+            return this;
         }
 
         public void ToMember()

@@ -15,9 +15,9 @@ namespace Rennodex.Panel.Common.ParamsModelPresenter
     /// on. Properties that share a parameter id (by Alias) serve one param. A change of the
     /// property is announced as a change of the param value it serves.
     /// </summary>
-    public class FlatParams<T> : IEnumerable<Param>
+    public class FlatParams<T> : IEnumerable<ParamPropertyWrapper<T>>
     {
-        private readonly List<Param> _params = new List<Param>();
+        private readonly List<ParamPropertyWrapper<T>> _params = new List<ParamPropertyWrapper<T>>();
         private readonly Dictionary<string, List<KeyValuePair<Param, string>>> _notifications = new Dictionary<string, List<KeyValuePair<Param, string>>>();
 
         /// <param name="source">Device model; an INamedDevice gives the device id and number, else
@@ -45,7 +45,7 @@ namespace Rennodex.Panel.Common.ParamsModelPresenter
 
                 var paramId = attributes.Select(a => a.Alias).FirstOrDefault(a => !string.IsNullOrEmpty(a)) ?? property.Name;
                 var param = instrument.AddParam(deviceId, number, paramId,
-                    (d, n, p, info) => new AdjustableParam(d, n, p, info, instrument));
+                    (d, n, p, info) => new ParamPropertyWrapper<T>(d, n, p, info, instrument, source));
                 if (!_params.Contains(param))
                 {
                     _params.Add(param);
@@ -159,7 +159,7 @@ namespace Rennodex.Panel.Common.ParamsModelPresenter
             return Convert.ChangeType(value, target, CultureInfo.InvariantCulture);
         }
 
-        public IEnumerator<Param> GetEnumerator() => _params.GetEnumerator();
+        public IEnumerator<ParamPropertyWrapper<T>> GetEnumerator() => _params.GetEnumerator();
 
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
     }
