@@ -190,7 +190,10 @@ public class CommunicationTests
         reader.Read(new ArraySegment<byte>(stream, 0, 5));
         reader.Read(new ArraySegment<byte>(stream, 5, stream.Length - 5));
 
-        Assert.Equal(payload, Assert.Single(received));
+        // The payload comes with its two CRC bytes, which the callers drop.
+        var frameRead = Assert.Single(received);
+        Assert.Equal(payload.Length + 2, frameRead.Length);
+        Assert.Equal(payload, frameRead.Take(payload.Length));
     }
 
     [Fact]
