@@ -21,6 +21,7 @@ using PlugIn;
 using PlugIn.Connections;
 using PlugIn.Helpers;
 using TabItem=SysavanPlugin.Helpers.TabItem;
+using Process=System.Diagnostics.Process;
 
 // ReSharper disable InconsistentNaming
 // ReSharper disable UnusedParameter.Local
