@@ -52,6 +52,7 @@ namespace Rennodex.VirtualChromatograph
     private readonly ObservableCollection<LcDeviceWrapper> _lcDevices;
     private readonly Dictionary<string, ILcDevice> _deviceDictionary = new Dictionary<string, ILcDevice>( );
     private Timer _standByTimer;
+    private readonly Timer _stageTimer;
     private ConcurrentQueue<byte[]> _writeQueue;
     private MemoryStream _writeStream = new MemoryStream( 1024 );
     private bool _pumpsStopped;
@@ -108,8 +109,8 @@ namespace Rennodex.VirtualChromatograph
       _server.OnClientDisconnected += ServerClientDisconnected;
       _server.OnStart += ServerOnStart;
       _server.OnStop += ServerOnStop;
-      var timer = new Timer(TimerTick);
-      timer.Change(0, TimerInterval);
+      _stageTimer = new Timer(TimerTick);
+      _stageTimer.Change(0, TimerInterval);
     }
 
     private void ServerOnStop(object sender, EventArgs e)
@@ -198,7 +199,7 @@ namespace Rennodex.VirtualChromatograph
                 {
                   try
                   {
-                    if (command.Param.Type == ParamType.AssignedRO &&
+                    if (command.Param.Type == ParamType.Config &&
                         ModeParamsExceptions.All(e => command.Param.Id != e))
                     {
                       _modeBuffer[
@@ -529,7 +530,7 @@ namespace Rennodex.VirtualChromatograph
         Data = new Data
         {
           Item = 1,
-          Type = DataType.Int
+          Type = DataType.IntegerAsString
         },
         Device = new Device
         {
@@ -539,7 +540,7 @@ namespace Rennodex.VirtualChromatograph
         Param = new global::Rennodex.Panel.CommonPM3.Param
         {
           Id = "CF",
-          Type = ParamType.Read
+          Type = ParamType.Sample
         }
       };
       WriteCommand(configCommand);
@@ -625,7 +626,7 @@ namespace Rennodex.VirtualChromatograph
             deviceParam.PropertyChanged -= Pm3ParamPropertyChanged;
             var value = deviceParam.Info is ProgInfo ||
                         (deviceParam.Info.Category.HasFlag(ParamCategory.Other) &&
-                         command.Param.Type == ParamType.Read) ||
+                         command.Param.Type == ParamType.Sample) ||
                         (command.Data.Items.Count > 1
                          && !deviceParam.Info.Category.HasFlag(ParamCategory.Event)
                          && !deviceParam.Info.Category.HasFlag(ParamCategory.Vector))
@@ -633,23 +634,23 @@ namespace Rennodex.VirtualChromatograph
                           : command.Data.Item;
             switch (command.Param.Type)
             {
-              case ParamType.Read:
+              case ParamType.Sample:
                 deviceParam.Measured = value;
                 break;
-              case ParamType.AssignedRO:
-              case ParamType.Write:
+              case ParamType.Config:
+              case ParamType.Regime:
                 deviceParam.Assigned = value;
                 break;
-              case ParamType.Controlled:
+              case ParamType.Target:
                 deviceParam.Controlled = value;
                 break;
               case ParamType.Counter:
                 deviceParam.Counter = (int)value;
                 break;
-              case ParamType.AllowableValue:
+              case ParamType.Info:
                 deviceParam.AllowableValue = value;
                 break;
-              case ParamType.Wrong:
+              case ParamType.Warning:
                 break;
             }
           }
@@ -836,20 +837,20 @@ namespace Rennodex.VirtualChromatograph
         return;
       }
       if (param.Measured != null)
-        WriteCommand(_paramWriter.ToCommand(param, ParamType.Read));
+        WriteCommand(_paramWriter.ToCommand(param, ParamType.Sample));
       if (param.Controlled != null)
-        WriteCommand(_paramWriter.ToCommand(param, ParamType.Controlled));
+        WriteCommand(_paramWriter.ToCommand(param, ParamType.Target));
       if (param.Assigned != null)
       {
         if (param.Info.Category == ParamCategory.Mode)
-          WriteCommand(_paramWriter.ToCommand(param, ParamType.Write));
+          WriteCommand(_paramWriter.ToCommand(param, ParamType.Regime));
         else if (param.Info.Category == ParamCategory.Event)
-          WriteCommand(_paramWriter.ToCommand(param, ParamType.AssignedRO));
+          WriteCommand(_paramWriter.ToCommand(param, ParamType.Config));
         else
-          WriteCommand(_paramWriter.ToCommand(param, ParamType.AssignedRO));
+          WriteCommand(_paramWriter.ToCommand(param, ParamType.Config));
       }
       if (param.AllowableValue != null)
-        WriteCommand(_paramWriter.ToCommand(param, ParamType.AllowableValue));
+        WriteCommand(_paramWriter.ToCommand(param, ParamType.Info));
     }
 
     private void SendRemoveParam(Param param)
@@ -865,23 +866,23 @@ namespace Rennodex.VirtualChromatograph
       switch (e.PropertyName)
       {
         case nameof(param.Assigned):
-          SendParam(sender as Param, ParamType.Write);
-          SendParam(sender as Param, ParamType.AssignedRO);
+          SendParam(sender as Param, ParamType.Regime);
+          SendParam(sender as Param, ParamType.Config);
           break;
         case nameof(param.Measured):
-          SendParam(sender as Param, ParamType.Read);
+          SendParam(sender as Param, ParamType.Sample);
           break;
         case nameof(param.Controlled):
-          SendParam(sender as Param, ParamType.Controlled);
+          SendParam(sender as Param, ParamType.Target);
           break;
         case nameof(param.AllowableValue):
-          SendParam(sender as Param, ParamType.AllowableValue);
+          SendParam(sender as Param, ParamType.Info);
           break;
         case nameof(param.Counter):
           SendParam(sender as Param, ParamType.Counter);
           break;
         case nameof(param.Wrong):
-          SendParam(sender as Param, ParamType.Wrong);
+          SendParam(sender as Param, ParamType.Warning);
           break;
         default:
           SendParam(sender as Param);
@@ -919,8 +920,8 @@ namespace Rennodex.VirtualChromatograph
           new DeviceInfo("C", DeviceCategory.System, ""
           )));
       virtualParam.Measured = message;
-      WriteCommand(_paramWriter.ToCommand(virtualParam, ParamType.Read));
-      SendParam(virtualParam, ParamType.Read);
+      WriteCommand(_paramWriter.ToCommand(virtualParam, ParamType.Sample));
+      SendParam(virtualParam, ParamType.Sample);
 
       _startChannel.Stop = 777;
       _leakDetectedRised = true;
@@ -945,8 +946,8 @@ namespace Rennodex.VirtualChromatograph
           new DeviceInfo("C", DeviceCategory.System, ""
           )));
       virtualParam.Measured = message;
-      WriteCommand(_paramWriter.ToCommand(virtualParam, ParamType.Read));
-      SendParam(virtualParam, ParamType.Read);
+      WriteCommand(_paramWriter.ToCommand(virtualParam, ParamType.Sample));
+      SendParam(virtualParam, ParamType.Sample);
 
       _startChannel.Stop = 777;
       _overPressureRised = true;

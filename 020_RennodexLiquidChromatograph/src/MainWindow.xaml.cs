@@ -7,6 +7,7 @@ using Rennodex.LiquidChromatograph.Properties;
 using Rennodex.Analytic3.UserControls;
 using Rennodex.Converter.Logger;
 using Rennodex.VirtualChromatograph;
+using Rennodex.Panel.Common.Helpers;
 using Rennodex.VirtualChromatograph.Common.Helpers;
 using Rennodex.VirtualChromatograph.Common.Interfaces;
 using Rennodex.VirtualChromatograph.Helpers;

@@ -3,7 +3,7 @@ using System.Net;
 using Rennodex.Panel.Common.Communication;
 using Rennodex.VirtualChromatograph.Common.Interfaces;
 
-namespace Rennodex.VirtualChromatograph.Rennodex
+namespace Rennodex.VirtualChromatograph.Rennodex.Helpers
 {
     public class TcpConnection : ClientTcp, ILcTcpConnection
     {

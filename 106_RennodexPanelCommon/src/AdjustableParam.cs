@@ -35,6 +35,8 @@ namespace Rennodex.Panel.Common
         [field: NonSerialized] public Action<object> AllowableSetter { get; set; }
         [field: NonSerialized] public Func<bool> WrongGetter { get; set; }
         [field: NonSerialized] public Action<bool> WrongSetter { get; set; }
+        [field: NonSerialized] public Func<int> CounterGetter { get; set; }
+        [field: NonSerialized] public Action<int> CounterSetter { get; set; }
 
         public override object Measured
         {
@@ -109,6 +111,21 @@ namespace Rennodex.Panel.Common
                 }
                 WrongSetter(value);
                 NotifyParamPropertyChanged(nameof(Wrong));
+            }
+        }
+
+        public override int Counter
+        {
+            get => CounterGetter != null ? CounterGetter() : base.Counter;
+            set
+            {
+                if (CounterSetter == null)
+                {
+                    base.Counter = value;
+                    return;
+                }
+                CounterSetter(value);
+                NotifyParamPropertyChanged(nameof(Counter));
             }
         }
     }

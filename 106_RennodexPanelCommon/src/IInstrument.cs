@@ -14,6 +14,10 @@ namespace Rennodex.Panel.Common
         /// </summary>
         void Initialize(InstrumentSettings settings);
         string PluginId { get; }
+        /// <summary>
+        /// Family of the instrument; qualifies its parameter ids in session channels.
+        /// </summary>
+        InstrumentNamespace NameSpace { get; }
                        
         Params Params { get; }
         ParamInfos ParamInfos { get; }

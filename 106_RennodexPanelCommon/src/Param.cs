@@ -10,7 +10,7 @@ namespace Rennodex.Panel.Common
     /// device measures, keeps to and is assigned. Every change raises PropertyChanged.
     /// </summary>
     [Serializable]
-    public class Param : NotifyPropertyChanged
+    public class Param : NotifyPropertyChanged, IIdentifiable<Id>
     {
         private ParamInfo _info;
         private object _measured;
@@ -31,7 +31,7 @@ namespace Rennodex.Panel.Common
 
         public Param(string deviceId, int deviceNumber, string paramId, ParamInfo info, IInstrument owner)
         {
-            Id = new ParamKey(deviceId, deviceNumber, paramId);
+            Id = new Id(deviceId, deviceNumber, paramId);
             _info = info;
             _owner = owner;
         }
@@ -65,7 +65,7 @@ namespace Rennodex.Panel.Common
             _tag = source.Tag;
         }
 
-        public ParamKey Id { get; }
+        public Id Id { get; }
 
         public ParamInfo Info
         {
@@ -125,7 +125,7 @@ namespace Rennodex.Panel.Common
             set => SetProperty(ref _comment, value);
         }
 
-        public int Counter
+        public virtual int Counter
         {
             get => _counter;
             set => SetProperty(ref _counter, value);

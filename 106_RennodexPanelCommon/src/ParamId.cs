@@ -79,7 +79,7 @@ namespace Rennodex.Panel.Common
         /// <summary>
         /// Key of the parameter inside its instrument's Params.
         /// </summary>
-        public ParamKey ToId() => new ParamKey(DeviceId, DeviceNumber, ParameterId);
+        public Id ToId() => new Id(DeviceId, DeviceNumber, ParameterId);
 
         public override string ToString() => $"{InstrumentId}.{DeviceId}{DeviceNumber}.{ParameterId}";
     }

@@ -10,17 +10,17 @@ namespace Rennodex.Panel.Common
     /// </summary>
     [Serializable]
     [XmlInclude(typeof(EnumInfo)), XmlInclude(typeof(ProgInfo)), XmlInclude(typeof(RangeInfo))]
-    public class ParamInfo
+    public class ParamInfo : Helpers.IIdentifiable<Id>
     {
         public ParamInfo()
         {
-            Id = new ParamKey();
+            Id = new Id();
             Device = new DeviceInfo();
         }
 
         public ParamInfo(string deviceId, string paramId, DeviceInfo device)
         {
-            Id = new ParamKey(deviceId, 0, paramId);
+            Id = new Id(deviceId, 0, paramId);
             Name = paramId;
             Device = device;
         }
@@ -28,7 +28,7 @@ namespace Rennodex.Panel.Common
         /// <summary>
         /// Device id and parameter id; the device number is not part of a description.
         /// </summary>
-        public ParamKey Id { get; set; }
+        public Id Id { get; set; }
 
         public string Name { get; set; }
 

@@ -14,11 +14,11 @@ namespace Rennodex.Panel.Common
     {
         public Param this[string deviceId, int number, string paramId]
         {
-            get => this[new ParamKey(deviceId, number, paramId)];
-            set => this[new ParamKey(deviceId, number, paramId)] = value;
+            get => this[new Id(deviceId, number, paramId)];
+            set => this[new Id(deviceId, number, paramId)] = value;
         }
 
-        public Param this[ParamKey key]
+        public Param this[Id key]
         {
             get => this.FirstOrDefault(p => key.Equals(p.Id));
             set

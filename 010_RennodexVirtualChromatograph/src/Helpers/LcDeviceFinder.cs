@@ -45,7 +45,7 @@ namespace Rennodex.VirtualChromatograph.Helpers
                         new Param
                         {
                             Id = "SerialNumber",
-                            Type = ParamType.Command,
+                            Type = ParamType.Config,
                         },
                     Data = new Data
                     {
@@ -66,7 +66,7 @@ namespace Rennodex.VirtualChromatograph.Helpers
                         new Param
                         {
                             Id = "IPAddr",
-                            Type = ParamType.Command,
+                            Type = ParamType.Config,
                         },
                     Data = new Data
                     {

@@ -9,6 +9,7 @@ using Rennodex.VirtualChromatograph.Common.Helpers;
 using Rennodex.VirtualChromatograph.Common.Interfaces;
 
 using Log = Rennodex.Converter.Logger.EventsLogger;
+using ServerDataEventHandler = Rennodex.Panel.Common.Communication.ServerDataEventHandler;
 
 namespace Rennodex.VirtualChromatograph.CALNOREN.Common
 {

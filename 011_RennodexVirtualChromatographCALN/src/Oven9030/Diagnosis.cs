@@ -7,7 +7,7 @@ namespace Rennodex.VirtualChromatograph.CALNOREN.Oven9030
     /// <summary>
     /// Oven self-test results, serialized as eleven single bytes in a fixed order.
     /// </summary>
-    class Diagnosis : Rennodex.VirtualChromatograph.Common.Helpers.NotifyPropertyChanged, IComposite, IBinarySerializable
+    class Diagnosis : global::Rennodex.VirtualChromatograph.Common.Helpers.NotifyPropertyChanged, IComposite, IBinarySerializable
     {
         #region Неоткрытые свойства
 

@@ -8,12 +8,6 @@ using Rennodex.VirtualChromatograph.CALNOREN.Helpers;
 
 namespace Rennodex.VirtualChromatograph.CALNOREN.Oven9030
 {
-    public enum MarkOut : byte
-    {
-        Low = 0,
-        High = 1,
-        Impulse = 2,
-    }
     /// <summary>
     /// Timed program step. It is also embedded as InitEvent inside SetupPacket at offsets 8 to 19.
     /// </summary>

@@ -6,17 +6,6 @@ using Rennodex.VirtualChromatograph.CALNOREN.Common;
 namespace Rennodex.VirtualChromatograph.CALNOREN.Oven9030
 {
     /// <summary>
-    /// Byte-sized so it fits offset 0 of SelfMsgPacket.
-    /// </summary>
-    public enum MessageType : byte
-    {
-        WrongCrc = 0,
-        WrongIndex= 1,
-        EventError = 2,
-        OutOfRange = 3,
-    }
-
-    /// <summary>
     /// Message emitted by the instrument itself.
     /// </summary>
     internal class SelfMsgPacket : NotifyPropertyChanged, IPacket

@@ -8,20 +8,6 @@ using Rennodex.VirtualChromatograph.CALNOREN.Helpers;
 namespace Rennodex.VirtualChromatograph.CALNOREN.Oven9030
 {
     /// <summary>
-    /// Byte-sized so it fits the single byte at offset 0 of SetupPacket.
-    /// </summary>
-    public enum Command:byte
-    {
-        Nop = 0,
-        Init = 1,
-        Ready = 2,
-
-        ValveI = 32,
-        ValveII = 33,
-
-        MarkOut = 100,
-    }
-    /// <summary>
     /// Setup block with a fixed layout. Every field is placed by Seek at an absolute offset, so
     /// gaps between fields are padded.
     /// </summary>

@@ -6,18 +6,6 @@ using Rennodex.VirtualChromatograph.CALNOREN.Helpers;
 namespace Rennodex.VirtualChromatograph.CALNOREN.Oven9030
 {
     /// <summary>
-    /// Byte-sized so it fits the single byte at offset 0 of StatePacket.
-    /// </summary>
-    public enum InstrumentState : byte
-    {
-        NotPresent = 0,
-        Init = 1,
-        Ready = 2,
-        Start = 3,
-        ErrorTemp = 4,
-    }
-
-    /// <summary>
     /// Status block reported by the instrument, with fields placed at absolute offsets.
     /// </summary>
     internal class StatePacket : NotifyPropertyChanged, IPacket

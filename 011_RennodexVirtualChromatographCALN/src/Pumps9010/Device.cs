@@ -19,7 +19,7 @@ using Rennodex.VirtualChromatograph.CALNOREN.Properties;
 // ReSharper disable once CheckNamespace
 namespace Rennodex.VirtualChromatograph.CALNOREN.Pumps9010
 {
-    using Rennodex.Panel.Common.Primitives.Helpers;
+    using global::Rennodex.Panel.Common.Primitives.Helpers;
 
     internal class Device : BriberexDeviceBase<EventPacket>, ILcExtStartDevice, ILcDiagnosticSupport, ILcPurgeSupport, ILcStandBySupport, ILcProgrammableDevice, ILcLeakControlDevice
     {

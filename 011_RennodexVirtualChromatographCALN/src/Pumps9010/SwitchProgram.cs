@@ -1,6 +1,6 @@
 using System.Linq;
 using System.Threading;
-using Rennodex.VirtualChromatograph.Common.Helpers;
+using Rennodex.Panel.Common.Helpers;
 
 namespace Rennodex.VirtualChromatograph.CALNOREN.Pumps9010
 {

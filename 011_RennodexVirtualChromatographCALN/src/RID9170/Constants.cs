@@ -32,5 +32,7 @@ namespace Rennodex.VirtualChromatograph.CALNOREN.RID9170
         Ready,
         Run,
         Purge,
+        PurgeOn = Purge,
+        Invalid,
     }
 }

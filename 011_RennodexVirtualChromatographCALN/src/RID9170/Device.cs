@@ -139,7 +139,7 @@ namespace Rennodex.VirtualChromatograph.CALNOREN.RID9170
 
         public Device()
         {
-            _connection = new SerialConnection(isDetectNeeded: true)
+            _connection = new SerialConnection(isText: true)
             {
                 BaudRate = SerialBaudRate.BaudRate9600,
                 Port = SerialPort.GetPortNames().FirstOrDefault()

@@ -14,7 +14,6 @@ using System.IO;
 using System.Linq;
 using Rennodex.Panel.Common;
 using Rennodex.Panel.Common.Primitives;
-using Rennodex.VirtualChromatograph.CALNOREN.Independent;
 using System.Net;
 
 

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.ComponentModel.Composition;
-using Rennodex.Panel.Common.Interfaces;
 using Rennodex.Panel.Common.Primitives;
 using Rennodex.Panel.Plugin.Common;
 using Rennodex.VirtualChromatograph.Common.Interfaces;

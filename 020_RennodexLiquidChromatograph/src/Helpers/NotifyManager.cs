@@ -42,10 +42,11 @@ namespace Rennodex.LiquidChromatograph.Helpers
             _notifyIcon.ShowBalloonTip(1000, BalloonTitle, Resources.NotifyManager_NotifyManager_Запущен, ToolTipIcon.Info);
 
             //Кнопка "нажми сюда, чтобы закрыться" для иконки трея
-            var mnuExit = new MenuItem(Resources.NotifyManager_NotifyManager_Выход);
+            var mnuExit = new ToolStripMenuItem(Resources.NotifyManager_NotifyManager_Выход);
             mnuExit.Click += CloseOwner;
-            var cm = new ContextMenu(new[] { mnuExit });
-            _notifyIcon.ContextMenu = cm;
+            var cm = new ContextMenuStrip();
+            cm.Items.Add(mnuExit);
+            _notifyIcon.ContextMenuStrip = cm;
 
             //Предотвращение повторного создания трея
             Caurrent = this;

@@ -17,7 +17,7 @@ namespace Rennodex.VirtualChromatograph.Rennodex.ConductometricDetector
 	/// <summary>
 	/// Детектор по электропроводности
 	/// </summary>
-	internal class Device : NotifyPropertyChanged, ILcRemoteDevice
+	internal class Device : NotifyPropertyChanged, ILcRemoteDevice, ILcDiagnosticsLogSupport
 	{
 		private readonly FlatParams _parameters;
 		private readonly TcpConnection _connection;

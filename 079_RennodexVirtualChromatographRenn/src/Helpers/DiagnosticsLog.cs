@@ -140,8 +140,8 @@ namespace Rennodex.VirtualChromatograph.Rennodex.Helpers
 				_txStream = null;
 			}
 
-			_textRxWriter.Dispose();
-			_textTxWriter.Dispose();
+			(_textRxWriter as IDisposable)?.Dispose();
+			(_textTxWriter as IDisposable)?.Dispose();
 		}
 
 		public void Tx(byte[] buffer)

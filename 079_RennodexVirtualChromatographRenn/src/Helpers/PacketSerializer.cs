@@ -11,6 +11,10 @@ namespace Rennodex.VirtualChromatograph.Rennodex.Helpers
 		private readonly List<IPacket> _packets = new List<IPacket>();
 		private readonly byte[] _subIdBuffer = new byte[1];
 
+		public PacketSerializer(params IPacket[] packets) : this((IEnumerable<IPacket>)packets)
+		{
+		}
+
 		public PacketSerializer(IEnumerable<IPacket> packets)
 		{
 			if (packets != null)

@@ -4,6 +4,7 @@ using Rennodex.VirtualChromatograph.Rennodex.Helpers;
 using Rennodex.VirtualChromatograph.Rennodex.Pump;
 using Rennodex.VirtualChromatograph.Common.Attributes;
 using Rennodex.VirtualChromatograph.Common.Helpers;
+using NotifyPropertyChanged = Rennodex.VirtualChromatograph.Common.Helpers.NotifyPropertyChanged;
 using Rennodex.VirtualChromatograph.Common.Interfaces;
 using System.Collections.Generic;
 using System.ComponentModel;

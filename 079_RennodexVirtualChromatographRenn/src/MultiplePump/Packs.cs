@@ -1,4 +1,5 @@
 using Rennodex.Panel.Common.Helpers;
+using NotifyPropertyChanged = Rennodex.VirtualChromatograph.Common.Helpers.NotifyPropertyChanged;
 using Rennodex.VirtualChromatograph.Rennodex.Pump;
 using Rennodex.VirtualChromatograph.Common.Attributes;
 using Rennodex.VirtualChromatograph.Common.Helpers;

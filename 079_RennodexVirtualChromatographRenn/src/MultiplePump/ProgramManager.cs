@@ -13,22 +13,22 @@ namespace Rennodex.VirtualChromatograph.Rennodex.MultiplePump
     /// </summary>
     class ProgramManager : GCEmulator.Communication.Helpers.NotifyPropertyChanged
     {
-        readonly ModeIPacket _mode1Packet1;
-        readonly ModeIPacket _mode1Packet2;
-        readonly ModeIIPacket _mode2Packet1;
-        readonly ModeIIPacket _mode2Packet2;
-        readonly ModeIIIPacket _mode3Packet1;
-        readonly ModeIIIPacket _mode3Packet2;
-        readonly List<ModeIPacket> _mode1Packets1 = new List<ModeIPacket>();
-        readonly List<ModeIIPacket> _mode2Packets1 = new List<ModeIIPacket>();
-        readonly List<ModeIIIPacket> _mode3Packets1 = new List<ModeIIIPacket>();
-        readonly List<ModeIPacket> _mode1Packets2 = new List<ModeIPacket>();
-        readonly List<ModeIIPacket> _mode2Packets2 = new List<ModeIIPacket>();
-        readonly List<ModeIIIPacket> _mode3Packets2 = new List<ModeIIIPacket>();
+        readonly Pump.ModeIPacket _mode1Packet1;
+        readonly Pump.ModeIPacket _mode1Packet2;
+        readonly Pump.ModeIIPacket _mode2Packet1;
+        readonly Pump.ModeIIPacket _mode2Packet2;
+        readonly Pump.ModeIIIPacket _mode3Packet1;
+        readonly Pump.ModeIIIPacket _mode3Packet2;
+        readonly List<Pump.ModeIPacket> _mode1Packets1 = new List<Pump.ModeIPacket>();
+        readonly List<Pump.ModeIIPacket> _mode2Packets1 = new List<Pump.ModeIIPacket>();
+        readonly List<Pump.ModeIIIPacket> _mode3Packets1 = new List<Pump.ModeIIIPacket>();
+        readonly List<Pump.ModeIPacket> _mode1Packets2 = new List<Pump.ModeIPacket>();
+        readonly List<Pump.ModeIIPacket> _mode2Packets2 = new List<Pump.ModeIIPacket>();
+        readonly List<Pump.ModeIIIPacket> _mode3Packets2 = new List<Pump.ModeIIIPacket>();
         double _lastA;
         double _lastB;
 
-        public ProgramManager(ModeIPacket mode1Packet1, ModeIIPacket mode2Packet1, ModeIIIPacket mode3Packet1, ModeIPacket mode1Packet2, ModeIIPacket mode2Packet2, ModeIIIPacket mode3Packet2)
+        public ProgramManager(Pump.ModeIPacket mode1Packet1, Pump.ModeIIPacket mode2Packet1, Pump.ModeIIIPacket mode3Packet1, Pump.ModeIPacket mode1Packet2, Pump.ModeIIPacket mode2Packet2, Pump.ModeIIIPacket mode3Packet2)
         {
             _mode1Packet1 = mode1Packet1;
             _mode2Packet1 = mode2Packet1;
@@ -52,7 +52,7 @@ namespace Rennodex.VirtualChromatograph.Rennodex.MultiplePump
         /// </summary>
         void Mode3PacketUpdated(object sender, EventArgs e)
         {
-            var packet = sender as ModeIIIPacket;
+            var packet = sender as Pump.ModeIIIPacket;
             if (packet == null || packet.StepCount == 0)
                 return;
 
@@ -62,7 +62,7 @@ namespace Rennodex.VirtualChromatograph.Rennodex.MultiplePump
                 packets.RemoveAt(packets.Count - 1);
 
             while (packet.StepCount > packets.Count)
-                packets.Add(new ModeIIIPacket());
+                packets.Add(new Pump.ModeIIIPacket());
 
             var p = packets[packet.StepNumber];
             PacketHelper.Copy(packet, p);
@@ -71,7 +71,7 @@ namespace Rennodex.VirtualChromatograph.Rennodex.MultiplePump
 
         void Mode2PacketUpdated(object sender, EventArgs e)
         {
-            var packet = sender as ModeIIPacket;
+            var packet = sender as Pump.ModeIIPacket;
             if (packet == null || packet.StepCount == 0)
                 return;
 
@@ -80,7 +80,7 @@ namespace Rennodex.VirtualChromatograph.Rennodex.MultiplePump
                 packets.RemoveAt(packets.Count - 1);
 
             while (packet.StepCount > packets.Count)
-                packets.Add(new ModeIIPacket());
+                packets.Add(new Pump.ModeIIPacket());
 
             var p = packets[packet.StepNumber];
             PacketHelper.Copy(packet, p);
@@ -89,7 +89,7 @@ namespace Rennodex.VirtualChromatograph.Rennodex.MultiplePump
 
         void Mode1PacketUpdated(object sender, EventArgs e)
         {
-            var packet = sender as ModeIPacket;
+            var packet = sender as Pump.ModeIPacket;
             if (packet == null || packet.StepCount == 0)
                 return;
 
@@ -98,7 +98,7 @@ namespace Rennodex.VirtualChromatograph.Rennodex.MultiplePump
                 packets.RemoveAt(packets.Count - 1);
 
             while (packet.StepCount > packets.Count)
-                packets.Add(new ModeIPacket());
+                packets.Add(new Pump.ModeIPacket());
 
             var p = packets[packet.StepNumber];
             PacketHelper.Copy(packet, p);
@@ -154,10 +154,10 @@ namespace Rennodex.VirtualChromatograph.Rennodex.MultiplePump
                     value[0] = 0;
 
                 while (count / 10 > _mode1Packets1.Count)
-                    _mode1Packets1.Add(new ModeIPacket());
+                    _mode1Packets1.Add(new Pump.ModeIPacket());
 
                 while (count / 10 > _mode1Packets2.Count)
-                    _mode1Packets2.Add(new ModeIPacket());
+                    _mode1Packets2.Add(new Pump.ModeIPacket());
 
                 while (count / 10 < _mode1Packets1.Count)
                     _mode1Packets1.RemoveAt(_mode1Packets1.Count - 1);
@@ -232,7 +232,7 @@ namespace Rennodex.VirtualChromatograph.Rennodex.MultiplePump
         /// <summary>
         /// Four values per step: time, ExtSwitchI, ExtSwitchII, MarkOut.
         /// </summary>
-        double[] GetExtSwitchProgram(IEnumerable<ModeIIPacket> mode2Packets)
+        double[] GetExtSwitchProgram(IEnumerable<Pump.ModeIIPacket> mode2Packets)
         {
             var parameters = new List<double>();
             foreach (var p in mode2Packets)
@@ -246,7 +246,7 @@ namespace Rennodex.VirtualChromatograph.Rennodex.MultiplePump
             return parameters.ToArray();
         }
 
-        static void SetExtSwitchProgram(List<ModeIIPacket> mode2Packets, double[] value)
+        static void SetExtSwitchProgram(List<Pump.ModeIIPacket> mode2Packets, double[] value)
         {
             var count = value.Length;
             // Same rule as the gradient: the first time becomes 0 in the caller's array. Switch
@@ -255,7 +255,7 @@ namespace Rennodex.VirtualChromatograph.Rennodex.MultiplePump
                 value[0] = 0;
 
             while (count / 4 > mode2Packets.Count)
-                mode2Packets.Add(new ModeIIPacket());
+                mode2Packets.Add(new Pump.ModeIIPacket());
 
             while (count / 4 < mode2Packets.Count)
                 mode2Packets.RemoveAt(mode2Packets.Count - 1);

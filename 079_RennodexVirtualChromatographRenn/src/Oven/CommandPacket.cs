@@ -12,6 +12,16 @@ namespace Rennodex.VirtualChromatograph.Rennodex.Oven
         /// <summary>
         /// Идентификатор
         /// </summary>
+        /// <summary>
+        /// Command bytes of the oven (the values its panel driver sends: start 0, stop 1, method 2).
+        /// </summary>
+        public enum Commands : byte
+        {
+            StartAnalysis = 0,
+            CancelAnalysis = 1,
+            RunMethod = 2
+        }
+
         private readonly byte _id = 10;
 
         /// <summary>

@@ -11,6 +11,7 @@ using Rennodex.Panel.Common.Helpers;
 using Rennodex.VirtualChromatograph.Rennodex.Helpers;
 using Rennodex.VirtualChromatograph.Common.Attributes;
 using Rennodex.VirtualChromatograph.Common.Helpers;
+using NotifyPropertyChanged = Rennodex.VirtualChromatograph.Common.Helpers.NotifyPropertyChanged;
 using Rennodex.VirtualChromatograph.Common.Interfaces;
 
 namespace Rennodex.VirtualChromatograph.Rennodex.Oven

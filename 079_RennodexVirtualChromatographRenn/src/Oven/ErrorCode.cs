@@ -11,6 +11,7 @@ namespace Rennodex.VirtualChromatograph.Rennodex.Oven
         /// <summary>
         /// Each code is its own bit, so several faults combine in one value.
         /// </summary>
+        Ok = 0,
         ERR_OVERTEMP = 1,
         ERR_FAN = 2,
         ERR_LEAKAGE = 4,

@@ -14,6 +14,7 @@ using Rennodex.VirtualChromatograph.Rennodex.Properties;
 using Rennodex.VirtualChromatograph.Common;
 using Rennodex.VirtualChromatograph.Common.Attributes;
 using Rennodex.VirtualChromatograph.Common.Helpers;
+using NotifyPropertyChanged = Rennodex.VirtualChromatograph.Common.Helpers.NotifyPropertyChanged;
 using Rennodex.VirtualChromatograph.Common.Interfaces;
 using Rennodex.Converter.Logger;
 
@@ -481,7 +482,7 @@ namespace Rennodex.VirtualChromatograph.Rennodex.Pump
                 // The command is queued on every set, even when the value has not changed.
                 _packetQueue.Enqueue(new CommandPacket
                 {
-                    Command = value ? Command.CommandFactoryCalibrationOn : Command.CommandFactoryCalibrationOff
+                    Command = value ? Command.FactoryCalibrationOn : Command.FactoryCalibrationOff
                 });
             }
         }

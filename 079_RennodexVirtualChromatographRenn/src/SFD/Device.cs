@@ -15,6 +15,7 @@ using Rennodex.VirtualChromatograph.Rennodex.Helpers;
 using Rennodex.VirtualChromatograph.Rennodex.UVD;
 using Rennodex.VirtualChromatograph.Common.Attributes;
 using Rennodex.VirtualChromatograph.Common.Helpers;
+using NotifyPropertyChanged = Rennodex.VirtualChromatograph.Common.Helpers.NotifyPropertyChanged;
 using Rennodex.VirtualChromatograph.Common.Interfaces;
 
 namespace Rennodex.VirtualChromatograph.Rennodex.SFD

@@ -4,6 +4,8 @@ using Rennodex.Panel.Common.Helpers;
 using Rennodex.VirtualChromatograph.Rennodex.Helpers;
 using Rennodex.VirtualChromatograph.Common.Attributes;
 using Rennodex.VirtualChromatograph.Common.Helpers;
+using NotifyPropertyChanged = Rennodex.VirtualChromatograph.Common.Helpers.NotifyPropertyChanged;
+using SamplesProcessor = Rennodex.VirtualChromatograph.EasySep.Helpers.SamplesProcessor;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -13,12 +15,8 @@ using System.Linq.Expressions;
 using System.Net;
 using System.Threading;
 using Rennodex.VirtualChromatograph.Common.Interfaces;
-using Rennodex.VirtualChromatograph.Common.Exceptions;
 using System.Linq;
 using Rennodex.Panel.Common.Primitives.Helpers;
-using Rennodex.Panel.Common.Exceptions;
-using Rennodex.Panel.Common.Exceptions.Helpers;
-using Rennodex.Panel.Common.Modbus.Misc;
 using Rennodex.Panel.Common.Primitives;
 
 namespace Rennodex.VirtualChromatograph.Rennodex.UVD

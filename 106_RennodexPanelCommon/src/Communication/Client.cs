@@ -15,6 +15,19 @@ namespace Rennodex.Panel.Common.Communication
         private readonly object _linkSync = new object();
         private ManualResetEvent _stop;
         private IDisposable _link;
+        private readonly Action<Client> _onConnected;
+
+        protected Client()
+        {
+        }
+
+        /// <summary>
+        /// onConnected is called each time the link comes up, before Connected is raised.
+        /// </summary>
+        protected Client(Action<Client> onConnected)
+        {
+            _onConnected = onConnected;
+        }
 
         /// <summary>
         /// Pause between connection attempts, in milliseconds.
@@ -69,7 +82,7 @@ namespace Rennodex.Panel.Common.Communication
             Disconnect();
         }
 
-        public void Write(byte[] data)
+        public virtual void Write(byte[] data)
         {
             Write(new ArraySegment<byte>(data, 0, data.Length));
         }
@@ -82,7 +95,29 @@ namespace Rennodex.Panel.Common.Communication
         /// <summary>
         /// One connection attempt; true when the link is up.
         /// </summary>
-        protected abstract bool Connect();
+        /// <summary>
+        /// One connection attempt; a client without a link of its own (one that hands on another
+        /// client's) has nothing to connect.
+        /// </summary>
+        protected virtual bool Connect() => false;
+
+        /// <summary>
+        /// One connection attempt on the calling thread, with no reconnecting afterwards.
+        /// </summary>
+        public virtual bool OpenSync()
+        {
+            return IsConnected || Connect();
+        }
+
+        /// <summary>
+        /// Drops the link; while Open is in force it is made again.
+        /// </summary>
+        public virtual void Refresh()
+        {
+            Disconnect();
+        }
+
+        protected virtual string GetConnectionInfo() => ToString();
 
         /// <summary>
         /// The current link (socket, port...), null when there is none.
@@ -216,6 +251,7 @@ namespace Rennodex.Panel.Common.Communication
 
         protected virtual void RaiseConnected()
         {
+            _onConnected?.Invoke(this);
             Connected?.Invoke(this, EventArgs.Empty);
         }
 
@@ -232,6 +268,8 @@ namespace Rennodex.Panel.Common.Communication
         /// <summary>
         /// The segment is valid only during the handlers' call.
         /// </summary>
+        protected void RaiseDataReceived1(ArraySegment<byte> data) => RaiseDataReceived(data);
+
         protected void RaiseDataReceived(ArraySegment<byte> data)
         {
             DataReceived1?.Invoke(data);

@@ -29,14 +29,6 @@ namespace Rennodex.Panel.Common.Communication
 
         public override bool IsConnected => GetLink<TcpClient>()?.Connected == true;
 
-        /// <summary>
-        /// One connection attempt on the calling thread, with no reconnecting afterwards.
-        /// </summary>
-        public bool OpenSync()
-        {
-            return IsConnected || Connect();
-        }
-
         protected override bool Connect()
         {
             var tcpClient = new TcpClient();

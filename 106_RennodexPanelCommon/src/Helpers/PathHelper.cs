@@ -1,4 +1,7 @@
 using System;
+using System.IO;
+using System.Reflection;
+using Rennodex.Converter.Logger;
 
 namespace Rennodex.Panel.Common.Helpers
 {
@@ -13,6 +16,22 @@ namespace Rennodex.Panel.Common.Helpers
         public static string GetAppFolder()
         {
             return AppDomain.CurrentDomain.BaseDirectory;
+        }
+
+        /// <summary>
+        /// The same folder as <see cref="GetAppFolder"/>.
+        /// </summary>
+        public static string GetApplicationFolder()
+        {
+            return GetAppFolder();
+        }
+
+        /// <summary>
+        /// The program's own log folder: the log root\entry assembly name, where its event log is written.
+        /// </summary>
+        public static string GetAppLogFolder()
+        {
+            return Path.Combine(EventsLogger.GetLogFolder(), Assembly.GetEntryAssembly()?.GetName().Name ?? nameof(EventsLogger));
         }
     }
 }

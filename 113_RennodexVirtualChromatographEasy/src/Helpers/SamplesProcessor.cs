@@ -6,7 +6,7 @@ namespace Rennodex.VirtualChromatograph.EasySep.Helpers {
     /// Turns device-rate readings into output-rate samples: averages whole groups when the device
     /// rate is at least the output rate, otherwise interpolates between consecutive readings.
     /// </summary>
-    internal class SamplesProcessor {
+    public class SamplesProcessor {
         private readonly int _count;
         private readonly int _deviceFrequency;
         private int _frequency;

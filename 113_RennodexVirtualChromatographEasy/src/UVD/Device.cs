@@ -5,7 +5,7 @@ using System.IO.Ports;
 using System.Linq;
 using System.Threading;
 using Rennodex.Converter.Logger;
-using Rennodex.Panel.Common.Attributes;
+using FrameProcessor = Rennodex.VirtualChromatograph.EasySep.Helpers.FrameProcessor;
 using Rennodex.Panel.Common.Helpers;
 using Rennodex.Panel.Common.ParamsModelPresenter;
 using Rennodex.Panel.Common.Primitives.Helpers;
@@ -140,7 +140,7 @@ namespace Rennodex.VirtualChromatograph.EasySep.UVD
         {
             try
             {
-                return SendPacketWithConfirm(new SystemTimePacket(), ResponseOkPacket.IdPacket, 1000);
+                return SendPacketWithConfirm(new SystemTimePacket(), ResponseOkPacket.ID, 1000);
             }
             catch (Exception)
             {
@@ -259,9 +259,9 @@ namespace Rennodex.VirtualChromatograph.EasySep.UVD
             // the line, and the loop ends once the connection drops.
             PanelThreadHelper.StartThread(() =>
             {
-                SendPacketWithConfirm(new SerialNumberRequestPacket(), SerialNumberPacket.IdPacket, 1000);
-                SendPacketWithConfirm(new SystemTimePacket(), ResponseOkPacket.IdPacket, 1000);
-                SendPacketWithConfirm(new RequestDetectorSettings(), DetectorSettingsPacket.IdPacket, 1000);
+                SendPacketWithConfirm(new SerialNumberRequestPacket(), SerialNumberPacket.ID, 1000);
+                SendPacketWithConfirm(new SystemTimePacket(), ResponseOkPacket.ID, 1000);
+                SendPacketWithConfirm(new RequestDetectorSettings(), DetectorSettingsPacket.ID, 1000);
                 var c = 0;
                 while (_connection?.IsConnected ?? false)
                 {
@@ -272,13 +272,13 @@ namespace Rennodex.VirtualChromatograph.EasySep.UVD
                         // Asks the device to clear its injection flag once an external start has
                         // been seen.
                         _getDetectorDataPacket.ResetInjectionFlag = Flag > 0;
-                        SendPacketWithConfirm(_getDetectorDataPacket, DetectorDataPacket.IdPacket, 1000);
+                        SendPacketWithConfirm(_getDetectorDataPacket, DetectorDataPacket.ID, 1000);
 
 
 
                         if ((c % 5) == 0)
                         {
-                            SendPacketWithConfirm(new GetStatusPacket(), StatePacket.IdPacket, 1000);
+                            SendPacketWithConfirm(new GetStatusPacket(), StatePacket.ID, 1000);
                             c = 0;
                         }
 
@@ -389,7 +389,7 @@ namespace Rennodex.VirtualChromatograph.EasySep.UVD
                         SpectrumSamples = new float[SpectrumSignalCountPerScan];
                     }
 
-                    SendPacketWithConfirm(_startSpectrumScanPacket, ResponseOkPacket.IdPacket);
+                    SendPacketWithConfirm(_startSpectrumScanPacket, ResponseOkPacket.ID);
                     break;
             }
 
@@ -439,13 +439,13 @@ namespace Rennodex.VirtualChromatograph.EasySep.UVD
                 });
             }
 
-            SendPacketWithConfirm(packet, ResponseOkPacket.IdPacket);
+            SendPacketWithConfirm(packet, ResponseOkPacket.ID);
         }
 
         public void StopAnalysis()
         {
             M = false;
-            SendPacketWithConfirm(new StopPacket(), ResponseOkPacket.IdPacket);
+            SendPacketWithConfirm(new StopPacket(), ResponseOkPacket.ID);
         }
 
         /// <summary>
@@ -478,7 +478,7 @@ namespace Rennodex.VirtualChromatograph.EasySep.UVD
                     return;
                 }
 
-                SendPacketWithConfirm(_setDetectorSettingsPacket, ResponseOkPacket.IdPacket, 3000);
+                SendPacketWithConfirm(_setDetectorSettingsPacket, ResponseOkPacket.ID, 3000);
                 var q = 0;
                 // Polls CurrentWaveLength, which the polling thread refreshes, for up to about 15
                 // seconds. The method returns even if the target is never reached.
@@ -911,7 +911,7 @@ namespace Rennodex.VirtualChromatograph.EasySep.UVD
 
                 if ((DeuteriumLamp > 0) != value)
                 {
-                    SendPacketWithConfirm(new DeuteriumLampPacket() { IsOn = value }, ResponseOkPacket.IdPacket);
+                    SendPacketWithConfirm(new DeuteriumLampPacket() { IsOn = value }, ResponseOkPacket.ID);
                 }
             }
         }
@@ -927,7 +927,7 @@ namespace Rennodex.VirtualChromatograph.EasySep.UVD
             set
             {
                 IsCalibrationStarted = true;
-                SendPacketWithConfirm(new StartCalibrationPacket(), ResponseOkPacket.IdPacket,
+                SendPacketWithConfirm(new StartCalibrationPacket(), ResponseOkPacket.ID,
                     (int)TimeSpan.FromMinutes(5).TotalMilliseconds);
                 SetProperty(ref _startCalibration, value, StartCalibrationPropertyName);
                 IsCalibrationStarted = false;
@@ -945,7 +945,7 @@ namespace Rennodex.VirtualChromatograph.EasySep.UVD
             set
             {
                 IsDarkCalibrationStarted = true;
-                SendPacketWithConfirm(new StartDarkCurrentCalibrationPacket(), ResponseOkPacket.IdPacket,
+                SendPacketWithConfirm(new StartDarkCurrentCalibrationPacket(), ResponseOkPacket.ID,
                     (int)TimeSpan.FromMinutes(5).TotalMilliseconds);
                 SetProperty(ref _startDarkCalibration, value, StartDarkCalibrationPropertyName);
                 IsDarkCalibrationStarted = false;
@@ -963,7 +963,7 @@ namespace Rennodex.VirtualChromatograph.EasySep.UVD
             get { return _resetLamp; }
             set
             {
-                SendPacketWithConfirm(new ResetLampUsagePacket(), ResponseOkPacket.IdPacket);
+                SendPacketWithConfirm(new ResetLampUsagePacket(), ResponseOkPacket.ID);
                 SetProperty(ref _resetLamp, value, ResetLampPropertyName);
             }
         }
@@ -979,7 +979,7 @@ namespace Rennodex.VirtualChromatograph.EasySep.UVD
             set
             {
                 IsAutoCheckingStarted = true;
-                SendPacketWithConfirm(new StartAutoCheckingPacket(), ResponseOkPacket.IdPacket,
+                SendPacketWithConfirm(new StartAutoCheckingPacket(), ResponseOkPacket.ID,
                     (int)TimeSpan.FromMinutes(5).TotalMilliseconds);
                 IsAutoCheckingStarted = false;
                 SetProperty(ref _startAutoChecking, value, StartAutoCheckingPropertyName);

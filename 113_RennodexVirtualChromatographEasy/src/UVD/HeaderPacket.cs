@@ -22,8 +22,8 @@ namespace Rennodex.VirtualChromatograph.EasySep.UVD
             wrapper.AsByte(() => Length, b => { });
             // Source and target are always written as 0x40 and 1, ignoring the properties; the
             // properties only take what was read.
-            wrapper.AsByte(() => 0x40, b => Source = b);
-            wrapper.AsByte(() => 1, b => Target = b);
+            wrapper.AsByte(() => (byte)0x40, b => Source = b);
+            wrapper.AsByte(() => (byte)1, b => Target = b);
             wrapper.AsByte(() => Id, b => Id = b);
         }
 

@@ -88,6 +88,7 @@ namespace Rennodex.Tests.PanelCommon
         public void Initialize(InstrumentSettings settings) => Settings = settings;
         public InstrumentSettings Settings { get; private set; }
         public string PluginId => "Test";
+        public InstrumentNamespace NameSpace { get; }
         public void RefreshParamInfos() { }
         public void RunConfig() { }
         public void Connect(string connection) => throw new NotSupportedException();
@@ -216,7 +217,7 @@ namespace Rennodex.Tests.PanelCommon
         {
             var @params = new Params();
             var param = new Param("D", 1, "P", (ParamInfo)null);
-            @params[new ParamKey("D", 1, "P")] = param;
+            @params[new Id("D", 1, "P")] = param;
 
             Assert.Same(param, @params[new ParamId { DeviceId = "D", DeviceNumber = 1, ParameterId = "P" }.ToId()]);
             Assert.Null(@params["D", 2, "P"]);

@@ -7,13 +7,13 @@ namespace Rennodex.Panel.Common
     /// parts are equal, so a key built anew finds the parameter stored under an earlier one.
     /// </summary>
     [Serializable]
-    public sealed class ParamKey : IEquatable<ParamKey>
+    public sealed class Id : IEquatable<Id>
     {
-        public ParamKey()
+        public Id()
         {
         }
 
-        public ParamKey(string deviceId, int deviceNumber, string paramId)
+        public Id(string deviceId, int deviceNumber, string paramId)
         {
             DeviceId = deviceId;
             DeviceNumber = deviceNumber;
@@ -26,7 +26,7 @@ namespace Rennodex.Panel.Common
 
         public string ParamId { get; set; }
 
-        public bool Equals(ParamKey other)
+        public bool Equals(Id other)
         {
             return other != null
                    && DeviceNumber == other.DeviceNumber
@@ -34,7 +34,7 @@ namespace Rennodex.Panel.Common
                    && string.Equals(ParamId, other.ParamId, StringComparison.Ordinal);
         }
 
-        public override bool Equals(object obj) => Equals(obj as ParamKey);
+        public override bool Equals(object obj) => Equals(obj as Id);
 
         public override int GetHashCode() => HashCode.Combine(DeviceId, DeviceNumber, ParamId);
 
