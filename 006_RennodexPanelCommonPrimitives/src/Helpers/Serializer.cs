@@ -17,7 +17,7 @@ namespace Rennodex.Panel.Common.Primitives.Helpers
     /// Saves and loads objects as XML through cached XmlSerializer instances, or as JSON through
     /// DefaultOptions, over streams, files, strings and byte arrays.
     /// </summary>
-    public static class Serializer
+    public static partial class Serializer
     {
         /// <summary>
         /// Private-use character that stands in for '\0', which XML text cannot carry; used by
