@@ -9,6 +9,7 @@ using Rennodex.Converter.Logger;
 using Rennodex.MoxaUtils;
 using Rennodex.Panel.Common;
 using Rennodex.Panel.Common.Helpers;
+using Rennodex.Panel.Common.Primitives;
 using Rennodex.Panel.Common.Primitives.Helpers;
 using Rennodex.Panel.CommonPM3;
 using Rennodex.Panel.Instrument.Aggregator.Helpers;

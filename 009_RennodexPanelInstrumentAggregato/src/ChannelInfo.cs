@@ -83,7 +83,7 @@ namespace Rennodex.Panel.Instrument.Aggregator
                     // Float signals are scan (3D) data; any other integrable type is point data.
                     if (newParam.Info.Integrable)
                     {
-                        DataFormat = newParam.Info.Type == typeof(float) ? ChannelDataFormat.Scan : ChannelDataFormat.Point;
+                        DataFormat = newParam.Info.Type == typeof(float) ? ChannelDataFormat.Single : ChannelDataFormat.Double;
                     }
 
                     // Only an analog parameter with this channel's id becomes the signal.

@@ -38,7 +38,7 @@ namespace Rennodex.Panel.Instrument.Aggregator
             _fileNameX = Path.Combine(channelFolder, ChromatogramWrapper.ChannelXDataFileName);
 
             var format = channel.Info.DataFormat;
-            _dataItemSize = format == ChannelDataFormat.Float64 ? 8 : 4;
+            _dataItemSize = format == ChannelDataFormat.Double ? 8 : 4;
             Channel = channel;
             _param = ((ChannelInfo)channel.Info).SignalParam;
             if (IsDiagnosticCustomFrequency())
@@ -86,7 +86,7 @@ namespace Rennodex.Panel.Instrument.Aggregator
             {
                 // An exception is logged and swallowed, so one failed tick does not stop later
                 // ticks.
-                Logger.EventsLogger.Error(this, e, "{4A0C2382-1B9B-4994-90DE-111FE5A10BCE}");
+                Converter.Logger.EventsLogger.Error(this, e, "{4A0C2382-1B9B-4994-90DE-111FE5A10BCE}");
             }
         }
 
@@ -175,19 +175,19 @@ namespace Rennodex.Panel.Instrument.Aggregator
                     _capacity *= Channel.Info.CountPerScan;
                 }
 
-                Logger.EventsLogger.Debug(this, "Создаю файл для канала {0} {1}", Channel.Id, FileNameY);
+                Converter.Logger.EventsLogger.Debug(this, "Создаю файл для канала {0} {1}", Channel.Id, FileNameY);
                 // FileMode.Create truncates data left by an earlier run; FileShare.ReadWrite lets
                 // readers open the file while it is still being written.
                 _fileY = new FileStream(_fileNameY, FileMode.Create,
                     FileAccess.Write, FileShare.ReadWrite);
 
-                Logger.EventsLogger.Debug(this, "Создаю файл для канала {0} {1}", Channel.Id, FileNameX);
+                Converter.Logger.EventsLogger.Debug(this, "Создаю файл для канала {0} {1}", Channel.Id, FileNameX);
                 _fileX = new FileStream(_fileNameX, FileMode.Create,
                     FileAccess.Write, FileShare.ReadWrite);
             }
             catch (Exception e)
             {
-                Logger.EventsLogger.Error(this, e, "{EFF9B736-EE9A-4B31-8D23-72F96130D915}");
+                Converter.Logger.EventsLogger.Error(this, e, "{EFF9B736-EE9A-4B31-8D23-72F96130D915}");
             }
         }
 
@@ -199,19 +199,19 @@ namespace Rennodex.Panel.Instrument.Aggregator
                 {
                     _fileY.Dispose();
                     _fileY = null;
-                    Logger.EventsLogger.Debug(this, "Файл канала {0} {1} закрыт", Channel.Info.Name, _fileNameY);
+                    Converter.Logger.EventsLogger.Debug(this, "Файл канала {0} {1} закрыт", Channel.Info.Name, _fileNameY);
                 }
 
                 if (_fileX != null)
                 {
                     _fileX.Dispose();
                     _fileX = null;
-                    Logger.EventsLogger.Debug(this, "Файл канала {0} {1} закрыт", Channel.Info.Name, _fileNameX);
+                    Converter.Logger.EventsLogger.Debug(this, "Файл канала {0} {1} закрыт", Channel.Info.Name, _fileNameX);
                 }
             }
             catch (Exception e)
             {
-                Logger.EventsLogger.Error(this, e, "{CB37C020-947B-4A84-B66D-581335F626F9}");
+                Converter.Logger.EventsLogger.Error(this, e, "{CB37C020-947B-4A84-B66D-581335F626F9}");
             }
         }
 

@@ -12,13 +12,17 @@ using System.Threading.Tasks;
 using Analytic4.DBClient;
 using Analytic4.Model;
 using Rennodex.A4MSD.Data.StoreUtils;
+#if MSD
 using Rennodex.A4MSD.ChannelBuilder.BuilderClasses;
+#endif
 using Rennodex.Converter.Logger;
 using Rennodex.Panel.Common;
 using Rennodex.Panel.Common.Helpers;
 using Rennodex.Panel.Common.Primitives.Helpers;
 using Rennodex.Panel.Instrument.Aggregator.Helpers;
+#if MSD
 using Rennodex.Panel.Instrument.Aggregator.MsdQ3;
+#endif
 using Rennodex.Panel.Instrument.Aggregator.Nc;
 using Rennodex.Panel.Instrument.Aggregator.Nc.Analysing;
 using Rennodex.Panel.Instrument.Aggregator.Nc.Channels;
@@ -366,11 +370,13 @@ namespace Rennodex.Panel.Instrument.Aggregator
                     channel.Channel.Channel.samples_info.frequency = channel.SessionChannel.Info.ActualFrequency;
                 else
                     channel.Channel.Channel.samples_info.frequency = channel.SessionChannel.Info.Frequency;
+#if MSD
                 var m = channel.SessionChannel.Info as MsdChannelInfo;
                 // These flags are set after the sample object above is built. A change to
                 // haveXValues therefore takes effect on the next send, not this one.
                 channel.Channel.Channel.samples_info.extra.haveXValues = m is { IsFrequencyFloat: true };
                 channel.Channel.Channel.samples_info.extra.msdScanIds = m != null ? m.ScanIds.Cast<int>().ToArray() : [];
+#endif
 
                 try
                 {
@@ -381,7 +387,7 @@ namespace Rennodex.Panel.Instrument.Aggregator
                         // channel.
                         if (!channel.YCreatedOnServer)
                         {
-                            var result = _client.SendSamples(Project, Wrapper!.Chromatogram.id!.Value, channel.Channel.Channel.id, [], SamplesType.Y).Result;
+                            var result = _client.SendSamples(Project, Wrapper!.Chromatogram.id!.Value, channel.Channel.Channel.id, [], SamplesType.y).Result;
                             ResponseProcessor.Process(result, true);
                             if (result.HasException)
                             {
@@ -398,7 +404,7 @@ namespace Rennodex.Panel.Instrument.Aggregator
                         {
                             if (!channel.XCreatedOnServer)
                             {
-                                var result = _client.SendSamples(Project, Wrapper!.Chromatogram.id!.Value, channel.Channel.Channel.id, [], SamplesType.X).Result;
+                                var result = _client.SendSamples(Project, Wrapper!.Chromatogram.id!.Value, channel.Channel.Channel.id, [], SamplesType.x).Result;
                                 if (ResponseProcessor.Process(result, true).HasException)
                                 {
                                     _trouble = true;
@@ -504,7 +510,9 @@ namespace Rennodex.Panel.Instrument.Aggregator
                 injection.panel_info.modeEx = modeConfigEx;
                 injection.panel_info.config = "Coming soon...";
                 injection.panel_info.configEx = aggregator?.GetModeConfigEx(_package, ParamCategory.RandomParam);
+#if MSD
                 injection.panel_info.msdEx = aggregator?.GetMsdModeEx();
+#endif
                 injection.panel_info.instruments = GetInstrumentInfos();
                 injection.panel_info.data = new A4PanelData
                 {
@@ -668,6 +676,7 @@ namespace Rennodex.Panel.Instrument.Aggregator
                     new FileStream(channel.ChannelWriter.FileNameY, FileMode.Open, FileAccess.Read, FileShare.ReadWrite),
                     new FileStream(channel.ChannelWriter.FileNameX, FileMode.Open, FileAccess.Read, FileShare.ReadWrite));
 
+#if MSD
                 if (bundle.SessionChannel is MsdSessionChannel m)
                 {
                     if (m.MsdChannel is MsdQ3Channel q3MSDChannel)
@@ -714,6 +723,7 @@ namespace Rennodex.Panel.Instrument.Aggregator
                         };
                     }
                 }
+#endif
 
                 _channelBundles.Add(bundle);
                 // The channel array is rebuilt after every addition so the injection always lists

@@ -19,7 +19,7 @@ namespace Rennodex.Panel.Instrument.Aggregator
         /// Placeholder for ids whose parameter is not present; its Assigned is expected to print as
         /// empty.
         /// </summary>
-        private readonly Param _dummyParam = new("", 0, "", null, null);
+        private readonly Param _dummyParam = new("", 0, "", (ParamInfo)null, null);
 
         public CommentProcessor(string comment, Action<string> commentSetter)
         {

@@ -8,7 +8,7 @@ using Rennodex.A4MSD.Data.StoreUtils;
 using Rennodex.Converter.Logger;
 using Rennodex.Panel.Common;
 using Rennodex.Panel.Common.Helpers;
-using Rennodex.Panel.Common.Params;
+using Rennodex.Panel.Instrument.Aggregator.Nc.Channels;
 using Rennodex.Panel.Common.Primitives;
 using Rennodex.Panel.Common.Primitives.Helpers;
 

@@ -9,6 +9,7 @@ using Rennodex.Panel.Common;
 using Rennodex.Panel.Common.Helpers;
 using Rennodex.Panel.Common.Primitives.Helpers;
 using Rennodex.Panel.Instrument.Aggregator.Helpers;
+using Rennodex.Panel.Instrument.Aggregator.Nc.Channels;
 
 namespace Rennodex.Panel.Instrument.Aggregator
 {

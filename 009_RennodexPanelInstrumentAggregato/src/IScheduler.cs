@@ -23,6 +23,10 @@ public interface IScheduler : INotifyPropertyChanged
 	void SetCurrentChromatogram(int chromatogramId, IAnalysisPackage package);
 	void ChromatogramCalculated(string project, int chromatogramId);
 	bool GetIsActive();
+	/// <summary>
+	/// True while the schedule is running an analysis sequence; the panel is not closed meanwhile.
+	/// </summary>
+	bool IsBusy { get; }
 	void ConnectDevices();
 	void DisconnectDevices();
 	string[] GetActiveProjects();

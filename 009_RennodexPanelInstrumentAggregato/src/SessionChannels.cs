@@ -83,9 +83,9 @@ namespace Rennodex.Panel.Instrument.Aggregator
                     // this parameter's tag get updated. With no match, the parameter is ignored.
                     var channel = this.OfType<SessionChannel>().FirstOrDefault(ch =>
                         ch.Info != null &&
-                        ch.Info.SignalParam != null &&
-                        ch.Info.SignalParam.Info.Integrable &&
-                        ch.Info.Device == param.Tag);
+                        ((ChannelInfo)ch.Info).SignalParam != null &&
+                        ((ChannelInfo)ch.Info).SignalParam.Info.Integrable &&
+                        ((ChannelInfo)ch.Info).Device == param.Tag);
 
                     if (channel == null)
                         return;
@@ -104,7 +104,7 @@ namespace Rennodex.Panel.Instrument.Aggregator
         {
             // Channels are matched by signal parameter reference. Removing a non-signal parameter
             // changes nothing.
-            var channel = this.OfType<SessionChannel>().FirstOrDefault(ch => ch.Info.SignalParam == param);
+            var channel = this.OfType<SessionChannel>().FirstOrDefault(ch => ((ChannelInfo)ch.Info).SignalParam == param);
             if (channel == null)
                 return;
             Remove(channel);

@@ -1,6 +1,4 @@
 using System.Text.Json;
-using Rennodex.Panel.Common.CAN;
-using Rennodex.Panel.Common.CAN.Messages.Params;
 
 namespace Rennodex.Panel.Msd;
 

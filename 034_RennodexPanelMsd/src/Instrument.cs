@@ -29,6 +29,7 @@ using Rennodex.Panel.MSD.Model.MRM;
 using YamlDotNet.Serialization;
 using YamlDotNet.Serialization.NamingConventions;
 using InteractivityCommand = Rennodex.Panel.Common.Services.InteractivityCommand;
+using ModeType = Rennodex.Panel.Common.ModeType;
 using MSDType = Rennodex.Panel.Common.MSDType;
 using Param = Rennodex.Panel.Common.Param;
 using ParamInfo = Rennodex.Panel.Common.ParamInfo;
@@ -851,7 +852,7 @@ public class Instrument : NotifyPropertyChanged, IMSDInstrument, ILicenseDepende
 
         canParam.Data = BitConverter.ToUInt32(can.Data);
 
-        if (can.CanType == _canParameters.VGH_POSITION_1621.Id)
+        if (can.CanType == _canParameters.VGH_PUMP1_SPD_1621.Id)
         {
             // Pump speed is shown as a percentage of MaxPumpSpeed, e.g. 450 of 900 gives 50.
             // MaxPumpSpeed starts at 0 until the device answers GetMaxPumpSpeed, which yields
@@ -1282,7 +1283,7 @@ public class Instrument : NotifyPropertyChanged, IMSDInstrument, ILicenseDepende
     public event Action<IInstrument> Stopped;
     private readonly Param _shuttingDownParam;
     private double _maxPumpSpeed;
-    private TimeSpan? _analysisTime;
+    private double? _analysisTime;
     private MSDType _msdType;
     private InstrumentStage _instrumentStage = InstrumentStage.Ok;
     private MrmWritable? _mrmWritable;

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using Rennodex.Panel.Common.ParamsModelPresenter;
 using Rennodex.Panel.Periphery.Common.Helpers;
-using Rennodex.Panel.Periphery.Common.Parameters;
 
 namespace Rennodex.Panel.MSD;
 

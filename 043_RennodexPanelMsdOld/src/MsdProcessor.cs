@@ -295,7 +295,10 @@ namespace Rennodex.Panel.MsdOld
 
                 // остановим, если уже был запущен поток, для того чтобы установить params коннекта на новые
                 if (_connectionGuardian != null && _connectionGuardian.IsAlive)
-                    _connectionGuardian.Abort();
+                {
+                    _isConnectionActual = false;
+                    _connectionGuardian.Join();
+                }
                 _isConnectionActual = true;
 
                 _connectionGuardian = PanelThreadHelper.StartThread(GuardConnection, "MSDConnectionGuardian", true);

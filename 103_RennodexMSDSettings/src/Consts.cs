@@ -84,7 +84,8 @@ namespace Rennodex.MSD.Settings {
         /// Profile keeps the full data, while Centroid keeps the reduced peaks.
         /// </summary>
         Profile = 1,
-        Centroid = 2
+        Centroid = 2,
+        TSim = 3
     }
 
     /// <summary>

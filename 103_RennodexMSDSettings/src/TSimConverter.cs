@@ -17,7 +17,7 @@ namespace Rennodex.MSD.Settings
     /// Works on a deep clone unless doNotClone is set, so by default the caller's settings are
     /// untouched. A scan type other than the three handled returns null.
     /// </summary>
-    public static MSDSettings ToOriginalMSDSettings(MSDSettings newMsdSettings, MSConfig config, bool doNotClone = false)
+    public static MSDSettings ToOriginalMSDSettings(MSDSettings newMsdSettings, MSConfig config = null, bool doNotClone = false)
     {
       config = config ?? new MSConfig();
       var settings = doNotClone ? newMsdSettings : DeepCloneEx(newMsdSettings);

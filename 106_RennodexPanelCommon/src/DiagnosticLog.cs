@@ -18,9 +18,10 @@ namespace Rennodex.Panel.Common
     public class DiagnosticLog
     {
         /// <summary>
-        /// Lifetime in minutes, 1440 being 24 hours, after which the log raises Aged.
+        /// Lifetime, 24 hours, after which the log raises Aged; checked every AgeCheckPeriod milliseconds.
         /// </summary>
-        internal static int LogLifeTime = 1440;
+        internal static TimeSpan LogLifeTime = TimeSpan.FromMinutes(1440);
+        internal static int AgeCheckPeriod = 10 * 1000;
 
         private const int DefaultStorageDays = 15;
 
@@ -90,7 +91,7 @@ namespace Rennodex.Panel.Common
 
             _ageTimer = new Timer(CheckLogAge);
             // The first check runs at once, then every 10 seconds until the log has aged.
-            _ageTimer.Change(0, 10 * 1000);
+            _ageTimer.Change(0, AgeCheckPeriod);
         }
 
         /// <summary>
@@ -225,7 +226,7 @@ namespace Rennodex.Panel.Common
         {
             // Fires once the elapsed time exceeds the lifetime; the timer is then disposed, so Aged
             // is raised at most once.
-            if (Math.Abs((DateTime.Now - _startTime).TotalMinutes) <= LogLifeTime)
+            if ((DateTime.Now - _startTime).Duration() <= LogLifeTime)
             {
                 return;
             }

@@ -1,4 +1,5 @@
 using System;
+using Rennodex.Panel.Common.ParamsModelPresenter;
 
 namespace Rennodex.UsrManagement
 {

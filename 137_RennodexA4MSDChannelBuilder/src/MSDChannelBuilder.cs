@@ -132,13 +132,13 @@ namespace Rennodex.A4MSD.ChannelBuilder
             {
                 switch (rule.RuleType)
                 {
-                    case BuilderRuleType.ClassicMode:
+                    case RuleTypes.Classic:
                         ProcessClassic(scan, x, scanId, (ClassicRule)rule);
                         break;
-                    case BuilderRuleType.IgnoreSegments:
+                    case RuleTypes.IgnoreSegment:
                         ProcessIgnoreSegment(scan, x, scanId, (IgnoreSegmentRule)rule);
                         break;
-                    case BuilderRuleType.China:
+                    case RuleTypes.China:
                         ProcessChina(scan, x, scanId, (ChinaRule)rule);
                         break;
                 }
@@ -199,7 +199,7 @@ namespace Rennodex.A4MSD.ChannelBuilder
                 {
                     if (MSDHelper.GetScanId(currSegment, numScanInSegment) == scanId)
                     {
-                        return this.GetScanAsString(sScan.ElementaryScans, sScan.Type == SetupScanType.TSim);
+                        return this.GetScanAsString(sScan.ElementaryScans, sScan.Type == ScanType.Sim);
                     }
                     else
                     {

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.Threading;
 using Rennodex.Panel.Common.Helpers;
+using Rennodex.Panel.Instrument.Aggregator.Nc.Channels;
 
 namespace Rennodex.Panel.Instrument.Aggregator.Helpers
 {

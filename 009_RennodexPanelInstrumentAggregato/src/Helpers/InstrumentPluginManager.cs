@@ -38,7 +38,7 @@ namespace Rennodex.Panel.Instrument.Aggregator.Helpers
 
         protected override void OnError(Exception e, string message)
         {
-            this.Error(e, message);
+            EventsLogger.Error(this, e, message);
         }
 
         /// <summary>

@@ -23,7 +23,7 @@ public static class ModeHelper
 
     public static Func<string, string>? FromChromatogramModeGetter { get; set; }
 
-    public static InstrumentMethod GetInstrumentMethod(this Nc.Aggregator aggregator)
+    public static InstrumentMethod GetInstrumentMethod(this Aggregator aggregator)
     {
         var instruments = aggregator.Instruments;
         var method = new InstrumentMethod();
@@ -44,13 +44,13 @@ public static class ModeHelper
         return method;
     }
 
-    public static string GetModeXml(this Nc.Aggregator aggregator)
+    public static string GetModeXml(this Aggregator aggregator)
     {
         var method = aggregator.GetInstrumentMethod();
         return Serializer.SerializeToStrig(method, null);
     }
 
-    public static void SetModeXml(this Nc.Aggregator aggregator, string modeStr, ModeType modeType)
+    public static void SetModeXml(this Aggregator aggregator, string modeStr, ModeType modeType)
     {
         var method = GetMode(modeStr);
         if (method == null)
@@ -174,7 +174,7 @@ public static class ModeHelper
         return formattable.ToString("0.##", CultureInfo.InvariantCulture);
     }
 
-    public static A4ModeConfig? GetModeConfigEx(this Nc.Aggregator aggregator, IAnalysisPackage package, ParamCategory category)
+    public static A4ModeConfig? GetModeConfigEx(this Aggregator aggregator, IAnalysisPackage package, ParamCategory category)
     {
         // The peripheral device is added as an extra instrument, so its parameters appear in the
         // report after the aggregator's instruments.

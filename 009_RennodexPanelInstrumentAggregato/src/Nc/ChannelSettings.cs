@@ -3,6 +3,7 @@ using System.Xml.Serialization;
 using Rennodex.Panel.Instrument.Aggregator.Helpers;
 using Rennodex.Panel.Instrument.Aggregator.Nc.Helpers;
 using Rennodex.Panel.Common;
+using Rennodex.Panel.Instrument.Aggregator.Nc.Channels;
 
 namespace Rennodex.Panel.Instrument.Aggregator.Nc
 {

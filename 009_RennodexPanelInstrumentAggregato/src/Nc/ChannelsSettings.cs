@@ -1,4 +1,5 @@
 using Rennodex.Panel.Common;
+using Rennodex.Panel.Instrument.Aggregator.Nc.Channels;
 using System.Collections.ObjectModel;
 using System.Linq;
 

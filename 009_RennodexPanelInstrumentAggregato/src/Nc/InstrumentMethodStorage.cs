@@ -6,16 +6,12 @@ using Rennodex.Panel.Common;
 using Rennodex.Panel.Common.Helpers;
 using Rennodex.Panel.Common.Primitives.Helpers;
 using Rennodex.Panel.Instrument.Aggregator.Helpers;
+#if MSD
 using Rennodex.Panel.MSD;
 using Rennodex.Panel.MSD.Model.Mode;
 using Rennodex.Panel.MSD.Model.The3Quadrupole;
-using PrimitivesXml;
-using Rennodex.Panel.Common.Mode;
-using Rennodex.Panel.Common.Mode.WriteParamControls.Secvence;
-using Rennodex.Panel.Common.Mode.WriteParamControls.TimedEventPoints;
-using Rennodex.Panel.Instrument.Aggregator.DeviceSupport;
-using Rennodex.Panel.LIST.Common.Mode;
 using Rennodex.Panel.MSD.Model.MRM;
+#endif
 using ModeType = Rennodex.Panel.Common.ModeType;
 
 namespace Rennodex.Panel.Instrument.Aggregator.Nc

@@ -76,7 +76,7 @@ namespace Rennodex.DataManager.Analytic
                     A4Method method = null;
                     if (dataResponse.item.method?.id != null)
                     {
-                        var methodResponse = _client.GetMethodById(project, dataResponse.item.method.id.Value).Result;
+                        var methodResponse = _client.GetMethodById(project, dataResponse.item.method.id).Result;
                         if (methodResponse.IsSuccessful)
                             method = methodResponse.item;
                     }

@@ -80,7 +80,7 @@ namespace Rennodex.Panel3.Communication
             GetFileNameEvent = new ManualResetEvent(false);
             Version = Assembly.GetAssembly(typeof (AggregatorChannel)).GetName().Version?.ToString() ?? "";
             Ip = LocalIpHelper.GetLocalIpFor(CommandLine.anl_url);
-            Logger.EventsLogger.Debug(nameof(AggregatorChannel) + " static Ctor", "+");
+            Converter.Logger.EventsLogger.Debug(nameof(AggregatorChannel) + " static Ctor", "+");
             OurPowerMonitorClient.Instance.SettingsChanged += PowerSettingsChanged;
             OurPowerMonitorClient.Instance.UPSChanged += UPSChanged;
             LinkFollowingHelper.FollowLinkImplementer = FollowLink;
@@ -118,7 +118,7 @@ namespace Rennodex.Panel3.Communication
                     tracker.Changed += changed;
                     HubContextProvider.Aggregator?.Clients?.All?.SendAsync("Interaction", interactivity);
                     if (!bundle.Event.WaitOne(3600000))
-                        Logger.EventsLogger.Debug(nameof(AggregatorChannel),$"Не дождался отклика от интерактивного окна id:{interactivity.Id}; header:{interactivity.Header}");
+                        Converter.Logger.EventsLogger.Debug(nameof(AggregatorChannel),$"Не дождался отклика от интерактивного окна id:{interactivity.Id}; header:{interactivity.Header}");
                     tracker.Changed -= changed;
                     HubContextProvider.Aggregator?.Clients?.All?.SendAsync("CloseInteraction", interactivity);
                     return bundle.Interactivity;
@@ -138,7 +138,7 @@ namespace Rennodex.Panel3.Communication
                 OnPercentsEx = (percents, title) => HubContextProvider.Aggregator?.Clients?.All?.SendAsync("ProgressPercents", percents),
                 OnGetFile = GetFile
             };
-            Logger.EventsLogger.Debug(nameof(AggregatorChannel) + " static Ctor", "+");
+            Converter.Logger.EventsLogger.Debug(nameof(AggregatorChannel) + " static Ctor", "+");
         }
 
         private static void UPSChanged(UPS obj)
@@ -222,7 +222,7 @@ namespace Rennodex.Panel3.Communication
             }
             catch (Exception ex)
             {
-                Logger.EventsLogger.Error("AggregatorChannel", ex, "{3C5DA425-1143-4612-8D9E-4EEBF9ED7937}");
+                Converter.Logger.EventsLogger.Error("AggregatorChannel", ex, "{3C5DA425-1143-4612-8D9E-4EEBF9ED7937}");
             }
         }
 
@@ -240,7 +240,7 @@ namespace Rennodex.Panel3.Communication
 
         private static void SubscribeAggregator(AggregatorEngine engine)
         {
-            Logger.EventsLogger.Debug("AggregatorChannel","SubscribeAggregator+");
+            Converter.Logger.EventsLogger.Debug("AggregatorChannel","SubscribeAggregator+");
             using (var r = new SynchronizedObservableCollectionReader<Param>(engine.Params))
             {
                 _updateTimer?.Dispose();
@@ -251,13 +251,13 @@ namespace Rennodex.Panel3.Communication
                 {
                     param.PropertyChanged -= ParamPropertyChanged;
                     param.PropertyChanged += ParamPropertyChanged;
-                }, e => Logger.EventsLogger.Error(nameof(SubscribeAggregator), e, "{7E814B15-D9AB-4812-A000-7E6166EE4275}"));
+                }, e => Converter.Logger.EventsLogger.Error(nameof(SubscribeAggregator), e, "{7E814B15-D9AB-4812-A000-7E6166EE4275}"));
 
                 engine.Devices.ProcessAll(device =>
                 {
                     device.PropertyChanged -= DevicePropertyChanged;
                     device.PropertyChanged += DevicePropertyChanged;
-                }, e => Logger.EventsLogger.Error(nameof(SubscribeAggregator), e, "{9CEFE9D8-5243-468A-91BA-7DAB9F33E154}"));
+                }, e => Converter.Logger.EventsLogger.Error(nameof(SubscribeAggregator), e, "{9CEFE9D8-5243-468A-91BA-7DAB9F33E154}"));
                 engine.Devices.CollectionChanged -= DevicesCollectionChanged;
                 engine.Devices.CollectionChanged += DevicesCollectionChanged;
                 engine.Params.CollectionChanged -= ParamsCollectionChanged;
@@ -272,17 +272,17 @@ namespace Rennodex.Panel3.Communication
             {
                 i.MethodReceived -= MsdMethodReceived;
                 i.MethodReceived += MsdMethodReceived;
-            }, e => Logger.EventsLogger.Error(nameof(SubscribeAggregator), e, "{EA6497BD-D0E9-4B0D-9E60-7BEF69A50AFD}"));
+            }, e => Converter.Logger.EventsLogger.Error(nameof(SubscribeAggregator), e, "{EA6497BD-D0E9-4B0D-9E60-7BEF69A50AFD}"));
             engine.Instruments.ProcessAll(i =>
             {
                 i.Value.ConnectedStateChanged -= InstrumentConnectedStateChanged;
                 i.Value.ConnectedStateChanged += InstrumentConnectedStateChanged;
-            }, e => Logger.EventsLogger.Error(nameof(SubscribeAggregator), e, "{CEEF4BCF-A1E8-46DD-9E3D-FC02860BABE6}"));
+            }, e => Converter.Logger.EventsLogger.Error(nameof(SubscribeAggregator), e, "{CEEF4BCF-A1E8-46DD-9E3D-FC02860BABE6}"));
             SubscribePeripheralDevicesConnectionChanged(engine.Aggregator.Scheduler);
             engine.Aggregator.Scheduler.PropertyChanged -= SchedulerPropertyChanged;
             engine.Aggregator.Scheduler.PropertyChanged += SchedulerPropertyChanged;
 
-            Logger.EventsLogger.Debug("AggregatorChannel","SubscribeAggregator-");
+            Converter.Logger.EventsLogger.Debug("AggregatorChannel","SubscribeAggregator-");
         }
 
         private static void SchedulerPropertyChanged(object sender, PropertyChangedEventArgs e)
@@ -378,7 +378,7 @@ namespace Rennodex.Panel3.Communication
             }
             catch (Exception e)
             {
-                Logger.EventsLogger.Error("AggregatrorChannel", e, "{c2d58f0d-5e2e-4fc8-872a-0793a380a042}");
+                Converter.Logger.EventsLogger.Error("AggregatrorChannel", e, "{c2d58f0d-5e2e-4fc8-872a-0793a380a042}");
             }
         }
 
@@ -471,7 +471,7 @@ namespace Rennodex.Panel3.Communication
             ClientData client;
             HistoryContexts.TryRemove(Context.ConnectionId, out _);
             Clients.Remove(Context.ConnectionId, out client);
-            Logger.EventsLogger.Info(this, "Клиент отключился. ConnectionId=" + Context.ConnectionId + "; Ip=" + client?.Ip);
+            Converter.Logger.EventsLogger.Info(this, "Клиент отключился. ConnectionId=" + Context.ConnectionId + "; Ip=" + client?.Ip);
 
             if (Clients.Count(c => !c.Value.IsPanelDataManager) < 1 && !CommandLine.UnCloseable)
             {
@@ -511,7 +511,7 @@ namespace Rennodex.Panel3.Communication
             var headers = Context.GetHttpContext().Request.Headers;
             Clients.TryAdd(Context.ConnectionId, new ClientData { Ip = ip?? remote, IsPanelDataManager = Context.GetHttpContext()?.Request?.Query["Client"].FirstOrDefault() == "PanelDataManager"});
             SelfKiller.Cancel();
-            Logger.EventsLogger.Info(this, "Клиент подключился. ConnectionId=" + Context.ConnectionId + "; Ip=" + (ip??remote));
+            Converter.Logger.EventsLogger.Info(this, "Клиент подключился. ConnectionId=" + Context.ConnectionId + "; Ip=" + (ip??remote));
             return base.OnConnectedAsync();
         }
 
@@ -693,7 +693,7 @@ namespace Rennodex.Panel3.Communication
                 }
                 catch (Exception ex)
                 {
-                    Logger.EventsLogger.Error("AggregatorChannel", ex, "{61BD29F4-4B18-4BE0-A478-00AAB1274B4B}");
+                    Converter.Logger.EventsLogger.Error("AggregatorChannel", ex, "{61BD29F4-4B18-4BE0-A478-00AAB1274B4B}");
                 }
         }
 
@@ -701,7 +701,7 @@ namespace Rennodex.Panel3.Communication
         {
             try
             {
-                Logger.EventsLogger.Info(this, $"Выполняю команду Start({channel})");
+                Converter.Logger.EventsLogger.Info(this, $"Выполняю команду Start({channel})");
                 var waitingInstruments = AggregatorManager.Instance.ActiveAggregator.Engine.Instruments.Select(i =>i.Value).Where(i =>
                 {
                     if (i is ISingleStartSource single)
@@ -718,7 +718,7 @@ namespace Rennodex.Panel3.Communication
             }
             catch (Exception e)
             {
-                Logger.EventsLogger.Error(this, e, "{908DA580-295F-4C03-8501-9AFD81738E6A}");
+                Converter.Logger.EventsLogger.Error(this, e, "{908DA580-295F-4C03-8501-9AFD81738E6A}");
             }
             return false;
         }
@@ -727,13 +727,13 @@ namespace Rennodex.Panel3.Communication
         {
             try
             {
-                Logger.EventsLogger.Info(this, $"Выполняю команду Stop({channel})");
+                Converter.Logger.EventsLogger.Info(this, $"Выполняю команду Stop({channel})");
                 AggregatorManager.Instance.ActiveAggregator.Engine.Stop(channel+1);
                 return true;
             }
             catch (Exception e)
             {
-                Logger.EventsLogger.Error(this, e, "{CBA00764-F8D9-478B-AED2-006C5B4201E5}");
+                Converter.Logger.EventsLogger.Error(this, e, "{CBA00764-F8D9-478B-AED2-006C5B4201E5}");
             }
             return false;
         }
@@ -832,7 +832,7 @@ namespace Rennodex.Panel3.Communication
             }
             catch (Exception e)
             {
-                Logger.EventsLogger.Error(this, e, "{5B27745A-2F3B-4359-9E52-79A3300CF3CE}");
+                Converter.Logger.EventsLogger.Error(this, e, "{5B27745A-2F3B-4359-9E52-79A3300CF3CE}");
                 return null;
             }
         }
@@ -1113,7 +1113,7 @@ namespace Rennodex.Panel3.Communication
 
         public bool ShutDown()
         {
-            Logger.EventsLogger.Debug(this, "Пришёл запрос SHUTDOWN. Вырубаюсь!");
+            Converter.Logger.EventsLogger.Debug(this, "Пришёл запрос SHUTDOWN. Вырубаюсь!");
             AggregatorManager.Instance.Disconnect();
             Environment.Exit(1);
             return true;
@@ -1368,7 +1368,7 @@ namespace Rennodex.Panel3.Communication
             }
             catch (Exception e)
             {
-                Logger.EventsLogger.Error(this, e, "{B820BE83-4A13-41D1-A18F-A922FD78C868}");
+                Converter.Logger.EventsLogger.Error(this, e, "{B820BE83-4A13-41D1-A18F-A922FD78C868}");
                 return false;
             }
         }
@@ -1387,7 +1387,7 @@ namespace Rennodex.Panel3.Communication
             }
             catch (Exception e)
             {
-                Logger.EventsLogger.Error(this, e, "{CBE88E04-D62D-4B00-A66A-0D25DE2EF41A}");
+                Converter.Logger.EventsLogger.Error(this, e, "{CBE88E04-D62D-4B00-A66A-0D25DE2EF41A}");
                 return false;
             }
         }

@@ -1,8 +1,6 @@
 using Rennodex.GlobalError.Storage;
 using Rennodex.Panel.Common;
-using Rennodex.Panel.Common.Eval;
 using Rennodex.Panel.Common.Helpers;
-using Rennodex.Panel.Common.Log;
 using Rennodex.Panel.Common.Services;
 using Rennodex.Panel.ProxyModel;
 using System;

@@ -6,16 +6,12 @@ using System.Globalization;
 using System.Linq;
 using System.Reflection;
 using System.Text.Json;
-using Rennodex.CommunicationLib.Common;
-using Rennodex.CommunicationLib.Proxy;
 using Rennodex.Converter.Logger;
 using Rennodex.DataManager;
 using Rennodex.Panel.Common.Helpers;
 using Rennodex.Panel.Common.Primitives.Helpers;
 using Rennodex.Panel.Instrument.Aggregator;
-using Rennodex.Panel.Instrument.Aggregator.Configuration;
 using Rennodex.Panel3.Maintenance;
-using Rennodex.RaspberryUpdaterLib;
 
 namespace Rennodex.Panel3.Communication
 {
@@ -174,7 +170,7 @@ namespace Rennodex.Panel3.Communication
             var clientInfo = new ServiceClientInfo();
             // Only the isRaspBerry flag decides between RaspBerry and Child. Both are slave
             // categories, unlike Main and RaspberryMain.
-            clientInfo.Category = isRaspBerry ? ClientCategory.RaspBerry : ClientCategory.Child;
+            clientInfo.Category = isRaspBerry ? ClientCategory.RaspberrySlave : ClientCategory.Slave;
             clientInfo.ProfileId = profileId;
             clientInfo.ProfileConnectionPort = port;
             clientInfo.UserId = userId;

@@ -8,6 +8,6 @@ namespace Rennodex.Panel3.Communication
         public string Id { get; set; }
         public string Name { get; set; }
         public string Icon { get; set; }
-        public Common.ConnectionParameters DefaultConnection { get; set; }
+        public Panel.Common.ConnectionParameters DefaultConnection { get; set; }
     }
 }

@@ -251,7 +251,7 @@ namespace Rennodex.Panel3.Communication
             if (existsProfile == null)
                 return false;
             
-            ObjectCopy.CopyTo(prof, existsProfile);
+            Helpers.ObjectCopy.CopyTo(prof, existsProfile);
             AggregatorProfileManager.Profiles.Save(existsProfile);
             return true;
         }

@@ -23,7 +23,6 @@ using Rennodex.Panel3.Controllers;
 using Rennodex.Panel3.Helpers;
 using Microsoft.AspNetCore.SignalR;
 using Microsoft.AspNetCore.SignalR.Client;
-using StringExtensions = Rennodex.Panel.Common.Primitives.Helpers.StringExtensions;
 
 namespace Rennodex.Panel3.Communication
 {
@@ -168,6 +167,7 @@ namespace Rennodex.Panel3.Communication
                 return;
             }
 
+#if MSD
             SessionEngine sessionEngine = aggregator.Engine.SessionProcessor.GetEngine(args.projId, args.injId);
             if (sessionEngine?.MsdWriter == null)
             {
@@ -175,6 +175,9 @@ namespace Rennodex.Panel3.Communication
                 return;
             }
             SetMsdSettings(new BufferContainer() { buf = sessionEngine.MsdWriter.GetMsdSettings().Select(b => (int)b).ToArray() });
+#else
+            SetMsdSettings(null);
+#endif
         }
 
         private async void SetMsdSettings(BufferContainer container)
@@ -194,7 +197,11 @@ namespace Rennodex.Panel3.Communication
             }
 
             SessionEngine sessionEngine = aggregator.Engine.SessionProcessor.GetEngine(args.projId, args.injId);
+#if MSD
             A4MidScan[] scans = sessionEngine?.MsdWriter?.GetScan(args.times);
+#else
+            A4MidScan[] scans = null;
+#endif
 
             if (scans == null)
             {
@@ -258,7 +265,9 @@ namespace Rennodex.Panel3.Communication
                 return;
             }
 
+#if SCHEDULER && MODBUS && POWER_TOOLS && SIMPLE_PM3
             AggregatorChannel.ChangeClientUrl(url);
+#endif
         }
 
         private async Task OnSearch(object[] arg)

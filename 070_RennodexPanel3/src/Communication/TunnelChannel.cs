@@ -3,7 +3,6 @@ using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using Analytic4.Model.Configuration;
 using Rennodex.Converter.Logger;
 using Rennodex.Panel.ProxyModel;
 using Microsoft.AspNetCore.SignalR;

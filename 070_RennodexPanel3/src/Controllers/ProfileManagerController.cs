@@ -6,7 +6,6 @@ using Rennodex.Panel.Common;
 using Rennodex.Panel.Common.Primitives.Helpers;
 using Rennodex.Panel.Instrument.Aggregator;
 using Rennodex.Panel3.Communication;
-using Rennodex.Panel3.Engine;
 using Rennodex.Panel3.Helpers;
 using Rennodex.Panel3.Model;
 using Rennodex.Panel3.Properties;

@@ -34,7 +34,7 @@ public static class Audit
         var userId = instrumentProfile.UserId;
         var instrumentName = instrumentProfile.Name;
         var prefix = "";
-        if(recordType==AuditRecordType.Scheduler)
+        if(recordType==AuditRecordType.SchedulerMessage)
             prefix = "~classes~Audit.instrument.scheduler.journal.";
         var record = new AuditRecord
         {

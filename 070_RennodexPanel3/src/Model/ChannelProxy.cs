@@ -1,4 +1,5 @@
 using Rennodex.Panel.Instrument.Aggregator;
+using Rennodex.Panel.Instrument.Aggregator.Nc.Channels;
 using Rennodex.Panel.ProxyModel;
 
 namespace Rennodex.Panel3.Model;

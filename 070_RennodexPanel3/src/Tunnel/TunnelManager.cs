@@ -376,7 +376,7 @@ public class TunnelManager
         return CreateTunnel(key, loopbackOnly);
     }
 
-    public int GetBrowserServerPort(string key, bool forceCreate, bool loopbackOnly = false)
+    public int GetBrowserServerPort(string key, bool forceCreate = false, bool loopbackOnly = false)
     {
         var tunnel = GetTunnel(key, forceCreate, loopbackOnly);
 

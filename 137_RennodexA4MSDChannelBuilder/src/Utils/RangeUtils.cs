@@ -1,4 +1,5 @@
 using Rennodex.A4MSD.ChannelBuilder.RangeClasses;
+using Rennodex.A4MSD.ChannelBuilder.RuleDefs;
 using Rennodex.A4MSD.Model.Utils;
 using System.Collections.Generic;
 using System.Linq;
@@ -62,11 +63,11 @@ namespace Rennodex.A4MSD.ChannelBuilder.Utils
 
             switch (rangeOperation)
             {
-                case OperationType.Sum:
+                case RangeOperations.Add:
                     return Zip(range.Concat(additionRange));
                 // Each subtracted range is cut from every current piece in turn. For example,
                 // 10-50 minus 20-30 gives 10-20 and 30-50.
-                case OperationType.Subtraction:
+                case RangeOperations.Sub:
 
                     var m1 = Zip(range);
                     var m2 = Zip(additionRange);

@@ -25,7 +25,7 @@ namespace Rennodex.A4MSD.ChannelBuilder.Utils
 
             // Segment numbers are positions in this list starting at 0, and ClassicRule scan ids
             // are built from them.
-            _segments = GetClassicSegments(settings, double.MaxValue)
+            _segments = settings.GetClassicSegments(double.MaxValue)
                 .Select((a, i) => new RuleSegment(a, (uint)i))
                 .ToArray();
         }

@@ -1,6 +1,5 @@
 using Analytic4.DBClient;
 using Analytic4.Model;
-using Rennodex.A4MSD.Data.NetCore;
 using Rennodex.Converter.Logger;
 using Rennodex.Panel.Common;
 using Rennodex.Panel.Common.Helpers;
@@ -375,6 +374,7 @@ namespace Rennodex.Panel.Instrument.Aggregator.Nc.Analysing
             {
                 return true;
             }
+#if MSD
             if (Is4_1 && MsdScanFileWriter41.IsMsDataExists(chromatogramWrapper.ChromatogramPath))
             {
                 using var scanFile = new MsdScanFileWriter41(chromatogramWrapper.ChromatogramPath);
@@ -392,6 +392,7 @@ namespace Rennodex.Panel.Instrument.Aggregator.Nc.Analysing
                 chromatogramWrapper.Save();
                 return true;
             }
+#endif
             var messageFolder = Path.Combine(chromatogramWrapper.ChromatogramPath, "MSD");
             // A missing MSD folder or .dest file counts as success, since there is nothing to
             // send.

@@ -1,7 +1,9 @@
 using System;
 using Rennodex.Panel.Common;
 using Rennodex.Panel.Common.Helpers;
+#if MSD
 using Rennodex.Panel.MSD.Model.Mode;
+#endif
 
 namespace Rennodex.Panel.Instrument.Aggregator.Nc.Channels;
 
@@ -92,5 +94,7 @@ public interface IMsdChannelInfo : IChannelInfo
 {
 	string ComponentId { get; }
 	Analytic4.Model.A4MSRange[] Ranges { get; }
+#if MSD
 	MethodScanUi Scan { get; }
+#endif
 }

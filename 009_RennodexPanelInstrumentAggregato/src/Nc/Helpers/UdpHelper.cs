@@ -20,7 +20,7 @@ namespace Rennodex.Panel.Instrument.Aggregator.Nc.Helpers
         private readonly int _port;
         private readonly Func<string, IPEndPoint, byte[][]> _response;
         private UdpClient _client;
-        public UdpHelper([Range(1, 65535)] int port, Func<string, IPEndPoint, byte[][]> response)
+        public UdpHelper([ValueRange(1, 65535)] int port, Func<string, IPEndPoint, byte[][]> response)
         {
             // The requested port is only a starting point; the bound port may be higher, or 0 if
             // none was free.

@@ -1,6 +1,5 @@
 using System.Collections.Concurrent;
 using System.Collections.Generic;
-using Rennodex.Panel.Periphery.Common.Devices;
 
 namespace Rennodex.Panel.MSD.Model.MRM
 {

@@ -3,7 +3,6 @@ using System.Linq;
 using System.Collections.Generic;
 using Rennodex.A4MSD.Model.Classes;
 using Rennodex.A4MSD.Model.Utils;
-using Rennodex.Panel.Common.Extensions;
 using Rennodex.Panel.MSD.Helpers;
 
 namespace Rennodex.Panel.MSD.Model.Mode

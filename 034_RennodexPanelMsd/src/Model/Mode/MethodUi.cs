@@ -1,5 +1,3 @@
-using Rennodex.A4MSD.Data.Methods;
-using Rennodex.A4MSD.Model.Methods;
 
 namespace Rennodex.Panel.MSD.Model.Mode
 {
@@ -11,7 +9,7 @@ namespace Rennodex.Panel.MSD.Model.Mode
         public MethodSegmentUi[] Segments { get; set; } = System.Array.Empty<MethodSegmentUi>() ;
     }
 
-    public class IonizationType : IonizationTypePacket
+    public partial class IonizationType : IonizationTypePacket
     {
     }
     

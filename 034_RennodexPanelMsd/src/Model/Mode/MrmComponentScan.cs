@@ -1,5 +1,3 @@
-using Rennodex.A4MSD.Data.Methods;
-using Rennodex.A4MSD.Model.Methods;
 
 namespace Rennodex.Panel.MSD.Model.Mode
 {

@@ -1,5 +1,4 @@
 using System;
-using Rennodex.A4MSD.Model.Methods;
 
 namespace Rennodex.Panel.MSD.Model.Mode
 {

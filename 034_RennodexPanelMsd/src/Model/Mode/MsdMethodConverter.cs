@@ -6,12 +6,10 @@ using Rennodex.Panel.MSD.Helpers;
 using Rennodex.Panel.Common.Primitives.Helpers;
 using Rennodex.Panel.MSD;
 using Rennodex.Panel.MSD.Model;
-using Rennodex.Panel.Common.Archive.Methods;
 using Rennodex.Panel.Common;
-using ArchiveMethodSegment = Rennodex.Panel.Common.Archive.Methods.MethodSegment;
-using ArchiveMethodScan = Rennodex.Panel.Common.Archive.Methods.MethodScan;
+using ArchiveMethodSegment = Rennodex.Panel.MSD.MethodSegment;
+using ArchiveMethodScan = Rennodex.Panel.MSD.MethodScan;
 using Rennodex.Panel.Common.Helpers;
-using Rennodex.A4MSD.Model.Interfaces;
 using Rennodex.A4MSD.Model.Classes;
 using Rennodex.A4MSD.Model.Classes.Modes;
 using Rennodex.Panel.MSD.Model.MRM;
@@ -269,7 +267,7 @@ namespace Rennodex.Panel.MSD.Model.Mode
                                 MassesQ1 = (isMrm == false && isTriple) ? new Range() { Max = 0, Min = 0 } : new Range() { Max = MassToRange(componentScan.MassQ1.Max), Min = MassToRange(componentScan.MassQ1.Min) },
                                 MassesQ2 = isMrm == false ? new Range() { Max = MassToRange(componentScan.MassQ2.Min) + .5d, Min = MassToRange(componentScan.MassQ2.Min) - .5d } : new Range() { Max = MassToRange(componentScan.MassQ2.Max), Min = MassToRange(componentScan.MassQ2.Min) },
                                 IsSim = true,
-                                TuneKey = new Str() { Bytes = Encoding.UTF8.GetBytes(GetTuneKey(source, comp.Component.Polarity)) },
+                                TuneKey = new Str() { Bytes = Encoding.UTF8.GetBytes(GetTuneKey(source, writable.Component.Polarity)) },
                                 ResolutionQ1 = componentScan.ResolutionQ1,
                                 ResolutionQ2 = componentScan.ResolutionQ2,
                                 IsIonGuideQ1 = !isMrm
@@ -458,9 +456,9 @@ namespace Rennodex.Panel.MSD.Model.Mode
             var p = polarity == Constants.Polarity.Positive ? "+" : "-";
             switch (method.IonizationType.Code)
             {
-                case MethodUi.IonizationType.EII:
+                case IonizationType.EII:
                     return "E" + p;
-                case MethodUi.IonizationType.CII:
+                case IonizationType.CII:
                     return "C" + p;
                 default:
                     return null;
@@ -860,16 +858,16 @@ namespace Rennodex.Panel.MSD.Model.Mode
             a4Method.IsFastScan = false;
 
             // Only EII maps to 1; CII and every other type map to 2.
-            a4Method.IonizationType = method.IonizationType.Code == MethodUi.IonizationType.CII
+            a4Method.IonizationType = method.IonizationType.Code == IonizationType.CII
                 ? 2
-                : method.IonizationType.Code == MethodUi.IonizationType.EII
+                : method.IonizationType.Code == IonizationType.EII
                     ? 1
                     : 2;
 
             a4Method
                 .ModeType = isClassic
-                    ? (int)ModeType.Sim
-                    : (int)ModeType.China; //if classic - default spot (sim), if not - china mode.
+                    ? (int)Rennodex.A4MSD.Model.Classes.ModeType.TSim
+                    : (int)Rennodex.A4MSD.Model.Classes.ModeType.TSimChina; //if classic - default spot (sim), if not - china mode.
             if (isClassic)
             {
 	            a4Method.TSimChinaMode = new TSimChinaMode()
@@ -1062,8 +1060,8 @@ namespace Rennodex.Panel.MSD.Model.Mode
             switch (calGasFlow)
             {
                 case 0: return (int)CalibrationGasType.Off;
-                case 1: return (int)CalibrationGasType.Air;
-                case 2: return (int)CalibrationGasType.N2;
+                case 1: return (int)CalibrationGasType.SmallFlow;
+                case 2: return (int)CalibrationGasType.BigFlow;
             }
 
             return 0;
@@ -1073,7 +1071,7 @@ namespace Rennodex.Panel.MSD.Model.Mode
         /// Gives each scan an id built from its segment and position in the segment, using the same
         /// layout as in the converter.
         /// </summary>
-        public static uint[][] CreateMatchingIds(Rennodex.Panel.Common.Archive.Methods.MethodSegment[] segments)
+        public static uint[][] CreateMatchingIds(ArchiveMethodSegment[] segments)
         {
             var ids = new uint[segments.Length][];
             for (uint si = 0; si < segments.Length; si++)

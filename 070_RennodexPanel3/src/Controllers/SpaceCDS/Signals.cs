@@ -1,6 +1,5 @@
 using Rennodex.Panel.Instrument.Aggregator;
 using Rennodex.Panel.Instrument.Aggregator.Analysing;
-using Rennodex.Panel.Instrument.Aggregator.Analysing.SignalPreparing.SGU;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.Extensions.Logging;
 

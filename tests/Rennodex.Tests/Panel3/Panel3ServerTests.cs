@@ -1,0 +1,215 @@
+using System.Diagnostics;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Text.Json;
+using Xunit;
+
+namespace Rennodex.Tests.Panel3;
+
+/// <summary>
+/// Runs the built panel program as a child process, the way it is started in service, and talks
+/// to it over HTTP on 127.0.0.1. Every address setting points at 127.0.0.1; the Analytic 4 address
+/// is the licence-server stand-in, which refuses every licence.
+/// </summary>
+public sealed class Panel3ServerTests : IDisposable
+{
+    private readonly string _dataDir = Directory.CreateTempSubdirectory("panel3-").FullName;
+    private readonly List<PanelProcess> _processes = new();
+    private readonly Rennodex.Stubs.LicenseServer.LicenseServer _licenseServer = new(FreePort());
+
+    public Panel3ServerTests()
+    {
+        _licenseServer.Start();
+    }
+
+    [Fact]
+    public async Task MainMode_AnswersServerInfoAndInfo_AndKeepsTheDefaultProfile()
+    {
+        var port = FreePort();
+        var main = Start($"/Main", $"Port={port}", "DefaultProfileIp=127.0.0.1:2010");
+
+        var serverInfo = await main.GetJson("/ServerInfo");
+        Assert.Equal("Main", serverInfo.GetProperty("workMode").GetString());
+
+        var info = await main.GetJson("/info");
+        Assert.Equal("P4", info.GetProperty("program").GetString());
+        Assert.Equal(port, info.GetProperty("port").GetInt32());
+
+        // First start with DefaultProfileIp: one profile, its instrument at that address.
+        var profiles = await main.GetJson("/profileManager/profiles");
+        var profile = Assert.Single(profiles.EnumerateArray());
+        var instrument = Assert.Single(profile.GetProperty("instruments").EnumerateArray());
+        Assert.Equal("PM3", instrument.GetProperty("pluginId").GetString());
+
+        // A central server announced to the cache is listed by the about route.
+        var update = await main.Post("/servercache/update",
+            """{"pnl_url":"http://127.0.0.1:9","auth_url":"http://127.0.0.1:9","anl_url":"http://127.0.0.1:9","log_url":"http://127.0.0.1:9"}""");
+        Assert.True(update.IsSuccessStatusCode, main.Output);
+        serverInfo = await main.GetJson("/ServerInfo");
+        Assert.Contains("http://127.0.0.1:9", serverInfo.GetProperty("urls").EnumerateArray().Select(u => u.GetString()));
+    }
+
+    [Fact]
+    public async Task SlaveMode_StartedByMainForAProfile_RunsTheProfileThroughTheAggregator()
+    {
+        var main = Start("/Main", $"Port={FreePort()}", "DefaultProfileIp=127.0.0.1:2010");
+        var profiles = await main.GetJson("/profileManager/profiles");
+        var profileId = profiles[0].GetProperty("id").GetString();
+
+        // The main server runs the profile in a child process of its own and answers its address.
+        var url = await main.GetString($"/profileManager/connect?profileId={profileId}");
+        Assert.StartsWith("http://127.0.0.1:", url);
+
+        var slave = new PanelProcess(url.TrimEnd('/'), null);
+        var serverInfo = await slave.GetJson("/ServerInfo");
+        Assert.Equal("Slave", serverInfo.GetProperty("workMode").GetString());
+        var info = await slave.GetJson("/info");
+        Assert.Equal(new Uri(url).Port, info.GetProperty("port").GetInt32());
+
+        // The profile's aggregator is active once the worker has made it; its instruments come from the
+        // instrument plugin manager, which has no PM3 plugin in this repository.
+        var analyses = await slave.WaitFor("/Signals/analyses", HttpStatusCode.OK);
+        Assert.Equal(HttpStatusCode.OK, analyses);
+        Assert.True(await main.WaitForOutput("Плагин PM3 не найден!"), main.Output);
+    }
+
+    [Fact]
+    public async Task ProfileManager_Connect_UnknownProfile_IsNotFound()
+    {
+        var main = Start("/Main", $"Port={FreePort()}");
+        var response = await main.Get("/profileManager/connect?profileId=nope");
+        Assert.Equal(HttpStatusCode.NotFound, response.StatusCode);
+    }
+
+    private PanelProcess Start(params string[] args)
+    {
+        var process = PanelProcess.Start(args.Concat(new[]
+        {
+            $"data_dir={_dataDir}",
+            $"anl_url={_licenseServer.Url}",
+        }).ToArray());
+        _processes.Add(process);
+        return process;
+    }
+
+    private static int FreePort()
+    {
+        var listener = new TcpListener(IPAddress.Loopback, 0);
+        listener.Start();
+        var port = ((IPEndPoint)listener.LocalEndpoint).Port;
+        listener.Stop();
+        return port;
+    }
+
+    public void Dispose()
+    {
+        foreach (var process in _processes)
+            process.Dispose();
+        _licenseServer.Dispose();
+        try { Directory.Delete(_dataDir, true); } catch { }
+    }
+
+    private sealed class PanelProcess : IDisposable
+    {
+        private static readonly HttpClient Http = new() { Timeout = TimeSpan.FromSeconds(10) };
+        private readonly string _url;
+        private readonly Process _process;
+        private readonly StringBuilder _output = new();
+
+        public PanelProcess(string url, Process process)
+        {
+            _url = url;
+            _process = process;
+        }
+
+        public static PanelProcess Start(string[] args)
+        {
+            var port = args.Select(a => a.Split('=')).First(a => a[0] == "Port")[1];
+            var psi = new ProcessStartInfo(Path.Combine(ProgramFolder(), "Rennodex.Panel3"))
+            {
+                WorkingDirectory = ProgramFolder(),
+                RedirectStandardOutput = true,
+                RedirectStandardError = true,
+            };
+            foreach (var a in args)
+                psi.ArgumentList.Add(a);
+            var process = Process.Start(psi)!;
+            var result = new PanelProcess($"http://127.0.0.1:{port}", process);
+            process.OutputDataReceived += (_, e) => { lock (result._output) result._output.AppendLine(e.Data); };
+            process.ErrorDataReceived += (_, e) => { lock (result._output) result._output.AppendLine(e.Data); };
+            process.BeginOutputReadLine();
+            process.BeginErrorReadLine();
+            return result;
+        }
+
+        /// <summary>Output folder of the panel project, where its build puts the program and the plugins.</summary>
+        private static string ProgramFolder()
+        {
+            var dir = new DirectoryInfo(AppContext.BaseDirectory);
+            while (dir != null && !File.Exists(Path.Combine(dir.FullName, "Rennodex.sln")))
+                dir = dir.Parent;
+            var configuration = new DirectoryInfo(AppContext.BaseDirectory).Parent!.Name;
+            return Path.Combine(dir!.FullName, "070_RennodexPanel3", "bin", configuration, "net10.0");
+        }
+
+        public string Output { get { lock (_output) return _output.ToString(); } }
+
+        public async Task<HttpResponseMessage> Get(string path)
+        {
+            var deadline = DateTime.UtcNow.AddSeconds(60);
+            while (true)
+            {
+                try
+                {
+                    return await Http.GetAsync(_url + path);
+                }
+                catch (HttpRequestException) when (DateTime.UtcNow < deadline && _process is not { HasExited: true })
+                {
+                    await Task.Delay(250);
+                }
+                catch (HttpRequestException e)
+                {
+                    throw new Exception("The panel did not answer. Its output:\n" + Output, e);
+                }
+            }
+        }
+
+        public Task<HttpResponseMessage> Post(string path, string json) =>
+            Http.PostAsync(_url + path, new StringContent(json, Encoding.UTF8, "application/json"));
+
+        public async Task<string> GetString(string path)
+        {
+            var response = await Get(path);
+            Assert.True(response.IsSuccessStatusCode, $"{path}: {response.StatusCode}\n{Output}");
+            return await response.Content.ReadAsStringAsync();
+        }
+
+        public async Task<JsonElement> GetJson(string path) => JsonDocument.Parse(await GetString(path)).RootElement;
+
+        public async Task<HttpStatusCode> WaitFor(string path, HttpStatusCode expected)
+        {
+            var deadline = DateTime.UtcNow.AddSeconds(30);
+            HttpStatusCode code;
+            while ((code = (await Get(path)).StatusCode) != expected && DateTime.UtcNow < deadline)
+                await Task.Delay(250);
+            return code;
+        }
+
+        public async Task<bool> WaitForOutput(string text)
+        {
+            var deadline = DateTime.UtcNow.AddSeconds(10);
+            while (!Output.Contains(text) && DateTime.UtcNow < deadline)
+                await Task.Delay(100);
+            return Output.Contains(text);
+        }
+
+        public void Dispose()
+        {
+            if (_process == null)
+                return;
+            try { _process.Kill(entireProcessTree: true); } catch { }
+            _process.Dispose();
+        }
+    }
+}
