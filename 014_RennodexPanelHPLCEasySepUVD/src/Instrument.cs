@@ -8,6 +8,7 @@ using Rennodex.Panel.Common.Helpers;
 using Rennodex.Panel.Common.ParamsModelPresenter;
 using Rennodex.Panel.Common.Primitives;
 using Rennodex.Panel.Common.Primitives.Helpers;
+using Rennodex.VirtualChromatograph.EasySep.Helpers;
 
 namespace Rennodex.Panel.HPLC.EasySep.UVD
 {
@@ -843,6 +844,8 @@ namespace Rennodex.Panel.HPLC.EasySep.UVD
         private byte _refreshCode;
 
         public const string CurrentWaveLengthPropertyName = "CurrentWaveLength";
+
+        public const string IsReadyPropertyName = "IsReady";
         private ushort _currentWaveLength;
 
         public const string CurrentWaveLengthOutOfNormPropertyName = "CurrentWaveLengthOutOfNorm";

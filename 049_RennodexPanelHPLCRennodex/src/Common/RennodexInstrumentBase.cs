@@ -1,3 +1,4 @@
+using Rennodex.HPLC.Common;
 using Rennodex.Panel.Common.Helpers;
 using Rennodex.Panel.HPLC.Rennodex.Helpers;
 using System;

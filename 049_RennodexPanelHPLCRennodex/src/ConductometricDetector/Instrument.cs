@@ -1,12 +1,10 @@
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using Rennodex.Converter.Logger;
-using Rennodex.HPLC.Common.Requests;
 using Rennodex.Panel.Common;
 using Rennodex.Panel.Common.Helpers;
 using Rennodex.Panel.HPLC.Rennodex.Common;
 using Rennodex.Panel.HPLC.Rennodex.Helpers;
-using Rennodex.Panel.Periphery.Common.CommandPattern;
 using PanelCommon = Rennodex.Panel.Common;
 
 namespace Rennodex.Panel.HPLC.Rennodex.ConductometricDetector
@@ -59,6 +57,19 @@ namespace Rennodex.Panel.HPLC.Rennodex.ConductometricDetector
         }
 
         public override string Model { get; set; }
+
+        public override void RunConfig()
+        {
+            SendPacket(_configPacket);
+        }
+
+        public override ManualResetEvent RunMethod()
+        {
+            SendPacket(_configPacket);
+            SendPacket(_modePacket);
+
+            return null;
+        }
 
         public override string SerialNumber => _informPacket.Serial.ToString();
 

@@ -9,8 +9,7 @@ using System.Net;
 using Rennodex.Converter.Logger.Integration;
 using Rennodex.Panel.Common;
 using Rennodex.Panel.Common.Helpers;
-using Rennodex.Panel.Common.License;
-using Rennodex.Panel.Common.Logger;
+using Rennodex.Panel.Common.Modes;
 using Rennodex.Panel.Common.ParamsModelPresenter;
 using Rennodex.Panel.Common.Primitives;
 using Rennodex.Panel.Common.Primitives.Helpers;
@@ -18,8 +17,6 @@ using Rennodex.Panel.Periphery.Common;
 using Rennodex.Panel.Plugin.Common;
 using Rennodex.Panel.HPLC.Rennodex.Helpers;
 using Rennodex.Panel.HPLC.Rennodex.Pump;
-using Rennodex.Panel.HPLC.Rennodex.Valve;
-using Rennodex.Panel.Common.Primitives.Plugins;
 
 namespace Rennodex.Panel.HPLC.Rennodex.MultiplePump
 {
@@ -52,6 +49,64 @@ namespace Rennodex.Panel.HPLC.Rennodex.MultiplePump
 
         private InstrumentStage _instrumentStage;
         public static string InstrumentStagePropertyName = "InstrumentStage";
+
+        /// <summary>
+        /// Two pumps (the second at the next address, see Connect). Packets read from both pumps
+        /// (config, modes, diagnostics configuration, calibration, compensation) are wrapped so a
+        /// write goes to both; state, info and diagnostic results are shown per pump (I, II).
+        /// The pumps' mode packets feed the program manager, which hands step packets back per pump.
+        /// </summary>
+        public Instrument()
+        {
+            _instruments = new List<Pump.Instrument> { new Pump.Instrument(), new Pump.Instrument() };
+            var pumps = _instruments.ToArray();
+
+            _infoPacketI = new InfoPacketI(new[] { pumps[0]._infoPacket });
+            _infoPacketII = new InfoPacketII(new[] { pumps[1]._infoPacket });
+            _configPacket = new ConfigPacket(pumps.Select(p => p._configPacket).ToArray());
+            _modeIPacket = new ModeIPacket(pumps.Select(p => p._modeIPacket).ToArray());
+            _modeIIPacket = new ModeIIPacket(pumps.Select(p => p._modeIIPacket).ToArray());
+            _modeIIIPacket = new ModeIIIPacket(pumps.Select(p => p._modeIIIPacket).ToArray());
+            _statePacketI = new StatePacketI(new[] { pumps[0]._statePacket });
+            _statePacketII = new StatePacketII(new[] { pumps[1]._statePacket });
+            _diagnosticConfigPacket = new DiagnosticConfigPacket(pumps.Select(p => p._diagnosticConfigPacket).ToArray());
+            _diagnosticResultPacketI = new DiagnosticResultPacketI(new[] { pumps[0]._diagnosticResultPacket });
+            _diagnosticResultPacketII = new DiagnosticResultPacketII(new[] { pumps[1]._diagnosticResultPacket });
+            _commandCalibrationPacket = new CommandCalibrationPacket(pumps.Select(p => p._commandCalibrationPacket).ToArray());
+            _compressibilityCompensationPacket = new CompressibilityCompensationPacket(pumps.Select(p => p._compressibilityCompensationPacket).ToArray());
+
+            _programManager = new ProgramManager(pumps[0]._modeIPacket, pumps[0]._modeIIPacket, pumps[0]._modeIIIPacket,
+                pumps[1]._modeIPacket, pumps[1]._modeIIPacket, pumps[1]._modeIIIPacket);
+            _programManager.PropertyChanged += ProgramManagerPropertyChanged;
+            _programManager.NeedSendPackets += ProgramManagerNeedSendPackets;
+
+            _statePacketI.PropertyChanged += StatePropertyChanged;
+            _statePacketII.PropertyChanged += StatePropertyChanged;
+            _infoPacketI.PropertyChanged += InfoPropertyChanged;
+            _infoPacketII.PropertyChanged += InfoPropertyChanged;
+
+            foreach (var pump in _instruments)
+            {
+                pump.DiagDataTextTx += InstrumentTextTx;
+                pump.DiagDataTextRx += InstrumentTextRx;
+                pump.AllParametersLoaded += InstrumentAllParamsLoaded;
+                pump.StageChanged += InstrumentStageChanged;
+                pump.ConnectedStateChanged += InstrumentConnectedStateChanged;
+            }
+
+            Params = new Params();
+            ParamInfos = new ParamInfos();
+            LoadParamInfos(ParamInfos);
+            _refParamInfos = new RefParamInfos(ParamInfos);
+            _paramInfoEngine = new ParamInfoEngine(this);
+            var common = new global::Rennodex.HPLC.Common.Helpers.CommonModelFactory("RennodexMultiplePump").CreateCommonObject(new INotifyPropertyChanged[]
+            {
+                _infoPacketI, _infoPacketII, _configPacket, _modeIPacket, _modeIIPacket, _modeIIIPacket, _statePacketI, _statePacketII,
+                _diagnosticConfigPacket, _diagnosticResultPacketI, _diagnosticResultPacketII, _commandCalibrationPacket,
+                _compressibilityCompensationPacket, _programManager, this
+            });
+            _flatParams = new FlatParams<byte>(common, this);
+        }
 
         #region IDiagnosticLogSupport
 
@@ -185,25 +240,16 @@ namespace Rennodex.Panel.HPLC.Rennodex.MultiplePump
         {
             // Existing parameters are returned as they are, and the factory runs only for a
             // missing key.
-            Param param = Params[(Id) deviceId, number, paramId];
+            Param param = Params[deviceId, number, paramId];
             if (param == null)
             {
-                param = factory(deviceId, number, paramId, new ParamInfo
-                {
-                    Id = deviceId,
-                    ParamId = paramId,
-                    DeviceInfo = new DeviceInfo
-                    {
-                        Id = deviceId,
-                        DeviceCategory = DeviceCategory.Pump,
-                        Description = string.Empty
-                    }
-                });
+                param = factory(deviceId, number, paramId, new ParamInfo(deviceId, paramId,
+                    new DeviceInfo(deviceId, DeviceCategory.Pump, string.Empty)));
                 // Info is resolved after the parameter is built, because the lookup takes the
                 // parameter itself.
                 param.Info = _paramInfoEngine.GetInfo(param, Params, ParamInfos, _refParamInfos, factory);
                 param.Owner = this;
-                Params[(Id) deviceId, number, paramId] = param;
+                Params[deviceId, number, paramId] = param;
             }
             return (T) param;
         }
@@ -466,6 +512,11 @@ namespace Rennodex.Panel.HPLC.Rennodex.MultiplePump
         }
 
         #endregion
+
+        public void StandBy()
+        {
+            _instruments.ProcessAll(i => i.StandBy());
+        }
 
         #region IHPLCPurgeSupport
 

@@ -21,8 +21,8 @@ public class ProgramManager : NotifyPropertyChanged
     /// The six live packets are the ones the device updates. Both pumps' packets share one handler
     /// per mode, and the handler tells them apart by reference.
     /// </summary>
-    public ProgramManager(ModeIPacket mode1Packet1, ModeIIPacket mode2Packet1, ModeIIIPacket mode3Packet1, 
-        ModeIPacket mode1Packet2, ModeIIPacket mode2Packet2, ModeIIIPacket mode3Packet2)
+    public ProgramManager(Pump.ModeIPacket mode1Packet1, Pump.ModeIIPacket mode2Packet1, Pump.ModeIIIPacket mode3Packet1, 
+        Pump.ModeIPacket mode1Packet2, Pump.ModeIIPacket mode2Packet2, Pump.ModeIIIPacket mode3Packet2)
     {
         _mode1Packet1 = mode1Packet1;
         _mode2Packet1 = mode2Packet1;
@@ -47,11 +47,11 @@ public class ProgramManager : NotifyPropertyChanged
     private void Mode3PacketUpdated(object sender, EventArgs e)
     {
         // A packet with zero steps is ignored, so an empty report never clears the stored program.
-        if (!(sender is ModeIIIPacket packet) || packet.StepCount == 0) return;
+        if (!(sender is Pump.ModeIIIPacket packet) || packet.StepCount == 0) return;
         // Any sender that is not the first pump's packet is treated as the second pump's.
         var packets = sender == _mode3Packet1 ? _mode3Packets1 : _mode3Packets2;
         while (packet.StepCount < packets.Count) packets.RemoveAt(packets.Count - 1);
-        while (packet.StepCount > packets.Count) packets.Add(new ModeIIIPacket());
+        while (packet.StepCount > packets.Count) packets.Add(new Pump.ModeIIIPacket());
         // The list is first resized to StepCount, so StepNumber must be below StepCount or this
         // indexer throws.
         var target = packets[packet.StepNumber];
@@ -63,10 +63,10 @@ public class ProgramManager : NotifyPropertyChanged
 
     private void Mode2PacketUpdated(object sender, EventArgs e)
     {
-        if (!(sender is ModeIIPacket packet) || packet.StepCount == 0) return;
+        if (!(sender is Pump.ModeIIPacket packet) || packet.StepCount == 0) return;
         var packets = sender == _mode2Packet1 ? _mode2Packets1 : _mode2Packets2;
         while (packet.StepCount < packets.Count) packets.RemoveAt(packets.Count - 1);
-        while (packet.StepCount > packets.Count) packets.Add(new ModeIIPacket());
+        while (packet.StepCount > packets.Count) packets.Add(new Pump.ModeIIPacket());
         var target = packets[packet.StepNumber];
         packet.Copy(target);
         RaisePropertyChanged(nameof(ExtSwitchProgramI), nameof(ExtSwitchProgramII));
@@ -74,10 +74,10 @@ public class ProgramManager : NotifyPropertyChanged
 
     private void Mode1PacketUpdated(object sender, EventArgs e)
     {
-        if (!(sender is ModeIPacket packet) || packet.StepCount == 0) return;
+        if (!(sender is Pump.ModeIPacket packet) || packet.StepCount == 0) return;
         var packets = sender == _mode1Packet1 ? _mode1Packets1 : _mode1Packets2;
         while (packet.StepCount < packets.Count) packets.RemoveAt(packets.Count - 1);
-        while (packet.StepCount > packets.Count) packets.Add(new ModeIPacket());
+        while (packet.StepCount > packets.Count) packets.Add(new Pump.ModeIPacket());
         var target = packets[packet.StepNumber];
         packet.Copy(target);
         RaisePropertyChanged(nameof(BinaryGradientProgram));
@@ -87,17 +87,17 @@ public class ProgramManager : NotifyPropertyChanged
 
     #region Binary program
 
-    private readonly ModeIPacket _mode1Packet1;
+    private readonly Pump.ModeIPacket _mode1Packet1;
 
-    private readonly ModeIIPacket _mode2Packet1;
+    private readonly Pump.ModeIIPacket _mode2Packet1;
 
-    private readonly ModeIIIPacket _mode3Packet1;
+    private readonly Pump.ModeIIIPacket _mode3Packet1;
 
-    private readonly List<ModeIPacket> _mode1Packets1 = new();
+    private readonly List<Pump.ModeIPacket> _mode1Packets1 = new();
     
-    private readonly List<ModeIIPacket> _mode2Packets1 = new();
+    private readonly List<Pump.ModeIIPacket> _mode2Packets1 = new();
     
-    private readonly List<ModeIIIPacket> _mode3Packets1 = new();
+    private readonly List<Pump.ModeIIIPacket> _mode3Packets1 = new();
 
     [AssignedParameter(Alias = nameof(BinaryGradientProgram))]
     public List<double> BinaryGradientProgram
@@ -126,8 +126,8 @@ public class ProgramManager : NotifyPropertyChanged
             var count = value.Count;
             // The first step is forced to start at time zero.
             if (count > 0 && Math.Abs(value[0] - 0) > float.Epsilon) value[0] = 0;
-            while (count / 4 > _mode1Packets1.Count) _mode1Packets1.Add(new ModeIPacket());
-            while (count / 4 > _mode1Packets2.Count) _mode1Packets2.Add(new ModeIPacket());
+            while (count / 4 > _mode1Packets1.Count) _mode1Packets1.Add(new Pump.ModeIPacket());
+            while (count / 4 > _mode1Packets2.Count) _mode1Packets2.Add(new Pump.ModeIPacket());
             while (count / 4 < _mode1Packets1.Count) _mode1Packets1.RemoveAt(_mode1Packets1.Count - 1);
             while (count / 4 < _mode1Packets2.Count) _mode1Packets2.RemoveAt(_mode1Packets2.Count - 1);
             // Declared outside the loop, so a step with no flow value reuses the previous step's
@@ -209,7 +209,7 @@ public class ProgramManager : NotifyPropertyChanged
     /// <summary>
     /// Each step gives four values: time, switch I, switch II and mark output.
     /// </summary>
-    private List<double> GetExtSwitchProgram(IEnumerable<ModeIIPacket> mode2Packets)
+    private List<double> GetExtSwitchProgram(IEnumerable<Pump.ModeIIPacket> mode2Packets)
     {
         var res = new List<double>();
         foreach (var p in mode2Packets)
@@ -222,13 +222,13 @@ public class ProgramManager : NotifyPropertyChanged
         return res.ToList();
     }
     
-    private static void SetExtSwitchProgram(List<ModeIIPacket> mode2Packets, List<double> value)
+    private static void SetExtSwitchProgram(List<Pump.ModeIIPacket> mode2Packets, List<double> value)
     {
         var count = value.Count;
         // As in the gradient program, the first step is forced to start at time zero and a
         // trailing partial group is dropped.
         if (count > 0 && Math.Abs(value[0] - 0) > float.Epsilon) value[0] = 0;
-        while (count / 4 > mode2Packets.Count) mode2Packets.Add(new ModeIIPacket());
+        while (count / 4 > mode2Packets.Count) mode2Packets.Add(new Pump.ModeIIPacket());
         while (count / 4 < mode2Packets.Count) mode2Packets.RemoveAt(mode2Packets.Count - 1);
         for (var i = 0; i < value.Count; i += 4)
         {
@@ -262,9 +262,9 @@ public class ProgramManager : NotifyPropertyChanged
         }
     }
 
-    private readonly ModeIIPacket _mode2Packet2;
+    private readonly Pump.ModeIIPacket _mode2Packet2;
 
-    private readonly List<ModeIIPacket> _mode2Packets2 = new();
+    private readonly List<Pump.ModeIIPacket> _mode2Packets2 = new();
 
     [AssignedParameter(Alias = nameof(ExtSwitchProgramII))]
     public List<double> ExtSwitchProgramII
@@ -311,11 +311,11 @@ public class ProgramManager : NotifyPropertyChanged
 
     #endregion
 
-    private readonly ModeIPacket _mode1Packet2;
+    private readonly Pump.ModeIPacket _mode1Packet2;
 
-    private readonly ModeIIIPacket _mode3Packet2;
+    private readonly Pump.ModeIIIPacket _mode3Packet2;
 
-    private readonly List<ModeIPacket> _mode1Packets2 = new();
+    private readonly List<Pump.ModeIPacket> _mode1Packets2 = new();
 
-    private readonly List<ModeIIIPacket> _mode3Packets2 = new();
+    private readonly List<Pump.ModeIIIPacket> _mode3Packets2 = new();
 }

@@ -1,8 +1,9 @@
 namespace Rennodex.Panel.HPLC.Rennodex.Pump
 {
-    using Rennodex.Panel.Common.Helpers;
-    using Rennodex.Panel.Common.ParamsModelPresenter;
-    using Rennodex.Panel.HPLC.Rennodex.Helpers;
+    using global::Rennodex.Panel.Common.Helpers;
+    using global::Rennodex.Panel.Common.ParamsModelPresenter;
+    using global::Rennodex.Panel.HPLC.Rennodex.Helpers;
+    using Wrapper = global::Rennodex.Panel.HPLC.Rennodex.Helpers.Wrapper;
 
     /// <summary>
     /// Configuration packet with id 2. The order of calls in Serialize fixes the byte layout, so

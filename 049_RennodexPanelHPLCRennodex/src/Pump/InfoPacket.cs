@@ -1,8 +1,9 @@
 namespace Rennodex.Panel.HPLC.Rennodex.Pump
 {
-    using Rennodex.Panel.Common.Helpers;
-    using Rennodex.Panel.Common.ParamsModelPresenter;
-    using Rennodex.Panel.HPLC.Rennodex.Helpers;
+    using global::Rennodex.Panel.Common.Helpers;
+    using global::Rennodex.Panel.Common.ParamsModelPresenter;
+    using global::Rennodex.Panel.HPLC.Rennodex.Helpers;
+    using Wrapper = global::Rennodex.Panel.HPLC.Rennodex.Helpers.Wrapper;
 
     /// <summary>
     /// Identity packet with id 1. Field order in Serialize is the wire layout: one byte device id,

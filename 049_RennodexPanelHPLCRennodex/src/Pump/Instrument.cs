@@ -315,7 +315,7 @@ namespace Rennodex.Panel.HPLC.Rennodex.Pump
             set
             {
                 SetProperty(ref _factoryCalibration, value, FactoryCalibrationPropertyName);
-                SendCommand(value ? Command.CommandStartCalibration : Command.CommandStopCalibration);
+                SendCommand(value ? Command.FactoryCalibrationOn : Command.FactoryCalibrationOff);
             }
         }
 
@@ -352,6 +352,10 @@ namespace Rennodex.Panel.HPLC.Rennodex.Pump
         #region ISleepModeSupport Members
 
         public void Sleep()
+        {
+        }
+
+        public void StandBy()
         {
         }
 

@@ -1,8 +1,8 @@
 namespace Rennodex.Panel.HPLC.Rennodex.Pump
 {
     using System;
-    using Rennodex.Panel.Common.Helpers;
-    using Rennodex.Panel.HPLC.Rennodex.Helpers;
+    using global::Rennodex.Panel.Common.Helpers;
+    using global::Rennodex.Panel.HPLC.Rennodex.Helpers;
 
     /// <summary>
     /// Step-table packet for the second mode, id 4, carrying switch and mark-out states per step

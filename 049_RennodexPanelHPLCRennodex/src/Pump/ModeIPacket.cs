@@ -1,9 +1,11 @@
 namespace Rennodex.Panel.HPLC.Rennodex.Pump
 {
     using System;
-    using Rennodex.Panel.Common.Helpers;
-    using Rennodex.Panel.Common.ParamsModelPresenter;
-    using Rennodex.Panel.HPLC.Rennodex.Helpers;
+    using global::Rennodex.Panel.Common.Helpers;
+    using global::Rennodex.Panel.Common.ParamsModelPresenter;
+    using global::Rennodex.Panel.HPLC.Rennodex.Helpers;
+    using Wrapper = global::Rennodex.Panel.HPLC.Rennodex.Helpers.Wrapper;
+    using ReaderWrapper = global::Rennodex.Panel.HPLC.Rennodex.Helpers.ReaderWrapper;
 
     /// <summary>
     /// Step-table packet for the first mode, id 3. StepNumber and StepCount frame which step of the

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
-using Rennodex.HPLC.Common.DeviceConst;
 using Rennodex.Panel.Common;
 using Rennodex.Panel.Common.Helpers;
 using Rennodex.Panel.Common.ParamsModelPresenter;

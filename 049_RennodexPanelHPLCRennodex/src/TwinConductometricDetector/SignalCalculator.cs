@@ -1,5 +1,4 @@
 using System;
-using Rennodex.HPLC.Common.DeviceConst;
 
 namespace Rennodex.Panel.HPLC.Rennodex.TwinConductometricDetector
 {

@@ -5,6 +5,8 @@ using Rennodex.Panel.Common.Helpers;
 using Rennodex.Panel.Common.ParamsModelPresenter;
 using Rennodex.Panel.HPLC.Calnoren.Common;
 using Rennodex.Panel.HPLC.Calnoren.Helpers;
+using Wrapper = Rennodex.Panel.HPLC.Calnoren.Helpers.Wrapper;
+using IBinarySerializable = Rennodex.Panel.HPLC.Calnoren.Helpers.IBinarySerializable;
 
 /// <summary>
 /// Packet of oven limits and the leak-check flag. Fields are written back to back with no seeks, so

@@ -6,6 +6,9 @@ using Rennodex.Panel.Common.Helpers;
 using Rennodex.Panel.Common.ParamsModelPresenter;
 using Rennodex.Panel.HPLC.Calnoren.Common;
 using Rennodex.Panel.HPLC.Calnoren.Helpers;
+using Wrapper = Rennodex.Panel.HPLC.Calnoren.Helpers.Wrapper;
+using IBinarySerializable = Rennodex.Panel.HPLC.Calnoren.Helpers.IBinarySerializable;
+using ReaderWrapper = Rennodex.Panel.HPLC.Calnoren.Helpers.ReaderWrapper;
 using Rennodex.Panel.HPLC.Calnoren.Oven9030;
 
 /// <summary>

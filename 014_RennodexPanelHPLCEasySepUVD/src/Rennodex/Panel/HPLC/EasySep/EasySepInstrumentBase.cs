@@ -8,11 +8,13 @@ using System.Threading;
 using Rennodex.Panel.Common;
 using Rennodex.Panel.Common.Communication;
 using Rennodex.Panel.Common.Helpers;
+using Rennodex.Panel.Common.Modes;
 using Rennodex.Panel.Common.ParamsModelPresenter;
 using Rennodex.Panel.Common.Primitives;
 using Rennodex.Panel.Common.Primitives.Helpers;
 using Rennodex.Panel.HPLC.EasySep.Helpers;
 using Rennodex.Panel.HPLC.EasySep.UVD;
+using FrameProcessor = Rennodex.Panel.HPLC.EasySep.Helpers.FrameProcessor;
 
 namespace Rennodex.Panel.HPLC.EasySep
 {
@@ -32,6 +34,24 @@ namespace Rennodex.Panel.HPLC.EasySep
 
         private readonly object _syncWrite;
         private InstrumentStage _instrumentStage;
+
+        /// <summary>
+        /// Makes the parameter model (the params listed from this instrument's parameter
+        /// properties), the packet serializer over the packets of GetPackets and the frame reader.
+        /// </summary>
+        protected EasySepInstrumentBase()
+        {
+            _params = new Params();
+            ParamInfos = new ParamInfos();
+            LoadParamInfos(ParamInfos);
+            _refParamInfos = new RefParamInfos(ParamInfos);
+            _paramInfoEngine = new ParamInfoEngine(this);
+            Responses = new ConcurrentDictionary<byte, ManualResetEvent>();
+            _syncWrite = new object();
+            _frameProcessor = new FrameProcessor { PacketReaded = PacketReaded };
+            _packetSerializer = new PacketSerializer<byte>(() => new HeaderPacket(), GetPackets().ToArray());
+            _flatParams = new FlatParams<byte>(this, this);
+        }
 
         protected abstract void LoadParamInfos(ParamInfos paramInfos);
         protected abstract IEnumerable<IPacket<byte>> GetPackets();
@@ -123,6 +143,11 @@ namespace Rennodex.Panel.HPLC.EasySep
 
             SubscribeClient(_client);
             _client.Open();
+        }
+
+        public void Connect(Client connection)
+        {
+            throw new NotSupportedException();
         }
 
         private void SubscribeClient(Client client)
@@ -328,7 +353,7 @@ namespace Rennodex.Panel.HPLC.EasySep
 
         protected void RaiseStageChanged(InstrumentStage oldStage, InstrumentStage newStage)
         {
-            StageChanged?.Invoke(this, new StageChangedEventArgs(InstrumentIndex.First, oldStage, newStage));
+            StageChanged?.Invoke(this, new StageChangedEventArgs(1, oldStage, newStage));
         }
 
         public bool IsLocked { get; set; }

@@ -4,6 +4,7 @@ using Rennodex.HPLC.Common.Helpers;
 using Rennodex.Panel.Common;
 using Rennodex.Panel.Common.Communication;
 using Rennodex.Panel.Common.Helpers;
+using Rennodex.Panel.Common.Modes;
 using Rennodex.Panel.Common.ParamsModelPresenter;
 using Rennodex.Panel.Common.Primitives;
 using Rennodex.Panel.HPLC.Calnoren.Helpers;
@@ -250,6 +251,12 @@ namespace Rennodex.Panel.HPLC.Calnoren.Common {
             }
         }
 
+        public void Connect(Client connection) {
+            throw new NotSupportedException();
+        }
+
+        public void ResendData() { }
+
         public void Disconnect() {
             if (_client == null) {
                 return;
@@ -285,7 +292,7 @@ namespace Rennodex.Panel.HPLC.Calnoren.Common {
         public T AddParam<T>(string deviceId, int number, string paramId, Func<string, int, string, ParamInfo, T> factory) where T : Param {
             var param = _params[deviceId, number, paramId];
             if (param == null) {
-                param = (Param)factory(deviceId, number, paramId, new ParamInfo(deviceId, paramId, new DeviceInfo(deviceId, DeviceCategory.Unknown)));
+                param = (Param)factory(deviceId, number, paramId, new ParamInfo(deviceId, paramId, new DeviceInfo(deviceId, DeviceCategory.Unknown, string.Empty)));
                 param.Info = _paramInfoEngine.GetInfo(param, Params, _paramInfos, _refParamInfos, factory);
                 param.Owner = this;
                 _params[deviceId, number, paramId] = param;

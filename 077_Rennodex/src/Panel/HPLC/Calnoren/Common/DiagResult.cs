@@ -6,6 +6,16 @@ namespace Rennodex.Panel.HPLC.Calnoren.Common {
         NotIncluded = 0,
         InQueue = 1,
         Passed = 2,
-        NotPassed = 3
+        NotPassed = 3,
+
+        // Other names the devices use.
+        NotChecking = NotIncluded,
+        Checking = InQueue,
+        WorkingCorrectly = Passed,
+        Complete = Passed,
+        Enabled = Passed,
+        Failed = NotPassed,
+        Error = NotPassed,
+        Disabled = NotPassed
     }
 }

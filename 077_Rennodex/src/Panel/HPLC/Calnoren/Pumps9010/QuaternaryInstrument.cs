@@ -1,5 +1,4 @@
 using Rennodex.Panel.Common;
-using Rennodex.Panel.Common.Base;
 using Rennodex.Panel.Common.Helpers;
 using Rennodex.Panel.Common.ParamsModelPresenter;
 using Rennodex.Panel.Common.Primitives;

@@ -9,6 +9,7 @@ using Rennodex.HPLC.Common.Helpers;
 using Rennodex.Panel.Common;
 using Rennodex.Panel.Common.Communication;
 using Rennodex.Panel.Common.Helpers;
+using Rennodex.Panel.Common.Modes;
 using Rennodex.Panel.Common.Primitives;
 using Rennodex.Panel.Common.ParamsModelPresenter;
 using System.Net;
@@ -666,7 +667,7 @@ namespace Rennodex.Panel.HPLC.Calnoren.RID
          {
             var prevStage = InstrumentStage;
             SetProperty(ref _currentState, value);
-            StageChanged?.Invoke(this, new StageChangedEventArgs((int)StagePartIndex.Instrument, prevStage, InstrumentStage));
+            StageChanged?.Invoke(this, new StageChangedEventArgs(1, prevStage, InstrumentStage));
             RaisePropertyChanged("InstrumentStage");
          }
       }

@@ -10,10 +10,6 @@ using Rennodex.Panel.Common.Helpers;
 using Rennodex.Panel.Common.ParamsModelPresenter;
 using Rennodex.Panel.Common.Primitives.Helpers;
 using Rennodex.Panel.HPLC.Calnoren.Common;
-using Rennodex.Panel.HPLC.Calnoren.Common.Exceptions;
-using Rennodex.Panel.HPLC.Calnoren.Common.Helpers;
-using Rennodex.Panel.HPLC.Calnoren.Common.Support;
-using Rennodex.VirtualChromatograph.CALNOREN.Common;
 using Rennodex.VirtualChromatograph.CALNOREN.Uvc9020;
 using InstrumentStage = Rennodex.Panel.Common.Primitives.InstrumentStage;
 
@@ -284,7 +280,7 @@ namespace Rennodex.Panel.HPLC.Calnoren.Uvd9020
                     {
                         for (uint i = 0; i < _setupPacket.ProgramCount; ++i)
                         {
-                            SendPacket(new ParametrizedPacket(new EventPacket("EventPacket"), programIndex: 0, index: i));
+                            SendPacket(new ParametrizedPacket(new EventPacket("EventPacket"), position: 0, index: i));
                         }
                     });
                 }
@@ -312,8 +308,6 @@ namespace Rennodex.Panel.HPLC.Calnoren.Uvd9020
                     return InstrumentStage.Idle;
                 case CurrentState.Fault:
                     return InstrumentStage.Fault;
-                case CurrentState.None:
-                    return InstrumentStage.Heating;
                 default:
                     return InstrumentStage.Heating;
             }

@@ -1,0 +1,119 @@
+using System.Net;
+using System.Net.Sockets;
+using Rennodex.Panel.Common;
+using Xunit;
+using Oven = Rennodex.Panel.HPLC.Calnoren.Oven9030;
+
+namespace Rennodex.Tests.Plugins;
+
+public class CalnorenPluginTests
+{
+    private const string Device = "Oven9030";
+
+    [Fact]
+    public void OvenPluginCreatesInstrumentThatListsItsParams()
+    {
+        using var instrument = ((IPlugin)new Oven.Plugin()).GetInstrument();
+
+        Assert.Equal(Oven.Plugin.Id, instrument.PluginId);
+        Assert.NotNull(instrument.Params[Device, 1, "StatePacket_Temperature"]);
+        Assert.NotNull(instrument.Params[Device, 1, "ConfigPacket_MaxTemperature"]);
+    }
+
+    /// <summary>
+    /// The oven's state packet (code 0x00090004 behind the 24-byte header) sets the measured
+    /// temperature.
+    /// </summary>
+    [Fact]
+    public void StateFrameSetsMeasuredTemperature()
+    {
+        using var device = new FakeDevice();
+        // State body: 0x18 bytes, the temperature a float at 0x10.
+        var body = new byte[0x18];
+        BitConverter.GetBytes(42.5f).CopyTo(body, 0x10);
+        device.Send(Frame(0x0009_0004, body));
+
+        var temperature = device.Instrument.Params[Device, 1, "StatePacket_Temperature"];
+        Assert.True(SpinWait.SpinUntil(() => Convert.ToSingle(temperature.Measured) == 42.5f, 5000));
+    }
+
+    /// <summary>
+    /// The upper temperature limit set through its param goes to the oven in the config packet
+    /// (code 0x00090001) that RunConfig sends.
+    /// </summary>
+    [Fact]
+    public void MaxTemperatureParamIsSentInConfig()
+    {
+        using var device = new FakeDevice();
+        device.Instrument.Params[Device, 1, "ConfigPacket_MaxTemperature"].Assigned = 150f;
+        device.Instrument.RunConfig();
+
+        var config = device.ReadFrames().First(f => BitConverter.ToUInt32(f, 8) == 0x0009_0001 && f.Length > 24);
+        Assert.Equal(150f, BitConverter.ToSingle(config, 24));
+    }
+
+    /// <summary>
+    /// Header (length, device id, code, event index, slot offset, slot length; uint32 each) and the
+    /// packet body.
+    /// </summary>
+    private static byte[] Frame(uint code, byte[] body)
+    {
+        var header = new[] { 24 + (uint)body.Length, 0u, code, 0u, 0u, (uint)body.Length };
+        return header.SelectMany(BitConverter.GetBytes).Concat(body).ToArray();
+    }
+
+    /// <summary>
+    /// Loopback stand-in for the oven, reached over TCP.
+    /// </summary>
+    private sealed class FakeDevice : IDisposable
+    {
+        private readonly TcpListener _listener = new TcpListener(IPAddress.Loopback, 0);
+        private readonly TcpClient _client;
+
+        public FakeDevice()
+        {
+            _listener.Start();
+            Instrument = new Oven.Plugin().GetInstrument();
+            Instrument.Initialize(new InstrumentSettings());
+            Instrument.Connect(new ConnectionParameters
+            {
+                ConnectionType = ConnectionType.Tcp,
+                Address = (uint)BitConverter.ToInt32(IPAddress.Loopback.GetAddressBytes(), 0),
+                Port = ((IPEndPoint)_listener.LocalEndpoint).Port
+            }.Serialize());
+            _client = _listener.AcceptTcpClient();
+            _client.ReceiveTimeout = 5000;
+            // The instrument's link is up (and its connect handling done) a moment after the accept.
+            Assert.True(SpinWait.SpinUntil(() => Instrument.IsConnected, 5000));
+        }
+
+        public IInstrument Instrument { get; }
+
+        public void Send(byte[] data) => _client.GetStream().Write(data, 0, data.Length);
+
+        /// <summary>
+        /// The frames the instrument sends; each starts with its whole length.
+        /// </summary>
+        public IEnumerable<byte[]> ReadFrames()
+        {
+            var stream = _client.GetStream();
+            var length = new byte[4];
+            while (true)
+            {
+                stream.ReadExactly(length, 0, 4);
+                var frame = new byte[BitConverter.ToUInt32(length, 0)];
+                length.CopyTo(frame, 0);
+                stream.ReadExactly(frame, 4, frame.Length - 4);
+                yield return frame;
+            }
+        }
+
+        public void Dispose()
+        {
+            Instrument.Disconnect();
+            Instrument.Dispose();
+            _client.Dispose();
+            _listener.Stop();
+        }
+    }
+}
