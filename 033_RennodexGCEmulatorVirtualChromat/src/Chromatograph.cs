@@ -24,7 +24,8 @@ using Rennodex.Panel.SimplePM3;
 using Command = Rennodex.Panel.CommonPM3.Command;
 using Param = Rennodex.Panel.Common.Param;
 using ParamType = Rennodex.Panel.CommonPM3.ParamType;
-using DeviceId = Rennodex.Panel.Common.Id;
+using ChangeTracker = Rennodex.GCEmulator.VirtualChromatograph.Helpers.ChangeTracker;
+using CommandLine = Rennodex.GCEmulator.VirtualChromatograph.Helpers.CommandLine;
 
 namespace Rennodex.GCEmulator.VirtualChromatograph
 {
@@ -286,22 +287,22 @@ namespace Rennodex.GCEmulator.VirtualChromatograph
                             return;
 
                         if (param.Property == "RemoveParam")
-                            ParamWriter.Write(param.Param, ParamType.RemoveParam, stream);
+                            ParamWriter.Write(param.Param, ParamType.Remove, stream);
 
                         if (param.Property == "Assigned" || param.Property == All)
                             if (param.Param.Assigned != null)
                             {
-                                ParamWriter.Write(param.Param, ParamType.Assigned, stream);
-                                ParamWriter.Write(param.Param, ParamType.EndOfEvent, stream);
+                                ParamWriter.Write(param.Param, ParamType.Config, stream);
+                                ParamWriter.Write(param.Param, ParamType.Regime, stream);
                             }
 
                         if (param.Property == "Measured" || param.Property == All)
                             if (param.Param.Measured != null)
-                                ParamWriter.Write(param.Param, ParamType.Measured, stream);
+                                ParamWriter.Write(param.Param, ParamType.Sample, stream);
 
                         if (param.Property == "Controlled" || param.Property == All)
                             if (param.Param.Controlled != null)
-                                ParamWriter.Write(param.Param, ParamType.Controlled, stream);
+                                ParamWriter.Write(param.Param, ParamType.Target, stream);
 
                         if (param.Property == "Counter" || param.Property == All)
                             if (param.Param.Controlled != null && param.Param.Info.Integrable)
@@ -309,12 +310,12 @@ namespace Rennodex.GCEmulator.VirtualChromatograph
 
 
                         if (param.Property == "Wrong" || param.Property == All)
-                            ParamWriter.Write(param.Param, ParamType.Wrong, stream);
+                            ParamWriter.Write(param.Param, ParamType.Warning, stream);
                         if (param.Property == "AllowableValue")
-                            ParamWriter.Write(param.Param, ParamType.AllowableValue, stream);
+                            ParamWriter.Write(param.Param, ParamType.Info, stream);
 
                         if (param.Property == "Tag" && param.Param.Info.Category == ParamCategory.Diagnostics)
-                            ParamWriter.Write(param.Param, ParamType.Measured, stream);
+                            ParamWriter.Write(param.Param, ParamType.Sample, stream);
                     }
 
                     var packet = frameProcessor.CreatePacket(stream.GetBuffer());
@@ -434,7 +435,7 @@ namespace Rennodex.GCEmulator.VirtualChromatograph
             {
                 EventsLogger.Info(this, "Пришёл параметр {0}", command);
                 var deviceId = new DeviceId {Id = command.Device.Id, Number = command.Device.Number};
-                var paramId = new DeviceId(command.Device.Id, command.Device.Number, command.Param.Id);
+                var paramId = new Id(command.Device.Id, command.Device.Number, command.Param.Id);
 
                 if (command.Device.Id == "N")
                 {
@@ -482,22 +483,22 @@ namespace Rennodex.GCEmulator.VirtualChromatograph
 
                 switch (command.Param.Type)
                 {
-                    case ParamType.Measured:
+                    case ParamType.Sample:
                         oldValue = param.Measured;
                         param.Measured = o;
 
                         break;
-                    case ParamType.Assigned:
+                    case ParamType.Config:
                         oldValue = param.Assigned;
                         param.Assigned = o;
 
                         break;
-                    case ParamType.Event:
+                    case ParamType.Regime:
                         oldValue = param.Assigned;
                         param.Assigned = o;
 
                         break;
-                    case ParamType.Controlled:
+                    case ParamType.Target:
                         oldValue = param.Controlled;
                         param.Controlled = o;
 
@@ -505,11 +506,11 @@ namespace Rennodex.GCEmulator.VirtualChromatograph
                     case ParamType.Counter:
 
                         break;
-                    case ParamType.Wrong:
+                    case ParamType.Warning:
                         param.Wrong = (bool) o;
 
                         break;
-                    case ParamType.AllowableValue:
+                    case ParamType.Info:
 
                         break;
                     default:
@@ -625,11 +626,11 @@ namespace Rennodex.GCEmulator.VirtualChromatograph
                 Param = new Panel.CommonPM3.Param
                 {
                     Id = "SerialNumber",
-                    Type = ParamType.Assigned
+                    Type = ParamType.Config
                 },
                 Data = new Data
                 {
-                    Type = DataType.ASCII,
+                    Type = DataType.String,
                     Item = SerialNumber ?? DefaultSerialNumber
                 }
             };
@@ -640,11 +641,11 @@ namespace Rennodex.GCEmulator.VirtualChromatograph
                 Param = new Panel.CommonPM3.Param
                 {
                     Id = "IPAddr",
-                    Type = ParamType.Assigned
+                    Type = ParamType.Config
                 },
                 Data = new Data
                 {
-                    Type = DataType.ASCII,
+                    Type = DataType.String,
                     Items = new List<object>
                     {
                         ip.ToString(),

@@ -2,6 +2,7 @@ using Rennodex.Panel.Common;
 using Rennodex.Panel.Common.Primitives;
 using Rennodex.Panel.CommonPM3;
 using Rennodex.Panel.Periphery.Common;
+using Param = Rennodex.Panel.Common.Param;
 
 namespace Rennodex.Panel.SimplePM3
 {

@@ -44,6 +44,7 @@ namespace Rennodex.Panel.Common
         Instrument = Chromatograph,
         System = Chromatograph,
         ASLoader = Sampler,
+        Autosampler = Sampler,
         Controller = Auxiliary,
         /// <summary>
         /// 0xFFFFF sets the low 20 bits, covering all bits through Auxiliary and one more.

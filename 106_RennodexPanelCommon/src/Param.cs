@@ -42,11 +42,17 @@ namespace Rennodex.Panel.Common
         }
 
         /// <summary>
-        /// Takes the description of this device and parameter from the list; null when the list
-        /// has none.
+        /// Takes the description of this device and parameter from the list; when the list has
+        /// none, a placeholder (IsDummy) made from the ids.
         /// </summary>
         public Param(string deviceId, int deviceNumber, string paramId, ParamInfos infos, IInstrument owner)
-            : this(deviceId, deviceNumber, paramId, infos?[deviceId, paramId], owner)
+            : this(deviceId, deviceNumber, paramId, infos?[deviceId, paramId]
+                   ?? new ParamInfo(deviceId, paramId, new DeviceInfo(deviceId, DeviceCategory.Undefined, string.Empty)) { IsDummy = true }, owner)
+        {
+        }
+
+        public Param(string deviceId, int deviceNumber, string paramId, ParamInfos infos)
+            : this(deviceId, deviceNumber, paramId, infos, null)
         {
         }
 

@@ -50,10 +50,22 @@ namespace Rennodex.Panel.Common
         Event = 1L << 38,
         Vector = 1L << 39,
         Other = 1L << 40,
+        // Kinds of a GC device parameter (the emulator sets the values each kind carries by them).
+        Pressure = 1L << 41,
+        Flow = 1L << 42,
+        HeatingExecute = 1L << 43,
+        PowerExecute = 1L << 44,
+        Level = 1L << 45,
+        Frequency = 1L << 46,
+        Detector = 1L << 47,
+        Valve = 1L << 48,
+        Operator = 1L << 49,
+        Unknown = 1L << 50,
 
         // Other names callers use.
         Analog = Signal,
         InfoParam = Info,
+        Diagnostics = Diagnostic,
 
         /// <summary>
         /// 0xffff covers the low 16 bits, so every category up to HiddenMessage is included.

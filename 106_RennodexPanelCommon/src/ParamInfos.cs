@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System;
 using System.Collections.ObjectModel;
 using System.Linq;
@@ -15,5 +16,13 @@ namespace Rennodex.Panel.Common
         /// </summary>
         public ParamInfo this[string deviceId, string paramId] =>
             this.FirstOrDefault(i => i.Id.DeviceId == deviceId && i.Id.ParamId == paramId);
+
+        public void AddRange(IEnumerable<ParamInfo> items)
+        {
+            foreach (var item in items)
+            {
+                Add(item);
+            }
+        }
     }
 }

@@ -1,6 +1,8 @@
+using System.Collections.Generic;
 using System;
 using System.Collections.ObjectModel;
 using System.Linq;
+using Rennodex.Panel.Common.Helpers;
 
 namespace Rennodex.Panel.Common
 {
@@ -10,7 +12,7 @@ namespace Rennodex.Panel.Common
     /// replaces the one stored there.
     /// </summary>
     [Serializable]
-    public class Params : ObservableCollection<Param>
+    public class Params : IndexedObservableCollection<Id, Param>
     {
         public Param this[string deviceId, int number, string paramId]
         {
@@ -18,27 +20,11 @@ namespace Rennodex.Panel.Common
             set => this[new Id(deviceId, number, paramId)] = value;
         }
 
-        public Param this[Id key]
+        public void AddRange(IEnumerable<Param> items)
         {
-            get => this.FirstOrDefault(p => key.Equals(p.Id));
-            set
+            foreach (var item in items)
             {
-                var index = IndexOf(this.FirstOrDefault(p => key.Equals(p.Id)));
-                if (value == null)
-                {
-                    if (index >= 0)
-                    {
-                        RemoveAt(index);
-                    }
-                }
-                else if (index >= 0)
-                {
-                    this[index] = value;
-                }
-                else
-                {
-                    Add(value);
-                }
+                Add(item);
             }
         }
     }
