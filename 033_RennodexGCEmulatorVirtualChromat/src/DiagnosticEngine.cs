@@ -59,7 +59,7 @@ internal class DiagnosticEngine
         {
             // Only parameters of this device category are taken out; others stay in their
             // channels.
-            if (param.Info.Device.Category == DeviceCategories.Length)
+            if (param.Info.Device.Category == DeviceCategory.Detector)
             {
                 // A missing channel ends the whole pass, so later parameters in the same batch are
                 // not removed.

@@ -15,39 +15,40 @@ namespace Rennodex.GCEmulator.VirtualChromatograph.Helpers
             var device = new Panel.CommonPM3.Device {Id = parameter.Id.DeviceId, Number = parameter.Id.DeviceNumber};
             var param = new Panel.CommonPM3.Param {Id = parameter.Id.ParamId, Type = paramType};
             var dataType = DataType.String;
-            // bool is sent as Integer. Unknown types fall back to String.
-            if (parameter.Info.Type == typeof (int)) dataType = DataType.Integer;
-            else if (parameter.Info.Type == typeof(double) || parameter.Info.Type == typeof(float)) dataType = DataType.Double;
-            else if (parameter.Info.Type == typeof(bool)) dataType = DataType.Integer;
+            // bool is sent as Integer. Unknown types, and params with no description (N1Ack, N1CF), fall back to String.
+            var type = parameter.Info?.Type;
+            if (type == typeof (int)) dataType = DataType.Integer;
+            else if (type == typeof(double) || type == typeof(float)) dataType = DataType.FloatAsString;
+            else if (type == typeof(bool)) dataType = DataType.Integer;
             object value = null;
             switch (paramType)
             {
-                case ParamType.Measured:
+                case ParamType.Sample:
                     value = parameter.Measured;
                     break;
-                case ParamType.WorkSetting2:
+                case ParamType.Config:
                     value = parameter.Assigned;
                     break;
-                case ParamType.WorkSetting3:
+                case ParamType.Regime:
                     value = parameter.Assigned;
                     break;
-                case ParamType.Controlled:
+                case ParamType.Target:
                     value = parameter.Controlled;
                     break;
                 // Fault fields are always sent as Integer, whatever the parameter type is.
-                case ParamType.FaultIndex:
+                case ParamType.Warning:
                     value = parameter.Wrong ? 1 : 0;
                     dataType = DataType.Integer;
                     break;
-                case ParamType.FaultInfo:
+                case ParamType.Counter:
                     value = parameter.Counter;
                     dataType = DataType.Integer;
                     break;
-                case ParamType.FaultAdvice:
+                case ParamType.Info:
                     value = parameter.AllowableValue;
                     dataType = DataType.Integer;
                     break;
-                case ParamType.FaultsCount:
+                case ParamType.Remove:
                     // Keeps the data type chosen from the parameter type.
                     value = 1;
                     break;
@@ -72,7 +73,7 @@ namespace Rennodex.GCEmulator.VirtualChromatograph.Helpers
         {
             var dataType = DataType.String;
             if (param.Info.Type == typeof(int)) dataType = DataType.Integer;
-            else if (param.Info.Type == typeof(double)) dataType = DataType.Double;
+            else if (param.Info.Type == typeof(double)) dataType = DataType.FloatAsString;
             else if (param.Info.Type == typeof(bool)) dataType = DataType.Integer;
             return dataType;
         }

@@ -1,6 +1,7 @@
 using Rennodex.GCEmulator.VirtualChromatograph.Helpers;
 using Rennodex.Panel.Common;
 using Rennodex.Panel.Common.Helpers;
+using Rennodex.Panel.Common.Primitives.Helpers;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;

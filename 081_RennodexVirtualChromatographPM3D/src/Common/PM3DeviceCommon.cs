@@ -12,13 +12,14 @@ using Rennodex.Panel.CommonPM3;
 using Rennodex.Panel.SimplePM3;
 using Rennodex.VirtualChromatograph.Common.Helpers;
 using Rennodex.VirtualChromatograph.Common.Interfaces;
+using Param = Rennodex.Panel.Common.Param;
 using System.IO.Ports;
 using Rennodex.VirtualChromatograph.PM3Devices.Communication;
 
 namespace Rennodex.VirtualChromatograph.PM3Devices.Common
 {
    // ReSharper disable once InconsistentNaming
-   internal abstract class PM3DeviceCommon: Rennodex.VirtualChromatograph.Common.Helpers.NotifyPropertyChanged, ILcRemoteDevice, IPM3Device
+   internal abstract class PM3DeviceCommon: Rennodex.VirtualChromatograph.Common.Helpers.NotifyPropertyChanged, ILcRemoteDevice, IPM3Device, ILcDiagnosticsLogSupport
    {
       #region Fields
 

@@ -11,6 +11,7 @@ using Rennodex.VirtualChromatograph.PM3Devices.Common;
 using Rennodex.VirtualChromatograph.PM3Devices.Communication;
 using Rennodex.VirtualChromatograph.Common.Helpers;
 using Rennodex.VirtualChromatograph.Common.Interfaces;
+using Param = Rennodex.Panel.Common.Param;
 
 namespace Rennodex.VirtualChromatograph.PM3Devices.FLR
 {
