@@ -93,7 +93,7 @@ namespace Rennodex.GCEmulator.Communication
 
             // Closing a socket ends its pending read, and the read callback treats that as a
             // disconnect.
-            foreach (var client in Clients)
+            foreach (var client in Clients.ToArray())
             {
                 client.Client.Close();
             }
