@@ -15,6 +15,6 @@ namespace Rennodex.Tests
     public class CollectionOrderer : ITestCollectionOrderer
     {
         public IEnumerable<ITestCollection> OrderTestCollections(IEnumerable<ITestCollection> testCollections) =>
-            testCollections.OrderBy(c => c.DisplayName.Contains(".GCEmulator.") ? 1 : 0);
+            testCollections.OrderBy(c => c.DisplayName.Contains("GcEmulator") ? 1 : 0);
     }
 }
