@@ -58,7 +58,7 @@ namespace Rennodex.NaturalGas.Example
                     catch (Exception e)
                     {
                         failed++;
-                        Console.WriteLine("{0}: {1}", type.Name, e);
+                        Console.WriteLine("{0}: {1}", type.Name, e.Message);
                     }
                 }
             }

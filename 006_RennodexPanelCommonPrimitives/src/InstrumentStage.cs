@@ -66,7 +66,7 @@ namespace Rennodex.Panel.Common.Primitives
         RunningSampleMeasurement,
         Sample,
         StandBy,
-        Standby,
+        Standby = StandBy,
         Start,
         Started,
         STARTING,
