@@ -52,7 +52,7 @@ namespace Rennodex.Panel.SvcOps
 
                     // The parameter is not found locally, so a temporary one is built and sent
                     // through an instrument that supports sending.
-                    param = new Param(ParamId.DeviceId, ParamId.DeviceNumber, ParamId.ParamId, null, sendInstrument);
+                    param = new Param(ParamId.DeviceId, ParamId.DeviceNumber, ParamId.ParamId, (ParamInfo)null, sendInstrument);
 
                     switch (ParamType)
                     {

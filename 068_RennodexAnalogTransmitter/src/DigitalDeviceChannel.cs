@@ -220,7 +220,7 @@ public class DigitalDeviceChannel : ChannelBase, IRefreshableChannel
                     // A zero bit is treated as unset and replaced by Bit0.
                     if (bit == 0)
                     {
-                        bit = Bits.Bit0;
+                        bit = Bits.B00;
                     }
 
                     DigitalInputPluginSettings = Serializer.SerializeToStrig(new GlobalErrorSettings
@@ -255,7 +255,7 @@ public class DigitalDeviceChannel : ChannelBase, IRefreshableChannel
 
             case "GlobalErrorPlugin":
                 var globalErrorSettings = DeserializeSettings<GlobalErrorSettings>(DigitalInputPluginSettings);
-                proxy.GlobalErrorBit = globalErrorSettings?.Bit ?? Bits.Bit0;
+                proxy.GlobalErrorBit = globalErrorSettings?.Bit ?? Bits.B00;
                 proxy.GlobalErrorChannel = globalErrorSettings?.Channel ?? 0;
                 break;
         }

@@ -22,7 +22,7 @@ public abstract class AnalyticDiagnosticParam
     /// <summary>
     /// Бит выходного слова диагностической ошибки, выставляемый параметром
     /// </summary>
-    public Bits Bit { get; set; } = Bits.Global35;
+    public Bits Bit { get; set; } = Bits.B00;
     /// <summary>
     /// Параметр включен в диагностику
     /// </summary>

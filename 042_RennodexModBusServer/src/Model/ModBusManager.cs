@@ -194,10 +194,10 @@ namespace Rennodex.ModBusServer.Model
 
     private void OnWriteSingleRegister(object sender, ModBusReadWriteEventArgs e)
     {
-      // An unregistered or disconnected unit id answers with SlaveDeviceFailure instead of
+      // An unregistered or disconnected unit id answers with DeviceFailure instead of
       // blocking.
       if (!_modBusChannelClientsBySlaveId.TryGetValue(e.DeviceId, out var channelClient) || !channelClient.IsConnected)
-        e.ModBusException = (byte)ModBusException.SlaveDeviceFailure;
+        e.ModBusException = (byte)ModBusException.DeviceFailure;
       else
         channelClient.WriteSingleRegister(e).Result.CopyTo(e);
     }
@@ -205,7 +205,7 @@ namespace Rennodex.ModBusServer.Model
     private void OnWriteMultipleRegisters(object sender, ModBusReadWriteEventArgs e)
     {
       if (!_modBusChannelClientsBySlaveId.TryGetValue(e.DeviceId, out var channelClient) || !channelClient.IsConnected)
-        e.ModBusException = (byte)ModBusException.SlaveDeviceFailure;
+        e.ModBusException = (byte)ModBusException.DeviceFailure;
       else
         channelClient.WriteMultipleRegisters(e).Result.CopyTo(e);
     }
@@ -213,7 +213,7 @@ namespace Rennodex.ModBusServer.Model
     private void OnReadInputRegisters(object sender, ModBusReadWriteEventArgs e)
     {
       if (!_modBusChannelClientsBySlaveId.TryGetValue(e.DeviceId, out var channelClient) || !channelClient.IsConnected)
-        e.ModBusException = (byte)ModBusException.SlaveDeviceFailure;
+        e.ModBusException = (byte)ModBusException.DeviceFailure;
       else
         channelClient.ReadInputRegisters(e).Result.CopyTo(e);
     }
@@ -221,7 +221,7 @@ namespace Rennodex.ModBusServer.Model
     private void OnReadHoldingRegisters(object sender, ModBusReadWriteEventArgs e)
     {
       if (!_modBusChannelClientsBySlaveId.TryGetValue(e.DeviceId, out var channelClient) || !channelClient.IsConnected)
-        e.ModBusException = (byte)ModBusException.SlaveDeviceFailure;
+        e.ModBusException = (byte)ModBusException.DeviceFailure;
       else
         channelClient.ReadHoldingRegisters(e).Result.CopyTo(e);
     }

@@ -28,15 +28,15 @@ namespace Rennodex.Panel.SvcOps.Model
 					break;
 
 				case ChromatographCommand.RunMethod:
-					Aggregator.AggregatorEngine.RunMethod();
+					Aggregator.AggregatorEngine.RunMethod(0);
 					break;
 
 				case ChromatographCommand.StartAnalysis:
-					Aggregator.AggregatorEngine.Start();
+					Aggregator.AggregatorEngine.Start(1);
 					break;
 
 				case ChromatographCommand.StopAnalysis:
-					Aggregator.AggregatorEngine.Stop();
+					Aggregator.AggregatorEngine.Stop(1);
 					break;
 
 				case ChromatographCommand.Cooling:

@@ -5,6 +5,7 @@ using System.Text.Json.Serialization;
 using Rennodex.Converter.Logger;
 using Rennodex.Panel.Common;
 using Rennodex.Panel.Common.Helpers;
+using Rennodex.Panel.Common.Primitives.Helpers;
 using Rennodex.Panel.SvcOps.Helpers;
 
 namespace Rennodex.Panel.SvcOps.Model

@@ -229,7 +229,7 @@ public static class SmartOperationPresets
 		{
 			Command = Enum.TryParse<ChromatographCommand>(Text(element, "ChromatorgaphCommand"), out var command)
 				? command
-				: ChromatographCommand.Aggregate
+				: ChromatographCommand.None
 		},
 		"WaitUserActivityEvent" => new WaitForUserActionSmartOperationItem
 		{

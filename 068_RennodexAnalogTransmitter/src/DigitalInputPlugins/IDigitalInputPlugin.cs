@@ -5,7 +5,7 @@ namespace Rennodex.AnalogTransmitter.DigitalInputPlugins;
 /// <summary>
 /// Плагин дискретных входов
 /// </summary>
-public interface IDigitalInputPlugin: IPluginInfo
+public interface IDigitalInputPlugin: IPluginInfo, IPluginMetadata
 {
     /// <summary>
     /// Уникальный идентификатор плагина

@@ -351,13 +351,7 @@ namespace Rennodex.Panel3.Communication
         #region GetDeviceTypes
 
         public MoxaType[] GetDeviceTypes() => SupportedDeviceTypes;
-        private static readonly MoxaType[] SupportedDeviceTypes =
-        {
-            MoxaType.None,
-            MoxaType.MoxaE2240,
-            MoxaType.Tb5,
-            MoxaType.Mb4
-        };
+        private static readonly MoxaType[] SupportedDeviceTypes = DeviceTypesManager.Devices;
 
         #endregion
 

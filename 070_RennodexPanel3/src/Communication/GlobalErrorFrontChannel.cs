@@ -63,7 +63,7 @@ namespace Rennodex.Panel3.Communication
             _subscribed = true;
             GlobalErrorsBuses.Instance.ItemChanged += BusChanged;
 
-            GlobalError globalError = GlobalErrorManager.Instance?.GlobalError;
+            Panel.Diagnostics.GlobalError globalError = GlobalErrorManager.Instance?.GlobalError;
             if (globalError != null)
             {
                 globalError.SettingsChanged += SendSettings;
@@ -83,7 +83,7 @@ namespace Rennodex.Panel3.Communication
         /// </summary>
         private static void BusChanged(GlobalErrorsBus bus)
         {
-            GlobalError globalError = GlobalErrorManager.Instance?.GlobalError;
+            Panel.Diagnostics.GlobalError globalError = GlobalErrorManager.Instance?.GlobalError;
             if (globalError == null || bus == null || bus.Channel != globalError.Channel)
             {
                 return;
@@ -148,7 +148,7 @@ namespace Rennodex.Panel3.Communication
 
         public GlobalErrorSettingsProxy SetChannel(int channel)
         {
-            GlobalError globalError = GlobalErrorManager.Instance?.GlobalError;
+            Panel.Diagnostics.GlobalError globalError = GlobalErrorManager.Instance?.GlobalError;
             // Channels 0 to 3 are the only accepted values; anything else returns the current
             // settings unchanged.
             if (globalError == null || channel < 0 || channel > 3)
@@ -174,7 +174,7 @@ namespace Rennodex.Panel3.Communication
 
         public GlobalErrorSettingsProxy AddParam(string paramId)
         {
-            GlobalError globalError = GlobalErrorManager.Instance?.GlobalError;
+            Panel.Diagnostics.GlobalError globalError = GlobalErrorManager.Instance?.GlobalError;
             if (globalError == null)
             {
                 return GetSettingsProxy();
@@ -198,7 +198,7 @@ namespace Rennodex.Panel3.Communication
 
         public GlobalErrorSettingsProxy RemoveParam(int index)
         {
-            GlobalError globalError = GlobalErrorManager.Instance?.GlobalError;
+            Panel.Diagnostics.GlobalError globalError = GlobalErrorManager.Instance?.GlobalError;
             if (globalError == null || index < 0 || index >= globalError.DiagnosticParams.Count)
             {
                 return GetSettingsProxy();
@@ -218,7 +218,7 @@ namespace Rennodex.Panel3.Communication
 
         public GlobalErrorSettingsProxy MoveParam(int from, int to)
         {
-            GlobalError globalError = GlobalErrorManager.Instance?.GlobalError;
+            Panel.Diagnostics.GlobalError globalError = GlobalErrorManager.Instance?.GlobalError;
             if (globalError == null)
             {
                 return GetSettingsProxy();
@@ -244,7 +244,7 @@ namespace Rennodex.Panel3.Communication
         /// </summary>
         public GlobalErrorSettingsProxy SetParam(DiagnosticParamProxy proxy)
         {
-            GlobalError globalError = GlobalErrorManager.Instance?.GlobalError;
+            Panel.Diagnostics.GlobalError globalError = GlobalErrorManager.Instance?.GlobalError;
             if (globalError == null || proxy == null)
             {
                 return GetSettingsProxy();
@@ -472,7 +472,7 @@ namespace Rennodex.Panel3.Communication
 
         public string ExportSettings()
         {
-            GlobalError globalError = GlobalErrorManager.Instance?.GlobalError;
+            Panel.Diagnostics.GlobalError globalError = GlobalErrorManager.Instance?.GlobalError;
             if (globalError == null)
             {
                 return null;
@@ -497,7 +497,7 @@ namespace Rennodex.Panel3.Communication
 
         public bool ImportSettings(string xml)
         {
-            GlobalError globalError = GlobalErrorManager.Instance?.GlobalError;
+            Panel.Diagnostics.GlobalError globalError = GlobalErrorManager.Instance?.GlobalError;
             AnalyticGlobalError analytic = GlobalErrorManager.Instance?.AnalyticGlobalError;
             // Both managers are required, so an import never applies half of a settings file.
             if (globalError == null || analytic == null || string.IsNullOrWhiteSpace(xml))
@@ -567,7 +567,7 @@ namespace Rennodex.Panel3.Communication
         /// </summary>
         private static GlobalErrorSettingsProxy GetSettingsProxy()
         {
-            GlobalError globalError = GlobalErrorManager.Instance?.GlobalError;
+            Panel.Diagnostics.GlobalError globalError = GlobalErrorManager.Instance?.GlobalError;
             if (globalError == null)
             {
                 return new GlobalErrorSettingsProxy

@@ -250,7 +250,7 @@ namespace Rennodex.Panel3.Communication {
 
         SubscribeDevices(manager?.Devices.Select(d => d.Device).ToArray());
       } catch (Exception exception) {
-        EventsLogger.Error(nameof(AggregatorChannel), exception, "{ 94373948-FFCC-43C9-9622-F1360B6B5DE4}");
+        EventsLogger.Error(nameof(SchedulerChannel), exception, "{ 94373948-FFCC-43C9-9622-F1360B6B5DE4}");
       }
     }
 
@@ -285,7 +285,7 @@ namespace Rennodex.Panel3.Communication {
             _devicesTracker.Dispose();
           }
 
-          _devicesTracker = new(_manager.Devices, null, new[] { typeof(IInstrument), typeof(Periphery.TDS2.InstrumentWrapper) }, 4);
+          _devicesTracker = new(_manager.Devices, null, new[] { typeof(IInstrument) }, 4);
           _devicesTracker.Changed += DevicesChanged;
           SubscribeDevices(_manager.Devices.Select(d => d.Device).ToArray());
         }
@@ -427,6 +427,11 @@ namespace Rennodex.Panel3.Communication {
 
     SchedulerEvent? GetEvent(string eventId) => Scheduler?.Events.FirstOrDefault(e => e.Id == eventId);
 
+    static T? GetTask<T>(SchedulerEvent? schedulerEvent, string taskId) where T : SchedulerTask =>
+      schedulerEvent?.Tasks.OfType<T>().FirstOrDefault(t => t.TaskId == taskId);
+
+    T? GetTask<T>(string eventId, string taskId) where T : SchedulerTask => GetTask<T>(GetEvent(eventId), taskId);
+
 		private Scheduler? Scheduler => _manager?.Scheduler;
 
 		public PeripheralPluginProxy[] GetPlugins() {
@@ -561,7 +566,7 @@ namespace Rennodex.Panel3.Communication {
       if (scheduler == null)
         return;
       var schedulerEvent = scheduler.Events.FirstOrDefault(e => e.Id == eventId)!;
-      if (schedulerEvent.Status == SchedulerEventStatus.InProgress) {
+      if (schedulerEvent.Status == SchedulerEventStatus.Processing) {
 				EventsLogger.Warning(this, new Exception("Попытка удалить выполняющееся событие. Удаление не выполнено!"));
 				MessageHelper.ShowMessage("The sequence is processing. Deletion is prohibited.");
 				return;
@@ -577,7 +582,7 @@ namespace Rennodex.Panel3.Communication {
         return;
 
       
-      if (schedulerEvent.Status == SchedulerEventStatus.InProgress) {
+      if (schedulerEvent.Status == SchedulerEventStatus.Processing) {
         EventsLogger.Warning(this, new Exception("Попытка изменить выполняющееся событие. Изменения не приняты!"));
         MessageHelper.ShowMessage("The sequence is processing. Changes are prohibited.");
         return;

@@ -1,5 +1,4 @@
 using System.Collections;
-using Analytic4.Model.NetCore;
 using Rennodex.Converter.Logger;
 using Rennodex.Panel.Common;
 using Rennodex.Panel.Common.Helpers;

@@ -426,7 +426,7 @@ namespace Rennodex.Panel3.Controllers
 				return NotFound();
 			}
 
-			if (eventForRemove.Status == SchedulerEventStatus.InProcess)
+			if (eventForRemove.Status == SchedulerEventStatus.Processing)
 			{
 				EventsLogger.Warning(this, new Exception("Попытка удалить выполняющееся событие. Удаление не выполнено!"));
 				MessageHelper.ShowMessage("The sequence is processing. Deletion is prohibited.");
@@ -454,7 +454,7 @@ namespace Rennodex.Panel3.Controllers
 				return NotFound();
 			}
 
-			if (eventToChange.Status == SchedulerEventStatus.InProcess)
+			if (eventToChange.Status == SchedulerEventStatus.Processing)
 			{
 				EventsLogger.Warning(this, new Exception("Попытка изменить выполняющееся событие. Изменения не приняты!"));
 				MessageHelper.ShowMessage("The sequence is processing. Changes are prohibited.");
@@ -1069,6 +1069,11 @@ namespace Rennodex.Panel3.Controllers
 			return GetTask<T>(GetEvent(eventId), taskId);
 		}
 
+		private static T GetTask<T>(SchedulerEvent schedulerEvent, string taskId) where T : SchedulerTask
+		{
+			return schedulerEvent?.Tasks.OfType<T>().FirstOrDefault(t => t.TaskId == taskId);
+		}
+
 		private static ISettingsExportSupportDevice GetSettingsDevice(string deviceId)
 		{
 			var manager = Manager;
@@ -1274,7 +1279,8 @@ namespace Rennodex.Panel3.Controllers
             var newEvent = new SchedulerEvent
             {
                 Name = "DummySamplerEvent",
-                EventType = SchedulerEventType.SingleRun,
+                EventType = SchedulerEventType.Ready,
+                RunOnce = true,
             };
             scheduler.Scheduler.Events.Add(newEvent);
 
@@ -1283,7 +1289,7 @@ namespace Rennodex.Panel3.Controllers
             task.PeripheralConnection = directChannel.Parameters;
             task.PeripheralPluginId = pluginId;
             task.Vials = vialNumber.ToString();
-            task.Purpose = AnalysisChromatogramPurpose.StandardContaminations;
+            task.Purpose = AnalysisChromatogramPurpose.Service;
             if (task.PeripheralSettings == null)
             {
                 scheduler.Scheduler.Events.Remove(newEvent);

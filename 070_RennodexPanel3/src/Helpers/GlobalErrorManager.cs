@@ -7,6 +7,7 @@ using Rennodex.Panel.Common;
 using Rennodex.Panel.Common.Helpers;
 using Rennodex.Panel.Diagnostics;
 using Rennodex.Panel.Instrument.Aggregator;
+using IScheduler = Rennodex.Panel.Analysing.IScheduler;
 
 namespace Rennodex.Panel3.Helpers
 {
@@ -35,7 +36,7 @@ namespace Rennodex.Panel3.Helpers
 
             // The instrument is taken once here, as the first instrument of the active aggregator
             // at startup, and may be null if no aggregator is active yet.
-            GlobalError = new GlobalError(_settings, GetInstrument(), GetScheduler, null);
+            GlobalError = new Panel.Diagnostics.GlobalError(_settings, GetInstrument(), GetScheduler, null);
             // Every settings change in GlobalError is written straight back to the profile
             // storage.
             GlobalError.SettingsChanged += Save;
@@ -72,7 +73,7 @@ namespace Rennodex.Panel3.Helpers
 
         public static GlobalErrorManager Instance { get; private set; }
 
-        public GlobalError GlobalError { get; private set; }
+        public Panel.Diagnostics.GlobalError GlobalError { get; private set; }
         public AnalyticGlobalError AnalyticGlobalError { get; private set; }
 
         private static IInstrument GetInstrument()

@@ -179,7 +179,7 @@ public class Server :
         if (_server == null)
             return;
 
-        foreach (var client in Clients)
+        foreach (var client in Clients.ToArray())
             client?.Client.Close();
 
         // The collection may be bound to the UI, so changes go through ModBusThreadHelper.

@@ -16,7 +16,7 @@ namespace Rennodex.Panel.Diagnostics.Proxy
 
         public string Name { get; set; }
 
-        public Bits Bit { get; set; }
+        public Bit Bit { get; set; }
 
         public bool IsActive { get; set; }
 

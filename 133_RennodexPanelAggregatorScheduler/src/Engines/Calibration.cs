@@ -7,7 +7,6 @@ using Rennodex.Panel.Aggregator.Scheduler.GroupActions;
 using Rennodex.Panel.Aggregator.Scheduler.Model;
 using Rennodex.Panel.Aggregator.Scheduler.Tasks.Analysis;
 using Rennodex.Panel.Instrument.Aggregator.Nc.Analysing;
-using Rennodex.Panel.ParamsHostInstrument.Enums;
 
 namespace Rennodex.Panel.Aggregator.Scheduler.Engines
 {

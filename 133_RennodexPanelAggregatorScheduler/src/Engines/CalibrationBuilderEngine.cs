@@ -7,7 +7,6 @@ using Rennodex.Panel.Aggregator.Scheduler.Helpers;
 using Rennodex.Panel.Aggregator.Scheduler.Model;
 using Rennodex.Panel.Aggregator.Scheduler.Tasks.Analysis;
 using Rennodex.Panel.Common.Helpers;
-using Rennodex.Panel.Common.Primitives.LocalSaver;
 using Rennodex.Panel.Instrument.Aggregator;
 using Rennodex.Panel.Instrument.Aggregator.Nc;
 using Rennodex.Panel.Instrument.Aggregator.Nc.Analysing;

@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using Rennodex.Panel.Aggregator.Scheduler.Model;
 using Rennodex.Panel.Aggregator.Scheduler.Tasks.Analysis;
+using Rennodex.Panel.Instrument.Aggregator.Nc.Analysing;
 using System.Collections.ObjectModel;
 
 namespace Rennodex.Panel.Aggregator.Scheduler.Engines

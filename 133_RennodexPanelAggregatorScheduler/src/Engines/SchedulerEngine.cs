@@ -1,6 +1,5 @@
 using System.Text.RegularExpressions;
 using Rennodex.Converter.Logger;
-using Rennodex.Panel.Aggregator;
 using Rennodex.Panel.Aggregator.Scheduler.Helpers;
 using Rennodex.Panel.Aggregator.Scheduler.Model;
 using Rennodex.Panel.Aggregator.Scheduler.Properties;
@@ -15,6 +14,7 @@ using Rennodex.Panel.Instrument.Aggregator.Helpers;
 using Rennodex.Panel.Instrument.Aggregator.Nc;
 using Rennodex.Panel.Instrument.Aggregator.Nc.Analysing;
 using Rennodex.PeripheryPlugin.Common;
+using Rennodex.Panel.Peripheral.Common.Exceptions;
 using System;
 using System.Collections.Generic;
 using System.Linq;

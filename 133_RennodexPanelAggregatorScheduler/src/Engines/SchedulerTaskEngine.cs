@@ -84,7 +84,7 @@ public class SchedulerTaskEngine
         // The thread check runs outside the lock, so two calls that both get through it can race
         // here.
         if (_engineThread != null && _engineThread.IsAlive)
-            _engineThread.Abort();
+            _engineThread.Interrupt();
         _engineThread = PanelThreadHelper.StartThread(Work, nameof(SchedulerTaskEngine), true, ApartmentState.Unknown);
     }
 	private void Work()
@@ -132,10 +132,10 @@ public class SchedulerTaskEngine
 		{
 			_isBusy = false;
 			_task.CurrentSyncPoint = null;
-			// Stopped wins over any outcome. Otherwise a null or true "missed" flag gives Missed
-			// and only false gives Worked; the flag starts false, so a loop that never runs
-			// reports Worked.
-			_task.Status = ((!_stopPending) ? ((!result.HasValue) ? SchedulerTaskStatus.Missed : ((!result.GetValueOrDefault()) ? SchedulerTaskStatus.Missed : SchedulerTaskStatus.Worked)) : SchedulerTaskStatus.Stopped);
+			// Interrupted wins over any outcome. Otherwise a null or true "missed" flag gives Missed
+			// and only false gives Finished; the flag starts false, so a loop that never runs
+			// reports Finished.
+			_task.Status = ((!_stopPending) ? ((!result.HasValue) ? SchedulerTaskStatus.Missed : (result.GetValueOrDefault() ? SchedulerTaskStatus.Missed : SchedulerTaskStatus.Finished)) : SchedulerTaskStatus.Interrupted);
 			_finished.Set();
 			RaiseOnFinish(this);
 			EventsLogger.Info(this, "Выполнение задачи {0} завершено", _task);
@@ -259,9 +259,10 @@ public class SchedulerTaskEngine
 			{
 				isMissed = !schedulerSyncPoint.Work();
 			}
-			catch (ThreadAbortException)
+			catch (ThreadInterruptedException)
 			{
 				EventsLogger.Info(this, "Поток движка задачи прерван.");
+				throw;
 			}
 			catch (Exception ex)
 			{

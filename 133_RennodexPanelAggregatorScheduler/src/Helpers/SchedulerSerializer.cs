@@ -4,7 +4,6 @@ using System.Linq;
 using Rennodex.Panel.Aggregator.Scheduler.GroupActions.Universal;
 using Rennodex.Panel.Aggregator.Scheduler.Model;
 using Rennodex.Panel.Aggregator.Scheduler.Tasks.Analysis;
-using Rennodex.Panel.Aggregator.Scheduler.Tasks.DirectConnectionTasks;
 using Rennodex.Panel.Common;
 using Rennodex.Panel.Common.Primitives.Helpers;
 

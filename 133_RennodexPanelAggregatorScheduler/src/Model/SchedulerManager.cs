@@ -286,7 +286,7 @@
             {
                 scheduler.Parent = this;
                 scheduler.Events.SelectMany(e => e.Tasks).ProcessAll(t => t.Initialize(),
-                        exception => EventsLogger.Error(this, exception, "{31acf4b1-a7ac-4b63-a07d-354e63e1d4a1}"));
+                        (_, exception) => EventsLogger.Error(this, exception, "{31acf4b1-a7ac-4b63-a07d-354e63e1d4a1}"));
                 return scheduler;
             }
 
@@ -441,6 +441,11 @@
                 Scheduler.Calibrations.Engine.InformNewChromatogram(chromatogramId, task
                         , task.SampleInfos.FirstOrDefault(si => si.Project == project && si.ChromatogramId == chromatogramId));
             }
+
+            /// <summary>
+            /// The plan is kept in the profile's storage, so its file is the profile file.
+            /// </summary>
+            string IScheduler.GetSchedulerFileName() => _profileFileName;
 
             bool IScheduler.GetIsActive()
             {

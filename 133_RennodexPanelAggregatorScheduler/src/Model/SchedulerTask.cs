@@ -9,8 +9,6 @@ using Rennodex.Panel.Aggregator.Scheduler.Engines;
 using Rennodex.Panel.Aggregator.Scheduler.Helpers;
 using Rennodex.Panel.Aggregator.Scheduler.Proxy;
 using Rennodex.Panel.Aggregator.Scheduler.Tasks.Analysis;
-using Rennodex.Panel.Aggregator.Scheduler.Tasks.Regular;
-using Rennodex.Panel.Aggregator.Scheduler.Tasks.Solvent;
 using Rennodex.Panel.Common.Helpers;
 using Rennodex.Panel.Common.Primitives.Helpers;
 using Rennodex.Panel.Plugin.Common;

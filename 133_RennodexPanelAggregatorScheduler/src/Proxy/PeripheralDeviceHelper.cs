@@ -1,5 +1,4 @@
 using System.Reflection;
-using Rennodex.Panel.Aggregator.Info;
 using Rennodex.Panel.Aggregator.Scheduler.Communication;
 using Rennodex.Panel.Peripheral.Common;
 using Rennodex.Panel.Plugin.Common;

@@ -1,4 +1,3 @@
-using Rennodex.Panel.Aggregator.Info;
 using Rennodex.Panel.Aggregator.Scheduler.Communication;
 using Rennodex.Panel.Aggregator.Scheduler.Helpers;
 using Rennodex.Panel.Aggregator.Scheduler.Model;

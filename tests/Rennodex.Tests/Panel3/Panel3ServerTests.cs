@@ -53,25 +53,37 @@ public sealed class Panel3ServerTests : IDisposable
     [Fact]
     public async Task SlaveMode_StartedByMainForAProfile_RunsTheProfileThroughTheAggregator()
     {
-        var main = Start("/Main", $"Port={FreePort()}", "DefaultProfileIp=127.0.0.1:2010");
-        var profiles = await main.GetJson("/profileManager/profiles");
-        var profileId = profiles[0].GetProperty("id").GetString();
+        // The instrument of the default profile: a PM3 chromatograph at 127.0.0.1:2010.
+        var device = new TcpListener(IPAddress.Loopback, 2010);
+        device.Start();
+        try
+        {
+            var main = Start("/Main", $"Port={FreePort()}", "DefaultProfileIp=127.0.0.1:2010");
+            var profiles = await main.GetJson("/profileManager/profiles");
+            var profileId = profiles[0].GetProperty("id").GetString();
 
-        // The main server runs the profile in a child process of its own and answers its address.
-        var url = await main.GetString($"/profileManager/connect?profileId={profileId}");
-        Assert.StartsWith("http://127.0.0.1:", url);
+            // The main server runs the profile in a child process of its own and answers its address.
+            var url = await main.GetString($"/profileManager/connect?profileId={profileId}");
+            Assert.StartsWith("http://127.0.0.1:", url);
 
-        var slave = new PanelProcess(url.TrimEnd('/'), null);
-        var serverInfo = await slave.GetJson("/ServerInfo");
-        Assert.Equal("Slave", serverInfo.GetProperty("workMode").GetString());
-        var info = await slave.GetJson("/info");
-        Assert.Equal(new Uri(url).Port, info.GetProperty("port").GetInt32());
+            var slave = new PanelProcess(url.TrimEnd('/'), null);
+            var serverInfo = await slave.GetJson("/ServerInfo");
+            Assert.Equal("Slave", serverInfo.GetProperty("workMode").GetString());
+            var info = await slave.GetJson("/info");
+            Assert.Equal(new Uri(url).Port, info.GetProperty("port").GetInt32());
 
-        // The profile's aggregator is active once the worker has made it; its instruments come from the
-        // instrument plugin manager, which has no PM3 plugin in this repository.
-        var analyses = await slave.WaitFor("/Signals/analyses", HttpStatusCode.OK);
-        Assert.Equal(HttpStatusCode.OK, analyses);
-        Assert.True(await main.WaitForOutput("Плагин PM3 не найден!"), main.Output);
+            // The profile's aggregator is active once the worker has made it; its PM3 instrument, created by the
+            // instrument plugin manager, connects to the profile's address.
+            var analyses = await slave.WaitFor("/Signals/analyses", HttpStatusCode.OK);
+            Assert.Equal(HttpStatusCode.OK, analyses);
+            var connected = device.AcceptTcpClientAsync();
+            Assert.Same(connected, await Task.WhenAny(connected, Task.Delay(30000)));
+            connected.Result.Dispose();
+        }
+        finally
+        {
+            device.Stop();
+        }
     }
 
     [Fact]
@@ -88,6 +100,8 @@ public sealed class Panel3ServerTests : IDisposable
         {
             $"data_dir={_dataDir}",
             $"anl_url={_licenseServer.Url}",
+            // The profile's scheduler takes the auth address when it is made; nothing answers there.
+            $"auth_url=http://127.0.0.1:{FreePort()}",
         }).ToArray());
         _processes.Add(process);
         return process;

@@ -94,5 +94,7 @@ public enum AnalysisChromatogramPurpose
 	Calibration,
 	Reference,
 	Baseline,
-	Idle
+	Idle,
+	Service,
+	SystemSuitability
 }

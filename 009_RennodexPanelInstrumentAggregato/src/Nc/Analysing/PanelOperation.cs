@@ -8,5 +8,6 @@ public enum PanelOperation
 	CreateChromatogramOnServer,
 	FinishRecord,
 	Tik,
-	NewMethod
+	NewMethod,
+	DbRefreshOnly
 }

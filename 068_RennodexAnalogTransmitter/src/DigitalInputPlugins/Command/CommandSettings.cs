@@ -1,6 +1,5 @@
 using System.Text.Json.Serialization;
 using System.Xml.Serialization;
-using Rennodex.Panel.Common.Primitives.Converter;
 using Rennodex.Panel.Common.Primitives.Helpers;
 
 namespace Rennodex.AnalogTransmitter.DigitalInputPlugins.Command;

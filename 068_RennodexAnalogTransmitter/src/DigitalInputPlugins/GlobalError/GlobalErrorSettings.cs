@@ -23,5 +23,5 @@ public class GlobalErrorSettings : DataProvider.Helpers.NotifyPropertyChanged
     public const string ChannelPropertyName = "Channel";
 
     private int _channel;
-    private Bits _bit = Bits.B1;
+    private Bits _bit = Bits.B01;
 }

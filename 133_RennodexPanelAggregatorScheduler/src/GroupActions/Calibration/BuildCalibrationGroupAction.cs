@@ -4,7 +4,6 @@ using Rennodex.Panel.Aggregator.Scheduler.Helpers;
 using Rennodex.Panel.Aggregator.Scheduler.Model;
 using Rennodex.Panel.Aggregator.Scheduler.Properties;
 using Rennodex.Panel.Aggregator.Scheduler.Tasks.Analysis;
-using Rennodex.Panel.Common.Abstracts;
 using Rennodex.Panel.Common.Helpers;
 using Rennodex.Panel.Instrument.Aggregator.Nc.Analysing;
 using Rennodex.Panel.Instrument.Aggregator.Nc.Helpers;
@@ -154,7 +153,7 @@ namespace Rennodex.Panel.Aggregator.Scheduler.GroupActions.Calibration
             // Both configured reactions fall through to Success; any other enum value throws.
             switch (Settings.CalibrationUnacceptedAction)
             {
-                case CalibrationUnacceptableActions.Stop:
+                case CalibrationUnacceptableActions.StopSequence:
                     break;
                 case CalibrationUnacceptableActions.RepeatLast:
                     break;

@@ -3,7 +3,6 @@ using System.Linq;
 using System.Xml.Serialization;
 using System.IO;
 using Rennodex.Converter.Logger;
-using Rennodex.Panel.Aggregator.Info;
 using Rennodex.Panel.Aggregator.Scheduler.Helpers;
 using Rennodex.Panel.Aggregator.Scheduler.Model;
 using Rennodex.Panel.Aggregator.Scheduler.Tasks;
@@ -12,6 +11,7 @@ using Rennodex.Panel.Common.Helpers;
 using Rennodex.Panel.Common.Primitives.Helpers;
 using Rennodex.Panel.Plugin.Common;
 using Rennodex.Panel.Common;
+using Rennodex.Panel.Instrument.Aggregator.Helpers;
 
 namespace Rennodex.Panel.Aggregator.Scheduler.SingleActions.RetentionTimeLock
 {

@@ -17,6 +17,7 @@ using Rennodex.Panel.Instrument.Aggregator;
 using Rennodex.Panel.Instrument.Aggregator.Helpers;
 using Rennodex.Panel.Instrument.Aggregator.Nc;
 using Rennodex.Panel.Instrument.Aggregator.Nc.Analysing;
+using Rennodex.Panel.Instrument.Aggregator.Nc.Channels;
 using Rennodex.Panel.Peripheral.Common;
 using Rennodex.PeripheryPlugin.Common;
 
@@ -213,7 +214,7 @@ public class AnalysisSampleInfo : NotifyPropertyChanged, IAnalysisSampleInfo, IO
 
         // StartChannel counts from one, while the helper takes an index from zero, so channel 1
         // becomes index 0. The callback writes the method's run time into the passport.
-        double analysisTime = ModeHelper.GetAnalysisTime(method, task.StartChannel - 1,
+        var analysisTime = ModeHelper.GetAnalysisTime(method, task.StartChannel - 1,
                                                          (d) => { Passport.analysis_time = d; });
 
         // Channels only grow here: the current list and the method's list are joined and

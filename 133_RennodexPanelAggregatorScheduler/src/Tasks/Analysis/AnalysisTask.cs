@@ -23,6 +23,7 @@ namespace Rennodex.Panel.Aggregator.Scheduler.Tasks.Analysis
 	using Rennodex.Panel.Instrument.Aggregator.Nc.Analysing;
 	using Rennodex.Panel.Instrument.Aggregator.Nc.Helpers;
 	using Rennodex.Panel.Peripheral.Common;
+	using Rennodex.Panel.Peripheral.Common.Exceptions;
 	using Rennodex.PeripheryPlugin.Common;
 	using Rennodex.Panel.Plugin.Common;
 	using Rennodex.Panel.Aggregator.Scheduler.Communication;
@@ -407,7 +408,7 @@ namespace Rennodex.Panel.Aggregator.Scheduler.Tasks.Analysis
 					result = false;
 					if (ex is PeripheryException pe)
 					{
-						MessageHelper.PopupMessage(pe.Message, pe.Parameters, 0xFFFF0000);
+						MessageHelper.PopupMessage(pe.Message, pe.Parameters?.Select(p => p?.ToString()).ToArray(), 0xFFFF0000);
 						EventsLogger.Info(this, pe.Message, pe.Parameters);
 					}
 					else
@@ -428,7 +429,7 @@ namespace Rennodex.Panel.Aggregator.Scheduler.Tasks.Analysis
 					{
 						if (ex is PeripheryException pe)
 						{
-							MessageHelper.PopupMessage(pe.Message, pe.Parameters, 0xFFFF0000);
+							MessageHelper.PopupMessage(pe.Message, pe.Parameters?.Select(p => p?.ToString()).ToArray(), 0xFFFF0000);
 							EventsLogger.Info(this, pe.Message, pe.Parameters);
 						}
 						else
@@ -789,7 +790,7 @@ namespace Rennodex.Panel.Aggregator.Scheduler.Tasks.Analysis
 					.Select(d => d.Device.Communication.Channel)
 					.OfType<InstrumentPeripheralChannel>()
 					.Where(ch => ch.GetStartChannel() == StartChannel || ch.GetStartChannel() == int.MaxValue)
-					.ProcessAll(ch => ch.SetStartChannel(0), e => EventsLogger.Error("SetStartChannel", e, "{b82cb41f-641a-42ba-badd-10316c01b5fc}"));
+					.ProcessAll(ch => ch.SetStartChannel(0), (_, e) => EventsLogger.Error("SetStartChannel", e, "{b82cb41f-641a-42ba-badd-10316c01b5fc}"));
 			}
 			if (!WaitBlowing(scheduler))
 			{

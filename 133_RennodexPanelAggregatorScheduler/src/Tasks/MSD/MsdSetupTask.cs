@@ -160,7 +160,7 @@ namespace Rennodex.Panel.Aggregator.Scheduler.Tasks.MSD
                         string.Join(", ", failed.Select(bi => bi.Name)), DateTime.Now);
 
                 EventsLogger.Info(this, message);
-                if (failed.Length > 0 && TroubleAction == TroubleAction.Abort)
+                if (failed.Length > 0 && TroubleAction == TroubleAction.StopSequence)
                 {
                     EventsLogger.Info(this, "Останавливаем планировщик");
                 }

@@ -4,6 +4,7 @@ using Rennodex.Converter.Logger;
 using Rennodex.GlobalError.Storage;
 using Rennodex.Panel.Common.Helpers;
 using Rennodex.Panel.Common.Primitives.Helpers;
+using Serializer = Rennodex.Panel.Common.Primitives.Helpers.Serializer;
 
 namespace Rennodex.AnalogTransmitter.DataProvider.NetCore.P4Providers.GlobalError
 {

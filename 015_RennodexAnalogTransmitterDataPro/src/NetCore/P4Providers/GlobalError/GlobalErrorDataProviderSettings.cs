@@ -14,7 +14,7 @@ namespace Rennodex.AnalogTransmitter.DataProvider.NetCore.P4Providers.GlobalErro
         /// <summary>
         /// Used only when IsCommonResult is false, together with Source.
         /// </summary>
-        private Bits _bit = Bits.Bit0;
+        private Bits _bit = Bits.B00;
         public const string BitPropertyName = nameof(Bit);
 
         private string _analyticProject;

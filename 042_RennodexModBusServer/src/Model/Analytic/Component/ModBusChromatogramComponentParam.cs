@@ -5,7 +5,6 @@ using System.Linq;
 using System.Xml.Serialization;
 using Rennodex.Converter.Logger;
 using Rennodex.DataManager.Analytic;
-using Rennodex.GlobalError.Storage.Primitives;
 using Rennodex.ModBusServer.Helpers;
 using Rennodex.ModBusServer.Model.Proxy;
 using Rennodex.Panel.Common.Primitives.Helpers;

@@ -1,7 +1,6 @@
 using System.Xml.Serialization;
 using Rennodex.Panel.Common.Helpers;
 using Rennodex.Panel.Instrument.Aggregator;
-using Rennodex.Panel.Instrument.Aggregator.Proxies;
 
 namespace Rennodex.Panel.Aggregator.Scheduler.Tasks.Events.Model
 {

@@ -3,6 +3,7 @@ using System.Collections;
 using System.Xml.Serialization;
 using Rennodex.Panel.Common;
 using Rennodex.Panel.Common.Helpers;
+using Rennodex.Panel.Common.Primitives.Helpers;
 using Rennodex.Panel.ParamsHostInstrument;
 
 namespace Rennodex.Panel.Aggregator.Scheduler.Tasks.Events.Model
@@ -39,14 +40,14 @@ namespace Rennodex.Panel.Aggregator.Scheduler.Tasks.Events.Model
                     // Values are compared as serialized text, and a scalar is wrapped in an array
                     // so scalars and collections serialize the same way.
                     WaitHelper.Wait(() => Serializer.ToString(param.Assigned as IEnumerable ?? new[] { param.Assigned }) == Serializer.ToString(ParamId.Param.Assigned as IEnumerable ?? new[] { ParamId.Param.Assigned }),
-                        milliseconds: 10,
-                        isInterrupted: () => _isInterrupted);
+                        10,
+                        () => _isInterrupted);
                     break;
 
                 case ParamType.Measured:
                     WaitHelper.Wait(() => Serializer.ToString(param.Measured as IEnumerable ?? new[] { param.Measured }) == Serializer.ToString(ParamId.Param.Assigned as IEnumerable ?? new[] { ParamId.Param.Assigned }),
-                        milliseconds: 10,
-                        isInterrupted: () => _isInterrupted);
+                        10,
+                        () => _isInterrupted);
                     break;
 
                 default:
