@@ -1,5 +1,5 @@
 using System;
-using Rennodex.Panel.Peripheral.Common.Helpers;
+using Rennodex.Panel.Common.Helpers;
 
 namespace Rennodex.Periphery.Autostart
 {

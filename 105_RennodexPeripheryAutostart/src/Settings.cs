@@ -1,7 +1,7 @@
 using System.Xml.Serialization;
 using Rennodex.Panel.Common.Primitives.Helpers;
 using Rennodex.Panel.Peripheral.Common;
-using Rennodex.Panel.Peripheral.Common.Helpers;
+using Rennodex.Panel.Common.Helpers;
 
 namespace Rennodex.Periphery.Autostart
 {

@@ -5,7 +5,7 @@ using System.Windows.Media;
 
 namespace Rennodex.Analytic31.CommonClasses
 {
-    public static class Utils
+    public static partial class Utils
     {
         /// <summary>No-break space.</summary>
         public const char NBSP = '\u00A0';

@@ -1,7 +1,6 @@
 using Rennodex.Analytic31.CommonClasses;
 using Rennodex.Panel.Common;
 using Rennodex.Panel.Common.Primitives.Helpers;
-using Rennodex.Panel.Common.Primitives.Interfaces;
 using Rennodex.Periphery.Connection;
 using System.Collections.Generic;
 using System.Linq;
