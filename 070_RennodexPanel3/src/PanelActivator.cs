@@ -47,6 +47,7 @@ using Rennodex.Panel.ParamExtensions.RaspberryPiPlugin.Helpers;
 using Rennodex.Panel3.Communication;
 using Rennodex.Panel3.Helpers;
 #if POWER_TOOLS
+using Rennodex.PowerTools.Helpers;
 using Rennodex.PowerTools.Model;
 using Rennodex.PowerTools.UpsClients;
 #endif

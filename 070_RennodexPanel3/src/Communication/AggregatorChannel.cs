@@ -19,8 +19,8 @@ using Rennodex.Panel.Common.Services;
 using Rennodex.Panel.Instrument.Aggregator;
 using Rennodex.Panel.Instrument.Aggregator.Helpers;
 using Rennodex.Panel.Instrument.Aggregator.Nc;
+using Rennodex.Panel.Instrument.Aggregator.Nc.Channels;
 using Rennodex.Panel.Instrument.Aggregator.Nc.Helpers;
-using Rennodex.Panel.Instrument.Aggregator.SerializationTypes;
 using Rennodex.Panel3.Helpers;
 using Rennodex.Panel3.Model;
 using Rennodex.Panel3.Model.Commands;
@@ -29,13 +29,16 @@ using Microsoft.AspNetCore.Http.Features;
 using Microsoft.AspNetCore.SignalR;
 using Rennodex.Panel;
 using Rennodex.Panel.Aggregator.Scheduler.Model;
-using Rennodex.Panel.Common.Helpers.AnlAgent.Connection;
+#if SOLVENT_CALCULATOR // Rennodex.Panel.SimplePM3.SolventCalculator is in no part
 using Rennodex.Panel.SimplePM3.SolventCalculator;
+#endif
 using Microsoft.AspNetCore.Authorization;
 using Rennodex.Panel.Peripheral.Common;
 using Rennodex.Converter.Logger;
 using Logger = Rennodex.Converter.Logger;
+#if COLUMN_UTILS // Rennodex.Panel.ColumnUtils is in no part
 using ColumnUtils = Rennodex.Panel.ColumnUtils;
+#endif
 using OurPowerMonitorClient = Rennodex.Panel.Common.PowerTools.PowerMonitorClient;
 
 namespace Rennodex.Panel3.Communication
@@ -189,7 +192,9 @@ namespace Rennodex.Panel3.Communication
         public static void InitMessageService()
         {
             MessageHelper.Init(AllInOneService, AllInOneService);
+#if FIRMWARE_SERVICE_PROVIDER // declared in no part, and nothing reads a registered firmware service
             FirmwareServiceProvider.Register(AllInOneService);
+#endif
             ProgressHelper.RegisterProgressViewer(AllInOneService);
             ProgressHelperEx.RegisterProgressViewer(AllInOneService);
             FileNameHelper.GetOpenFileNameDelegate = (s, s1) => AllInOneService.FileService.GetFileName(s, s1);
@@ -251,13 +256,13 @@ namespace Rennodex.Panel3.Communication
                 {
                     param.PropertyChanged -= ParamPropertyChanged;
                     param.PropertyChanged += ParamPropertyChanged;
-                }, e => Converter.Logger.EventsLogger.Error(nameof(SubscribeAggregator), e, "{7E814B15-D9AB-4812-A000-7E6166EE4275}"));
+                }, (_, e) => Converter.Logger.EventsLogger.Error(nameof(SubscribeAggregator), e, "{7E814B15-D9AB-4812-A000-7E6166EE4275}"));
 
                 engine.Devices.ProcessAll(device =>
                 {
                     device.PropertyChanged -= DevicePropertyChanged;
                     device.PropertyChanged += DevicePropertyChanged;
-                }, e => Converter.Logger.EventsLogger.Error(nameof(SubscribeAggregator), e, "{9CEFE9D8-5243-468A-91BA-7DAB9F33E154}"));
+                }, (_, e) => Converter.Logger.EventsLogger.Error(nameof(SubscribeAggregator), e, "{9CEFE9D8-5243-468A-91BA-7DAB9F33E154}"));
                 engine.Devices.CollectionChanged -= DevicesCollectionChanged;
                 engine.Devices.CollectionChanged += DevicesCollectionChanged;
                 engine.Params.CollectionChanged -= ParamsCollectionChanged;
@@ -272,12 +277,12 @@ namespace Rennodex.Panel3.Communication
             {
                 i.MethodReceived -= MsdMethodReceived;
                 i.MethodReceived += MsdMethodReceived;
-            }, e => Converter.Logger.EventsLogger.Error(nameof(SubscribeAggregator), e, "{EA6497BD-D0E9-4B0D-9E60-7BEF69A50AFD}"));
+            }, (_, e) => Converter.Logger.EventsLogger.Error(nameof(SubscribeAggregator), e, "{EA6497BD-D0E9-4B0D-9E60-7BEF69A50AFD}"));
             engine.Instruments.ProcessAll(i =>
             {
                 i.Value.ConnectedStateChanged -= InstrumentConnectedStateChanged;
                 i.Value.ConnectedStateChanged += InstrumentConnectedStateChanged;
-            }, e => Converter.Logger.EventsLogger.Error(nameof(SubscribeAggregator), e, "{CEEF4BCF-A1E8-46DD-9E3D-FC02860BABE6}"));
+            }, (_, e) => Converter.Logger.EventsLogger.Error(nameof(SubscribeAggregator), e, "{CEEF4BCF-A1E8-46DD-9E3D-FC02860BABE6}"));
             SubscribePeripheralDevicesConnectionChanged(engine.Aggregator.Scheduler);
             engine.Aggregator.Scheduler.PropertyChanged -= SchedulerPropertyChanged;
             engine.Aggregator.Scheduler.PropertyChanged += SchedulerPropertyChanged;
@@ -409,7 +414,7 @@ namespace Rennodex.Panel3.Communication
         private static void ParamPropertyChanged(object sender, PropertyChangedEventArgs e)
         {
             var param = (Param)sender;
-            KeyValuePair<Param, ParamAction> kvp = new KeyValuePair<Param, ParamAction>(param, ParamAction.None);
+            KeyValuePair<Param, ParamAction> kvp = new KeyValuePair<Param, ParamAction>(param, ParamAction.Update);
             if (ParamsQueue.Contains(kvp))
                 return;
 
@@ -1044,6 +1049,7 @@ namespace Rennodex.Panel3.Communication
             return GetAllInstruments<IMSDInstrument>();
         }
 
+#if MSD // CommandManager (SVC_OPS + MSD) and CommandExecutor (MSD)
         public CommandProxy[] GetPowerCommands()
         {
             return CommandManager.GetPowerCommands(AggregatorManager.Instance.ActiveAggregator)
@@ -1059,6 +1065,7 @@ namespace Rennodex.Panel3.Communication
                 return;
             CommandExecutor.Execute(command, aggregator);
         }
+#endif
 
         [Authorize("modify_connections")]
         public ProfileProxy SetProfile(ProfileProxy profile)
@@ -1325,6 +1332,7 @@ namespace Rennodex.Panel3.Communication
             return true;
         }
 
+#if SOLVENT_CALCULATOR
         const string SolventCalculationSettingsKey = "SolventStrippingSettings";
 
         public SolventCalculatorSettings GetSolventCalculatorSettings(ParamProxy paramProxy)
@@ -1355,6 +1363,8 @@ namespace Rennodex.Panel3.Communication
                 Calculation.CalcParams(param, settings);
             return settings;
         }
+#endif
+#if COLUMN_UTILS
 
         public bool SaveColunmConfiguration(ParamProxy columnParam)
         {
@@ -1391,5 +1401,6 @@ namespace Rennodex.Panel3.Communication
                 return false;
             }
         }
+#endif
     }
 }

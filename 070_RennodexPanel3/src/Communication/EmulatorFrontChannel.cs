@@ -865,7 +865,7 @@ namespace Rennodex.Panel3.Communication
 			Chromatograph chromatograph = Chromatograph;
 			EmulatorStatusProxy status = new EmulatorStatusProxy
 			{
-				Preset = PanelActivator.EmulatorPreset?.Name ?? CommandLine.EmulatorConfig,
+				Preset = PanelActivator.EmulatorPreset?.Name ?? Rennodex.GCEmulator.VirtualChromatograph.Helpers.CommandLine.EmulatorConfig,
 				PresetCustom = PanelActivator.EmulatorPreset?.Custom ?? false,
 				WrongCount = devices.Sum(d => d.Params.ToArray().Count(p => p.Wrong)),
 				Speed = EmulatorClock.Speed,
@@ -1561,7 +1561,7 @@ namespace Rennodex.Panel3.Communication
 				EventsLogger.Info(nameof(EmulatorFrontChannel), $"Чтение параметров прибора {parameters} по команде веб-панели");
 				Devices devices = new Devices();
 				ImportResult result = Chromatograph.ReadDevices(parameters, devices);
-				if (result != ImportResult.None)
+				if (result != ImportResult.Done)
 				{
 					EventsLogger.Info(nameof(EmulatorFrontChannel), $"Прибор {parameters} не прочитан: {result}");
 					return result.ToString();

@@ -91,6 +91,8 @@ namespace Rennodex.Panel3.Communication
                 var logUrl = serverInfo?.log_url ?? CommandLine.log_url;
                 if (!string.IsNullOrEmpty(logUrl))
                     psi.ArgumentList.Add($"log_url={logUrl}");
+                if (!string.IsNullOrEmpty(CommandLine.msg_url))
+                    psi.ArgumentList.Add($"msg_url={CommandLine.msg_url}");
                 if (!string.IsNullOrEmpty(CommandLine.data_dir))
                     psi.ArgumentList.Add($"data_dir={CommandLine.data_dir}");
                 psi.ArgumentList.Add($"Culture={PanelThreadHelper.CultureInfo}");

@@ -98,7 +98,7 @@ namespace Rennodex.Panel3.Controllers
         [HttpGet("addProxy")]
         public string GetProxy([FromQuery] string ip, int port)
         {
-            var free = FreePortScaner.GetFreePort(7000);
+            var free = FreePortScaner.GetFreePort(7000, 1);
 
             var proxy = _proxies.GetOrAdd($"{ip}:{port}", (s) =>
             {

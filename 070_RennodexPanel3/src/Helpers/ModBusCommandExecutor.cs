@@ -72,7 +72,7 @@ namespace Rennodex.Panel3.Helpers
         public bool SetMode(string modeFile, int channel)
         {
             if (A == null) return false;
-            return InstrumentMethodStorage.LoadMethod(A, modeFile);
+            return InstrumentMethodStorage.LoadMethod(A, modeFile, ModeType.Mode);
         }
 
         

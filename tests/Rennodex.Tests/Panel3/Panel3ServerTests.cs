@@ -1,6 +1,8 @@
 using System.Diagnostics;
+using System.IO.Compression;
 using System.Net;
 using System.Net.Sockets;
+using System.Net.WebSockets;
 using System.Text;
 using System.Text.Json;
 using Xunit;
@@ -94,14 +96,77 @@ public sealed class Panel3ServerTests : IDisposable
         Assert.Equal(HttpStatusCode.NotFound, response.StatusCode);
     }
 
-    private PanelProcess Start(params string[] args)
+    [Fact]
+    public async Task SlaveProfile_ConnectsToTheGcEmulatorStartedByMain_AndGetsItsParams()
     {
-        var process = PanelProcess.Start(args.Concat(new[]
+        // A copy of the program: the emulator takes its device descriptions from beside the program, and none
+        // ships. One description: the analysis time of start channel H.
+        var program = Path.Combine(_dataDir, "program");
+        foreach (var file in Directory.GetFiles(PanelProcess.ProgramFolder(), "*", SearchOption.AllDirectories))
+        {
+            var copy = Path.Combine(program, Path.GetRelativePath(PanelProcess.ProgramFolder(), file));
+            Directory.CreateDirectory(Path.GetDirectoryName(copy)!);
+            File.Copy(file, copy);
+        }
+        File.WriteAllText(Path.Combine(program, "PM3_ParamInfos_Rus.xml"), """
+            <ArrayOfParamInfo>
+              <ParamInfo Type="System.Double">
+                <Id><DeviceId>H</DeviceId><DeviceNumber>0</DeviceNumber><ParamId>AnalysisTime</ParamId></Id>
+                <Device><Id>H</Id><Category>Chromatograph</Category></Device>
+                <Category>Config</Category>
+              </ParamInfo>
+            </ArrayOfParamInfo>
+            """);
+        // The preset (EmulatorPresets/<name>.zip holding <name>.vcc): channel 1 with an analysis time of 7 min, sent.
+        Directory.CreateDirectory(Path.Combine(_dataDir, "EmulatorPresets"));
+        using (var zip = ZipFile.Open(Path.Combine(_dataDir, "EmulatorPresets", "OneChannel.zip"), ZipArchiveMode.Create))
+        using (var vcc = new StreamWriter(zip.CreateEntry("OneChannel.vcc").Open()))
+            vcc.Write("""<Devices><Device Id="H" Number="1"><Param Id="AnalysisTime" Assigned="7" Wrong="False" Sendable="True" /></Device></Devices>""");
+
+        var main = StartIn(program, "/Main", $"Port={FreePort()}", "DefaultProfileIp=127.0.0.1:2010");
+        // Main runs the emulator in Emulator mode, a child process of its own, as the chromatograph at TCP 2010.
+        var emulatorPort = await main.GetString("/Emulator/Run?config=OneChannel&port=2010");
+        var status = await new PanelProcess($"http://127.0.0.1:{emulatorPort}", null).GetJson("/EmulatorApi/Status");
+        Assert.Equal(("OneChannel", 2010, true),
+            (status.GetProperty("preset").GetString(), status.GetProperty("port").GetInt32(), status.GetProperty("isWorking").GetBoolean()));
+
+        var profiles = await main.GetJson("/profileManager/profiles");
+        var url = await main.GetString($"/profileManager/connect?profileId={profiles[0].GetProperty("id").GetString()}");
+        await new PanelProcess(url.TrimEnd('/'), null).GetString("/ServerInfo");
+        using var hub = await HubClient.Connect(url.TrimEnd('/') + "/aggregator");
+
+        // The profile's PM3 instrument connects to the emulator, which sends it its parameters 2 s later.
+        var deadline = DateTime.UtcNow.AddSeconds(30);
+        while (!(await hub.Invoke("GetIsConnected")).Result.GetBoolean() && DateTime.UtcNow < deadline)
+            await Task.Delay(250);
+        var instrument = Assert.Single((await hub.Invoke("GetInstrumentInfos")).Result.EnumerateArray(),
+            i => i.GetProperty("PluginId").GetString() == "PM3");
+        Assert.True(instrument.GetProperty("IsConnected").GetBoolean());
+        var param = new
+        {
+            InstrumentId = instrument.GetProperty("Id").GetString(),
+            InstrumentIndex = profiles[0].GetProperty("instruments")[0].GetProperty("index").GetInt32(),
+            DeviceId = "H", DeviceNumber = 1, Id = "AnalysisTime",
+        };
+        (JsonElement Result, string Error) analysisTime;
+        while ((analysisTime = await hub.Invoke("GetParameter", param)).Result.ValueKind != JsonValueKind.Object && DateTime.UtcNow < deadline)
+            await Task.Delay(250);
+        Assert.True(analysisTime.Result.ValueKind == JsonValueKind.Object, $"H1AnalysisTime not received: {analysisTime.Result} {analysisTime.Error} {instrument}");
+        Assert.Equal("7", analysisTime.Result.GetProperty("Assigned").ToString());
+    }
+
+    private PanelProcess Start(params string[] args) => StartIn(PanelProcess.ProgramFolder(), args);
+
+    private PanelProcess StartIn(string program, params string[] args)
+    {
+        var process = PanelProcess.Start(program, args.Concat(new[]
         {
             $"data_dir={_dataDir}",
             $"anl_url={_licenseServer.Url}",
             // The profile's scheduler takes the auth address when it is made; nothing answers there.
             $"auth_url=http://127.0.0.1:{FreePort()}",
+            // The message server the profile posts to; nothing answers there.
+            $"msg_url=http://127.0.0.1:{FreePort()}/ws/pnl",
         }).ToArray());
         _processes.Add(process);
         return process;
@@ -137,12 +202,12 @@ public sealed class Panel3ServerTests : IDisposable
             _process = process;
         }
 
-        public static PanelProcess Start(string[] args)
+        public static PanelProcess Start(string program, string[] args)
         {
             var port = args.Select(a => a.Split('=')).First(a => a[0] == "Port")[1];
-            var psi = new ProcessStartInfo(Path.Combine(ProgramFolder(), "Rennodex.Panel3"))
+            var psi = new ProcessStartInfo(Path.Combine(program, "Rennodex.Panel3"))
             {
-                WorkingDirectory = ProgramFolder(),
+                WorkingDirectory = program,
                 RedirectStandardOutput = true,
                 RedirectStandardError = true,
             };
@@ -158,7 +223,7 @@ public sealed class Panel3ServerTests : IDisposable
         }
 
         /// <summary>Output folder of the panel project, where its build puts the program and the plugins.</summary>
-        private static string ProgramFolder()
+        public static string ProgramFolder()
         {
             var dir = new DirectoryInfo(AppContext.BaseDirectory);
             while (dir != null && !File.Exists(Path.Combine(dir.FullName, "Rennodex.sln")))
@@ -225,5 +290,63 @@ public sealed class Panel3ServerTests : IDisposable
             try { _process.Kill(entireProcessTree: true); } catch { }
             _process.Dispose();
         }
+    }
+
+    /// <summary>
+    /// A SignalR hub called over its JSON protocol on a WebSocket: handshake, then invocations answered by completions.
+    /// </summary>
+    private sealed class HubClient : IDisposable
+    {
+        private const char Separator = '\u001e';
+        private readonly ClientWebSocket _socket = new();
+        private readonly Decoder _decoder = Encoding.UTF8.GetDecoder();
+        private readonly StringBuilder _received = new();
+        private int _invocation;
+
+        public static async Task<HubClient> Connect(string url)
+        {
+            var hub = new HubClient();
+            await hub._socket.ConnectAsync(new Uri("ws" + url.Substring("http".Length)), CancellationToken.None);
+            await hub.Send("""{"protocol":"json","version":1}""");
+            var handshake = await hub.Receive();
+            Assert.False(handshake.TryGetProperty("error", out var error), error.ToString());
+            return hub;
+        }
+
+        public async Task<(JsonElement Result, string Error)> Invoke(string target, params object[] arguments)
+        {
+            var id = (++_invocation).ToString();
+            await Send(JsonSerializer.Serialize(new { type = 1, invocationId = id, target, arguments }));
+            while (true)
+            {
+                var message = await Receive();
+                if (message.GetProperty("type").GetInt32() == 3 && message.GetProperty("invocationId").GetString() == id)
+                    return (message.TryGetProperty("result", out var result) ? result : default,
+                        message.TryGetProperty("error", out var error) ? error.GetString() : null);
+            }
+        }
+
+        private Task Send(string message) =>
+            _socket.SendAsync(Encoding.UTF8.GetBytes(message + Separator), WebSocketMessageType.Text, true, CancellationToken.None);
+
+        private async Task<JsonElement> Receive()
+        {
+            var bytes = new byte[16384];
+            var chars = new char[Encoding.UTF8.GetMaxCharCount(bytes.Length)];
+            int end;
+            while ((end = _received.ToString().IndexOf(Separator)) < 0)
+            {
+                using var timeout = new CancellationTokenSource(TimeSpan.FromSeconds(15));
+                var result = await _socket.ReceiveAsync(bytes, timeout.Token);
+                if (result.MessageType == WebSocketMessageType.Close)
+                    throw new InvalidOperationException("The hub closed the connection.");
+                _received.Append(chars, 0, _decoder.GetChars(bytes, 0, result.Count, chars, 0));
+            }
+            var text = _received.ToString(0, end);
+            _received.Remove(0, end + 1);
+            return JsonDocument.Parse(text).RootElement;
+        }
+
+        public void Dispose() => _socket.Dispose();
     }
 }
