@@ -9,6 +9,7 @@ namespace Rennodex.Panel.Common
     /// The parameter descriptions of an instrument.
     /// </summary>
     [Serializable]
+    [System.Xml.Serialization.XmlRoot("ParamInfos")]
     public class ParamInfos : Collection<ParamInfo>
     {
         /// <summary>

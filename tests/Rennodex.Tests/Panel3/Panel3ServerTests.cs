@@ -109,13 +109,13 @@ public sealed class Panel3ServerTests : IDisposable
             File.Copy(file, copy);
         }
         File.WriteAllText(Path.Combine(program, "PM3_ParamInfos_Rus.xml"), """
-            <ArrayOfParamInfo>
+            <ParamInfos>
               <ParamInfo Type="System.Double">
                 <Id><DeviceId>H</DeviceId><DeviceNumber>0</DeviceNumber><ParamId>AnalysisTime</ParamId></Id>
                 <Device><Id>H</Id><Category>Chromatograph</Category></Device>
                 <Category>Config</Category>
               </ParamInfo>
-            </ArrayOfParamInfo>
+            </ParamInfos>
             """);
         // The preset (EmulatorPresets/<name>.zip holding <name>.vcc): channel 1 with an analysis time of 7 min, sent.
         Directory.CreateDirectory(Path.Combine(_dataDir, "EmulatorPresets"));
