@@ -19,14 +19,6 @@ namespace Rennodex.Panel.Common.Helpers
         }
 
         /// <summary>
-        /// The same folder as <see cref="GetAppFolder"/>.
-        /// </summary>
-        public static string GetApplicationFolder()
-        {
-            return GetAppFolder();
-        }
-
-        /// <summary>
         /// The program's own log folder: the log root\entry assembly name, where its event log is written.
         /// </summary>
         public static string GetAppLogFolder()
