@@ -9,9 +9,11 @@ namespace Rennodex.Chromatogram.FReport.Process.UI
     /// Settings editor of the report process: the choice of the report template among PluginData.ReportTemplates,
     /// kept in the settings under ReportProcess.TemplateKey.
     /// </summary>
-    [PluginExport("Rennodex.Chromatogram.FReport.Process")]
-    public class ReportProcess : IEditPlugin
+    [PluginExport(Process.ReportProcess.ID)]
+    public class ReportProcess : IEditPlugin, IPluginMetadata
     {
+        public string Id { get { return Process.ReportProcess.ID; } }
+
         public object GetUserControl(PluginData data, Extras settings)
         {
             var templates = new ComboBox { ItemsSource = data.ReportTemplates, DisplayMemberPath = "Name" };

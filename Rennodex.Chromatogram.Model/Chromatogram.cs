@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 
 namespace Rennodex.Chromatogram.Model
 {
@@ -27,6 +28,12 @@ namespace Rennodex.Chromatogram.Model
         public DateTime SamplingDate { get; set; }
         public string SamplingPlace { get; set; }
         public string Vial { get; set; }
+    }
+
+    /// <summary>Passport fields that the user enters for the program's calculations.</summary>
+    [Serializable]
+    public class UserInfo
+    {
     }
 
     /// <summary>One run of the chromatograph: sample passport, detector channels and processing settings.</summary>
@@ -58,6 +65,10 @@ namespace Rennodex.Chromatogram.Model
         public ProcessCalibration ProcessCalibration { get; set; } = new ProcessCalibration();
         public ProcessQuantitation ProcessQuantitation { get; set; } = new ProcessQuantitation();
         public Processes Processes { get; set; } = new Processes();
+        /// <summary>The user's own passport fields, kept with the program's process settings.</summary>
+        public UserInfo UserInfo { get; set; } = new UserInfo();
+        /// <summary>A value the program keeps with the chromatogram (e.g. the type of the project it was read from).</summary>
+        public object Tag { get; set; }
 
         public string GetId()
         {
@@ -94,6 +105,12 @@ namespace Rennodex.Chromatogram.Model
                 all.AddRange(Chromatograms);
                 return all;
             }
+        }
+
+        /// <summary>The chromatograms of the package recorded for purpose; rejected ones only with includeRejected.</summary>
+        public IEnumerable<Chromatogram> GetChromatograms(ChromatogramPurpose purpose, bool includeRejected)
+        {
+            return AllChromatograms.Where(c => c.Purpose == purpose && (includeRejected || !c.IsReject));
         }
 
         public void AddChromatogram(Chromatogram chromatogram)

@@ -1,5 +1,8 @@
 using System;
-using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using System.Linq;
+using System.Xml.Serialization;
+using Rennodex.Chromatogram.Model.Helpers;
 
 namespace Rennodex.Chromatogram.Model
 {
@@ -7,12 +10,27 @@ namespace Rennodex.Chromatogram.Model
     /// A named value attached to a peak or a chromatogram by processing and calculation modules.
     /// </summary>
     [Serializable]
-    public class Extra
+    public class Extra : NotifyPropertyChanged, IOwnedItem
     {
+        private object _value;
+
         public string Key { get; set; }
         public string Name { get; set; }
         public string Group { get; set; }
-        public object Value { get; set; }
+
+        public object Value
+        {
+            get { return _value; }
+            set
+            {
+                _value = value;
+                OnPropertyChanged("Value");
+            }
+        }
+
+        /// <summary>The Extras that holds this extra.</summary>
+        [XmlIgnore]
+        public object Owner { get; set; }
 
         public override string ToString()
         {
@@ -21,16 +39,21 @@ namespace Rennodex.Chromatogram.Model
     }
 
     /// <summary>
-    /// The extra values of a peak or a chromatogram; keys are unique (see ExtrasHelper.AddOrSet).
+    /// The extra values of a peak, a chromatogram or a process; keys are unique (see ExtrasHelper.AddOrSet).
+    /// Each extra added gets this collection as its owner.
     /// </summary>
     [Serializable]
-    public class Extras : List<Extra>
+    public class Extras : ObservableCollection<Extra>, IOwnedItem
     {
+        /// <summary>The object whose extras these are (e.g. a Process).</summary>
+        [XmlIgnore]
+        public object Owner { get; set; }
+
         /// <summary>The extra under key; null when there is none.</summary>
         [System.Runtime.CompilerServices.IndexerName("ExtraByKey")]
         public Extra this[string key]
         {
-            get { return Find(e => e.Key == key); }
+            get { return this.FirstOrDefault(e => e.Key == key); }
         }
 
         /// <summary>The extra kept under extra's key, or extra itself after adding it.</summary>
@@ -40,6 +63,18 @@ namespace Rennodex.Chromatogram.Model
             if (old != null) return old;
             Add(extra);
             return extra;
+        }
+
+        protected override void InsertItem(int index, Extra item)
+        {
+            if (item != null) item.Owner = this;
+            base.InsertItem(index, item);
+        }
+
+        protected override void SetItem(int index, Extra item)
+        {
+            if (item != null) item.Owner = this;
+            base.SetItem(index, item);
         }
     }
 }

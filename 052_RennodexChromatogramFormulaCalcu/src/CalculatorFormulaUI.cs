@@ -7,6 +7,7 @@ namespace Rennodex.Chromatogram.FormulaCalculator.Process.UI
     /// <summary>
     /// Плагин перерасчета хроматограмм.
     /// </summary>
+    [PluginExport("Rennodex.Chromatogram.FormulaCalculator.Process")]
     public class CalculatorFormulaUI : IEditPlugin, IPluginMetadata
     {
         #region Implementation of IPluginMetadata

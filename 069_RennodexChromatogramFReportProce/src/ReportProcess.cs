@@ -11,9 +11,13 @@ namespace Rennodex.Chromatogram.FReport.Process
     /// Report process: builds the report from the template chosen in the settings (the first template when none is
     /// chosen) over the host's objects (PluginData.ObjectTables, each registered under its key) and shows it.
     /// </summary>
-    [PluginExport("Rennodex.Chromatogram.FReport.Process")]
-    public class ReportProcess : IProcessPlugin
+    [PluginExport(ID)]
+    public class ReportProcess : IProcessPlugin, IPluginMetadata
     {
+        public const string ID = "Rennodex.Chromatogram.FReport.Process";
+
+        public string Id { get { return ID; } }
+
         /// <summary>Settings key of the chosen template's name.</summary>
         public const string TemplateKey = "Template";
 
