@@ -1,7 +1,10 @@
 // Stand-in for AboutDialog of the Analytic3 user controls: the product's licence check and about
 // box. The licence store it checks is not available, so Check refuses every product; Show lists
-// the about information in a message box.
+// the about information in a message box. BrowserPath and RunBrowser name and start the data
+// system's help browser, which is not installed here.
+using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Text;
 using System.Windows;
 
@@ -17,6 +20,24 @@ namespace Rennodex.Analytic3.UserControls
         public static bool Check(string project, IEnumerable<string> projects = null, Window owner = null)
         {
             return false;
+        }
+
+        /// <summary>Licence check asked for by a plugin, the product given as an object; refuses as the check above.</summary>
+        public static bool Check(object project)
+        {
+            return Check(project as string);
+        }
+
+        /// <summary>The help browser of the installed data system (in the shared Rennodex data folder).</summary>
+        public static string BrowserPath
+        {
+            get { return Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "Rennodex", "Browser", "Browser.exe"); }
+        }
+
+        /// <summary>Opens the help page (e.g. "/Calculation_DHA") in the help browser.</summary>
+        public static void RunBrowser(string page)
+        {
+            System.Diagnostics.Process.Start(BrowserPath, page);
         }
 
         /// <summary>
