@@ -43,4 +43,36 @@ namespace Rennodex.Analytic31.CommonClasses
     {
         void Register(UniversalStorage storage, string prefix);
     }
+
+    /// <summary>How the main window shows a chromatogram; the view control steps through them in this order.</summary>
+    public enum ViewType
+    {
+        Normal,
+        Short,
+        Small
+    }
+
+    /// <summary>A view of the main window that the view controls switch.</summary>
+    public interface IAnalytic31View
+    {
+        ViewType ViewType { get; set; }
+    }
+
+    /// <summary>The program's storages.</summary>
+    public static class Storage
+    {
+        private static readonly UniversalStorage _universalStorage = new UniversalStorage();
+
+        /// <summary>Settings of the program.</summary>
+        public static UniversalStorage UniversalStorage
+        {
+            get { return _universalStorage; }
+        }
+    }
+
+    /// <summary>Prefixes of the storage keys.</summary>
+    public static class Prefixs
+    {
+        public const string Extension = "Extension";
+    }
 }
