@@ -5,12 +5,8 @@ namespace Rennodex.Panel.UI.ToolbarControls
     using System.Windows.Controls;
     using System.Windows.Input;
     using Rennodex.Panel.Common.Primitives;
-    using Rennodex.Panel.Profile;
     using Rennodex.Panel.Plugin.Common;
-    using Rennodex.Panel.UI.ExtControls.Common;
-    using Rennodex.Panel.UI.GlobalCommands.Commands;
     using Rennodex.Panel.UI.Properties;
-    using RectangleF = Rennodex.Panel.Common.Primitives.RectangleF;
     using Path = System.Windows.Shapes.Path;
     using Rectangle = System.Windows.Shapes.Rectangle;
     using Rennodex.Panel.Common.Helpers;

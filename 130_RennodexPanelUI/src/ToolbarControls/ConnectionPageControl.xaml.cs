@@ -6,10 +6,7 @@ namespace Rennodex.Panel.UI.ToolbarControls
     using Rennodex.Panel.Common.Primitives;
     using Rennodex.Panel.UI.Common.Helpers;
     using Rectangle = System.Windows.Shapes.Rectangle;
-    using Rennodex.Panel.Profile;
     using Rennodex.Panel.Plugin.Common;
-    using Rennodex.Panel.UI.ExtControls.Common;
-    using Rennodex.Panel.UI.GlobalCommands.Commands;
     using Rennodex.Panel.UI.Properties;
     using Rennodex.Panel.Common.Helpers;
     using System;

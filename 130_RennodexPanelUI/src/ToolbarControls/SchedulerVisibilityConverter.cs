@@ -5,10 +5,8 @@ namespace Rennodex.Panel.UI.ToolbarControls
     using System.Globalization;
     using Rennodex.Panel.Common.Helpers;
     using Rennodex.Panel.Common.Primitives;
-    using Rennodex.Panel.ServiceOperations.Helpers;
     using Rennodex.Panel.UI.Common.Helpers;
     using Rennodex.Panel.UI.ToolbarControls;
-    using Rennodex.Panel.Maintenance;
 
     /// <summary>
     /// NewSchedulerVisibilityConverter

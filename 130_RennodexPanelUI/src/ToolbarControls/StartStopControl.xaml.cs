@@ -7,7 +7,6 @@ namespace Rennodex.Panel.UI.ToolbarControls
     using Rennodex.Panel.Plugin.Common;
     using Rectangle = System.Windows.Shapes.Rectangle;
     using Path = System.Windows.Shapes.Path;
-    using Rennodex.Panel.UI.GlobalCommands.Commands;
 
     /// <summary>
     /// Interaction logic for StartStopControl.xaml
