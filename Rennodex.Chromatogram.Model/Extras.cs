@@ -49,6 +49,14 @@ namespace Rennodex.Chromatogram.Model
         [XmlIgnore]
         public object Owner { get; set; }
 
+        /// <summary>The extra at index (the default accessor XmlSerializer looks for, under this class's indexer name).</summary>
+        [System.Runtime.CompilerServices.IndexerName("ExtraByKey")]
+        public new Extra this[int index]
+        {
+            get { return base[index]; }
+            set { base[index] = value; }
+        }
+
         /// <summary>The extra under key; null when there is none.</summary>
         [System.Runtime.CompilerServices.IndexerName("ExtraByKey")]
         public Extra this[string key]
