@@ -14,11 +14,11 @@ namespace Rennodex.MSD.Settings.UI
         {
             switch ((CalibrationGas) value)
             {
-                case CalibrationGas.Heksache:
+                case CalibrationGas.SmallFlow:
                     return 0;
-                case CalibrationGas.Perfluorrotribule:
+                case CalibrationGas.BigFlow:
                     return 1;
-                case CalibrationGas.PerfluorrotributsilaminaPhhqfm:
+                case CalibrationGas.Off:
                     return 2;
                 default:
                     return 2;
@@ -31,13 +31,13 @@ namespace Rennodex.MSD.Settings.UI
             switch ((int) value)
             {
                 case 0:
-                    return CalibrationGas.Heksache;
+                    return CalibrationGas.SmallFlow;
                 case 1:
-                    return CalibrationGas.Perfluorrotribule;
+                    return CalibrationGas.BigFlow;
                 case 2:
-                    return CalibrationGas.PerfluorrotributsilaminaPhhqfm;
+                    return CalibrationGas.Off;
                 default:
-                    return CalibrationGas.PerfluorrotributsilaminaPhhqfm;
+                    return CalibrationGas.Off;
             }
         }
     }

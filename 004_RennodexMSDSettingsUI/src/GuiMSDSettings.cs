@@ -36,13 +36,13 @@ namespace Rennodex.MSD.Settings.UI
 
         private void AdjustTimeToType()
         { 
-            // With GasEconomy or any other type, LengthAnalysis is left unchanged.
+            // With Value or any other type, LengthAnalysis is left unchanged.
             switch (Settings.TypeLengthAnalysis)
             {
-                case TypeLengthAnalysis.Chrom:
+                case TypeLengthAnalysis.SameChrom:
                     Settings.LengthAnalysis = AnalysChrom;
                     break;
-                case TypeLengthAnalysis.MSD:
+                case TypeLengthAnalysis.MSDSet:
                     Settings.LengthAnalysis = AnalysMSD;
                     break;
             }

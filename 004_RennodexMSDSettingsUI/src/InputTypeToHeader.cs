@@ -6,14 +6,14 @@ namespace Rennodex.MSD.Settings.UI
 {
     public class InputTypeToHeader : IValueConverter
     {
-        public static string ConvertToString(DirectInputType value, object parameter)
+        public static string ConvertToString(DirectInputType value, object parameter = null)
         {
             // A null parameter picks the current/temperature headers. Any non-null parameter picks
             // the coil-speed/speed headers.
-            if (Helper.IsNull(parameter)) return value == DirectInputType.InCurrent
+            if (Helper.IsNull(parameter)) return value == DirectInputType.Wire
                        ? Properties.Resources.WindowSetup_DirectCurrent
                        : Properties.Resources.WindowSetup_DirectTemperature;
-            return value == DirectInputType.InCurrent
+            return value == DirectInputType.Wire
                        ? Properties.Resources.WindowSetup_DirectCoilSpeed
                        : Properties.Resources.WindowSetup_DirectSpeed;
         }

@@ -24,14 +24,14 @@ namespace Rennodex.MSD.Settings.UI
                                  {
                                      {GasReagent.Not.ToString(), Properties.Resources.MSDEnumConverter_Not},
                                      {GasReagent.Methan.ToString(), Properties.Resources.MSDEnumConverter_Methan},
-                                     {GasReagent.Isobuthan.ToString(), Properties.Resources.MSDEnumConverter_Isobuthan},
+                                     {GasReagent.IsoButan.ToString(), Properties.Resources.MSDEnumConverter_Isobuthan},
                                      {GasReagent.CO2.ToString(), Properties.Resources.MSDEnumConverter_CO2},
                                      {
-                                         TypeIonization.ElectronicIonization.ToString(),
+                                         TypeIonization.EI.ToString(),
                                          Properties.Resources.MSDEnumConverter_ElectronicIonization
                                          },
                                      {
-                                         TypeIonization.ChemicalIonization.ToString(),
+                                         TypeIonization.CI.ToString(),
                                          Properties.Resources.MSDEnumConverter_ChemicalIonization
                                          },
                                      };

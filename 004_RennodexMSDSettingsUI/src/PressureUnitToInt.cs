@@ -14,11 +14,11 @@ namespace Rennodex.MSD.Settings.UI
         {
             switch ((PressureUnit) value)
             {
-                case PressureUnit.MmHg:
+                case PressureUnit.mTorr:
                     return 0;
-                case PressureUnit.kPA:
+                case PressureUnit.Pa:
                     return 1;
-                case PressureUnit.Psi:
+                case PressureUnit.bar:
                     return 2;
                 default:
                     return -1;
@@ -30,15 +30,15 @@ namespace Rennodex.MSD.Settings.UI
             switch ((int) value)
             {
                 case 0:
-                    return PressureUnit.MmHg;
+                    return PressureUnit.mTorr;
                 case 1:
-                    return PressureUnit.kPA;
+                    return PressureUnit.Pa;
                 case 2:
-                    return PressureUnit.Psi;
+                    return PressureUnit.bar;
                 default:
-                    // Unlike the sibling converters, an unknown index writes PressureUnit.None
+                    // Unlike the sibling converters, an unknown index writes PressureUnit.Ignore
                     // back to the source.
-                    return PressureUnit.None;
+                    return PressureUnit.Ignore;
             }
         }
     }

@@ -191,7 +191,7 @@ namespace Rennodex.MSD.Settings.UI
                         _max = 359700;
                     }
                     else
-                        PrevValue.GetMinMaxScanLength(ref _min, ref _max);
+                        PrevValue.GetMinMaxScanLength(out _min, out _max);
                     _what = RangeConvert.ScanLength;
                     break;
                 case "SW":
@@ -201,7 +201,7 @@ namespace Rennodex.MSD.Settings.UI
                         _max = 10;
                     }
                     else
-                        PrevValue.GetMinMaxSimWidth(ref _min, ref _max);
+                        PrevValue.GetMinMaxSimWidth(out _min, out _max);
                     _min = 0.1;
                     _max = 10;
                     _what = RangeConvert.SimWidth;

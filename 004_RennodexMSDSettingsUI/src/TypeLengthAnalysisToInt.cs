@@ -15,11 +15,11 @@ namespace Rennodex.MSD.Settings.UI
         {
             switch ((TypeLengthAnalysis) value)
             {
-                case TypeLengthAnalysis.Chrom:
+                case TypeLengthAnalysis.SameChrom:
                     return 0;
-                case TypeLengthAnalysis.MSD:
+                case TypeLengthAnalysis.MSDSet:
                     return 1;
-                case TypeLengthAnalysis.GasEconomy:
+                case TypeLengthAnalysis.Value:
                     return 2;
                 default:
                     return -1;
@@ -31,11 +31,11 @@ namespace Rennodex.MSD.Settings.UI
             switch ((int) value)
             {
                 case 0:
-                    return TypeLengthAnalysis.Chrom;
+                    return TypeLengthAnalysis.SameChrom;
                 case 1:
-                    return TypeLengthAnalysis.MSD;
+                    return TypeLengthAnalysis.MSDSet;
                 case 2:
-                    return TypeLengthAnalysis.GasEconomy;
+                    return TypeLengthAnalysis.Value;
                 default:
                     // An out-of-range index leaves the bound setting untouched.
                     return Binding.DoNothing;

@@ -14,9 +14,9 @@ namespace Rennodex.MSD.Settings.UI
         {
             switch ((TypeRegistration) value)
             {
-                case TypeRegistration.InCenter:
+                case TypeRegistration.Centroid:
                     return 1;
-                case TypeRegistration.VertexPeak:
+                case TypeRegistration.Profile:
                     return 0;
                 default:
                     return -1;
@@ -28,9 +28,9 @@ namespace Rennodex.MSD.Settings.UI
             switch ((int) value)
             {
                 case 1:
-                    return TypeRegistration.InCenter;
+                    return TypeRegistration.Centroid;
                 case 0:
-                    return TypeRegistration.VertexPeak;
+                    return TypeRegistration.Profile;
                 default:
                     // An index such as -1 (no selection) leaves the source value unchanged instead
                     // of writing a default.

@@ -108,7 +108,11 @@ namespace Rennodex.MSD.Settings {
         /// <summary>
         /// Двуокись углерода
         /// </summary>
-        CO2 = 4
+        CO2 = 4,
+        /// <summary>
+        /// Аргон
+        /// </summary>
+        Argon
     }
 
     /// <summary>

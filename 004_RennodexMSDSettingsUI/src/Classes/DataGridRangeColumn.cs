@@ -4,7 +4,6 @@ using System.Windows.Controls;
 using System.Windows.Data;
 using System.Windows.Input;
 using Rennodex.Controls.Common;
-using Rennodex.Controls.Primitives;
 
 namespace Rennodex.MSD.Settings.UI.Classes
 {
@@ -176,14 +175,14 @@ namespace Rennodex.MSD.Settings.UI.Classes
                 // The numpad decimal key always inserts ".", whatever the culture's separator.
                 case Key.Decimal:
                     {
-                        Utils.PutSymbol(control, ".");
+                        control.PutSymbol(".");
                         e.Handled = true;
                         break;
                     }
                 // Space inserts ", ", the separator used between range entries.
                 case Key.Space:
                     {
-                        Utils.PutSymbol(control, ", ");
+                        control.PutSymbol(", ");
                         e.Handled = true;
                         break;
                     }

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using System.Text;
-using Rennodex.Analytic3.MSCorrectSetup;
 using Rennodex.MSD.Settings.UI.Properties;
 using Rennodex.Controls.Common;
 
@@ -145,7 +144,7 @@ namespace Rennodex.MSD.Settings.UI.Classes
                 if (msdSettings.TypeIonization.Equals(TypeIonization.CI))
                 {
                     info += String.Format(Resources.WindowSetup_GasReagent + Eq, MSDEnumConverter.ConvertToString(msdSettings.GasReagent));
-                    if (!msdSettings.GasReagent.Equals(GasReagent.None))
+                    if (!msdSettings.GasReagent.Equals(GasReagent.Not))
                     {
                         info += String.Format(Resources.WindowSetup_GasReagentFlow + Eq, msdSettings.FlowGasReagent);
                         // Fitting 1 is printed as "A"; any other value as "B".

@@ -7,6 +7,7 @@ using System.Reflection;
 using System.Windows;
 using System.Windows.Markup;
 using System.Xml.Serialization;
+using Rennodex.Analytic31.CommonClasses;
 
 namespace Rennodex.MSD.Settings.UI.Classes
 {

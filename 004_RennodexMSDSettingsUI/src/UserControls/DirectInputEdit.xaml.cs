@@ -60,12 +60,12 @@ namespace Rennodex.MSD.Settings.UI.UserControls
 
             switch (config.DirectInputType)
             {
-                case DirectInputType.CurrentDevice:
+                case DirectInputType.Wire:
                     _valueColumn.Header = Properties.Resources.WindowSetup_DirectCurrent;
                     _speedColumn.Header = Properties.Resources.WindowSetup_DirectCoilSpeed;
                     break;
 
-                case DirectInputType.TemperatureDevice:
+                case DirectInputType.Cell:
                     _valueColumn.Header = Properties.Resources.WindowSetup_DirectTemperature;
                     _speedColumn.Header = Properties.Resources.WindowSetup_DirectSpeed;
                     break;

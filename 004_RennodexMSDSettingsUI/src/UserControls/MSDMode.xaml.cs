@@ -7,7 +7,6 @@ using System.Windows.Controls;
 using System.Windows.Data;
 using System.Windows.Media;
 using Rennodex.MSD.Settings.UI.Classes;
-using Rennodex.MSD.Settings.UI.Classes.Storage;
 
 namespace Rennodex.MSD.Settings.UI.UserControls
 {
@@ -195,7 +194,7 @@ namespace Rennodex.MSD.Settings.UI.UserControls
             var settings = Settings;
             // Without CI hardware, the ionisation type is forced back to electron ionisation.
             if (!ReferenceEquals(settings, null) && !config.ChemicalIonisationPresent)
-                settings.TypeIonization = TypeIonization.ElectronIonization;
+                settings.TypeIonization = TypeIonization.EI;
         }
 
         private static readonly GridLength ZeroLength = new GridLength(0d);
@@ -208,7 +207,7 @@ namespace Rennodex.MSD.Settings.UI.UserControls
 
         /// <summary>
         /// Derives LengthAnalysis from the chosen source. For example, with
-        /// TypeLengthAnalysis.SessionTime and a config SessionTime of 30, LengthAnalysis becomes
+        /// TypeLengthAnalysis.SameChrom and a config SessionTime of 30, LengthAnalysis becomes
         /// 30. Other length types are left alone.
         /// </summary>
         private void CorrectSettings()
@@ -220,11 +219,11 @@ namespace Rennodex.MSD.Settings.UI.UserControls
 
             switch (settings.TypeLengthAnalysis)
             {
-                case TypeLengthAnalysis.SessionTime:
+                case TypeLengthAnalysis.SameChrom:
                     settings.LengthAnalysis = config.SessionTime;
                     break;
 
-                case TypeLengthAnalysis.DirectInputTime:
+                case TypeLengthAnalysis.MSDSet:
                     settings.LengthAnalysis = settings.DirectInput.DirectInputTime;
                     break;
             }
@@ -232,8 +231,8 @@ namespace Rennodex.MSD.Settings.UI.UserControls
             // Falls back to session time when there is no probe. The change is deferred so it does
             // not happen inside the current change notification. When it runs, it causes another
             // CorrectSettings pass.
-            if (!config.DirectInputPresent && settings.TypeLengthAnalysis == TypeLengthAnalysis.DirectInputTime)
-                Dispatcher.BeginInvoke((Action)delegate { settings.TypeLengthAnalysis = TypeLengthAnalysis.SessionTime; });
+            if (!config.DirectInputPresent && settings.TypeLengthAnalysis == TypeLengthAnalysis.MSDSet)
+                Dispatcher.BeginInvoke((Action)delegate { settings.TypeLengthAnalysis = TypeLengthAnalysis.SameChrom; });
 
             if (config.DirectInputPresent)
                 Dispatcher.BeginInvoke((Action)delegate
@@ -270,8 +269,8 @@ namespace Rennodex.MSD.Settings.UI.UserControls
 
             // Registers get and set accessors for GUI state under fixed keys. The setters cast, so
             // the stored values must be a bool and a double respectively.
-            UniversalStorage.Register("ShowMore", () => CommonData.Gui.ShowMore, a => CommonData.Gui.ShowMore = (bool)a);
-            UniversalStorage.Register("ScanTime", () => CommonData.Gui.ScanTime, a => CommonData.Gui.ScanTime = (double)a);
+            Storage.UniversalStorage.Register("ShowMore", () => CommonData.Gui.ShowMore, a => CommonData.Gui.ShowMore = (bool)a);
+            Storage.UniversalStorage.Register("ScanTime", () => CommonData.Gui.ScanTime, a => CommonData.Gui.ScanTime = (double)a);
 
             #endregion
         }
@@ -296,7 +295,7 @@ namespace Rennodex.MSD.Settings.UI.UserControls
             // Converts the targeted scans back to segment scans before switching the scan type, so
             // the segment editor has data when it selects the first row.
             TSimConverter.ToOriginalMSDSettings(Settings, Config, true);
-            Settings.ScanType = ScanType.OriginalScanType;
+            Settings.ScanType = ScanType.Normal;
             segmentsEdit.SelectFirst();
         }
 
@@ -304,7 +303,7 @@ namespace Rennodex.MSD.Settings.UI.UserControls
         {
             // Applies the common scan time either to the segment scans or to each targeted scan,
             // depending on the mode.
-            if (Settings.ScanType == ScanType.OriginalScanType)
+            if (Settings.ScanType == ScanType.Normal)
             {
                 SetupScanTime(Settings);
                 foreach (var segment in Settings.Segments)
@@ -367,7 +366,7 @@ namespace Rennodex.MSD.Settings.UI.UserControls
                 // A value that is not a TypeIonization falls into the catch, which returns a
                 // Visibility rather than a bool.
                 var ionizationType = (TypeIonization)value;
-                return ionizationType == TypeIonization.ChemicalIonization;
+                return ionizationType == TypeIonization.CI;
             }
             catch (Exception)
             {
@@ -403,7 +402,7 @@ namespace Rennodex.MSD.Settings.UI.UserControls
             var type = (TypeIonization)values[0];
             var reagent = (GasReagent)values[1];
 
-            return (type == TypeIonization.ChemicalIonization && reagent != GasReagent.Argon);
+            return (type == TypeIonization.CI && reagent != GasReagent.Argon);
         }
 
         public object[] ConvertBack(object value, Type[] targetTypes, object parameter, System.Globalization.CultureInfo culture)

@@ -9,7 +9,6 @@ using System.Windows.Controls.Primitives;
 using System.Windows.Data;
 using Rennodex.Controls.Common;
 using Rennodex.MSD.Settings.UI.Classes;
-using Rennodex.MSD.Settings.UI.Classes.Storage;
 
 namespace Rennodex.MSD.Settings.UI.UserControls
 {
@@ -31,8 +30,8 @@ namespace Rennodex.MSD.Settings.UI.UserControls
             this.ApplyDirectInput(ModeNew.GetList(VisibilityType.DirectInput));
             // Registers the shared ShowMore flag and scan time with the storage so they can be
             // saved and restored. The setters cast, so the stored values must be bool and double.
-            UniversalStorage.Register("ShowMore", () => CommonData.Gui.ShowMore, a => CommonData.Gui.ShowMore = (bool)a);
-            UniversalStorage.Register("ScanTime", () => CommonData.Gui.ScanTime, a => CommonData.Gui.ScanTime = (double)a);
+            Storage.UniversalStorage.Register("ShowMore", () => CommonData.Gui.ShowMore, a => CommonData.Gui.ShowMore = (bool)a);
+            Storage.UniversalStorage.Register("ScanTime", () => CommonData.Gui.ScanTime, a => CommonData.Gui.ScanTime = (double)a);
         }
 
         private void ApplyDirectInput(IEnumerable<UIElement> uiElements)
@@ -167,7 +166,7 @@ namespace Rennodex.MSD.Settings.UI.UserControls
         {
             switch (Settings.ScanType)
             {
-                case ScanType.MSD:
+                case ScanType.Normal:
                     this.SetupScanTime(Settings);
                     // Segment tags are told the segments changed so views bound to them pick up
                     // the new scan lengths before the editor refreshes.
@@ -181,11 +180,11 @@ namespace Rennodex.MSD.Settings.UI.UserControls
                     }
                     this.segmentsEdit.Refresh();
                     break;
-                case ScanType.TSim:
+                case ScanType.tSim:
                     this.SetupScanTime(Settings.TSim);
                     this.tsimEdit.Refresh();
                     break;
-                case ScanType.TSimChina:
+                case ScanType.China:
                     this.SetupChinaScanTime(Settings.TSimChina);
                     this.tsimEditChina.Refresh();
                     break;
@@ -269,14 +268,14 @@ namespace Rennodex.MSD.Settings.UI.UserControls
         {
             // MSD settings are converted to the special form. Any other type is converted back and
             // set to MSD, and the first segment is selected so the editor has a current segment.
-            if (this.Settings.ScanType == ScanType.MSD)
+            if (this.Settings.ScanType == ScanType.Normal)
             {
                 TSimConverter.ToSpecialMSDSettings(this.Settings, true);
             }
             else
             {
                 TSimConverter.ToOriginalMSDSettings(this.Settings, this.Config, true);
-                this.Settings.ScanType = ScanType.MSD;
+                this.Settings.ScanType = ScanType.Normal;
                 this.segmentsEdit.SelectFirst();
             }
             // Errors collected by the conversion are shown together, one bullet per error, and the

@@ -9,6 +9,7 @@ using System.Windows.Controls;
 using System.Windows.Data;
 using System.Windows.Input;
 using Rennodex.MSD.Settings.UI.Classes;
+using CollectionConverter = Rennodex.MSD.Settings.UI.Classes.CollectionConverter;
 using Rennodex.MSD.Settings.UI.Properties;
 
 namespace Rennodex.MSD.Settings.UI.UserControls
@@ -73,7 +74,7 @@ namespace Rennodex.MSD.Settings.UI.UserControls
             // displayed values match.
             _converter.TypeIonization = TypeIonization;
             ActualizeSettingsFiles();
-            _column.Visibility = TypeIonization == TypeIonization.None ? Visibility.Collapsed : Visibility.Visible;
+            _column.Visibility = TypeIonization == TypeIonization.EI ? Visibility.Collapsed : Visibility.Visible;
             ResetScans();
         }
 
@@ -165,7 +166,7 @@ namespace Rennodex.MSD.Settings.UI.UserControls
                                                            new UIPropertyMetadata(null, Changed));
             TypeIonizationProperty =
                 DependencyProperty.Register("TypeIonization", typeof (TypeIonization), typeof (SegmentsEdit),
-                                            new UIPropertyMetadata(TypeIonization.Ei, TypeIonizationChanged));
+                                            new UIPropertyMetadata(TypeIonization.EI, TypeIonizationChanged));
 
             FastScanProperty =
                 DependencyProperty.Register("FastScan", typeof(bool), typeof(SegmentsEdit),
@@ -286,7 +287,7 @@ namespace Rennodex.MSD.Settings.UI.UserControls
             foreach (var col in columns)
             {
                 // The first column that has a HeaderStringFormat becomes the one hidden when the
-                // ionization type is None.
+                // ionization type is EI.
                 if (string.IsNullOrEmpty(col.HeaderStringFormat))
                     continue;
                 _column = col;
@@ -348,7 +349,7 @@ namespace Rennodex.MSD.Settings.UI.UserControls
             		var scan = segment.Scans.FirstOrDefault();
             		if (!ReferenceEquals(scan, null))
             			result = config.Convert(scan.TuneFilename, scan.IonPolarity == Polarity.Positive,
-            				                                 TypeIonization == TypeIonization.Cs);
+            				                                 TypeIonization == TypeIonization.CI);
             	}
             }
 			DefGain = result.DefGain;

@@ -8,6 +8,7 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Collections.Specialized;
 using Rennodex.MSD.Settings.UI.Classes;
+using CollectionConverter = Rennodex.MSD.Settings.UI.Classes.CollectionConverter;
 using Microsoft.Win32;
 using Rennodex.Analytic31.CommonClasses;
 
@@ -146,7 +147,7 @@ namespace Rennodex.MSD.Settings.UI.UserControls
 			OnActualizeSettings();
             
             if (_column != null)
-                _column.Visibility = TypeIonization == TypeIonization.Source ? Visibility.Collapsed : Visibility.Visible;
+                _column.Visibility = TypeIonization == TypeIonization.EI ? Visibility.Collapsed : Visibility.Visible;
 		}
 
 		public TypeIonization TypeIonization
@@ -195,13 +196,13 @@ namespace Rennodex.MSD.Settings.UI.UserControls
             var item = ts.Tik.FirstOrDefault();
 			if (item != null)
 				return c.Convert(item.TuneFilename, item.IonPolarity == Polarity.Positive, 
-					TypeIonization == TypeIonization.Single);
+					TypeIonization == TypeIonization.CI);
 
             //Пытаемся найти дефолный settings у первого скана
             var scanOld = System.Linq.Enumerable.FirstOrDefault(ts.Scans);
 			if (scanOld != null)
 				return c.Convert(scanOld.Settings, scanOld.IonPolarity == Polarity.Positive, 
-					TypeIonization == TypeIonization.Single);
+					TypeIonization == TypeIonization.CI);
 
 			return ConverterResult.Default;
 		}

@@ -8,6 +8,7 @@ using System.Windows.Data;
 using System.Collections.ObjectModel;
 using System.Collections.Specialized;
 using Rennodex.MSD.Settings.UI.Classes;
+using CollectionConverter = Rennodex.MSD.Settings.UI.Classes.CollectionConverter;
 
 namespace Rennodex.MSD.Settings.UI.UserControls
 {
@@ -180,7 +181,7 @@ namespace Rennodex.MSD.Settings.UI.UserControls
 			ActualizeScans();
             
             if (_column != null)
-                _column.Visibility = TypeIonization == TypeIonization.Source || _isHidden ? Visibility.Collapsed : Visibility.Visible;
+                _column.Visibility = TypeIonization == TypeIonization.EI || _isHidden ? Visibility.Collapsed : Visibility.Visible;
 		}
 
 		public TypeIonization TypeIonization
@@ -292,7 +293,7 @@ namespace Rennodex.MSD.Settings.UI.UserControls
 			var item = ts.Scans.FirstOrDefault();
 			if (item != null)
 				return c.Convert(item.Settings, item.IonPolarity == Polarity.Positive, 
-					TypeIonization == TypeIonization.Single);
+					TypeIonization == TypeIonization.CI);
 			return ConverterResult.Default;
 		}
 
@@ -329,7 +330,7 @@ namespace Rennodex.MSD.Settings.UI.UserControls
 					if (firstScan != null)
 					{
 						res = c.Convert(firstScan.Settings, firstScan.IonPolarity == Polarity.Positive,
-							TypeIonization == TypeIonization.Single);
+							TypeIonization == TypeIonization.CI);
 					}
 				}
 			}

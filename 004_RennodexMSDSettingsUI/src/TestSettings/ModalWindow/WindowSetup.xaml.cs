@@ -145,7 +145,7 @@ namespace TestSettings.ModalWindow
             {
                 // Assigning LengthAnalysis here raises LengthAnalysis in turn, so the segment
                 // check above also runs after a switch to MSD timing.
-                if (Settings.TypeLengthAnalysis == TypeLengthAnalysis.MSD)
+                if (Settings.TypeLengthAnalysis == TypeLengthAnalysis.MSDSet)
                     Settings.LengthAnalysis = SessionTime;
             }
         }

@@ -1,4 +1,5 @@
 using Rennodex.Controls.Common;
+using Rennodex.MSD.Settings.UI;
 
 namespace TestSettings.UserControls
 {

@@ -1,0 +1,7 @@
+namespace Rennodex.Common.Controls
+{
+    /// <summary>The page shown in a settings window.</summary>
+    public enum ActivePage
+    {
+    }
+}
