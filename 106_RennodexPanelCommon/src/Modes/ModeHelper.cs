@@ -62,6 +62,28 @@ namespace Rennodex.Panel.Common.Modes
         }
 
         /// <summary>
+        /// The mode's parameters as params of their own, the instrument's left as they are: each
+        /// described by the engine from the loaded descriptions (else the instrument's param of the
+        /// same key) and its value typed as SetModeXml types it.
+        /// </summary>
+        public static Params RestoreParams(string xml, Action<ParamInfos> loadParamInfos, ParamInfoEngine engine, IInstrument instrument)
+        {
+            var infos = new ParamInfos();
+            loadParamInfos?.Invoke(infos);
+            var result = new Params();
+            foreach (var (key, text) in Read(xml))
+            {
+                var existing = instrument?.Params[key];
+                var param = new Param(key.DeviceId, key.DeviceNumber, key.ParamId, existing?.Info, instrument);
+                param.Info = engine?.GetInfo(param, result, infos, null, null) ?? param.Info;
+                var type = param.Info?.Type ?? existing?.Assigned?.GetType() ?? typeof(string);
+                param.Assigned = Serializer.ToValue(text, type);
+                result[key] = param;
+            }
+            return result;
+        }
+
+        /// <summary>
         /// Null when the instrument can take the mode; else one line per parameter it cannot take:
         /// unknown to the instrument, or refused by check (check gives false or a text for a
         /// parameter; null or true passes it). check gets the instrument's param and the mode's value

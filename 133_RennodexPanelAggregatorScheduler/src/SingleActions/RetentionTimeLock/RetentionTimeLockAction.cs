@@ -12,6 +12,7 @@ using Rennodex.Panel.Common.Primitives.Helpers;
 using Rennodex.Panel.Plugin.Common;
 using Rennodex.Panel.Common;
 using Rennodex.Panel.Instrument.Aggregator.Helpers;
+using ModeHelper = Rennodex.Panel.Common.Modes.ModeHelper;
 
 namespace Rennodex.Panel.Aggregator.Scheduler.SingleActions.RetentionTimeLock
 {
