@@ -203,8 +203,8 @@ namespace Rennodex.ModBus.Master
                 deviceId,
                 funcId
             };
-            res.AddRange(BitConverter.GetBytes(address).Reverse());
-            res.AddRange(BitConverter.GetBytes(count).Reverse());
+            res.AddRange(Enumerable.Reverse(BitConverter.GetBytes(address)));
+            res.AddRange(Enumerable.Reverse(BitConverter.GetBytes(count)));
             return res.Concat(BitConverter.GetBytes(Crc.CalcCrc(res))).ToArray();
         }
 

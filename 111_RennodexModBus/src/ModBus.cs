@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
+using System.Linq;
 using Rennodex.Converter.Logger;
 using Rennodex.ModBus.Helpers;
 
@@ -148,7 +149,7 @@ public class ModBus
         return result;
     }
 
-    private byte[] WriteSingle(ModBusWriteSingleEventHandler handler, ModBusReadWriteEventArgs e, ArraySegment<byte> pdu)
+    private byte[] WriteSingle(ModBusWriteSingleEventHandler handler, ModBusReadWriteEventArgs e, IList<byte> pdu)
     {
         if (pdu.Count < 4)
         {
@@ -166,10 +167,10 @@ public class ModBus
         }
 
         handler(this, e);
-        return pdu.Slice(0, 4).ToArray();
+        return pdu.Take(4).ToArray();
     }
 
-    private byte[] WriteMultiple(ModBusReadWriteEventHandler handler, ModBusReadWriteEventArgs e, ArraySegment<byte> pdu)
+    private byte[] WriteMultiple(ModBusReadWriteEventHandler handler, ModBusReadWriteEventArgs e, IList<byte> pdu)
     {
         if (pdu.Count < 5 || pdu.Count < 5 + pdu[4])
         {
@@ -177,10 +178,10 @@ public class ModBus
             return null;
         }
 
-        e.DataBytes = pdu.Slice(5, pdu[4]).ToArray();
+        e.DataBytes = pdu.Skip(5).Take(pdu[4]).ToArray();
         if (!Raise(handler, e))
             return null;
-        return pdu.Slice(0, 4).ToArray();
+        return pdu.Take(4).ToArray();
     }
 
     private bool Raise(ModBusReadWriteEventHandler handler, ModBusReadWriteEventArgs e)
@@ -195,7 +196,7 @@ public class ModBus
         return e.ModBusException == 0;
     }
 
-    private static ushort ReadUInt16(ArraySegment<byte> data, int offset)
+    private static ushort ReadUInt16(IList<byte> data, int offset)
     {
         return (ushort)((data[offset] << 8) | data[offset + 1]);
     }

@@ -1,7 +1,8 @@
 // Stand-in for System.Windows.Forms.SystemInformation.PowerStatus (Windows Forms), the battery and
 // mains state Windows reports. Here the state is read from the host's power supplies in
-// /sys/class/power_supply (type Mains: online; type Battery: capacity, status); values and enum
-// numbers are those of Windows Forms, with "no battery" / "unknown" where the host reports none.
+// /sys/class/power_supply (type Mains: online; type Battery: capacity, status, energy or charge and
+// the rate of discharge); values and enum numbers are those of Windows Forms, with "no battery" /
+// "unknown" (-1 for the lifetimes) where the host reports none.
 using System;
 using System.IO;
 using System.Linq;
@@ -39,6 +40,8 @@ namespace System.Windows.Forms
             PowerLineStatus = mains.Length == 0 ? PowerLineStatus.Unknown
                 : mains.Any(s => Read(s, "online") == "1") ? PowerLineStatus.Online : PowerLineStatus.Offline;
 
+            BatteryFullLifetime = -1;
+            BatteryLifeRemaining = -1;
             if (battery == null || !int.TryParse(Read(battery, "capacity"), out var capacity))
             {
                 BatteryChargeStatus = BatteryChargeStatus.NoSystemBattery;
@@ -60,6 +63,19 @@ namespace System.Windows.Forms
             {
                 PowerLineStatus = PowerLineStatus.Offline;
             }
+
+            // Windows tells the lifetimes only while the battery runs the machine: stored energy
+            // (or charge) over the present rate of discharge.
+            if (Read(battery, "status") == "Discharging")
+            {
+                var prefix = File.Exists(Path.Combine(battery, "energy_now")) ? "energy" : "charge";
+                var rate = Number(battery, prefix == "energy" ? "power_now" : "current_now");
+                if (rate > 0)
+                {
+                    BatteryLifeRemaining = Seconds(Number(battery, prefix + "_now"), rate);
+                    BatteryFullLifetime = Seconds(Number(battery, prefix + "_full"), rate);
+                }
+            }
         }
 
         public BatteryChargeStatus BatteryChargeStatus { get; }
@@ -70,6 +86,26 @@ namespace System.Windows.Forms
         /// Charge as a fraction, 0 to 1.
         /// </summary>
         public float BatteryLifePercent { get; }
+
+        /// <summary>
+        /// Seconds a full battery lasts at the present use; -1 when unknown.
+        /// </summary>
+        public int BatteryFullLifetime { get; }
+
+        /// <summary>
+        /// Seconds the battery lasts from now at the present use; -1 when unknown.
+        /// </summary>
+        public int BatteryLifeRemaining { get; }
+
+        private static long Number(string supply, string name)
+        {
+            return long.TryParse(Read(supply, name), out var value) ? value : -1;
+        }
+
+        private static int Seconds(long stored, long rate)
+        {
+            return stored < 0 ? -1 : (int)(stored * 3600 / rate);
+        }
 
         private static string Read(string supply, string name)
         {

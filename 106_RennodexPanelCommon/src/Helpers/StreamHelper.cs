@@ -44,7 +44,13 @@ namespace Rennodex.Panel.Common.Helpers
         private static byte[] Read(Stream stream, int count, bool bigEndian)
         {
             var bytes = new byte[count];
-            stream.ReadExactly(bytes, 0, count);
+            for (var read = 0; read < count;)
+            {
+                var n = stream.Read(bytes, read, count - read);
+                if (n == 0)
+                    throw new EndOfStreamException();
+                read += n;
+            }
             if (bigEndian == BitConverter.IsLittleEndian)
                 Array.Reverse(bytes);
             return bytes;

@@ -27,7 +27,7 @@ public static class ModBusStreamReader
     public static string ReadString(Stream stream, int length)
     {
         var bytes = ReadBytes(stream, length);
-        return Encoding.Latin1.GetString(bytes).TrimEnd('\0');
+        return Encoding.GetEncoding(28591).GetString(bytes).TrimEnd('\0');
     }
 
     private static byte[] ReadRegisters(Stream stream, int count, bool inverse)

@@ -27,7 +27,7 @@ public static class ModBusStreamWriter
 
     public static void WriteString(Stream stream, string value)
     {
-        var bytes = Encoding.Latin1.GetBytes(value ?? string.Empty);
+        var bytes = Encoding.GetEncoding(28591).GetBytes(value ?? string.Empty);
         stream.Write(bytes, 0, bytes.Length);
     }
 
