@@ -9,7 +9,7 @@ namespace Rennodex.ModBusWcfServer.Helpers
 
         /// <summary>
         /// A null target is created here; an existing target is overwritten field by field. The
-        /// data bytes are copied into a new array.
+        /// data bytes are copied into a new array; a read request has none, and gives null.
         /// </summary>
         public static void ToWcfEventArgs(this ModBusReadWriteEventArgs source, ref ModBusWcfEventArgs target)
         {
@@ -19,7 +19,7 @@ namespace Rennodex.ModBusWcfServer.Helpers
             }
             target.Address = source.Address;
             target.Quantity = source.Quantity;
-            target.Data = source.DataBytes.ToArray();
+            target.Data = source.DataBytes?.ToArray();
             target.Error = source.ModBusException;
         }
 
