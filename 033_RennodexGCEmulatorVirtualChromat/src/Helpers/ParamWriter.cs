@@ -91,7 +91,7 @@ namespace Rennodex.GCEmulator.VirtualChromatograph.Helpers
 
         private static System.Collections.Generic.List<object> ToList(this IEnumerable source)
         {
-            return source.Cast<object>().ToList();
+            return Enumerable.ToList(source.Cast<object>());
         }
     }
 }

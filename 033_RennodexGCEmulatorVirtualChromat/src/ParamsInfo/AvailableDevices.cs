@@ -40,6 +40,11 @@ namespace Rennodex.GCEmulator.VirtualChromatograph.ParamsInfo
                         // parameter set and so no devices.
                         Serializer.Deserialize(_paramInfos, XmlReader.Create(stream));
                     }
+                    // Each description reads its own device description: the parameters of one device id share one,
+                    // so that DeviceInfos groups them into one device.
+                    foreach (var device in _paramInfos.GroupBy(info => info.Device?.Id))
+                        foreach (var info in device)
+                            info.Device = device.First().Device;
                 }
                 catch { }
 
