@@ -1,6 +1,7 @@
 // Stand-in for the Analytic 4 licence service (GET <anl host>/api/n4/v1/license/check_license?name=&number=),
 // which is not in the repository. It refuses every licence: the answer lists every serial number it
-// was asked about as not licensed, and a request without serial numbers is answered 403.
+// was asked about as not licensed, and a request without serial numbers is answered 403. The other paths are
+// those of the Analytic 4 data service (DataServer), so that one address serves as anl_url and db_url.
 using System.Net;
 using System.Text;
 using System.Text.Json;
@@ -20,6 +21,9 @@ public sealed class LicenseServer : IDisposable
 
     /// <summary>Base address to give the panel as anl_url.</summary>
     public string Url { get; }
+
+    /// <summary>What the data service has received.</summary>
+    public DataServer Data { get; } = new();
 
     public void Start()
     {
@@ -44,7 +48,15 @@ public sealed class LicenseServer : IDisposable
             var response = context.Response;
             if (!string.Equals(context.Request.Url?.AbsolutePath, CheckPath, StringComparison.OrdinalIgnoreCase))
             {
-                response.StatusCode = (int)HttpStatusCode.NotFound;
+                try
+                {
+                    if (!Data.Answer(context.Request, response))
+                        response.StatusCode = (int)HttpStatusCode.NotFound;
+                }
+                catch (Exception)
+                {
+                    response.StatusCode = (int)HttpStatusCode.BadRequest;
+                }
                 response.Close();
                 continue;
             }
