@@ -91,6 +91,10 @@ namespace Rennodex.Panel3.Communication
                 var logUrl = serverInfo?.log_url ?? CommandLine.log_url;
                 if (!string.IsNullOrEmpty(logUrl))
                     psi.ArgumentList.Add($"log_url={logUrl}");
+                if (CommandLine.DiagnosticLog)
+                    psi.ArgumentList.Add("/DiagnosticLog");
+                if (!string.IsNullOrEmpty(CommandLine.db_url))
+                    psi.ArgumentList.Add($"db_url={CommandLine.db_url}");
                 if (!string.IsNullOrEmpty(CommandLine.msg_url))
                     psi.ArgumentList.Add($"msg_url={CommandLine.msg_url}");
                 if (!string.IsNullOrEmpty(CommandLine.data_dir))
