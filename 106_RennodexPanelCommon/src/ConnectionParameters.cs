@@ -48,6 +48,12 @@ namespace Rennodex.Panel.Common
         public string Serialize() => this.SerializeToStrig();
 
         /// <summary>
+        /// The address the link is made to, as logs and diagnostic files name it: "ip:port", or the serial port's name.
+        /// </summary>
+        public override string ToString() =>
+            ConnectionType == ConnectionType.Com ? ComPortName : $"{new IPAddress(Address)}:{Port}";
+
+        /// <summary>
         /// Empty text gives parameters with every field at its default.
         /// </summary>
         public static ConnectionParameters Deserialize(string text) =>
