@@ -41,7 +41,7 @@ public class GcEmulatorTests
     }
 
     /// <summary>
-    /// The emulator with one start channel H1 (its Stage parameter), listening on 127.0.0.1 at a free port.
+    /// The emulator with one start channel H1, listening on 127.0.0.1 at a free port.
     /// </summary>
     private static int StartEmulator()
     {
@@ -52,13 +52,11 @@ public class GcEmulatorTests
 
             EmulatorAnswersDiscovery();
 
-            AvailableDevices.ParamInfos.Add(new ParamInfo("H", "Stage", new DeviceInfo("H", DeviceCategory.Chromatograph, "Start channel"))
-            {
-                Type = typeof(int),
-                Category = ParamCategory.Config
-            });
+            // The start channel as the shipped parameter descriptions give it, with an analysis of a minute.
             var chromatograph = Chromatograph.Instance;
-            chromatograph.Devices.Add(new Device(AvailableDevices.Items["H"], 1));
+            var startChannel = new Device(AvailableDevices.Items["H"], 1);
+            startChannel.Params["H", 1, "AnalysisTime"].Assigned = 1.0;
+            chromatograph.Devices.Add(startChannel);
 
             var listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();

@@ -19,10 +19,12 @@ public sealed class Panel3ServerTests : IDisposable
     private readonly string _dataDir = Directory.CreateTempSubdirectory("panel3-").FullName;
     private readonly List<PanelProcess> _processes = new();
     private readonly Rennodex.Stubs.LicenseServer.LicenseServer _licenseServer = new(FreePort());
+    private readonly Rennodex.Stubs.AuthServer.AuthServer _authServer = new(FreePort(), Path.Combine(AppContext.BaseDirectory, "users.json"));
 
     public Panel3ServerTests()
     {
         _licenseServer.Start();
+        _authServer.Start();
     }
 
     [Fact]
@@ -97,62 +99,146 @@ public sealed class Panel3ServerTests : IDisposable
     }
 
     [Fact]
-    public async Task SlaveProfile_ConnectsToTheGcEmulatorStartedByMain_AndGetsItsParams()
+    public async Task AuthRoutes_RefuseCallersWithoutThePermission_AndAnswerAUserSignedInWithIt()
     {
-        // A copy of the program: the emulator takes its device descriptions from beside the program, and none
-        // ships. One description: the analysis time of start channel H.
-        var program = Path.Combine(_dataDir, "program");
-        foreach (var file in Directory.GetFiles(PanelProcess.ProgramFolder(), "*", SearchOption.AllDirectories))
-        {
-            var copy = Path.Combine(program, Path.GetRelativePath(PanelProcess.ProgramFolder(), file));
-            Directory.CreateDirectory(Path.GetDirectoryName(copy)!);
-            File.Copy(file, copy);
-        }
-        File.WriteAllText(Path.Combine(program, "PM3_ParamInfos_Rus.xml"), """
-            <ParamInfos>
-              <ParamInfo Type="System.Double">
-                <Id><DeviceId>H</DeviceId><DeviceNumber>0</DeviceNumber><ParamId>AnalysisTime</ParamId></Id>
-                <Device><Id>H</Id><Category>Chromatograph</Category></Device>
-                <Category>Config</Category>
-              </ParamInfo>
-            </ParamInfos>
-            """);
-        // The preset (EmulatorPresets/<name>.zip holding <name>.vcc): channel 1 with an analysis time of 7 min, sent.
-        Directory.CreateDirectory(Path.Combine(_dataDir, "EmulatorPresets"));
-        using (var zip = ZipFile.Open(Path.Combine(_dataDir, "EmulatorPresets", "OneChannel.zip"), ZipArchiveMode.Create))
-        using (var vcc = new StreamWriter(zip.CreateEntry("OneChannel.vcc").Open()))
-            vcc.Write("""<Devices><Device Id="H" Number="1"><Param Id="AnalysisTime" Assigned="7" Wrong="False" Sendable="True" /></Device></Devices>""");
+        var main = Start("/Main", $"Port={FreePort()}", "DefaultProfileIp=127.0.0.1:2010");
+        var profiles = await main.GetJson("/profileManager/profiles");
+        var slave = new PanelProcess((await main.GetString($"/profileManager/connect?profileId={profiles[0].GetProperty("id").GetString()}")).TrimEnd('/'), null);
+        await slave.GetString("/ServerInfo");
 
-        var main = StartIn(program, "/Main", $"Port={FreePort()}", "DefaultProfileIp=127.0.0.1:2010");
+        async Task<HttpStatusCode> Methods(string token)
+        {
+            using var request = new HttpRequestMessage(HttpMethod.Get, slave.Url + "/aggregatorRest/instrumentMethods");
+            if (token != null)
+                request.Headers.TryAddWithoutValidation("Authorization", token);
+            return (await PanelProcess.Http.SendAsync(request)).StatusCode;
+        }
+        Assert.Equal(HttpStatusCode.Forbidden, await Methods(null));
+        Assert.Equal(HttpStatusCode.Forbidden, await Methods("not-issued-by-the-service"));
+        Assert.Equal(HttpStatusCode.Forbidden, await Methods(await Login("guest")));
+        Assert.Equal(HttpStatusCode.OK, await Methods(await Login("operator")));
+    }
+
+    [Fact]
+    public async Task GcProfile_RunsAnAnalysisOnTheEmulatorStartedByMain_ForItsAnalysisTime_WithTheEmulatorSignal()
+    {
+        var (main, slave, hub, emulator, param) = await StartEmulatorAndProfile("/Main");
+        using (var request = new HttpRequestMessage(HttpMethod.Post, slave.Url + "/aggregatorRest/start?channel=0"))
+        {
+            request.Headers.TryAddWithoutValidation("Authorization", await Login("operator"));
+            Assert.Equal(HttpStatusCode.OK, (await PanelProcess.Http.SendAsync(request)).StatusCode);
+        }
+
+        // The start channel's stage, as the instrument reports it: in progress for the analysis time, then ready.
+        async Task<string> Stage() => (await hub.Invoke("GetParameter", param("H", "Stage"))).Result.GetProperty("Measured").ToString();
+        var deadline = DateTime.UtcNow.AddSeconds(10);
+        while (await Stage() != "29" && DateTime.UtcNow < deadline)
+            await Task.Delay(100);
+        var started = DateTime.UtcNow;
+        Assert.True(started < deadline, "The analysis did not start\n" + main.Output);
+        var signal = (await hub.Invoke("GetParameter", param("FID", "S"))).Result.GetProperty("Measured").ToString();
+        while (await Stage() == "29" && DateTime.UtcNow < started.AddMinutes(AnalysisTime * 2))
+            await Task.Delay(100);
+        Assert.Equal("4", await Stage());
+        Assert.InRange((DateTime.UtcNow - started).TotalMinutes, AnalysisTime * 0.95, AnalysisTime * 1.5);
+
+        // The detector signal of the emulator's flame ionisation detector: its baseline of 15 with noise.
+        var values = System.Text.RegularExpressions.Regex.Matches(signal, @"\d+\.\d+").Select(m => double.Parse(m.Value, System.Globalization.CultureInfo.InvariantCulture)).ToArray();
+        Assert.NotEmpty(values);
+        Assert.All(values, v => Assert.InRange(v, 14, 16));
+
+        var journal = await emulator.GetJson("/EmulatorApi/Journal");
+        Assert.DoesNotContain(journal.EnumerateArray(), e => e.GetProperty("kind").GetString() == "Rejected");
+        Assert.Contains(journal.EnumerateArray(), e => e.GetProperty("text").GetString().StartsWith("H1.Start"));
+    }
+
+    [Fact]
+    public async Task Player_ReplaysTheExchangeThatAProfileLogged_ToAPm3Profile()
+    {
+        var from = DateTime.Now.AddSeconds(-1);
+        var (main, slave, hub, emulator, _) = await StartEmulatorAndProfile("/Main", "/DiagnosticLog");
+        await main.GetString("/Emulator/Close?port=2010");
+
+        // The profile's log of its exchange with the emulator is one interval of the PM3 instrument at 127.0.0.1.
+        var intervals = await main.GetJson("/Emulator/PlayerIntervals?type=PM3&ip=127.0.0.1");
+        var interval = Assert.Single(intervals.EnumerateArray(), i => i.GetProperty("end").GetDateTime() > from);
+        var start = interval.GetProperty("start").GetString();
+        // The closed emulator's port is taken again once its process has ended.
+        JsonElement run;
+        var deadline = DateTime.UtcNow.AddSeconds(10);
+        while ((run = await main.GetJson($"/Emulator/RunPlayer?type=PM3&ip=127.0.0.1&start={Uri.EscapeDataString(start)}&speed=4&port=2010"))
+               .GetProperty("error").GetString() == "PortBusy" && DateTime.UtcNow < deadline)
+            await Task.Delay(250);
+        Assert.Null(run.GetProperty("error").GetString());
+
+        // The profile's instrument connects to the player on the same port and is sent what the emulator sent.
+        var playerUrl = $"http://127.0.0.1:{run.GetProperty("port").GetInt32()}";
+        await new PanelProcess(playerUrl, null).GetString("/ServerInfo");
+        using var player = await HubClient.Connect(playerUrl + "/playerFront");
+        deadline = DateTime.UtcNow.AddSeconds(30);
+        JsonElement state;
+        while ((state = (await player.Invoke("GetState")).Result).GetProperty("SentPortions").GetInt64() == 0 && DateTime.UtcNow < deadline)
+            await Task.Delay(250);
+        Assert.True(state.GetProperty("SentPortions").GetInt64() > 0, state.ToString());
+        Assert.Equal(("PM3", "GC"), (state.GetProperty("Type").GetString(), state.GetProperty("Profile").GetString()));
+        Assert.True((await hub.Invoke("GetIsConnected")).Result.GetBoolean());
+    }
+
+    private const double AnalysisTime = 0.25;
+
+    /// <summary>
+    /// Main with the given arguments runs the emulator on TCP 2010 from a preset of a PM3 chromatograph with one start
+    /// channel and a flame ionisation detector; the default GC profile runs in a Slave and gets the emulator's params.
+    /// </summary>
+    private async Task<(PanelProcess Main, PanelProcess Slave, HubClient Hub, PanelProcess Emulator, Func<string, string, object> Param)> StartEmulatorAndProfile(params string[] mainArgs)
+    {
+        Directory.CreateDirectory(Path.Combine(_dataDir, "EmulatorPresets"));
+        using (var zip = ZipFile.Open(Path.Combine(_dataDir, "EmulatorPresets", "GC.zip"), ZipArchiveMode.Create))
+        using (var vcc = new StreamWriter(zip.CreateEntry("GC.vcc").Open()))
+            vcc.Write($"""
+                <Devices>
+                  <Device Id="C" Number="1"><Param Id="Version" Assigned="1.0" Wrong="False" Sendable="True" /></Device>
+                  <Device Id="N" Number="1"><Param Id="X" Wrong="False" Sendable="False" /></Device>
+                  <Device Id="H" Number="1"><Param Id="Stage" Measured="0" Wrong="False" Sendable="True" /><Param Id="CST" Measured="0" Wrong="False" Sendable="True" />
+                    <Param Id="AnalysisTime" Assigned="{AnalysisTime.ToString(System.Globalization.CultureInfo.InvariantCulture)}" Wrong="False" Sendable="True" /></Device>
+                  <Device Id="FID" Number="1"><Param Id="S" Wrong="False" Sendable="True" /><Param Id="Frequency" Assigned="0" Wrong="False" Sendable="True" />
+                    <Param Id="M" Measured="False" Wrong="False" Sendable="True" /><Param Id="Channel" Assigned="1" Wrong="False" Sendable="True" /></Device>
+                </Devices>
+                """);
+
+        var main = Start(mainArgs.Concat(new[] { $"Port={FreePort()}", "DefaultProfileIp=127.0.0.1:2010" }).ToArray());
         // Main runs the emulator in Emulator mode, a child process of its own, as the chromatograph at TCP 2010.
-        var emulatorPort = await main.GetString("/Emulator/Run?config=OneChannel&port=2010");
-        var status = await new PanelProcess($"http://127.0.0.1:{emulatorPort}", null).GetJson("/EmulatorApi/Status");
-        Assert.Equal(("OneChannel", 2010, true),
-            (status.GetProperty("preset").GetString(), status.GetProperty("port").GetInt32(), status.GetProperty("isWorking").GetBoolean()));
+        var emulator = new PanelProcess($"http://127.0.0.1:{await main.GetString("/Emulator/Run?config=GC&port=2010")}", null);
+        var devices = (await emulator.GetJson("/EmulatorApi/State")).GetProperty("devices").EnumerateArray().Select(d => d.GetProperty("id").GetString() + d.GetProperty("number").GetInt32());
+        Assert.Equal(new[] { "C1", "N1", "H1", "FID1" }, devices);
 
         var profiles = await main.GetJson("/profileManager/profiles");
-        var url = await main.GetString($"/profileManager/connect?profileId={profiles[0].GetProperty("id").GetString()}");
-        await new PanelProcess(url.TrimEnd('/'), null).GetString("/ServerInfo");
-        using var hub = await HubClient.Connect(url.TrimEnd('/') + "/aggregator");
+        var slave = new PanelProcess((await main.GetString($"/profileManager/connect?profileId={profiles[0].GetProperty("id").GetString()}")).TrimEnd('/'), null);
+        await slave.GetString("/ServerInfo");
+        var hub = await HubClient.Connect(slave.Url + "/aggregator");
 
         // The profile's PM3 instrument connects to the emulator, which sends it its parameters 2 s later.
         var deadline = DateTime.UtcNow.AddSeconds(30);
-        while (!(await hub.Invoke("GetIsConnected")).Result.GetBoolean() && DateTime.UtcNow < deadline)
-            await Task.Delay(250);
-        var instrument = Assert.Single((await hub.Invoke("GetInstrumentInfos")).Result.EnumerateArray(),
-            i => i.GetProperty("PluginId").GetString() == "PM3");
-        Assert.True(instrument.GetProperty("IsConnected").GetBoolean());
-        var param = new
+        var instrument = profiles[0].GetProperty("instruments")[0];
+        object Param(string device, string id) => new
         {
-            InstrumentId = instrument.GetProperty("Id").GetString(),
-            InstrumentIndex = profiles[0].GetProperty("instruments")[0].GetProperty("index").GetInt32(),
-            DeviceId = "H", DeviceNumber = 1, Id = "AnalysisTime",
+            InstrumentId = instrument.GetProperty("id").GetString(), InstrumentIndex = instrument.GetProperty("index").GetInt32(),
+            DeviceId = device, DeviceNumber = 1, Id = id,
         };
         (JsonElement Result, string Error) analysisTime;
-        while ((analysisTime = await hub.Invoke("GetParameter", param)).Result.ValueKind != JsonValueKind.Object && DateTime.UtcNow < deadline)
+        while ((analysisTime = await hub.Invoke("GetParameter", Param("H", "AnalysisTime"))).Result.ValueKind != JsonValueKind.Object && DateTime.UtcNow < deadline)
             await Task.Delay(250);
-        Assert.True(analysisTime.Result.ValueKind == JsonValueKind.Object, $"H1AnalysisTime not received: {analysisTime.Result} {analysisTime.Error} {instrument}");
-        Assert.Equal("7", analysisTime.Result.GetProperty("Assigned").ToString());
+        Assert.True(analysisTime.Result.ValueKind == JsonValueKind.Object, $"H1AnalysisTime not received: {analysisTime.Error}\n{main.Output}");
+        Assert.Equal(AnalysisTime, double.Parse(analysisTime.Result.GetProperty("Assigned").ToString(), System.Globalization.CultureInfo.InvariantCulture));
+        return (main, slave, hub, emulator, Param);
+    }
+
+    private async Task<string> Login(string user)
+    {
+        var response = await PanelProcess.Http.PostAsync(_authServer.Url + "/login",
+            new StringContent(JsonSerializer.Serialize(new { login = user, password = user }), Encoding.UTF8, "application/json"));
+        Assert.True(response.IsSuccessStatusCode);
+        return response.Headers.GetValues("Authorization").Single();
     }
 
     private PanelProcess Start(params string[] args) => StartIn(PanelProcess.ProgramFolder(), args);
@@ -163,8 +249,8 @@ public sealed class Panel3ServerTests : IDisposable
         {
             $"data_dir={_dataDir}",
             $"anl_url={_licenseServer.Url}",
-            // The profile's scheduler takes the auth address when it is made; nothing answers there.
-            $"auth_url=http://127.0.0.1:{FreePort()}",
+            $"db_url={_licenseServer.Url}",
+            $"auth_url={_authServer.Url}",
             // The message server the profile posts to; nothing answers there.
             $"msg_url=http://127.0.0.1:{FreePort()}/ws/pnl",
         }).ToArray());
@@ -186,12 +272,13 @@ public sealed class Panel3ServerTests : IDisposable
         foreach (var process in _processes)
             process.Dispose();
         _licenseServer.Dispose();
+        _authServer.Dispose();
         try { Directory.Delete(_dataDir, true); } catch { }
     }
 
     private sealed class PanelProcess : IDisposable
     {
-        private static readonly HttpClient Http = new() { Timeout = TimeSpan.FromSeconds(10) };
+        public static readonly HttpClient Http = new() { Timeout = TimeSpan.FromSeconds(10) };
         private readonly string _url;
         private readonly Process _process;
         private readonly StringBuilder _output = new();
@@ -231,6 +318,8 @@ public sealed class Panel3ServerTests : IDisposable
             var configuration = new DirectoryInfo(AppContext.BaseDirectory).Parent!.Name;
             return Path.Combine(dir!.FullName, "070_RennodexPanel3", "bin", configuration, "net10.0");
         }
+
+        public string Url => _url;
 
         public string Output { get { lock (_output) return _output.ToString(); } }
 
