@@ -271,6 +271,21 @@ public sealed class Panel3ServerTests : IDisposable
     {
         foreach (var process in _processes)
             process.Dispose();
+        // The emulator or player that Main ran on TCP 2010 ends with it; the next test binds that port again.
+        SpinWait.SpinUntil(() =>
+        {
+            try
+            {
+                var listener = new TcpListener(IPAddress.Loopback, 2010);
+                listener.Start();
+                listener.Stop();
+                return true;
+            }
+            catch (SocketException)
+            {
+                return false;
+            }
+        }, TimeSpan.FromSeconds(10));
         _licenseServer.Dispose();
         _authServer.Dispose();
         try { Directory.Delete(_dataDir, true); } catch { }
