@@ -30,6 +30,8 @@ public abstract class PacketBase : NotifyPropertyChanged, IPacket, IBinarySerial
 
     public event EventHandler? Updated;
 
+    protected bool SetProperty_NetCore<T>(ref T value, T newValue, string property) => SetProperty(ref value, newValue, property);
+
     protected virtual void RaiseUpdated()
     {
         var tmp = Updated;

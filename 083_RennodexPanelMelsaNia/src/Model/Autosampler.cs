@@ -3,7 +3,6 @@ using System.Collections.Concurrent;
 using Rennodex.Panel.Common.Helpers;
 using Rennodex.Panel.MelsaNia.Packets;
 using System.Collections.Generic;
-using Rennodex.Panel.Common.Helpers.Extensions;
 using Rennodex.Panel.MelsaNia.Helpers;
 
 namespace Rennodex.Panel.MelsaNia.Model;
