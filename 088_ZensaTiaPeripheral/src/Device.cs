@@ -16,7 +16,6 @@ using Rennodex.Panel.MelsaNia.Communication;
 using Rennodex.Panel.MelsaNia.Helpers;
 using Rennodex.Panel.MelsaNia.Model;
 using Rennodex.Panel.Peripheral.Common;
-using Rennodex.Panel.Peripheral.Common.Helpers;
 using Rennodex.PeripheryPlugin.Common;
 using ZensaTia.Peripheral.Properties;
 
@@ -120,7 +119,7 @@ namespace ZensaTia.Peripheral
         {
             // The log name is built from the channel name with ':' replaced by '_'; for example
             // "COM:3" becomes ZENSATIA_LOG_COM_3.
-            _log = new DiagnosticLog(this, GlobalFlagsManager.Instance["ProfileName"], $"ZENSATIA_LOG_{Communication.Channel.Name.Replace(":", "_")}");
+            _log = new DiagnosticLog(this, GlobalFlagsManager.Instance["ProfileName"] as string, $"ZENSATIA_LOG_{Communication.Channel.Name.Replace(":", "_")}");
             _log.Aged += DiagnosticLogAged;
         }
 

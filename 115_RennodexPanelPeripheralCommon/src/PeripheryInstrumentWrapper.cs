@@ -22,6 +22,14 @@ public class PeripheryInstrumentWrapper
         return _infos;
     }
 
+    /// <summary>
+    /// The parameter descriptions of the category.
+    /// </summary>
+    public List<ParamInfo> GetParamsByCategory(ParamCategory category)
+    {
+        return _infos.Where(i => i.Category.HasFlag(category)).ToList();
+    }
+
     public ParamInfo GetParamInfoById(string paramId)
     {
         return _infos.FirstOrDefault(i => i.Id.ParamId == paramId);
