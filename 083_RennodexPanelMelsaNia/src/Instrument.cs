@@ -4,6 +4,7 @@ using Rennodex.Converter.Logger;
 using Rennodex.Panel.Common;
 using Rennodex.Panel.Common.Communication;
 using Rennodex.Panel.Common.Helpers;
+using Rennodex.Panel.Common.Primitives;
 using Rennodex.Panel.MelsaNia.Communication;
 using Rennodex.Panel.MelsaNia.Helpers;
 using Rennodex.Panel.MelsaNia.Model;
@@ -17,7 +18,7 @@ namespace Rennodex.Panel.MelsaNia
     /// fitted, and the device models are made from it. The models listen to their packets and list
     /// their properties as the instrument's parameters.
     /// </summary>
-    public class Instrument : NotifyPropertyChanged, IInstrument
+    public class Instrument : NotifyPropertyChanged, IInstrument, ISingleStartInstrument
     {
         private const int ColumnsCount = 3;
         private const int AuxHeatersCount = 2;
@@ -38,6 +39,7 @@ namespace Rennodex.Panel.MelsaNia
         private bool _isConnected;
         private bool _isAllParamsLoaded;
         private bool _devicesCreated;
+        private InstrumentStage _instrumentStage;
 
         public Instrument()
         {
@@ -121,6 +123,7 @@ namespace Rennodex.Panel.MelsaNia
                     AddDevice(new Autosampler(this, (AutoSamplerNumber)i, samplers[i], _sequenceStatusPacket));
             }
 
+            InstrumentStage = InstrumentStage.Ready;
             IsAllParamsLoaded = true;
             AllParametersLoaded?.Invoke(this);
             RequestStatus();
@@ -413,22 +416,46 @@ namespace Rennodex.Panel.MelsaNia
             return Devices.OfType<Model.Detector>().Any(d => d.M);
         }
 
+        public InstrumentStage InstrumentStage
+        {
+            get => _instrumentStage;
+            private set
+            {
+                var previous = _instrumentStage;
+                if (SetProperty(ref _instrumentStage, value))
+                    StageChanged?.Invoke(this, new StageChangedEventArgs(1, previous, value));
+            }
+        }
+
+        public event StageChangedEventHandler StageChanged;
+
         /// <summary>
-        /// Starts the run on every detector.
+        /// Starts the run on every detector (action 33).
         /// </summary>
-        internal void Start()
+        public void Start()
         {
             foreach (var detector in Devices.OfType<Model.Detector>())
                 SendPacket(detector.Start().ToArray());
+            InstrumentStage = InstrumentStage.InAnalysis;
         }
 
         /// <summary>
-        /// Stops the run on every detector.
+        /// Stops the run on every detector (action 34).
         /// </summary>
-        internal void Stop()
+        public void Stop()
         {
             foreach (var detector in Devices.OfType<Model.Detector>())
                 SendPacket(detector.Stop().ToArray());
+            InstrumentStage = InstrumentStage.Ready;
+        }
+
+        /// <summary>
+        /// Sends the method; it is sent when the call returns.
+        /// </summary>
+        public ManualResetEvent RunMethod()
+        {
+            SetModeXml(ModeType.Mode, null);
+            return new ManualResetEvent(true);
         }
 
         public string Model { get; private set; }

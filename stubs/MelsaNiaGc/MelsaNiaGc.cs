@@ -3,7 +3,8 @@
 // answers the identity and instrument information requests (an FID in front, a capillary inlet, one
 // autosampler), takes the heater, detector, system and post-run packets, heats its heaters towards
 // the temperatures set and reports them, and while a run is started sends detector data (a
-// baseline with peaks).
+// baseline with peaks). Its autosampler (front) takes the method and sequence packets, and on the
+// start action goes to the vial, samples, injects and comes back, reporting each step.
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
@@ -12,6 +13,7 @@ using Rennodex.Panel.MelsaNia;
 using Rennodex.Panel.MelsaNia.Communication;
 using Rennodex.Panel.MelsaNia.Helpers;
 using Rennodex.Panel.MelsaNia.Model;
+using ZensaTia.Peripheral;
 
 namespace Rennodex.Stubs.MelsaNiaGc;
 
@@ -119,11 +121,11 @@ public sealed class MelsaNiaGc : IDisposable
     }
 
     /// <summary>
-    /// A baseline of 1 with a peak of height 100 every 20 s of the run.
+    /// A baseline of 1 with a peak of height 100 every 4 s of the run, the first at 2 s.
     /// </summary>
     private static double Signal(double seconds)
     {
-        var t = seconds % 20 - 10;
+        var t = (seconds % 4 - 2) / 0.3;
         return 1 + 100 * Math.Exp(-t * t / 2);
     }
 
@@ -160,6 +162,9 @@ public sealed class MelsaNiaGc : IDisposable
         private readonly RequestDataFromGcPacket _dataRequest = new();
         private readonly ActionNotificationPacket _action = new(FrontDetectorCode);
         private readonly DetectorAuxParameterSetupPacket _detectorSwitch = new(FrontDetectorCode);
+        private readonly AsActionNotificationPacket _samplerAction = new() { AutoSampler = AutoSamplerNumber.Front };
+        private readonly AsActionNotificationPacket _sequenceAction = new() { AutoSampler = (AutoSamplerNumber)3 };
+        private readonly AsSequenceSetupPacket _sequence = new() { Autosampler = AutoSamplerNumber.Front };
         private readonly Dictionary<Heaters, WorkingPatternPacket> _workingPatterns =
             HeaterList.ToDictionary(h => h, h => new WorkingPatternPacket { Heater = h });
 
@@ -173,6 +178,10 @@ public sealed class MelsaNiaGc : IDisposable
                     _identityRequest, _informationRequest, _dataRequest, _action, _detectorSwitch,
                     new DetectorParameterSetupPacket(FrontDetectorCode), new DetectorADParameterSetupPacket(FrontDetectorCode),
                     new DetectorFlameSetupPacket(FrontDetectorCode), new SystemPacket(), new PostRunPacket(),
+                    _samplerAction, _sequenceAction, _sequence, new AsGetConfigurationInformation(), new AsCalibrationPacket(),
+                    new AsBasicSetupPacket { Autosampler = AutoSamplerNumber.Front }, new AsMethodSetup23 { Autosampler = AutoSamplerNumber.Front },
+                    new AsMethodSetup24 { Autosampler = AutoSamplerNumber.Front }, new AsMethodSetup25 { Autosampler = AutoSamplerNumber.Front },
+                    new AsMethodSetupPacket26 { Autosampler = AutoSamplerNumber.Front },
                 }
                 .Concat(_workingPatterns.Values)
                 .Concat(HeaterList.Select(h => new TemperatureProgramSetupPacket { Heater = h })));
@@ -227,6 +236,32 @@ public sealed class MelsaNiaGc : IDisposable
                 SetHeater(pattern);
             else if (packet == _action)
                 RunAction(_action.Command);
+            else if (packet == _samplerAction && _samplerAction.ControlValue == (byte)RunningControl.Start)
+                new Thread(Inject) { IsBackground = true }.Start();
+            else if (packet == _samplerAction || packet == _sequenceAction)
+                SendSampler(AsRunningStatus.Ready, 0);
+        }
+
+        /// <summary>
+        /// The front autosampler's steps for the vial of the sequence, a fifth of a second each.
+        /// </summary>
+        private void Inject()
+        {
+            var vial = _sequence.FirstSample;
+            foreach (var status in new[]
+                     {
+                         AsRunningStatus.GoToVial, AsRunningStatus.Sampling, AsRunningStatus.ReturnToInjectionPosition,
+                         AsRunningStatus.DippingSample, AsRunningStatus.BackToZeroPosition, AsRunningStatus.Ready,
+                     })
+            {
+                SendSampler(status, vial);
+                Thread.Sleep(200);
+            }
+        }
+
+        private void SendSampler(AsRunningStatus status, byte vial)
+        {
+            Send(new AsStatusNotification { Autosampler = AutoSamplerNumber.Front, RunningStatus = status, CurrentSampleNo = vial });
         }
 
         /// <summary>

@@ -1,0 +1,261 @@
+using System.Net;
+using System.Net.Sockets;
+using System.Xml.Linq;
+using Rennodex.Panel.Common;
+using Rennodex.Panel.Peripheral.Common;
+using Rennodex.Stubs.MelsaNiaGc;
+using Rennodex.Tests.Panel3;
+using Rennodex.Tests.Periphery;
+using Xunit;
+using MelsaNiaPlugin = Rennodex.Panel.MelsaNia.Plugin;
+
+namespace Rennodex.Tests.Plugins;
+
+/// <summary>
+/// The MelsaNia plugin's instrument and the ZensaTia autosampler plugin against the MelsaNia GC
+/// stand-in on 127.0.0.1.
+/// </summary>
+public sealed class MelsaNiaPluginTests : IDisposable
+{
+    private const string Serial = "MN-424242";
+    private readonly MelsaNiaGc _gc = new(0, Serial);
+
+    public MelsaNiaPluginTests()
+    {
+        _gc.Start();
+    }
+
+    [Fact]
+    public void InstrumentReadsTheSerialAndListsTheFittedDevices()
+    {
+        using var instrument = Connect();
+
+        Assert.Equal(Serial, instrument.SerialNumber);
+        Assert.NotNull(Find(instrument, "O", 1, "Temperature"));
+        Assert.NotNull(Find(instrument, "FID", 1, "S"));
+        Assert.NotNull(Find(instrument, "P", 1, "IsoTherm"));
+        Assert.Null(Find(instrument, "P", 2, "IsoTherm"));
+    }
+
+    /// <summary>
+    /// The oven is switched on at 150 degrees; the GC reports 150 as its target and heats towards it.
+    /// </summary>
+    [Fact]
+    public void OvenTemperatureSetReachesTheGc()
+    {
+        using var instrument = Connect();
+
+        Find(instrument, "O", 1, "WPTemperature").Assigned = 150.0;
+        Find(instrument, "O", 1, "IsHeatingOn").Assigned = true;
+
+        var oven = Find(instrument, "O", 1, "Temperature");
+        Assert.True(SpinWait.SpinUntil(() => Convert.ToDouble(oven.Controlled) == 150.0, 5000));
+        Assert.True(SpinWait.SpinUntil(() => Convert.ToDouble(oven.Measured) > 25.0, 5000));
+    }
+
+    /// <summary>
+    /// A started run brings the detector's samples, the first peak 2 s after the start.
+    /// </summary>
+    [Fact]
+    public void StartedRunBringsDetectorData()
+    {
+        using var instrument = Connect();
+        var signal = Find(instrument, "FID", 1, "S");
+        var samples = new List<double>();
+        signal.PropertyChanged += (_, e) =>
+        {
+            if (e.PropertyName == nameof(Param.Measured))
+                lock (samples) samples.Add(Convert.ToDouble(signal.Measured));
+        };
+
+        ((ISingleStartInstrument)instrument).Start();
+
+        Assert.True(SpinWait.SpinUntil(() => { lock (samples) return samples.Any(s => s > 50); }, 5000));
+        Assert.True(instrument.IsOnAnalysis(1));
+        ((ISingleStartInstrument)instrument).Stop();
+        Assert.True(SpinWait.SpinUntil(() => !instrument.IsOnAnalysis(1), 5000));
+    }
+
+    /// <summary>
+    /// The vial's method and sequence go to the autosampler, it injects, and the analysis is started.
+    /// </summary>
+    [Fact]
+    public void VialRunsThroughTheAutosampler()
+    {
+        var communication = new FakePeripheralCommunication();
+        using var link = new TcpClient();
+        link.Connect(IPAddress.Loopback, _gc.Port);
+        communication.Answer = data =>
+        {
+            link.GetStream().Write(data);
+            return null;
+        };
+        new Thread(() =>
+        {
+            var buffer = new byte[4096];
+            try
+            {
+                int read;
+                while ((read = link.GetStream().Read(buffer)) > 0)
+                    communication.Receive(buffer.Take(read).ToArray());
+            }
+            catch (IOException) { }
+            catch (ObjectDisposedException) { }
+        }) { IsBackground = true }.Start();
+
+        var plugin = new ZensaTia.Peripheral.Plugin();
+        using var device = (ZensaTia.Peripheral.Device)plugin.GetPeripheralDevice(communication, "AS");
+        device.DataFromUI("""{"Command":0}""");
+        var settings = (ZensaTia.Peripheral.Settings)plugin.GetPeripheralSettings(device);
+        settings.Internal.ModeId = device.Modes.Single().Id;
+        settings.VialNumber = 7;
+        settings.StartChannel = 1;
+
+        device.Start();
+        var results = device.GetStages(settings).Select(device.Execute).ToArray();
+
+        Assert.Equal(PeripheralExecutionResult.Successful, Assert.Single(results).Result);
+        Assert.Equal(new[] { 1 }, communication.StartedChannels);
+        Assert.Equal(7, device.Autosampler.CurrentSampleNo);
+    }
+
+    /// <summary>
+    /// A settings object without a method is refused before anything is sent.
+    /// </summary>
+    [Fact]
+    public void VialWithoutMethodIsRefused()
+    {
+        var communication = new FakePeripheralCommunication();
+        var plugin = new ZensaTia.Peripheral.Plugin();
+        using var device = plugin.GetPeripheralDevice(communication, "AS");
+        var settings = plugin.GetPeripheralSettings(device);
+        settings.VialNumber = 3;
+
+        Assert.ThrowsAny<Exception>(() => device.GetStages(settings).ToArray());
+        Assert.Empty(communication.Sent);
+    }
+
+    private IInstrument Connect()
+    {
+        var instrument = ((IPlugin)new MelsaNiaPlugin()).GetInstrument();
+        instrument.Initialize(new InstrumentSettings());
+        instrument.Connect(new ConnectionParameters
+        {
+            ConnectionType = ConnectionType.Tcp,
+            Address = (uint)BitConverter.ToInt32(IPAddress.Loopback.GetAddressBytes(), 0),
+            Port = _gc.Port
+        }.Serialize());
+        Assert.True(SpinWait.SpinUntil(() => instrument.IsAllParamsLoaded, 10000), "The instrument information was not read.");
+        return instrument;
+    }
+
+    /// <summary>
+    /// The instrument adds parameters on its receiving thread, under a lock on Params.
+    /// </summary>
+    private static Param Find(IInstrument instrument, string deviceId, int number, string paramId)
+    {
+        lock (instrument.Params)
+        {
+            return instrument.Params[deviceId, number, paramId];
+        }
+    }
+
+    public void Dispose() => _gc.Dispose();
+}
+
+/// <summary>
+/// A Slave of the built panel program runs a profile whose instrument is the MelsaNia GC stand-in.
+/// </summary>
+public sealed class MelsaNiaSlaveTests : IDisposable
+{
+    private const string Serial = "MN-777001";
+    private readonly string _dataDir = Directory.CreateTempSubdirectory("melsania-").FullName;
+    private readonly MelsaNiaGc _gc = new(0, Serial);
+    private readonly Rennodex.Stubs.LicenseServer.LicenseServer _licenseServer = new(FreePort());
+    private readonly List<Panel3ServerTests.PanelProcess> _processes = new();
+
+    public MelsaNiaSlaveTests()
+    {
+        _gc.Start();
+        _licenseServer.Start();
+    }
+
+    [Fact]
+    public async Task SlaveConnectsThroughThePlugin_ShowsTheSerial_AndListsTheAutosamplerPlugin()
+    {
+        var mainPort = FreePort();
+        var main = Start("/Main", $"Port={mainPort}", "DefaultProfileIp=127.0.0.1:2010");
+        var defaultId = (await main.GetJson("/profileManager/profiles"))[0].GetProperty("id").GetString();
+
+        // The default profile, its instrument made the MelsaNia GC at the stand-in's address, uploaded as a new one.
+        var profile = XDocument.Parse(await main.GetString($"/profileTransfer/GetProfile?profileId={defaultId}"));
+        var instrument = profile.Descendants("InstrumentInfo").Single();
+        instrument.Element("PluginId")!.Value = "MelsaNia";
+        instrument.Element("ConnectionSettings")!.Value = new ConnectionParameters
+        {
+            ConnectionType = ConnectionType.Tcp,
+            Address = (uint)BitConverter.ToInt32(IPAddress.Loopback.GetAddressBytes(), 0),
+            Port = _gc.Port,
+            PluginId = "MelsaNia",
+        }.Serialize();
+        using (var http = new HttpClient())
+        {
+            var form = new MultipartFormDataContent { { new StringContent(profile.ToString()), "file", "profile.xml" } };
+            var response = await http.PostAsync($"http://127.0.0.1:{mainPort}/profileTransfer/SetProfile", form);
+            Assert.True(response.IsSuccessStatusCode, main.Output);
+        }
+        var profileId = (await main.GetJson("/profileManager/profiles")).EnumerateArray()
+            .Select(p => p.GetProperty("id").GetString()).Single(id => id != defaultId);
+
+        var url = (await main.GetString($"/profileManager/connect?profileId={profileId}")).TrimEnd('/');
+        var slave = new Panel3ServerTests.PanelProcess(url, null);
+        await slave.GetString("/ServerInfo");
+        using var hub = await Panel3ServerTests.HubClient.Connect(url + "/aggregator");
+
+        var deadline = DateTime.UtcNow.AddSeconds(30);
+        string serial = null;
+        while (serial != Serial && DateTime.UtcNow < deadline)
+        {
+            await Task.Delay(250);
+            var infos = (await hub.Invoke("GetInstrumentInfos")).Result;
+            serial = infos.ValueKind != System.Text.Json.JsonValueKind.Array ? null : infos.EnumerateArray()
+                .Where(i => i.GetProperty("PluginId").GetString() == "MelsaNia")
+                .Select(i => i.GetProperty("SerialNumber").GetString()).FirstOrDefault();
+        }
+        Assert.Equal(Serial, serial);
+
+        var plugins = await slave.GetString("/scheduler/plugins");
+        Assert.Contains("ZensaTia", plugins);
+    }
+
+    private Panel3ServerTests.PanelProcess Start(params string[] args)
+    {
+        var process = Panel3ServerTests.PanelProcess.Start(Panel3ServerTests.PanelProcess.ProgramFolder(), args.Concat(new[]
+        {
+            $"data_dir={_dataDir}",
+            $"anl_url={_licenseServer.Url}",
+            $"auth_url=http://127.0.0.1:{FreePort()}",
+            $"msg_url=http://127.0.0.1:{FreePort()}/ws/pnl",
+        }).ToArray());
+        _processes.Add(process);
+        return process;
+    }
+
+    private static int FreePort()
+    {
+        var listener = new TcpListener(IPAddress.Loopback, 0);
+        listener.Start();
+        var port = ((IPEndPoint)listener.LocalEndpoint).Port;
+        listener.Stop();
+        return port;
+    }
+
+    public void Dispose()
+    {
+        foreach (var process in _processes)
+            process.Dispose();
+        _licenseServer.Dispose();
+        _gc.Dispose();
+        try { Directory.Delete(_dataDir, true); } catch { }
+    }
+}
