@@ -22,7 +22,7 @@ namespace Rennodex.Panel.MelsaNia
     {
         private const int ColumnsCount = 3;
         private const int AuxHeatersCount = 2;
-        private const int DetectorSamplesPerPacket = 8;
+        private const string ParamInfosFileName = "MelsaNia_ParamInfos_Rus.xml";
 
         private static readonly byte[] DetectorCodes = { 0x60, 0x61, 0x62 };
 
@@ -46,6 +46,7 @@ namespace Rennodex.Panel.MelsaNia
             Params = new Params();
             ParamInfos = new ParamInfos();
             Settings = new InstrumentSettings();
+            ParamInfoEngine.LoadParamInfos(ParamInfos, ParamInfosFileName);
             _refParamInfos = new RefParamInfos(ParamInfos);
             _paramInfoEngine = new ParamInfoEngine(this);
 

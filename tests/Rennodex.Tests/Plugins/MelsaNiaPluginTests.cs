@@ -181,7 +181,7 @@ public sealed class MelsaNiaSlaveTests : IDisposable
     }
 
     [Fact]
-    public async Task SlaveConnectsThroughThePlugin_ShowsTheSerial_AndListsTheAutosamplerPlugin()
+    public async Task SlaveConnectsThroughThePlugin_ShowsTheSerial_SetsTheOven_AndRecordsAnAnalysis()
     {
         var mainPort = FreePort();
         var main = Start("/Main", $"Port={mainPort}", "DefaultProfileIp=127.0.0.1:2010");
@@ -204,8 +204,10 @@ public sealed class MelsaNiaSlaveTests : IDisposable
             var response = await http.PostAsync($"http://127.0.0.1:{mainPort}/profileTransfer/SetProfile", form);
             Assert.True(response.IsSuccessStatusCode, main.Output);
         }
-        var profileId = (await main.GetJson("/profileManager/profiles")).EnumerateArray()
-            .Select(p => p.GetProperty("id").GetString()).Single(id => id != defaultId);
+        var uploaded = (await main.GetJson("/profileManager/profiles")).EnumerateArray()
+            .Single(p => p.GetProperty("id").GetString() != defaultId);
+        var profileId = uploaded.GetProperty("id").GetString();
+        var instrumentIndex = uploaded.GetProperty("instruments")[0].GetProperty("index").GetInt32();
 
         var url = (await main.GetString($"/profileManager/connect?profileId={profileId}")).TrimEnd('/');
         var slave = new Panel3ServerTests.PanelProcess(url, null);
@@ -226,6 +228,38 @@ public sealed class MelsaNiaSlaveTests : IDisposable
 
         var plugins = await slave.GetString("/scheduler/plugins");
         Assert.Contains("ZensaTia", plugins);
+
+        // The oven switched on at 150 degrees through the Slave: the GC reports 150 as its target.
+        var instrumentId = (await hub.Invoke("GetInstrumentInfos")).Result.EnumerateArray()
+            .Single(i => i.GetProperty("PluginId").GetString() == "MelsaNia").GetProperty("Id").GetString();
+        object Oven(string id, object assigned) => new { InstrumentId = instrumentId, InstrumentIndex = instrumentIndex, DeviceId = "O", DeviceNumber = 1, Id = id, Assigned = assigned };
+        await hub.Invoke("SetParam", new object[] { new[] { Oven("WPTemperature", 150.0), Oven("IsHeatingOn", true) } });
+        string controlled = null;
+        while (controlled != "150" && DateTime.UtcNow < deadline.AddSeconds(15))
+        {
+            await Task.Delay(250);
+            var oven = (await hub.Invoke("GetParameter", Oven("Temperature", null))).Result;
+            controlled = oven.ValueKind == System.Text.Json.JsonValueKind.Object ? oven.GetProperty("Controlled").ToString() : null;
+        }
+        Assert.Equal("150", controlled);
+
+        // A started analysis records the detector's signal, which peaks 2 s after the start.
+        using var http2 = new HttpClient();
+        Assert.True((await http2.PostAsync($"{url}/aggregatorRest/start?channel=0", null)).IsSuccessStatusCode);
+        await Task.Delay(4000);
+        Assert.True((await http2.PostAsync($"{url}/aggregatorRest/stop?channel=0", null)).IsSuccessStatusCode);
+        string[] analyses = Array.Empty<string>();
+        var recorded = DateTime.UtcNow.AddSeconds(20);
+        while (analyses.Length == 0 && DateTime.UtcNow < recorded)
+        {
+            await Task.Delay(500);
+            analyses = (await slave.GetJson("/Signals/analyses")).EnumerateArray().Select(a => a.GetString()).ToArray();
+        }
+        var chromatogramId = Assert.Single(analyses);
+        var channel = Assert.Single((await slave.GetJson($"/Signals/channels?chromatogramId={chromatogramId}")).EnumerateArray());
+        var samples = (await slave.GetJson($"/Signals/samples?chromatogramId={chromatogramId}&channelId={channel.GetProperty("id").GetString()}&offset=0"))
+            .EnumerateArray().Select(v => v.GetDouble()).ToArray();
+        Assert.Contains(samples, v => v > 50);
     }
 
     private Panel3ServerTests.PanelProcess Start(params string[] args)
