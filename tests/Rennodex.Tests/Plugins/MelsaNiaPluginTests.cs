@@ -173,11 +173,37 @@ public sealed class MelsaNiaSlaveTests : IDisposable
     private readonly MelsaNiaGc _gc = new(0, Serial);
     private readonly Rennodex.Stubs.LicenseServer.LicenseServer _licenseServer = new(FreePort());
     private readonly List<Panel3ServerTests.PanelProcess> _processes = new();
+    private readonly HttpListener _signIn = new();
+    private readonly int _signInPort = FreePort();
 
     public MelsaNiaSlaveTests()
     {
         _gc.Start();
         _licenseServer.Start();
+        _signIn.Prefixes.Add($"http://127.0.0.1:{_signInPort}/");
+        _signIn.Start();
+        new Thread(AnswerSignIn) { IsBackground = true }.Start();
+    }
+
+    /// <summary>
+    /// The sign-in service's token check: every token is a user who may change the instrument's method.
+    /// </summary>
+    private void AnswerSignIn()
+    {
+        try
+        {
+            while (true)
+            {
+                var context = _signIn.GetContext();
+                context.Response.Headers["X-User"] = """{"userId":"operator","roleId":"operator","permissions":["modify_method_instr"]}""";
+                context.Response.ContentType = "application/json";
+                var body = "{}"u8.ToArray();
+                context.Response.OutputStream.Write(body);
+                context.Response.Close();
+            }
+        }
+        catch (HttpListenerException) { }
+        catch (ObjectDisposedException) { }
     }
 
     [Fact]
@@ -212,7 +238,7 @@ public sealed class MelsaNiaSlaveTests : IDisposable
         var url = (await main.GetString($"/profileManager/connect?profileId={profileId}")).TrimEnd('/');
         var slave = new Panel3ServerTests.PanelProcess(url, null);
         await slave.GetString("/ServerInfo");
-        using var hub = await Panel3ServerTests.HubClient.Connect(url + "/aggregator");
+        using var hub = await Panel3ServerTests.HubClient.Connect(url + "/aggregator?access_token=operator");
 
         var deadline = DateTime.UtcNow.AddSeconds(30);
         string serial = null;
@@ -233,7 +259,8 @@ public sealed class MelsaNiaSlaveTests : IDisposable
         var instrumentId = (await hub.Invoke("GetInstrumentInfos")).Result.EnumerateArray()
             .Single(i => i.GetProperty("PluginId").GetString() == "MelsaNia").GetProperty("Id").GetString();
         object Oven(string id, object assigned) => new { InstrumentId = instrumentId, InstrumentIndex = instrumentIndex, DeviceId = "O", DeviceNumber = 1, Id = id, Assigned = assigned };
-        await hub.Invoke("SetParam", new object[] { new[] { Oven("WPTemperature", 150.0), Oven("IsHeatingOn", true) } });
+        var set = await hub.Invoke("SetParam", new object[] { new[] { Oven("WPTemperature", 150.0), Oven("IsHeatingOn", true) } });
+        Assert.Null(set.Error);
         string controlled = null;
         while (controlled != "150" && DateTime.UtcNow < deadline.AddSeconds(15))
         {
@@ -268,7 +295,7 @@ public sealed class MelsaNiaSlaveTests : IDisposable
         {
             $"data_dir={_dataDir}",
             $"anl_url={_licenseServer.Url}",
-            $"auth_url=http://127.0.0.1:{FreePort()}",
+            $"auth_url=http://127.0.0.1:{_signInPort}",
             $"msg_url=http://127.0.0.1:{FreePort()}/ws/pnl",
         }).ToArray());
         _processes.Add(process);
@@ -289,6 +316,7 @@ public sealed class MelsaNiaSlaveTests : IDisposable
         foreach (var process in _processes)
             process.Dispose();
         _licenseServer.Dispose();
+        _signIn.Close();
         _gc.Dispose();
         try { Directory.Delete(_dataDir, true); } catch { }
     }
