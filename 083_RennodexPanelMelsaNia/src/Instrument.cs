@@ -437,7 +437,7 @@ namespace Rennodex.Panel.MelsaNia
         {
             foreach (var detector in Devices.OfType<Model.Detector>())
                 SendPacket(detector.Start().ToArray());
-            InstrumentStage = InstrumentStage.InAnalysis;
+            InstrumentStage = InstrumentStage.Start;
         }
 
         /// <summary>
@@ -447,7 +447,7 @@ namespace Rennodex.Panel.MelsaNia
         {
             foreach (var detector in Devices.OfType<Model.Detector>())
                 SendPacket(detector.Stop().ToArray());
-            InstrumentStage = InstrumentStage.Ready;
+            InstrumentStage = InstrumentStage.Stop;
         }
 
         /// <summary>

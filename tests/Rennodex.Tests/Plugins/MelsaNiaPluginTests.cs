@@ -289,15 +289,25 @@ public sealed class MelsaNiaSlaveTests : IDisposable
         Assert.Contains(samples, v => v > 50);
     }
 
+    /// <summary>
+    /// The panel program with SCHEDULER_FREE set: an analysis started on a start channel is recorded
+    /// without a scheduler plan (whose licence check the licence stand-in refuses).
+    /// </summary>
     private Panel3ServerTests.PanelProcess Start(params string[] args)
     {
-        var process = Panel3ServerTests.PanelProcess.Start(Panel3ServerTests.PanelProcess.ProgramFolder(), args.Concat(new[]
-        {
-            $"data_dir={_dataDir}",
-            $"anl_url={_licenseServer.Url}",
-            $"auth_url=http://127.0.0.1:{_signInPort}",
-            $"msg_url=http://127.0.0.1:{FreePort()}/ws/pnl",
-        }).ToArray());
+        var program = Panel3ServerTests.PanelProcess.ProgramFolder();
+        var psi = new System.Diagnostics.ProcessStartInfo(Path.Combine(program, "Rennodex.Panel3")) { WorkingDirectory = program };
+        foreach (var a in args.Concat(new[]
+                 {
+                     $"data_dir={_dataDir}",
+                     $"anl_url={_licenseServer.Url}",
+                     $"auth_url=http://127.0.0.1:{_signInPort}",
+                     $"msg_url=http://127.0.0.1:{FreePort()}/ws/pnl",
+                 }))
+            psi.ArgumentList.Add(a);
+        psi.Environment["SCHEDULER_FREE"] = "1";
+        var port = args.Select(a => a.Split('=')).First(a => a[0] == "Port")[1];
+        var process = new Panel3ServerTests.PanelProcess($"http://127.0.0.1:{port}", System.Diagnostics.Process.Start(psi));
         _processes.Add(process);
         return process;
     }
