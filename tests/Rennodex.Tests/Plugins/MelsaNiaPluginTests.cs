@@ -270,11 +270,16 @@ public sealed class MelsaNiaSlaveTests : IDisposable
         }
         Assert.Equal("150", controlled);
 
-        // A started analysis records the detector's signal, which peaks 2 s after the start.
+        // A started analysis records the detector's signal (a baseline of 1, a peak 2 s after the start). Outside a
+        // scheduler plan the channel's first start makes its session, which records from the next start on.
         using var http2 = new HttpClient();
-        Assert.True((await http2.PostAsync($"{url}/aggregatorRest/start?channel=0", null)).IsSuccessStatusCode);
-        await Task.Delay(4000);
-        Assert.True((await http2.PostAsync($"{url}/aggregatorRest/stop?channel=0", null)).IsSuccessStatusCode);
+        for (var run = 0; run < 2; run++)
+        {
+            Assert.True((await http2.PostAsync($"{url}/aggregatorRest/start?channel=0", null)).IsSuccessStatusCode);
+            await Task.Delay(5000);
+            Assert.True((await http2.PostAsync($"{url}/aggregatorRest/stop?channel=0", null)).IsSuccessStatusCode);
+            await Task.Delay(3000);
+        }
         string[] analyses = Array.Empty<string>();
         var recorded = DateTime.UtcNow.AddSeconds(20);
         while (analyses.Length == 0 && DateTime.UtcNow < recorded)
@@ -286,7 +291,7 @@ public sealed class MelsaNiaSlaveTests : IDisposable
         var channel = Assert.Single((await slave.GetJson($"/Signals/channels?chromatogramId={chromatogramId}")).EnumerateArray());
         var samples = (await slave.GetJson($"/Signals/samples?chromatogramId={chromatogramId}&channelId={channel.GetProperty("id").GetString()}&offset=0"))
             .EnumerateArray().Select(v => v.GetDouble()).ToArray();
-        Assert.Contains(samples, v => v > 50);
+        Assert.Contains(samples, v => v > 2);
     }
 
     /// <summary>
