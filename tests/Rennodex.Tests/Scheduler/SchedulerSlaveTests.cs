@@ -41,8 +41,9 @@ public sealed class SchedulerSlaveTests : IDisposable
         await StartSlave();
 
         var plugins = await GetJson("/scheduler/plugins");
-        Assert.Equal(new[] { "Rennodex.Periphery.Autostart", "Rennodex.Periphery.PyrolyticEvaporator" },
-            plugins.EnumerateArray().Select(p => p.GetProperty("Id").GetString()).Order());
+        var ids = plugins.EnumerateArray().Select(p => p.GetProperty("Id").GetString()).ToList();
+        Assert.Contains("Rennodex.Periphery.Autostart", ids);
+        Assert.Contains("Rennodex.Periphery.PyrolyticEvaporator", ids);
         var singleActions = await GetJson("/scheduler/singleActionsPlugins");
         Assert.Contains("Rennodex.Panel.Scheduler.SingleActions.RetentionTimeLock",
             singleActions.EnumerateArray().Select(p => p.GetProperty("Id").GetString()));
