@@ -38,6 +38,16 @@ namespace Rennodex.Panel.CommonPM3
         /// </summary>
         numReadOnlyProperty = Config,
         NetworkSettings = Config,
-        Set = Config
+        Set = Config,
+        /// <summary>
+        /// Names that the PM3-based HPLC instruments (097) give to the same kinds.
+        /// </summary>
+        Measured = Sample,
+        Assigned = Config,
+        ControlledAssigned = Regime,
+        IntegralControlled = Target,
+        Bool = Warning,
+        Error = Remove,
+        Bound = Info
     }
 }

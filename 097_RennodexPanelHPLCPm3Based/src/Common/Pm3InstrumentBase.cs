@@ -5,6 +5,7 @@ using Rennodex.Converter.Logger;
 using Rennodex.Panel.Common;
 using Rennodex.Panel.Common.Communication;
 using Rennodex.Panel.Common.Helpers;
+using Rennodex.Panel.Common.Modes;
 using Rennodex.Panel.Common.Primitives;
 using Rennodex.Panel.CommonPM3;
 using Rennodex.Panel.CommonPM3.Helpers;
@@ -337,6 +338,11 @@ namespace Rennodex.Panel.HPLC.Pm3Based.Common
             _frameProcessor.Read(data);
 		}
 
+		public void Connect(Client connection)
+		{
+			throw new NotSupportedException();
+		}
+
 		public void Disconnect()
 		{
 			_connection.Close();
@@ -430,6 +436,11 @@ namespace Rennodex.Panel.HPLC.Pm3Based.Common
 			
 			yield break;
 		}
+		public void StandBy()
+		{
+			WriteParams(new ParamBundle(new Param(CommandDeviceId, 1, "StandBy", new ParamInfos(), this) { Measured = 1, Assigned = 1 }, ParamType.Measured));
+		}
+
 		#region Implementation of IInstrument
 
 		public event Action<IInstrument> OnShutDown;
