@@ -80,6 +80,9 @@ namespace Rennodex.Panel.HPLC.Calnoren.PDA
 
         uint IPacket.Code => _code;
 
+        [IgnoreParameter]
+        public uint Code => _code;
+
         public event Action<IPacket> Updated;
 
         long IPacket.MaxLength => FrameSize;
@@ -122,9 +125,9 @@ namespace Rennodex.Panel.HPLC.Calnoren.PDA
         }
 
 
-        public HeaderPacket(uint code, uint dataSize, string id)
+        public HeaderPacket(uint code, uint requestParamsCount, string id)
         {
-            Init(code, dataSize, id);
+            Init(code, requestParamsCount, id);
         }
 
         public HeaderPacket()
