@@ -14,6 +14,8 @@ using Rennodex.VirtualChromatograph.CALNOREN.Helpers;
 using Timer = System.Threading.Timer;
 using Rennodex.VirtualChromatograph.CALNOREN.Properties;
 using TcpConnection = Rennodex.VirtualChromatograph.Rennodex.Helpers.TcpConnection;
+using ReaderWrapper = Rennodex.VirtualChromatograph.CALNOREN.Helpers.ReaderWrapper;
+using WriterWrapper = Rennodex.VirtualChromatograph.CALNOREN.Helpers.WriterWrapper;
 using Rennodex.Converter.Logger;
 using System.Diagnostics;
 

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.ComponentModel.Composition;
 using Rennodex.Panel.Plugin.Common;
 using Rennodex.VirtualChromatograph.Common.Interfaces;
 using Rennodex.VirtualChromatograph.CALNOREN.Properties;
@@ -8,6 +9,7 @@ namespace Rennodex.VirtualChromatograph.CALNOREN.PDA
     /// <summary>
     /// Exposes the device to the panel both as a device plugin and as plugin metadata.
     /// </summary>
+    [Export(typeof(ILcDevicePlugin))]
     public class DevicePlugin : ILcDevicePlugin, IPluginMetadata
     {
         private IEnumerable<ILcConnection> _availableConnections = null;

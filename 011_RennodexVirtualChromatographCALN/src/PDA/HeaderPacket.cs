@@ -330,6 +330,12 @@ namespace Rennodex.VirtualChromatograph.CALNOREN.PDA
             get { return _code; }
         }
 
+        [IgnoreParameter]
+        public uint Code
+        {
+            get { return _code; }
+        }
+
         long IPacket.MaxLength
         {
             get { return FrameSize; }
