@@ -88,27 +88,31 @@ namespace Rennodex.Panel.Common.Helpers
         }
 
         /// <summary>
-        /// Depth counts from 1. The walk stops at null, at objects of no listed type, and past the
-        /// depth limit, which also ends reference cycles.
+        /// Depth counts from 1. The walk stops at null, at objects of no listed type, past the
+        /// depth limit, and at objects this walk has already visited no deeper, which ends reference
+        /// cycles (a param's device holding the param again).
         /// </summary>
-        private bool Enumerate(object obj, Func<object, bool> func, int recursion = 0)
+        private bool Enumerate(object obj, Func<object, bool> func, int recursion = 0, Dictionary<object, int> visited = null)
         {
             if (obj == null) return false;
             if (++recursion > _maxRecursion) return false;
             if (!_types.Any(type => type.IsInstanceOfType(obj))) return false;
+            visited ??= new Dictionary<object, int>(ReferenceEqualityComparer.Instance);
+            if (visited.TryGetValue(obj, out var depth) && depth <= recursion) return true;
+            visited[obj] = recursion;
             var flag = func(obj);
             if (obj is IEnumerable enumerable && !(obj is string))
                 foreach (var item in enumerable)
                 {
                     if (item == obj) continue;
-                    if (!Enumerate(item, func, recursion)) break;
+                    if (!Enumerate(item, func, recursion, visited)) break;
                 }
             if (!flag) return false;
             foreach (PropertyDescriptor propertyDescriptor in TypeDescriptor.GetProperties(obj))
             {
                 if (!propertyDescriptor.IsBrowsable && !_includedPropertyTypes.Any(t => t.IsAssignableFrom(propertyDescriptor.PropertyType))) continue;
                 var value = propertyDescriptor.GetValue(obj);
-                if (value != obj) Enumerate(value, func, recursion);
+                if (value != obj) Enumerate(value, func, recursion, visited);
             }
             return true;
         }
