@@ -258,7 +258,7 @@ public sealed class Panel3ServerTests : IDisposable
         return process;
     }
 
-    private static int FreePort()
+    internal static int FreePort()
     {
         var listener = new TcpListener(IPAddress.Loopback, 0);
         listener.Start();
