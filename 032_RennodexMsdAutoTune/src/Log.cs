@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using Rennodex.Logger;
 
 namespace Rennodex.Msd.AutoTune
@@ -22,6 +23,45 @@ namespace Rennodex.Msd.AutoTune
                     LogManager.Sweep(Source, false, Communication.Log.DaysToKeep);
                 }
             };
+        }
+    }
+
+    internal static class LogWriterExtension
+    {
+        /// <summary>
+        /// The object's properties as "name = value" lines.
+        /// </summary>
+        private static string Format(object item)
+        {
+            if (item == null) return string.Empty;
+            var result = new System.Text.StringBuilder();
+            foreach (var property in item.GetType().GetProperties())
+            {
+                var value = property.GetValue(item);
+                result.AppendLine(property.Name + " = " + (value is System.Collections.IEnumerable items && !(value is string)
+                    ? string.Join(", ", System.Linq.Enumerable.Cast<object>(items))
+                    : value));
+            }
+            return result.ToString();
+        }
+
+        public static void Info(this ILogWriter log, object item)
+        {
+            log.Info("{0}", Format(item));
+        }
+
+        public static void Info(this ILogWriter log, string text, object item)
+        {
+            log.Info("{0}{1}{2}", text, Environment.NewLine, Format(item));
+        }
+
+        /// <summary>
+        /// A new text file beside the logs, named after the step and the time.
+        /// </summary>
+        public static TextWriter CreateText(this ILogWriter log, string name, string extension)
+        {
+            var folder = Path.Combine(Communication.Helpers.Analytic3DataPath.Root, "Logs", "MSD AutoTune");
+            return TextWriterExtension.Create(Path.Combine(folder, name + " " + Communication.Helpers.Timestamp.Create(DateTime.Now) + extension));
         }
     }
 }

@@ -48,6 +48,13 @@ namespace Rennodex.Msd.AutoTune
         /// </summary>
         protected abstract bool Run(QueueState state, Action checkCancellation);
 
+        /// <summary>
+        /// The measuring part of a tune step: scans and sets its Result, showing its progress on the page.
+        /// </summary>
+        protected virtual void Tune(QueueState state, Communication.Web.IEvent web)
+        {
+        }
+
         #endregion
     }
 }

@@ -6,6 +6,7 @@ using System.Linq;
 using System.Reflection;
 using System.Xml.Serialization;
 using Rennodex.Msd.AutoTune.Helpers;
+using Rennodex.Msd.AutoTune.Options;
 using Rennodex.Msd.AutoTune.Tunes;
 using Rennodex.Msd.Communication;
 using Rennodex.Msd.Communication.Frames;

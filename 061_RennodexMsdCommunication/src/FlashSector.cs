@@ -176,6 +176,47 @@ namespace Rennodex.Msd.Communication
             _itemVersion = itemVersion;
         }
 
+        /// <summary>
+        /// The newest item: the one before the first free slot (the last slot when none is free); default when
+        /// the sector holds none.
+        /// </summary>
+        public T ReadLast()
+        {
+            int free = FreeItemIndex;
+            int index = (free < 0 ? ItemBits.GetBitCount() : free) - 1;
+            if (index < 0)
+            {
+                return default(T);
+            }
+
+            T item = new T();
+            _storage.Read(GetItemPosition(index), true, reader => item.Read(reader));
+            return item;
+        }
+
+        /// <summary>
+        /// Writes the item into the first free slot and marks the slot used; a sector never written gets its
+        /// header first. False when every slot is used.
+        /// </summary>
+        public bool Write(T item)
+        {
+            int index = FreeItemIndex;
+            if (index < 0)
+            {
+                return false;
+            }
+
+            if (!_itemBitsLoaded)
+            {
+                _storage.Write(_range.StartPosition, true, WriteHeader);
+            }
+            _storage.Write(GetItemPosition(index), true, item.Write);
+            ItemBits.SetBitItem(index, false);
+            _storage.Write(FlashRange.GetPosition(_range.StartPage + 1), false, WriteItemBits);
+            _itemBitsLoaded = true;
+            return true;
+        }
+
         private void WriteHeader(BinaryWriter writer)
         {
             writer.Write(_itemSize);

@@ -216,5 +216,14 @@ namespace Rennodex.Msd.AutoTune.Fakes
             // Returns false whenever the loop stops, meaning a send or scan failed.
             return false;
         }
+    
+        /// <summary>
+        /// One mass range is scanned as one graph; several ranges each get a graph at the slow and at the fast
+        /// rate.
+        /// </summary>
+        protected override bool Run(QueueState state, Action checkCancellation)
+        {
+            return Settings.Masses.Length > 1 ? Run3(state, checkCancellation) : Run1(state, checkCancellation);
+        }
     }
 }

@@ -86,5 +86,10 @@ namespace Rennodex.Msd.AutoTune.Tests
 					new TestTableRow(Resources.LeakTest_Leakage, 1)
 				});
 		}
+	
+		protected override bool Run(QueueState state, Action checkCancellation)
+		{
+			return Run1(state, checkCancellation, state.Msd.WebEvent);
+		}
 	}
 }

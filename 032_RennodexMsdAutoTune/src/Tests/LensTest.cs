@@ -98,5 +98,64 @@ namespace Rennodex.Msd.AutoTune.Tests
 					new LensVoltage(LensChannel.Omega, 0, -130)
 				});
 		}
+	
+		private static DacChannel GetDacChannel(LensChannel channel)
+		{
+			switch (channel)
+			{
+				case LensChannel.Extr: return DacChannel.EIonFoc;
+				case LensChannel.Lens1: return DacChannel.Lens1;
+				case LensChannel.Lens2: return DacChannel.Lens2;
+				case LensChannel.Lens3: return DacChannel.Prefilter;
+				case LensChannel.Lens4: return DacChannel.IonOffset;
+				default: return DacChannel.ElectronLens;
+			}
+		}
+
+		/// <summary>
+		/// Steps each lens from Start to End in ten steps, scanning the calibration peak at m/z 69 at each step;
+		/// a lens that works moves the peak height, so its heights must spread. The tune's voltages are set back
+		/// afterwards.
+		/// </summary>
+		protected override bool Run(QueueState state, Action checkCancellation)
+		{
+			var web = state.Msd.WebEvent;
+			web.InitLayout(1, 0);
+			web.InitTable(0, "Lens", "Deviation");
+			state.Msd.SetCalibrationGas(CalibrationGas.Low, checkCancellation);
+			var method = Method.Create(new MethodScan { MinMass = 66.5, MaxMass = 71.5, Duration = 0.1 });
+			foreach (LensVoltage lens in Result)
+			{
+				lens.Clear();
+				var heights = new List<double>();
+				for (var step = 0; step <= 10; step++)
+				{
+					checkCancellation();
+					var voltage = lens.Start + (lens.End - lens.Start) * step / 10;
+					double height = double.NaN;
+					if (state.Msd.Connection.SetDac(GetDacChannel(lens.Channel), voltage))
+					{
+						state.Msd.SendMethodAndScan(method, state.Tune, state.Noise,
+							writableMethod => { foreach (var segment in writableMethod.Segments) segment.NumRepeats = 1; },
+							scanBuilded => height = scanBuilded.Values.DefaultIfEmpty(double.NaN).Max());
+					}
+					heights.Add(height);
+				}
+				var mean = heights.Average();
+				lens.Values = heights;
+				lens.StandardDeviation = Math.Sqrt(heights.Average(h => (h - mean) * (h - mean)));
+				lens.IsInRange = lens.StandardDeviation > 0;
+				web.UpdateTable(0, true, new TableCell { Value = lens.Channel.ToString() }, new TableCell { Value = lens.StandardDeviation.ToString("g3"), Color = Color.FromBool(lens.IsInRange) });
+			}
+			state.Msd.SetCalibrationGas(CalibrationGas.None, checkCancellation);
+			var tune = state.Tune;
+			state.Msd.Connection.SetDac(DacChannel.EIonFoc, tune.Lens1Voltage);
+			state.Msd.Connection.SetDac(DacChannel.Lens1, tune.Lens2Voltage);
+			state.Msd.Connection.SetDac(DacChannel.Lens2, tune.Lens3Voltage);
+			state.Msd.Connection.SetDac(DacChannel.ElectronLens, tune.ElectronLensVoltage);
+			state.Msd.Connection.SetDac(DacChannel.Prefilter, tune.PrefilterOffset);
+			state.Msd.Connection.SetDac(DacChannel.IonOffset, tune.IonOffsetMin);
+			return Result.All(lens => lens.IsInRange);
+		}
 	}
 }

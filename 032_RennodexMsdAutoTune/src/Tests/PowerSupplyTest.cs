@@ -217,5 +217,30 @@ namespace Rennodex.Msd.AutoTune.Tests
 					new PowerSupplyVoltage(Resources.PowerSupplyTest_DcBoardN550, new[] { Tuple.Create(-565d, -525d) }, 1)
 				});
 		}
+	
+		/// <summary>
+		/// Watches the diagnostic blocks for ten seconds; every voltage must stay in its ranges.
+		/// </summary>
+		protected override bool Run(QueueState state, Action checkCancellation)
+		{
+			var web = state.Msd.WebEvent;
+			foreach (PowerSupplyVoltage voltage in Result)
+				voltage.Clear();
+			web.InitLayout(1, 0);
+			web.InitTable(0, "Name", "Value", "Drift");
+
+			Action<DiagnosticReadable> onDiagnostic = diagnostic => OnDiagnostic(web, diagnostic);
+			state.Msd.Connection.DiagnosticReaded += onDiagnostic;
+			try
+			{
+				checkCancellation.Wait(10000);
+			}
+			finally
+			{
+				state.Msd.Connection.DiagnosticReaded -= onDiagnostic;
+			}
+
+			return Result.All(voltage => voltage.IsActual && voltage.IsValueInRange && voltage.IsMinMaxInRange);
+		}
 	}
 }

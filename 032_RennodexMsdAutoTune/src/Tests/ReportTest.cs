@@ -119,5 +119,39 @@ namespace Rennodex.Msd.AutoTune.Tests
 			}
 			return string.Empty;
 		}
+	
+		/// <summary>
+		/// Fills the test report template: the part between the Test markers is repeated for each test before
+		/// this one, its {Test} and {Result} fragments filled; the report is saved and shown.
+		/// </summary>
+		protected override bool Run(QueueState state, Action checkCancellation)
+		{
+			const string begin = "<!--Test-->";
+			const string end = "<!--/Test-->";
+			var template = ReportStorage.TestTemplateContents;
+			var first = template.IndexOf(begin, StringComparison.Ordinal);
+			var last = template.IndexOf(end, StringComparison.Ordinal);
+			var items = (QueueItems ?? Enumerable.Empty<QueueItem>()).ToArray();
+			string report;
+			if (first < 0 || last < first)
+			{
+				report = template;
+			}
+			else
+			{
+				var fragment = template.Substring(first + begin.Length, last - first - begin.Length);
+				var rows = items.Select(item => fragment
+					.Replace("{Test}", OnReplaceTestFragments("Test", item))
+					.Replace("{Result}", OnReplaceTestFragments("Result", item)));
+				report = template.Substring(0, first) + string.Concat(rows) + template.Substring(last + end.Length);
+			}
+			var serial = state.Msd.Connection.Identify.SerialId;
+			report = report.Replace("{SerialId}", serial).Replace("{Time}", DateTime.Now.ToString("g"));
+			var path = ReportStorage.GenerateReportPath(serial, ReportStorage.Test);
+			File.WriteAllText(path, report);
+			Result = report;
+			state.Msd.WebEvent.ReportGenerated(path, serial, Communication.Helpers.Timestamp.Create(DateTime.Now));
+			return items.All(item => item.IsExecuted);
+		}
 	}
 }

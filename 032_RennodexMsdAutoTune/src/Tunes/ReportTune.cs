@@ -315,6 +315,22 @@ namespace Rennodex.Msd.AutoTune.Tunes
             return true;
         }
 
+        /// <summary>
+        /// Scans, then writes the report and tells the page where it is.
+        /// </summary>
+        protected override bool Run(QueueState state, Action checkCancellation)
+        {
+            var web = state.Msd.WebEvent;
+            if (!Run1(state, checkCancellation, web))
+            {
+                return false;
+            }
+
+            Result = GenerateReport(state);
+            web.ReportGenerated(Result, state.Msd.Connection.Identify.SerialId, Communication.Helpers.Timestamp.Create(DateTime.Now));
+            return true;
+        }
+
         #endregion
     }
 
@@ -337,5 +353,6 @@ namespace Rennodex.Msd.AutoTune.Tunes
             }
             nextEmitter.Emit(eventInfo, emitter);
         }
+    
     }
 }

@@ -104,6 +104,36 @@ namespace Rennodex.Msd.Communication.Scanning
 			}
 		}
 
+		/// <summary>
+		/// Multiplier voltage against gain: ln(V) = K0 + K1 ln(G) + K2 ln(G)^2, with these coefficients until
+		/// the detector is tuned.
+		/// </summary>
+		private static readonly double[] DefaultDetectorCoeffs = { 5.7, 0.13, 0 };
+
+		public double[] GetDetectorCoeffs()
+		{
+			return DetectorCoeffs.Length == DetectorCoeffsLength ? DetectorCoeffs : DefaultDetectorCoeffs;
+		}
+
+		/// <summary>
+		/// The multiplier voltage for the gain, for DetectorGain when none is given.
+		/// </summary>
+		public double CalcMultiplierVoltage(double? gain)
+		{
+			return Math.Exp(Helpers.Polynomial.CalcValue(GetDetectorCoeffs(), Math.Log(gain ?? DetectorGain)));
+		}
+
+		/// <summary>
+		/// The RF DAC code (0..65535 over 1..MaxMass) that puts the mass on the detector at the scan rate: the
+		/// mass line of the slow and fast intercepts, the intercept taken between them by the rate.
+		/// </summary>
+		public double Rf(double scanRate, double mass)
+		{
+			var k = FastScanRate > SlowScanRate ? Math.Max(0, Math.Min(1, (scanRate - SlowScanRate) / (FastScanRate - SlowScanRate))) : 0;
+			var intercept = SlowMassIntercept + (FastMassIntercept - SlowMassIntercept) * k;
+			return ((mass - 1) * 65535 / (MaxMass - 1)) * MassSlope + intercept;
+		}
+
 		public Tune()
 		{
 			DetectorCoeffs = null;

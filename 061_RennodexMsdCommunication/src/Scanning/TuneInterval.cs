@@ -14,5 +14,10 @@ namespace Rennodex.Msd.Communication.Scanning
 		public double Mass { get; set; }
 		[XmlAttribute]
 		public double Coeff { get; set; }
+		/// <summary>
+		/// The coefficient as a measured value (an ion ratio tune's height).
+		/// </summary>
+		[XmlIgnore]
+		public double Value { get => Coeff; set => Coeff = value; }
 	}
 }
