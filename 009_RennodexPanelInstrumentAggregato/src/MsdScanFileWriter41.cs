@@ -65,7 +65,7 @@ namespace Rennodex.Panel.Instrument.Aggregator
                 var msdFile = Path.Combine(_directory, ScanDataFileName);
                 if (!File.Exists(msdFile))
                     return null;
-                _data = msdFile.JsonDeserializeFromFile<A4MSDataV41Ex>();
+                _data = Serializer.JsonDeserializeFromFile<A4MSDataV41Ex>(msdFile);
                 return _data;
             }
         }

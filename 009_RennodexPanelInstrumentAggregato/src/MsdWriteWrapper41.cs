@@ -6,6 +6,7 @@ using Rennodex.Panel.Common;
 using Rennodex.Panel.MSD;
 using Rennodex.Panel.MSD.Model.MRM;
 using Rennodex.Panel.MSD.Model.Mode;
+using Range = Rennodex.Panel.MSD.Range;
 
 namespace Rennodex.Panel.Instrument.Aggregator {
 	/// <summary>
@@ -166,7 +167,7 @@ namespace Rennodex.Panel.Instrument.Aggregator {
 						preMass1 = ranges1?.Min,
 						preMass2 = ranges1?.Max,
 						polarity = scan.IonizationPolarity == 43 ? 1 : 2,
-						settings = Helpers.StrBuilder.GetString(scan.TuneKey),
+						settings = MSD.Helpers.StrBuilder.GetString(scan.TuneKey),
 						energy = scan.CollisionEnergy,
 					};
 					// Packs the segment into the high 16 bits and the scan into the low 16, e.g.

@@ -20,6 +20,16 @@ namespace Rennodex.Panel.MSD
         GetStage = 6,
         GetMaxPumpSpeed = 7,
         ResetAlarms = 8,
-        Shutdown = 9
+        Shutdown = 9,
+        Restore_Tune = 15,
+        Backup_Tune = 16,
+        Save_Tune = 17,
+        Execute_FilamentOn = 18,
+        Execute_FilamentOff = 19,
+        Execute_FlushPurgeDegasAndBackflush = 20,
+        /// <summary>
+        /// The name the MSD channel gives Cancel.
+        /// </summary>
+        Execute_Cancel = Cancel
     }
 }

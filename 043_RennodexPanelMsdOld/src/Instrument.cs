@@ -26,6 +26,7 @@ namespace Rennodex.Panel.MsdOld
     using System.Linq;
     using System.Net;
     using System.Threading;
+    using ModeType = Rennodex.Panel.Common.ModeType;
 
     public class Instrument : NotifyPropertyChanged, ISingleStopSource, ISingleStartInstrument, IInstrument, IDisposable, IDiagnosticLogSupport, IMSDInstrument, ILicenseDependentInstrument, ITouchScreenUpdater, IMaintenanceSupportInstrument
     {
@@ -77,7 +78,7 @@ namespace Rennodex.Panel.MsdOld
         {
             var settings = processor._msdSettings;
             var method = processor._deviceMethod;
-            MsdSettingsConverter.ToMethodPacket(settings, _methodPacket);
+            Helpers.MsdSettingsConverter.ToMethodPacket(settings, _methodPacket);
             var uiMethod = GetMethod();
             var handler = MethodReceived;
             handler?.Invoke(this, uiMethod);
@@ -202,7 +203,7 @@ namespace Rennodex.Panel.MsdOld
                     // _methodPacket, which was passed to the serializer in the constructor.
                     var p = _packetSerializer.Deserialize(stream);
                     var uiMethod = _methodPacket.ToUiMethod(MSDType);
-                    uiMethod.ToOriginalMethodEx(this, _methodPacket, false, ref _mrmWritable);
+                    uiMethod.ToOriginalMethodEx(this, _methodPacket, false, out _mrmWritable);
                     _msdProcessor.Mode = MsdProcessor
                         .GetMsdSettingsStr(uiMethod.ToA4Settings(false, Processor.IsDirectInput));
                     var handler = MethodReceived;
@@ -412,7 +413,7 @@ namespace Rennodex.Panel.MsdOld
         public ManualResetEvent RunMethod()
         {
             var uiMethod = _methodPacket.ToUiMethod(MSDType);
-            uiMethod.ToOriginalMethodEx(this, _methodPacket, false, ref _mrmWritable);
+            uiMethod.ToOriginalMethodEx(this, _methodPacket, false, out _mrmWritable);
             _msdProcessor.Mode = MsdProcessor
                 .GetMsdSettingsStr(uiMethod.ToA4Settings(false, Processor.IsDirectInput));
             _msdProcessor.RunMethod(false);
@@ -452,7 +453,7 @@ namespace Rennodex.Panel.MsdOld
             // The flag passed to ToOriginalMethodEx is always false here, because MSDType is fixed
             // to Rennodex.
             uiMethod.JsonDeserializeFromString<UiMsdMethod>()
-                .ToOriginalMethodEx(this, _methodPacket, MSDType == MSDType.Malina || MSDType == MSDType.GcMsdOneCatalyst,ref _mrmWritable);
+                .ToOriginalMethodEx(this, _methodPacket, MSDType == MSDType.Malina || MSDType == MSDType.GcMsdOneCatalyst,out _mrmWritable);
             var handler = MethodReceived;
             handler?.Invoke(this, uiMethod);
             StoreMethod();

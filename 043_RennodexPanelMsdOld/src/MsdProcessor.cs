@@ -13,7 +13,6 @@ using Rennodex.Msd.Communication.Frames;
 using Rennodex.Msd.Communication.Helpers;
 using Rennodex.Msd.Communication.Scanning;
 using Rennodex.Msd.Communication.Web;
-using Rennodex.Panel.A4MSD;
 using Rennodex.Panel.Common;
 using Rennodex.Panel.Common.Helpers;
 using Rennodex.Panel.Common.Primitives;
@@ -22,7 +21,6 @@ using Rennodex.Panel.CommonPM3;
 using Rennodex.Panel.CommonPM3.Helpers;
 using Rennodex.Panel.MSD;
 using Rennodex.Panel.MSD.Helpers;
-using Rennodex.Panel.MSD.Writers;
 using Rennodex.Panel.MsdOld.Maintenance;
 using System;
 using System.Collections.Generic;
@@ -36,6 +34,9 @@ using System.Threading;
 using MethodSegment = Rennodex.Msd.Communication.Scanning.MethodSegment;
 using IApp = Rennodex.Msd.Communication.Web.IApp;
 using IEvent = Rennodex.Msd.Communication.Web.IEvent;
+using GraphSeq = Rennodex.Msd.Communication.Web.GraphSeq;
+using TableCell = Rennodex.Msd.Communication.Web.TableCell;
+using Param = Rennodex.Panel.Common.Param;
 
 #endregion
 

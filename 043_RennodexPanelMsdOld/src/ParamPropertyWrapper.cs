@@ -23,5 +23,24 @@ namespace Rennodex.Panel.MsdOld
 			// Always reports a frequency of 6.
 			get { return 6d; }
 		}
+
+		/// <summary>
+		/// Lets go of the device object: the accessors bound to it are dropped.
+		/// </summary>
+		public void Dispose()
+		{
+			MeasuredGetter = null;
+			MeasuredSetter = null;
+			ControlledGetter = null;
+			ControlledSetter = null;
+			AssignedGetter = null;
+			AssignedSetter = null;
+			AllowableGetter = null;
+			AllowableSetter = null;
+			WrongGetter = null;
+			WrongSetter = null;
+			CounterGetter = null;
+			CounterSetter = null;
+		}
 	}
 }

@@ -68,8 +68,8 @@ namespace Rennodex.Msd.Communication
         public TypedConnection Connection { get; private set; }
         public MsdStatus Status { get; } = new MsdStatus();
         public DiagnosticReadable Diagnostic { get; private set; }
-        public Alerts Alerts { get; private set; }
-        public AlarmsState Alarms { get; private set; }
+        public FlagsState<Alerts> Alerts { get; private set; }
+        public FlagsState<AlarmsState> Alarms { get; private set; }
         public DirectInputReadable DirectInput { get; private set; }
         public TurboMolecularPump TurboMolecularPump { get; private set; }
         public Flash Flash { get; private set; }
@@ -93,7 +93,7 @@ namespace Rennodex.Msd.Communication
             _scanBuilder = new ScanBuilder(Connection.Context);
             Connection.DiagnosticReaded += OnDiagnostic;
             Connection.AlarmsReaded += frame => Alarms = frame.State;
-            Connection.AlertsReaded += frame => Alerts = frame.State;
+            Connection.AlertsReaded += frame => Alerts = new FlagsState<Alerts>(frame.State);
             Connection.DirectInputReaded += frame => DirectInput = frame;
             Connection.ElectDataReaded += frame => _scanBuilder.Add(frame, _log);
             Connection.Disconnected += () => Status.IsAlive = false;

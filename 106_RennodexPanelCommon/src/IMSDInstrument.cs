@@ -58,6 +58,11 @@ namespace Rennodex.Panel.Common
 
         object MsdMode { get; }
 
+        /// <summary>
+        /// The method as the detector got it (its method packet).
+        /// </summary>
+        object OriginalMethod { get; }
+
         void CancelQueue();
         /// <summary>
         /// Reports start, progress and finish of a queue.

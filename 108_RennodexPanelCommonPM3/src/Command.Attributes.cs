@@ -38,6 +38,11 @@ namespace Rennodex.Panel.CommonPM3
         /// </summary>
         numReadOnlyProperty = Config,
         NetworkSettings = Config,
-        Set = Config
+        Set = Config,
+        /// <summary>
+        /// The kinds the MSD diagnostics packet writes: its header param (its Assigned) and each reading.
+        /// </summary>
+        Multiple = Config,
+        None = Sample
     }
 }

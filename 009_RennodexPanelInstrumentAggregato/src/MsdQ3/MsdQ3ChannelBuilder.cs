@@ -8,6 +8,7 @@ using Rennodex.Converter.Logger;
 using Rennodex.Panel.MSD;
 using Rennodex.Panel.MSD.Model.MRM;
 using Rennodex.Panel.Instrument.Aggregator.Nc.Channels;
+using Range = Rennodex.Panel.MSD.Range;
 
 namespace Rennodex.Panel.Instrument.Aggregator.MsdQ3
 {

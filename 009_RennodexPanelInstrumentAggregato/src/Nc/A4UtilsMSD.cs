@@ -4,6 +4,7 @@ using Analytic4.Model;
 using Rennodex.A4MSD.ChannelBuilder.BuilderClasses;
 using Rennodex.A4MSD.ChannelBuilder.RangeClasses;
 using Rennodex.A4MSD.ChannelBuilder.RuleDefs;
+using Range = Rennodex.A4MSD.ChannelBuilder.RangeClasses.Range;
 
 namespace Rennodex.Panel.Instrument.Aggregator.Nc
 {

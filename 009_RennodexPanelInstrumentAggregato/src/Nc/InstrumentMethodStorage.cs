@@ -9,7 +9,6 @@ using Rennodex.Panel.Instrument.Aggregator.Helpers;
 #if MSD
 using Rennodex.Panel.MSD;
 using Rennodex.Panel.MSD.Model.Mode;
-using Rennodex.Panel.MSD.Model.The3Quadrupole;
 using Rennodex.Panel.MSD.Model.MRM;
 #endif
 using ModeType = Rennodex.Panel.Common.ModeType;

@@ -49,11 +49,10 @@ namespace Rennodex.Panel.Instrument.Aggregator.Nc
 
 		private void SubscribeInstrument(IMSDInstrument instrument, int index)
 		{
-			// Only the non-4.1 wrapper receives the index. A later subscription for the same
+			// The 4.1 wrapper writes the scans beside the chromatogram whatever the data system's
+			// version; the older wrapper is not built. A later subscription for the same
 			// instrument replaces the earlier wrapper in the map.
-			_wrappers[instrument] = ChromatogramUploader.Is4_1
-				? new MsdWriteWrapper41(instrument, _chromatogramWriter) as IMsdWriteWrapper
-				: new MsdWriteWrapper(instrument, _chromatogramWriter, index);
+			_wrappers[instrument] = new MsdWriteWrapper41(instrument, _chromatogramWriter);
 		}
 
 		public void Dispose()
@@ -62,38 +61,21 @@ namespace Rennodex.Panel.Instrument.Aggregator.Nc
 		}
 
 		/// <summary>
-		/// Returns one scan per requested time window, read from the first non-4.1 wrapper. In 4.1
-		/// mode it returns null instead of an empty array.
+		/// Scans by time windows were read from the older wrapper's record, which is not built:
+		/// there are none.
 		/// </summary>
 		public A4MidScan[] GetScan(A4S_MSDTime[] time)
 		{
-			if (ChromatogramUploader.Is4_1)
-				return null;
-			var msdata = _wrappers.Values.OfType<MsdWriteWrapper>().FirstOrDefault()?.MsRecordProcess?.GetMSData();
-			var midScans = new List<MidScan>();
-			foreach (var t in time)
-				midScans.Add(msdata.GetMidScan((float) t.startTime!.Value, (float) (t.endTime ?? t.startTime)!.Value));
-			return midScans.Select(A4MSUtils.Convert).ToArray();
+			return null;
 		}
 
 		/// <summary>
-		/// Returns the settings of the first non-4.1 wrapper as uncompressed bytes. In 4.1 mode it
-		/// returns an empty array.
+		/// The settings were read from the older wrapper's record, which is not built: there are
+		/// none.
 		/// </summary>
 		public byte[] GetMsdSettings()
 		{
-			if (ChromatogramUploader.Is4_1)
-				return Array.Empty<byte>();
-			using (var m = new MemoryStream())
-			{
-				MSDSettingsUtils.SaveToBinStreamUncompressed(_wrappers.Values.OfType<MsdWriteWrapper>().FirstOrDefault()?.Settings, m);
-				var data = new byte[m.Length];
-				// The stream is rewound before reading, because writing the settings leaves the
-				// position at the end.
-				m.Position = 0;
-				m.Read(data, 0, data.Length);
-				return data;
-			}
+			return Array.Empty<byte>();
 		}
 	}
 }

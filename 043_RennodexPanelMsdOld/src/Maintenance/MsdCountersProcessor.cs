@@ -18,7 +18,7 @@ namespace Rennodex.Panel.MsdOld.Maintenance
         /// requires.
         /// </summary>
         private static readonly int UpdateInterval = (int)TimeSpan.FromHours(1).TotalMilliseconds;
-        private readonly Msd.Communication.Msd _msd;
+        private readonly global::Rennodex.Msd.Communication.Msd _msd;
         private readonly MsdCounters _counters;
         private readonly Timer _updateTimer;
         /// <summary>
@@ -28,7 +28,7 @@ namespace Rennodex.Panel.MsdOld.Maintenance
         private VacuumCounters _vacuumCounters = new VacuumCounters();
         private FlashCounters _flashCounters = new FlashCounters();
 
-        public MsdCountersProcessor(Msd.Communication.Msd msd)
+        public MsdCountersProcessor(global::Rennodex.Msd.Communication.Msd msd)
         {
             _msd = msd;
 

@@ -25,6 +25,15 @@ namespace Rennodex.A4MSD.Model.Classes
 
       public double UserAnalysisLength { get; set; }
 
+      /// <summary>
+      /// The analysis time of AnalysisLengthType: the chromatograph's (chromTime), the direct input program's or
+      /// the user's.
+      /// </summary>
+      public double GetAnalysisTime(double chromTime)
+      {
+         return MSDSettingsHelper.GetAnalysisTime(this, chromTime);
+      }
+
       public double IonSourceTemp { get; set; }
 
       public double TransferLineTemp { get; set; }

@@ -307,7 +307,7 @@ namespace Rennodex.Msd.Communication.Connections
 
         public bool ClearAlarms(AlarmsState alarms)
         {
-            return Command(FrameId.ClearAlarms, new AlarmsReadable { State = alarms });
+            return Command(FrameId.ClearAlarms, new AlarmsReadable { State = new FlagsState<AlarmsState>(alarms) });
         }
 
         public bool ClearAlerts(Alerts alerts)

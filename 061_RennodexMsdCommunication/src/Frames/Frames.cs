@@ -116,6 +116,19 @@ namespace Rennodex.Msd.Communication.Frames
         public double SrcTemp { get; set; }
         public double LinTemp { get; set; }
         public double PsP5Va { get; set; }
+        public double VcbTemp { get; set; }
+        public double McbTemp { get; set; }
+        public double DetTemp { get; set; }
+        public double GenTemp { get; set; }
+    }
+
+    /// <summary>
+    /// The turbo pump's own readings.
+    /// </summary>
+    public class DiagnosticTmp
+    {
+        public double ControllerTemperature { get; set; }
+        public double MotorTemperature { get; set; }
     }
 
     public class DiagnosticVoltages
@@ -170,6 +183,7 @@ namespace Rennodex.Msd.Communication.Frames
         public DiagnosticTemperatures Temperatures { get; set; } = new DiagnosticTemperatures();
         public DiagnosticVoltages Voltages { get; set; } = new DiagnosticVoltages();
         public DiagnosticVacuum Vacuum { get; set; } = new DiagnosticVacuum();
+        public DiagnosticTmp Tmp { get; set; } = new DiagnosticTmp();
 
         private static IEnumerable<System.Reflection.PropertyInfo> Doubles(object item)
         {
@@ -186,7 +200,7 @@ namespace Rennodex.Msd.Communication.Frames
             Vacuum.Config = (DiagnosticReadableVacuumConfig)reader.ReadUInt32();
             Vacuum.State = (DiagnosticReadableVacuumState)reader.ReadUInt32();
             Vacuum.Valves = (VacuumValves)reader.ReadUInt32();
-            foreach (var part in new object[] { Temperatures, Voltages, Vacuum })
+            foreach (var part in new object[] { Temperatures, Voltages, Vacuum, Tmp })
             {
                 foreach (var property in Doubles(part))
                 {
@@ -202,7 +216,7 @@ namespace Rennodex.Msd.Communication.Frames
             writer.Write((uint)Vacuum.Config);
             writer.Write((uint)Vacuum.State);
             writer.Write((uint)Vacuum.Valves);
-            foreach (var part in new object[] { Temperatures, Voltages, Vacuum })
+            foreach (var part in new object[] { Temperatures, Voltages, Vacuum, Tmp })
             {
                 foreach (var property in Doubles(part))
                 {
@@ -270,18 +284,41 @@ namespace Rennodex.Msd.Communication.Frames
         Pump = 1 << 5,
     }
 
+    /// <summary>
+    /// A set of flags whose HasFlag takes its own flag type (so it serves as a filter).
+    /// </summary>
+    public struct FlagsState<T> where T : struct, Enum
+    {
+        public T Value { get; set; }
+
+        public FlagsState(T value)
+        {
+            Value = value;
+        }
+
+        public bool HasFlag(T flag)
+        {
+            return Value.HasFlag(flag);
+        }
+
+        public override string ToString()
+        {
+            return Value.ToString();
+        }
+    }
+
     public class AlarmsReadable : IFrameBody
     {
-        public AlarmsState State { get; set; }
+        public FlagsState<AlarmsState> State { get; set; }
 
         public void Read(BinaryReader reader)
         {
-            State = (AlarmsState)reader.ReadUInt32();
+            State = new FlagsState<AlarmsState>((AlarmsState)reader.ReadUInt32());
         }
 
         public void Write(BinaryWriter writer)
         {
-            writer.Write((uint)State);
+            writer.Write((uint)State.Value);
         }
     }
 

@@ -48,9 +48,16 @@ namespace Rennodex.Msd.Communication.Helpers
 
     public static class TimeSpanExtension
     {
+        private const double DaysPerMonth = 365.25 / 12;
+
         public static TimeSpan FromMonths(int months)
         {
-            return TimeSpan.FromDays(months * 365.25 / 12);
+            return TimeSpan.FromDays(months * DaysPerMonth);
+        }
+
+        public static double TotalMonths(this TimeSpan value)
+        {
+            return value.TotalDays / DaysPerMonth;
         }
     }
 

@@ -32,6 +32,7 @@ using Rennodex.Panel3.Helpers;
 using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.SignalR;
 using Range = Rennodex.Panel.MSD.Range;
+using ConnectionInfo = Rennodex.Msd.Communication.Connections.ConnectionInfo;
 
 namespace Rennodex.Panel3.Communication
 {
@@ -670,7 +671,7 @@ namespace Rennodex.Panel3.Communication
 
 		private static void WritePacket(IPacket<uint> packet)
 		{
-			HubContextProvider.MsdChannel?.Clients.All.SendAsync(nameof(OnData), SerializePacket(packet).Select(Convert.ToInt32).ToArray());
+			HubContextProvider.MsdChannel?.Clients.All.SendAsync("OnData", SerializePacket(packet).Select(Convert.ToInt32).ToArray());
 		}
 
 		private static byte[] SerializePacket(IPacket<uint> packet)

@@ -1,6 +1,5 @@
 using System.Collections.Concurrent;
 using Analytic4.MSD.Converter;
-using Rennodex.Panel.ProxyModel.NetCore.Monitor;
 using Rennodex.Panel3.Communication;
 using Microsoft.AspNetCore.Mvc;
 

@@ -4,7 +4,6 @@ using Analytic4.MSD.Converter;
 using Rennodex.Panel.Common.Primitives.Helpers;
 using Rennodex.Panel.Instrument.Aggregator;
 using Rennodex.Panel.Instrument.Aggregator.Nc;
-using Rennodex.Panel.ProxyModel.NetCore.Monitor;
 using Rennodex.Panel3.Communication;
 using Microsoft.AspNetCore.Mvc;
 

@@ -1,10 +1,8 @@
 using Rennodex.Panel.Common.Helpers;
-using Rennodex.Panel.Common.ModBus;
 using Rennodex.Panel.Common.PowerTools;
 using Rennodex.Panel.Instrument.Aggregator;
 using Rennodex.Panel.MSD;
 using Rennodex.Panel3.Helpers;
-using GBaseLib;
 using Microsoft.AspNetCore.Hosting.Server.Features;
 using Microsoft.AspNetCore.Mvc;
 using System.IO.Ports;

@@ -93,14 +93,14 @@ static class CommandExecutor
 
     public static void TurnOffExecute(CommandProxy command, Aggregator aggregator)
     {
-        aggregator.GetAllInstruments<IPowerSupport>().ProcessAll(i => i.SwitchOff());
+        aggregator.GetAllInstruments<IPowerSupport>().ProcessAll(i => i.SwitchOff(false));
     }
 
     public static void StartStopScheduler(CommandProxy command, Aggregator aggregator)
     {
-        // This is a toggle: any status other than Stopped stops the scheduler, and only Stopped
-        // starts it.
-        if (aggregator.Scheduler.GetStatus() != Rennodex.Panel.Aggregator.Scheduler.SchedulerStatus.Stopped)
+        // This is a toggle: any status other than stopped (0; 1 is running, 2 paused) stops the
+        // scheduler, and only stopped starts it.
+        if (aggregator.Scheduler.GetStatus() != 0)
             aggregator.Scheduler.Stop();
         else
             aggregator.Scheduler.Start();

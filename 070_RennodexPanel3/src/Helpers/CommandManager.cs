@@ -6,7 +6,6 @@ using Rennodex.Panel.Common;
 using Rennodex.Panel.Common.Helpers;
 using Rennodex.Panel.Instrument.Aggregator.Helpers;
 using Rennodex.Panel.MSD;
-using Rennodex.Panel.SvcOps.Common;
 using Rennodex.Panel3.Model.Commands;
 using Rennodex.Panel3.Properties;
 using Aggregator = Rennodex.Panel.Instrument.Aggregator;

@@ -10,6 +10,7 @@ using Rennodex.Panel.Instrument.Aggregator.MsdQ3;
 using Rennodex.Panel.MSD;
 using Rennodex.Panel.MSD.Model.Mode;
 using Range = Rennodex.A4MSD.ChannelBuilder.RangeClasses.Range;
+using ScanType = Rennodex.Panel.MSD.Model.Mode.ScanType;
 
 namespace Rennodex.Panel.Instrument.Aggregator.Nc.Channels
 {

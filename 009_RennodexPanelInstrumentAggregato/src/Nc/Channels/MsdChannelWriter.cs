@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using Rennodex.A4MSD.Data.StoreUtils;
+using StoreUtils = Rennodex.A4MSD.Data.StoreUtils;
 using Rennodex.Panel.Common;
 using Rennodex.Panel.Instrument.Aggregator.Nc.Helpers;
 
