@@ -159,14 +159,14 @@ namespace Rennodex.Msd.Communication
         }
 
         /// <summary>
-        /// Sends the method (changed by change first), runs it and hands each scan to scanned until the
-        /// analysis ends; false when it fails or does not end within timeout ms.
+        /// Sends the method (changed by change first), runs it and hands each scan to scanned, numbered in the
+        /// whole method, until the analysis ends; false when it fails or does not end within timeout ms.
         /// </summary>
         public bool SendMethodAndScan(Method method, Tune tune, int noise, Action<Method> change, Action<ScanBuilded> scanned, int timeout = 600000)
         {
             change?.Invoke(method);
             var ended = new ManualResetEvent(false);
-            var observer = new ScanObserver(scan => scanned?.Invoke(scan.Clone()), () => ended.Set());
+            var observer = new ScanObserver(scan => scanned?.Invoke(ToMethodScanIndex(method, scan.Clone())), () => ended.Set());
             using (_scanBuilder.Subscribe(observer))
             {
                 if (!SendMethod(method, tune, noise, false) || !Connection.StartAnalysis(false))
@@ -180,6 +180,17 @@ namespace Rennodex.Msd.Communication
                 }
             }
             return true;
+        }
+
+        /// <summary>
+        /// The scan numbered in the whole method (the scans of the segments before it counted first), as the
+        /// tunes that make one segment of each scan read it.
+        /// </summary>
+        private static ScanBuilded ToMethodScanIndex(Method method, ScanBuilded scan)
+        {
+            var segmentIndex = scan.SegmentIndex - (method.GetSegmentEndTime(-1) > TimeSpan.Zero ? 1 : 0);
+            scan.ScanIndex += method.Segments.Take(Math.Max(0, segmentIndex)).Sum(segment => segment.Scans.Count);
+            return scan;
         }
 
         /// <summary>
