@@ -58,6 +58,7 @@ namespace Rennodex.Msd.Communication
         private readonly Timer _aliveTimer;
         private readonly bool _isScanBuildedEventEnabled;
         private Method _method;
+        private bool _isMethodScanBuildedEventEnabled;
 
         /// <summary>
         /// Set by the identify of the last detector connected.
@@ -97,6 +98,8 @@ namespace Rennodex.Msd.Communication
             Connection.DirectInputReaded += frame => DirectInput = frame;
             Connection.ElectDataReaded += frame => _scanBuilder.Add(frame, _log);
             Connection.Disconnected += () => Status.IsAlive = false;
+            // Each analysis builds its scans from its first frame on.
+            Connection.AnalysisStarting += () => _scanBuilder.Reset(_method, _isMethodScanBuildedEventEnabled);
             _aliveTimer = new Timer(_ => Status.IsAlive = Connection.IsConnected && (DateTime.UtcNow - Connection.LastReceived).TotalMilliseconds < AliveTimeout, null, AliveTimeout, 1000);
 
             var identify = Connection.Identify;
@@ -149,6 +152,7 @@ namespace Rennodex.Msd.Communication
                 }
             }
             _method = method;
+            _isMethodScanBuildedEventEnabled = isScanBuildedEventEnabled;
             _scanBuilder.Reset(method, isScanBuildedEventEnabled);
             return Connection.SendMethod(MethodFrameComposer.Compose(method));
         }

@@ -119,7 +119,6 @@ public sealed class MsdDevice : IDisposable
             _lineTemperature = Approach(_lineTemperature, _stage == Stage.ShuttingDown ? 25 : _lineTarget);
         }
         Broadcast(FrameId.Diagnostic, Diagnostic());
-        Broadcast(FrameId.Alerts, new AlertsReadable());
     }
 
     private static double Approach(double value, double target)
@@ -489,6 +488,8 @@ public sealed class MsdDevice : IDisposable
             Send(answerId, answer);
             if (id == FrameId.Identify)
             {
+                // No alert is raised by the stand-in: a new connection hears that once.
+                Send(FrameId.Alerts, new AlertsReadable());
                 // The text the panel left in the pass-through channel comes back to a new connection.
                 byte[] proxy;
                 lock (_device._sync) proxy = _device._proxy;

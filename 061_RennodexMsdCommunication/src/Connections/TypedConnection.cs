@@ -63,6 +63,10 @@ namespace Rennodex.Msd.Communication.Connections
         public event Action<ProxyReadable> ProxyReaded;
         public event Action<ElectDataReadable> ElectDataReaded;
         public event Action Disconnected;
+        /// <summary>
+        /// Raised before the start of an analysis is sent.
+        /// </summary>
+        public event Action AnalysisStarting;
 
         public TypedConnection(ConnectionInfo info, ILogWriter log)
         {
@@ -206,11 +210,12 @@ namespace Rennodex.Msd.Communication.Connections
 
         public bool Start()
         {
-            return Command(FrameId.Start, new ValueBody<bool>(false));
+            return StartAnalysis(false);
         }
 
         public bool StartAnalysis(bool isWaiting)
         {
+            AnalysisStarting?.Invoke();
             return Command(FrameId.Start, new ValueBody<bool>(isWaiting));
         }
 

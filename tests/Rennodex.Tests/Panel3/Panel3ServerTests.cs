@@ -189,7 +189,7 @@ public sealed class Panel3ServerTests : IDisposable
         try { Directory.Delete(_dataDir, true); } catch { }
     }
 
-    private sealed class PanelProcess : IDisposable
+    internal sealed class PanelProcess : IDisposable
     {
         private static readonly HttpClient Http = new() { Timeout = TimeSpan.FromSeconds(10) };
         private readonly string _url;
@@ -295,7 +295,7 @@ public sealed class Panel3ServerTests : IDisposable
     /// <summary>
     /// A SignalR hub called over its JSON protocol on a WebSocket: handshake, then invocations answered by completions.
     /// </summary>
-    private sealed class HubClient : IDisposable
+    internal sealed class HubClient : IDisposable
     {
         private const char Separator = '\u001e';
         private readonly ClientWebSocket _socket = new();
