@@ -12,17 +12,13 @@ using System.Threading.Tasks;
 using Analytic4.DBClient;
 using Analytic4.Model;
 using Rennodex.A4MSD.Data.StoreUtils;
-#if MSD
 using Rennodex.A4MSD.ChannelBuilder.BuilderClasses;
-#endif
 using Rennodex.Converter.Logger;
 using Rennodex.Panel.Common;
 using Rennodex.Panel.Common.Helpers;
 using Rennodex.Panel.Common.Primitives.Helpers;
 using Rennodex.Panel.Instrument.Aggregator.Helpers;
-#if MSD
 using Rennodex.Panel.Instrument.Aggregator.MsdQ3;
-#endif
 using Rennodex.Panel.Instrument.Aggregator.Nc;
 using Rennodex.Panel.Instrument.Aggregator.Nc.Analysing;
 using Rennodex.Panel.Instrument.Aggregator.Nc.Channels;
@@ -370,13 +366,11 @@ namespace Rennodex.Panel.Instrument.Aggregator
                     channel.Channel.Channel.samples_info.frequency = channel.SessionChannel.Info.ActualFrequency;
                 else
                     channel.Channel.Channel.samples_info.frequency = channel.SessionChannel.Info.Frequency;
-#if MSD
                 var m = channel.SessionChannel.Info as MsdChannelInfo;
                 // These flags are set after the sample object above is built. A change to
                 // haveXValues therefore takes effect on the next send, not this one.
                 channel.Channel.Channel.samples_info.extra.haveXValues = m is { IsFrequencyFloat: true };
                 channel.Channel.Channel.samples_info.extra.msdScanIds = m != null ? m.ScanIds.Cast<int>().ToArray() : [];
-#endif
 
                 try
                 {
@@ -510,9 +504,7 @@ namespace Rennodex.Panel.Instrument.Aggregator
                 injection.panel_info.modeEx = modeConfigEx;
                 injection.panel_info.config = "Coming soon...";
                 injection.panel_info.configEx = aggregator?.GetModeConfigEx(_package, ParamCategory.RandomParam);
-#if MSD
                 injection.panel_info.msdEx = aggregator?.GetMsdModeEx();
-#endif
                 injection.panel_info.instruments = GetInstrumentInfos();
                 injection.panel_info.data = new A4PanelData
                 {
@@ -676,7 +668,6 @@ namespace Rennodex.Panel.Instrument.Aggregator
                     new FileStream(channel.ChannelWriter.FileNameY, FileMode.Open, FileAccess.Read, FileShare.ReadWrite),
                     new FileStream(channel.ChannelWriter.FileNameX, FileMode.Open, FileAccess.Read, FileShare.ReadWrite));
 
-#if MSD
                 if (bundle.SessionChannel is MsdSessionChannel m)
                 {
                     if (m.MsdChannel is MsdQ3Channel q3MSDChannel)
@@ -723,7 +714,6 @@ namespace Rennodex.Panel.Instrument.Aggregator
                         };
                     }
                 }
-#endif
 
                 _channelBundles.Add(bundle);
                 // The channel array is rebuilt after every addition so the injection always lists

@@ -27,9 +27,7 @@ namespace Rennodex.Panel.Instrument.Aggregator
         private Helpers.FrequencyCorrector _frequencyCorrector;
         private ChromatogramWriter _chromatogramWriter;
         internal ChromatogramWriter ChromatogramWriter => _chromatogramWriter;
-#if MSD
         private MsdWriter _msdWriter;
-#endif
         private readonly object _startStopSync = new object();
         private bool _isAnalysis;
         private int _stopCount;
@@ -91,9 +89,7 @@ namespace Rennodex.Panel.Instrument.Aggregator
                 // The frequency corrector and the MSD writer are disposed before the chromatogram
                 // writer. The MSD writer is built on top of the chromatogram writer.
                 _frequencyCorrector?.Dispose();
-#if MSD
                 _msdWriter?.Dispose();
-#endif
                 _chromatogramWriter?.Dispose();
                 AnalysisCompleted?.Invoke(this);
 
@@ -115,7 +111,6 @@ namespace Rennodex.Panel.Instrument.Aggregator
 
                 _chromatogramWriter = new ChromatogramWriter(_params, _session, _package, startChannel, _instruments);
 
-#if MSD
                 var devices = _instruments.Select(i => i.Value).OfType<IMSDInstrument>().ToArray();
                 // The MSD writer exists only when at least one instrument implements
                 // IMSDInstrument. Otherwise it keeps its previous value.
@@ -123,7 +118,6 @@ namespace Rennodex.Panel.Instrument.Aggregator
                 {
                     _msdWriter = new MsdWriter(devices, _chromatogramWriter);
                 }
-#endif
 
                 // The chromatogram writer starts asynchronously. The flag below is set before
                 // recording has actually begun.
@@ -138,9 +132,7 @@ namespace Rennodex.Panel.Instrument.Aggregator
         public bool IsAnalysis => _isAnalysis;
         public AggregatorSession Session => _session;
 
-#if MSD
         public MsdWriter MsdWriter => _msdWriter;
-#endif
 
         public event Action<SessionEngine> AnalysisCompleted;
 

@@ -34,20 +34,12 @@ namespace Rennodex.Panel3
 		/// These setters are unsynchronized; each property reads null until something assigns it.
 		/// </summary>
 		public static IEndpointRouteBuilder EndpointRouteBuilder { get; set; }
-#if SCHEDULER && MODBUS && POWER_TOOLS && SIMPLE_PM3
 		public static IHubContext<AggregatorChannel> Aggregator { get; set; }
-#endif
-#if SCHEDULER
 		public static IHubContext<SchedulerChannel> Scheduler { get; set; }
-#endif
 		public static IHubContext<MaintenanceChannel> Maintenance { get; set; }
 		public static IHubContext<ServiceChannel> ServiceChannel { get; set; }
-#if MSD
 		public static IHubContext<MsdChannel> MsdChannel { get; set; }
-#endif
 		public static IHubContext<TunnelChannel> Tunnel { get; set; }
-#if SVC_OPS
 		public static IHubContext<ServiceOperationsChannel> ServiceOperationsChannel { get; set; }
-#endif
 	}
 }

@@ -14,29 +14,19 @@ using Analytic4.DBClient;
 using Analytic4.DBClient.Auth;
 using Rennodex.Converter.Logger;
 using Rennodex.DataManager.Analytic;
-#if GC_EMULATOR
 using Rennodex.GCEmulator.VirtualChromatograph;
 using Rennodex.GCEmulator.VirtualChromatograph.Helpers;
-#endif
-#if MODBUS
 using Rennodex.ModBusServer.Communication;
 using Rennodex.ModBusServer.Model;
 using Rennodex.ModBusServer.Model.Panel;
-#endif
-#if MSD
 using Rennodex.Msd.Communication.Helpers;
-#endif
 using Rennodex.Panel;
-#if SCHEDULER
 using Rennodex.Panel.Aggregator.Scheduler.Model;
-#endif
 using Rennodex.Panel.Common;
 using Rennodex.Panel.Common.Primitives.Helpers;
 using Rennodex.Panel.Common.Communication;
 using Rennodex.Panel.Common.Helpers;
-#if POWER_TOOLS
 using Rennodex.Panel.Common.PowerTools;
-#endif
 using Rennodex.Panel.Instrument.Aggregator;
 using Rennodex.Panel.Instrument.Aggregator.Helpers;
 using Rennodex.Panel.Instrument.Aggregator.Nc;
@@ -46,16 +36,12 @@ using Rennodex.Panel.ParamExtensions.Common;
 using Rennodex.Panel.ParamExtensions.RaspberryPiPlugin.Helpers;
 using Rennodex.Panel3.Communication;
 using Rennodex.Panel3.Helpers;
-#if POWER_TOOLS
 using Rennodex.PowerTools.Helpers;
 using Rennodex.PowerTools.Model;
 using Rennodex.PowerTools.UpsClients;
-#endif
 using AppType = Rennodex.Panel.Common.Helpers.AppType;
 using CommandLine = Rennodex.Panel.Common.Primitives.Helpers.CommandLine;
-#if GC_EMULATOR
 using EmulatorCommandLine = Rennodex.GCEmulator.VirtualChromatograph.Helpers.CommandLine;
-#endif
 
 namespace Rennodex.Panel3
 {
@@ -81,11 +67,9 @@ namespace Rennodex.Panel3
             return TunnelClients.Values.FirstOrDefault(c => c.TunnelPort == tunnelPort);
         }
         private static ServiceClient _serviceClient;
-#if GC_EMULATOR
         internal static Chromatograph Chromatograph;
         internal static LogPlayer Player;
         internal static Preset EmulatorPreset;
-#endif
         internal static ServerWorkMode WorkMode;
         private const int DefaultPort = 55555;
         
@@ -129,13 +113,11 @@ namespace Rennodex.Panel3
                         }
                     }
                     catch { }
-#if POWER_TOOLS
                     if (RuntimeInformation.IsOSPlatform(OSPlatform.Linux))
                     {
                         _powerMonitorServer = new PowerMonitorServer(settings => new LinuxUPSPresenter(settings));
                         _powerMonitorServer.Open();
                     }
-#endif
                     // A delay of -1 never completes, so the power monitor process stays parked
                     // here and the return below is not reached.
                     await Task.Delay(-1);
@@ -162,9 +144,7 @@ namespace Rennodex.Panel3
                         // A new session id is issued only in Main mode, after the opening log line
                         // was written with the previous value.
                         EnvironmentVariables.PANEL_SESSION_ID = Guid.NewGuid().ToString("N");
-#if MODBUS
                         RunModBus();
-#endif
                         DiagnosticCleanerEx.Start();
                         if (!CommandLine.StandAlone &&
                             RuntimeInformation.IsOSPlatform(OSPlatform.Linux))
@@ -187,39 +167,27 @@ namespace Rennodex.Panel3
                         PanelThreadHelper.QueueUserWorkItem(() =>
                         {
                             var profile = RunProfile();
-#if MSD
                             MsdChannel.Init();
-#endif
-#if POWER_TOOLS
                             SubscribePowerMonitor();
-#endif
-#if MODBUS && DIAGNOSTICS && SCHEDULER && POWER_TOOLS
                             // The front channel is given the same ModBus slave instance as the
                             // main channel, so this assignment must come first.
                             ModBusChannel.Slave = ModBusSlaveManager.Run(profile).ModBusSlave;
                             ModBusFrontChannel.ModBusSlave = ModBusChannel.Slave;
                             GlobalErrorManager.Run(profile);
                             ModBusCommandExecutorProvider.CommandExecutor = new ModBusCommandExecutor();
-#endif
                         });
                         // Errors inside the analog transmitter start-up are logged and swallowed
                         // so they never stop the worker from starting.
-#if ANALOG_TRANSMITTER && MODBUS && DIAGNOSTICS
                         RunAnalogTransmitter();
-#endif
                         goto case ServerWorkMode.Super;
                     case ServerWorkMode.RaspberrySlave:
                         RunProfile();
                         goto case ServerWorkMode.Super;
                     case ServerWorkMode.Emulator:
-#if GC_EMULATOR
                         RunEmulator();
-#endif
                         goto case ServerWorkMode.Super;
                     case ServerWorkMode.Player:
-#if GC_EMULATOR
                         RunPlayer();
-#endif
                         goto case ServerWorkMode.Super;
                     case ServerWorkMode.Super:
                     case ServerWorkMode.Unknown:
@@ -261,13 +229,10 @@ namespace Rennodex.Panel3
             }
         }
 
-#if MODBUS
         private static void RunModBus()
         {
             ModBusManager.Run();
         }
-#endif
-#if ANALOG_TRANSMITTER && MODBUS && DIAGNOSTICS
         private static void RunAnalogTransmitter()
         {
             try
@@ -284,15 +249,12 @@ namespace Rennodex.Panel3
             }
         }
 
-#endif
-#if POWER_TOOLS
         private static void SubscribePowerMonitor()
         {
 
             EventsLogger.Info(nameof(PanelActivator), "Подписываюсь на события PowerMonitor");
             PowerMonitorClient.Instance.OnShutdown += _ => ShutdownHelper.Shutdown();
         }
-#endif
 
         private static void AdjustGC()
         {
@@ -437,9 +399,7 @@ namespace Rennodex.Panel3
                 CreateDefaultProfile();
             ParamsToProxyConverter.ToParamsConverter = ParamsConverter.ToParams;
             ParamsToProxyConverter.ToProxyConverter = ParamsConverter.ToProxy;
-#if MSD
             Analytic3DataPath.TmpRoot = CommandLine.data_dir;
-#endif
             EventsLogger.Info(nameof(PrepareServer), "-");
         }
 
@@ -484,10 +444,8 @@ namespace Rennodex.Panel3
             // modes never get a Raspberry variant.
             if (!string.IsNullOrEmpty(CommandLine.PlayerLog))
                 return ServerWorkMode.Player;
-#if GC_EMULATOR
             if (!string.IsNullOrEmpty(EmulatorCommandLine.EmulatorConfig))
                 return ServerWorkMode.Emulator;
-#endif
             if (CommandLine.Super)
                 return ServerWorkMode.Super;
             if (CommandLine.Main)
@@ -501,7 +459,6 @@ namespace Rennodex.Panel3
         /// A missing preset leaves the emulator unstarted; Run ignores the result and still goes on
         /// to the service clients.
         /// </summary>
-#if GC_EMULATOR
         private static bool RunEmulator()
         {
             var preset = PresetsManager.GetPreset(EmulatorCommandLine.EmulatorConfig);
@@ -530,7 +487,6 @@ namespace Rennodex.Panel3
             Player = LogPlayer.Run(CommandLine.PlayerLog, start, playerSpeed, gcGcPort, LogPlayer.ParseRanges(CommandLine.PlayerRanges));
             return true;
         }
-#endif
 
         /// <summary>
         /// The getter returns the command-line value, while the setter writes to profile storage
@@ -647,9 +603,7 @@ namespace Rennodex.Panel3
                 nameof(RunProfile),
                 ParamExtensionPluginManager.Instance.Plugins.FirstOrDefault()?.Id);
             DiagnosticLog.WriteBinaryLog = true;
-#if SCHEDULER && MODBUS && POWER_TOOLS && SIMPLE_PM3
             AggregatorChannel.InitMessageService();
-#endif
             if (!EnvironmentVariables.SCHEDULER_FREE)
                 ChromatogramUploadManager.Instance.Start();
             EventsLogger.Info(nameof(PanelActivator), "Запуск профиля " + CommandLine.ProfileId);
@@ -711,17 +665,13 @@ namespace Rennodex.Panel3
             return profile;
         }
 
-#if POWER_TOOLS
         private static PowerMonitorServer _powerMonitorServer;
-#endif
 
         private static void CreateScheduler()
         {
-#if SCHEDULER
             var engine = AggregatorManager.Instance.ActiveAggregator.Engine;
             var scheduler = SchedulerChannel.Init(engine.Aggregator);
             engine.Aggregator.Scheduler = scheduler;
-#endif
         }
 
         private static void DestroyScheduler()

@@ -4,19 +4,13 @@ using System.Linq;
 using System.Net.WebSockets;
 using Rennodex.DataManager;
 using Rennodex.GlobalError.Storage;
-#if MODBUS
 using Rennodex.ModBusServer;
 using Rennodex.ModBusServer.Communication;
-#endif
 using Rennodex.Panel.Common;
 using Rennodex.Panel.Common.Helpers;
 using Rennodex.Panel.Instrument.Aggregator;
-#if SCHEDULER
 using Rennodex.Panel.Aggregator.Scheduler;
-#endif
-#if SVC_OPS
 using Rennodex.Panel.SvcOps;
-#endif
 using Rennodex.Panel3.Communication;
 using Rennodex.Panel3.Helpers;
 using Rennodex.Panel3.Properties;
@@ -33,14 +27,10 @@ using Microsoft.Extensions.Hosting;
 using System.Threading.Tasks;
 using Rennodex.Panel.ProxyModel;
 using Rennodex.Panel3.Maintenance;
-#if MSD
 using Rennodex.Panel.MSD;
-#endif
 using System.Text.Json.Serialization;
 using System.Text.Json;
-#if GC_EMULATOR
 using Rennodex.GCEmulator.VirtualChromatograph;
-#endif
 using Rennodex.Converter.Logger;
 using Rennodex.Panel.Common.Primitives;
 using Rennodex.Panel.Common.Primitives.Helpers;
@@ -72,13 +62,9 @@ namespace Rennodex.Panel3 {
                 });
             });
 
-#if MODBUS
             services.AddControllers()
                 .PartManager.ApplicationParts.Add(
                     new Microsoft.AspNetCore.Mvc.ApplicationParts.AssemblyPart(typeof(ModBusController).Assembly));
-#else
-            services.AddControllers();
-#endif
 
             services.AddSignalR(o => {
                 o.ClientTimeoutInterval = TimeSpan.FromSeconds(60);
@@ -145,61 +131,33 @@ namespace Rennodex.Panel3 {
 
                         break;
                     case ServerWorkMode.Slave:
-#if SCHEDULER && MODBUS && POWER_TOOLS && SIMPLE_PM3
                         endpoints.MapHub<AggregatorChannel>("/aggregator", o => { });
-#endif
                         endpoints.MapHub<AggregatorManagerChannel>("/aggregatorManager", o => { });
-#if SCHEDULER
                         endpoints.MapHub<SchedulerChannel>("/scheduler", o => { });
-#endif
                         endpoints.MapHub<MaintenanceChannel>("/maintenance", o => { });
-#if MSD
                         endpoints.MapHub<MsdChannel>("/msd", o => { });
-#endif
-#if SVC_OPS
                         endpoints.MapHub<ServiceOperationsChannel>("/serviceOperations", o => { });
-#endif
-#if MODBUS
                         endpoints.MapHub<ModBusChannel>("/modBusChannel", o => { });
-#endif
-#if MODBUS
                         endpoints.MapHub<ModBusFrontChannel>("/modBusFront", o => { });
-#endif
-#if MODBUS && DIAGNOSTICS
                         endpoints.MapHub<GlobalErrorFrontChannel>("/globalErrorFront", o => { });
-#endif
                         endpoints.MapHub<EmergencyChannel>("/emergencyChannel", o => { });
-#if ANALOG_TRANSMITTER && MODBUS && DIAGNOSTICS
                         endpoints.MapHub<AnalogTransmitterChannel>("/analogTransmitter", o => { });
-#endif
                         break;
                     case ServerWorkMode.RaspberrySlave:
-#if SCHEDULER && MODBUS && POWER_TOOLS && SIMPLE_PM3
                         endpoints.MapHub<AggregatorChannel>("/aggregator", o => { });
-#endif
                         endpoints.MapHub<AggregatorManagerChannel>("/aggregatorManager", o => { });
-#if SCHEDULER
                         endpoints.MapHub<SchedulerChannel>("/scheduler", o => { });
-#endif
                         endpoints.MapHub<MaintenanceChannel>("/maintenance", o => { });
-#if MSD
                         endpoints.MapHub<MsdChannel>("/msd", o => { });
-#endif
-#if SVC_OPS
                         endpoints.MapHub<ServiceOperationsChannel>("/serviceOperations", o => { });
-#endif
 						endpoints.MapHub<EmergencyChannel>("/emergencyChannel", o => { });
 						break;
                     case ServerWorkMode.Emulator:
-#if GC_EMULATOR && SIMPLE_PM3
                         endpoints.MapHub<EmulatorFrontChannel>("/emulatorFront", o => { });
-#endif
                         endpoints.MapHub<EmergencyChannel>("/emergencyChannel", o => { });
                         break;
                     case ServerWorkMode.Player:
-#if GC_EMULATOR
                         endpoints.MapHub<PlayerFrontChannel>("/playerFront", o => { });
-#endif
                         endpoints.MapHub<EmergencyChannel>("/emergencyChannel", o => { });
                         break;
                     case ServerWorkMode.Unknown:

@@ -6,11 +6,9 @@ using Rennodex.Panel.Common;
 using Rennodex.Panel.Common.Helpers;
 using Rennodex.Panel.Common.Primitives.Helpers;
 using Rennodex.Panel.Instrument.Aggregator.Helpers;
-#if MSD
 using Rennodex.Panel.MSD;
 using Rennodex.Panel.MSD.Model.Mode;
 using Rennodex.Panel.MSD.Model.MRM;
-#endif
 using ModeType = Rennodex.Panel.Common.ModeType;
 
 namespace Rennodex.Panel.Instrument.Aggregator.Nc

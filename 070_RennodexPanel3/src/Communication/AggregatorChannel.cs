@@ -1049,7 +1049,6 @@ namespace Rennodex.Panel3.Communication
             return GetAllInstruments<IMSDInstrument>();
         }
 
-#if MSD // CommandManager (SVC_OPS + MSD) and CommandExecutor (MSD)
         public CommandProxy[] GetPowerCommands()
         {
             return CommandManager.GetPowerCommands(AggregatorManager.Instance.ActiveAggregator)
@@ -1065,7 +1064,6 @@ namespace Rennodex.Panel3.Communication
                 return;
             CommandExecutor.Execute(command, aggregator);
         }
-#endif
 
         [Authorize("modify_connections")]
         public ProfileProxy SetProfile(ProfileProxy profile)

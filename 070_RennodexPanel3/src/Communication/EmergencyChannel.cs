@@ -337,7 +337,6 @@ namespace Rennodex.Panel3.Communication
                 .ToArray();
         }
 
-#if GC_EMULATOR
         public EmulatorPresetInfo[] GetEmulatorPresets()
         {
             return GCEmulator.VirtualChromatograph.Helpers.PresetsManager.GetPresets()
@@ -423,7 +422,6 @@ namespace Rennodex.Panel3.Communication
             var rangesText = string.Join(",", (ranges ?? Array.Empty<PlayerIntervalInfo>()).Select(r => r.Start + "/" + r.End));
             return EmulatorLauncher.RunPlayer(type, ip, startDate, speed, gcPort, GCEmulator.VirtualChromatograph.LogPlayer.ParseRanges(rangesText));
         }
-#endif
 
         public bool ClearCache()
         {

@@ -167,7 +167,6 @@ namespace Rennodex.Panel3.Communication
                 return;
             }
 
-#if MSD
             SessionEngine sessionEngine = aggregator.Engine.SessionProcessor.GetEngine(args.projId, args.injId);
             if (sessionEngine?.MsdWriter == null)
             {
@@ -175,9 +174,6 @@ namespace Rennodex.Panel3.Communication
                 return;
             }
             SetMsdSettings(new BufferContainer() { buf = sessionEngine.MsdWriter.GetMsdSettings().Select(b => (int)b).ToArray() });
-#else
-            SetMsdSettings(null);
-#endif
         }
 
         private async void SetMsdSettings(BufferContainer container)
@@ -197,11 +193,7 @@ namespace Rennodex.Panel3.Communication
             }
 
             SessionEngine sessionEngine = aggregator.Engine.SessionProcessor.GetEngine(args.projId, args.injId);
-#if MSD
             A4MidScan[] scans = sessionEngine?.MsdWriter?.GetScan(args.times);
-#else
-            A4MidScan[] scans = null;
-#endif
 
             if (scans == null)
             {
@@ -265,9 +257,7 @@ namespace Rennodex.Panel3.Communication
                 return;
             }
 
-#if SCHEDULER && MODBUS && POWER_TOOLS && SIMPLE_PM3
             AggregatorChannel.ChangeClientUrl(url);
-#endif
         }
 
         private async Task OnSearch(object[] arg)

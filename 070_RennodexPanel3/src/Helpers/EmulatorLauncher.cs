@@ -1,7 +1,5 @@
 using Rennodex.GCEmulator.Communication.Helpers;
-#if GC_EMULATOR
 using Rennodex.GCEmulator.VirtualChromatograph;
-#endif
 using Rennodex.Panel.Common.Helpers;
 using Rennodex.Panel.Common.Primitives.Helpers;
 using Rennodex.Converter.Logger;
@@ -62,7 +60,6 @@ namespace Rennodex.Panel3.Helpers
             return Launch(config, port, false, [$"EmulatorConfig={config}"]);
         }
 
-#if GC_EMULATOR
         /// <summary>Запускает плеер в отдельном процессе — пока работает, эмулятор отвечает как прибор, основной процесс панели не блокируется</summary>
         public static int LaunchPlayer(string name, string log, DateTime start, double speed, int port, LogInterval[]? ranges = null)
         {
@@ -106,7 +103,6 @@ namespace Rennodex.Panel3.Helpers
             var name = $"{type} {ip} {start.ToString("dd.MM.yyyy HH:mm:ss", CultureInfo.InvariantCulture)}";
             return new EmulatorRunResult { Port = LaunchPlayer(name, log, start, speed, port, ranges) };
         }
-#endif
 
         private static int Launch(string config, int port, bool player, params string[] modeArguments)
         {

@@ -1,4 +1,3 @@
-#if MODBUS
 using System.Linq;
 using System.Text;
 using Rennodex.ModBusServer.Model;
@@ -38,4 +37,3 @@ namespace Rennodex.Panel3.Helpers
         }
     }
 }
-#endif

@@ -1,4 +1,3 @@
-#if MODBUS
 using System;
 using System.Linq;
 using System.Threading.Tasks;
@@ -35,4 +34,3 @@ public static class ReportSampleHelper
         }
     }
 }
-#endif

@@ -374,7 +374,6 @@ namespace Rennodex.Panel.Instrument.Aggregator.Nc.Analysing
             {
                 return true;
             }
-#if MSD
             if (Is4_1 && MsdScanFileWriter41.IsMsDataExists(chromatogramWrapper.ChromatogramPath))
             {
                 using var scanFile = new MsdScanFileWriter41(chromatogramWrapper.ChromatogramPath);
@@ -392,7 +391,6 @@ namespace Rennodex.Panel.Instrument.Aggregator.Nc.Analysing
                 chromatogramWrapper.Save();
                 return true;
             }
-#endif
             var messageFolder = Path.Combine(chromatogramWrapper.ChromatogramPath, "MSD");
             // A missing MSD folder or .dest file counts as success, since there is nothing to
             // send.

@@ -1,9 +1,7 @@
 using System;
 using Rennodex.Panel.Common;
 using Rennodex.Panel.Common.Helpers;
-#if MSD
 using Rennodex.Panel.MSD.Model.Mode;
-#endif
 
 namespace Rennodex.Panel.Instrument.Aggregator.Nc.Channels;
 
@@ -94,7 +92,5 @@ public interface IMsdChannelInfo : IChannelInfo
 {
 	string ComponentId { get; }
 	Analytic4.Model.A4MSRange[] Ranges { get; }
-#if MSD
 	MethodScanUi Scan { get; }
-#endif
 }

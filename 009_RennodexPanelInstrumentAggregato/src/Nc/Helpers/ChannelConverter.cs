@@ -62,9 +62,7 @@ namespace Rennodex.Panel.Instrument.Aggregator.Nc.Helpers
 				    values = extraVals
 			    };
 			    extraVals["msd-ranges"] = a4Ch.Ranges;
-#if MSD
 			    extraVals["msd-scan"] = a4Ch.Scan;
-#endif
 		    }
 
 		    return a4Channel;
