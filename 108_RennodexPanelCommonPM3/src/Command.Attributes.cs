@@ -48,6 +48,11 @@ namespace Rennodex.Panel.CommonPM3
         IntegralControlled = Target,
         Bool = Warning,
         Error = Remove,
-        Bound = Info
+        Bound = Info,
+        /// <summary>
+        /// The kinds the MSD diagnostics packet writes: its header param (its Assigned) and each reading.
+        /// </summary>
+        Multiple = Config,
+        None = Sample
     }
 }
