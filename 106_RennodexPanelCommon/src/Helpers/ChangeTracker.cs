@@ -97,7 +97,7 @@ namespace Rennodex.Panel.Common.Helpers
             if (obj == null) return false;
             if (++recursion > _maxRecursion) return false;
             if (!_types.Any(type => type.IsInstanceOfType(obj))) return false;
-            visited ??= new Dictionary<object, int>(ReferenceEqualityComparer.Instance);
+            visited ??= new Dictionary<object, int>(new ReferenceComparer());
             if (visited.TryGetValue(obj, out var depth) && depth <= recursion) return true;
             visited[obj] = recursion;
             var flag = func(obj);
@@ -115,6 +115,12 @@ namespace Rennodex.Panel.Common.Helpers
                 if (value != obj) Enumerate(value, func, recursion, visited);
             }
             return true;
+        }
+
+        private sealed class ReferenceComparer : IEqualityComparer<object>
+        {
+            bool IEqualityComparer<object>.Equals(object x, object y) => ReferenceEquals(x, y);
+            public int GetHashCode(object obj) => System.Runtime.CompilerServices.RuntimeHelpers.GetHashCode(obj);
         }
 
         private bool Subscribe(object obj)
