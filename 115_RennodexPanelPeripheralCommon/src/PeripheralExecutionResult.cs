@@ -2,12 +2,12 @@ namespace Rennodex.Panel.Peripheral.Common;
 
 /// <summary>
 /// Outcome of a stage. The scheduler acts on Success, Skipped, Missed, EquipmentFailure,
-/// Interrupted and RestartRequired; the device plugins use the others to tell what happened.
+/// Interrupted and RestartRequired (Successful is Success); the device plugins use the others to tell what happened.
 /// </summary>
 public enum PeripheralExecutionResult
 {
     Success,
-    Successful,
+    Successful = Success,
     Executed,
     Normal,
     Skipped,

@@ -5,6 +5,7 @@ using System.Net.Sockets;
 using System.Net.WebSockets;
 using System.Text;
 using System.Text.Json;
+using System.Text.Json.Nodes;
 using Xunit;
 
 namespace Rennodex.Tests.Panel3;
@@ -150,6 +151,68 @@ public sealed class Panel3ServerTests : IDisposable
         var journal = await emulator.GetJson("/EmulatorApi/Journal");
         Assert.DoesNotContain(journal.EnumerateArray(), e => e.GetProperty("kind").GetString() == "Rejected");
         Assert.Contains(journal.EnumerateArray(), e => e.GetProperty("text").GetString().StartsWith("H1.Start"));
+    }
+
+    [Fact]
+    public async Task GcProfile_RunsAPlanOnTheEmulator_RecordsTheEmulatorSignal_AndUploadsTheChromatogram()
+    {
+        var (main, slave, hub, _, param) = await StartEmulatorAndProfile("/Main");
+        var token = await Login("operator");
+        async Task<JsonNode> Call(string path, JsonNode body = null)
+        {
+            using var request = new HttpRequestMessage(HttpMethod.Post, slave.Url + path) { Content = new StringContent(body?.ToJsonString() ?? "", Encoding.UTF8, "application/json") };
+            request.Headers.TryAddWithoutValidation("Authorization", token);
+            var response = await PanelProcess.Http.SendAsync(request);
+            Assert.True(response.IsSuccessStatusCode, $"{path}: {response.StatusCode}\n{main.Output}");
+            var text = await response.Content.ReadAsStringAsync();
+            return text == "" ? null : JsonNode.Parse(text);
+        }
+
+        // A plan as the scheduler's UI makes it: the instrument's state saved as a method, an event with one analysis
+        // task started by the autostart periphery, its sample in a project, with that method and the detector channel.
+        await Call("/aggregatorRest/saveMethod?methodName=GC");
+        var eventId = (string)(await Call("/scheduler/addEvent?eventType=Ready"))["Id"];
+        var task = (await Call($"/scheduler/addTask?eventId={eventId}&count=1&position=-1", new JsonArray()))[0];
+        task["PeripheralPluginId"] = "Rennodex.Periphery.Autostart";
+        var sample = task["SampleInfos"][0];
+        sample["Project"] = "GC";
+        sample["Method"] = "1";
+        // The detector's channel, named as the aggregator hub names it to the UI.
+        var channelSettings = await hub.Invoke("GetChannelSettings", param("FID", "S"), 0);
+        Assert.True(channelSettings.Result.ValueKind == JsonValueKind.Object, channelSettings.Error);
+        sample["Channels"] = channelSettings.Result.GetProperty("Id").GetString();
+        sample["InstrumentMethod"] = "GC";
+        await Call($"/scheduler/setTask?eventId={eventId}", new JsonArray(task.DeepClone()));
+        await Call("/scheduler/start");
+
+        async Task<string> Stage() => (await hub.Invoke("GetParameter", param("H", "Stage"))).Result.GetProperty("Measured").ToString();
+        var deadline = DateTime.UtcNow.AddSeconds(60);
+        while (await Stage() != "29" && DateTime.UtcNow < deadline)
+            await Task.Delay(100);
+        Assert.True(DateTime.UtcNow < deadline, "The plan did not start the analysis\n" + main.Output);
+        var started = DateTime.UtcNow;
+        while (await Stage() == "29" && DateTime.UtcNow < started.AddMinutes(AnalysisTime * 2))
+            await Task.Delay(100);
+        Assert.InRange((DateTime.UtcNow - started).TotalMinutes, AnalysisTime * 0.95, AnalysisTime * 1.5);
+
+        // The data stand-in received the chromatogram of the sample's project, with the detector's signal: its
+        // baseline of 15 with noise, over the analysis time.
+        JsonArray injections = null;
+        deadline = DateTime.UtcNow.AddSeconds(30);
+        while ((injections = await GetStandIn($"/projects/GC/injections")).All(i => i["recording"]?.GetValue<bool>() == true) && DateTime.UtcNow < deadline)
+            await Task.Delay(500);
+        var injection = Assert.Single(injections);
+        Assert.True(injection["channels"]?["values"] is JsonArray { Count: 1 }, injection.ToJsonString() + "\n" + main.Output);
+        var channel = injection["channels"]["values"][0];
+        var signal = await GetStandIn($"/projects/GC/samples/{injection["id"]}_y_{channel["id"]}");
+        Assert.True(signal.Count > 10, injection.ToJsonString() + "\n" + main.Output);
+        Assert.All(signal, v => Assert.InRange((double)v, 14, 16));
+    }
+
+    private async Task<JsonArray> GetStandIn(string path)
+    {
+        var response = await PanelProcess.Http.GetAsync(_licenseServer.Url + path);
+        return response.IsSuccessStatusCode ? JsonNode.Parse(await response.Content.ReadAsStringAsync()).AsArray() : new JsonArray();
     }
 
     [Fact]
