@@ -41,9 +41,9 @@ namespace Rennodex.Panel.Instrument.Aggregator
             _samlpeInfo = samlpeInfo;
             _package = package;
             _instruments = instruments.ToArray();
-            // A channel already in StandBy is treated as running. This happens before the event
-            // subscriptions, so the run starts once.
-            if (startChannel.Stage == InstrumentStage.StandBy)
+            // A channel already started (an engine made by the channel's Started event) is treated as
+            // running. This happens before the event subscriptions, so the run starts once.
+            if (startChannel.Stage == InstrumentStage.Start)
                 AnalysisStarted(startChannel);
             _startChannel.Started += AnalysisStarted;
             _startChannel.Stopped += AnalysisStopped;

@@ -270,16 +270,12 @@ public sealed class MelsaNiaSlaveTests : IDisposable
         }
         Assert.Equal("150", controlled);
 
-        // A started analysis records the detector's signal (a baseline of 1, a peak 2 s after the start). Outside a
-        // scheduler plan the channel's first start makes its session, which records from the next start on.
+        // A started analysis records the detector's signal (a baseline of 1, a peak 2 s after the start), from the
+        // channel's first start outside a scheduler plan on.
         using var http2 = new HttpClient();
-        for (var run = 0; run < 2; run++)
-        {
-            Assert.True((await http2.PostAsync($"{url}/aggregatorRest/start?channel=0", null)).IsSuccessStatusCode);
-            await Task.Delay(5000);
-            Assert.True((await http2.PostAsync($"{url}/aggregatorRest/stop?channel=0", null)).IsSuccessStatusCode);
-            await Task.Delay(3000);
-        }
+        Assert.True((await http2.PostAsync($"{url}/aggregatorRest/start?channel=0", null)).IsSuccessStatusCode);
+        await Task.Delay(5000);
+        Assert.True((await http2.PostAsync($"{url}/aggregatorRest/stop?channel=0", null)).IsSuccessStatusCode);
         string[] analyses = Array.Empty<string>();
         var recorded = DateTime.UtcNow.AddSeconds(20);
         while (analyses.Length == 0 && DateTime.UtcNow < recorded)
