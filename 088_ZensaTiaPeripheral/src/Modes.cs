@@ -22,11 +22,11 @@ namespace ZensaTia.Peripheral
     public class SamplerMode : NotifyPropertyChanged
     {
         /// <summary>
-        /// The parameter types a stored method may hold, for the XML serializer.
+        /// The parameter types a stored method may hold, for the XML serializer (enum values are kept by their number).
         /// </summary>
         public static readonly Type[] Types =
         {
-            typeof(ModeParameter<int>), typeof(ModeParameter<double>), typeof(ModeParameter<InjectionMode>), typeof(ModeParameter<Speed>),
+            typeof(ModeParameter<int>), typeof(ModeParameter<double>),
         };
 
         private string _name;
@@ -160,7 +160,7 @@ namespace ZensaTia.Peripheral
             foreach (var name in MethodProperties)
             {
                 var property = typeof(Autosampler).GetProperty(name);
-                var parameter = (ModeParameterBase)Activator.CreateInstance(typeof(ModeParameter<>).MakeGenericType(property.PropertyType));
+                var parameter = (ModeParameterBase)Activator.CreateInstance(typeof(ModeParameter<>).MakeGenericType(property.PropertyType.IsEnum ? typeof(int) : property.PropertyType));
                 parameter.Id = name;
                 parameter.Name = name;
                 parameter.SetValue(property.GetValue(autosampler));

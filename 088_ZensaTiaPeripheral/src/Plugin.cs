@@ -7,7 +7,7 @@ namespace ZensaTia.Peripheral
     /// Periphery plugin of the ZensaTia autosampler, which works through the MelsaNia chromatograph's
     /// autosampler packets.
     /// </summary>
-    public class Plugin : IPeripheralPlugin
+    public class Plugin : IDirectConnectedPlugin
     {
         public const string ID = "ZensaTia";
 

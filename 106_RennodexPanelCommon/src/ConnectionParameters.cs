@@ -54,6 +54,14 @@ namespace Rennodex.Panel.Common
             ConnectionType == ConnectionType.Com ? ComPortName : $"{new IPAddress(Address)}:{Port}";
 
         /// <summary>
+        /// The same link: its type and its address (a plan's task names its peripheral's link by a copy of these).
+        /// </summary>
+        public override bool Equals(object obj) =>
+            obj is ConnectionParameters other && other.ConnectionType == ConnectionType && other.ToString() == ToString();
+
+        public override int GetHashCode() => ToString().GetHashCode();
+
+        /// <summary>
         /// Empty text gives parameters with every field at its default.
         /// </summary>
         public static ConnectionParameters Deserialize(string text) =>

@@ -59,9 +59,6 @@ namespace Rennodex.Panel.MelsaNia.Model
         NAInletColumn1,
         NAInletColumn2,
         NAInletColumn3,
-        Front,
-        Back,
-        Aux,
         Detector1,
         Detector2,
         Detector3,
@@ -70,6 +67,10 @@ namespace Rennodex.Panel.MelsaNia.Model
         AuxEPC3,
         AuxEPC4,
         Main,
+        // The detectors' gas channels by their position.
+        Front = Detector1,
+        Back = Detector2,
+        Aux = Detector3,
     }
 
     public enum GasMode
