@@ -1,5 +1,8 @@
 using System.Net;
 using System.Net.Sockets;
+using System.Text;
+using System.Text.Json;
+using System.Text.Json.Nodes;
 using System.Xml.Linq;
 using Rennodex.Panel.Common;
 using Rennodex.Panel.Peripheral.Common;
@@ -332,6 +335,151 @@ public sealed class MelsaNiaSlaveTests : IDisposable
             process.Dispose();
         _licenseServer.Dispose();
         _signIn.Close();
+        _gc.Dispose();
+        try { Directory.Delete(_dataDir, true); } catch { }
+    }
+}
+
+/// <summary>
+/// A Slave whose profile holds the MelsaNia GC and the ZensaTia autosampler at the GC stand-in runs a
+/// scheduler plan with one vial, started by a signed-in operator.
+/// </summary>
+public sealed class MelsaNiaSchedulerTests : IDisposable
+{
+    private readonly string _dataDir = Directory.CreateTempSubdirectory("melsania-").FullName;
+    private readonly MelsaNiaGc _gc = new(0, "MN-777002");
+    private readonly Rennodex.Stubs.LicenseServer.LicenseServer _licenseServer = new(Panel3ServerTests.FreePort());
+    private readonly Rennodex.Stubs.AuthServer.AuthServer _authServer = new(Panel3ServerTests.FreePort(), Path.Combine(AppContext.BaseDirectory, "users.json"));
+    private readonly List<Panel3ServerTests.PanelProcess> _processes = new();
+
+    public MelsaNiaSchedulerTests()
+    {
+        _gc.Start();
+        _licenseServer.Start();
+        _authServer.Start();
+    }
+
+    [Fact]
+    public async Task PlanWithAVialOnTheAutosampler_InjectsAndRecordsTheVialsAnalysis()
+    {
+        var mainPort = Panel3ServerTests.FreePort();
+        var main = Panel3ServerTests.PanelProcess.Start(Panel3ServerTests.PanelProcess.ProgramFolder(), new[]
+        {
+            "/Main", $"Port={mainPort}", "DefaultProfileIp=127.0.0.1:2010", $"data_dir={_dataDir}", $"anl_url={_licenseServer.Url}",
+            $"db_url={_licenseServer.Url}", $"auth_url={_authServer.Url}", $"msg_url=http://127.0.0.1:{Panel3ServerTests.FreePort()}/ws/pnl",
+        });
+        _processes.Add(main);
+        var defaultId = (await main.GetJson("/profileManager/profiles"))[0].GetProperty("id").GetString();
+
+        // The default profile's instrument made the MelsaNia GC, and the ZensaTia autosampler added beside it, both at the stand-in.
+        var profile = XDocument.Parse(await main.GetString($"/profileTransfer/GetProfile?profileId={defaultId}"));
+        var instrument = profile.Descendants("InstrumentInfo").Single();
+        var sampler = new XElement(instrument);
+        instrument.AddAfterSelf(sampler);
+        foreach (var (info, pluginId) in new[] { (instrument, "MelsaNia"), (sampler, ZensaTia.Peripheral.Plugin.ID) })
+        {
+            info.Element("PluginId")!.Value = pluginId;
+            info.Element("Id")?.SetValue(Guid.NewGuid().ToString());
+            info.Element("ConnectionSettings")!.Value = Connection(pluginId).Serialize();
+        }
+        var form = new MultipartFormDataContent { { new StringContent(profile.ToString()), "file", "profile.xml" } };
+        Assert.True((await Panel3ServerTests.PanelProcess.Http.PostAsync($"{main.Url}/profileTransfer/SetProfile", form)).IsSuccessStatusCode, main.Output);
+        var uploaded = (await main.GetJson("/profileManager/profiles")).EnumerateArray().Single(p => p.GetProperty("id").GetString() != defaultId);
+        var profileId = uploaded.GetProperty("id").GetString();
+        var slave = new Panel3ServerTests.PanelProcess((await main.GetString($"/profileManager/connect?profileId={profileId}")).TrimEnd('/'), null);
+
+        // The autosampler is connected through the profile's entry; a method is made on it.
+        string deviceId = null;
+        var deadline = DateTime.UtcNow.AddSeconds(60);
+        while (deviceId == null && DateTime.UtcNow < deadline)
+        {
+            await Task.Delay(500);
+            var devices = await slave.GetJson("/scheduler/devices");
+            deviceId = devices.ValueKind != JsonValueKind.Array ? null : devices.EnumerateArray()
+                .Where(d => d.GetProperty("IsConnected").GetBoolean()).Select(d => d.GetProperty("Id").GetString()).FirstOrDefault();
+        }
+        Assert.True(deviceId != null, main.Output);
+        Assert.True((await slave.Post($"/scheduler/dataToDevice?deviceId={Uri.EscapeDataString(deviceId)}", JsonSerializer.Serialize("""{"Command":0}"""))).IsSuccessStatusCode);
+        var settings = JsonDocument.Parse((await slave.GetJson($"/scheduler/peripheralDeviceSettings?deviceId={Uri.EscapeDataString(deviceId)}")).GetString()!).RootElement;
+        var modeId = settings.GetProperty("Modes").EnumerateArray().Single().GetProperty("Id").GetString();
+
+        // The plan, made and started by the operator: one task on the autosampler with vial 5 on start channel 1.
+        var token = await Login("operator");
+        async Task<JsonElement> Post(string path, string json)
+        {
+            using var request = new HttpRequestMessage(HttpMethod.Post, slave.Url + path) { Content = new StringContent(json, Encoding.UTF8, "application/json") };
+            request.Headers.TryAddWithoutValidation("Authorization", token);
+            var response = await Panel3ServerTests.PanelProcess.Http.SendAsync(request);
+            var body = await response.Content.ReadAsStringAsync();
+            Assert.True(response.IsSuccessStatusCode, $"{path}: {response.StatusCode} {body}");
+            return body.Length == 0 ? default : JsonDocument.Parse(body).RootElement;
+        }
+        // The instrument method records the FID's signal on start channel 1.
+        using var hub = await Panel3ServerTests.HubClient.Connect($"{slave.Url}/aggregator?access_token={Uri.EscapeDataString(token)}");
+        JsonElement gc = default;
+        while (gc.ValueKind != JsonValueKind.Object && DateTime.UtcNow < deadline)
+        {
+            await Task.Delay(250);
+            var infos = (await hub.Invoke("GetInstrumentInfos")).Result;
+            gc = infos.ValueKind != JsonValueKind.Array ? default : infos.EnumerateArray()
+                .FirstOrDefault(i => i.GetProperty("PluginId").GetString() == "MelsaNia" && i.GetProperty("SerialNumber").GetString() == "MN-777002");
+        }
+        var signal = new { InstrumentId = gc.GetProperty("Id").GetString(), InstrumentIndex = uploaded.GetProperty("instruments")[0].GetProperty("index").GetInt32(), DeviceId = "FID", DeviceNumber = 1, Id = "S" };
+        var channel = (await hub.Invoke("GetChannelSettings", signal, 0)).Result;
+        Assert.Null((await hub.Invoke("SetChannelSettings", new { Id = channel.GetProperty("Id").GetString(), IsActive = true }, 0)).Error);
+        Assert.True((await Post("/aggregatorRest/saveMethod?methodName=Vials", "")).GetBoolean());
+        var eventId = (await Post("/scheduler/addEvent?eventType=Ready", "")).GetProperty("Id").GetString();
+        var task = JsonNode.Parse((await Post($"/scheduler/addTask?eventId={eventId}&count=1&position=-1", "[]"))[0].GetRawText())!;
+        task["PeripheralPluginId"] = ZensaTia.Peripheral.Plugin.ID;
+        task["PeripheralConnection"] = JsonSerializer.SerializeToNode(Connection(ZensaTia.Peripheral.Plugin.ID));
+        task["Vials"] = "5";
+        var sample = task["SampleInfos"]![0]!;
+        sample["Project"] = "MelsaNia";
+        sample["Method"] = "GC";
+        sample["InstrumentMethod"] = "Vials";
+        task["StartChannel"] = 1;
+        task["PeripheralSettings"] = new JsonObject { ["ModeState"] = $$"""{"ModeId":"{{modeId}}"}""", ["VialNumber"] = 5, ["StartChannel"] = 1 };
+        await Post($"/scheduler/setTask?eventId={eventId}", new JsonArray(task).ToJsonString());
+        await Post("/scheduler/start", "");
+
+        // Once the autosampler has injected, the vial's analysis is recorded with the detector's signal (a peak every 4 s).
+        var samples = Array.Empty<double>();
+        deadline = DateTime.UtcNow.AddSeconds(60);
+        while (!samples.Any(v => v > 2) && DateTime.UtcNow < deadline)
+        {
+            await Task.Delay(500);
+            var analyses = (await slave.GetJson("/Signals/analyses")).EnumerateArray().Select(a => a.GetString()).ToArray();
+            if (analyses.Length == 0)
+                continue;
+            var chromatogramId = Assert.Single(analyses);
+            var channelId = (await slave.GetJson($"/Signals/channels?chromatogramId={chromatogramId}")).EnumerateArray().Single().GetProperty("id").GetString();
+            samples = (await slave.GetJson($"/Signals/samples?chromatogramId={chromatogramId}&channelId={channelId}&offset=0"))
+                .EnumerateArray().Select(v => v.GetDouble()).ToArray();
+        }
+        Assert.Contains(samples, v => v > 2);
+    }
+
+    private ConnectionParameters Connection(string pluginId) => new()
+    {
+        ConnectionType = ConnectionType.Tcp,
+        Address = (uint)BitConverter.ToInt32(IPAddress.Loopback.GetAddressBytes(), 0),
+        Port = _gc.Port,
+        PluginId = pluginId,
+    };
+
+    private async Task<string> Login(string user)
+    {
+        var response = await Panel3ServerTests.PanelProcess.Http.PostAsync(_authServer.Url + "/login",
+            new StringContent(JsonSerializer.Serialize(new { login = user, password = user }), Encoding.UTF8, "application/json"));
+        return response.Headers.GetValues("Authorization").Single();
+    }
+
+    public void Dispose()
+    {
+        foreach (var process in _processes)
+            process.Dispose();
+        _licenseServer.Dispose();
+        _authServer.Dispose();
         _gc.Dispose();
         try { Directory.Delete(_dataDir, true); } catch { }
     }
