@@ -318,12 +318,12 @@ namespace Rennodex.Panel.Aggregator.Scheduler.Tasks.Analysis
 			{
 				if (_peripheralSettings is INotifyPropertyChanged npcOld)
 				{
-					npcOld.PropertyChanged += SettingsChanged;
+					npcOld.PropertyChanged -= SettingsChanged;
 				}
 				SetProperty(ref _peripheralSettings, value, nameof(PeripheralSettings));
 				if (_peripheralSettings is INotifyPropertyChanged npcNew)
 				{
-					npcNew.PropertyChanged -= SettingsChanged;
+					npcNew.PropertyChanged += SettingsChanged;
 				}
 				// The new settings take the stored mode and analysis strings and the task's start
 				// channel, so values loaded before the device existed are applied.
