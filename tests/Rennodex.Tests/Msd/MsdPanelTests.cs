@@ -79,7 +79,7 @@ public sealed class MsdPanelTests : IDisposable
     /// A GC-MS profile: the MSD and a gas chromatograph (the MelsaNia stand-in) on one start channel. The
     /// chromatograph's start starts the channel's analysis, and the panel starts the MSD with it (no PM3
     /// chromatograph is there to start it over its start line). Outside a scheduler plan (SCHEDULER_FREE) the
-    /// channel's first start makes its session, which records from the next start on.
+    /// channel's start makes its session and records that run.
     /// </summary>
     [Fact]
     public async Task GcMsdProfile_AMethodWithAScanSegmentRuns_AndItsScansAreWrittenBesideTheChromatogram()
@@ -136,13 +136,10 @@ public sealed class MsdPanelTests : IDisposable
         }
         await Task.Delay(3000);
 
-        for (var run = 0; run < 2; run++)
-        {
-            Assert.True((await PanelProcess.Http.PostAsync($"{slave.Url}/aggregatorRest/start?channel=0", null)).IsSuccessStatusCode);
-            await Task.Delay(6000);
-            Assert.True((await PanelProcess.Http.PostAsync($"{slave.Url}/aggregatorRest/stop?channel=0", null)).IsSuccessStatusCode);
-            await Task.Delay(3000);
-        }
+        Assert.True((await PanelProcess.Http.PostAsync($"{slave.Url}/aggregatorRest/start?channel=0", null)).IsSuccessStatusCode);
+        await Task.Delay(6000);
+        Assert.True((await PanelProcess.Http.PostAsync($"{slave.Url}/aggregatorRest/stop?channel=0", null)).IsSuccessStatusCode);
+        await Task.Delay(3000);
 
         // The recorded chromatogram holds the MSD data: the scan list of the method and the scans over its mass range.
         var scans = Directory.GetDirectories(_dataDir, "msd_scans", SearchOption.AllDirectories);
