@@ -208,7 +208,7 @@ namespace Rennodex.Panel.Instrument.Aggregator
         }
 
         /// <summary>
-        /// Order sets priority: Start wins over everything; Done only if every stage is Done; then
+        /// Order sets priority: Start wins over everything, then InProgress (shown as Analysis); Done only if every stage is Done; then
         /// Error, Wait, all Stop, Pulse, Prepare, WarmUp, PreStop, and Ready if nothing else
         /// matches. With no connected instrument the simulated stage is returned.
         /// </summary>
@@ -224,6 +224,13 @@ namespace Rennodex.Panel.Instrument.Aggregator
             if (stages.Any(s => s == InstrumentStage.Start))
             {
                 return InstrumentStage.Start;
+            }
+
+            // A chromatograph that reports its own run (InProgress) puts the channel in Analysis,
+            // the stage the scheduler's tasks wait for.
+            if (stages.Any(s => s == InstrumentStage.InProgress))
+            {
+                return InstrumentStage.Analysis;
             }
 
             if (stages.All(s => s == InstrumentStage.Done))

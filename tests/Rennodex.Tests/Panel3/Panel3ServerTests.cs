@@ -207,6 +207,18 @@ public sealed class Panel3ServerTests : IDisposable
         var signal = await GetStandIn($"/projects/GC/samples/{injection["id"]}_y_{channel["id"]}");
         Assert.True(signal.Count > 10, injection.ToJsonString() + "\n" + main.Output);
         Assert.All(signal, v => Assert.InRange((double)v, 14, 16));
+
+        // After the analysis the plan goes on to its end: the scheduler is idle again.
+        deadline = DateTime.UtcNow.AddSeconds(30);
+        async Task<string> Status()
+        {
+            using var request = new HttpRequestMessage(HttpMethod.Get, slave.Url + "/scheduler/status");
+            request.Headers.TryAddWithoutValidation("Authorization", token);
+            return await (await PanelProcess.Http.SendAsync(request)).Content.ReadAsStringAsync();
+        }
+        while (await Status() != "0" && DateTime.UtcNow < deadline)
+            await Task.Delay(500);
+        Assert.True(DateTime.UtcNow < deadline, "The plan did not finish after the analysis\n" + main.Output);
     }
 
     private async Task<JsonArray> GetStandIn(string path)
