@@ -54,12 +54,14 @@ namespace Rennodex.Panel.Common
             ConnectionType == ConnectionType.Com ? ComPortName : $"{new IPAddress(Address)}:{Port}";
 
         /// <summary>
-        /// The same link: its type and its address (a plan's task names its peripheral's link by a copy of these).
+        /// The same parameters: every stored value (a plan's task names its peripheral's link by a copy of these).
         /// </summary>
         public override bool Equals(object obj) =>
-            obj is ConnectionParameters other && other.ConnectionType == ConnectionType && other.ToString() == ToString();
+            obj is ConnectionParameters other && other.ConnectionType == ConnectionType && other.Address == Address && other.Port == Port &&
+            other.ComPortName == ComPortName && other.ComPort == ComPort && other.SerialPortBaudRate == SerialPortBaudRate && other.Cts == Cts &&
+            other.DeviceType == DeviceType && other.PluginId == PluginId && other.Serial == Serial && other.IsMsdOn == IsMsdOn && other.MsdAddress == MsdAddress;
 
-        public override int GetHashCode() => ToString().GetHashCode();
+        public override int GetHashCode() => ((int)ConnectionType * 397) ^ (int)Address ^ Port ^ ComPort;
 
         /// <summary>
         /// Empty text gives parameters with every field at its default.
