@@ -121,7 +121,7 @@ namespace Rennodex.Panel.Common.Helpers
         /// <summary>
         /// CRC-16/X-25: polynomial 0x1021 reflected, initial value and final xor 0xFFFF.
         /// </summary>
-        private static ushort CalcCrc(IEnumerable<byte> data)
+        public static ushort CalcCrc(IEnumerable<byte> data)
         {
             var crc = 0xFFFF;
             foreach (var b in data)
