@@ -8,6 +8,7 @@ using System.Xml.Linq;
 using Rennodex.Panel.Common;
 using Rennodex.Stubs.MelsaNiaGc;
 using Rennodex.Stubs.MsdDevice;
+using Rennodex.Tests.Panel3;
 using Xunit;
 using HubClient = Rennodex.Tests.Panel3.Panel3ServerTests.HubClient;
 using PanelProcess = Rennodex.Tests.Panel3.Panel3ServerTests.PanelProcess;
@@ -21,7 +22,7 @@ namespace Rennodex.Tests.Msd;
 public sealed class MsdPanelTests : IDisposable
 {
     private readonly string _dataDir = Directory.CreateTempSubdirectory("panel3-msd-").FullName;
-    private readonly Rennodex.Stubs.LicenseServer.LicenseServer _licenseServer = new(FreePort());
+    private readonly Rennodex.Stubs.LicenseServer.LicenseServer _licenseServer = new(Panel3ServerTests.FreePort());
     private readonly MsdDevice _device = new(0, "MSD0315");
     private readonly List<PanelProcess> _processes = new();
     private string _queue;
@@ -35,7 +36,7 @@ public sealed class MsdPanelTests : IDisposable
     [Fact]
     public async Task MsdProfile_SlaveConnectsThroughTheOldMsdPlugin_AndTheMsdHubAnswersWithTheDetectorsSerialDiagnosticsAndSettings()
     {
-        var main = Start("/Main", $"Port={FreePort()}", $"DefaultProfileIp=127.0.0.1:{_device.Port}");
+        var main = Start("/Main", $"Port={Panel3ServerTests.FreePort()}", $"DefaultProfileIp=127.0.0.1:{_device.Port}");
         var profiles = await main.GetJson("/profileManager/profiles");
         var profile = Assert.Single(profiles.EnumerateArray());
         Assert.Equal("Rennodex.Panel.MsdOld", Assert.Single(profile.GetProperty("instruments").EnumerateArray()).GetProperty("pluginId").GetString());
@@ -86,9 +87,9 @@ public sealed class MsdPanelTests : IDisposable
     {
         using var gc = new MelsaNiaGc(0, "MN-000315");
         gc.Start();
-        using var authServer = new Rennodex.Stubs.AuthServer.AuthServer(FreePort(), Path.Combine(AppContext.BaseDirectory, "users.json"));
+        using var authServer = new Rennodex.Stubs.AuthServer.AuthServer(Panel3ServerTests.FreePort(), Path.Combine(AppContext.BaseDirectory, "users.json"));
         authServer.Start();
-        var mainPort = FreePort();
+        var mainPort = Panel3ServerTests.FreePort();
         var main = Start(authServer.Url, "/Main", $"Port={mainPort}", $"DefaultProfileIp=127.0.0.1:{_device.Port}");
         var defaultId = (await main.GetJson("/profileManager/profiles"))[0].GetProperty("id").GetString();
         var profile = XDocument.Parse(await main.GetString($"/profileTransfer/GetProfile?profileId={defaultId}"));
@@ -157,7 +158,7 @@ public sealed class MsdPanelTests : IDisposable
     [Fact]
     public async Task MsdProfile_AnAutoTuneQueueStartedFromThePanel_RunsToItsReport()
     {
-        var main = Start("/Main", $"Port={FreePort()}", $"DefaultProfileIp=127.0.0.1:{_device.Port}");
+        var main = Start("/Main", $"Port={Panel3ServerTests.FreePort()}", $"DefaultProfileIp=127.0.0.1:{_device.Port}");
         var profile = (await main.GetJson("/profileManager/profiles"))[0];
         var instrumentId = profile.GetProperty("instruments")[0].GetProperty("id").GetString();
         var url = (await main.GetString($"/profileManager/connect?profileId={profile.GetProperty("id").GetString()}")).Trim('"').TrimEnd('/');
@@ -204,8 +205,8 @@ public sealed class MsdPanelTests : IDisposable
                      $"data_dir={_dataDir}",
                      $"anl_url={_licenseServer.Url}",
                      $"db_url={_licenseServer.Url}",
-                     $"auth_url={authUrl ?? $"http://127.0.0.1:{FreePort()}"}",
-                     $"msg_url=http://127.0.0.1:{FreePort()}/ws/pnl",
+                     $"auth_url={authUrl ?? $"http://127.0.0.1:{Panel3ServerTests.FreePort()}"}",
+                     $"msg_url=http://127.0.0.1:{Panel3ServerTests.FreePort()}/ws/pnl",
                  }))
             psi.ArgumentList.Add(a);
         if (authUrl != null)
@@ -213,15 +214,6 @@ public sealed class MsdPanelTests : IDisposable
         var process = new PanelProcess($"http://127.0.0.1:{args.Select(a => a.Split('=')).First(a => a[0] == "Port")[1]}", Process.Start(psi));
         _processes.Add(process);
         return process;
-    }
-
-    private static int FreePort()
-    {
-        var listener = new TcpListener(IPAddress.Loopback, 0);
-        listener.Start();
-        var port = ((IPEndPoint)listener.LocalEndpoint).Port;
-        listener.Stop();
-        return port;
     }
 
     public void Dispose()

@@ -174,10 +174,10 @@ public sealed class MelsaNiaSlaveTests : IDisposable
     private const string Serial = "MN-777001";
     private readonly string _dataDir = Directory.CreateTempSubdirectory("melsania-").FullName;
     private readonly MelsaNiaGc _gc = new(0, Serial);
-    private readonly Rennodex.Stubs.LicenseServer.LicenseServer _licenseServer = new(FreePort());
+    private readonly Rennodex.Stubs.LicenseServer.LicenseServer _licenseServer = new(Panel3ServerTests.FreePort());
     private readonly List<Panel3ServerTests.PanelProcess> _processes = new();
     private readonly HttpListener _signIn = new();
-    private readonly int _signInPort = FreePort();
+    private readonly int _signInPort = Panel3ServerTests.FreePort();
 
     public MelsaNiaSlaveTests()
     {
@@ -212,7 +212,7 @@ public sealed class MelsaNiaSlaveTests : IDisposable
     [Fact]
     public async Task SlaveConnectsThroughThePlugin_ShowsTheSerial_SetsTheOven_AndRecordsAnAnalysis()
     {
-        var mainPort = FreePort();
+        var mainPort = Panel3ServerTests.FreePort();
         var main = Start("/Main", $"Port={mainPort}", "DefaultProfileIp=127.0.0.1:2010");
         var defaultId = (await main.GetJson("/profileManager/profiles"))[0].GetProperty("id").GetString();
 
@@ -306,7 +306,7 @@ public sealed class MelsaNiaSlaveTests : IDisposable
                      $"data_dir={_dataDir}",
                      $"anl_url={_licenseServer.Url}",
                      $"auth_url=http://127.0.0.1:{_signInPort}",
-                     $"msg_url=http://127.0.0.1:{FreePort()}/ws/pnl",
+                     $"msg_url=http://127.0.0.1:{Panel3ServerTests.FreePort()}/ws/pnl",
                  }))
             psi.ArgumentList.Add(a);
         psi.Environment["SCHEDULER_FREE"] = "1";
@@ -314,15 +314,6 @@ public sealed class MelsaNiaSlaveTests : IDisposable
         var process = new Panel3ServerTests.PanelProcess($"http://127.0.0.1:{port}", System.Diagnostics.Process.Start(psi));
         _processes.Add(process);
         return process;
-    }
-
-    private static int FreePort()
-    {
-        var listener = new TcpListener(IPAddress.Loopback, 0);
-        listener.Start();
-        var port = ((IPEndPoint)listener.LocalEndpoint).Port;
-        listener.Stop();
-        return port;
     }
 
     public void Dispose()

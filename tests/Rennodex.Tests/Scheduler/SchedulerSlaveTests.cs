@@ -5,6 +5,7 @@ using System.Text;
 using System.Text.Json;
 using Rennodex.Panel.Common;
 using Rennodex.Panel.Instrument.Aggregator;
+using Rennodex.Tests.Panel3;
 using Xunit;
 
 namespace Rennodex.Tests.Scheduler;
@@ -20,9 +21,9 @@ public sealed class SchedulerSlaveTests : IDisposable
     private const string Token = "operator-token";
     private static readonly HttpClient Http = new() { Timeout = TimeSpan.FromSeconds(30) };
     private readonly string _dataDir = Directory.CreateTempSubdirectory("scheduler-slave-").FullName;
-    private readonly Rennodex.Stubs.LicenseServer.LicenseServer _licenseServer = new(FreePort());
+    private readonly Rennodex.Stubs.LicenseServer.LicenseServer _licenseServer = new(Panel3ServerTests.FreePort());
     private readonly HttpListener _auth = new();
-    private readonly string _authUrl = $"http://127.0.0.1:{FreePort()}";
+    private readonly string _authUrl = $"http://127.0.0.1:{Panel3ServerTests.FreePort()}";
     private readonly List<Process> _processes = new();
     private readonly StringBuilder _output = new();
     private string _url;
@@ -79,7 +80,7 @@ public sealed class SchedulerSlaveTests : IDisposable
             PluginId = "MSD", Name = "MSD", IsActive = true,
             ConnectionParameters = new ConnectionParameters
             {
-                Address = BitConverter.ToUInt32(IPAddress.Loopback.GetAddressBytes(), 0), Port = FreePort()
+                Address = BitConverter.ToUInt32(IPAddress.Loopback.GetAddressBytes(), 0), Port = Panel3ServerTests.FreePort()
             }
         });
         await MakePlan();
@@ -115,7 +116,7 @@ public sealed class SchedulerSlaveTests : IDisposable
 
     private async Task StartSlave(params InstrumentInfo[] extraInstruments)
     {
-        var mainUrl = $"http://127.0.0.1:{FreePort()}";
+        var mainUrl = $"http://127.0.0.1:{Panel3ServerTests.FreePort()}";
         var main = Start("/Main", $"Port={new Uri(mainUrl).Port}", "DefaultProfileIp=127.0.0.1:2010");
         _url = mainUrl;
         var profileId = (await GetJson("/profileManager/profiles"))[0].GetProperty("id").GetString();
@@ -128,7 +129,7 @@ public sealed class SchedulerSlaveTests : IDisposable
             profile.Instruments.Add(instrument);
         profiles.Save(profile);
 
-        _url = $"http://127.0.0.1:{FreePort()}";
+        _url = $"http://127.0.0.1:{Panel3ServerTests.FreePort()}";
         Start($"ProfileId={profileId}", $"Port={new Uri(_url).Port}", "/UnCloseable");
         // The scheduler is made with the profile's aggregator, after the server answers.
         var deadline = DateTime.UtcNow.AddSeconds(30);
@@ -149,7 +150,7 @@ public sealed class SchedulerSlaveTests : IDisposable
                  {
                      $"data_dir={_dataDir}", $"anl_url={_licenseServer.Url}", $"auth_url={_authUrl}",
                      // The message server the profile posts to; nothing answers there.
-                     $"msg_url=http://127.0.0.1:{FreePort()}/ws/pnl",
+                     $"msg_url=http://127.0.0.1:{Panel3ServerTests.FreePort()}/ws/pnl",
                  }))
             psi.ArgumentList.Add(a);
         var process = Process.Start(psi)!;
@@ -213,15 +214,6 @@ public sealed class SchedulerSlaveTests : IDisposable
             dir = dir.Parent;
         var configuration = new DirectoryInfo(AppContext.BaseDirectory).Parent!.Name;
         return Path.Combine(dir.FullName, "070_RennodexPanel3", "bin", configuration, "net10.0");
-    }
-
-    private static int FreePort()
-    {
-        var listener = new TcpListener(IPAddress.Loopback, 0);
-        listener.Start();
-        var port = ((IPEndPoint)listener.LocalEndpoint).Port;
-        listener.Stop();
-        return port;
     }
 
     public void Dispose()
