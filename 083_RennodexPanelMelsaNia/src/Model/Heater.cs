@@ -419,9 +419,11 @@ namespace Rennodex.Panel.MelsaNia.Model
             set
             {
                 // A packet goes out only when the value actually changes, carrying the current
-                // mapped working pattern state.
+                // mapped working pattern state. The command is taken from the value set: a status
+                // read meanwhile on the receiving thread may already have rewritten the field.
                 if (!SetProperty(ref _isHeatingOn, value, IsHeatingOnPropertyName)) return;
                 Mapper[_workingPatternPacket].ToMember();
+                _workingPatternPacket.Command = (byte)(value ? 9 : 0);
                 _instrument.SendPacket(_workingPatternPacket);
             }
         }

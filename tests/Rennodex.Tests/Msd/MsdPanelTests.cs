@@ -19,6 +19,7 @@ namespace Rennodex.Tests.Msd;
 /// The built panel program with an MSD profile: Main started with DefaultProfileIp at the MSD stand-in's port, the
 /// profile's Slave running the old MSD plugin (043) against the stand-in.
 /// </summary>
+[Collection(nameof(Panel3ServerTests))]
 public sealed class MsdPanelTests : IDisposable
 {
     private readonly string _dataDir = Directory.CreateTempSubdirectory("panel3-msd-").FullName;

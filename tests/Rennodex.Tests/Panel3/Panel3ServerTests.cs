@@ -13,8 +13,11 @@ namespace Rennodex.Tests.Panel3;
 /// <summary>
 /// Runs the built panel program as a child process, the way it is started in service, and talks
 /// to it over HTTP on 127.0.0.1. Every address setting points at 127.0.0.1; the Analytic 4 address
-/// is the licence-server stand-in, which refuses every licence.
+/// is the licence-server stand-in, which refuses every licence. The test classes that run the
+/// panel program or the power monitor share this collection: they bind its fixed ports (ModBus 502,
+/// the emulator's 2010, the power monitor's 50555) and take Slave ports from the same range.
 /// </summary>
+[Collection(nameof(Panel3ServerTests))]
 public sealed class Panel3ServerTests : IDisposable
 {
     private readonly string _dataDir = Directory.CreateTempSubdirectory("panel3-").FullName;

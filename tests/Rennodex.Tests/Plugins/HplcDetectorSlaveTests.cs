@@ -19,6 +19,7 @@ namespace Rennodex.Tests.Plugins;
 /// Runs an HPLC detector plugin as a profile runs it: the built panel in Slave mode, whose profile
 /// holds the one instrument, pointed at a listener on 127.0.0.1 that stands for the detector.
 /// </summary>
+[Collection(nameof(Panel3ServerTests))]
 public sealed class HplcDetectorSlaveTests : IDisposable
 {
     private readonly string _dataDir = Directory.CreateTempSubdirectory("hplc-slave-").FullName;

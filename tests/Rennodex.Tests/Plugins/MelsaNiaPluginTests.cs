@@ -169,6 +169,7 @@ public sealed class MelsaNiaPluginTests : IDisposable
 /// <summary>
 /// A Slave of the built panel program runs a profile whose instrument is the MelsaNia GC stand-in.
 /// </summary>
+[Collection(nameof(Panel3ServerTests))]
 public sealed class MelsaNiaSlaveTests : IDisposable
 {
     private const string Serial = "MN-777001";
@@ -331,6 +332,7 @@ public sealed class MelsaNiaSlaveTests : IDisposable
 /// A Slave whose profile holds the MelsaNia GC and the ZensaTia autosampler at the GC stand-in runs a
 /// scheduler plan with one vial, started by a signed-in operator.
 /// </summary>
+[Collection(nameof(Panel3ServerTests))]
 public sealed class MelsaNiaSchedulerTests : IDisposable
 {
     private readonly string _dataDir = Directory.CreateTempSubdirectory("melsania-").FullName;

@@ -4,6 +4,7 @@ using Rennodex.Panel.Common.Helpers;
 using Rennodex.Panel.Common.PowerTools;
 using Rennodex.PowerTools.Model;
 using Rennodex.PowerTools.UpsClients;
+using Rennodex.Tests.Panel3;
 using Xunit;
 
 namespace Rennodex.Tests.Power;
@@ -11,6 +12,7 @@ namespace Rennodex.Tests.Power;
 /// <summary>
 /// PowerMonitorServer on 127.0.0.1:50555 (its fixed port) and the process-wide PowerMonitorClient.
 /// </summary>
+[Collection(nameof(Panel3ServerTests))]
 public class PowerMonitorTests : IDisposable
 {
     private class Presenter : IUPSDataPresenter

@@ -16,6 +16,7 @@ namespace Rennodex.Tests.Scheduler;
 /// routes. Sign-in: the panel parses the caller's token at auth_url; the test's listener answers with a user who
 /// may change the sequence. The Analytic 4 address is the licence-server stand-in, which refuses every licence.
 /// </summary>
+[Collection(nameof(Panel3ServerTests))]
 public sealed class SchedulerSlaveTests : IDisposable
 {
     private const string Token = "operator-token";
