@@ -251,7 +251,7 @@ public static class EmulatorFaults
             case AnalysisTime:
                 // A minute trigger only fires during analysis; the elapsed time is read from the
                 // CST start parameter and compared with TriggerValue.
-                if (stage != InstrumentStage.Analysis)
+                if (stage != InstrumentStage.InProgress)
                     return false;
 
                 object time = EmulatorSeries.GetStartParam(chromatograph, "CST")?.Measured;

@@ -14,7 +14,7 @@ namespace Rennodex.Panel3.Communication
 {
     /// <summary>
     ///     Серия анализов эмулятора: ждём готовности прибора, даём команду Start,
-    ///     ждём стадию Analysis, ждём выхода из неё, паузу – и снова.
+    ///     ждём стадию InProgress (анализ), ждём выхода из неё, паузу – и снова.
     ///     Пишет в журнал событий.
     /// </summary>
     public static class EmulatorSeries
@@ -114,9 +114,9 @@ namespace Rennodex.Panel3.Communication
                     EventBus.RaiseEvent(new EventBundle { Name = "Start", Value = 1 });
 
                     SetState(run, Analysis);
-                    // If Analysis does not appear within 5 s, the loop returns to waiting for
+                    // If InProgress does not appear within 5 s, the loop returns to waiting for
                     // Ready and sends Start again without counting a run.
-                    var started = WaitFor(run, () => GetStage(PanelActivator.Chromatograph) == InstrumentStage.Analysis,
+                    var started = WaitFor(run, () => GetStage(PanelActivator.Chromatograph) == InstrumentStage.InProgress,
                         StartTimeout);
                     // This is checked before "started" because a timeout and a Stop both make
                     // WaitFor return false.
@@ -124,7 +124,7 @@ namespace Rennodex.Panel3.Communication
                         return;
                     if (!started)
                         continue;
-                    if (!WaitFor(run, () => GetStage(PanelActivator.Chromatograph) != InstrumentStage.Analysis))
+                    if (!WaitFor(run, () => GetStage(PanelActivator.Chromatograph) != InstrumentStage.InProgress))
                         return;
 
                     // Completion is counted under the lock together with the generation check, so

@@ -262,6 +262,26 @@ public sealed class Panel3ServerTests : IDisposable
         Assert.True((await hub.Invoke("GetIsConnected")).Result.GetBoolean());
     }
 
+    /// <summary>
+    /// A series of analyses on the emulator: from Ready it starts the run, waits for the analysis to end and counts it.
+    /// A fault armed for the analysis's third second comes on during the run.
+    /// </summary>
+    [Fact]
+    public async Task EmulatorSeries_RunsAnAnalysisFromReady_AndCountsItWhenItEnds()
+    {
+        var (_, emulator) = await StartEmulator((int)Rennodex.Panel.Common.Primitives.InstrumentStage.Ready);
+        await emulator.GetJson("/EmulatorApi/Fault?kind=Silence&trigger=AnalysisTime&value=0.05");
+        Assert.True((await emulator.GetJson("/EmulatorApi/Series?count=1")).GetProperty("series").GetProperty("running").GetBoolean());
+
+        var deadline = DateTime.UtcNow.AddMinutes(AnalysisTime * 2);
+        JsonElement series;
+        while ((series = (await emulator.GetJson("/EmulatorApi/Status")).GetProperty("series")).GetProperty("running").GetBoolean() && DateTime.UtcNow < deadline)
+            await Task.Delay(250);
+        Assert.Equal(1, series.GetProperty("done").GetInt32());
+        var silence = (await emulator.GetJson("/EmulatorApi/Faults")).EnumerateArray().First(f => f.GetProperty("kind").GetString() == "Silence");
+        Assert.Equal("Active", silence.GetProperty("state").GetString());
+    }
+
     private const double AnalysisTime = 0.25;
 
     /// <summary>
@@ -270,25 +290,7 @@ public sealed class Panel3ServerTests : IDisposable
     /// </summary>
     private async Task<(PanelProcess Main, PanelProcess Slave, HubClient Hub, PanelProcess Emulator, Func<string, string, object> Param)> StartEmulatorAndProfile(params string[] mainArgs)
     {
-        Directory.CreateDirectory(Path.Combine(_dataDir, "EmulatorPresets"));
-        using (var zip = ZipFile.Open(Path.Combine(_dataDir, "EmulatorPresets", "GC.zip"), ZipArchiveMode.Create))
-        using (var vcc = new StreamWriter(zip.CreateEntry("GC.vcc").Open()))
-            vcc.Write($"""
-                <Devices>
-                  <Device Id="C" Number="1"><Param Id="Version" Assigned="1.0" Wrong="False" Sendable="True" /></Device>
-                  <Device Id="N" Number="1"><Param Id="X" Wrong="False" Sendable="False" /></Device>
-                  <Device Id="H" Number="1"><Param Id="Stage" Measured="0" Wrong="False" Sendable="True" /><Param Id="CST" Measured="0" Wrong="False" Sendable="True" />
-                    <Param Id="AnalysisTime" Assigned="{AnalysisTime.ToString(System.Globalization.CultureInfo.InvariantCulture)}" Wrong="False" Sendable="True" /></Device>
-                  <Device Id="FID" Number="1"><Param Id="S" Wrong="False" Sendable="True" /><Param Id="Frequency" Assigned="0" Wrong="False" Sendable="True" />
-                    <Param Id="M" Measured="False" Wrong="False" Sendable="True" /><Param Id="Channel" Assigned="1" Wrong="False" Sendable="True" /></Device>
-                </Devices>
-                """);
-
-        var main = Start(mainArgs.Concat(new[] { $"Port={FreePort()}", "DefaultProfileIp=127.0.0.1:2010" }).ToArray());
-        // Main runs the emulator in Emulator mode, a child process of its own, as the chromatograph at TCP 2010.
-        var emulator = new PanelProcess($"http://127.0.0.1:{await main.GetString("/Emulator/Run?config=GC&port=2010")}", null);
-        var devices = (await emulator.GetJson("/EmulatorApi/State")).GetProperty("devices").EnumerateArray().Select(d => d.GetProperty("id").GetString() + d.GetProperty("number").GetInt32());
-        Assert.Equal(new[] { "C1", "N1", "H1", "FID1" }, devices);
+        var (main, emulator) = await StartEmulator(0, mainArgs);
 
         var profiles = await main.GetJson("/profileManager/profiles");
         var slave = new PanelProcess((await main.GetString($"/profileManager/connect?profileId={profiles[0].GetProperty("id").GetString()}")).TrimEnd('/'), null);
@@ -309,6 +311,34 @@ public sealed class Panel3ServerTests : IDisposable
         Assert.True(analysisTime.Result.ValueKind == JsonValueKind.Object, $"H1AnalysisTime not received: {analysisTime.Error}\n{main.Output}");
         Assert.Equal(AnalysisTime, double.Parse(analysisTime.Result.GetProperty("Assigned").ToString(), System.Globalization.CultureInfo.InvariantCulture));
         return (main, slave, hub, emulator, Param);
+    }
+
+    /// <summary>
+    /// Main with the given arguments runs the emulator on TCP 2010 from a preset of a PM3 chromatograph with one start
+    /// channel, its stage as given, and a flame ionisation detector.
+    /// </summary>
+    private async Task<(PanelProcess Main, PanelProcess Emulator)> StartEmulator(int stage, params string[] mainArgs)
+    {
+        Directory.CreateDirectory(Path.Combine(_dataDir, "EmulatorPresets"));
+        using (var zip = ZipFile.Open(Path.Combine(_dataDir, "EmulatorPresets", "GC.zip"), ZipArchiveMode.Create))
+        using (var vcc = new StreamWriter(zip.CreateEntry("GC.vcc").Open()))
+            vcc.Write($"""
+                <Devices>
+                  <Device Id="C" Number="1"><Param Id="Version" Assigned="1.0" Wrong="False" Sendable="True" /></Device>
+                  <Device Id="N" Number="1"><Param Id="X" Wrong="False" Sendable="False" /></Device>
+                  <Device Id="H" Number="1"><Param Id="Stage" Measured="{stage}" Wrong="False" Sendable="True" /><Param Id="CST" Measured="0" Wrong="False" Sendable="True" />
+                    <Param Id="AnalysisTime" Assigned="{AnalysisTime.ToString(System.Globalization.CultureInfo.InvariantCulture)}" Wrong="False" Sendable="True" /></Device>
+                  <Device Id="FID" Number="1"><Param Id="S" Wrong="False" Sendable="True" /><Param Id="Frequency" Assigned="0" Wrong="False" Sendable="True" />
+                    <Param Id="M" Measured="False" Wrong="False" Sendable="True" /><Param Id="Channel" Assigned="1" Wrong="False" Sendable="True" /></Device>
+                </Devices>
+                """);
+
+        var main = Start(mainArgs.Concat(new[] { $"Port={FreePort()}", "DefaultProfileIp=127.0.0.1:2010" }).ToArray());
+        // Main runs the emulator in Emulator mode, a child process of its own, as the chromatograph at TCP 2010.
+        var emulator = new PanelProcess($"http://127.0.0.1:{await main.GetString("/Emulator/Run?config=GC&port=2010")}", null);
+        var devices = (await emulator.GetJson("/EmulatorApi/State")).GetProperty("devices").EnumerateArray().Select(d => d.GetProperty("id").GetString() + d.GetProperty("number").GetInt32());
+        Assert.Equal(new[] { "C1", "N1", "H1", "FID1" }, devices);
+        return (main, emulator);
     }
 
     private async Task<string> Login(string user)
