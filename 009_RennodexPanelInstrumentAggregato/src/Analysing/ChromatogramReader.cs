@@ -29,6 +29,12 @@ namespace Rennodex.Panel.Instrument.Aggregator.Analysing
                 // Concurrent first access may run Load more than once, but only one instance is
                 // kept.
                 var chromatogram = _chromatograms.GetOrAdd(chromatogramId, s => ChromatogramWrapper.Load(s, ChromatogramLoadLevels.All));
+                // A chromatogram whose file is not written yet loads as null; it is not kept, so a later call loads it.
+                if (chromatogram == null)
+                {
+                    _chromatograms.TryRemove(chromatogramId, out _);
+                    return null;
+                }
                 // Opened for reading on every access, including when already cached.
                 chromatogram.OpenToRead();
                 return chromatogram;

@@ -199,15 +199,18 @@ public sealed class Panel3ServerTests : IDisposable
         Assert.InRange((DateTime.UtcNow - started).TotalMinutes, AnalysisTime * 0.95, AnalysisTime * 1.5);
 
         // The data stand-in received the chromatogram of the sample's project, with the detector's signal: its
-        // baseline of 15 with noise, over the analysis time.
-        JsonArray injections = null;
+        // baseline of 15 with noise, over the analysis time. The samples are sent after the chromatogram.
+        JsonArray injections, signal;
         deadline = DateTime.UtcNow.AddSeconds(30);
-        while ((injections = await GetStandIn($"/projects/GC/injections")).All(i => i["recording"]?.GetValue<bool>() == true) && DateTime.UtcNow < deadline)
+        do
+        {
             await Task.Delay(500);
+            injections = await GetStandIn($"/projects/GC/injections");
+            var channelId = injections.Count == 1 ? injections[0]["channels"]?["values"]?[0]?["id"] : null;
+            signal = channelId == null ? new JsonArray() : await GetStandIn($"/projects/GC/samples/{injections[0]["id"]}_y_{channelId}");
+        } while (signal.Count <= 10 && DateTime.UtcNow < deadline);
         var injection = Assert.Single(injections);
         Assert.True(injection["channels"]?["values"] is JsonArray { Count: 1 }, injection.ToJsonString() + "\n" + main.Output);
-        var channel = injection["channels"]["values"][0];
-        var signal = await GetStandIn($"/projects/GC/samples/{injection["id"]}_y_{channel["id"]}");
         Assert.True(signal.Count > 10, injection.ToJsonString() + "\n" + main.Output);
         Assert.All(signal, v => Assert.InRange((double)v, 14, 16));
 

@@ -441,7 +441,11 @@ public sealed class MelsaNiaSchedulerTests : IDisposable
             if (analyses.Length == 0)
                 continue;
             var chromatogramId = Assert.Single(analyses);
-            var channelId = (await slave.GetJson($"/Signals/channels?chromatogramId={chromatogramId}")).EnumerateArray().Single().GetProperty("id").GetString();
+            // While the analysis is being written, its files may not all be readable yet.
+            var channels = await slave.Get($"/Signals/channels?chromatogramId={chromatogramId}");
+            if (!channels.IsSuccessStatusCode)
+                continue;
+            var channelId = JsonDocument.Parse(await channels.Content.ReadAsStringAsync()).RootElement.EnumerateArray().Single().GetProperty("id").GetString();
             samples = (await slave.GetJson($"/Signals/samples?chromatogramId={chromatogramId}&channelId={channelId}&offset=0"))
                 .EnumerateArray().Select(v => v.GetDouble()).ToArray();
         }
