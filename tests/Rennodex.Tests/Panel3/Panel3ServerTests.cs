@@ -288,8 +288,8 @@ public sealed class Panel3ServerTests : IDisposable
     private const double AnalysisTime = 0.25;
 
     /// <summary>
-    /// Main with the given arguments runs the emulator on TCP 2010 from a preset of a PM3 chromatograph with one start
-    /// channel and a flame ionisation detector; the default GC profile runs in a Slave and gets the emulator's params.
+    /// The emulator as StartEmulator runs it, its start channel's stage 0; the default GC profile runs in a Slave and
+    /// gets the emulator's params.
     /// </summary>
     private async Task<(PanelProcess Main, PanelProcess Slave, HubClient Hub, PanelProcess Emulator, Func<string, string, object> Param)> StartEmulatorAndProfile(params string[] mainArgs)
     {
