@@ -1,4 +1,5 @@
 using System;
+using System.Text.Json.Serialization;
 using System.Xml.Serialization;
 using Rennodex.Panel.Common.Helpers;
 
@@ -67,13 +68,13 @@ namespace Rennodex.Panel.Common
         /// <summary>
         /// The parameter this reference points at now, found through ParamFinder; null when none.
         /// </summary>
-        [XmlIgnore]
+        [XmlIgnore, JsonIgnore]
         public Param Param => ParamFinder.Find(this);
 
         /// <summary>
         /// Value type of the referenced parameter, as its description gives it.
         /// </summary>
-        [XmlIgnore]
+        [XmlIgnore, JsonIgnore]
         public Type Type => Param?.Info?.Type;
 
         /// <summary>

@@ -291,7 +291,7 @@ public sealed class Panel3ServerTests : IDisposable
     /// The emulator as StartEmulator runs it, its start channel's stage 0; the default GC profile runs in a Slave and
     /// gets the emulator's params.
     /// </summary>
-    private async Task<(PanelProcess Main, PanelProcess Slave, HubClient Hub, PanelProcess Emulator, Func<string, string, object> Param)> StartEmulatorAndProfile(params string[] mainArgs)
+    internal async Task<(PanelProcess Main, PanelProcess Slave, HubClient Hub, PanelProcess Emulator, Func<string, string, object> Param)> StartEmulatorAndProfile(params string[] mainArgs)
     {
         var (main, emulator) = await StartEmulator(0, mainArgs);
 
