@@ -250,9 +250,11 @@ namespace Rennodex.VirtualChromatograph.CALNOREN.PDA
                         // в случае неоконченного прочтения продолжем чиать из оставшегося
                         if (_prevBytesRead > 0)
                         {
-                            // читаем окончание
-                            if (_inBuffer.Length - _prevBytesRead == inStream.Read(_inBuffer, _prevBytesRead, _inBuffer.Length - _prevBytesRead))
-                                _parse();
+                            // читаем окончание; a read still short of the frame is kept for the next call
+                            _prevBytesRead += inStream.Read(_inBuffer, _prevBytesRead, _inBuffer.Length - _prevBytesRead);
+                            if (_prevBytesRead < _inBuffer.Length)
+                                return;
+                            _parse();
                         }
 
                         int bytesRead;
@@ -268,9 +270,9 @@ namespace Rennodex.VirtualChromatograph.CALNOREN.PDA
                         }
 
                         // The input is cut into fixed 824-byte frames. A short read is kept at the
-                        // start of the buffer, and its length is stored here so the next call can
+                        // start of the buffer, and its length is stored here so the next calls can
                         // finish that frame. For example, if 500 bytes arrive, 500 is stored and
-                        // the next call must supply the remaining 324.
+                        // the remaining 324 may come in one call or in several.
                         _prevBytesRead = bytesRead;
                     }
                     catch (Exception e)

@@ -15,8 +15,8 @@ namespace Rennodex.Tests.VirtualChromatograph
 
         /// <summary>
         /// The PDA device plugin, found by the plugin manager, joins the virtual chromatograph: a
-        /// system status frame (code 0x26) from the detector reaches the PM3 client as the lamp's
-        /// measured use time.
+        /// system status frame (code 0x26) from the detector, read in several pieces, reaches the PM3
+        /// client as the lamp's measured use time.
         /// </summary>
         [Fact]
         public void PdaPlugin_FoundByPluginManager_PassesDetectorStatusToPm3()
@@ -44,11 +44,16 @@ namespace Rennodex.Tests.VirtualChromatograph
 
                 // The host opens the device connections.
                 wrapper.Connection.Open();
-                using var device = detector.AcceptTcpClient();
+                using var device = HeldConnection(detector, wrapper);
                 var frame = new byte[824];
                 BitConverter.GetBytes(0x26u).CopyTo(frame, 0);
                 BitConverter.GetBytes(1234f).CopyTo(frame, 24);
-                device.GetStream().Write(frame);
+                // The frame comes in pieces, as a stream may hand it over: the host finishes it over several reads.
+                foreach (var piece in frame.Chunk(300))
+                {
+                    device.GetStream().Write(piece);
+                    Thread.Sleep(50);
+                }
 
                 var buffer = new byte[65536];
                 var until = DateTime.UtcNow.AddSeconds(10);
@@ -75,6 +80,26 @@ namespace Rennodex.Tests.VirtualChromatograph
                 lc.Dispose();
                 detector.Stop();
             }
+        }
+
+        /// <summary>
+        /// The detector's end of the connection the host holds. A connect the host gave up (one slow
+        /// to complete, as under load) stays queued at the detector ahead of it.
+        /// </summary>
+        private static TcpClient HeldConnection(TcpListener detector, LcDeviceWrapper wrapper)
+        {
+            var until = DateTime.UtcNow.AddSeconds(10);
+            while (!wrapper.Connection.IsConnected && DateTime.UtcNow < until)
+            {
+                Thread.Sleep(10);
+            }
+            var device = detector.AcceptTcpClient();
+            while (detector.Pending())
+            {
+                device.Dispose();
+                device = detector.AcceptTcpClient();
+            }
+            return device;
         }
     }
 }
