@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using Rennodex.A4MSD.Data;
 using Rennodex.Msd.AutoTune.Helpers;
 using Rennodex.Msd.Communication.Helpers;
 using Rennodex.Msd.Communication.Scanning;

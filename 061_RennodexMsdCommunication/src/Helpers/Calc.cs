@@ -2,42 +2,6 @@ using System.Collections.Generic;
 
 namespace Rennodex.Msd.Communication.Helpers
 {
-    /// <summary>
-    /// A run of values above zero, from Index1 to Index2 inclusive.
-    /// </summary>
-    public struct CentroidInterval
-    {
-        public readonly int Index1;
-        public readonly int Index2;
-
-        public CentroidInterval(int index1, int index2)
-        {
-            Index1 = index1;
-            Index2 = index2;
-        }
-
-        public static IEnumerable<CentroidInterval> Split(IList<double> values)
-        {
-            var start = -1;
-            for (var i = 0; i < values.Count; i++)
-            {
-                if (values[i] > 0)
-                {
-                    if (start < 0) start = i;
-                }
-                else if (start >= 0)
-                {
-                    yield return new CentroidInterval(start, i - 1);
-                    start = -1;
-                }
-            }
-            if (start >= 0)
-            {
-                yield return new CentroidInterval(start, values.Count - 1);
-            }
-        }
-    }
-
     public static class Line
     {
         /// <summary>

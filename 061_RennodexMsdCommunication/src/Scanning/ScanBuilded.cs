@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Rennodex.Msd.Communication.Helpers;
+using Rennodex.A4MSD.Data;
 using Rennodex.Msd.Communication.Web;
 
 namespace Rennodex.Msd.Communication.Scanning
@@ -49,7 +49,7 @@ namespace Rennodex.Msd.Communication.Scanning
         }
 
         /// <summary>
-        /// One centroid for each run of values above zero: the intensity-weighted mass and the top value.
+        /// One centroid for each peak (cut at the minima between peaks): the intensity-weighted mass and the top value.
         /// </summary>
         public IEnumerable<Centroid> Centroids
         {

@@ -1,9 +1,11 @@
 using System.Net;
 using System.Net.Sockets;
 using System.Diagnostics;
+using System.Globalization;
 using System.Text;
 using System.Text.Json;
 using System.Text.Json.Nodes;
+using System.Text.RegularExpressions;
 using System.Xml.Linq;
 using Rennodex.Panel.Common;
 using Rennodex.Stubs.MelsaNiaGc;
@@ -189,6 +191,12 @@ public sealed class MsdPanelTests : IDisposable
         while (!(Directory.Exists(reports) && Directory.EnumerateFiles(reports, "*", SearchOption.AllDirectories).Any()) && DateTime.UtcNow < deadline)
             await Task.Delay(500);
         Assert.NotEmpty(Directory.EnumerateFiles(reports, "*", SearchOption.AllDirectories));
+        // The full-range scan's centroid in the 69 window gives the report its mass (read again while the file is written).
+        var report = Directory.EnumerateFiles(reports, "*.yml", SearchOption.AllDirectories).Single();
+        Match mass;
+        while (!(mass = Regex.Match(File.ReadAllText(report), @"- v: 69\s[\s\S]*?mass: \[([^,\]]+),")).Success && DateTime.UtcNow < deadline)
+            await Task.Delay(500);
+        Assert.InRange(double.Parse(mass.Groups[1].Value, CultureInfo.InvariantCulture), 68.5, 69.5);
     }
 
     private PanelProcess Start(params string[] args) => Start(null, args);
