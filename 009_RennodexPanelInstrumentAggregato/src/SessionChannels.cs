@@ -69,8 +69,10 @@ namespace Rennodex.Panel.Instrument.Aggregator
                         if (!(param.Tag is ChromatographDevice instrument))
                             return;
                         // Integrable channels take their info from every parameter of the owning
-                        // device, not just the signal parameter.
+                        // device, and from the signal parameter itself, which the device is given
+                        // later on the panel thread.
                         instrument.Params.ProcessAll(p => channel.UpdateChannelInfo(p));
+                        channel.UpdateChannelInfo(param);
                     }
                     else
                         channel.UpdateChannelInfo(param);

@@ -126,7 +126,7 @@ public sealed class Panel3ServerTests : IDisposable
     [Fact]
     public async Task GcProfile_RunsAnAnalysisOnTheEmulatorStartedByMain_ForItsAnalysisTime_WithTheEmulatorSignal()
     {
-        var (main, slave, hub, emulator, param) = await StartEmulatorAndProfile("/Main");
+        var (main, slave, hub, emulator, param) = await StartEmulatorAndProfile(1, "/Main");
         using (var request = new HttpRequestMessage(HttpMethod.Post, slave.Url + "/aggregatorRest/start?channel=0"))
         {
             request.Headers.TryAddWithoutValidation("Authorization", await Login("operator"));
@@ -159,7 +159,7 @@ public sealed class Panel3ServerTests : IDisposable
     [Fact]
     public async Task GcProfile_RunsAPlanOnTheEmulator_RecordsTheEmulatorSignal_AndUploadsTheChromatogram()
     {
-        var (main, slave, hub, _, param) = await StartEmulatorAndProfile("/Main");
+        var (main, slave, hub, _, param) = await StartEmulatorAndProfile(1, "/Main");
         var token = await Login("operator");
         async Task<JsonNode> Call(string path, JsonNode body = null)
         {
@@ -237,7 +237,7 @@ public sealed class Panel3ServerTests : IDisposable
     public async Task Player_ReplaysTheExchangeThatAProfileLogged_ToAPm3Profile()
     {
         var from = DateTime.Now.AddSeconds(-1);
-        var (main, slave, hub, emulator, _) = await StartEmulatorAndProfile("/Main", "/DiagnosticLog");
+        var (main, slave, hub, emulator, _) = await StartEmulatorAndProfile(1, "/Main", "/DiagnosticLog");
         await main.GetString("/Emulator/Close?port=2010");
 
         // The profile's log of its exchange with the emulator is one interval of the PM3 instrument at 127.0.0.1.
@@ -285,15 +285,56 @@ public sealed class Panel3ServerTests : IDisposable
         Assert.Equal("Active", silence.GetProperty("state").GetString());
     }
 
+    /// <summary>
+    /// Each detector of the profile gets its local diagnostic channel, written while the profile runs; a Main started
+    /// with pnl_url joins the upper server, which lists the channels and reads one's samples through /diagnostic.
+    /// </summary>
+    [Fact]
+    public async Task Diagnostics_EachDetectorIsWritten_AndTheUpperServerListsAndReadsTheChannels()
+    {
+        // The upper server has its own data folder; its tunnels take ports above those the lower Main gives its processes.
+        var upper = Start("/Main", $"Port={FreePort()}", "PortRange=6000-6999", $"data_dir={Path.Combine(_dataDir, "upper")}");
+        await upper.GetString("/ServerInfo");
+        var (main, slave, _, _, _) = await StartEmulatorAndProfile(2, "/Main", $"pnl_url={upper.Url}");
+        var profileId = (await main.GetJson("/profileManager/profiles"))[0].GetProperty("id").GetString();
+        using (var request = new HttpRequestMessage(HttpMethod.Post, slave.Url + "/aggregatorRest/start?channel=0"))
+        {
+            request.Headers.TryAddWithoutValidation("Authorization", await Login("operator"));
+            Assert.Equal(HttpStatusCode.OK, (await PanelProcess.Http.SendAsync(request)).StatusCode);
+        }
+        // A few seconds of the analysis are written.
+        await Task.Delay(3000);
+
+        var channelIds = new[] { "PM3_1_FID1S", "PM3_1_FID2S" };
+        var local = Path.Combine(_dataDir, "LocalDiagnostic", profileId);
+        Assert.Equal(channelIds, Directory.GetDirectories(local).Select(Path.GetFileName).Order());
+        Assert.All(channelIds, id => Assert.NotEmpty(Directory.GetFiles(Path.Combine(local, id), "*.sam")));
+
+        var channels = await upper.GetJson($"/diagnostic/channels?profileId={profileId}");
+        Assert.Equal(channelIds, channels.EnumerateArray().Select(c => c.GetProperty("id").GetString()).Order());
+
+        var samples = await upper.Post("/diagnostic/samples", JsonSerializer.Serialize(new
+        {
+            profileId, channelId = channelIds[0], start = DateTime.Now.AddMinutes(-5), stop = DateTime.Now.AddMinutes(5),
+        }));
+        Assert.Equal(HttpStatusCode.OK, samples.StatusCode);
+        var meta = JsonDocument.Parse(samples.Headers.GetValues("X-channel-meta").Single()).RootElement;
+        Assert.Equal(channelIds[0], meta.GetProperty("id").GetString());
+        // The detector's signal, the emulator's baseline of 15 with noise, as 4-byte floats.
+        var bytes = await samples.Content.ReadAsByteArrayAsync();
+        Assert.NotEmpty(bytes);
+        Assert.All(Enumerable.Range(0, bytes.Length / 4), i => Assert.InRange(BitConverter.ToSingle(bytes, i * 4), 14, 16));
+    }
+
     private const double AnalysisTime = 0.25;
 
     /// <summary>
     /// The emulator as StartEmulator runs it, its start channel's stage 0; the default GC profile runs in a Slave and
     /// gets the emulator's params.
     /// </summary>
-    private async Task<(PanelProcess Main, PanelProcess Slave, HubClient Hub, PanelProcess Emulator, Func<string, string, object> Param)> StartEmulatorAndProfile(params string[] mainArgs)
+    private async Task<(PanelProcess Main, PanelProcess Slave, HubClient Hub, PanelProcess Emulator, Func<string, string, object> Param)> StartEmulatorAndProfile(int detectors, params string[] mainArgs)
     {
-        var (main, emulator) = await StartEmulator(0, mainArgs);
+        var (main, emulator) = await StartEmulator(0, detectors, mainArgs);
 
         var profiles = await main.GetJson("/profileManager/profiles");
         var slave = new PanelProcess((await main.GetString($"/profileManager/connect?profileId={profiles[0].GetProperty("id").GetString()}")).TrimEnd('/'), null);
@@ -318,9 +359,9 @@ public sealed class Panel3ServerTests : IDisposable
 
     /// <summary>
     /// Main with the given arguments runs the emulator on TCP 2010 from a preset of a PM3 chromatograph with one start
-    /// channel, its stage as given, and a flame ionisation detector.
+    /// channel, its stage as given, and flame ionisation detectors FID1, FID2... on the channels of their numbers.
     /// </summary>
-    private async Task<(PanelProcess Main, PanelProcess Emulator)> StartEmulator(int stage, params string[] mainArgs)
+    private async Task<(PanelProcess Main, PanelProcess Emulator)> StartEmulator(int stage, int detectors = 1, params string[] mainArgs)
     {
         Directory.CreateDirectory(Path.Combine(_dataDir, "EmulatorPresets"));
         using (var zip = ZipFile.Open(Path.Combine(_dataDir, "EmulatorPresets", "GC.zip"), ZipArchiveMode.Create))
@@ -331,8 +372,10 @@ public sealed class Panel3ServerTests : IDisposable
                   <Device Id="N" Number="1"><Param Id="X" Wrong="False" Sendable="False" /></Device>
                   <Device Id="H" Number="1"><Param Id="Stage" Measured="{stage}" Wrong="False" Sendable="True" /><Param Id="CST" Measured="0" Wrong="False" Sendable="True" />
                     <Param Id="AnalysisTime" Assigned="{AnalysisTime.ToString(System.Globalization.CultureInfo.InvariantCulture)}" Wrong="False" Sendable="True" /></Device>
-                  <Device Id="FID" Number="1"><Param Id="S" Wrong="False" Sendable="True" /><Param Id="Frequency" Assigned="0" Wrong="False" Sendable="True" />
-                    <Param Id="M" Measured="False" Wrong="False" Sendable="True" /><Param Id="Channel" Assigned="1" Wrong="False" Sendable="True" /></Device>
+                  {string.Concat(Enumerable.Range(1, detectors).Select(n => $"""
+                  <Device Id="FID" Number="{n}"><Param Id="S" Wrong="False" Sendable="True" /><Param Id="Frequency" Assigned="0" Wrong="False" Sendable="True" />
+                    <Param Id="M" Measured="False" Wrong="False" Sendable="True" /><Param Id="Channel" Assigned="{n}" Wrong="False" Sendable="True" /></Device>
+                  """))}
                 </Devices>
                 """);
 
@@ -340,7 +383,7 @@ public sealed class Panel3ServerTests : IDisposable
         // Main runs the emulator in Emulator mode, a child process of its own, as the chromatograph at TCP 2010.
         var emulator = new PanelProcess($"http://127.0.0.1:{await main.GetString("/Emulator/Run?config=GC&port=2010")}", null);
         var devices = (await emulator.GetJson("/EmulatorApi/State")).GetProperty("devices").EnumerateArray().Select(d => d.GetProperty("id").GetString() + d.GetProperty("number").GetInt32());
-        Assert.Equal(new[] { "C1", "N1", "H1", "FID1" }, devices);
+        Assert.Equal(new[] { "C1", "N1", "H1" }.Concat(Enumerable.Range(1, detectors).Select(n => $"FID{n}")), devices);
         return (main, emulator);
     }
 
@@ -356,7 +399,8 @@ public sealed class Panel3ServerTests : IDisposable
 
     private PanelProcess StartIn(string program, params string[] args)
     {
-        var process = PanelProcess.Start(program, args.Concat(new[]
+        // The given arguments come last: a key given twice keeps its last value.
+        var process = PanelProcess.Start(program, new[]
         {
             $"data_dir={_dataDir}",
             $"anl_url={_licenseServer.Url}",
@@ -364,7 +408,7 @@ public sealed class Panel3ServerTests : IDisposable
             $"auth_url={_authServer.Url}",
             // The message server the profile posts to; nothing answers there.
             $"msg_url=http://127.0.0.1:{FreePort()}/ws/pnl",
-        }).ToArray());
+        }.Concat(args).ToArray());
         _processes.Add(process);
         return process;
     }
