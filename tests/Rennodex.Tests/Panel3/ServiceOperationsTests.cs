@@ -15,7 +15,7 @@ public sealed class ServiceOperationsTests : IDisposable
     [Fact]
     public async Task Operation_SetsAParamOfTheProfilesInstrument_AndAStepWithoutParamReportsItsError()
     {
-        var (main, slave, hub, emulator, param) = await _server.StartEmulatorAndProfile("/Main");
+        var (main, slave, hub, emulator, param) = await _server.StartEmulatorAndProfile(1, "/Main");
         using var operations = await Panel3ServerTests.HubClient.Connect(slave.Url + "/serviceOperations");
         async Task<JsonElement> Call(string target, params object[] arguments)
         {
