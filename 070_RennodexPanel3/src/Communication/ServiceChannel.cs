@@ -962,11 +962,12 @@ namespace Rennodex.Panel3.Communication
 
             var bundle = SamplesTimers.GetOrAdd(request.profileId + request.channelId, _ => new DiagnosticTimerBundle());
 
-            bundle.Event = new ManualResetEvent(false);
-            bundle.Event.Reset();
-            bundle.Timer = new Timer(_ =>
+            // Each request waits on its own event and timer: a second request for the channel replaces the bundle's.
+            var received = bundle.Event = new ManualResetEvent(false);
+            received.Reset();
+            var timer = bundle.Timer = new Timer(_ =>
             {
-                bundle.Event.Set();
+                received.Set();
             });
             
             hubContext.Clients
@@ -977,8 +978,8 @@ namespace Rennodex.Panel3.Communication
             
             EventsLogger.Info(nameof(ServiceChannel), $"Ожидаю диагностику от локальных серверов; Профиль: {request.profileId}; Канал {request.channelId}; Старт: {request.start}; Стоп: {request.stop}");
             
-            bundle.Timer.Change(5000, 0); // если в течении 5 сек не будет ни одного ответа, метод вернёт управление
-            bundle.Event.WaitOne(TimeSpan.FromMinutes(1)); // но всё равно, не больше 1 минуты ждём. 
+            timer.Change(5000, 0); // если в течении 5 сек не будет ни одного ответа, метод вернёт управление
+            received.WaitOne(TimeSpan.FromMinutes(1)); // но всё равно, не больше 1 минуты ждём. 
             EventsLogger.Info(nameof(ServiceChannel), $"Диагностика от локальных серверов получена; Профиль: {request.profileId}; Канал {request.channelId}; Старт: {request.start}; Стоп: {request.stop}");
             
             SamplesTimers.TryRemove(request.profileId + request.channelId, out _);
