@@ -252,7 +252,7 @@ public sealed class MelsaNiaSlaveTests : IDisposable
             var infos = (await hub.Invoke("GetInstrumentInfos")).Result;
             serial = infos.ValueKind != System.Text.Json.JsonValueKind.Array ? null : infos.EnumerateArray()
                 .Where(i => i.GetProperty("PluginId").GetString() == "MelsaNia")
-                .Select(i => i.GetProperty("SerialNumber").GetString()).FirstOrDefault();
+                .Select(i => i.TryGetProperty("SerialNumber", out var number) ? number.GetString() : null).FirstOrDefault();
         }
         Assert.Equal(Serial, serial);
 
@@ -411,7 +411,7 @@ public sealed class MelsaNiaSchedulerTests : IDisposable
             await Task.Delay(250);
             var infos = (await hub.Invoke("GetInstrumentInfos")).Result;
             gc = infos.ValueKind != JsonValueKind.Array ? default : infos.EnumerateArray()
-                .FirstOrDefault(i => i.GetProperty("PluginId").GetString() == "MelsaNia" && i.GetProperty("SerialNumber").GetString() == "MN-777002");
+                .FirstOrDefault(i => i.GetProperty("PluginId").GetString() == "MelsaNia" && i.TryGetProperty("SerialNumber", out var number) && number.GetString() == "MN-777002");
         }
         var signal = new { InstrumentId = gc.GetProperty("Id").GetString(), InstrumentIndex = uploaded.GetProperty("instruments")[0].GetProperty("index").GetInt32(), DeviceId = "FID", DeviceNumber = 1, Id = "S" };
         var channel = (await hub.Invoke("GetChannelSettings", signal, 0)).Result;
