@@ -702,7 +702,7 @@ namespace CalculationPlugIn
                 dateConcentrationPairsO2.Add(new DateConcentrationPair { Index = i + 1, AnalyseDate = DateTime.Parse(analysis.AnalyseDate, _culture), Concentration = double.Parse(analysis.O2.MeasuredValue.Split('+')[0], _culture), LimitValue = double.Parse(analysis.O2.LimitValue, _culture) });
                 dateConcentrationPairsN2.Add(new DateConcentrationPair { Index = i + 1, AnalyseDate = DateTime.Parse(analysis.AnalyseDate, _culture), Concentration = double.Parse(analysis.N2.MeasuredValue.Split('+')[0], _culture), LimitValue = double.Parse(analysis.N2.LimitValue, _culture) });
                 dateConcentrationPairsH2O.Add(new DateConcentrationPair { Index = i + 1, AnalyseDate = DateTime.Parse(analysis.AnalyseDate, _culture), Concentration = double.Parse(analysis.H2O.MeasuredValue.Split('+')[0], _culture), LimitValue = double.Parse(analysis.H2O.LimitValue, _culture) });
-                dateConcentrationPairsIonol.Add(new DateConcentrationPair { Index = i + 1, AnalyseDate = DateTime.Parse(analysis.AnalyseDate, _culture), Concentration = double.Parse(analysis.Ionol.MeasuredValue.Split('+')[0], _culture), LimitValue = double.Parse(analysis.H2.LimitValue, _culture) });
+                dateConcentrationPairsIonol.Add(new DateConcentrationPair { Index = i + 1, AnalyseDate = DateTime.Parse(analysis.AnalyseDate, _culture), Concentration = double.Parse(analysis.Ionol.MeasuredValue.Split('+')[0], _culture), LimitValue = double.Parse(analysis.Ionol.LimitValue, _culture) });
             }
             // IndexComponent 0 to 10 follows the order of _components, which supplies the chart
             // title for the same index.
