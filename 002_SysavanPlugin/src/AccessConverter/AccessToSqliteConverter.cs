@@ -640,16 +640,13 @@ namespace SysavanPlugin.AccessConverter
                                 place.PlaceKey = (int)rows[0];
                                 place.Place = rows[1].ToString();
 
-                                // Duplicates are checked by place name, not by key. The first key
-                                // seen for a name wins, and a later place with the same name but a
-                                // different key is dropped. Transformers that reference the
-                                // dropped key then point at a key that is absent from the new
-                                // TransformerPlace table.
+                                // Duplicates are checked by place key, so every key is inserted
+                                // once, even when two places share the same name.
                                 bool containsFlag = false;
                                 //проверить есть ли эти значения в соответствующей таблице вцелом
                                 foreach (TransformerPlace transformerPlace in TransformerPlaces)
                                 {
-                                    if (transformerPlace.Place == place.Place)
+                                    if (transformerPlace.PlaceKey == place.PlaceKey)
                                     {
                                         containsFlag = true;
                                     }
