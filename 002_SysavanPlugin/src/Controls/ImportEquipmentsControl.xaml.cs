@@ -117,10 +117,11 @@ namespace SysavanPlugin.Controls
                 ImportSourcePath = openFileDialog.FileName;
                 if (File.Exists(ImportSourcePath))
                 {
+                    TreeItemsSource.Clear();
                     if (ExternalConnection.Open(ImportSourcePath, false))
                     {
-                        // Each opened file adds another root, and roots from earlier files stay in
-                        // TreeItemsSource. Tree levels are 0 root, 1 station, 2 place and 3
+                        // Each opened file replaces the root in TreeItemsSource, since drops read
+                        // from the latest opened file. Tree levels are 0 root, 1 station, 2 place and 3
                         // transformer; DragOver and Drop rely on these numbers.
                         var mainTreeNode = new TreeNode(null)
                         {
@@ -321,6 +322,8 @@ namespace SysavanPlugin.Controls
                         var placeId =
                             CurrentConnection.GetLastId("TransformerPlace",
                                 "TransformerPlaceKey") + 1;
+                        temp.TKey = placeId;
+                        temp.Parent = source;
                         // Single quotes in the name are doubled so the name stays one SQL string
                         // literal: Bay 'A' becomes 'Bay ''A'''.
                         var executeQuery =
