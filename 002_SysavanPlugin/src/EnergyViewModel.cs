@@ -2715,6 +2715,8 @@ namespace SysavanPlugin
                         TKey = transformer.Item3,
                         IsExpanded = false
                     };
+
+                    parentNode.Children.Add(transformerNode);
                 }
             }
         }
@@ -3116,11 +3118,11 @@ namespace SysavanPlugin
                     }
                     else if (SelectedSetupNode.Parent.Name.EndsWith(Properties.Resources.EnergyViewModel_GetSetupTree_EnterGasConcentrationSet))
                     {
-                        // A name ending in the suffix maps to code 1; any other name maps to 2.
+                        // A name ending in the suffix maps to code 2; any other name maps to 1.
                         _guarantee =
                             SelectedSetupNode.Name.EndsWith(Properties.Resources.EnergyViewModel_GetSetupTree_Guarantee)
-                                ? 1
-                                : 2;
+                                ? 2
+                                : 1;
                         SelectedSetupIndex = 2;
                     }
 
@@ -3180,9 +3182,9 @@ namespace SysavanPlugin
                     }
                 }
 
-                // For code 1 the suffix after the last space is cut off, so the name matches the
+                // For code 2 the suffix after the last space is cut off, so the name matches the
                 // class stored in the table.
-                var vClassName = _guarantee == 1
+                var vClassName = _guarantee == 2
                     ? SelectedSetupNode.Name.Substring(0, SelectedSetupNode.Name.LastIndexOf(" ", StringComparison.Ordinal))
                     : SelectedSetupNode.Name;
 
@@ -4087,12 +4089,12 @@ namespace SysavanPlugin
                 {
                     if (analyse.AnalyseDate.Equals(analyseDate))
                     {
-                        var selectKeyList = new List<string>(Connection.GetStringCollection("SELECT AnalysPassportTableKey FROM AnalysPassportTable WHERE AnalysDate='" + SqlText(analyse.AnalyseDate) + "';", "AnalysPassportTableKey"));
+                        var selectKeyList = new List<string>(Connection.GetStringCollection("SELECT AnalysPassportTableKey FROM AnalysPassportTable WHERE TransformerKey=" + SelectedTransformer.Key + " AND AnalysDate='" + SqlText(analyse.AnalyseDate) + "';", "AnalysPassportTableKey"));
                         if (selectKeyList.Count > 0)
                         {
                             keyAnalyse = Convert.ToInt32(selectKeyList[0]);
+                            return true;
                         }
-                        return true;
                     }
                 }
 
@@ -4862,7 +4864,7 @@ namespace SysavanPlugin
 
             foreach (var item in checkedAnalysList)
             {
-                dates += DateTime.Parse(((Analyse)item).AnalyseDate).ToShortDateString() + "\n";
+                dates += DateTime.Parse(((Analyse)item).AnalyseDate, _culture).ToShortDateString() + "\n";
             }
 
             if (MessageBox.Show(string.Format(Properties.Resources.EnergyViewModel_AverageAnalysis_ReallyAverage, dates),
@@ -4871,7 +4873,10 @@ namespace SysavanPlugin
                 return;
             }
 
+            var averagedSource = (Analyse)checkedAnalysList[checkedAnalysList.Count - 1];
+            var sourceKey = averagedSource.Key;
             Connection.InsertAnalyseToBase(new List<Analyse> { AverageAnalyses(checkedAnalysList) }, SelectedTransformer.Key);
+            averagedSource.Key = sourceKey;
 
             if (MessageBox.Show(Properties.Resources.EnergyViewModel_AverageAnalysis_DeleteAfterAverage, Properties.Resources.EnergyViewModel_DeleteItem_DeleteInDb,
                     MessageBoxButton.YesNo, MessageBoxImage.Exclamation) == MessageBoxResult.Yes)
