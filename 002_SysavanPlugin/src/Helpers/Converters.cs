@@ -41,7 +41,7 @@ namespace SysavanPlugin.Helpers
         {
             double outValue;
             // Input that does not parse as a number is written back as "0" with the same tail.
-            if(Double.TryParse(value.ToString(), out outValue))
+            if(Double.TryParse(value.ToString().Replace(".", ","), NumberStyles.Float | NumberStyles.AllowThousands, _culture, out outValue))
             {
                 var convertedValue = value.ToString().Replace(".", ",");
                 // Returns the accuracy unchanged as the second value, so the binding's precision
@@ -71,7 +71,7 @@ namespace SysavanPlugin.Helpers
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
         {
             double outValue;
-            if (double.TryParse(value.ToString(), out outValue))
+            if (double.TryParse(value.ToString().Replace(".", ","), NumberStyles.Float | NumberStyles.AllowThousands, _culture, out outValue))
             {
                 return value.ToString().Replace(".", ",") + _oldStr;
             }
@@ -93,12 +93,12 @@ namespace SysavanPlugin.Helpers
             var sourceValue = values[0].ToString().Replace(".", ",");
 
             // These checks see the value after dots become commas, so they match only the exact
-            // texts listed. Negative "-Infinity" is not among them.
-            if(sourceValue.Equals("NaN") || sourceValue.Equals("Infinity") || sourceValue.Equals("бесконечность") || sourceValue.Equals("-бесконечность"))
+            // texts listed.
+            if(sourceValue.Equals("NaN") || sourceValue.Equals("Infinity") || sourceValue.Equals("-Infinity") || sourceValue.Equals("бесконечность") || sourceValue.Equals("-бесконечность"))
             {
-                // Only this exact text shows as "-∞". "NaN" and the other listed texts show as
+                // Only the negative texts show as "-∞". "NaN" and the other listed texts show as
                 // "∞".
-                if(sourceValue.Equals("-бесконечность"))
+                if(sourceValue.Equals("-бесконечность") || sourceValue.Equals("-Infinity"))
                 {
                     sourceValue = "-∞";
                     return sourceValue;
@@ -146,9 +146,9 @@ namespace SysavanPlugin.Helpers
                 return "n/d";
             }
 
-            if (sourceValue.Equals("NaN") || sourceValue.Equals("Infinity") || sourceValue.Equals("бесконечность") || sourceValue.Equals("-бесконечность"))
+            if (sourceValue.Equals("NaN") || sourceValue.Equals("Infinity") || sourceValue.Equals("-Infinity") || sourceValue.Equals("бесконечность") || sourceValue.Equals("-бесконечность"))
             {
-                if (sourceValue.Equals("-бесконечность"))
+                if (sourceValue.Equals("-бесконечность") || sourceValue.Equals("-Infinity"))
                 {
                     sourceValue = "-∞";
                     return sourceValue;
