@@ -914,8 +914,8 @@ namespace ExportReportPlugIn
             // A measured value equal to the limit counts as normal; only a value strictly below it
             // selects the defect conclusion. For example, 0.2 against 0.3 is a defect. The new
             // text is written into the shared SelectedAnalyse, so it stays there after export.
-            double measuredValue = double.Parse(SelectedAnalyse.Ionol.MeasuredValue.Split('+')[0]);
-            double limitValue = double.Parse(SelectedAnalyse.Ionol.LimitValue);
+            double measuredValue = double.Parse(SelectedAnalyse.Ionol.MeasuredValue.Split('+')[0], _ru);
+            double limitValue = double.Parse(SelectedAnalyse.Ionol.LimitValue, _ru);
 
             if (measuredValue < limitValue)
             {
@@ -1403,49 +1403,48 @@ namespace ExportReportPlugIn
                             break;
                         case "[AnalysesTableH2]":
                             _worksheet.Cells[insertRow, col].Style.Numberformat.Format = _numberFormat;
-                            // Unlike the defective-transformer table, these parses use the current
-                            // thread culture. The same text can therefore parse differently here.
-                            _worksheet.Cells[insertRow, col].Value = double.Parse(analyse.H2.MeasuredValue.Split('+')[0]);
+                            // As in the defective-transformer table, values are parsed with ru-RU.
+                            _worksheet.Cells[insertRow, col].Value = double.Parse(analyse.H2.MeasuredValue.Split('+')[0], _ru);
                             break;
                         case "[AnalysesTableCH4]":
                             _worksheet.Cells[insertRow, col].Style.Numberformat.Format = _numberFormat;
-                            _worksheet.Cells[insertRow, col].Value = double.Parse(analyse.CH4.MeasuredValue.Split('+')[0]);
+                            _worksheet.Cells[insertRow, col].Value = double.Parse(analyse.CH4.MeasuredValue.Split('+')[0], _ru);
                             break;
                         case "[AnalysesTableC2H2]":
                             _worksheet.Cells[insertRow, col].Style.Numberformat.Format = _numberFormat;
-                            _worksheet.Cells[insertRow, col].Value = double.Parse(analyse.C2H2.MeasuredValue.Split('+')[0]);
+                            _worksheet.Cells[insertRow, col].Value = double.Parse(analyse.C2H2.MeasuredValue.Split('+')[0], _ru);
                             break;
                         case "[AnalysesTableC2H4]":
                             _worksheet.Cells[insertRow, col].Style.Numberformat.Format = _numberFormat;
-                            _worksheet.Cells[insertRow, col].Value = double.Parse(analyse.C2H4.MeasuredValue.Split('+')[0]);
+                            _worksheet.Cells[insertRow, col].Value = double.Parse(analyse.C2H4.MeasuredValue.Split('+')[0], _ru);
                             break;
                         case "[AnalysesTableC2H6]":
                             _worksheet.Cells[insertRow, col].Style.Numberformat.Format = _numberFormat;
-                            _worksheet.Cells[insertRow, col].Value = double.Parse(analyse.C2H6.MeasuredValue.Split('+')[0]);
+                            _worksheet.Cells[insertRow, col].Value = double.Parse(analyse.C2H6.MeasuredValue.Split('+')[0], _ru);
                             break;
                         case "[AnalysesTableCO]":
                             _worksheet.Cells[insertRow, col].Style.Numberformat.Format = _numberFormat;
-                            _worksheet.Cells[insertRow, col].Value = double.Parse(analyse.CO.MeasuredValue.Split('+')[0]);
+                            _worksheet.Cells[insertRow, col].Value = double.Parse(analyse.CO.MeasuredValue.Split('+')[0], _ru);
                             break;
                         case "[AnalysesTableCO2]":
                             _worksheet.Cells[insertRow, col].Style.Numberformat.Format = _numberFormat;
-                            _worksheet.Cells[insertRow, col].Value = double.Parse(analyse.CO2.MeasuredValue.Split('+')[0]);
+                            _worksheet.Cells[insertRow, col].Value = double.Parse(analyse.CO2.MeasuredValue.Split('+')[0], _ru);
                             break;
                         case "[AnalysesTableO2]":
                             _worksheet.Cells[insertRow, col].Style.Numberformat.Format = _numberFormat;
-                            _worksheet.Cells[insertRow, col].Value = double.Parse(analyse.O2.MeasuredValue.Split('+')[0]);
+                            _worksheet.Cells[insertRow, col].Value = double.Parse(analyse.O2.MeasuredValue.Split('+')[0], _ru);
                             break;
                         case "[AnalysesTableN2]":
                             _worksheet.Cells[insertRow, col].Style.Numberformat.Format = _numberFormat;
-                            _worksheet.Cells[insertRow, col].Value = double.Parse(analyse.N2.MeasuredValue.Split('+')[0]);
+                            _worksheet.Cells[insertRow, col].Value = double.Parse(analyse.N2.MeasuredValue.Split('+')[0], _ru);
                             break;
                         case "[AnalysesTableH2O]":
                             _worksheet.Cells[insertRow, col].Style.Numberformat.Format = _numberFormat;
-                            _worksheet.Cells[insertRow, col].Value = double.Parse(analyse.H2O.MeasuredValue.Split('+')[0]);
+                            _worksheet.Cells[insertRow, col].Value = double.Parse(analyse.H2O.MeasuredValue.Split('+')[0], _ru);
                             break;
                         case "[AnalysesTableIonol]":
                             _worksheet.Cells[insertRow, col].Style.Numberformat.Format = _numberFormat;
-                            _worksheet.Cells[insertRow, col].Value = double.Parse(analyse.Ionol.MeasuredValue.Split('+')[0]);
+                            _worksheet.Cells[insertRow, col].Value = double.Parse(analyse.Ionol.MeasuredValue.Split('+')[0], _ru);
                             break;
                         case "[AnalysesTotalGas]":
                             _worksheet.Cells[insertRow, col].Style.Numberformat.Format = _numberFormat;
@@ -1664,16 +1663,16 @@ namespace ExportReportPlugIn
         private double GetTotalGasForAll(Analyse analyse)
         {
                 // This sums nine gases, H2 through N2, leaving out H2O and Ionol, and parses with
-                // the current culture. For example, nine values of 1 give 9.
-                return double.Parse(analyse.H2.MeasuredValue.Split('+')[0]) +
-                       double.Parse(analyse.CH4.MeasuredValue.Split('+')[0]) +
-                       double.Parse(analyse.C2H2.MeasuredValue.Split('+')[0]) +
-                       double.Parse(analyse.C2H4.MeasuredValue.Split('+')[0]) +
-                       double.Parse(analyse.C2H6.MeasuredValue.Split('+')[0]) +
-                       double.Parse(analyse.CO.MeasuredValue.Split('+')[0]) +
-                       double.Parse(analyse.CO2.MeasuredValue.Split('+')[0]) +
-                       double.Parse(analyse.O2.MeasuredValue.Split('+')[0]) +
-                       double.Parse(analyse.N2.MeasuredValue.Split('+')[0]);
+                // ru-RU. For example, nine values of 1 give 9.
+                return double.Parse(analyse.H2.MeasuredValue.Split('+')[0], _ru) +
+                       double.Parse(analyse.CH4.MeasuredValue.Split('+')[0], _ru) +
+                       double.Parse(analyse.C2H2.MeasuredValue.Split('+')[0], _ru) +
+                       double.Parse(analyse.C2H4.MeasuredValue.Split('+')[0], _ru) +
+                       double.Parse(analyse.C2H6.MeasuredValue.Split('+')[0], _ru) +
+                       double.Parse(analyse.CO.MeasuredValue.Split('+')[0], _ru) +
+                       double.Parse(analyse.CO2.MeasuredValue.Split('+')[0], _ru) +
+                       double.Parse(analyse.O2.MeasuredValue.Split('+')[0], _ru) +
+                       double.Parse(analyse.N2.MeasuredValue.Split('+')[0], _ru);
         }
 
         /// <summary>
