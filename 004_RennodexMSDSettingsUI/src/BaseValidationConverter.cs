@@ -136,7 +136,7 @@ namespace Rennodex.MSD.Settings.UI
                     res = value;
                 }
                 else
-                    rv.ScanLength = sv.ScanLength;
+                    rv.ScanLength = sv.ScanLength < 0 ? rv.ScanLength : sv.ScanLength;
             }
             else if (res is IRangeValue && value is IRangeValue)
             {
