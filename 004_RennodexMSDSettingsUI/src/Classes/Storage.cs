@@ -135,8 +135,17 @@ namespace Rennodex.MSD.Settings.UI.Classes
                         !Utils.AllowedTypes.Contains(baseType.FullName))
                     {
                         // The nested object keeps the same prefix, so its keys are grouped with
-                        // the parent's.
-                        RegisterObject(info.GetValue(value, null), prefix);
+                        // the parent's. A type already being walked is not entered again.
+                        if (_walkedTypes.Contains(info.PropertyType)) continue;
+                        _walkedTypes.Add(info.PropertyType);
+                        try
+                        {
+                            RegisterObject(info.GetValue(value, null), prefix);
+                        }
+                        finally
+                        {
+                            _walkedTypes.Remove(info.PropertyType);
+                        }
                         continue;
                     }
                 }
@@ -202,6 +211,8 @@ namespace Rennodex.MSD.Settings.UI.Classes
         private readonly Dictionary<string, object> _storedValues = new Dictionary<string, object>();
         // Элементы, которым следует выставлять значения
         private readonly List<IUniversalStorageElement> _usList = new List<IUniversalStorageElement>();
+        // Types of nested objects currently being walked by RegisterObject
+        private readonly HashSet<Type> _walkedTypes = new HashSet<Type>();
 
         /// <summary>
         /// Массив данных для диска
@@ -308,11 +319,12 @@ namespace Rennodex.MSD.Settings.UI.Classes
                     _storedValues[us.Key] = us.CurrentValue;
                 }
                 var ser = new XmlSerializer(typeof(List<CustomDicElement>));
-                // FileMode.Create truncates an existing file, so the file always holds the whole
-                // table and never leftovers.
-                using (var fs = new FileStream(fileName, FileMode.Create, FileAccess.Write))
+                // The table is serialized in memory first and then replaces the whole file, so the
+                // file always holds the whole table and never leftovers.
+                using (var ms = new MemoryStream())
                 {
-                    ser.Serialize(fs, GetList());
+                    ser.Serialize(ms, GetList());
+                    File.WriteAllBytes(fileName, ms.ToArray());
                 }
             }
             catch (Exception ex)
@@ -391,9 +403,10 @@ namespace Rennodex.MSD.Settings.UI.Classes
 
         public Store()
         {
-            // Registers in the global store as soon as it is built, before the XAML parser sets
-            // Path, Key or DefValue.
-            Register(StorageLocations.Global);
+            // The XAML parser sets Path, Key or DefValue only after construction, so registration
+            // in the global store happens in ProvideValue once Key is known.
+            if (!string.IsNullOrEmpty(Key))
+                Register(StorageLocations.Global);
         }
 
         public Store(string path, T defValue, string name, StorageLocations store)
@@ -450,6 +463,8 @@ namespace Rennodex.MSD.Settings.UI.Classes
             {
                 // Valid only after ProvideValue has set the target property; before that the
                 // property info is null.
+                if (_propertyInfo == null)
+                    return ValueFunc != null ? ValueFunc(this) : DefaultValue;
                 return ConvertBack(_propertyInfo.GetValue(_targetObject, null));
             }
             set
@@ -469,6 +484,8 @@ namespace Rennodex.MSD.Settings.UI.Classes
                 // example "Width".
                 if (string.IsNullOrEmpty(Path))
                     throw new ArgumentNullException("Path", "Path не может быть null");
+                if (ValueFunc == null && !string.IsNullOrEmpty(Key))
+                    Register(StorageLocations.Global);
                 var provideValueTarget = (IProvideValueTarget)serviceProvider.GetService(typeof(IProvideValueTarget));
                 _targetObject = (DependencyObject)provideValueTarget.TargetObject;
                 // GetProperty returns null for an unknown name; the extension then returns the
