@@ -55,6 +55,8 @@ namespace Rennodex.MSD.Settings.UI
             // subscribing twice through this instance's handler.
             Settings.PropertyChanged -= SettingsPropertyChanged;
             Settings.PropertyChanged += SettingsPropertyChanged;
+            if (Settings.TypeLengthAnalysis == TypeLengthAnalysis.SameChrom) _analysChrom = Settings.LengthAnalysis;
+            else if (Settings.TypeLengthAnalysis == TypeLengthAnalysis.MSDSet) _analysMSD = Settings.LengthAnalysis;
             AdjustTimeToType();
         }
 
