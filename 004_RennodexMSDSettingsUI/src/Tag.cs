@@ -123,6 +123,8 @@ namespace Rennodex.MSD.Settings.UI
         private void OnPropertyChanged(object sender, PropertyChangedEventArgs e)
         {
             if (e.PropertyName == "Tag") return;
+            // A scan may have been given a new range, which must be hooked up as well.
+            if (sender is Scan) SubscibeAllEvents();
             CallChanged();
         }
 
