@@ -197,6 +197,7 @@ namespace TestSettings.ModalWindow
         public WindowSetup()
         {
             InitializeComponent();
+            Closed += WindowClosed;
             ReloadSettings();
             OnPropertyChanged("SetupEmmisionCurrent");
             // Version is empty when it cannot be read, leaving the title without a number.
@@ -442,6 +443,18 @@ namespace TestSettings.ModalWindow
         private void WindowLoaded(object sender, RoutedEventArgs e)
         {
             CheckAllSegmentsLength();
+        }
+
+        private void WindowClosed(object sender, EventArgs e)
+        {
+            var settings = Helper.MsdSettings;
+            if (settings == null) return;
+            settings.Segments.CollectionChanged -= SegmentsCollectionChanged;
+            settings.SegmentsChanged -= SettingsSegmentsChanged;
+            settings.PropertyChanged -= SettingsPropertyChanged;
+            settings.TypeIonizationChanged -= SettingsTypeIonizationChanged;
+            foreach (Segment segment in settings.Segments)
+                segment.Scans.CollectionChanged -= Scans_CollectionChanged;
         }
 
         private void DeleteIsotermCanExecute(object sender, CanExecuteRoutedEventArgs e)
