@@ -10,7 +10,7 @@ namespace Rennodex.MSD.Settings.UI.UserControls
     /// </summary>
     public partial class DirectInputEdit
     {
-        public static readonly DependencyProperty DirectInputProperty = DependencyProperty.Register("DirectInput", typeof(DirectInput), typeof(DirectInputEdit), new UIPropertyMetadata(null));
+        public static readonly DependencyProperty DirectInputProperty = DependencyProperty.Register("DirectInput", typeof(DirectInput), typeof(DirectInputEdit), new UIPropertyMetadata(null, (d, e) => ((DirectInputEdit)d).SetupDirectInput()));
 
         public DirectInput DirectInput
         {
