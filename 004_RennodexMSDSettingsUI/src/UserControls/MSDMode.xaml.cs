@@ -163,10 +163,11 @@ namespace Rennodex.MSD.Settings.UI.UserControls
 
         private void OnConfigChanged()
         {
-            // Config is assumed non-null here, unlike in the other handlers. Clearing Config would
-            // throw.
-            Config.PropertyChanged -= Config_PropertyChanged;
-            Config.PropertyChanged += Config_PropertyChanged;
+            // A cleared Config is skipped, as in the other handlers.
+            var config = Config;
+            if (ReferenceEquals(config, null)) return;
+            config.PropertyChanged -= Config_PropertyChanged;
+            config.PropertyChanged += Config_PropertyChanged;
 
             SetupCIRowVisibility();
             CorrectSettings();
