@@ -22,12 +22,16 @@ namespace Rennodex.MSD.Settings.UI.UserControls
             // The visibility lists are filled as the XAML sets the attached VisibilityType, so
             // InitializeComponent must run before the bindings are applied.
             this.InitializeComponent();
-            // The lists are static and are never cleared, so each new instance binds every element
-            // collected so far, including those of earlier instances.
+            // The lists are static, so they are cleared once bound and each new instance binds
+            // only the elements collected by its own InitializeComponent.
             this.ApplyMoreChemicalBindings(ModeNew.GetList(VisibilityType.MoreChemical));
             this.ApplyMore(ModeNew.GetList(VisibilityType.ShowMore));
             this.ApplyAdmin(ModeNew.GetList(VisibilityType.Admin));
             this.ApplyDirectInput(ModeNew.GetList(VisibilityType.DirectInput));
+            ModeNew.GetList(VisibilityType.MoreChemical).Clear();
+            ModeNew.GetList(VisibilityType.ShowMore).Clear();
+            ModeNew.GetList(VisibilityType.Admin).Clear();
+            ModeNew.GetList(VisibilityType.DirectInput).Clear();
             // Registers the shared ShowMore flag and scan time with the storage so they can be
             // saved and restored. The setters cast, so the stored values must be bool and double.
             Storage.UniversalStorage.Register("ShowMore", () => CommonData.Gui.ShowMore, a => CommonData.Gui.ShowMore = (bool)a);
