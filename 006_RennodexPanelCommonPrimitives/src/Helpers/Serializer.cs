@@ -225,7 +225,10 @@ namespace Rennodex.Panel.Common.Primitives.Helpers
         {
             if (String.IsNullOrEmpty(source)) return default;
             // Base64 text decodes to XML bytes, not JSON.
-            return DeserializeFromByteArray<T>(Convert.FromBase64String(source));
+            using (var ms = new MemoryStream(Convert.FromBase64String(source)))
+            {
+                return DeserializeFromStream<T>(ms, extraTypes);
+            }
         }
         public static T? JsonDeserializeFromString<T>(this String source, JsonSerializerOptions? options = null)
         {
