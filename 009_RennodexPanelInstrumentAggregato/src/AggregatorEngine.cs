@@ -67,8 +67,8 @@ namespace Rennodex.Panel.Instrument.Aggregator
                 SubscribeInstrument(instrument);
             }, false);
 
-            // Start channel numbers are 1-based, but the index i is 0-based. A single-start
-            // instrument whose InstrumentInfo.StartChannel is 1 joins the channel numbered 2.
+            // Start channel numbers are 1-based, while the index i and InstrumentInfo.StartChannel
+            // are 0-based: a single-start instrument whose StartChannel is 1 joins channel 2.
             // Multiple-start instruments join every channel.
             StartChannels = new StartChannels(profile.StartChannelsCount, i =>
                 new StartChannel(i + 1, _instruments.Where(ins =>
@@ -192,7 +192,7 @@ namespace Rennodex.Panel.Instrument.Aggregator
                     cs.WriteCommand(c2, ms);
                     ms.Position = 0;
                     FrameProcessor fp = new FrameProcessor();
-                    var segment = fp.CreatePacket(ms.GetBuffer());
+                    var segment = fp.CreatePacket(ms.ToArray());
                     // Only the segment's own range is copied out, because the backing array can be
                     // larger than the packet.
                     packets.Add(segment.Array.Skip(segment.Offset).Take(segment.Count).ToArray());
