@@ -77,7 +77,15 @@ namespace Rennodex.Panel.Instrument.Aggregator
         {
             // Lazily created so the collection is never null.
             get { return _instruments ??= new(); }
-            set { SetProperty(ref _instruments, value); }
+            set
+            {
+                if (_instruments != null)
+                {
+                    _instruments.CollectionChanged -= InstrumentsCollectionChanged;
+                }
+                SetProperty(ref _instruments, value);
+                Instruments.CollectionChanged += InstrumentsCollectionChanged;
+            }
         }
 
         SerializableDictionary<string, string> _extraSettings;
@@ -229,8 +237,8 @@ namespace Rennodex.Panel.Instrument.Aggregator
 
         public AggregatorProfile()
         {
-            // Subscribes only to the collection created here; a collection assigned later through
-            // the setter is not renumbered.
+            // Subscribes to the collection created here; a collection assigned later through
+            // the setter is subscribed by the setter.
             Instruments.CollectionChanged += InstrumentsCollectionChanged;
         }
 
