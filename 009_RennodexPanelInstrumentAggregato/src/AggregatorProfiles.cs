@@ -84,6 +84,11 @@ namespace Rennodex.Panel.Instrument.Aggregator
                             _profiles.Add(profile);
                         }
                     }
+                    catch (IOException)
+                    {
+                        // A file that cannot be opened or read (locked, or removed meanwhile) is
+                        // skipped and kept for a later load.
+                    }
                     catch (Exception)
                     {
                         // A profile file that fails to load is deleted.
