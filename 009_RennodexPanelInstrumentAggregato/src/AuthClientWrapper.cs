@@ -144,7 +144,7 @@ namespace Rennodex.Panel.Instrument.Aggregator
                 return;
             }
 
-            if (response.WebException.HResult == (int) HttpStatusCode.Unauthorized)
+            if (response.Status == HttpStatusCode.Unauthorized)
             {
                 _ttl = 0;
             }
