@@ -52,8 +52,9 @@ namespace Rennodex.Panel.Instrument.Aggregator
 
         public void Clear()
         {
-            // Only the data is cleared; _cursor is left unchanged.
+            // The data is cleared and _cursor is reset to the start.
             _data.Clear();
+            _cursor = 0;
         }
 
         public bool Contains(double item)
@@ -63,9 +64,9 @@ namespace Rennodex.Panel.Instrument.Aggregator
 
         public void CopyTo(double[] array, int arrayIndex)
         {
-            for (var i = 0; i < array.Length; i++)
+            for (var i = 0; i < Count; i++)
             {
-                array[i] = this[i];
+                array[arrayIndex + i] = this[i];
             }
         }
 
