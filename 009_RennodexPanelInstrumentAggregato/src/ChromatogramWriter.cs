@@ -90,6 +90,8 @@ namespace Rennodex.Panel.Instrument.Aggregator
 
         // Синхронизация создания хроматограммы на сервере
         private readonly object _createChromatogramSync = new();
+        // Синхронизация изменения и отправки информации о хроматограмме
+        private readonly object _injectionSync = new();
         // Хроматограмма создаётся на сервере
         private bool _chromatogramCreating;
         // Запись запущена
@@ -163,6 +165,7 @@ namespace Rennodex.Panel.Instrument.Aggregator
             // In scheduler-free mode nothing is sent to the server and the recording flag stays
             // false.
             if (EnvironmentVariables.SCHEDULER_FREE) return;
+            if (Wrapper == null) return;
             PanelThreadHelper.QueueUserWorkItem(() =>
                 {
                     // Creation runs on a pool thread before the loop starts. If it fails, the loop
@@ -263,26 +266,29 @@ namespace Rennodex.Panel.Instrument.Aggregator
             // The passport is detached while the injection is serialized and sent, so it is
             // neither compared nor uploaded. The finally block puts it back even when the call
             // throws.
-            var savedPassport = Wrapper!.Chromatogram.passport;
-            // Не отправляем passport вместе с инъекцией
-            Wrapper.Chromatogram.passport = null;
-            try
+            lock (_injectionSync)
             {
-                var snapshot = Serializer.JsonSerializeToString(Wrapper.Chromatogram);
-                // Identical JSON means nothing changed since the last accepted send, so no request
-                // is made. The first call always sends because the snapshot starts out null.
-                if (snapshot == _lastInjectionSnapshot)
-                    return;
+                var savedPassport = Wrapper!.Chromatogram.passport;
+                // Не отправляем passport вместе с инъекцией
+                Wrapper.Chromatogram.passport = null;
+                try
+                {
+                    var snapshot = Serializer.JsonSerializeToString(Wrapper.Chromatogram);
+                    // Identical JSON means nothing changed since the last accepted send, so no request
+                    // is made. The first call always sends because the snapshot starts out null.
+                    if (snapshot == _lastInjectionSnapshot)
+                        return;
 
-                EventsLogger.Warning(this, "UpdateInjection");
-                ResponseProcessor.Process(_client.UpdateInjection(Project, Wrapper.Chromatogram).Result, true);
-                // The snapshot is stored only after the update call returns without throwing. A
-                // failed send therefore leaves the old snapshot, and the next tick sends again.
-                _lastInjectionSnapshot = snapshot;
-            }
-            finally
-            {
-                Wrapper.Chromatogram.passport = savedPassport;
+                    EventsLogger.Warning(this, "UpdateInjection");
+                    ResponseProcessor.Process(_client.UpdateInjection(Project, Wrapper.Chromatogram).Result, true);
+                    // The snapshot is stored only after the update call returns without throwing. A
+                    // failed send therefore leaves the old snapshot, and the next tick sends again.
+                    _lastInjectionSnapshot = snapshot;
+                }
+                finally
+                {
+                    Wrapper.Chromatogram.passport = savedPassport;
+                }
             }
         }
 
@@ -894,11 +900,16 @@ namespace Rennodex.Panel.Instrument.Aggregator
                 f.FileY?.Dispose();
                 f.FileX?.Dispose();
             });
-            _sessionChannels!.CollectionChanged -= SessionChannelsCollectionChanged;
+            if (_sessionChannels != null) _sessionChannels.CollectionChanged -= SessionChannelsCollectionChanged;
             // Clearing this flag ends the update loop, but only after its current sleep ends.
             _work = false;
-            _sessionChannels.Dispose();
-            Wrapper!.Chromatogram.recording = false;
+            _sessionChannels?.Dispose();
+            if (Wrapper == null)
+            {
+                _mutex?.Dispose();
+                return;
+            }
+            Wrapper.Chromatogram.recording = false;
             Wrapper.Metadata.ServerTroublesHappens = _trouble;
             Wrapper.Metadata.Success = true;
             // The final save is tried up to 10 times, 100 ms apart. After the last failure,
@@ -938,12 +949,15 @@ namespace Rennodex.Panel.Instrument.Aggregator
                 // When the sender is not one of this run's instruments, FirstOrDefault returns a
                 // pair with a null value and the event is ignored.
                 if (i.Value == null) return;
-                Wrapper!.Chromatogram.passport.is_reject = true;
-                // Each disconnect adds its own entry to the passport comment, with the stage time
-                // in minutes and the instrument's address.
-                Wrapper.Chromatogram.passport.comment += $"; StageTime: {_startChannel.Time.TotalMinutes:F2} UTCTime: {PrecisionTimeHelper.Now} Instrument {i.Key.ConnectionParameters.PluginId} {new IPAddress(i.Key.ConnectionParameters.Address)}:{i.Key.ConnectionParameters.Port} disconnected";
-                
-                ResponseProcessor.Process(_client.UpdateInjection(Project, Wrapper.Chromatogram).Result, true);
+                lock (_injectionSync)
+                {
+                    Wrapper!.Chromatogram.passport.is_reject = true;
+                    // Each disconnect adds its own entry to the passport comment, with the stage time
+                    // in minutes and the instrument's address.
+                    Wrapper.Chromatogram.passport.comment += $"; StageTime: {_startChannel.Time.TotalMinutes:F2} UTCTime: {PrecisionTimeHelper.Now} Instrument {i.Key.ConnectionParameters.PluginId} {new IPAddress(i.Key.ConnectionParameters.Address)}:{i.Key.ConnectionParameters.Port} disconnected";
+
+                    ResponseProcessor.Process(_client.UpdateInjection(Project, Wrapper.Chromatogram).Result, true);
+                }
             }
             catch (Exception ex)
             {
