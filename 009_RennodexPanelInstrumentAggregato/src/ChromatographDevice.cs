@@ -70,6 +70,8 @@ namespace Rennodex.Panel.Instrument.Aggregator
                 _param.Info.Device.PropertyChanged -= DeviceInfoChanged;
             }
             _param = param;
+            _param.Info.Device.PropertyChanged += DeviceInfoChanged;
+            _name = param.Info.Device.Name;
 
             if (_commentProcessor == null && param.Info.Device.Comment != null)
             {
