@@ -89,7 +89,7 @@ namespace Rennodex.Panel.Instrument.Aggregator
             {
                 foreach (var param in parameters)
                 {
-                    if (param.Owner.Tag is InstrumentInfo instrumentInfo)
+                    if (param?.Owner?.Tag is InstrumentInfo instrumentInfo)
                     {
                         var device = this[instrumentInfo.PluginId, instrumentInfo.Index, param.Id.DeviceId, param.Id.DeviceNumber];
                         if (device != null)
