@@ -20,6 +20,7 @@ namespace Rennodex.Panel.Instrument.Aggregator
         {
             // _isRunning stops a second loop from starting while one is active. Stop only takes
             // effect after the current day-long sleep ends.
+            _isActual = true;
             if (_isRunning)
             {
                 return;
