@@ -81,7 +81,7 @@ namespace Rennodex.Panel.Instrument.Aggregator
         {
             lock (this)
             {
-                if (_aggregator == null || _aggregator.Engine == null)
+                if (_isDisposed || _aggregator == null || _aggregator.Engine == null)
                 {
                     return;
                 }
