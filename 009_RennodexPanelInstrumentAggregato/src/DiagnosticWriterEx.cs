@@ -29,6 +29,8 @@ namespace Rennodex.Panel.Instrument.Aggregator
         private readonly Timer _detectorsTimer;
         private readonly Timer _diagnosticTimer;
         private readonly Stopwatch _stopwatch = new Stopwatch();
+        private readonly object _writeLock = new object();
+        private bool _writersDisposed;
         /// <summary>
         /// One hour; checked only on the detector tick, so expiry is noticed within about 100 ms of
         /// it.
@@ -102,9 +104,9 @@ namespace Rennodex.Panel.Instrument.Aggregator
         private void CreateChannels()
         {
             // Пока не поддерживаем работу с ClusterParam-ами
-            foreach (ISessionChannel sessionChannel in _sessionChannels)
+            foreach (SessionChannel sessionChannel in _sessionChannels.OfType<SessionChannel>())
             {
-                CreateChannel(sessionChannel as SessionChannel);
+                CreateChannel(sessionChannel);
             }
         }
 
@@ -136,17 +138,25 @@ namespace Rennodex.Panel.Instrument.Aggregator
 
         private void WriteDiagnostic(object state)
         {
-            foreach (DiagnosticChannelWriter channelWriter in _diagnosticChannels.Values)
+            lock (_writeLock)
             {
-                channelWriter.Write();
+                if (_writersDisposed) return;
+                foreach (DiagnosticChannelWriter channelWriter in _diagnosticChannels.Values)
+                {
+                    channelWriter.Write();
+                }
             }
         }
 
         private void WriteDetectors(object state)
         {
-            foreach (DiagnosticChannelWriter channelWriter in _detectorChannels.Values)
+            lock (_writeLock)
             {
-                channelWriter.Write();
+                if (_writersDisposed) return;
+                foreach (DiagnosticChannelWriter channelWriter in _detectorChannels.Values)
+                {
+                    channelWriter.Write();
+                }
             }
 
             // Raised on every tick after expiry, not once, until the subscriber disposes this
@@ -159,8 +169,8 @@ namespace Rennodex.Panel.Instrument.Aggregator
         }
 
         /// <summary>
-        /// Timers are disposed before the writers they call; a callback already running may still
-        /// be in progress at this point.
+        /// Timers are disposed before the writers they call; the writers are disposed only once no
+        /// callback is writing.
         /// </summary>
         public void Dispose()
         {
@@ -169,11 +179,15 @@ namespace Rennodex.Panel.Instrument.Aggregator
             _detectorsTimer.Dispose();
             _diagnosticTimer.Dispose();
             
-            foreach (DiagnosticChannelWriter channelWriter in _detectorChannels.Values)
-                channelWriter.Dispose();
+            lock (_writeLock)
+            {
+                _writersDisposed = true;
+                foreach (DiagnosticChannelWriter channelWriter in _detectorChannels.Values)
+                    channelWriter.Dispose();
 
-            foreach (DiagnosticChannelWriter channelWriter in _diagnosticChannels.Values)
-                channelWriter.Dispose();
+                foreach (DiagnosticChannelWriter channelWriter in _diagnosticChannels.Values)
+                    channelWriter.Dispose();
+            }
 
             _sessionChannels.Dispose();
 
