@@ -54,6 +54,8 @@ namespace Rennodex.Panel.Instrument.Aggregator.Helpers
             ProcessItems(e.OldItems.OfType<T>(), obj => Remove(obj));
             break;
           case NotifyCollectionChangedAction.Replace:
+            ProcessItems(e.OldItems.OfType<T>(), obj => Remove(obj));
+            ProcessItems(e.NewItems.OfType<T>(), Add);
             break;
           case NotifyCollectionChangedAction.Move:
             break;
