@@ -78,10 +78,9 @@ public static class ModeHelper
                 // Fallback for a method whose instrument ids do not match: match on plugin and
                 // index instead.
                 methodItem = method.Items.FirstOrDefault(i1 => i1.PluginId == i.Key.PluginId && i1.InstrumentIndex == i.Key.Index);
-                // If an instrument has no matching item, it and every instrument after it are
-                // skipped, along with the second engine update below.
+                // If an instrument has no matching item, only that instrument is skipped.
                 if (methodItem == null)
-                    return;
+                    continue;
             }
 
             i.Value.SetModeXml(modeType, methodItem.ModeXml);
@@ -97,7 +96,7 @@ public static class ModeHelper
     {
         // A "file:" value that names an existing file is swapped for the method text the getter
         // returns; other values are parsed as method text.
-        if (FromChromatogramModeGetter != null && modeStr.StartsWith("file:", StringComparison.InvariantCultureIgnoreCase) && File.Exists(modeStr))
+        if (FromChromatogramModeGetter != null && modeStr.StartsWith("file:", StringComparison.InvariantCultureIgnoreCase) && File.Exists(modeStr.Substring("file:".Length)))
             modeStr = FromChromatogramModeGetter(modeStr);
 
         var method = Serializer.DeserializeFromString<InstrumentMethod>(modeStr, null);
@@ -122,7 +121,8 @@ public static class ModeHelper
 
             // The messages from all instruments are joined into one string; the result is null
             // when no instrument gives a message or none matches.
-            retval += i.Value.CheckMode(modeType, methodItem.ModeXml, start);
+            if (i.Value.CheckMode(modeType, methodItem.ModeXml, start) is { } message)
+                retval += message;
         }
 
         return retval;
