@@ -17,16 +17,26 @@ namespace Rennodex.Panel.Instrument.Aggregator.Helpers
     {
         private readonly ICollection<T> _collection;
 
+        private readonly object _writeSync = new object();
+        private readonly object _countSync = new object();
+        private int _lockCount;
+
         public void Add(T item)
         {
-            WaitLock();
-            _collection.Add(item);
+            lock (_writeSync)
+            {
+                WaitLock();
+                _collection.Add(item);
+            }
         }
 
         public void Clear()
         {
-            WaitLock();
-            _collection.Clear();
+            lock (_writeSync)
+            {
+                WaitLock();
+                _collection.Clear();
+            }
         }
 
         public bool Contains(T item)
@@ -51,8 +61,11 @@ namespace Rennodex.Panel.Instrument.Aggregator.Helpers
 
         public bool Remove(T item)
         {
-            WaitLock();
-            return _collection.Remove(item);
+            lock (_writeSync)
+            {
+                WaitLock();
+                return _collection.Remove(item);
+            }
         }
 
         public IEnumerator<T> GetEnumerator()
@@ -146,12 +159,27 @@ namespace Rennodex.Panel.Instrument.Aggregator.Helpers
 
         public void Lock()
         {
-            _lockEvent.Reset();
+            lock (_writeSync)
+            {
+                lock (_countSync)
+                {
+                    if (_lockCount++ == 0)
+                    {
+                        _lockEvent.Reset();
+                    }
+                }
+            }
         }
 
         public void Unlock()
         {
-            _lockEvent.Set();
+            lock (_countSync)
+            {
+                if (_lockCount == 0 || --_lockCount == 0)
+                {
+                    _lockEvent.Set();
+                }
+            }
         }
     }
 }
