@@ -116,13 +116,15 @@ namespace Rennodex.Panel.Instrument.Aggregator
                 Directory.CreateDirectory(_directory);
 
             var scansFile = Path.Combine(_directory, ScansFileName);
-            // OpenOrCreate with no truncation or seek: existing content stays, and writing starts
-            // at offset zero, over it.
+            // OpenOrCreate with no truncation: existing content stays, and writing continues
+            // at its end.
             _scansFile = new FileStream(scansFile, FileMode.OpenOrCreate, FileAccess.ReadWrite, FileShare.ReadWrite);
+            _scansFile.Seek(0, SeekOrigin.End);
             _scansWrapper = new WriterWrapper(_scansFile, "", (ReverseFlag) 0xffff);
 
             scansFile = Path.Combine(_directory, SimsFileName);
             _simsFile = new FileStream(scansFile, FileMode.OpenOrCreate, FileAccess.ReadWrite, FileShare.ReadWrite);
+            _simsFile.Seek(0, SeekOrigin.End);
             _simsWrapper = new WriterWrapper(_simsFile, "", (ReverseFlag) 0xffff);
         }
 
@@ -166,13 +168,16 @@ namespace Rennodex.Panel.Instrument.Aggregator
         /// </summary>
         public A4ScanV41Serializable[] ReadScan(ref int position)
         {
-            var s = _scans?.ToArray();
-            if (s == null)
+            lock (_sync)
             {
-                s = (_scans = Read(_scansFile, ref position).ToList()).ToArray();
-            }
+                var s = _scans?.ToArray();
+                if (s == null)
+                {
+                    s = (_scans = Read(_scansFile, ref position).ToList()).ToArray();
+                }
 
-            return s;
+                return s;
+            }
         }
 
         public A4ScanV41Serializable[] ReadSim(ref int position)
