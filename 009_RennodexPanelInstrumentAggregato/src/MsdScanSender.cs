@@ -71,6 +71,7 @@ namespace Rennodex.Panel.Instrument.Aggregator
             var simPosition = _simPosition;
             var scans = _writer.ReadScan(ref scanPosition);
 
+            var scansTotal = scans.Length;
             scans = scans.Skip(_writedScansCount).ToArray();
 
             foreach (var chunk in SplitArray(scans, 5))
@@ -89,13 +90,13 @@ namespace Rennodex.Panel.Instrument.Aggregator
                         return false;
            
                     // On failure, the skp header gives the count the server already holds, and the
-                    // next call resumes from it. Example: 7 of 10 sent, then skp=10 returns true
-                    // with all 10 counted.
+                    // next call resumes from it. Example: 7 of 10 sent, then skp=10 counts all 10
+                    // and moves on to the sims.
                     _writedScansCount = int.Parse(skipped);
-                    // The comparison is with the count left in this pass, not the total, because
-                    // earlier scans were already skipped.
-                    if (_writedScansCount == scans.Length)
-                        return true;
+                    // The comparison is with the total, because the server count includes scans
+                    // skipped in this pass.
+                    if (_writedScansCount == scansTotal)
+                        break;
                     return false;
                 }
 
@@ -103,6 +104,7 @@ namespace Rennodex.Panel.Instrument.Aggregator
             }
 
             var sims = _writer.ReadSim(ref simPosition);
+            var simsTotal = sims.Length;
             sims = sims.Skip(_writedSimsCount).ToArray();
 
             foreach (var chunk in SplitArray(sims, 5))
@@ -120,7 +122,7 @@ namespace Rennodex.Panel.Instrument.Aggregator
                         return false;
 
                     _writedSimsCount = int.Parse(skipped);
-                    if (_writedSimsCount == sims.Length)
+                    if (_writedSimsCount == simsTotal)
                         return true;
                     return false;
                 }
