@@ -87,6 +87,8 @@ public class SessionProcessor : NotifyPropertyChanged, IDisposable
 			return;
 		engine.AnalysisCompleted -= SessionAnalysisComplete;
 		_engines.Remove(engine);
+		if (_engines.All(e => !e.Session.IsDynamic))
+			UnLock();
 		engine.Dispose();
 	}
 
