@@ -33,7 +33,8 @@ namespace Rennodex.Panel.Instrument.Aggregator.Nc.Channels
 
         public void Start(double analysisTime, string storageFolder)
         {
-            // Calling Start again replaces the writer without disposing the previous one.
+            // Calling Start again disposes the previous writer before replacing it.
+            ChannelWriter?.Dispose();
             ChannelWriter = new MsdChannelWriter(this, storageFolder);
         }
 
