@@ -34,7 +34,7 @@ namespace Rennodex.Panel.Instrument.Aggregator.Nc.Channels {
 
 			var fullId = GetFullId(param);
 			if (!param.Info.Category.HasFlag(ParamCategory.Signal)) {
-				return Enum.GetValues(typeof(ChannelParamType)).OfType<ChannelParamType>().Select(t => t.ToString()).Where(t => fullId.EndsWith(t)).Select(t => fullId.Replace(t, "")).FirstOrDefault();
+				return Enum.GetValues(typeof(ChannelParamType)).OfType<ChannelParamType>().Select(t => t.ToString()).Where(t => fullId != null && fullId.EndsWith(t)).Select(t => fullId.Replace(t, "")).FirstOrDefault();
 			}
 
 			return fullId;
@@ -109,7 +109,7 @@ namespace Rennodex.Panel.Instrument.Aggregator.Nc.Channels {
 		}
 
 		public override int GetHashCode() {
-			return _instrument.GetHashCode() ^ _instrumentDevice.GetHashCode() ^ _channelId.GetHashCode();
+			return (_instrument?.GetHashCode() ?? 0) ^ (_instrumentDevice?.GetHashCode() ?? 0) ^ (_channelId?.GetHashCode() ?? 0);
 		}
 	}
 }
