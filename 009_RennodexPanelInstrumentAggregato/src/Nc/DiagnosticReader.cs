@@ -56,7 +56,7 @@ namespace Rennodex.Panel.Instrument.Aggregator.Nc
 						{
 							channels.Values.ProcessAll(channel =>
 							{
-								var diff = metaData.Stop - channel.Stop;
+								var diff = metaData.Start - channel.Stop;
 								var val = diff.TotalSeconds * channel.Frequency;
 								for (int i = 0; i < val; i++) channel.Samples.Add(0);
 							});
