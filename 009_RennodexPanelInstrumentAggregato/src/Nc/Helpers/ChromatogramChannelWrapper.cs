@@ -45,7 +45,7 @@ namespace Rennodex.Panel.Instrument.Aggregator.Nc.Helpers
 		    if (YStream == null)
 			    YStream = new FileStream(DataFileY, FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
 		    if (XStream == null)
-			    XStream = new FileStream(DataFileY, FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
+			    XStream = new FileStream(DataFileX, FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
 	    }
 
 	    /// <summary>
