@@ -83,8 +83,8 @@ namespace Rennodex.Panel.Instrument.Aggregator.Nc.Helpers
                         }
                     }
 
-                    // Re-arms the receive only after a request is handled; an exception other than
-                    // disposal skips this and stops listening.
+                    // Re-arms the receive after a request is handled; on an exception other than
+                    // disposal the catch below re-arms it.
                     client.BeginReceive(AsyncReceive, client);
                 }
                 catch (ObjectDisposedException)
@@ -95,6 +95,18 @@ namespace Rennodex.Panel.Instrument.Aggregator.Nc.Helpers
                 catch (Exception e)
                 {
                     EventsLogger.Error(this, e,"{18A611C7-B61F-42B4-A44C-A8E2A70D2CD9}");
+                    try
+                    {
+                        (ar.AsyncState as UdpClient)?.BeginReceive(AsyncReceive, ar.AsyncState);
+                    }
+                    catch (ObjectDisposedException)
+                    {
+                        // Dispose closes the client and ends the receive loop here.
+                    }
+                    catch (Exception ex)
+                    {
+                        EventsLogger.Error(this, ex, "{18A611C7-B61F-42B4-A44C-A8E2A70D2CD9}");
+                    }
                 }
             }
         }
