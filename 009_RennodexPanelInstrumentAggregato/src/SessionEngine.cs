@@ -91,9 +91,11 @@ namespace Rennodex.Panel.Instrument.Aggregator
                 _frequencyCorrector?.Dispose();
                 _msdWriter?.Dispose();
                 _chromatogramWriter?.Dispose();
+                // Cleared before the event, so a handler that disposes this engine does not
+                // dispose the writers again.
+                _isAnalysis = false;
                 AnalysisCompleted?.Invoke(this);
 
-                _isAnalysis = false;
                 EventsLogger.Warning("", $"▲▲▲▲▲▲▲▲▲▲ СТОП АНАЛИЗА НА КАНАЛЕ {startChannel.Number} ▲▲▲▲▲▲▲▲▲▲");
             }
         }
@@ -137,8 +139,7 @@ namespace Rennodex.Panel.Instrument.Aggregator
         public event Action<SessionEngine> AnalysisCompleted;
 
         /// <summary>
-        /// Only detaches from the start channel. Writers of a run still in progress stay alive
-        /// until a stop event.
+        /// Detaches from the start channel and disposes the writers of a run still in progress.
         /// </summary>
         public void Dispose()
         {
@@ -147,6 +148,17 @@ namespace Rennodex.Panel.Instrument.Aggregator
             _startChannel.Started -= AnalysisStarted;
             _startChannel.Stopped -= AnalysisStopped;
             _startChannel.StageTimeChanged -= StageTimeChanged;
+
+            lock (_startStopSync)
+            {
+                if (_isAnalysis)
+                {
+                    _frequencyCorrector?.Dispose();
+                    _msdWriter?.Dispose();
+                    _chromatogramWriter?.Dispose();
+                    _isAnalysis = false;
+                }
+            }
 
             EventsLogger.Debug(this, "Уничтожаю SessionEngine " + Id + " -");
         }
