@@ -23,7 +23,7 @@ namespace Rennodex.VirtualChromatograph.Helpers
             var logWriter = GetLogWriter(device, dignosticType);
             // Bytes are written as space-separated two-digit hex, for example "0A FF". Rx lines
             // start with <<<<< and Tx lines with >>>>>.
-            logWriter.Write(string.Format(dignosticType==DiagnosticType.Rx ? "<<<<< {0} {1}" : ">>>>> {0} {1}", string.Join(" ", data.Array.Take(data.Count).Select(b => b.ToString("X2"))),
+            logWriter.Write(string.Format(dignosticType==DiagnosticType.Rx ? "<<<<< {0} {1}" : ">>>>> {0} {1}", string.Join(" ", data.Array.Skip(data.Offset).Take(data.Count).Select(b => b.ToString("X2"))),
                 message));
         }
 
