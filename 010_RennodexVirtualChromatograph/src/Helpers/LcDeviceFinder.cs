@@ -88,7 +88,7 @@ namespace Rennodex.VirtualChromatograph.Helpers
                     _commandSerializer.WriteCommand(serialMessage, mem);
                     _commandSerializer.WriteCommand(ipMessage, mem);
                     mem.Position = 0;
-                    var arraySegment = _frameProcessor.CreatePacket(mem.GetBuffer());
+                    var arraySegment = _frameProcessor.CreatePacket(mem.ToArray());
                     return arraySegment.Array.Take(arraySegment.Count).ToArray();
                 }
             }
