@@ -29,11 +29,17 @@ namespace Rennodex.VirtualChromatograph.CALNOREN.Helpers
                     if (_currentCount < 0)
                     {
                         // Reads the length at the packet start. A header split across two Read
-                        // calls is not joined: the four bytes must be present in this segment.
-                        _currentCount = BitConverter.ToUInt32(data.Array, i);
-                        // A zero length, or a length larger than the 10240-byte buffer, drops the
+                        // calls is joined in the buffer before the length is taken.
+                        if (_position < 3)
+                        {
+                            _receiveBuffer[_position++] = data.Array[i];
+                            continue;
+                        }
+                        _receiveBuffer[_position] = data.Array[i];
+                        _currentCount = BitConverter.ToUInt32(_receiveBuffer, 0);
+                        // A length below four, or a length larger than the 10240-byte buffer, drops the
                         // partial frame and the rest of this segment.
-                        if (_currentCount == 0 || _currentCount > _receiveBuffer.Length)
+                        if (_currentCount < 4 || _currentCount > _receiveBuffer.Length)
                         {
                             EventsLogger.Info(
                                 this,
@@ -50,7 +56,14 @@ namespace Rennodex.VirtualChromatograph.CALNOREN.Helpers
                         // The segment passed out points into the shared buffer, which is
                         // overwritten by the next packet. The handler must copy it if the data is
                         // kept.
-                        PacketReaded(new ArraySegment<byte>(_receiveBuffer, 0, _position));
+                        try
+                        {
+                            PacketReaded(new ArraySegment<byte>(_receiveBuffer, 0, _position));
+                        }
+                        catch (Exception ex)
+                        {
+                            EventsLogger.Error(this, ex, "Position = {0}", _position);
+                        }
                         Reset();
                     }
                 }
