@@ -503,9 +503,10 @@ namespace Rennodex.VirtualChromatograph.CALNOREN.Pumps9010
                         }
 
                         var newResult = new List<EventPacket>();
-                        // One EventPacket for every full row beyond the first. For example, 20
-                        // values give InitEvent plus one event, and 10 values give only InitEvent.
-                        while (len / ParamsCount > newResult.Count + 1)
+                        // One EventPacket for every row beyond the first, a trailing partial row
+                        // included. For example, 20 values give InitEvent plus one event, and 10
+                        // values give only InitEvent.
+                        while ((len + ParamsCount - 1) / ParamsCount > newResult.Count + 1)
                         {
                             newResult.Add(new EventPacket("EventPacket"));
                         }
