@@ -186,7 +186,6 @@ namespace Rennodex.VirtualChromatograph.CALNOREN.RID9170
                         }
                         finally
                         {
-                            Thread.Sleep(1000);
                         }
                     }
 
@@ -195,6 +194,10 @@ namespace Rennodex.VirtualChromatograph.CALNOREN.RID9170
                 catch (Exception e)
                 {
                     EventsLogger.Error(this, e);
+                }
+                finally
+                {
+                    Thread.Sleep(1000);
                 }
             }
         }
