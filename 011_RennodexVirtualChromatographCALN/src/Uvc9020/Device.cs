@@ -331,9 +331,9 @@ namespace Rennodex.VirtualChromatograph.CALNOREN.Uvc9020
                     var packetsList = new List<EventPacket>();
                     // Builds one new EventPacket per row after the first, since row 0 goes into
                     // InitEvent. Example: 9 values give 3 rows, so 2 new packets; 7 values still
-                    // give 2 new packets (7/3 = 2), and the trailing row's extra value fills only
-                    // the Time of the third packet.
-                    while (count/ParamsCount > packetsList.Count + 1)
+                    // give 2 new packets (rows are counted rounding up), and the trailing row's extra
+                    // value fills only the Time of the third packet.
+                    while ((count + ParamsCount - 1)/ParamsCount > packetsList.Count + 1)
                     {
                         packetsList.Add(new EventPacket("EventPacket"));
                     }
