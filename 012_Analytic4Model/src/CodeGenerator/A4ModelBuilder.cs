@@ -155,7 +155,7 @@ namespace Analytic4.Model.CodeGenerator
             if (IsA4Type(type.BaseType))
                 definition = $"{definition} extends {type.BaseType.Name}";
 
-            var interfaces = type.GetInterfaces();
+            var interfaces = type.GetInterfaces().Where(IsA4Type).ToArray();
             if (interfaces.Any())
             {
                 var inter=new List<Type>(interfaces);
@@ -250,7 +250,7 @@ namespace Analytic4.Model.CodeGenerator
             if (!info.CanWrite && !info.DeclaringType.IsAbstract && !info.DeclaringType.IsInterface)
             {
                 var value = info.GetValue(GetInstance(info.DeclaringType), null);
-                defValue = info.PropertyType == typeof(string) ? $"'{value}'" : value.ToString();
+                defValue = info.PropertyType == typeof(string) ? $"'{value}'" : value is bool b ? (b ? "true" : "false") : value?.ToString();
             }
 
             var hasNotNullAttribute = attr.FirstOrDefault(a => a is NotNullAttr) != null;
@@ -526,7 +526,8 @@ namespace Analytic4.Model.CodeGenerator
         private Type[] GetA4Types(Type type)
         {
             return type.GetProperties().Where(a => IsA4Type(a.PropertyType) && !IsIgnore(a))
-                .Select(a => a.PropertyType).Concat(type.GetInterfaces().Where(a => IsA4Type(a))).ToArray();
+                .Select(a => a.PropertyType).Concat(type.GetInterfaces().Where(a => IsA4Type(a)))
+                .Concat(new[] { type.BaseType }.Where(IsA4Type)).ToArray();
         }
 
         private IEnumerable<ScriptTypes> GetScriptTypes(Type type)
