@@ -75,8 +75,8 @@ namespace Analytic4.Model.CodeGenerator
 
         /// <summary>
         /// Array and null flags come from info, but the name comes from type, so type may differ
-        /// from info.PropertyType. For example, a double? array marked NullAttr gives "number |
-        /// null[]".
+        /// from info.PropertyType. For example, a double? array marked NullAttr gives "number[] |
+        /// null".
         /// </summary>
         public static string ConvertTs(Type type, PropertyInfo info, bool addArrayBraсketsIfNeeded = true, bool addNull = true)
         {
@@ -115,15 +115,15 @@ namespace Analytic4.Model.CodeGenerator
                 res = name;
             }
 
+            // The null union goes outside the brackets, so the result reads "T[] | null".
+            if (isArray && addArrayBraсketsIfNeeded)
+            {
+                res = res + ArrayLabel;
+            }
+
             if (isNullProperty)
             {
                 res = $"{res} | null";
-            }
-
-            // The null union goes inside the brackets, so the result reads "T | null[]".
-            if (isArray && addArrayBraсketsIfNeeded)
-            {
-                return res + ArrayLabel;
             }
 
             return res;
