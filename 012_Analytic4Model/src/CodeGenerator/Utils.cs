@@ -18,9 +18,9 @@ namespace Analytic4.Model.CodeGenerator
             {
                 target = target.Substring(0, iPos) + replace + target.Substring(iPos + search.Length);
                 increment = iPos + replace.Length;
-                // The bound checks the original length, not the current one. When replace is
-                // longer than search, matches near the end of the grown string are not visited.
-                if (increment < source.Length)
+                // The bound checks the current length, not the original one, so when replace is
+                // longer than search, matches near the end of the grown string are still visited.
+                if (increment < target.Length)
                 {
                     iPos = target.IndexOf(search, increment, StringComparison.Ordinal);
                 }
