@@ -70,12 +70,15 @@ public class Promise<Tin, Tout>: PromiseBase
     private void FinishPromise<To, Ti>(Promise<To, Ti> promise)
     {
         var res = promise.Result();
-        if (promise.HaveException && !IsAborted)
+        if (promise.HaveException && !promise.IsAborted)
         {
             promise.CallExceptionAction();
         }
 
-        promise.CallFinallyAction();
+        if (!promise.IsAborted)
+        {
+            promise.CallFinallyAction();
+        }
     }
 
     private Tout Result()
