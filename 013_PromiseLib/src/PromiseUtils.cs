@@ -72,7 +72,7 @@ public class PromiseUtils
                 var idx = i;
                 args[idx]
                     .Then(iRes => res[idx] = iRes)
-                    .Catch(ex => exDic[idx] = ex)
+                    .Catch(ex => RecordException(exDic, idx, ex))
                     .Finally(() => Interlocked.Decrement(ref cnt))
                     .Run();
             }
@@ -95,6 +95,16 @@ public class PromiseUtils
         });
     }
     
+    private static Exception RecordException(Dictionary<int, Exception> exDic, int idx, Exception ex)
+    {
+        lock (exDic)
+        {
+            exDic[idx] = ex;
+        }
+
+        return ex;
+    }
+
     public static Promise<int, Tout[]> AllWait<Tout>(Func<Tout>[] funcs)
     {
         return AllWait(funcs.Select(func => ResolveWait(func)).ToArray());
