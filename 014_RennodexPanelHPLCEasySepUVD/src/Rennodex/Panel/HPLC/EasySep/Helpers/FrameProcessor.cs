@@ -46,10 +46,11 @@ namespace Rennodex.Panel.HPLC.EasySep.Helpers
 					{
 					   EventsLogger.Info(this, "Несоответствие контрольной суммы {0}", string.Join(" ", _receiveBuffer.Take(arraySegment.Count).Select(by => by.ToString("X2"))));
 					}
-
-					// The packet is delivered even when the checksum fails; the mismatch is only
-					// logged.
-					PacketReaded.Invoke(arraySegment);
+					else
+					{
+						// The packet is delivered only when the checksum matches.
+						PacketReaded.Invoke(arraySegment);
+					}
 
 					_length = 0x00;
 					continue;
