@@ -16,11 +16,11 @@ namespace Rennodex.AnalogTransmitter.DataProvider
     /// </summary>
     [Serializable]
     [JsonPolymorphic]
-    [JsonDerivedType(typeof(ComponentProvider))]
-    [JsonDerivedType(typeof(ChromatogramPropertyProvider))]
-    [JsonDerivedType(typeof(GlobalErrorDataProvider))]
-    [JsonDerivedType(typeof(ReportProvider))]
-    [JsonDerivedType(typeof(PanelParamProvider))]
+    [JsonDerivedType(typeof(ComponentProvider), nameof(ComponentProvider))]
+    [JsonDerivedType(typeof(ChromatogramPropertyProvider), nameof(ChromatogramPropertyProvider))]
+    [JsonDerivedType(typeof(GlobalErrorDataProvider), nameof(GlobalErrorDataProvider))]
+    [JsonDerivedType(typeof(ReportProvider), nameof(ReportProvider))]
+    [JsonDerivedType(typeof(PanelParamProvider), nameof(PanelParamProvider))]
     public abstract class Provider : NotifyPropertyChanged, ITransmitterDataProvider
     {
         public event EventHandler DataChanged;
