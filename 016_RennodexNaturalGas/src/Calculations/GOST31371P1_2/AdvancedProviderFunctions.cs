@@ -99,11 +99,12 @@ namespace Rennodex.NaturalGas.Calculations.GOST31371P1_2
             }
             foreach (var rec in intele.Values)
             {
-                if (rec.Key != null)
+                KeyValuePair<String, Injection.Component> std;
+                if (rec.Key != null && intele.TryGetValue(rec.Key, out std))
                 {
-                    // The referenced standard must itself be in the list; if it was skipped as
-                    // unidentified or empty, the indexer throws KeyNotFoundException.
-                    rec.Value.Standart = intele[rec.Key].Value;
+                    // The referenced standard is linked only when it is itself in the list; if it
+                    // was skipped as unidentified or empty, the component is left without one.
+                    rec.Value.Standart = std.Value;
                 }
             }
             return result;
@@ -245,7 +246,7 @@ namespace Rennodex.NaturalGas.Calculations.GOST31371P1_2
             {
                 return;
             }
-            FbCommand cmd = new FbCommand(@"SELECT C.CalFuncTypeID, C.K0, C.K1, C.K2, C.K3 FROM TBL_Components C WHERE InjectionID=@InjectionID and Name=@Name", _ownConn, _ownTrans);
+            FbCommand cmd = new FbCommand(@"SELECT C.CalFuncTypeID, C.K0, C.K1, C.K2, C.K3 FROM TBL_Components C WHERE InjectionID=@InjectionID and Name=@Name", _ownConn, Transaction ?? _ownTrans);
             cmd.Parameters.Add(new FbParameter("@InjectionID", component.Injection.Identifier));
             cmd.Parameters.Add(new FbParameter("@Name", component.Name));
             FbDataReader rdr = cmd.ExecuteReader();
