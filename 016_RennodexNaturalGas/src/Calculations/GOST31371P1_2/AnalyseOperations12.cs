@@ -244,8 +244,8 @@ namespace Rennodex.NaturalGas.Calculations.GOST31371P1_2
             {
                 if (row[0].Identity == IdentityMethod.Undetected)
                 {
-                    // wei starts at 1, not 0, so the denominator is Σw + 1.
-                    double avg = 0, wei = 1;
+                    // wei starts at 0, so the denominator is Σw.
+                    double avg = 0, wei = 0;
                     foreach (AnalyseComponent12 comp in row)
                     {
                         if (comp.Identity == IdentityMethod.Undetected)
