@@ -894,6 +894,8 @@ namespace Rennodex.NaturalGas.Calculations.GOST31371P1_2
             res._volumesGSO = ArrayCopy(_volumesGSO);
             res.UncertPredefGSO = UncertPredefGSO;
             res.VolumesES = ArrayCopy(VolumesES);
+            res._minConcES = _minConcES;
+            res._maxConcES = _maxConcES;
             res.XgsoMax = XgsoMax;
             res.XgsoMin = XgsoMin;
 
