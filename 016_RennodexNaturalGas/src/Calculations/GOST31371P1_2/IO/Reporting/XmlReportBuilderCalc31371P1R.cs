@@ -209,15 +209,16 @@ namespace Rennodex.NaturalGas.Calculations.GOST31371P1_2.IO.Reporting
 				var injList = new List<GraduatedComponent>();
 				string remarks = String.Empty;
 
-				// injCoeffs is declared outside the loop and never reset, so a component that
-				// skips the lookup (indirect, no graduation or no match) reports the previous
-				// component's recalculated coefficients, or NaN if none came before.
+				// injCoeffs is declared outside the loop and reset to NaN for each component, so a
+				// component that skips the lookup (indirect, no graduation or no match) reports
+				// NaN coefficients.
 				for (int calcCoefNumber = 0; calcCoefNumber < InjComponentsFull.Count; calcCoefNumber++)
 				{
 					// The coincidence flags start true for every component; only indices listed in
 					// UnEqNumbers are cleared below, so a component without a matching graduated
 					// entry shows all four as equal.
 					compsCoincides[0] = true; compsCoincides[1] = true; compsCoincides[2] = true; compsCoincides[3] = true;
+					injCoeffs[0] = double.NaN; injCoeffs[1] = double.NaN; injCoeffs[2] = double.NaN; injCoeffs[3] = double.NaN;
 					Injection.Component injComp = InjComponentsFull[calcCoefNumber];
 					string remark = "";
 
