@@ -270,9 +270,8 @@ namespace Rennodex.NaturalGas.Calculations.GOST31371P1_2.IO.Reporting
                 AddColumn("K3_Одинаковы", typeof (bool), true, false);
                 AddColumn("Примечания", typeof (string), false, false);
 
-                // factors and eqFactors are declared outside the loop; eqFactors is reset each
-                // pass, but factors is not, so a component with no matching graduation keeps the
-                // previous component's calculated coefficients, or NaN if none came before.
+                // factors and eqFactors are declared outside the loop and both are reset each
+                // pass, so a component with no matching graduation reports NaN coefficients.
                 var factors = new double[] {double.NaN, double.NaN, double.NaN, double.NaN};
                 var eqFactors = new bool[] {true, true, true, true};
                 var concComps = new List<GraduatedComponent>();
@@ -282,6 +281,7 @@ namespace Rennodex.NaturalGas.Calculations.GOST31371P1_2.IO.Reporting
                     eqFactors[1] = true;
                     eqFactors[2] = true;
                     eqFactors[3] = true;
+                    factors[0] = factors[1] = factors[2] = factors[3] = double.NaN;
                     var injComp = InjComponentsFull[i];
                     var sRemark = string.Empty;
                     // A component with a Standart is determined indirectly, and a component with
