@@ -805,11 +805,13 @@ namespace Rennodex.NaturalGas.Calculations.GOST_P_53367_2009
 				}
 			else
 				{
+				bool peakFound = false;
 				foreach (Channel channel in injection.Channels)
 					{
 					peak = channel.Peaks.Find(a => a.ComponentName == componentName);
 					if (!object.ReferenceEquals(peak, null))
 						{
+						peakFound = true;
 						Peak next = FindNextPeak(channel.Peaks, peak, out nextId);
 
 						if ((resolutionCheck.SensorId != channel.SensorId) ||
@@ -829,7 +831,8 @@ namespace Rennodex.NaturalGas.Calculations.GOST_P_53367_2009
 						break;
 						}
 					}
-
+				if (!peakFound)
+					resolutionCheck = null;
 				}
 
 			// A check without a second peak cannot give a resolution, so it is removed from the
