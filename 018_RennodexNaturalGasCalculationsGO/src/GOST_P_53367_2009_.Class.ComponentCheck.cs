@@ -28,8 +28,8 @@ namespace Rennodex.NaturalGas.Calculations.GOST_P_53367_2009
 
         private void AddLimitRemark(LimitRemark remark)
         {
-            // This is null only when the constructor returned early, and in that case the remark
-            // is silently dropped.
+            // The constructor always creates this list, so this check does not drop remarks in
+            // practice.
             if (ReferenceEquals(LimitRemarks, null))
                 return;
 
@@ -150,19 +150,6 @@ namespace Rennodex.NaturalGas.Calculations.GOST_P_53367_2009
             // приписанные к компоненту.
             ComponentCheckGrad = new List<ComponentCheckGrad> {componentCheckGrad};
 
-            GOST_P53367Component gostComponent = GOST_P_53367_2009.Dictionary[Name];
-
-            // When the component is not in the standard's table, the constructor returns before
-            // Remarks, LimitRemarks and the other collections are created. They stay null, so
-            // AddRemark and HaveRemark would throw on such an instance.
-            if (ReferenceEquals(gostComponent, null))
-                return;
-
-            IsMerkaptan = gostComponent.IsMerkaptan;
-
-            Cdef = Component.ConcentrationPredefined;
-            ZeroChrom = zeroChrom;
-
             ConcentrationGroup = new GroupDictionary();
 
             Remarks = new Dictionary<ComponentCheckRemark, List<object>>();
@@ -171,6 +158,19 @@ namespace Rennodex.NaturalGas.Calculations.GOST_P_53367_2009
             LimitRemarks = new List<LimitRemark>();
 
             DicRightControl = new Dictionary<double, ValuePairR>();
+
+            GOST_P53367Component gostComponent = GOST_P_53367_2009.Dictionary[Name];
+
+            // When the component is not in the standard's table, the constructor returns after
+            // Remarks, LimitRemarks and the other collections are created, leaving IsMerkaptan,
+            // Cdef and ZeroChrom unset.
+            if (ReferenceEquals(gostComponent, null))
+                return;
+
+            IsMerkaptan = gostComponent.IsMerkaptan;
+
+            Cdef = Component.ConcentrationPredefined;
+            ZeroChrom = zeroChrom;
         }
 
         private double GetMidleConcentration()
@@ -323,19 +323,22 @@ namespace Rennodex.NaturalGas.Calculations.GOST_P_53367_2009
                 return;
 
             double[] window = new double[width];
-            // The buffer starts with the first width samples. The first loop pass shifts out
-            // samples[0] and re-appends samples[width - 1], so that pass sees samples[1..width-1]
-            // plus a repeat of the last sample.
+            // The buffer starts with the first width samples. The first loop pass uses it as is,
+            // so that pass sees samples[0..width-1].
             double[] buffer = Take(samples, width);
 
             for (int i = 0; i <= samples.Count - width; i++)
             {
-                // The buffer is shifted one step left and the next raw sample is appended. The
+                // From the second pass on, the buffer is shifted one step left and the next raw
+                // sample is appended. The
                 // window is read from the buffer, never from samples, because samples is
                 // overwritten in place as the loop runs. Reading from it directly would mix
                 // smoothed values into later medians.
-                Array.Copy(buffer, 1, buffer, 0, width - 1);
-                buffer[width - 1] = samples[i + width - 1];
+                if (i > 0)
+                {
+                    Array.Copy(buffer, 1, buffer, 0, width - 1);
+                    buffer[width - 1] = samples[i + width - 1];
+                }
                 Array.Copy(buffer, window, width);
                 Array.Sort(window);
                 // Only interior points are replaced. The first and last halfWidth samples keep
