@@ -66,14 +66,16 @@ namespace Rennodex.NaturalGas.Calculations.GOST_P_53367_2009
         }
 
         /// <summary>
-        /// The copy constructor carries over only Pressure and Temperature. The other properties
-        /// here keep their defaults.
+        /// The copy constructor carries over all properties declared here.
         /// </summary>
         public Gost_P53367_GradCheck_Settings(Gost_P53367_GradCheck_Settings checkSettings)
             : base(checkSettings)
         {
+            ReferenceSetPath = checkSettings.ReferenceSetPath;
+            ConcentracionUnit = checkSettings.ConcentracionUnit;
             Pressure = checkSettings.Pressure;
             Temperature = checkSettings.Temperature;
+            IsMidleResponce = checkSettings.IsMidleResponce;
         }
 
         public override string ToString()
