@@ -52,6 +52,8 @@ namespace Rennodex.NaturalGas.Calculations.GOST_P_53367_2009
             IsNeedCalcAccuracy = settings.IsNeedCalcAccuracy;
             IsNeedCalcTry = settings.IsNeedCalcTry;
             IsNeedCalcLimit = settings.IsNeedCalcLimit;
+            IsNeedCalcResolution = settings.IsNeedCalcResolution;
+            ZeroChrom = settings.ZeroChrom;
         }
 
         /// <summary>
