@@ -36,11 +36,11 @@ namespace Rennodex.NaturalGas.Calculations.GOST_P_53367_2009
 
         private bool SetupCalculationAutonomic(CalculationSetupData sdata)
         {
-            var presets = sdata.PresetProvider.GetPresets<Gost_P53367_GradCheck_Settings>(sdata);
+            var presets = sdata.PresetProvider.GetPresets<Gost_P53367_Settings>(sdata);
             // With no preset name the first preset is used, or defaults if there are none. A named
             // preset that is not found leaves null and triggers the exception below.
-            Gost_P53367_GradCheck_Settings options = string.IsNullOrEmpty(sdata.BatchOptions.PresetName) ?
-                (presets.Count > 0 ? presets[0] : new Gost_P53367_GradCheck_Settings(sdata)) :
+            Gost_P53367_Settings options = string.IsNullOrEmpty(sdata.BatchOptions.PresetName) ?
+                (presets.Count > 0 ? presets[0] : new Gost_P53367_Settings(sdata)) :
                 presets.Find(p => { return string.Equals(p.PresetName, sdata.BatchOptions.PresetName); });
             if (ReferenceEquals(options, null))
             {
