@@ -471,26 +471,29 @@ namespace Rennodex.NaturalGas.Calculations.GOST_P_53367_2009
                                                 // The concentration cell spans every injection of
                                                 // its group. Only the first row carries it, because
                                                 // values is cleared after each row.
-                                                values.Add(Attr.Make.Rowspan(injectionlist.Count));
+                                                int presentCount = 0;
+                                                foreach (var inj in injectionlist)
+                                                    if (!ReferenceEquals(inj.Components.Find(component.Name), null))
+                                                        presentCount++;
+                                                values.Add(Attr.Make.Rowspan(presentCount));
                                                 bool flgHaveAplitude = true;
                                                 foreach (var inject in injectionlist)
                                                 {
                                                     // Assumes DicRightControl holds every concentration
                                                     // key in ConcentrationGroup; a missing key throws.
                                                     var gcParam = component.DicRightControl[concentration];
-                                                    values.Add(inject);
-                                                    values.Add(ToString(inject.Volume, 0));
                                                     var desiredComponent = inject.Components.Find(component.Name);
-                                                    // An injection without this component writes no row,
-                                                    // yet it still counts in the rowspan and in the
-                                                    // count passed to AddFlgFirstParam.
+                                                    // An injection without this component writes no row
+                                                    // and is not counted in the rowspan.
                                                     if (!ReferenceEquals(desiredComponent, null))
                                                     {
+                                                        values.Add(inject);
+                                                        values.Add(ToString(inject.Volume, 0));
                                                         values.Add(ToString(gcParam.K[inject.Identifier], 0));
                                                         // выделяем первую строку
                                                         if (flgHaveAplitude)
                                                         {
-                                                            AddFlgFirstParam(values, gcParam, valueGroup.Value.Count);
+                                                            AddFlgFirstParam(values, gcParam, presentCount);
                                                             flgHaveAplitude = false;
                                                         }
                                                         WriteTableDataRow(values);
