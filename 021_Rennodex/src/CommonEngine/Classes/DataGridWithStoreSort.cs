@@ -110,9 +110,13 @@ namespace Rennodex.CommonEngine.Classes
 
         private void DataGridSorting(object sender, DataGridSortingEventArgs e)
         {
-            // IndexOf returns -1 for a column not in Columns, and an index past the array length
-            // also throws when the array is shorter than the grid.
+            // IndexOf returns -1 for a column not in Columns; an array shorter than the grid is
+            // grown to the current column count.
             var nomer = _dataGrid.Columns.IndexOf(e.Column);
+            if (_sortColumns == null || nomer >= _sortColumns.Length)
+            {
+                Array.Resize(ref _sortColumns, _dataGrid.Columns.Count);
+            }
             
             // Clicking an unsorted column starts it ascending; clicking a sorted one flips its
             // sign, toggling between ascending and descending.
@@ -168,8 +172,8 @@ namespace Rennodex.CommonEngine.Classes
                 .FirstOrDefault();
             if (Common.IsNotNull(col))
             {
-                // Existing SortDescriptions are not cleared first, so this adds to whatever the
-                // view already holds.
+                // Existing SortDescriptions are cleared first, so the view holds only this one.
+                view.SortDescriptions.Clear();
                 view.SortDescriptions.Add(new SortDescription(col.SortMemberPath, col.SortDirection ?? ListSortDirection.Ascending));
             }
             view.Refresh();
