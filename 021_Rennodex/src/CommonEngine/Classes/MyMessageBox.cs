@@ -12,7 +12,16 @@ namespace Rennodex.CommonEngine.Classes
             string text = e.ToString();
             // The full exception text is copied before it is shortened, so the clipboard keeps the
             // complete details.
-            Clipboard.SetText(text);
+            try
+            {
+                Clipboard.SetText(text);
+            }
+            catch (System.Runtime.InteropServices.ExternalException)
+            {
+            }
+            catch (System.Threading.ThreadStateException)
+            {
+            }
             // The text is cut at 1000 characters to keep the dialog readable, and "..." marks the
             // cut.
             if (text.Length > 1000)
