@@ -532,10 +532,10 @@ namespace Rennodex.CommonEngine.Classes
                     Common.SetInfo(chromatogram, Common.Settings.ChromatogramInfo.ProjectPath);
                     chromatogram.Purpose = ChromatogramPurpose.Calculation;
                     Common.SetIsSelected(chromatogram, true);
-                    // Once any package gives true, the flag stays true for the rest of the loop.
+                    // Once any package differs, the flag stays true for the rest of the loop.
                     if (graduationMustBeCheck && !Common.Settings.IsGradDifferent)
                     {
-                        Common.Settings.IsGradDifferent = CheckGraduation(package);
+                        Common.Settings.IsGradDifferent = !CheckGraduation(package);
                     }
                     
                     ChromatogramPackage.Chromatograms.Add(chromatogram);
