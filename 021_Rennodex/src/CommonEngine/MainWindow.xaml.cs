@@ -161,7 +161,15 @@ namespace Rennodex.CommonEngine
 			chromSelector.ChromatogramIsChanged += ChromSelector_OnChromatogramIsChanged;
 			Common.Project.ClearLastError();
 			// проверяем расчетный хром
-			ExecuteCalc();
+			if (e.Error != null || !(bool)e.Result)
+			{
+				MessageBox.Show(this, Res.MainWindow_MainWindow_Ошибка_при_загрузке_хроматограммы, Res.MainWindow_MainWindow_Ошибка_, MessageBoxButton.OK,
+					MessageBoxImage.Hand);
+			}
+			else
+			{
+				ExecuteCalc();
+			}
 			CommandManager.InvalidateRequerySuggested();
 		}
 
@@ -169,7 +177,9 @@ namespace Rennodex.CommonEngine
 
 		private void BgDoWorkEx(object sender, DoWorkEventArgs doWorkEventArgs)
 		{
-			if (Common.Project.LoadChrom())
+			var loaded = Common.Project.LoadChrom();
+			doWorkEventArgs.Result = loaded;
+			if (loaded)
 			{
 				// Progress goes through the Dispatcher because this runs on the worker thread.
 				Dispatcher.Invoke(new ProgressDelegate(Progress), 1);
