@@ -82,7 +82,7 @@ namespace Rennodex.CommonEngine.UserControls
 			ChromatogramBase tempChrom = null;
 			IsGradDifferent = false;
 
-			foreach (var chromatogram in chromSelector.Chromatograms)
+			foreach (var chromatogram in chromSelector.Chromatograms ?? Enumerable.Empty<ChromatogramBase>())
 			{
 				chromatogramsTemp.Add(chromatogram.Path);
 
