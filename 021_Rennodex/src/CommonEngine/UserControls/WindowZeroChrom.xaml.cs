@@ -21,6 +21,7 @@ namespace Rennodex.CommonEngine.UserControls
 			// Chromatograms is a dependency property without a change event, so the descriptor
 			// drives the OK button's enabling.
 			descriptor.AddValueChanged(chromSelector, ChromatogramsChanged);
+			Closed += (s, e) => descriptor.RemoveValueChanged(chromSelector, ChromatogramsChanged);
 		}
 
 		private void ChromatogramsChanged(object sender, EventArgs e)
