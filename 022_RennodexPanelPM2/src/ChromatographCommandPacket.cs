@@ -24,8 +24,9 @@ namespace Rennodex.Panel.PM2
         {
 			wrapper.AsByte(() => Command, command => Command = command);
 			// The payload takes up whatever is left after the command byte, so it must stay last
-			// and is recreated on every pass, for writing as well as reading.
-			Data = new byte[wrapper.Size - wrapper.Position];
+			// and is recreated when reading, or when no payload has been set yet.
+			if (wrapper is ReaderWrapper || Data == null)
+				Data = new byte[wrapper.Size - wrapper.Position];
 			for (int i = 0; i < Data.Length; i++)
             {
 				int idx = i;
