@@ -11,18 +11,24 @@ internal class AlarmParamsWatcher
 
     public void UpdateParam(ParamPropertyWrapper<byte> param)
     {
-        if (!_params.TryGetValue(param, out var timer))
+        lock (_params)
         {
-            // The timer callback runs on a pool thread and changes the dictionary with no lock.
-            _params[param] = timer = new Timer(_ =>
+            if (!_params.TryGetValue(param, out var timer))
             {
-                param.Owner.RemoveParam(param);
-                _params.Remove(param);
-            });
-        }
+                // The timer callback runs on a pool thread and changes the dictionary under the same lock.
+                _params[param] = timer = new Timer(_ =>
+                {
+                    param.Owner.RemoveParam(param);
+                    lock (_params)
+                    {
+                        _params.Remove(param);
+                    }
+                });
+            }
 
-        // Each update pushes the one-shot removal back by the full interval.
-        timer.Change(Interval, 0);
+            // Each update pushes the one-shot removal back by the full interval.
+            timer.Change(Interval, 0);
+        }
     }
 
     private readonly Dictionary<ParamPropertyWrapper<byte>, Timer> _params = new();
