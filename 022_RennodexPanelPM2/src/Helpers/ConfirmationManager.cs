@@ -42,9 +42,11 @@ internal class ConfirmationManager
 
     public bool WaitConfirmation(IPacket<byte> packet, int timeout = DefaultTimeout)
     {
-        // Reset before waiting so an older confirmation of the same id cannot end this wait; a
-        // confirmation that arrives before this reset is lost, and the wait then times out.
-        var mre = GetEvent(packet.Id, true);
-        return mre.WaitOne(timeout);
+        // Wait without resetting so a confirmation that arrived before this call still counts;
+        // the event is reset afterwards so this confirmation cannot end a later wait.
+        var mre = GetEvent(packet.Id);
+        var confirmed = mre.WaitOne(timeout);
+        mre.Reset();
+        return confirmed;
     }
 }
