@@ -32,12 +32,16 @@ namespace Rennodex.Panel.PM2
             // refilled.
             lock (_samples)
             {
-                // Each pass rebuilds the list from the wrapper, so samples never carry over from
+                // Each read rebuilds the list from the wrapper, so samples never carry over from
                 // an earlier packet.
-                _samples.Clear();
+                if (wrapper is ReaderWrapper)
+                    _samples.Clear();
+                else
+                    foreach (var written in _samples)
+                        wrapper.AsComposite(written);
                 // Samples are read only while more than three bytes remain after the current
                 // position.
-                while (wrapper.Position + 3 < wrapper.Size)
+                while (wrapper is ReaderWrapper && wrapper.Position + 3 < wrapper.Size)
                 {
                     var sample = Activator.CreateInstance<T>();
                     wrapper.AsComposite(sample);
@@ -62,7 +66,14 @@ namespace Rennodex.Panel.PM2
             set => SetProperty(ref _counter, value);
         }
 
-        public IEnumerable<T> Samples => _samples;
+        public IEnumerable<T> Samples
+        {
+            get
+            {
+                lock (_samples)
+                    return _samples.ToArray();
+            }
+        }
         byte IPacket<byte>.MaxLength => MaxLength;
     }
 }
