@@ -406,6 +406,7 @@ namespace Rennodex.Panel.PM2.Model
             _protectionPacket.Updated += PacketUpdated;
             _errorPacket.Updated += PacketUpdated;
             _statePacket.Updated += PacketUpdated;
+            _msdPacket.Updated += PacketUpdated;
             _voltageDiagnosticsPacket.Updated += PacketUpdated;
             // Ambient pressure changes are handled apart from the packet maps, because they only
             // affect the displayed sensor offset.
@@ -448,10 +449,10 @@ namespace Rennodex.Panel.PM2.Model
                     () => _msdPacket.Sign);
             // The third-party start channel is kept in slot 7 of the config packet's Starts array.
             // Going to the packet, the value is ThirdPartyStartChannel + 1, so channel 2 is
-            // written as 3. Coming from the packet, the raw byte is assigned unchanged.
+            // written as 3. Coming from the packet, 1 is subtracted from the raw byte.
             _mapper[_configPacket]
                 .AddMap<byte>(
-                    i => ThirdPartyStartChannel = i,
+                    i => ThirdPartyStartChannel = i - 1,
                     () => (byte)(ThirdPartyStartChannel + 1),
                     i => _configPacket.Starts[7] = (Start)i,
                     () => (byte)_configPacket.Starts[7]);
@@ -514,6 +515,7 @@ namespace Rennodex.Panel.PM2.Model
             _protectionPacket.Updated -= PacketUpdated;
             _errorPacket.Updated -= PacketUpdated;
             _statePacket.Updated -= PacketUpdated;
+            _msdPacket.Updated -= PacketUpdated;
             _voltageDiagnosticsPacket.Updated -= PacketUpdated;
             _temperatureModule.Updated -= TemperatureModuleUpdated;
         }
