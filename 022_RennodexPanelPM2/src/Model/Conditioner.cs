@@ -40,6 +40,7 @@ internal class Conditioner : NotifyPropertyChanged, IDevice<byte>
 		// The data packet is owned here and tagged with this channel; it is the only packet this
 		// device hands out through Packets.
 		_dataPacket = new DataPacket { Channel = (byte)channel };
+		_dataPacket.Updated += PacketUpdated;
 		_statePacket.Updated += PacketUpdated;
 		_mapper[_configPacket].AddMap(d => Start = (int)d, () => (Start)Start,
 			d => _configPacket.Starts[channel] = d,
