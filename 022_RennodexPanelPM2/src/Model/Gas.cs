@@ -81,9 +81,9 @@ namespace Rennodex.Panel.PM2.Model
             // The module's environment pressure is used only while the regulator packet's vacuum
             // value is above zero; otherwise 101.3 kPa is assumed.
             var envPressure = (int)RegulatorPacket.Vacuum > 0 ? TempModule.EnvironmentPressure : 101.3;
-            // If the assigned Pressure lies outside 75.975 to 126.625 (75 % to 125 % of 101.3),
+            // If the chosen environment pressure lies outside 75.975 to 126.625 (75 % to 125 % of 101.3),
             // the standard 101.3 is used as the environment pressure anyway.
-            if (!IsInRange(Pressure, 75.975, 126.625))
+            if (!IsInRange(envPressure, 75.975, 126.625))
             {
                 envPressure = 101.3;
             }
