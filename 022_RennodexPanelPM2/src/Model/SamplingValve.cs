@@ -157,9 +157,10 @@ namespace Rennodex.Panel.PM2.Model
             set
             {
                 SetProperty(ref _inputPower, value);
-                // This goes through the OutPower setter, which also recomputes PowerLimit from the
-                // new input and raises its change notification.
-                OutPower = value * PowerLimit / 100;
+                // The backing field is written directly so the OutPower setter does not recompute
+                // PowerLimit from a truncated value.
+                _outPower = value * PowerLimit / 100;
+                RaisePropertyChanged("OutPower");
             }
         }
         private int _inputPower;
