@@ -210,7 +210,7 @@ namespace Rennodex.Panel.PM2.Model
             // The measured ambient pressure is used only with vacuum set; it falls back to 101.3
             // kPa when the pressure lies outside 75.975 to 126.625 kPa.
             var p = RegulatorPacket.Vacuum > 0 ? TempModule.EnvironmentPressure : 101.3;
-            if (!IsInRange(Pressure, 75.975, 126.625))
+            if (!IsInRange(p, 75.975, 126.625))
                 p = 101.3;
 
             calculator.EnvironmentPressure = PressureConverter.Convert(p, PressureUnits.psuKPA, PressureUnits.psuDIN);
