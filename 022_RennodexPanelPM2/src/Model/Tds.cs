@@ -456,6 +456,7 @@ namespace Rennodex.Panel.PM2.Model
             {
                 _stage = value;
                 RaisePropertyChanged (nameof (Stage));
+                RaisePropertyChanged (BT_CPropertyName);
             }
         }
 
