@@ -210,9 +210,10 @@ namespace Rennodex.Panel.PM2.Model
             {
                 SetProperty(ref _inputPower, value);
                 // OutPower is derived as an integer percentage of InputPower. For example,
-                // InputPower 500 with PowerLimit 40 gives 500 * 40 / 100 = 200. Going through the
-                // OutPower setter also recomputes PowerLimit from the result.
-                OutPower = value * PowerLimit / 100;
+                // InputPower 500 with PowerLimit 40 gives 500 * 40 / 100 = 200. This writes the
+                // field instead of the OutPower setter, so PowerLimit is kept as it is.
+                _outPower = value * PowerLimit / 100;
+                RaisePropertyChanged(nameof(OutPower));
             }
         }
 
@@ -331,6 +332,8 @@ namespace Rennodex.Panel.PM2.Model
             _programmingPacket.Updated -= PacketUpdated;
             _methodPacket.Updated -= PacketUpdated;
             _statePacket.Updated -= StatePacketUpdated;
+            _afterBlowingPacket.Updated -= PacketUpdated;
+            _powerLimitingPacket.Updated -= PacketUpdated;
             _blockingPacket.Updated -= PacketUpdated;
             _coolingPacket.Updated -= PacketUpdated;
             _heatersPacket.Updated -= PacketUpdated;
