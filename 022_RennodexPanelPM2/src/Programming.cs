@@ -204,9 +204,9 @@ namespace Rennodex.Panel.PM2
         public event EventHandler Updated = default!;
 
         /// <summary>
-        /// This length is taken from the cabinet method packet, not from this one.
+        /// This length is measured from this packet's own layout.
         /// </summary>
-        private static readonly byte MaxLength = new Lazy<byte>(() => new ThermoCabinetMethodPacket().Length()).Value;
+        private static readonly byte MaxLength = new Lazy<byte>(() => new ThermoCabinetStatePacket().Length()).Value;
         private const byte Id = 151;
 
         byte IPacket<byte>.Id => Id;
