@@ -15,9 +15,12 @@ internal class SectorsQueryPacket : NotifyPropertyChanged, IPacket<byte>, IVaria
 
     public void Serialize(Wrapper wrapper)
     {
-        // Rebuilt on every pass, including writes, so values assigned to Sectors before a write
-        // are replaced with zeros; an odd body length drops the last byte.
-        Sectors = new ushort[_length / 2];
+        // Rebuilt only when reading, so values assigned to Sectors before a write are kept; an
+        // odd body length drops the last byte.
+        if (wrapper is ReaderWrapper)
+        {
+            Sectors = new ushort[_length / 2];
+        }
 
         for (var i = 0; i < _length / 2; i++)
         {
