@@ -127,7 +127,7 @@ internal class StatePacket : NotifyPropertyChanged, IPacket<byte>
     private Faults _faults;
 
     private static readonly byte MaxLength =
-        new Lazy<byte>(() => new StatePacket().Length()).Value;
+        new Lazy<byte>(() => new StatePacket { IsTransmitter = true }.Length()).Value;
     private InstrumentStage _stage;
     private TemperatureTolerance _temperatureTolerance;
     private TemperatureBlocking _temperatureBlocking;
