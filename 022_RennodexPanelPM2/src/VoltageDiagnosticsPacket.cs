@@ -117,10 +117,11 @@ internal class VoltageDiagnosticsPacket : NotifyPropertyChanged, IPacket<byte>
         // setter replaces the buffer with the received bytes.
         wrapper.AsBytes(12, () => data, bytes => data = bytes);
 
+        if (wrapper is ReaderWrapper)
         using (var ms = new MemoryStream(data))
         {
             // Each value is divided by 100, e.g. a raw 2400 becomes 24.00. The properties are
-            // reassigned on every call, on both read and write.
+            // reassigned only when reading.
             Pressure1 = StreamHelper.ReadUInt16(ms) / 100d;
             Pressure2 = StreamHelper.ReadUInt16(ms) / 100d;
             V24 = StreamHelper.ReadUInt16(ms) / 100d;
