@@ -455,6 +455,24 @@ namespace Analytic4.DBClient
         }
 
         /// <summary>
+        /// Reads until buf is full or the stream ends; returns the number of bytes read.
+        /// </summary>
+        private int ReadFull(Stream stream, byte[] buf)
+        {
+            var total = 0;
+            while (total < buf.Length)
+            {
+                var read = stream.Read(buf, total, buf.Length - total);
+                if (read <= 0)
+                {
+                    break;
+                }
+                total += read;
+            }
+            return total;
+        }
+
+        /// <summary>
         /// Uploads in chunks of up to maxDataSize bytes. Example: 2,500,000 bytes go as Begin with
         /// 1,000,000, Continue at 1,000,000 and at 2,000,000 (500,000 bytes), then Finish at
         /// 2,500,000. The responses of Begin and Continue are not checked.
@@ -462,8 +480,8 @@ namespace Analytic4.DBClient
         public Response<Empty> UploadMsdFileFromStream(string projId, int injId, Stream stream)
         {
             byte[] buf = new byte[maxDataSize];
-            // A short read from Stream.Read ends the upload even if the stream has more data.
-            var copied = stream.Read(buf, 0, buf.Length);
+            // Each read fills the chunk unless the stream ends first.
+            var copied = ReadFull(stream, buf);
             Resize(ref buf, copied);
 
             // Begin is sent even for an empty stream, followed by Finish at offset 0.
@@ -473,7 +491,7 @@ namespace Analytic4.DBClient
             // full chunk skips Continue and goes straight to Finish.
             while (copied == maxDataSize)
             {
-                copied = stream.Read(buf, 0, buf.Length);
+                copied = ReadFull(stream, buf);
                 Resize(ref buf, copied);
                 if (copied > 0)
                 {
@@ -498,14 +516,14 @@ namespace Analytic4.DBClient
         public Response<Empty> UploadMsdFileFromStreamV41(string projId, int injId, Stream stream)
         {
             byte[] buf = new byte[maxDataSize];
-            var copied = stream.Read(buf, 0, buf.Length);
+            var copied = ReadFull(stream, buf);
             Resize(ref buf, copied);
 
             BeginSaveMSDDataV41(projId, injId, buf);
             var offset = buf.Length;
             while (copied == maxDataSize)
             {
-                copied = stream.Read(buf, 0, buf.Length);
+                copied = ReadFull(stream, buf);
                 Resize(ref buf, copied);
                 if (copied > 0)
                 {
@@ -528,14 +546,14 @@ namespace Analytic4.DBClient
         public Response<Empty> UploadDeviceMethodFileFromStream(string projId, int injId, Stream stream)
         {
             byte[] buf = new byte[maxDataSize];
-            var copied = stream.Read(buf, 0, buf.Length);
+            var copied = ReadFull(stream, buf);
             Resize(ref buf, copied);
 
             BeginSaveDeviceMethod(projId, injId, buf);
             var offset = buf.Length;
             while (copied == maxDataSize)
             {
-                copied = stream.Read(buf, 0, buf.Length);
+                copied = ReadFull(stream, buf);
                 Resize(ref buf, copied);
                 if (copied > 0)
                 {
@@ -555,14 +573,14 @@ namespace Analytic4.DBClient
         public Response<Empty> UploadDeviceMethodFileFromStreamV41(string projId, int injId, Stream stream)
         {
             byte[] buf = new byte[maxDataSize];
-            var copied = stream.Read(buf, 0, buf.Length);
+            var copied = ReadFull(stream, buf);
             Resize(ref buf, copied);
 
             BeginSaveDeviceMethodV41(projId, injId, buf);
             var offset = buf.Length;
             while (copied == maxDataSize)
             {
-                copied = stream.Read(buf, 0, buf.Length);
+                copied = ReadFull(stream, buf);
                 Resize(ref buf, copied);
                 if (copied > 0)
                 {
