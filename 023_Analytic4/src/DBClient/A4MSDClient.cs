@@ -74,6 +74,21 @@ namespace Analytic4.DBClient
                 FillReqArg(ReqArg.Delete(msdFile), projId, injId.Value, 0, new byte[] { }, msNum));
         }
 
+        private static int ReadFull(Stream stream, byte[] buf)
+        {
+            int total = 0;
+            while (total < buf.Length)
+            {
+                int n = stream.Read(buf, total, buf.Length - total);
+                if (n <= 0)
+                {
+                    break;
+                }
+                total += n;
+            }
+            return total;
+        }
+
         void Resize(ref byte[] buf, int count)
         {
             if (count != buf.Length)
@@ -89,7 +104,7 @@ namespace Analytic4.DBClient
         public Response<MsdFileResponse> UploadMsdFileFromStream(string projId, int injId, Stream stream)
         {
             byte[] buf = new byte[maxDataSize];
-            var copied = stream.Read(buf, 0, buf.Length);
+            var copied = ReadFull(stream, buf);
             Resize(ref buf, copied);
 
             Response<MsdFileResponse> res = BeginSaveMSDData(projId, injId, buf, 0);
@@ -101,7 +116,7 @@ namespace Analytic4.DBClient
             var offset = buf.Length;
             while (copied == maxDataSize)
             {
-                copied = stream.Read(buf, 0, buf.Length);
+                copied = ReadFull(stream, buf);
                 Resize(ref buf, copied);
                 if (copied > 0)
                 {
