@@ -60,6 +60,8 @@ public abstract class BaseClient
                 return new Response<T>(httpWebRequest.RequestUri.ToString()).SetWebException(ex);
             }
 
+            using var ownedRequestStream = requestStream;
+
             var obj = reqArg.Payload;
             if (obj != null)
             {
