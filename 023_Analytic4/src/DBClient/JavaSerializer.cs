@@ -56,9 +56,9 @@ public static class JavaSerializer
                 var val = prop.GetValue(obj, null);
                 if (convertNull || val != null)
                 {
-                    // Types in a namespace starting with "System" are stored as they are; all
-                    // other property types are flattened recursively into nested dictionaries.
-                    if (prop.PropertyType.FullName.StartsWith("System"))
+                    // Types in a namespace starting with "System" and enum types are stored as they
+                    // are; all other property types are flattened recursively into nested dictionaries.
+                    if (prop.PropertyType.FullName.StartsWith("System") || prop.PropertyType.IsEnum)
                     {
                         dic[prop.Name] = val;
                     }
