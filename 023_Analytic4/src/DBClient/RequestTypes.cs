@@ -244,7 +244,7 @@ public class ReqArg
 
     private ReqArg Filter(string value)
     {
-        AddQueryParam("flt", value);
+        AddQueryParam("flt", Uri.EscapeDataString(value));
         return this;
     }
 
