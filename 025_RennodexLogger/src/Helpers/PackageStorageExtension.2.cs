@@ -56,7 +56,7 @@ namespace Rennodex.Logger.Helpers
                 // The full path is checked against the normalized base, so an entry name
                 // containing ".." that climbs out of the folder is rejected before any file is
                 // written.
-                string filename = Path.GetFullPath(Path.Combine(path, name));
+                string filename = Path.GetFullPath(Path.Combine(basePath, name));
                 if (!filename.StartsWith(basePath, StringComparison.Ordinal))
                 {
                     throw new InvalidDataException($"Package entry '{name}' resolves outside of the extraction folder.");
