@@ -17,7 +17,7 @@ namespace Rennodex.Logger
 
 		internal static string Convert(DateTime datetime, string suffix)
 		{
-			var text = datetime.ToString(DateTimePattern);
+			var text = datetime.ToString(DateTimePattern, CultureInfo.InvariantCulture);
 			if (!string.IsNullOrWhiteSpace(suffix)) text = $"{text} {suffix}";
 			return text;
 		}
