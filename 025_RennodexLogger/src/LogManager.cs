@@ -134,6 +134,8 @@ namespace Rennodex.Logger
 			// Performs a k-way merge: each file has its own enumerator and the one with the
 			// smallest current timestamp is emitted next.
 			var enumerators = logFileNames.Select(file => GetLogEntries(file).GetEnumerator()).ToList();
+			try
+			{
 			// Walks backward so RemoveAt does not shift indexes still to be visited.
 			for (var i = enumerators.Count - 1; i >= 0; i--)
 				if (!enumerators[i].MoveNext())
@@ -155,6 +157,12 @@ namespace Rennodex.Logger
 				yield return enumerator.Current;
 				if (!enumerator.MoveNext())
 					enumerators.Remove(enumerator);
+			}
+			}
+			finally
+			{
+				foreach (var e in enumerators)
+					e.Dispose();
 			}
 		}
 
