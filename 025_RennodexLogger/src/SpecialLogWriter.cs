@@ -15,7 +15,7 @@ namespace Rennodex.Logger
 			new Lazy<ILogWriter>(() => new LineLogWriter(Console.WriteLine, "con"));
 
 		private static readonly Lazy<ILogWriter> LazyFile =
-			new Lazy<ILogWriter>(() => LogManager.GetLogWriter(Assembly.GetCallingAssembly().GetName().Name));
+			new Lazy<ILogWriter>(() => LogManager.GetLogWriter((Assembly.GetEntryAssembly() ?? Assembly.GetCallingAssembly()).GetName().Name));
 
 		public static ILogWriter Null => LazyNull.Value;
 
