@@ -38,7 +38,11 @@ internal class Program
         var file = Directory.EnumerateFiles(directory!, "*.dat").FirstOrDefault();
         if (file is null) return;
         var ssh = new SSHHelper(serverIp!, login!, password!, Console.WriteLine);
-        ssh.Connect();
+        if (!ssh.Connect())
+        {
+            Console.ForegroundColor = color;
+            return;
+        }
         ssh.Upload(file, (pair, d) => Console.WriteLine(pair.Key));
         ssh.RunScripts(newServerIp!, gcIp!, int.TryParse(gcPortS, out var port) ? port : 2010, monitorType!, wifiSsid!, wifiPassword!);
         Console.ForegroundColor = color;
