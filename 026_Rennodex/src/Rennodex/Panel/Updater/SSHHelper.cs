@@ -87,7 +87,7 @@ public class SSHHelper : IDisposable
     {
         var message = Encoding.UTF8.GetString(e.Data);
         if (message == "\r\n") return;
-        if (message.StartsWith("Installation complete")) _finishedEvent.Set();
+        if (message.Contains("Installation complete")) _finishedEvent.Set();
         _onMessage(message);
     }
 
