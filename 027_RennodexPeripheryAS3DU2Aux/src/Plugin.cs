@@ -68,7 +68,7 @@ namespace Rennodex.Periphery.AS3DU2Aux
             var d = (AS3DUDevice)device;
 
             // This throws KeyNotFoundException unless GetPeripheralDevice registered these keys.
-            var result = new AS3DU2.AS3DUSettings(_methodStorage[d.MethodId],
+            var result = new AS3DU2.AS3DUSettings(_methodStorage[d.Id],
                 _samplePreparationStorage[d.Id])
             {
                 Device = d
