@@ -62,7 +62,7 @@ namespace Rennodex.Msd.AutoTune.Tunes
 
                     // During the first pass count is still 9 or more, so those results are
                     // skipped.
-                    if (count > 9)
+                    if (count > 8)
                     {
                         return;
                     }
