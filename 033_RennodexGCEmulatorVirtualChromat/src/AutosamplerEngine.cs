@@ -113,6 +113,17 @@ namespace Rennodex.GCEmulator.VirtualChromatograph
         private void ParamsCollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
         {
 
+            if (e.Action == NotifyCollectionChangedAction.Reset)
+            {
+
+                _autosamplers.Clear();
+
+                CreateAutosamplers(_params.ToArray());
+
+                return;
+
+            }
+
             // Old items are handled before new ones, so a replace frees the old param before the
             // new one is added.
             if (e.OldItems != null)
