@@ -318,7 +318,7 @@ namespace Rennodex.GCEmulator.VirtualChromatograph
                             ParamWriter.Write(param.Param, ParamType.Sample, stream);
                     }
 
-                    var packet = frameProcessor.CreatePacket(stream.GetBuffer());
+                    var packet = frameProcessor.CreatePacket(stream.ToArray());
                     Send(packet, ip);
                 }
             }
@@ -664,7 +664,7 @@ namespace Rennodex.GCEmulator.VirtualChromatograph
 
                 stream.Position = 0;
                 var frameProcessor = new FrameProcessor();
-                var packet = frameProcessor.CreatePacket(stream.GetBuffer());
+                var packet = frameProcessor.CreatePacket(stream.ToArray());
 
                 return packet.Array.Skip(packet.Offset).Take(packet.Count).ToArray();
             }
@@ -938,7 +938,10 @@ namespace Rennodex.GCEmulator.VirtualChromatograph
                         {
                             var info = AvailableDevices.Items[xmlReader.GetAttribute("Id")];
                             if (info == null)
+                            {
+                                device = null;
                                 continue;
+                            }
                             device = new Device(info, int.Parse(xmlReader.GetAttribute("Number") ?? "0"));
                             device.Params.Clear();
                             devices.Add(device);
@@ -1049,13 +1052,15 @@ namespace Rennodex.GCEmulator.VirtualChromatograph
             PanelThreadHelper.QueueUserWorkItem(() =>
             {
                 var devices = new Devices();
+                var done = false;
                 try
                 {
-                    ReadDevices(parameters, devices);
+                    done = ReadDevices(parameters, devices) == ImportResult.Done;
                 }
                 finally
                 {
-                    Devices = devices;
+                    if (done)
+                        Devices = devices;
                     end.Set();
                 }
             });
