@@ -68,14 +68,22 @@ namespace Rennodex.GCEmulator.VirtualChromatograph.Helpers
         }
 
         /// <summary>
-        /// Depth counts from 1. The walk stops at null, at objects of no listed type, and past
-        /// _maxRecursion, which also ends reference cycles.
+        /// Depth counts from 1. The walk stops at null, at objects of no listed type, past
+        /// _maxRecursion, and at objects this walk has already visited no deeper, which ends
+        /// reference cycles.
         /// </summary>
         protected bool Enumerate(object obj, Func<object, bool> func, int recursion = 0)
+        {
+            return Enumerate(obj, func, recursion, new Dictionary<object, int>(new ReferenceComparer()));
+        }
+
+        private bool Enumerate(object obj, Func<object, bool> func, int recursion, Dictionary<object, int> visited)
         {
             if (obj == null) return false;
             if (++recursion > _maxRecursion) return false;
             if (!_types.Any(type => type.IsInstanceOfType(obj))) return false;
+            if (visited.TryGetValue(obj, out var depth) && depth <= recursion) return true;
+            visited[obj] = recursion;
             // Items of a collection are visited even when func returns false for the collection,
             // but its properties are skipped.
             var flag = func(obj);
@@ -87,7 +95,7 @@ namespace Rennodex.GCEmulator.VirtualChromatograph.Helpers
                     if (item == obj) continue;
                     // The first item that fails the type or depth check stops the remaining items
                     // of that collection.
-                    if (!Enumerate(item, func, recursion)) break;
+                    if (!Enumerate(item, func, recursion, visited)) break;
                 }
             if (!flag) return false;
             foreach (PropertyDescriptor propertyDescriptor in TypeDescriptor.GetProperties(obj))
@@ -95,7 +103,7 @@ namespace Rennodex.GCEmulator.VirtualChromatograph.Helpers
                 // Only browsable properties are followed.
                 if (!propertyDescriptor.IsBrowsable) continue;
                 var value = propertyDescriptor.GetValue(obj);
-                if (value != obj) Enumerate(value, func, recursion);
+                if (value != obj) Enumerate(value, func, recursion, visited);
             }
             return true;
         }
@@ -148,6 +156,12 @@ namespace Rennodex.GCEmulator.VirtualChromatograph.Helpers
             };
             _maxRecursion = maxRecursion;
             Enumerate(obj, Subscribe);
+        }
+
+        private sealed class ReferenceComparer : IEqualityComparer<object>
+        {
+            bool IEqualityComparer<object>.Equals(object x, object y) => ReferenceEquals(x, y);
+            public int GetHashCode(object obj) => System.Runtime.CompilerServices.RuntimeHelpers.GetHashCode(obj);
         }
     }
 }
