@@ -93,6 +93,7 @@ namespace Rennodex.GCEmulator.VirtualChromatograph.Helpers
             var fileName = Path.Combine(dir, name + PresetExtension);
             // The archive is fully written and closed before replacing the old file.
             var temp = fileName + ".tmp";
+            File.Delete(temp);
             using (var zf = ZipFile.Open(temp, ZipArchiveMode.Create))
             {
                 WriteEntry(zf, name + ".vcc", config);
