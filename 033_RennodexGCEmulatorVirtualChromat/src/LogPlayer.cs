@@ -524,6 +524,7 @@ namespace Rennodex.GCEmulator.VirtualChromatograph
                         continue;
                     }
 
+                    var sentBefore = Interlocked.Read(ref _sentPortions);
                     var finished = Play(from.Value);
                     from = null;
 
@@ -543,6 +544,8 @@ namespace Rennodex.GCEmulator.VirtualChromatograph
 
                         if (from == null)
                             EventsLogger.Info("LogPlayer", "Плеер доиграл до конца логов или участка");
+                        else if (Interlocked.Read(ref _sentPortions) == sentBefore)
+                            Thread.Sleep(IdleInterval);
                     }
                 }
             }
