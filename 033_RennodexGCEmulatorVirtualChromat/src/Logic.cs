@@ -52,12 +52,20 @@ namespace Rennodex.GCEmulator.VirtualChromatograph
                 if (_devices != null)
                 {
                     _devices.CollectionChanged -= DevicesCollectionChanged;
+                    foreach (var device in _devices)
+                    {
+                        device.Params.CollectionChanged -= DeviceParamsCollectionchanged;
+                    }
                 }
                 _devices = value;
                 if (_devices != null)
                 {
                     _devices.CollectionChanged += DevicesCollectionChanged;
                     _params.AddRange(_devices.SelectMany(d => d.Params));
+                    foreach (var device in _devices)
+                    {
+                        device.Params.CollectionChanged += DeviceParamsCollectionchanged;
+                    }
                 }
             }
         }
