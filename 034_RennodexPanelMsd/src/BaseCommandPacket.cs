@@ -27,7 +27,7 @@ namespace Rennodex.Panel.MSD
       this.Updated?.Invoke((object) this, EventArgs.Empty);
     }
 
-    public bool IsEqualsWith(IPacket<uint> packet) => packet is BaseCommandPacket baseCommandPacket && packet.Id == ((IPacket<uint>) this).Id && baseCommandPacket.UIId == Id;
+    public bool IsEqualsWith(IPacket<uint> packet) => packet is BaseCommandPacket baseCommandPacket && packet.Id == ((IPacket<uint>) this).Id && baseCommandPacket.UIId == UIId;
 
     public event EventHandler Updated;
 
