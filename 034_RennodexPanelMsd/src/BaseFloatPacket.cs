@@ -35,7 +35,7 @@ namespace Rennodex.Panel.MSD
       this.Updated?.Invoke((object) this, EventArgs.Empty);
     }
 
-    public bool IsEqualsWith(IPacket<uint> packet) => packet is BaseFloatPacket baseFloatPacket && packet.Id == ((IPacket<uint>) this).Id && baseFloatPacket.UIId == Id;
+    public bool IsEqualsWith(IPacket<uint> packet) => packet is BaseFloatPacket baseFloatPacket && packet.Id == ((IPacket<uint>) this).Id && baseFloatPacket.UIId == UIId;
 
     public event EventHandler Updated;
 
