@@ -37,7 +37,7 @@ namespace Rennodex.Panel.MSD
       this.Updated?.Invoke((object) this, EventArgs.Empty);
     }
 
-    public bool IsEqualsWith(IPacket<uint> packet) => packet is BaseRangePacket baseRangePacket && packet.Id == ((IPacket<uint>) this).Id && baseRangePacket.UIId == Id;
+    public bool IsEqualsWith(IPacket<uint> packet) => packet is BaseRangePacket baseRangePacket && packet.Id == ((IPacket<uint>) this).Id && baseRangePacket.UIId == UIId;
 
     public event EventHandler Updated;
 
