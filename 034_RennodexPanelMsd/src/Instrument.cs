@@ -163,7 +163,7 @@ public class Instrument : NotifyPropertyChanged, IMSDInstrument, ILicenseDepende
     public string PluginId => MsdDeviceId;
     public new InstrumentNamespace NameSpace => InstrumentNamespace.MSD;
     public Params Params => _params;
-    public ParamInfos ParamInfos { get; }
+    public ParamInfos ParamInfos => _paramInfos;
     public void RefreshParamInfos()
     {
     }
@@ -461,11 +461,11 @@ public class Instrument : NotifyPropertyChanged, IMSDInstrument, ILicenseDepende
     private void ClientDataReceived(ArraySegment<byte> data)
     {
         // Each received message pushes back both timers: the ten-second reconnect timer and the
-        // one-second timer. Both are created in ClientConnected, so data arriving before that
-        // point would dereference null here.
-        _receiveTimeTimer!.Change(1000, 0);
+        // one-second timer. Both are created in ClientConnected; data arriving while they are
+        // absent leaves them untouched.
+        _receiveTimeTimer?.Change(1000, 0);
 
-        _receiveTimer!.Change(ReceiveDataTimeOut, 0);
+        _receiveTimer?.Change(ReceiveDataTimeOut, 0);
 
         // The stream wraps the whole backing array of the segment, then is cut to data.Count; this
         // assumes the segment starts at offset 0, otherwise bytes before the segment would be
