@@ -27,7 +27,7 @@ namespace Rennodex.Panel.MSD
       this.Updated?.Invoke((object) this, EventArgs.Empty);
     }
 
-    public bool IsEqualsWith(IPacket<uint> packet) => packet is IonizationPolarityPacket ionizationPolarityPacket && packet.Id == ((IPacket<uint>) this).Id && ionizationPolarityPacket.UIId == Id;
+    public bool IsEqualsWith(IPacket<uint> packet) => packet is IonizationPolarityPacket ionizationPolarityPacket && packet.Id == ((IPacket<uint>) this).Id && ionizationPolarityPacket.UIId == UiId;
 
     public event EventHandler Updated;
 
