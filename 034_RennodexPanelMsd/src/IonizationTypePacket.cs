@@ -27,7 +27,7 @@ namespace Rennodex.Panel.MSD
       this.Updated?.Invoke((object) this, EventArgs.Empty);
     }
 
-    public bool IsEqualsWith(IPacket<uint> packet) => packet is IonizationTypePacket ionizationTypePacket && packet.Id == ((IPacket<uint>) this).Id && ionizationTypePacket.UIId == Id;
+    public bool IsEqualsWith(IPacket<uint> packet) => packet is IonizationTypePacket ionizationTypePacket && packet.Id == ((IPacket<uint>) this).Id && ionizationTypePacket.UIId == UIId;
 
     public event EventHandler Updated;
 
