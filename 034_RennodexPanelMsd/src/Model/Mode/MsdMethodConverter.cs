@@ -364,9 +364,9 @@ namespace Rennodex.Panel.MSD.Model.Mode
                     continue;
                 changed = true;
                 var mainScan = scansGroup[0];
-                // The id is rebuilt from the segment's current scan order, so it is only valid
-                // while resultScans still matches the order used when the ids were assigned.
-                var mainScanId = (uint)(segIndex << 16 | resultScans.IndexOf(mainScan));
+                // The id is rebuilt from the untouched copy, which keeps the order used when the
+                // ids were assigned.
+                var mainScanId = (uint)(segIndex << 16 | sourceScans.IndexOf(mainScan));
                 var mainComponents = mrmWritable[mainScanId];
                 for (var si = 1; si < scansGroup.Count; si++)
                 {
@@ -514,6 +514,8 @@ namespace Rennodex.Panel.MSD.Model.Mode
             for (uint i = 0; i < seg2.Scans.Length; i++)
             {
                 var scan = seg2.Scans[i];
+                if (scan.IsTic && targetScans.Any(s => s.IsTic))
+                    continue;
                 AddScan(targetScans, scan, mrmWritable != null);
                 if (mrmWritable != null)
                 {
@@ -707,7 +709,7 @@ namespace Rennodex.Panel.MSD.Model.Mode
                         IsSim = methodScanUi.IsSim,
                         MassesQ1 = methodScanUi.MassesQ1,
                         MassesQ2 = methodScanUi.MassesQ2,
-                        TuneKey = { Bytes = Encoding.UTF8.GetBytes(methodScanUi.TuneKey) },
+                        TuneKey = { Bytes = string.IsNullOrEmpty(methodScanUi.TuneKey) ? new byte[] { } : Encoding.UTF8.GetBytes(methodScanUi.TuneKey) },
                         IsIonGuideQ1 = methodScanUi.IsIonGuideQ1,
                         IsIonGuideQ2 = methodScanUi.IsIonGuideQ2
                     };
