@@ -173,7 +173,7 @@ public class LayoutGridPacket : NotifyPropertyChanged, IPacket<uint>
 
     public bool IsEqualsWith(IPacket<uint> packet)
     {
-        return packet is LayoutGridPacket p && packet.Id == ((IPacket<uint>)this).Id && p.UIId == Id;
+        return packet is LayoutGridPacket p && packet.Id == ((IPacket<uint>)this).Id && p.UIId == UIId;
     }
 
     public event EventHandler Updated;
@@ -249,7 +249,7 @@ public class GraphInitPacket : NotifyPropertyChanged, IPacket<uint>
 
     public bool IsEqualsWith(IPacket<uint> packet)
     {
-        return packet is GraphInitPacket p && packet.Id == ((IPacket<uint>)this).Id && p.UIId == Id;
+        return packet is GraphInitPacket p && packet.Id == ((IPacket<uint>)this).Id && p.UIId == UIId;
     }
 
     public event EventHandler Updated;
@@ -423,7 +423,7 @@ public class GraphDataPacket : NotifyPropertyChanged, IPacket<uint>
 
     public bool IsEqualsWith(IPacket<uint> packet)
     {
-        return packet is GraphDataPacket p && packet.Id == ((IPacket<uint>)this).Id && p.UIId == Id;
+        return packet is GraphDataPacket p && packet.Id == ((IPacket<uint>)this).Id && p.UIId == UIId;
     }
 
     public event EventHandler Updated;
@@ -482,7 +482,7 @@ public class TableInitPacket : NotifyPropertyChanged, IPacket<uint>
 
     public bool IsEqualsWith(IPacket<uint> packet)
     {
-        return packet is TableInitPacket p && packet.Id == ((IPacket<uint>)this).Id && p.UIId == Id;
+        return packet is TableInitPacket p && packet.Id == ((IPacket<uint>)this).Id && p.UIId == UIId;
     }
 
     public event EventHandler Updated;
@@ -601,7 +601,7 @@ public class TableDataPacket : NotifyPropertyChanged, IPacket<uint>
 
     public bool IsEqualsWith(IPacket<uint> packet)
     {
-        return packet is TableDataPacket p && packet.Id == ((IPacket<uint>)this).Id && p.UIId == Id;
+        return packet is TableDataPacket p && packet.Id == ((IPacket<uint>)this).Id && p.UIId == UIId;
     }
 
     public event EventHandler Updated;
@@ -654,7 +654,7 @@ public class ErrorPacket : NotifyPropertyChanged, IPacket<uint>
 
     public bool IsEqualsWith(IPacket<uint> packet)
     {
-        return packet is ErrorPacket p && packet.Id == ((IPacket<uint>)this).Id && p.UIId == Id;
+        return packet is ErrorPacket p && packet.Id == ((IPacket<uint>)this).Id && p.UIId == UIId;
     }
 
     public event EventHandler Updated;
