@@ -61,7 +61,7 @@ namespace Rennodex.Panel.MSD
       this.Updated?.Invoke((object) this, EventArgs.Empty);
     }
 
-    public bool IsEqualsWith(IPacket<uint> packet) => packet is RunPacket runPacket && packet.Id == ((IPacket<uint>) this).Id && runPacket.UIId == Id;
+    public bool IsEqualsWith(IPacket<uint> packet) => packet is RunPacket runPacket && packet.Id == ((IPacket<uint>) this).Id && runPacket.UIId == UIId;
 
     public event EventHandler Updated;
 
