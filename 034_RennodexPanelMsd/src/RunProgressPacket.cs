@@ -55,7 +55,7 @@ namespace Rennodex.Panel.MSD
       this.Updated?.Invoke((object) this, EventArgs.Empty);
     }
 
-    public bool IsEqualsWith(IPacket<uint> packet) => packet is RunProgressPacket progressPacket && packet.Id == ((IPacket<uint>) this).Id && progressPacket.UIId == Id;
+    public bool IsEqualsWith(IPacket<uint> packet) => packet is RunProgressPacket progressPacket && packet.Id == ((IPacket<uint>) this).Id && progressPacket.UIId == UIId;
 
     public event EventHandler Updated;
 
