@@ -100,7 +100,7 @@ namespace Rennodex.Panel.MSD
       this.Updated?.Invoke((object) this, EventArgs.Empty);
     }
 
-    public bool IsEqualsWith(IPacket<uint> packet) => packet is SimpleMethodPacket simpleMethodPacket && packet.Id == ((IPacket<uint>) this).Id && simpleMethodPacket.UIId == Id;
+    public bool IsEqualsWith(IPacket<uint> packet) => packet is SimpleMethodPacket simpleMethodPacket && packet.Id == ((IPacket<uint>) this).Id && simpleMethodPacket.UIId == UIId;
 
     public event EventHandler Updated;
 
