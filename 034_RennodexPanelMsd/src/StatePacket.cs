@@ -50,7 +50,7 @@ namespace Rennodex.Panel.MSD
 
         public bool IsEqualsWith(IPacket<uint> packet)
         {
-            return packet is StatePacket result && packet.Id == ((IPacket<uint>)this).Id && result.UIId == Id;
+            return packet is StatePacket result && packet.Id == ((IPacket<uint>)this).Id && result.UIId == UIId;
         }
     }
 }
