@@ -52,7 +52,7 @@ namespace Rennodex.Panel.MSD
       this.Updated?.Invoke((object) this, EventArgs.Empty);
     }
 
-    public bool IsEqualsWith(IPacket<uint> packet) => packet is StorePacket storePacket && packet.Id == ((IPacket<uint>) this).Id && storePacket.UIId == Id;
+    public bool IsEqualsWith(IPacket<uint> packet) => packet is StorePacket storePacket && packet.Id == ((IPacket<uint>) this).Id && storePacket.UIId == UIId;
 
     public event EventHandler Updated;
 
