@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Linq;
 using System.Text.Json;
 
@@ -25,9 +26,9 @@ namespace Rennodex.Panel.ProxyModel
                 case JsonValueKind.String:
                     return element.ToString();
                 case JsonValueKind.Number:
-                    // Formatted with the current culture, so a decimal comma may appear on some
-                    // machines.
-                    return element.GetDouble().ToString();
+                    // Formatted with the invariant culture, so the decimal separator is always a
+                    // point.
+                    return element.GetDouble().ToString(CultureInfo.InvariantCulture);
                 case JsonValueKind.True:
                 case JsonValueKind.False:
                 case JsonValueKind.Null:

@@ -124,8 +124,8 @@ public static class ParamHelper
             if (targetType == null || source == null) return source;
 
             if (source is IEnumerable e && source is not string)
-                return e.OfType<object>().Select(x => Convert.ChangeType(x, targetType)).ToArray();
-            return Convert.ChangeType(source, targetType);
+                return e.OfType<object>().Select(x => Convert.ChangeType(x, targetType, CultureInfo.InvariantCulture)).ToArray();
+            return Convert.ChangeType(source, targetType, CultureInfo.InvariantCulture);
         }
         catch (Exception)
         {
