@@ -486,6 +486,7 @@ namespace Rennodex.Periphery.AS2M24
 			panel.StartChannel = settings.StartChannel;
 			panel.VialNumber = settings.VialNumber;
 			panel.Name = Resources.AS24Device_GetPreStages_Очистка;
+			panel.Settings = (AS24Settings)settings;
 			panel.SendQueue.Add(Compile(settings, config, false));
 
 			return new[] { panel };
@@ -704,6 +705,7 @@ namespace Rennodex.Periphery.AS2M24
 			catch (Exception ex)
 			{
 				LogError2File(ex);
+				result = PeripheralExecutionResult.Error;
 			}
 			finally
 			{
