@@ -88,6 +88,8 @@ namespace Rennodex.Logger
                 {
                     _writer.Append(format);
                 }
+
+                System.Diagnostics.Debug.WriteLine(_writer.ToString());
             }
         }
 
