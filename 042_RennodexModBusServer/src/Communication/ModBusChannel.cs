@@ -51,12 +51,12 @@ public class ModBusChannel : Hub
     {
         _unRegistration.Processing.Reset();
         _context.Clients.All.SendAsync("UnRegister", slaveId);
-        return _unRegistration.Processing.WaitOne(3000) && _registration.Result;
+        return _unRegistration.Processing.WaitOne(3000) && _unRegistration.Result;
     }
 
     public void UnRegisterResponse(bool result)
     {
-        _unRegistration.Result = !result;
+        _unRegistration.Result = result;
         _unRegistration.Processing.Set();
     }
 
