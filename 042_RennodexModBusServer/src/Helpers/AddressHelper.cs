@@ -6,13 +6,13 @@ namespace Rennodex.ModBusServer.Helpers
     {
         /// <summary>
         /// True when the parameter overlaps the requested block. The first check treats address +
-        /// quantity as inclusive, so a parameter that begins right after the block still matches.
-        /// Example: address 10, quantity 2 matches a parameter at 12.
+        /// quantity as exclusive, so a parameter that begins right after the block does not match.
+        /// Example: address 10, quantity 2 does not match a parameter at 12.
         /// </summary>
         public static bool IsInRange(this ModBusParam param, ushort address, ushort quantity)
         {
             // начало ресурса 
-            if (param.Address >= address && param.Address <= address + quantity)
+            if (param.Address >= address && param.Address < address + quantity)
                 return true;
             // конец ресурса
             if (address >= param.Address && !(address > param.Address + param.Length - 1))
