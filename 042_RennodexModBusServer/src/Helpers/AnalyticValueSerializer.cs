@@ -49,7 +49,7 @@ public static class AnalyticValueSerializer
     }
     /// <summary>
     /// Returns 0 on success and also when an exception was logged. It returns 51 only for string
-    /// input to a non-string type, or for a date string that does not parse.
+    /// input to a type other than String or DateTime, or for a date string that does not parse.
     /// </summary>
     public static byte Serialize(object owner, StreamWrapper wrapper, AnalyticParamValueType valueType, object value,
         Action<object> setValue)
@@ -60,7 +60,7 @@ public static class AnalyticValueSerializer
             // receive days since 1899-12-30, and DateTime turns it back with FromOADate.
             if (value is DateTime dd)
                 value = dd.ToOADate();
-            if (value is string && valueType != AnalyticParamValueType.String)
+            if (value is string && valueType != AnalyticParamValueType.String && valueType != AnalyticParamValueType.DateTime)
             {
                 return 51;
             }
@@ -93,7 +93,7 @@ public static class AnalyticValueSerializer
                 case AnalyticParamValueType.UInt:
                     // Negative ints become large unsigned numbers, for example -1 becomes
                     // 4294967295.
-                    wrapper.AsUInt32(() => (uint) Convert.ToInt32(value), vi => setValue(vi));
+                    wrapper.AsUInt32(() => unchecked((uint) Convert.ToInt64(value)), vi => setValue(vi));
                     break;
                 case AnalyticParamValueType.String:
                     wrapper.AsString(() => value as string, vi => setValue(vi), MaxStringLength);
