@@ -107,7 +107,11 @@ internal class ReadWrapper : StreamWrapper
 
     public override void AsString(Func<string> getter, Action<string> setter, int length)
     {
-        ModBusStreamWriter.WriteString(Stream, getter.Invoke());
+        using var buffer = new MemoryStream();
+        ModBusStreamWriter.WriteString(buffer, getter.Invoke());
+        var bytes = buffer.ToArray();
+        Array.Resize(ref bytes, length);
+        Stream.Write(bytes, 0, bytes.Length);
     }
 
     public override void AsInt64(Func<long> getter, Action<long> setter, bool inverse = false)
