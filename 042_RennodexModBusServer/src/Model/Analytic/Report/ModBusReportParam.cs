@@ -158,9 +158,15 @@ namespace Rennodex.ModBusServer.Model.Analytic.Report
         public string FilterPath
         {
             get => _filterPath;
-            // Unlike the key properties above, changing the filter path or value does not clear
-            // the cached value.
-            set => SetProperty(ref _filterPath, value, nameof(FilterPath), nameof(Value));
+            // Like the key properties above, changing the filter path or value clears the cached
+            // value.
+            set
+            {
+                if (SetProperty(ref _filterPath, value, nameof(FilterPath), nameof(Value)))
+                {
+                    _value = null;
+                }
+            }
         }
 
         public string FilterName
@@ -172,7 +178,13 @@ namespace Rennodex.ModBusServer.Model.Analytic.Report
         public string FilterValue
         {
             get => _filterValue;
-            set => SetProperty(ref _filterValue, value, nameof(FilterValue), nameof(Value));
+            set
+            {
+                if (SetProperty(ref _filterValue, value, nameof(FilterValue), nameof(Value)))
+                {
+                    _value = null;
+                }
+            }
         }
 
         public string ValueName
