@@ -236,10 +236,11 @@ namespace Rennodex.ModBusServer.Model
 
     public void ProfileConnected(AggregatorProfile profile, int port)
     {
+      // A second connect of the same profile first disposes the old channel and releases its entry.
+      DestroyChannelClient(profile);
+
       var channel = CreateClient(profile, port);
 
-      // A second connect of the same profile overwrites the entry without disposing the old
-      // channel.
       _modBusChannelClients[profile.Id] = channel;
 
       // The channel was created with the current state; it is only pushed again if ServerState
