@@ -248,7 +248,9 @@ namespace Rennodex.ModBusServer.Model.Panel
             // Serialize works on a copy so that write callbacks replace elements without touching
             // Param until the whole frame is processed.
             var valueCopy = Value.ToList();
-            for (var i = 0; i < Value.Count; i++)
+            // A string occupies the fixed register block declared by Length, so only its first value is served.
+            var count = ValueType == PanelParamValueType.String ? Math.Min(1, valueCopy.Count) : valueCopy.Count;
+            for (var i = 0; i < count; i++)
             {
                 try
                 {
@@ -274,7 +276,7 @@ namespace Rennodex.ModBusServer.Model.Panel
                             break;
                         case PanelParamValueType.Int: wrapper.AsInt32(() => Convert.ToInt32(valueCopy[i]), vi => valueCopy[i] = vi);
                             break;
-                        case PanelParamValueType.UInt: wrapper.AsUInt32(() => (uint) Convert.ToInt32(valueCopy[i]), vi => valueCopy[i] = vi);
+                        case PanelParamValueType.UInt: wrapper.AsUInt32(() => (uint) Convert.ToInt64(valueCopy[i]), vi => valueCopy[i] = vi);
                             break;
                         case PanelParamValueType.String: wrapper.AsString(() => valueCopy[i] as string, vi => valueCopy[i] = vi, MaxStringLength);
                             break;
