@@ -168,7 +168,8 @@ namespace Rennodex.ModBusServer.Model
             {
                 //Указываем адрес обертке
                 wrapper.Address = r.Address;
-                lastError = r.Serialize(wrapper);
+                var error = r.Serialize(wrapper);
+                if (lastError == 0) lastError = error;
             });
 
             //Возвраащаем код ошибки
