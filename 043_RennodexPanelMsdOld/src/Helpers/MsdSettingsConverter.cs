@@ -29,7 +29,7 @@ namespace Rennodex.Panel.MsdOld.Helpers
             packet.TransferLineTemperature = settings.TransferLineTemp;
 
             // Время анализа
-            packet.AnalysisTime10us = (uint)(settings.UserAnalysisLength * 60 * 100);
+            packet.AnalysisTime10us = (uint)(settings.UserAnalysisLength * 60 * 100000L);
 
             // Поток газа химической ионизации
             packet.CcGasFlow = settings.GasReagentFlow;
