@@ -828,6 +828,7 @@ namespace Rennodex.Panel.MsdOld
                         }
                         msd.StopMethod(false);
                         PanelLog.ErrorMessage("DynodeOvercurrent");
+                        MessageHelper.ShowMessage("DynodeOvercurrent", Ph.P(), () => { _multiplierOverheating = false; });
                     }
 
 
@@ -942,7 +943,7 @@ namespace Rennodex.Panel.MsdOld
             _alarmParamsWatcher.Params.ProcessAll(RemoveParam);
             if (_diagnosticParams != null) _diagnosticParams.ProcessAll(RemoveParam);
             if (_alarmParams != null) _alarmParams.ProcessAll(RemoveParam);
-            if (_directInputParams != null) _directInputFixedParams.ProcessAll(RemoveParam);
+            if (_directInputParams != null) _directInputParams.ProcessAll(RemoveParam);
             _configParams.ProcessAll(RemoveParam);
             _configParams.Clear();
             RemoveFixedParams();
