@@ -56,7 +56,8 @@ namespace Rennodex.Panel.MsdOld
 					sourceProperty.PropertyType.IsEnum ||
 					sourceProperty.PropertyType.HasElementType && sourceProperty.PropertyType.GetElementType().IsPrimitive || // массивы примитиыных элементов
 					sourceProperty.PropertyType.IsGenericType && sourceProperty.PropertyType.GetGenericArguments()[0].IsPrimitive || // коллекции примитивных элементов
-					sourceProperty.PropertyType == typeof(TimeSpan))
+					sourceProperty.PropertyType == typeof(TimeSpan) ||
+					sourceProperty.PropertyType == typeof(DateTime))
 				{
 					var par = instrument.AddParam<ParamPropertyWrapper>(deviceName, deviceNumber,
 								ParamNameCorrector.CorrectName(valName), (devId, num, parId, info) => new ParamPropertyWrapper(devId, num, parId, info, instrument));
@@ -91,7 +92,7 @@ namespace Rennodex.Panel.MsdOld
 					// replaces the earlier entry.
 					dictionary[valName] = par;
 				}
-				else
+				else if (sourceProperty.PropertyType != source.GetType())
 					GetProperties(value, instrument, dictionary, deviceName, deviceNumber, valName, paramPropToBind, propertyFilter);
 			}
 		}
