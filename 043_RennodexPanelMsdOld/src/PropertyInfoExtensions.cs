@@ -29,7 +29,7 @@ namespace Rennodex.Panel.MsdOld
 			// delegate runs.
 			var castInstance = Expression.ConvertChecked(instance, targetType);
 
-			var propExpression = Expression.Property(castInstance, propertyInfo);
+			var propExpression = Expression.Property(propertyInfo.GetGetMethod().IsStatic ? null : castInstance, propertyInfo);
 
 			// Value-type results are boxed when T is object.
 			var convertExpression = Expression.Convert(propExpression, typeof(T));
@@ -60,7 +60,7 @@ namespace Rennodex.Panel.MsdOld
 
 			// The value is converted to the property type, so an incompatible value throws when
 			// the setter runs.
-			var callExpression = Expression.Call(castInstance, propertyInfo.GetSetMethod(), Expression.Convert(value, propertyInfo.PropertyType));
+			var callExpression = Expression.Call(propertyInfo.GetSetMethod().IsStatic ? null : castInstance, propertyInfo.GetSetMethod(), Expression.Convert(value, propertyInfo.PropertyType));
 
 			return Expression.Lambda<Action<object, T>>(callExpression, instance, value).Compile();
 		}
