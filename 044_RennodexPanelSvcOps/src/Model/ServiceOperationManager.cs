@@ -10,6 +10,7 @@ namespace Rennodex.Panel.SvcOps.Model
 	public class ServiceOperationsManager : NotifyPropertyChanged
 	{
 		private readonly IAggregator _aggregator;
+		private bool _loadFailed;
 
 		public ServiceOperationsManager(IAggregator aggregator)
 		{
@@ -36,6 +37,7 @@ namespace Rennodex.Panel.SvcOps.Model
 			catch (Exception exception)
 			{
 				EventsLogger.Error(this, exception, "{3AB2F8B4-C8A1-46EF-985A-E2EC07A74853}");
+				_loadFailed = true;
 				SmartOperations = new SmartOperations();
 			}
 			SmartOperations = SmartOperations ?? new SmartOperations();
@@ -79,6 +81,9 @@ namespace Rennodex.Panel.SvcOps.Model
 
 		private void Save()
 		{
+			// A profile that could not be read is kept as stored.
+			if (_loadFailed)
+				return;
 			try
 			{
 				ProfileStorage.Instance["ServiceOperations"] = Serializer.SerializeToStrig<SmartOperations>(SmartOperations, ItemTypes);
