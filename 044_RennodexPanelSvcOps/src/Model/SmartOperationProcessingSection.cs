@@ -104,6 +104,15 @@ public class SmartOperationProcessingSection : NotifyPropertyChanged
             if (_items != null)
             {
                 _items.CollectionChanged -= ItemsCollectionChanged;
+                _items.OfType<IVariableDependentProcessingItem>().ProcessAll(i =>
+                {
+                    i.OnGetVariable -= OnGetVariable;
+                    i.OnGetVariables -= OnGetVariables;
+                });
+                _items.OfType<IVariableInitializerProcessingItem>().ProcessAll(i =>
+                {
+                    i.OnInitVariables -= OnInitVariables;
+                });
             }
 
             SetProperty(ref _items, value, ItemsPropertyName);
@@ -111,6 +120,15 @@ public class SmartOperationProcessingSection : NotifyPropertyChanged
             if (_items != null)
             {
                 _items.CollectionChanged += ItemsCollectionChanged;
+                _items.OfType<IVariableDependentProcessingItem>().ProcessAll(i =>
+                {
+                    i.OnGetVariable += OnGetVariable;
+                    i.OnGetVariables += OnGetVariables;
+                });
+                _items.OfType<IVariableInitializerProcessingItem>().ProcessAll(i =>
+                {
+                    i.OnInitVariables += OnInitVariables;
+                });
             }
         }
     }
