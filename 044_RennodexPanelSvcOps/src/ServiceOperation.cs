@@ -32,6 +32,7 @@ namespace Rennodex.Panel.SvcOps
 		/// </summary>
 		private readonly ObservableCollection<ServiceOperationEvent> _events = new ObservableCollection<ServiceOperationEvent>();
 		private readonly Cancellation _cancellation = new Cancellation();
+		private readonly object _runLock = new object();
 
 		private Instrument.Aggregator.Aggregator _aggregator;
 		private string _name = "ServiceOperation_NewOperation";
@@ -192,10 +193,16 @@ namespace Rennodex.Panel.SvcOps
 
 		/// <summary>
 		/// The flag is cleared before queuing so a Stop from an earlier run does not end the new
-		/// one at once; Start while busy queues a second concurrent run.
+		/// one at once; Start while a run is still executing is ignored.
 		/// </summary>
 		public void Start()
 		{
+			lock (_runLock)
+			{
+				if (_isBusy)
+					return;
+				IsBusy = true;
+			}
 			_cancellation.IsCancelled = false;
 			PanelThreadHelper.QueueUserWorkItem(Work);
 		}
