@@ -1,4 +1,5 @@
 using System;
+using Rennodex.Converter.Logger;
 using Rennodex.Panel.Common;
 using Rennodex.Panel.SvcOps.Helpers;
 using System.Collections.Generic;
@@ -85,8 +86,9 @@ namespace Rennodex.Panel.SvcOps
                         break;
                 }
             }
-            catch
+            catch (Exception ex)
             {
+                EventsLogger.Error(this, ex, "{2C8C22A3-91E3-4116-8221-AFFACDB78EFE}");
             }
         }
 
