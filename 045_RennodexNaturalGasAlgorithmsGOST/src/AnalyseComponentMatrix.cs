@@ -71,7 +71,7 @@ namespace Rennodex.NaturalGas.Algorithms.GOST31369GOST31371P7
 					{
 						throw new AlgorithmException("Различный метод идентификации в разных хроматограммах у компонента {0}.", aux);
 					}
-					if (double.IsNaN(aux.Uncertainty) != double.IsNaN(c.Uncertainty))
+					if (double.IsNaN(arr[0].Uncertainty) != double.IsNaN(c.Uncertainty))
 					{
 						throw new AlgorithmException("Значения неопределенности заданы в одних и не заданы в других хроматограммах для компонета {0}.", aux);
 					}
