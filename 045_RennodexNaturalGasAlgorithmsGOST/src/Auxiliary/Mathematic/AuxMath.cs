@@ -102,8 +102,8 @@ namespace Rennodex.NaturalGas.Algorithms.GOST31369GOST31371P7.Auxiliary.Mathemat
 
             // Trailing zeros are dropped one decimal at a time, except when preceded by 1 or 2, so
             // a value such as 1.20 keeps its final zero.
-            while(s.EndsWith("0") && (s[s.Length-2] != '1') && (s[s.Length - 2] != '2') && s.Contains(CultureInfo.CurrentCulture.NumberFormat.NumberDecimalSeparator)
-		        && l > 0)
+            while(s.EndsWith("0") && l > 0 && s.Contains(CultureInfo.CurrentCulture.NumberFormat.NumberDecimalSeparator)
+		        && (s[s.Length-2] != '1') && (s[s.Length - 2] != '2'))
             {
                 --l;
                 s = RoundStr(number, l);
