@@ -113,7 +113,7 @@ namespace Rennodex.NaturalGas.Algorithms.GOST31369GOST31371P7 {
 								// Each squared deviation is divided by n-1, so the sum is the
 								// sample variance around the middle value.
 								Array.ForEach(line2, c => { uncert += Math.Pow(c.Concentration - cmpmid2.Concentration, 2) / (line2.Length-1); });
-								uncert += __AmbientUncertaintyFactor(cmpmid2, options, calcomp);
+								uncert += __AmbientUncertaintyFactor(cmpmid2, options, calmix.Components.Find(cmpmid2, options.DoGroupSummation));
 							}
 						}
 						// The factor 2 turns the combined standard deviation into an expanded
