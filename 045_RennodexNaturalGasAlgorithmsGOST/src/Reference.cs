@@ -399,7 +399,7 @@ namespace Rennodex.NaturalGas.Algorithms.GOST31369GOST31371P7
 				new double[] {33.1, 33.4, 34.3, 31.8, 33.4, 52.5, -0.0124, +0.46, +0.0285, -0.905}, // QVolumeInf
 				new double[] {883, 891, 916, 840, 891, 1440, -0.0164, +15.9, +0.03, -25.5}, // QMolarSup
 				new double[] {36.7, 37.1, 38.1, 35, 37.1, 57.7, -0.0121, +0.5, +0.03, -1.06}, // QVolumeSup
-				new double[] {0.692, 0.669, 1.21, 765, 803, 1260, +0.0165, -0.0101, +0.0407, -0.0263}, // Density
+				new double[] {0.669, 0.692, 1.21, 765, 803, 1260, +0.0165, -0.0101, +0.0407, -0.0263}, // Density
 			};
 
 			public static bool ValueIn( double value, double min, double max )
