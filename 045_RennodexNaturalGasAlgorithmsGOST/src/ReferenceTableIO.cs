@@ -82,9 +82,9 @@ namespace Rennodex.NaturalGas.Algorithms.GOST31369GOST31371P7
                     {
                         var buffer = new byte[1024];
                         var readed = buffer.Length;
-                        // A short read ends the loop, which assumes GZipStream only returns fewer
-                        // than 1024 bytes at end of data.
-                        while (readed == buffer.Length)
+                        // The loop ends only when GZipStream returns 0, since it may return fewer
+                        // than 1024 bytes before the end of data.
+                        while (readed > 0)
                         {
                             readed = gzip.Read(buffer, 0, buffer.Length);
                             ms.Write(buffer, 0, readed);
