@@ -32,26 +32,26 @@ namespace Rennodex.Analytic31.Gost34704_2020 {
 			var newPeaks= allPeaks.Where(p=> p.ChemFormula!=null&&
 				(p.ChemFormula.Formula=="CO2"||p.ChemFormula.IsHydrocarbon)).ToList();
 
-			var _CH4= newPeaks.FirstOrDefault(p=> p.ChemFormula.IsHydrocarbon && p.ChemFormula.AtomCount("C")==1);
+			var _CH4= newPeaks.FirstOrDefault(p=> p.ChemFormula.IsHydrocarbon && p.ChemFormula.AtomCount("C")==1 && p.ConcVolume!=null);
 			Gost34704PeakWrapper ch4= _CH4==null ? null : new Gost34704PeakWrapper(_CH4);
 			
-			PeakWrapper[] c2= newPeaks.Where(p=> p.ChemFormula.IsHydrocarbon && p.ChemFormula.AtomCount("C")==2).ToArray();
+			PeakWrapper[] c2= newPeaks.Where(p=> p.ChemFormula.IsHydrocarbon && p.ChemFormula.AtomCount("C")==2 && p.ConcVolume!=null).ToArray();
 			Gost34704PeakWrapper c2Simp= null;
 			if(c2.Length>0){
 				double c2Conc= c2.Sum(p=> p.ConcVolume.Value);
 				c2Simp= new Gost34704PeakWrapper(c2[0].Name, c2[0].ChemFormula, c2Conc);
 			}
 
-			PeakWrapper[] c3= newPeaks.Where(p=> p.ChemFormula.IsHydrocarbon && p.ChemFormula.AtomCount("C")==3).ToArray();
+			PeakWrapper[] c3= newPeaks.Where(p=> p.ChemFormula.IsHydrocarbon && p.ChemFormula.AtomCount("C")==3 && p.ConcVolume!=null).ToArray();
 			Gost34704PeakWrapper c3Simp= null;
 			if(c3.Length>0){
 				double c3Conc= c3.Sum(p=> p.ConcVolume.Value);
 				c3Simp= new Gost34704PeakWrapper(c3[0].Name, c3[0].ChemFormula, c3Conc);
 			}
 
-			PeakWrapper[] butans= newPeaks.Where(p=> p.ChemFormula.IsHydrocarbon && p.ChemFormula.AtomCount("C")==4).ToArray();
-			PeakWrapper[] pentans= newPeaks.Where(p=> p.ChemFormula.IsHydrocarbon && p.ChemFormula.AtomCount("C")==5).ToArray();
-			PeakWrapper[] highbutans= newPeaks.Where(p=> p.ChemFormula.IsHydrocarbon && p.ChemFormula.AtomCount("C")>=6).ToArray();
+			PeakWrapper[] butans= newPeaks.Where(p=> p.ChemFormula.IsHydrocarbon && p.ChemFormula.AtomCount("C")==4 && p.ConcVolume!=null).ToArray();
+			PeakWrapper[] pentans= newPeaks.Where(p=> p.ChemFormula.IsHydrocarbon && p.ChemFormula.AtomCount("C")==5 && p.ConcVolume!=null).ToArray();
+			PeakWrapper[] highbutans= newPeaks.Where(p=> p.ChemFormula.IsHydrocarbon && p.ChemFormula.AtomCount("C")>=6 && p.ConcVolume!=null).ToArray();
 
 			double butansCount= butans.Length>0 ? butans.Sum(p=> p.ConcVolume.Value) : 0;
 			double pentansCount= pentans.Length>0 ? pentans.Sum(p=> p.ConcVolume.Value) : 0;
