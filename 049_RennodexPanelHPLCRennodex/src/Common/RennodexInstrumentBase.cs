@@ -65,8 +65,8 @@ namespace Rennodex.Panel.HPLC.Rennodex.Common
 
         protected virtual void PacketDeserialized(IPacket packet)
         {
-            // Events are never reset here, so once set a confirmation stays signalled for later
-            // waits on the same packet.
+            // Events are never reset here; SendPacketWithConfirm resets an event before each
+            // send.
             if (packet != null && _confirmations.TryGetValue(packet, out var confirmation))
                 confirmation.Set();
         }
@@ -117,6 +117,7 @@ namespace Rennodex.Panel.HPLC.Rennodex.Common
             if (!_confirmations.TryGetValue(confirmationPacket ?? packet, out var confirmation))
                 _confirmations[confirmationPacket ?? packet] = confirmation = new ManualResetEvent(false);
 
+            confirmation.Reset();
             SendPacket(packet);
 
             return confirmation.WaitOne(timeout);
