@@ -19,7 +19,7 @@ namespace Rennodex.Panel.HPLC.Rennodex.ConductometricDetector
         private readonly InformPacket _informPacket = new InformPacket();
         private readonly ConfigPacket _configPacket = new ConfigPacket();
         private readonly ModePacket _modePacket = new ModePacket();
-        private readonly StatePacket _statePacket;
+        private StatePacket _statePacket;
         private readonly StartDiagnosticsPacket _startDiagnosticsPacket = new StartDiagnosticsPacket();
         private readonly DiagnosticsPacket _diagnosticsPacket = new DiagnosticsPacket();
         private readonly CommandPacket _commandPacket = new CommandPacket();
@@ -29,7 +29,7 @@ namespace Rennodex.Panel.HPLC.Rennodex.ConductometricDetector
         public Instrument()
         {
             // Signal updates are dropped while the instrument reports IsLocked.
-            _statePacket = new StatePacket(() => IsLocked);
+            _statePacket = _statePacket ?? new StatePacket(() => IsLocked);
         }
         protected override string GetDeviceId()
         {
@@ -95,6 +95,8 @@ namespace Rennodex.Panel.HPLC.Rennodex.ConductometricDetector
         {
             // The init and start-diagnostics packets are not registered, so frames with their ids
             // are returned as null on receipt.
+            if (_statePacket == null)
+                _statePacket = new StatePacket(() => IsLocked);
             return _packets = new IPacket[] { _informPacket, _configPacket, _modePacket, _statePacket, _diagnosticsPacket, _commandPacket };
         }
 
