@@ -931,7 +931,7 @@ namespace StoRenrilorPlugIn
                     Index = index + 1,
                     AnalyseDate = DateTime.Parse(analyse.AnalyseDate, _culture),
                     Concentration = double.Parse(analyse.Ionol.MeasuredValue.Split('+')[0], _culture),
-                    LimitValue = double.Parse(analyse.H2.LimitValue, _culture)
+                    LimitValue = double.Parse(analyse.Ionol.LimitValue, _culture)
                 });
             }
 
