@@ -36,5 +36,12 @@ namespace Rennodex.Tests.Net48.Msd
                 Assert.Contains(back.Segments, s => s.Name == "S1" && s.BeginTime == 2.5);
             }
         }
+
+        [Fact]
+        public void EditorKeepsTheLengthOfAMethodItIsGiven()
+        {
+            var editor = new GuiMSDSettings(new MSDSettings { TypeLengthAnalysis = TypeLengthAnalysis.SameChrom, LengthAnalysis = 25 });
+            Assert.Equal(25, editor.Settings.LengthAnalysis);
+        }
     }
 }
