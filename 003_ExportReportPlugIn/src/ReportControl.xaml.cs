@@ -770,7 +770,7 @@ namespace ExportReportPlugIn
                             break;
                         case "[ReportDate]":
                             _worksheet.Cells[row, col].Style.Numberformat.Format = "yyyy-MM-dd hh:mm:ss";
-                            _worksheet.Cells[row, col].Value = $"{DateTime.Parse(SelectedAnalyse.AnalyseDate):dd.MM.yyyy}";
+                            _worksheet.Cells[row, col].Value = $"{DateTime.Parse(SelectedAnalyse.AnalyseDate, _ru):dd.MM.yyyy}";
                             break;
                         case "[CurrentDate]":
                             _worksheet.Cells[row, col].Style.Numberformat.Format = "yyyy-MM-dd hh:mm:ss";
@@ -842,11 +842,11 @@ namespace ExportReportPlugIn
                             break;
                         case "[SamplingDate]":
                             _worksheet.Cells[row, col].Style.Numberformat.Format = "yyyy-MM-dd hh:mm:ss";
-                            _worksheet.Cells[row, col].Value = $"{DateTime.Parse(SelectedAnalyse.SamplingDate):dd.MM.yyyy}";
+                            _worksheet.Cells[row, col].Value = $"{DateTime.Parse(SelectedAnalyse.SamplingDate, _ru):dd.MM.yyyy}";
                             break;
                         case "[AnalyseDate]":
                             _worksheet.Cells[row, col].Style.Numberformat.Format = "yyyy-MM-dd hh:mm:ss";
-                            _worksheet.Cells[row, col].Value = $"{DateTime.Parse(SelectedAnalyse.AnalyseDate):dd.MM.yyyy}";
+                            _worksheet.Cells[row, col].Value = $"{DateTime.Parse(SelectedAnalyse.AnalyseDate, _ru):dd.MM.yyyy}";
                             break;
                         case "[AnalyseOperator]":
                             var operators = SelectedAnalyse.AnalyseOperator.Replace("\n\n", "\r");
@@ -867,16 +867,16 @@ namespace ExportReportPlugIn
                             // This shows the header date of the first calculated row's
                             // AbsValueOne. An empty CalculationAnalyses makes First() throw, and
                             // the export stops.
-                            _worksheet.Cells[row, col].Value = $"{DateTime.Parse(CalculationAnalyses.First().AbsValueOne.Header):dd.MM.yyyy}";
+                            _worksheet.Cells[row, col].Value = $"{DateTime.Parse(CalculationAnalyses.First().AbsValueOne.Header, _ru):dd.MM.yyyy}";
 
                             break;
                         case "[AbsValueOneHeader]":
                             _worksheet.Cells[row, col].Style.Numberformat.Format = "yyyy-MM-dd hh:mm:ss";
-                            _worksheet.Cells[row, col].Value = $"{DateTime.Parse(CalculationAnalyses.First().AbsValueOne.Header):dd.MM.yyyy}";
+                            _worksheet.Cells[row, col].Value = $"{DateTime.Parse(CalculationAnalyses.First().AbsValueOne.Header, _ru):dd.MM.yyyy}";
                             break;
                         case "[AbsValueTwoHeader]":
                             _worksheet.Cells[row, col].Style.Numberformat.Format = "yyyy-MM-dd hh:mm:ss";
-                            _worksheet.Cells[row, col].Value = $"{DateTime.Parse(CalculationAnalyses.First().AbsValueTwo.Header):dd.MM.yyyy}";
+                            _worksheet.Cells[row, col].Value = $"{DateTime.Parse(CalculationAnalyses.First().AbsValueTwo.Header, _ru):dd.MM.yyyy}";
                             break;
                         case "[SamplingPlace]":
                             _worksheet.Cells[row, col].Value = SelectedAnalyse.SamplingPlace;
@@ -1399,7 +1399,7 @@ namespace ExportReportPlugIn
                     switch (tag)
                     {
                         case "[AnalysesTableAnalyseDate]":
-                            _worksheet.Cells[insertRow, col].Value = $"{DateTime.Parse(analyse.AnalyseDate):dd.MM.yyyy}";
+                            _worksheet.Cells[insertRow, col].Value = $"{DateTime.Parse(analyse.AnalyseDate, _ru):dd.MM.yyyy}";
                             break;
                         case "[AnalysesTableH2]":
                             _worksheet.Cells[insertRow, col].Style.Numberformat.Format = _numberFormat;
@@ -1725,7 +1725,7 @@ namespace ExportReportPlugIn
             outputFile = outputFile.Replace("%Place%", SelectedTransformer.Place);
             outputFile = outputFile.Replace("%Station%", SelectedTransformer.Station);
             // %AnalysisDate% expands to dd.MM.yyyy, and those dots survive the filter below.
-            outputFile = outputFile.Replace("%AnalysisDate%", $"{DateTime.Parse(SelectedAnalyse.AnalyseDate):dd.MM.yyyy}");
+            outputFile = outputFile.Replace("%AnalysisDate%", $"{DateTime.Parse(SelectedAnalyse.AnalyseDate, _ru):dd.MM.yyyy}");
             outputFile = outputFile.Replace("%User%", SelectedAnalyse.SamplingOperator);
             // Only letters, digits, underscore, whitespace, '.', '@' and '-' survive. For example,
             // "T-1/A" becomes "T-1A". Path separators are removed too, so the pattern can never
