@@ -399,7 +399,7 @@ namespace Rennodex.GCEmulator.VirtualChromatograph
                 serializer.WriteCommand(command, strm);
                 serializer.WriteCommand(command2, strm);
                 strm.Position = 0;
-                var segment = new FrameProcessor().CreatePacket(strm.GetBuffer());
+                var segment = new FrameProcessor().CreatePacket(strm.ToArray());
                 // Only the bytes inside the segment are returned, not the whole backing array.
                 return segment.Array.Skip(segment.Offset).Take(segment.Count).ToArray();
             }
