@@ -6,6 +6,7 @@ using System.Net.WebSockets;
 using System.Text;
 using System.Text.Json;
 using System.Text.Json.Nodes;
+using Rennodex.Panel.Instrument.Aggregator.Helpers;
 using Xunit;
 
 namespace Rennodex.Tests.Panel3;
@@ -324,6 +325,23 @@ public sealed class Panel3ServerTests : IDisposable
         var bytes = await samples.Content.ReadAsByteArrayAsync();
         Assert.NotEmpty(bytes);
         Assert.All(Enumerable.Range(0, bytes.Length / 4), i => Assert.InRange(BitConverter.ToSingle(bytes, i * 4), 14, 16));
+    }
+
+    /// <summary>
+    /// The aggregator's params are read by the diagnostic writer and the aggregator hub, each under a reader that holds
+    /// writers off; a reader ending while another still reads keeps them held.
+    /// </summary>
+    [Fact]
+    public void AggregatorParams_StayHeldForWriters_UntilTheLastOfTwoReadersEnds()
+    {
+        var items = new SynchronizedObservableCollection<int>(new System.Collections.ObjectModel.ObservableCollection<int>());
+        var first = new SynchronizedObservableCollectionReader<int>(items);
+        new SynchronizedObservableCollectionReader<int>(items).Dispose();
+
+        var add = Task.Run(() => items.Add(1));
+        Assert.False(add.Wait(300));
+        first.Dispose();
+        Assert.True(add.Wait(5000));
     }
 
     private const double AnalysisTime = 0.25;

@@ -1,5 +1,7 @@
 using System.Text.Json;
 using System.Text.Json.Nodes;
+using Rennodex.Panel.Common.Helpers;
+using Rennodex.Panel.SvcOps.Model;
 using Xunit;
 
 namespace Rennodex.Tests.Panel3;
@@ -49,6 +51,20 @@ public sealed class ServiceOperationsTests : IDisposable
         Assert.Contains(journal.EnumerateArray(), e => e.GetProperty("text").GetString().StartsWith("H1.AnalysisTime"));
         var analysisTime = (await hub.Invoke("GetParameter", param("H", "AnalysisTime"))).Result.GetProperty("Assigned").ToString();
         Assert.Equal(0.35, double.Parse(analysisTime, System.Globalization.CultureInfo.InvariantCulture));
+    }
+
+    [Fact]
+    public void StoredOperationsThatCannotBeReadInThisRun_AreKeptWhenTheSettingsAreStored()
+    {
+        // The stored operation has a step of a module that this run does not load.
+        const string stored = "<SmartOperations xmlns:xsi=\"http://www.w3.org/2001/XMLSchema-instance\"><Items><SmartOperation><Sections><SmartOperationProcessingSection><Items>"
+            + "<SmartOperationItem xsi:type=\"ColumnConditioningSmartOperationItem\" /></Items></SmartOperationProcessingSection></Sections></SmartOperation></Items></SmartOperations>";
+        ProfileStorage.Instance["ServiceOperations"] = stored;
+
+        _ = new ServiceOperationsManager(null);
+        StoreManager.StoreSettings(this, true);
+
+        Assert.Equal(stored, ProfileStorage.Instance["ServiceOperations"]);
     }
 
     public void Dispose() => _server.Dispose();
