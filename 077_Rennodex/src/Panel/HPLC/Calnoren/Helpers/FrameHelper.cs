@@ -27,12 +27,18 @@ namespace Rennodex.Panel.HPLC.Calnoren.Helpers
                 {
                     if (_currentCount < 0)
                     {
-                        // The length is read at the current byte and assumes all four prefix bytes
-                        // are in this same segment.
-                        _currentCount = BitConverter.ToUInt32(data.Array, i);
-                        // A zero length or one longer than the 10 KiB buffer means the stream is
+                        // The four prefix bytes are gathered in the buffer, also across segments,
+                        // before the length is read from them.
+                        if (_position < 3)
+                        {
+                            _receiveBuffer[_position++] = data.Array[i];
+                            continue;
+                        }
+                        _receiveBuffer[_position] = data.Array[i];
+                        _currentCount = BitConverter.ToUInt32(_receiveBuffer, 0);
+                        // A length below four or one longer than the 10 KiB buffer means the stream is
                         // out of step; the chunk is logged and the rest of it is dropped.
-                        if (_currentCount == 0 || _currentCount > _receiveBuffer.Length)
+                        if (_currentCount < 4 || _currentCount > _receiveBuffer.Length)
                         {
                             EventsLogger.Info(this,
                                 string.Join(" ", data.Array.Take(data.Count).Select(b => b.ToString("X2"))));
