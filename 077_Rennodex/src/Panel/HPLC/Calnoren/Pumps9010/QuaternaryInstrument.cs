@@ -500,10 +500,10 @@ namespace Rennodex.Panel.HPLC.Calnoren.Pumps9010
             value[0] = 0;
           }
           var newPackets = new List<EventPacket>();
-          // Builds one new event per full block of ParamsCount values beyond the first block,
-          // which goes into SetupPacket.InitEvent. For example, 30 values give 2 new events; 25
-          // values give 1, and the partial third block is not stored.
-          while (count / ParamsCount > newPackets.Count + 1)
+          // Builds one new event per block of ParamsCount values beyond the first block, which
+          // goes into SetupPacket.InitEvent; a trailing partial block counts too. For example, 30
+          // values give 2 new events, and so do 25.
+          while ((count + ParamsCount - 1) / ParamsCount > newPackets.Count + 1)
           {
             newPackets.Add(new EventPacket("EventPacket"));
           }
