@@ -355,9 +355,10 @@ namespace Rennodex.Panel.HPLC.Calnoren.Uvd9020
                     }
 
                     var list = new List<EventPacket>();
-                    // This creates count / 3 - 1 new events, because the first triple reuses
-                    // InitEvent. For example, 9 values give InitEvent plus 2 new events.
-                    while ((count / 3) > list.Count + 1)
+                    // This creates one new event per triple after the first, which reuses
+                    // InitEvent; a trailing partial triple counts too. For example, 9 values give
+                    // InitEvent plus 2 new events, and so do 7.
+                    while ((count + ParamsCount - 1) / ParamsCount > list.Count + 1)
                     {
                         list.Add(new EventPacket("EventPacket"));
                     }
