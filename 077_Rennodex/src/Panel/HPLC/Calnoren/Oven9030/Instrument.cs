@@ -167,10 +167,10 @@ namespace Rennodex.Panel.HPLC.Calnoren.Oven9030
                     }
 
                     var eventPackets = new List<EventPacket>();
-                    // Builds one packet per complete group of four after the initial event; 10
-                    // values give 10 / 4 = 2 groups, so one extra step, and the trailing two
-                    // values are dropped.
-                    while (count / ParamsCount > eventPackets.Count + 1)
+                    // Builds one packet per group of four after the initial event, a trailing
+                    // partial group included; 10 values give 3 groups, so two extra steps, the
+                    // last holding only time and temperature.
+                    while ((count + ParamsCount - 1) / ParamsCount > eventPackets.Count + 1)
                     {
                         eventPackets.Add(new EventPacket("EventPacket"));
                     }
