@@ -208,13 +208,17 @@ namespace Rennodex.Panel.HPLC.Calnoren.RID
                   }
                   finally
                   {
-                     Thread.Sleep(1000);
                   }
                }
             }
             catch (Exception e)
             {
                EventsLogger.Error(this, e, "{3F2453BC-FAC1-4FEE-AA38-4D69A187A036}");
+            }
+            finally
+            {
+               // The pause is taken outside the lock, so Start and Stop get it between cycles.
+               Thread.Sleep(1000);
             }
          }
       }
