@@ -38,6 +38,29 @@ public class CalnorenPluginTests
     }
 
     /// <summary>
+    /// A frame whose length prefix is split between two reads, the first of them ending the frame
+    /// before it, is still put together.
+    /// </summary>
+    [Fact]
+    public void StateFrameWithLengthSplitAcrossReadsSetsMeasuredTemperature()
+    {
+        using var device = new FakeDevice();
+        var first = Frame(0x0009_0004, new byte[0x18]);
+        var body = new byte[0x18];
+        BitConverter.GetBytes(42.5f).CopyTo(body, 0x10);
+        var second = Frame(0x0009_0004, body);
+
+        device.Send(first.Take(40).ToArray());
+        Thread.Sleep(200);
+        device.Send(first.Skip(40).Concat(second.Take(2)).ToArray());
+        Thread.Sleep(200);
+        device.Send(second.Skip(2).ToArray());
+
+        var temperature = device.Instrument.Params[Device, 1, "StatePacket_Temperature"];
+        Assert.True(SpinWait.SpinUntil(() => Convert.ToSingle(temperature.Measured) == 42.5f, 5000));
+    }
+
+    /// <summary>
     /// The upper temperature limit set through its param goes to the oven in the config packet
     /// (code 0x00090001) that RunConfig sends.
     /// </summary>

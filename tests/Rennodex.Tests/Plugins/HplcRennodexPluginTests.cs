@@ -4,6 +4,7 @@ using Rennodex.Panel.Common;
 using Rennodex.Panel.Common.Helpers;
 using Rennodex.Panel.HPLC.Rennodex.Helpers;
 using Xunit;
+using Conductometric = Rennodex.Panel.HPLC.Rennodex.ConductometricDetector;
 using MultiplePump = Rennodex.Panel.HPLC.Rennodex.MultiplePump;
 using Pump = Rennodex.Panel.HPLC.Rennodex.Pump;
 
@@ -36,6 +37,20 @@ public class HplcRennodexPluginTests
         var instrument = (ISingleStartInstrument)device.Instrument;
         Assert.True(SpinWait.SpinUntil(() => instrument.InstrumentStage == Rennodex.Panel.Common.Primitives.InstrumentStage.Start, 5000));
         Assert.Equal(12.5, Convert.ToDouble(pressure.Measured));
+    }
+
+    /// <summary>
+    /// The conductometric detector's state frame (packet 0x04) reporting an analysis sets the
+    /// stage to Run.
+    /// </summary>
+    [Fact]
+    public void StateFrameFromConductometricDetectorSetsStage()
+    {
+        using var device = new FakeDevice(new Conductometric.Plugin());
+        device.Send(Frame(0x04, new Conductometric.StatePacket(() => false) { State = Conductometric.InstrumentState.Analysis }));
+
+        var instrument = (ISingleStartInstrument)device.Instrument;
+        Assert.True(SpinWait.SpinUntil(() => instrument.InstrumentStage == Rennodex.Panel.Common.Primitives.InstrumentStage.Run, 5000));
     }
 
     /// <summary>
