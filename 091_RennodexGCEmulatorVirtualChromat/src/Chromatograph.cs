@@ -165,7 +165,7 @@ namespace Rennodex.GCEmulator.VirtualChromatograph
                             p.Param.Write(ParamType.Measured, ms);
                         }
                     }
-                    _communicationManager.Write(frameProcessor.CreatePacket(ms.GetBuffer()), ip);
+                    _communicationManager.Write(frameProcessor.CreatePacket(ms.ToArray()), ip);
                 }
             }
 
