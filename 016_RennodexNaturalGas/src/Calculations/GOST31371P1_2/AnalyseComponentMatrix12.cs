@@ -74,7 +74,7 @@ namespace Rennodex.NaturalGas.Calculations.GOST31371P1_2
                     #region Проверки настроек на совпадение
                     if (middleComp.Identity != comp.Identity)
                         throw new AlgorithmException("Различный метод идентификации в разных хроматограммах у компонента {0}.", middleComp);
-                    if (Double.IsNaN(middleComp.Uncertainty) != Double.IsNaN(comp.Uncertainty))
+                    if (Double.IsNaN(compArray[0].Uncertainty) != Double.IsNaN(comp.Uncertainty))
                         throw new AlgorithmException("Значения неопределенности заданы в одних и не заданы в других хроматограммах для компонета {0}.", middleComp);
                     if (Double.IsNaN(middleComp.ConcentrationPredefined) != Double.IsNaN(comp.ConcentrationPredefined))
                         throw new AlgorithmException("Значения заданной концентрации заданы в одних и не заданы в других хроматограммах для компонета {0}.", middleComp);
