@@ -56,8 +56,8 @@ namespace Rennodex.Auxiliary.Mathematic
                 if (number >= 3 / Math.Pow(10, i)) { l = i; break; }
             }
             string s = Round(number, l).ToString("f" + l);
-            while (s.EndsWith("0") && s[s.Length - 2] != '1' && s[s.Length - 2] != '2'
-                && s.Contains(CultureInfo.CurrentCulture.NumberFormat.NumberDecimalSeparator) && l > 0)
+            while (s.EndsWith("0") && l > 0 && s.Contains(CultureInfo.CurrentCulture.NumberFormat.NumberDecimalSeparator)
+                && s[s.Length - 2] != '1' && s[s.Length - 2] != '2')
             {
                 --l;
                 s = Round(number, l).ToString("f" + l);
