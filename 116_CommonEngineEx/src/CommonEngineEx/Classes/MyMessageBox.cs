@@ -15,7 +15,16 @@ namespace CommonEngineEx.Classes
         public static void Show(Exception e, bool needInformClose)
         {
             string text = e.ToString();
-            System.Windows.Clipboard.SetText(text);
+            try
+            {
+                System.Windows.Clipboard.SetText(text);
+            }
+            catch (System.Runtime.InteropServices.ExternalException)
+            {
+            }
+            catch (System.Threading.ThreadStateException)
+            {
+            }
             if (text.Length > 1000)
                 text = text.Substring(0, 1000) + "...";
             // Line breaks are turned into spaces so that the stack trace shows up as a single
