@@ -51,6 +51,24 @@ namespace Rennodex.Tests.Net48.NaturalGas
         }
 
         [Fact]
+        public void MiddleAnalyse_UndetectedWithUncertaintyButNoPredefinedConcentration()
+        {
+            Options();
+            var amounts = new AnalyseList();
+            foreach (double c in new[] { 1.0, 1.2 })
+            {
+                var a = new Analyse(new InjectionInfo("i", DateTime.Now, 1, ++injectionNumber, "", "", "", DateTime.Now, 1.0, false, ""));
+                a.Components.Add(new AnalyseComponent("Азот", "", c, double.NaN, double.NaN, double.NaN,
+                    GraduationFunction.Linear, null, 0.1, 100 * c, IdentityMethod.Undetected));
+                amounts.Add(a);
+            }
+
+            var middle = new AnalyseComponentMatrix(amounts).ToMiddleAnalyse();
+
+            Assert.True(double.IsNaN(middle.Components.Single().Concentration));
+        }
+
+        [Fact]
         public void Convergence_RepeatabilityLimitExceeded()
         {
             var options = Options();

@@ -67,5 +67,22 @@ namespace Rennodex.Tests.Net48.NaturalGas
             Assert.Equal(2, result);
             Assert.Equal(new[] { 4 }, ejects);
         }
+
+        [Fact]
+        public void UndetectedSum_IsTheWeightedMeanOfTheRuns()
+        {
+            AlgorithmsTests.Options();
+            var analyses = new AnalyseList12();
+            foreach (double c in new[] { 1.0, 2.0 })
+            {
+                var a = new Analyse12(null);
+                a.Components.Add(new AnalyseComponent12("Азот", "", c, double.NaN, double.NaN, double.NaN, 0, new double[0], new string[0],
+                    1.0, 0, Rennodex.NaturalGas.Algorithms.GOST31369GOST31371P7.IdentityMethod.Undetected));
+                analyses.Add(a);
+            }
+
+            // equal weights 1/u² = 1: (1 + 2) / 2
+            Assert.Equal(1.5, AnalyseOperations12.AverageUndetectSumForEqually(new AnalyseComponentMatrix12(analyses)), 12);
+        }
     }
 }

@@ -31,6 +31,24 @@ namespace Rennodex.Tests.Analytic31
         }
 
         [Fact]
+        public void SimplifyComposition_SkipsPeaksWithoutConcentration()
+        {
+            // methane and ethylene have no concentration (not calibrated)
+            var peaks = new List<PeakWrapper>
+            {
+                new PeakWrapper { Name = "methane", ChromId = "1", ChemFormula = new ChemFormulaInfo("CH4") },
+                Peak("ethane", "C2H6", 1.5),
+                new PeakWrapper { Name = "ethylene", ChromId = "1", ChemFormula = new ChemFormulaInfo("C2H4") },
+                Peak("n-butane", "C4H10", 0.5)
+            };
+
+            var simple = Gost34704_2020ext.SimplifyComposition(peaks, "butane");
+
+            Assert.Equal(new[] { "ethane", "butane" }, simple.Select(p => p.Name));
+            Assert.Equal(2.0, Gost34704_2020ext.Psi, 12);
+        }
+
+        [Fact]
         public void MethaneNumber_MixesSharedAndPolynomialEvaluated()
         {
             // Each mix table has a[1,0] = 1 only, so a mix's number is the share of its first
