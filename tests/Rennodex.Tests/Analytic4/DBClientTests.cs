@@ -56,6 +56,12 @@ public class DBClientTests
         return ($"http://127.0.0.1:{port}", received);
     }
 
+    /// <summary>A stream that hands out at most four bytes per read, as a network stream may.</summary>
+    private sealed class ShortReadStream(byte[] data) : MemoryStream(data)
+    {
+        public override int Read(byte[] buffer, int offset, int count) => base.Read(buffer, offset, Math.Min(count, 4));
+    }
+
     private static A4DBClient Client(string url)
     {
         JavaSerializer.Serializer = new JsonTextSerializer();
@@ -102,5 +108,17 @@ public class DBClientTests
         Assert.False(response.IsSuccessful);
         Assert.Equal(HttpStatusCode.NotFound, response.Status);
         Assert.Contains("no project", response.ResponceString);
+    }
+
+    [Fact]
+    public async Task UploadDeviceMethod_ShortReadsStillSendWholeStream()
+    {
+        var (url, received) = Serve(HttpStatusCode.OK, "{}");
+
+        Client(url).UploadDeviceMethodFileFromStream("p", 3, new ShortReadStream(Encoding.ASCII.GetBytes("0123456789")));
+
+        var request = await received;
+        Assert.Equal("/projects/p/device-method/3?newDb=1", request.Url);
+        Assert.Equal("0123456789", request.Body);
     }
 }

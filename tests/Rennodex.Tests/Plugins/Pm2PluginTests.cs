@@ -96,6 +96,31 @@ public class Pm2PluginTests
     }
 
     /// <summary>
+    /// The third-party start channel read from the config packet goes back to the device unchanged.
+    /// </summary>
+    [Fact]
+    public void ThirdPartyStartChannelRoundTripsThroughConfig()
+    {
+        using var device = new FakeDevice();
+        var sent = new ConfigPacket();
+        sent.Starts[7] = (Start)3;
+        var stream = new MemoryStream();
+        new PacketSerializer<byte>(() => new Pm2HeaderPacket()).Serialize(stream, sent);
+        device.Send(IdentifyFrame.Concat(stream.ToArray()).ToArray());
+
+        Param channel = null;
+        Assert.True(SpinWait.SpinUntil(() => (channel = Find(device.Instrument, "C", 1, "ThirdPartyStartChannel")) != null
+                                           && Convert.ToInt32(channel.Assigned) > 0, 5000));
+        Assert.Equal(2, Convert.ToInt32(channel.Assigned));
+
+        device.Instrument.RunConfig();
+        var config = new ConfigPacket();
+        new PacketSerializer<byte>(() => new Pm2HeaderPacket(), config)
+            .Deserialize(new MemoryStream(device.ReadFrames().First(f => f[1] == 0x44)));
+        Assert.Equal((Start)3, config.Starts[7]);
+    }
+
+    /// <summary>
     /// The instrument adds parameters on its receiving thread, under a lock on Params.
     /// </summary>
     private static Param Find(IInstrument instrument, string deviceId, int number, string paramId)
