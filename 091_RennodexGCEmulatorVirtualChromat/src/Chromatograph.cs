@@ -625,7 +625,10 @@ namespace Rennodex.GCEmulator.VirtualChromatograph
                             var di = ParamsInfo.AvailableDevices.Items[reader.GetAttribute("Id")];
                             // A device whose Id is not in AvailableDevices is not created.
                             if (di == null)
+                            {
+                                device = null;
                                 continue;
+                            }
 
                             // A missing Number reads as 0; a non-numeric Number throws
                             // FormatException.
@@ -720,8 +723,7 @@ namespace Rennodex.GCEmulator.VirtualChromatograph
 
         /// <summary>
         /// Returns an event that is always set when the worker finishes, whether it succeeded,
-        /// timed out or threw. Devices is replaced in every case, so a timeout leaves an empty
-        /// device set.
+        /// timed out or threw. Devices is replaced only when the import succeeded.
         /// </summary>
         public ManualResetEvent Import(ConnectionParameters parameters)
         {
@@ -731,6 +733,7 @@ namespace Rennodex.GCEmulator.VirtualChromatograph
                 {
                     var devices = new Devices();
                     var instrument = new Instrument();
+                    var done = false;
                     try
                     {
                         var workEvent = new ManualResetEvent(false);
@@ -747,7 +750,8 @@ namespace Rennodex.GCEmulator.VirtualChromatograph
                         instrument.Connect(parameters.Serialize());
 
                         // Gives the instrument 5 s to report a connected state and then 35 s to
-                        // load all parameters. Either timeout ends the import with an empty set.
+                        // load all parameters. Either timeout ends the import and the current
+                        // devices stay.
                         if (!workEvent.WaitOne(5000))
                             return;
 
@@ -783,11 +787,13 @@ namespace Rennodex.GCEmulator.VirtualChromatograph
 
                             devices.Add(device);
                         }
+                        done = true;
                     }
                     finally
                     {
                         instrument.Disconnect();
-                        Devices = devices;
+                        if (done)
+                            Devices = devices;
                         end.Set();
                     }
                 });
