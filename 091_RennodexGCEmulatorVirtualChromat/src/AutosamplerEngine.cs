@@ -100,8 +100,17 @@ namespace Rennodex.GCEmulator.VirtualChromatograph
 
         private void ParamsCollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
         {
-            // Removals run before additions, so a replaced param is dropped and then added back. A
-            // Reset carries no item lists and changes nothing here.
+            // A Reset carries no item lists, so the groups are built again from the collection.
+            if (e.Action == NotifyCollectionChangedAction.Reset)
+            {
+                _autosamplers.Clear();
+
+                CreateAutosamplers(_params.ToArray());
+
+                return;
+            }
+
+            // Removals run before additions, so a replaced param is dropped and then added back.
             if (e.OldItems != null)
             {
                 var list = e.OldItems.OfType<Param>().ToArray();
