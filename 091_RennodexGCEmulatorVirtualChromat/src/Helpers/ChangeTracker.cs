@@ -77,6 +77,11 @@ namespace Rennodex.GCEmulator.VirtualChromatograph.Helpers
         /// <returns>Boolean indicating whether to continue enumeration or not</returns>
         protected bool Enumerate(object obj, Func<object, bool> func, int recursion = 0)
         {
+            return Enumerate(obj, func, recursion, new Dictionary<object, int>(new ReferenceComparer()));
+        }
+
+        private bool Enumerate(object obj, Func<object, bool> func, int recursion, Dictionary<object, int> visited)
+        {
             if (obj == null) return false;
 
             // Recursion counts depth along one path, not visited objects; at the default of 50
@@ -87,13 +92,18 @@ namespace Rennodex.GCEmulator.VirtualChromatograph.Helpers
             // visited.
             if (!_types.Any(type => type.IsInstanceOfType(obj))) return false;
 
+            // An object this walk has already visited no deeper is not walked again, which ends
+            // reference cycles.
+            if (visited.TryGetValue(obj, out var depth) && depth <= recursion) return true;
+            visited[obj] = recursion;
+
             var recur = func.Invoke(obj);
 
             // if its an enumerable object, do each item in the enumeration
             var enumerable = obj as IEnumerable;
             if (enumerable != null)
                 foreach (var item in enumerable)
-                    if (item != obj && !Enumerate(item, func, recursion)) break;
+                    if (item != obj && !Enumerate(item, func, recursion, visited)) break;
 
             // do the properties if requested
             if (recur)
@@ -105,7 +115,7 @@ namespace Rennodex.GCEmulator.VirtualChromatograph.Helpers
                     var value = property.GetValue(obj);
                     // Property results are ignored, so one property returning false does not stop
                     // the other properties.
-                    if (value != obj) Enumerate(value, func, recursion);
+                    if (value != obj) Enumerate(value, func, recursion, visited);
                 }
 
             // For Subscribe, false means the object raised no change events, so its properties
@@ -193,6 +203,12 @@ namespace Rennodex.GCEmulator.VirtualChromatograph.Helpers
             _maxRecursion = maxRecursion;
 
             Enumerate(obj, Subscribe);
+        }
+
+        private sealed class ReferenceComparer : IEqualityComparer<object>
+        {
+            bool IEqualityComparer<object>.Equals(object x, object y) => ReferenceEquals(x, y);
+            public int GetHashCode(object obj) => System.Runtime.CompilerServices.RuntimeHelpers.GetHashCode(obj);
         }
     }
 }
