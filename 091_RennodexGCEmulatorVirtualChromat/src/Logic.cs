@@ -42,6 +42,11 @@ namespace Rennodex.GCEmulator.VirtualChromatograph
                 if (_devices != null)
                 {
                     _devices.CollectionChanged -= DevicesCollectionChanged;
+
+                    foreach (var device in _devices)
+                    {
+                        device.Params.CollectionChanged -= DeviceParamsCollectionchanged;
+                    }
                 }
 
                 _devices = value;
@@ -51,6 +56,11 @@ namespace Rennodex.GCEmulator.VirtualChromatograph
                     _devices.CollectionChanged += DevicesCollectionChanged;
 
                     _params.AddRange(_devices.SelectMany(d => d.Params));
+
+                    foreach (var device in _devices)
+                    {
+                        device.Params.CollectionChanged += DeviceParamsCollectionchanged;
+                    }
                 }
             }
         }
