@@ -124,16 +124,16 @@ namespace Rennodex.GCEmulator.VirtualChromatograph
 
         private void DevicesCollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
         {
-            if (e.NewItems != null)
-            {
-                var newDevices = e.NewItems.OfType<Device>();
-                AddStartChannels(newDevices.ToArray());
-            }
-
             if (e.OldItems != null)
             {
                 var oldDevices = e.OldItems.OfType<Device>();
                 RemoveStartChannels(oldDevices.ToArray());
+            }
+
+            if (e.NewItems != null)
+            {
+                var newDevices = e.NewItems.OfType<Device>();
+                AddStartChannels(newDevices.ToArray());
             }
         }
 
@@ -255,6 +255,8 @@ namespace Rennodex.GCEmulator.VirtualChromatograph
 
         public void Dispose()
         {
+            EventBus.OnEvent -= OnEvent;
+            _chromatograph.Devices.CollectionChanged -= DevicesCollectionChanged;
             _updateTimer.Dispose();
         }
     }
