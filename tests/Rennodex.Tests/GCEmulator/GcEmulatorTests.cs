@@ -1,6 +1,7 @@
 using System.Collections.Concurrent;
 using System.Net;
 using System.Net.Sockets;
+using System.Text;
 using Rennodex.GCEmulator.Communication.Helpers;
 using Rennodex.GCEmulator.VirtualChromatograph;
 using Rennodex.GCEmulator.VirtualChromatograph.ParamsInfo;
@@ -141,5 +142,19 @@ public class GcEmulatorTests
         Assert.All(found, p => Assert.Equal(("PM3", ConnectionType.Ethernet), (p.PluginId, p.ConnectionType)));
         if (answers)
             Assert.Single(found, p => p.Serial == Chromatograph.DefaultSerialNumber);
+    }
+
+    [Fact]
+    public void PresetDeviceTheEmulatorDoesNotKnow_LeavesTheDeviceBeforeItAsItWas()
+    {
+        var devices = new Devices();
+        using var stream = new MemoryStream(Encoding.UTF8.GetBytes(
+            "<Devices><Device Id=\"H\" Number=\"1\"><Param Id=\"AnalysisTime\" Assigned=\"0.25\" Wrong=\"False\" Sendable=\"True\" /></Device>" +
+            "<Device Id=\"Unknown\" Number=\"1\"><Param Id=\"AnalysisTime\" Assigned=\"5\" Wrong=\"False\" Sendable=\"True\" /></Device></Devices>"));
+
+        Chromatograph.ReadConfig(stream, devices);
+
+        var startChannel = Assert.Single(devices);
+        Assert.Equal(0.25, Convert.ToDouble(startChannel.Params["H", 1, "AnalysisTime"].Assigned));
     }
 }

@@ -1,7 +1,10 @@
 using System.Diagnostics;
+using System.Globalization;
+using System.Text.Json;
 using Rennodex.Panel.Common;
 using Rennodex.Panel.Common.Helpers;
 using Rennodex.Panel.Common.Primitives.Helpers;
+using Rennodex.Panel.ProxyModel;
 using Xunit;
 
 namespace Rennodex.Tests.PanelCommon
@@ -51,6 +54,26 @@ namespace Rennodex.Tests.PanelCommon
 
             Assert.Contains(types, t => t.Assembly.GetName().Name == "Rennodex.Panel.Passive.Terminal");
             Assert.DoesNotContain(types, t => t.IsAbstract || t.IsInterface);
+        }
+
+        [Fact]
+        public void JsonNumber_ReachesAnEditableItemUnchanged_OnADecimalCommaSystem()
+        {
+            var culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("ru-RU");
+            try
+            {
+                double value = 0;
+                var item = new EditableItem<double>("Volume", () => value, v => value = v);
+
+                item.Value = JsonElementToValueConverter.GetValue(JsonDocument.Parse("1.5").RootElement);
+
+                Assert.Equal(1.5, value);
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
         }
     }
 
