@@ -94,6 +94,36 @@ public class ModBusSlaveTests : IDisposable
     }
 
     [Fact]
+    public void AMasterWritingTheRegisterBeforeAParamLeavesTheParam()
+    {
+        // Function 16, address 9, one register: the param at 10 keeps its value.
+        var answer = Request(0x10, 0x00, 0x09, 0x00, 0x01, 0x02, 0x12, 0x34);
+
+        Assert.Equal(new byte[] { 0x10, 0x00, 0x09, 0x00, 0x01 }, answer);
+        Assert.Equal(12.5, Convert.ToDouble(_param.Assigned));
+    }
+
+    [Fact]
+    public void AStringLongerThanItsRegistersIsCutToThem()
+    {
+        var info = new ParamInfo("GC", "Name", new DeviceInfo("GC", default, "Column oven")) { Name = "Name", Type = typeof(string) };
+        _slave.Cache.HoldingRegisters.Add(new ModBusPanelParam
+        {
+            Address = 12,
+            ParamType = PanelParamType.Assigned,
+            ValueType = PanelParamValueType.String,
+            Param = new Param("GC", 1, "Name", info) { Assigned = new string('A', 40) }
+        });
+
+        // Function 3, address 12, 16 registers: the string's 15 (30 characters) and register 27,
+        // which no param holds.
+        var answer = Request(0x03, 0x00, 0x0C, 0x00, 0x10);
+
+        Assert.Equal(Enumerable.Repeat((byte)'A', 30), answer.Skip(2).Take(30));
+        Assert.Equal(new byte[] { 0x00, 0x00 }, answer.Skip(32));
+    }
+
+    [Fact]
     public void AFunctionTheSlaveDoesNotServeIsAnsweredWithIllegalFunction()
     {
         // Function 1 (read coils) has no handler here: exception answer 0x81, code 1.

@@ -76,6 +76,21 @@ namespace Rennodex.Tests.Msd
         }
 
         [Fact]
+        public void WithoutReceiveTimersTheInstrumentStillTakesTheDetectorsAnswers()
+        {
+            var instrument = (Instrument)new Plugin().GetInstrument();
+            instrument.NoReceiveTimer = true;
+            instrument.Initialize(new InstrumentSettings());
+            var link = new LoopbackClient();
+            instrument.Connect(link);
+            link.Up();
+
+            link.Receive(Bytes(new BaseFloatPacket { Code = 11, Value = 900 }));
+
+            Assert.Equal(900.0, instrument.MaxPumpSpeed);
+        }
+
+        [Fact]
         public void MethodSetFromThePanelGoesToTheDetectorAndComesBackTheSame()
         {
             // A standard (full scan) method as the panel's method editor sends it.
