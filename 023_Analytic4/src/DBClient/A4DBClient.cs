@@ -455,24 +455,6 @@ namespace Analytic4.DBClient
         }
 
         /// <summary>
-        /// Reads until buf is full or the stream ends; returns the number of bytes read.
-        /// </summary>
-        private int ReadFull(Stream stream, byte[] buf)
-        {
-            var total = 0;
-            while (total < buf.Length)
-            {
-                var read = stream.Read(buf, total, buf.Length - total);
-                if (read <= 0)
-                {
-                    break;
-                }
-                total += read;
-            }
-            return total;
-        }
-
-        /// <summary>
         /// Uploads in chunks of up to maxDataSize bytes. Example: 2,500,000 bytes go as Begin with
         /// 1,000,000, Continue at 1,000,000 and at 2,000,000 (500,000 bytes), then Finish at
         /// 2,500,000. The responses of Begin and Continue are not checked.

@@ -74,21 +74,6 @@ namespace Analytic4.DBClient
                 FillReqArg(ReqArg.Delete(msdFile), projId, injId.Value, 0, new byte[] { }, msNum));
         }
 
-        private static int ReadFull(Stream stream, byte[] buf)
-        {
-            int total = 0;
-            while (total < buf.Length)
-            {
-                int n = stream.Read(buf, total, buf.Length - total);
-                if (n <= 0)
-                {
-                    break;
-                }
-                total += n;
-            }
-            return total;
-        }
-
         void Resize(ref byte[] buf, int count)
         {
             if (count != buf.Length)
