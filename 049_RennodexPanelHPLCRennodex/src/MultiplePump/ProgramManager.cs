@@ -133,7 +133,7 @@ public class ProgramManager : NotifyPropertyChanged
             // Declared outside the loop, so a step with no flow value reuses the previous step's
             // flow.
             var f = .0;
-            for (var i = 0; i < value.Count; i += 4)
+            for (var i = 0; i + 3 < value.Count; i += 4)
             {
                 var n = i / 4;
                 // Values are read in groups of four. A trailing partial group is not written,
@@ -230,7 +230,7 @@ public class ProgramManager : NotifyPropertyChanged
         if (count > 0 && Math.Abs(value[0] - 0) > float.Epsilon) value[0] = 0;
         while (count / 4 > mode2Packets.Count) mode2Packets.Add(new Pump.ModeIIPacket());
         while (count / 4 < mode2Packets.Count) mode2Packets.RemoveAt(mode2Packets.Count - 1);
-        for (var i = 0; i < value.Count; i += 4)
+        for (var i = 0; i + 3 < value.Count; i += 4)
         {
             var n = i / 4;
             if (count > i)
