@@ -333,12 +333,11 @@ public class Instrument : RennodexInstrumentBase, IHPLCLeakControlDevice, ISingl
     }
 
     private void SendRadiatorProgram(RadiatorModePacket packet, IList<float> program) {
-        // An odd trailing element is never sent; the loop would read past the end of the list for
-        // it.
+        // An odd trailing element is never sent; the loop stops before it.
         var stepCount = program.Count / 2;
         // The byte counter limits the list to 255 entries; a longer list makes the counter wrap
         // and the loop never ends.
-        for (byte i = 0; i < program.Count; i += 2) {
+        for (byte i = 0; i + 1 < program.Count; i += 2) {
             packet.StepNumber = (byte)(i / 2);
             packet.StepCount = (byte)stepCount;
             packet.Time = program[i];
@@ -351,7 +350,7 @@ public class Instrument : RennodexInstrumentBase, IHPLCLeakControlDevice, ISingl
     private void SendValveProgram(ValveModePacket packet, IList<float> program) {
 
         var stepCount = program.Count / 2;
-        for (byte i = 0; i < program.Count; i += 2) {
+        for (byte i = 0; i + 1 < program.Count; i += 2) {
             packet.StepNumber = (byte)(i / 2);
             packet.StepCount = (byte)stepCount;
             packet.Time = program[i];
