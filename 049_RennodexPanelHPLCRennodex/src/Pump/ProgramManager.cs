@@ -110,7 +110,7 @@ namespace Rennodex.Panel.HPLC.Rennodex.Pump
                 // data. Missing fields keep their previous or default values.
                 if (count > 0 && _mode1Packets.Count == 0) _mode1Packets.Add(new ModeIPacket());
 
-                for (var i = 0; i < value.Count; i += 6)
+                for (var i = 0; i < value.Count && i / 6 < _mode1Packets.Count; i += 6)
                 {
                     var k = i / 6;
                     if (count > i + 0) _mode1Packets[k].Time = value[i + 0];
@@ -307,7 +307,7 @@ namespace Rennodex.Panel.HPLC.Rennodex.Pump
                 while (count / 4 > _mode2Packets.Count) _mode2Packets.Add(new ModeIIPacket());
                 while (count / 4 < _mode2Packets.Count) _mode2Packets.RemoveAt(_mode2Packets.Count - 1);
 
-                for (var i = 0; i < value.Count; i += 4)
+                for (var i = 0; i < value.Count && i / 4 < _mode2Packets.Count; i += 4)
                 {
                     var k = i / 4;
                     if (count > i + 0) _mode2Packets[k].Time = value[i + 0];
