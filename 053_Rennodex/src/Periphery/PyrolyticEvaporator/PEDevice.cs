@@ -426,6 +426,13 @@ namespace Rennodex.Periphery.PyrolyticEvaporator
             }
 
             _stateParams.Clear();
+
+            foreach (var infoParam in _infoParams)
+            {
+                RemoveParam(infoParam);
+            }
+
+            _infoParams.Clear();
         }
 
         protected void CreateParams()
