@@ -55,7 +55,7 @@ namespace Rennodex.Periphery.PyrolyticEvaporator
         public const string TransferLineTemperatureControlledPropertyName = "TransferLineTemperatureControlled";
         private double _transferLineTemperatureControlled;
 
-        public const string TDTeperatureControlledPropertyName = "TDTeperatureControlled";
+        public const string TDTeperatureControlledPropertyName = "TDTemperatureControlled";
         private double _tdTeperatureControlled;
 
         public const string CrashPropertyName = "Crash";
@@ -132,8 +132,8 @@ namespace Rennodex.Periphery.PyrolyticEvaporator
         }
 
         /// <summary>
-        /// Backing field and property-name constant keep the misspelt name, so change notifications
-        /// carry "TDTeperatureControlled", not the property's own name.
+        /// Backing field and property-name constant keep the misspelt identifier, but the constant's
+        /// value is the property's own name, which change notifications carry.
         /// </summary>
         [ControlledParameter(Alias = "TDTemperature")]
         public double TDTemperatureControlled
