@@ -20,6 +20,7 @@ namespace Rennodex.GCEmulator.Communication.Helpers
         /// </summary>
         internal bool SetError(bool condition, string property, string message, params object[] args)
         {            
+            bool hasProperty = !string.IsNullOrEmpty(property);
             property += Separator + message;
 
             message = string.Format(message, args);
@@ -37,7 +38,7 @@ namespace Rennodex.GCEmulator.Communication.Helpers
 
                 _errors[property] = message;
             }
-            else if (!string.IsNullOrEmpty(property))
+            else if (hasProperty)
             {
                 // Clearing reports a change only if the error was present.
                 result = _errors.Remove(property);
