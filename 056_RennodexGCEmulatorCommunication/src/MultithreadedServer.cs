@@ -188,7 +188,8 @@ namespace Rennodex.GCEmulator.Communication
                         
                     // Starts the read chain. Each completed read in AsyncReadCallback schedules
                     // the next one.
-                    clientStream.Stream.BeginRead(_readingBuffer, 0, _readingBuffer.Length, AsyncReadCallback, clientStream);                
+                    var readingBuffer = new byte[_readingBuffer.Length];
+                    clientStream.Stream.BeginRead(readingBuffer, 0, readingBuffer.Length, AsyncReadCallback, Tuple.Create(clientStream, readingBuffer));
 
                     RaiseClientConnected(clientStream);
                 }
@@ -209,7 +210,9 @@ namespace Rennodex.GCEmulator.Communication
         private readonly byte[] _readingBuffer = new byte[10000];
         private void AsyncReadCallback(IAsyncResult ar)
         {
-            var clientStream = (ClientStream)ar.AsyncState;
+            var readState = (Tuple<ClientStream, byte[]>)ar.AsyncState;
+            var clientStream = readState.Item1;
+            var readingBuffer = readState.Item2;
 
             try
             {
@@ -236,7 +239,7 @@ namespace Rennodex.GCEmulator.Communication
                     // keep it.
                     using (var memoryStream = new MemoryStream())
                     {
-                        memoryStream.Write(_readingBuffer, 0, bytesRead);
+                        memoryStream.Write(readingBuffer, 0, bytesRead);
                         memoryStream.Position = 0;
                         RaiseDataReceived(memoryStream, clientStream);                        
                     }                    
@@ -248,7 +251,7 @@ namespace Rennodex.GCEmulator.Communication
                     return;
                 }
 
-                clientStream.Stream.BeginRead(_readingBuffer, 0, _readingBuffer.Length, AsyncReadCallback, clientStream);            
+                clientStream.Stream.BeginRead(readingBuffer, 0, readingBuffer.Length, AsyncReadCallback, readState);
             }
             catch (Exception ex)
             {
