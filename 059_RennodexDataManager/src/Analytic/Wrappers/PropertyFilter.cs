@@ -88,7 +88,7 @@ namespace Rennodex.DataManager.Analytic.Wrappers
 
         public static bool Allow(PropertyDescriptor property, object propertyOwner)
         {
-            if (property.Attributes.OfType<Attribute>().Any(a => a is BrowsableAttribute { Browsable: true }))
+            if (property.Attributes.OfType<Attribute>().Any(a => a is BrowsableAttribute { Browsable: false }))
                 return false;
 
             // Reads the value because a property declared as object or an interface can still hold
