@@ -196,6 +196,7 @@ namespace Rennodex.Panel.Passive.HydrogenGeneratorUltra
             // The silence timeouts count from construction. Because of this, no link error is
             // raised during the first 10 s.
             _lastLineTime = Environment.TickCount;
+            _exitTime = _lastLineTime;
             // The timer first fires after 1 s and then every 1 s, checking silence from a
             // thread-pool thread.
             _noDataTimer = new Timer(CheckNoData, null, NoDataCheckInterval, NoDataCheckInterval);
