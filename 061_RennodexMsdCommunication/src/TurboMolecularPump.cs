@@ -104,8 +104,9 @@ namespace Rennodex.Msd.Communication
             {
                 Name = text;
                 Version = querying("0010031202=?101", "00110312");
-                // An empty reply makes int.Parse throw here.
-                MaxRpm = int.Parse(querying("0010030802=?106", "00110308"));
+                // An empty or non-numeric reply leaves MaxRpm at 0.
+                int maxRpm;
+                MaxRpm = int.TryParse(querying("0010030802=?106", "00110308"), out maxRpm) ? maxRpm : 0;
                 return;
             }
             // With a SoftStart vacuum config and no reply, the model is taken from fixed values.
