@@ -220,8 +220,8 @@ namespace Rennodex.Analytic31.Gost31369_2021
 
 				//lb/ft³
 				case "lb/ft³":
-					// Applied to a kg/m³ density: 0.7 kg/m³ × 16.018 ≈ 11.21.
-					return 16.018463373997246;
+					// Applied to a kg/m³ density: 0.7 kg/m³ ÷ 16.018 ≈ 0.0437.
+					return 1 / 16.018463373997246;
 
 				// Base units need no scaling.
 				default:
