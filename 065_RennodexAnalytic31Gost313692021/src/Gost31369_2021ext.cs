@@ -656,10 +656,10 @@ namespace Rennodex.Analytic31.Gost31369_2021
 		/// <returns>Относительная неопределенность численного значения молярной массы смеси</returns>
 		public static double CalcMolarMassUncert(List<MolarMassUncertainty> molarMassUncerts)
 		{
-			// Both loops stop at Count - 1, so the last entry is not included.
-			for (var i = 0; i < molarMassUncerts.Count - 1; i++)
+			// Both loops cover every entry.
+			for (var i = 0; i < molarMassUncerts.Count; i++)
 			{
-				for (var j = 0; j < molarMassUncerts.Count - 1; j++)
+				for (var j = 0; j < molarMassUncerts.Count; j++)
 				{
 					var xA = molarMassUncerts[i].A;
 					var yA = molarMassUncerts[j].A;
@@ -689,18 +689,20 @@ namespace Rennodex.Analytic31.Gost31369_2021
 				}
 			}
 			var summa = 0.0;
-			for (var i = 0; i < molarMassUncerts.Count - 1; i++)
+			var rMatrix = CalcCorellationMatrix(molarMassUncerts);
+			for (var i = 0; i < molarMassUncerts.Count; i++)
 			{
-				for (var j = 0; j < molarMassUncerts.Count - 1; j++)
+				for (var j = 0; j < molarMassUncerts.Count; j++)
 				{
 					var xA = molarMassUncerts[i].MolarMass.Value;
 					var yA = molarMassUncerts[j].MolarMass.Value;
 					var xUa = molarMassUncerts[i].ConcUncert2;
 					var yUa = molarMassUncerts[j].ConcUncert2;
-					var r = molarMassUncerts[i].R;
+					var r = rMatrix[i, j];
+					if (double.IsNaN(r)) r = 0.0;
 					var d = i == j ? 1 : 0;
-					// The diagonal term is counted once through d and again through r.
-					var su = xA * yA * xUa * yUa * d + xA * yA * xUa * yUa * r;
+					// The diagonal term is counted once, through d; off-diagonal terms use r.
+					var su = xA * yA * xUa * yUa * d + xA * yA * xUa * yUa * (1 - d) * r;
 					summa += su;
 				}
 
