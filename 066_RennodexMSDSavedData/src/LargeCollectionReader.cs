@@ -15,7 +15,8 @@ namespace Rennodex.MSD.SavedData
     public class LargeCollectionReader<T> : IEnumerator<T>, IEnumerable<T>
         where T : ILargeCollectionItem, new()
     {
-        private readonly Stream _stream;
+        private Stream _stream;
+        private readonly string _filename;
         private readonly byte[] _signature;
         private readonly bool _compress;
         private readonly long _position;
@@ -56,6 +57,8 @@ namespace Rennodex.MSD.SavedData
 
         void IEnumerator.Reset()
         {
+            if (_stream == null)
+                _stream = new FileStream(_filename, FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
             _stream.Position = _position;
             // The gzip reader is created on every Reset; a compressed stream must be rewound to
             // where the writer started so the header is read first.
@@ -99,6 +102,11 @@ namespace Rennodex.MSD.SavedData
 
         void IDisposable.Dispose()
         {
+            if (_filename != null && _stream != null)
+            {
+                _stream.Dispose();
+                _stream = null;
+            }
         }
 
         public LargeCollectionReader(Stream stream, byte[] signature = null, bool compress = false)
@@ -115,6 +123,7 @@ namespace Rennodex.MSD.SavedData
         public LargeCollectionReader(string filename, byte[] signature = null, bool compress = false)
             : this(new FileStream(filename, FileMode.Open, FileAccess.Read, FileShare.ReadWrite), signature, compress)
         {
+            _filename = filename;
         }
 
     }
