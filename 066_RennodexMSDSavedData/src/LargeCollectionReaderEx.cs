@@ -12,8 +12,9 @@ namespace Rennodex.MSD.SavedData
     public class LargeCollectionReaderEx<T> : IEnumerator<T>, IEnumerable<T>
         where T : ILargeCollectionItem, new()
     {
-        private readonly Stream _stream;
+        private Stream _stream;
         private readonly long _position;
+        private readonly string _filename;
 
         private BinaryReader _reader;
         private int _version;
@@ -48,6 +49,8 @@ namespace Rennodex.MSD.SavedData
 
         void IEnumerator.Reset()
         {
+            if (_stream == null)
+                _stream = new FileStream(_filename, FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
             _stream.Position = _position;
             _reader = new BinaryReader(_stream);
             // Unlike LargeCollectionReader, a missing version throws from Reset and GetEnumerator.
@@ -81,6 +84,11 @@ namespace Rennodex.MSD.SavedData
 
         void IDisposable.Dispose()
         {
+            if (_filename != null && _stream != null)
+            {
+                _stream.Dispose();
+                _stream = null;
+            }
         }
 
         /// <summary>
@@ -95,6 +103,7 @@ namespace Rennodex.MSD.SavedData
         public LargeCollectionReaderEx(string filename)
             : this(new FileStream(filename, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
         {
+            _filename = filename;
         }
     }
 }
