@@ -51,9 +51,9 @@ namespace Rennodex.MSD.SavedData
         /// </summary>
         public void ResetCache()
         {
-            // Only the converted cache is dropped; _cacheOriginalScans keeps its array, and for
-            // non-TSim data that is the array GetCacheScans returned before the reset.
+            // Both the converted and the original scan caches are dropped.
             _cacheScans = null;
+            _cacheOriginalScans = null;
         }
         /// <summary>
         /// В записи
@@ -332,10 +332,18 @@ namespace Rennodex.MSD.SavedData
         /// </summary>
         private void RemoveReference()
         {
-            // The count from AddReference is not checked; the first call closes the stream for
-            // every holder.
-            if (Stream != null) Stream.Close();
-            Stream = null;
+            // Each call releases one reference from AddReference; the stream is closed only when
+            // no added reference remains.
+            lock (this)
+            {
+                if (_countReference > 0)
+                {
+                    _countReference--;
+                    return;
+                }
+                if (Stream != null) Stream.Close();
+                Stream = null;
+            }
         }
 
         /// <summary>
