@@ -272,7 +272,10 @@ namespace Rennodex.Periphery.TDS2
                 else
                 {
                     if (!WaitForStage(TdsInstrumentStage.Ready))
+                    {
+                        _device.Occupied.Set();
                         return WaitingInterruptedResult();
+                    }
 
                     _device.DeviceIsWorking = true;
 
