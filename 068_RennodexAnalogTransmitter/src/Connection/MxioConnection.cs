@@ -123,6 +123,7 @@ public abstract class MxioConnection : NotifyPropertyChanged, IConnection
             if (IsConnected)
             {
                 Close();
+                _isConnectionActual = true;
             }
 
             if (Ip == null)
@@ -154,6 +155,7 @@ public abstract class MxioConnection : NotifyPropertyChanged, IConnection
 
     public void Close()
     {
+        _isConnectionActual = false;
         try
         {
             LastResult = MXIO_CS.MXEIO_Disconnect(ConnectionHandle);
