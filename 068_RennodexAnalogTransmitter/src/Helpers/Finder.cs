@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -23,6 +24,7 @@ namespace Rennodex.AnalogTransmitter.Helpers
         {
             var ips = NetworkInterface.GetAllNetworkInterfaces().SelectMany(a => a.GetIPProperties().UnicastAddresses)
                 .Where(addr => addr.Address.AddressFamily == AddressFamily.InterNetwork).Select(a => a.Address).ToArray();
+            var clients = new List<UdpClient>();
             foreach (var ip in ips)
             {
                 try
@@ -30,6 +32,7 @@ namespace Rennodex.AnalogTransmitter.Helpers
                     // Binding to each interface address makes the broadcast go out on that
                     // interface; port 0 lets the system choose the port.
                     var udpClient = new UdpClient(new IPEndPoint(ip, 0)) { EnableBroadcast = true };
+                    clients.Add(udpClient);
                     // Receiving starts before the send so a quick reply is not missed.
                     udpClient.BeginReceive(AsyncCallback, udpClient);
                     udpClient.Send(new byte[] { 1, 0, 0, 8, 0, 0, 0, 1 }, 8, new IPEndPoint(IPAddress.Broadcast, 4800));
@@ -40,9 +43,11 @@ namespace Rennodex.AnalogTransmitter.Helpers
                     EventsLogger.Error(this, e, $"BindException {ip}");
                 }
             }
-            // The clients are never closed here, so their callbacks can still fire after Find
-            // returns.
+            // The clients stay open for the timeout so their callbacks can still deliver replies,
+            // and are closed afterwards.
             Thread.Sleep(timeout);
+            foreach (var client in clients)
+                client.Close();
         }
         private void AsyncCallback(IAsyncResult ar)
         {
@@ -52,9 +57,30 @@ namespace Rennodex.AnalogTransmitter.Helpers
 
             // Each datagram becomes one Moxa and raises the event; receiving is then restarted for
             // further replies.
-            var device = new Moxa(new MemoryStream(client.EndReceive(ar, ref endPoint)));
-            OnDeviceFinded(device);
-            client.BeginReceive(AsyncCallback, client);
+            try
+            {
+                var device = new Moxa(new MemoryStream(client.EndReceive(ar, ref endPoint)));
+                OnDeviceFinded(device);
+            }
+            catch (ObjectDisposedException)
+            {
+                return;
+            }
+            catch (Exception e)
+            {
+                EventsLogger.Error(this, e, $"ReceiveException {endPoint}");
+            }
+            try
+            {
+                client.BeginReceive(AsyncCallback, client);
+            }
+            catch (ObjectDisposedException)
+            {
+            }
+            catch (Exception e)
+            {
+                EventsLogger.Error(this, e, $"ReceiveException {endPoint}");
+            }
         }
         /// <summary>
         /// Событие, которое возникает при нахождении устройства.
