@@ -71,8 +71,8 @@ namespace Rennodex.AnalogTransmitter
 
         public override void AsByte<T>(Func<T> @get, Action<T> @set)
         {
-            // Reads a full 16-bit register as a bool, while the writer emits a single byte.
-            @set((T)Convert.ChangeType(Stream.ReadBool(), typeof(T)));
+            // Reads the single byte that the writer emits.
+            @set((T)Convert.ChangeType((byte)Stream.ReadByte(), typeof(T)));
         }
     }
 
@@ -136,10 +136,11 @@ namespace Rennodex.AnalogTransmitter
 
         public static void WriteString(this Stream stream, int length, string value)
         {
-            var buf = System.Text.Encoding.ASCII.GetBytes(value);
-            // Exactly length bytes are written, not length registers; a value shorter than length
-            // throws.
-            stream.Write(buf, 0, length);
+            var bytes = System.Text.Encoding.ASCII.GetBytes(value);
+            // Length counts registers, so twice as many bytes are written; a short value is padded with zero bytes.
+            var buf = new byte[length * 2];
+            Array.Copy(bytes, buf, Math.Min(bytes.Length, buf.Length));
+            stream.Write(buf, 0, buf.Length);
         }
 
         public static ushort ReadUShort(this Stream stream)
