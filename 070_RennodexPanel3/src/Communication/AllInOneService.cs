@@ -65,6 +65,8 @@ namespace Rennodex.Panel3.Communication
             infoMessage.HeaderParams = messageParams;
 
             var result = Interaction(infoMessage);
+            if (result?.SelectedCommand != null)
+                onOk?.Invoke();
         }
 
         public bool Edit(string editorTitle, IEnumerable<IEditableItem> items)
