@@ -34,6 +34,8 @@ public class MaintenanceChannel : Hub
     {
         HubContextProvider.Maintenance = hubContext;
 
+        AggregatorManager.Instance.Connected -= AggregatorConnected;
+        AggregatorManager.Instance.Disconnected -= AggregatorDisconnected;
         AggregatorManager.Instance.Connected += AggregatorConnected;
         AggregatorManager.Instance.Disconnected += AggregatorDisconnected;
         var aggregator = AggregatorManager.Instance.ActiveAggregator;
@@ -43,8 +45,6 @@ public class MaintenanceChannel : Hub
 
     public override Task OnDisconnectedAsync(Exception exception)
     {
-        AggregatorManager.Instance.Connected -= AggregatorConnected;
-        AggregatorManager.Instance.Disconnected -= AggregatorDisconnected;
         return base.OnDisconnectedAsync(exception);
     }
 
@@ -55,7 +55,7 @@ public class MaintenanceChannel : Hub
         return base.OnConnectedAsync();
     }
 
-    private void AggregatorDisconnected(AggregatorEngine obj)
+    private static void AggregatorDisconnected(AggregatorEngine obj)
     {
         if (_tracker != null)
             _tracker.Changed -= OperationsChanged;
@@ -65,7 +65,7 @@ public class MaintenanceChannel : Hub
         _updateTimer = null;
     }
 
-    private void AggregatorConnected(AggregatorEngine obj)
+    private static void AggregatorConnected(AggregatorEngine obj)
     {
         _manager = AggregatorManager.Instance.ActiveAggregator.MaintenanceManager;
 
@@ -135,7 +135,7 @@ public class MaintenanceChannel : Hub
         var p = _manager.Maintenances.Select(m => new MaintenanceInstrumentProxy
         {
             ID = AggregatorManager.Instance.ActiveAggregator?.Engine?.Instruments
-                .FirstOrDefault(i => i.Value == m.Instrument).Key.Name ?? "",
+                .FirstOrDefault(i => i.Value == m.Instrument).Key?.Name ?? "",
             Operations = m.Operations.Select(o => MaintenanceOperationHelper.ToProxy(o)).ToArray()
         }).ToArray();
         return p;
