@@ -785,6 +785,7 @@ namespace Rennodex.Panel3.Communication {
       return device?.GetSettings();
     }
 
+		[Authorize("modify_sequence")]
     public void DataToDevice(string deviceId, string data) {
       var deviceBundle = _manager?.Devices.FirstOrDefault(d => d.Device.Id == deviceId);
       var device = deviceBundle?.Device as ISettingsExportSupportDevice;
