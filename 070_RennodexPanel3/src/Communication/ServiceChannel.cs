@@ -924,7 +924,7 @@ namespace Rennodex.Panel3.Communication
 
         public void GetDiagnosticChannelsResponse(string profileId, DiagnosticChannelMetaData[] channels)
         {
-            if(channels == null || channels.Length < 2)
+            if(channels == null || channels.Length < 1)
                 return;
             
             if (!DiagnosticChannelsEvents.TryGetValue(profileId, out var be))
