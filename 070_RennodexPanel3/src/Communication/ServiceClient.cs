@@ -178,7 +178,14 @@ namespace Rennodex.Panel3.Communication
 
         private async void SetMsdSettings(BufferContainer container)
         {
-            await Connection.InvokeAsync("SetMsdSettings", container);
+            try
+            {
+                await Connection.InvokeAsync("SetMsdSettings", container);
+            }
+            catch (Exception e)
+            {
+                EventsLogger.Debug(this, "SetMsdSettings: " + e.Message);
+            }
         }
 
         private async Task OnGetScan(object[] arg)
@@ -217,7 +224,14 @@ namespace Rennodex.Panel3.Communication
 
         private async void SetScan(A4MidScan[] scans)
         {
-            await Connection.InvokeAsync("SetScan", scans);
+            try
+            {
+                await Connection.InvokeAsync("SetScan", scans);
+            }
+            catch (Exception e)
+            {
+                EventsLogger.Debug(this, "SetScan: " + e.Message);
+            }
         }
 
         private async Task OnIsInRecord(object[] arg)
