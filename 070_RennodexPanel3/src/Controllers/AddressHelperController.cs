@@ -25,6 +25,7 @@ public class AddressHelperController : ControllerBase
         return Ok(targetText);
     }
 
+    [Auth("modify_method_instr")]
     [HttpPost("SetGcAddress")]
     public async Task<IActionResult> SetGcAddress([FromBody] string address)
     {
@@ -57,6 +58,7 @@ public class AddressHelperController : ControllerBase
         return Ok(gateway);
     }
     
+    [Auth("modify_method_instr")]
     [HttpPost("SetAddress")]
     public IActionResult SetAddress([FromBody] string address)
     {
@@ -64,6 +66,7 @@ public class AddressHelperController : ControllerBase
         return Ok(gateway);
     }
 
+    [Auth("modify_method_instr")]
     [HttpPost]
     [Route("SetGateway")]
     public IActionResult SetGateway([FromBody] string getaway)
