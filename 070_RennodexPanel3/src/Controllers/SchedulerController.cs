@@ -130,6 +130,7 @@ namespace Rennodex.Panel3.Controllers
 
 		[HttpPost]
 		[Route("SetScheduler")]
+		[Helpers.Auth("modify_sequence")]
 		public IActionResult SetScheduler()
 		{
 			var file = Request.Form.Files[0];
@@ -536,7 +537,7 @@ namespace Rennodex.Panel3.Controllers
 				var task = GetTask<AnalysisTask>(eventId, taskId);
 				if (task != null && task.SampleInfos.Count >= 2)
 				{
-					var sampleInfosToRemove = task.SampleInfos.Where(si => request.SampleInfoIds.Contains(si.Id)).ToArray();
+					var sampleInfosToRemove = task.SampleInfos.Where(si => request.SampleInfoIds.Contains(si.Id)).Take(task.SampleInfos.Count - 1).ToArray();
 					foreach (var sampleInfo in sampleInfosToRemove)
 					{
 						task.SampleInfos.Remove(sampleInfo);
