@@ -34,5 +34,13 @@ public class AuthPermissionAttribute(string role) : Attribute, IAuthorizationFil
     public void OnAuthorization(AuthorizationFilterContext context)
     {
         var headers = context.HttpContext.Request.Headers;
+        var u = AuthClientWrapper.Parse(ChromatogramUploader.AuthUrl,
+            headers["Authorization"].FirstOrDefault());
+        if (u != null && u.permissions.Contains(_role))
+        {
+            return;
+        }
+
+        context.Result = new ForbiddenResult();
     }
 }
