@@ -42,14 +42,14 @@ public static class AutoFillHelper
                 return new Action<int, T>((int i, T t) =>
                 {
 
-                    setter(t, ((string)value0).Replace(matches0.OfType<Match>().Last().Groups[1].Value, (value + i)+""));
+                    setter(t, ((string)value0).Remove(matches0.OfType<Match>().Last().Groups[1].Index, matches0.OfType<Match>().Last().Groups[1].Length).Insert(matches0.OfType<Match>().Last().Groups[1].Index, (value + i)+""));
                     return;
                 });
             }
             else return new Action<int, T>((int i, T t) =>
             {
 
-                setter(t, ((string)value0).Replace(matches0.OfType<Match>().Last().Groups[1].Value, (value + i) + ""));
+                setter(t, ((string)value0).Remove(matches0.OfType<Match>().Last().Groups[1].Index, matches0.OfType<Match>().Last().Groups[1].Length).Insert(matches0.OfType<Match>().Last().Groups[1].Index, (value + i) + ""));
                 return;
             });
         }
