@@ -46,6 +46,7 @@ namespace Rennodex.Panel3.Helpers
                 // Any failure, including a network error, is only logged by the catch below and
                 // does not reach the caller.
                 HttpResponseMessage response = HttpHelper.Post(url.ToString(), Serializer.JsonSerializeToString(localName, null));
+                response.EnsureSuccessStatusCode();
                 byte[] content = response.Content.ReadAsByteArrayAsync().Result;
                 // FileMode.Create truncates an existing file, so a shorter response leaves no old
                 // bytes behind.
