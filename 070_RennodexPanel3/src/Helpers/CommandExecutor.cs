@@ -28,7 +28,9 @@ static class CommandExecutor
     public static void Execute(CommandProxy command, Aggregator aggregator)
     {
         // An id with no handler does nothing, and the debug line below is still written.
-        _commands.TryGetValue(command.Id, out var executor);
+        // Numbered commands are registered under their bare id.
+        if (!_commands.TryGetValue(command.Id, out var executor))
+            _commands.TryGetValue(command.Id.TrimEnd("0123456789".ToCharArray()), out executor);
         executor?.Invoke(command, aggregator); 
         EventsLogger.Debug("CommandManager", $"Command: '{command.Id}' Executed");
     }
