@@ -228,6 +228,8 @@ internal static class CommandFactory
             IsChecked = getter(),
         };
         parent.SubItems.Add(menuItem);
+        CommandExecutor.RegisterCommand(id,
+            (MenuItemProxy item, Aggregator.Aggregator _) => setter(item.IsChecked));
 
         return menuItem;
     }
