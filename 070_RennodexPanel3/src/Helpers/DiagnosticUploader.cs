@@ -12,9 +12,9 @@ namespace Rennodex.Panel3.Helpers
     {
         private readonly string _profileId;
         /// <summary>
-        /// Static, so creating another uploader switches the folder for every instance.
+        /// Folder of this instance's profile.
         /// </summary>
-        private static string _profileDir;
+        private readonly string _profileDir;
 
         public DiagnosticUploader(string profileId)
         {
