@@ -11,37 +11,51 @@ namespace Rennodex.Panel3.Helpers
 
         private static Process _process;
 
+        private static readonly object Sync = new object();
+
+        private static int _generation;
+
         public static void Run()
         {
+            int generation;
+            lock (Sync)
+                generation = ++_generation;
+
             PanelThreadHelper.QueueUserWorkItem(() => {
 
-                // This watchdog loop never ends; once a second it restarts the monitor process if
-                // it is missing or has exited.
+                // This watchdog loop runs until Close or a later Run; once a second it restarts
+                // the monitor process if it is missing or has exited.
                 while (true)
                 {
-                    if (_process == null || _process.HasExited)
+                    lock (Sync)
                     {
-                        if (_process != null)
-                        {
-                            try {
-                                _process.Dispose(); 
-                            }
-                            catch (System.Exception e)
-                            {
-                                EventsLogger.Error(nameof(LinuxPowerMonitorLauncher), e, "{41871DBA-81AE-4433-9B85-3EB054231307}");
-                            }
-                        }
+                        if (generation != _generation)
+                            break;
 
-                        // The monitor is this same executable started in power-monitor mode, with
-                        // the GUID as its second argument.
-                        var si = new ProcessStartInfo("Rennodex.Panel3");
-                        si.ArgumentList.Add("/PowerMonitor");
-                        si.ArgumentList.Add(AppGuid);
-                        _process = new Process { StartInfo = si };
-                        _process.Start(); 
-                        // Exited fires only when EnableRaisingEvents is set, which is not done
-                        // here, so restarts come from the HasExited poll.
-                        _process.Exited += ProcessExited;
+                        if (_process == null || _process.HasExited)
+                        {
+                            if (_process != null)
+                            {
+                                try {
+                                    _process.Dispose(); 
+                                }
+                                catch (System.Exception e)
+                                {
+                                    EventsLogger.Error(nameof(LinuxPowerMonitorLauncher), e, "{41871DBA-81AE-4433-9B85-3EB054231307}");
+                                }
+                            }
+
+                            // The monitor is this same executable started in power-monitor mode, with
+                            // the GUID as its second argument.
+                            var si = new ProcessStartInfo("Rennodex.Panel3");
+                            si.ArgumentList.Add("/PowerMonitor");
+                            si.ArgumentList.Add(AppGuid);
+                            _process = new Process { StartInfo = si };
+                            _process.Start(); 
+                            // Exited fires only when EnableRaisingEvents is set, which is not done
+                            // here, so restarts come from the HasExited poll.
+                            _process.Exited += ProcessExited;
+                        }
                     }
 
                     Thread.Sleep(1000);
@@ -53,10 +67,13 @@ namespace Rennodex.Panel3.Helpers
         {
             try
             {
-                // Close kills the current process, but the watchdog loop keeps running and will
-                // start a new one within a second.
-                if (_process != null)
-                    _process.Kill();
+                // Close stops the watchdog loop and kills the current process.
+                lock (Sync)
+                {
+                    _generation++;
+                    if (_process != null)
+                        _process.Kill();
+                }
             }
             catch (System.Exception e)
             {
