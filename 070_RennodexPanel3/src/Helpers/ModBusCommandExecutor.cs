@@ -36,11 +36,11 @@ namespace Rennodex.Panel3.Helpers
         }
                 
         /// <summary>
-        /// Has no null check on A, unlike SetMode and the methods after it, so with no active
-        /// aggregator this throws.
+        /// Returns false when there is no active aggregator, like SetMode and the methods after it.
         /// </summary>
         public bool StartAnalysis(int channel)
         {
+            if (A == null) return false;
             A.Engine.Start(channel);
             return true;
         }
@@ -48,12 +48,14 @@ namespace Rennodex.Panel3.Helpers
         
         public bool StopAnalysis(int channel)
         {            
+            if (A == null) return false;
             A.Engine.Stop(channel);
             return true;
         }
         
         public bool RunConfig()
         {            
+            if (A == null) return false;
             A.Engine.RunConfig();
             return true;
         }
@@ -61,6 +63,7 @@ namespace Rennodex.Panel3.Helpers
         
         public bool RunMethod(int channel)
         {            
+            if (A == null) return false;
             A.Engine.RunMethod(channel);
             return true;
         }
