@@ -3,6 +3,7 @@ using Rennodex.Panel.Common.Primitives.Helpers;
 using System;
 using System.Diagnostics;
 using System.Net.Http;
+using System.Net.Http.Headers;
 using System.Security.Cryptography;
 using System.Threading;
 using Rennodex.Panel.Instrument.Aggregator;
@@ -40,8 +41,8 @@ namespace Rennodex.Panel3.Helpers
                 string? ctoken = AuthClientWrappers.Instance[ChromatogramUploader.AuthUrl].ShortToken;                
                 if (!string.IsNullOrEmpty(ctoken)) 
                     request.Headers.Add("Authorization", ctoken);
-                request.Headers.Add("ContentType", "application/json");
                 request.Content = new StringContent(Serializer.JsonSerializeToString(message));
+                request.Content.Headers.ContentType = new MediaTypeHeaderValue("application/json") { CharSet = "utf-8" };
 
                 using var response = Client.Send(request);
 
