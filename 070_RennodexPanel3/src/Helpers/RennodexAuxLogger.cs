@@ -112,6 +112,8 @@ public class RennodexAuxLogger : IDirectLoggerAux
 
             while (_messages.TryDequeue(out var item))
                 msg.Add(item);
+            if (msg.Count > MaxQueueSize)
+                msg.RemoveRange(0, msg.Count - MaxQueueSize);
 
             try
             {
