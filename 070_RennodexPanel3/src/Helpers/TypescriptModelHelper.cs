@@ -85,9 +85,9 @@ internal class TsProperty : TsModule
             }
             insertType(_type);
         }
-        if (_type.IsEnum)
+        if ((Nullable.GetUnderlyingType(_type) ?? _type).IsEnum)
         {
-            insertType(_type);
+            insertType(Nullable.GetUnderlyingType(_type) ?? _type);
         }
         stringBuilder.AppendLine($"\tpublic {_name}: {ConvertType(_type)};");
     }
@@ -99,6 +99,7 @@ internal class TsProperty : TsModule
 
     private string ConvertType(Type type)
     {
+        type = Nullable.GetUnderlyingType(type) ?? type;
         if (IsNumeric(type))
         {
             return "number";
@@ -111,8 +112,8 @@ internal class TsProperty : TsModule
         {
             return "Date";
         }
-        // Nullable value types land in the else branch and become the lowercased argument name,
-        // e.g. bool? gives "bool". Numbers were already handled above.
+        // Nullable value types are unwrapped first, so e.g. bool? gives "boolean" and DateTime? gives
+        // "Date". Numbers were already handled above.
         if ((type.IsClass && !type.Equals(typeof(string))) || type.IsEnum)
         {
             return type.Name;
@@ -165,15 +166,15 @@ internal class TsEnum : TsModule
     {
         stringBuilder.AppendLine(string.Format(Splitter, _type.GetSummary()));
         stringBuilder.AppendLine("export enum " + _type.Name + "  {");
-        // Distinct drops aliases that share a value. The (int) cast throws for enums whose
-        // underlying type is not int.
+        // Distinct drops aliases that share a value. Values are written as their underlying
+        // numeric type.
         foreach (object v in Enum.GetValues(_type).OfType<object>().Distinct())
         {
             // GetMember takes the name, so for aliases the summary comes from the first name
             // found.
             MemberInfo[] memInfo = _type.GetMember(v?.ToString() ?? "");
             stringBuilder.AppendLine($"\t// {memInfo[0].GetSummary()}");
-            stringBuilder.AppendLine($"\t{v} = {(int)v},");
+            stringBuilder.AppendLine($"\t{v} = {Convert.ChangeType(v, Enum.GetUnderlyingType(_type))},");
         }
         stringBuilder.AppendLine("}");
         stringBuilder.AppendLine();
