@@ -46,6 +46,7 @@ public static class ProfileHelper
         target.AutoRun = source.AutoRun;
         target.AutoLoadMethod = source.AutoLoadMethod;
         target.AutoRunScheduler = source.AutoRunScheduler;
+        target.Method = source.Method;
         target.Instruments.Clear();
         target.AutoSaveDiagnosticsLog = source.AutoSaveDiagnosticsLog;
         target.IsConnected = source.IsConnected;
