@@ -95,12 +95,11 @@ namespace Rennodex.Periphery.ASHS.UI
         }
 
         /// <summary>
-        /// Runs on whatever thread raised the event; SetupVials relies on the lock, not the
-        /// dispatcher.
+        /// Can be raised on any thread; SetupVials is marshalled to the dispatcher.
         /// </summary>
         void device_VialsCompiled(int seriesIndex)
         {
-            SetupVials(seriesIndex);
+            Dispatcher.Invoke(new Action(() => SetupVials(seriesIndex)), new object[0]);
         }
 
         private void SetupVials(int seriesIndex)
