@@ -11,27 +11,40 @@ namespace Rennodex.Panel.SimplePM3.MSD
 
 		private readonly ConcurrentDictionary<ParamPropertyWrapper, Timer> _params = new ConcurrentDictionary<ParamPropertyWrapper, Timer>();
 
+		private readonly object _sync = new object();
+
 		public void UpdateParam(ParamPropertyWrapper param)
 		{
-			Timer timer;
-			if (!_params.TryGetValue(param, out timer))
+			lock (_sync)
 			{
-				// Timer starts idle; the callback removes the parameter from its owner and
-				// disposes its own timer.
-				_params[param] = timer = new Timer(state =>
-					{
-						param.Owner.RemoveParam(param);
-						Timer t;
-						_params.TryRemove(param, out t);
-						if (t != null)
+				Timer timer;
+				if (!_params.TryGetValue(param, out timer))
+				{
+					// Timer starts idle; the callback removes the parameter from its owner and
+					// disposes its own timer.
+					_params[param] = timer = new Timer(state =>
 						{
-							t.Dispose();
-						}
-					});
+							lock (_sync)
+							{
+								Timer t;
+								if (!_params.TryGetValue(param, out t) || t != state)
+								{
+									return;
+								}
+								param.Owner.RemoveParam(param);
+								_params.TryRemove(param, out t);
+								if (t != null)
+								{
+									t.Dispose();
+								}
+							}
+						});
+					timer = _params[param];
+				}
+				// Dueтime of 3000 ms with period 0 fires once; each update pushes it back, so the
+				// parameter is dropped only after three quiet seconds.
+				timer.Change(Interval, 0);
 			}
-			// Dueтime of 3000 ms with period 0 fires once; each update pushes it back, so the
-			// parameter is dropped only after three quiet seconds.
-			timer.Change(Interval, 0);
 		}
 
 		public ParamPropertyWrapper[] Params
