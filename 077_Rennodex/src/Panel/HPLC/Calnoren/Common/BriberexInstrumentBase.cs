@@ -262,6 +262,7 @@ namespace Rennodex.Panel.HPLC.Calnoren.Common {
                 return;
             }
             _client.Close();
+            _receiveTimer?.Change(Timeout.Infinite, Timeout.Infinite);
         }
 
         public bool IsConnected => _client?.IsConnected == true;
