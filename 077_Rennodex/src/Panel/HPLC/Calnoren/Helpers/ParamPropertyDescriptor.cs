@@ -21,6 +21,10 @@ namespace Rennodex.Panel.HPLC.Calnoren.Helpers
             Getter = () => prop.Value.PropertyDescriptor.GetValue(prop.Value.SourceObject);
 
             Setter = o => prop.Value.PropertyDescriptor.SetValue(prop.Value.SourceObject, o);
+
+            ComponentType = prop.Value.PropertyDescriptor.ComponentType;
+            IsReadOnly = prop.Value.PropertyDescriptor.IsReadOnly;
+            PropertyType = prop.Value.PropertyDescriptor.PropertyType;
         }
 
         public override bool CanResetValue(object component)
