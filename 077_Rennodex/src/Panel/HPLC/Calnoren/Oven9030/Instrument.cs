@@ -100,8 +100,8 @@ namespace Rennodex.Panel.HPLC.Calnoren.Oven9030
         /// </summary>
         public override ManualResetEvent RunMethod()
         {
-            // The step count excludes one entry; with 5 EventPackets, ProgramCount is 4.
-            _setupPacket.ProgramCount = (uint)(EventPackets.Count - 1);
+            // The step count excludes the initial event; with 5 EventPackets, ProgramCount is 5.
+            _setupPacket.ProgramCount = (uint)EventPackets.Count;
             // Clears any pending command so the setup sent below does not also trigger one.
             SendCommand(Oven9030.Command.None);
             // The last argument is the step index, so step i lands in program slot i.
