@@ -240,6 +240,18 @@ namespace Rennodex.Panel.HPLC.Calnoren.PDA
             }
         }
 
+        private void ParseFrame()
+        {
+            try
+            {
+                _parse();
+            }
+            catch (Exception ex)
+            {
+                EventsLogger.Error(this, ex, "Parse frame");
+            }
+        }
+
         private void PacketUpdated(IPDAPacket packet)
         {
             if (packet == _statusInfoPacket)
@@ -315,7 +327,7 @@ namespace Rennodex.Panel.HPLC.Calnoren.PDA
                             var currBytes = inStream.Read(_inBuffer, _prevBytesRead, needBytes);
                             if (needBytes == currBytes)
                             {
-                                _parse();
+                                ParseFrame();
                             }
                             else
                             {
@@ -334,7 +346,7 @@ namespace Rennodex.Panel.HPLC.Calnoren.PDA
                             int bytesRead = inStream.Read(_inBuffer, 0, HeaderPacket.FrameSize);
                             if (HeaderPacket.FrameSize == bytesRead)
                             {
-                                _parse();
+                                ParseFrame();
                                 continue;
                             }
                             _prevBytesRead = bytesRead;
@@ -347,8 +359,9 @@ namespace Rennodex.Panel.HPLC.Calnoren.PDA
                     }
                     catch (Exception ex)
                     {
-                        // Any parse error stops the rest of this chunk. The partial-frame count is
-                        // not reset in that case.
+                        // Any other error stops the rest of this chunk. The partial-frame count is
+                        // reset in that case.
+                        _prevBytesRead = 0;
                         EventsLogger.Error(this, ex, "{27CC484E-C44B-48A8-A034-BCFFAC7AB3F9}");
                     }
 
@@ -438,6 +451,7 @@ namespace Rennodex.Panel.HPLC.Calnoren.PDA
         {
             base.ClientConnected(sender, e);
             _isInitPacketsSent = 0;
+            _prevBytesRead = 0;
             _tmr = new Timer(OnTimer, this, 0, 1000);
         }
 
