@@ -141,8 +141,9 @@ namespace Rennodex.Panel.HPLC.Calnoren.PDA
 						continue;
 					}
 
-					// The lambdas here capture the loop variable i itself, not a per-pass copy.
-					reader.AsSingle(() => _sigPdaIntensity[i], v => _sigPdaIntensity[i] = v * 1000f);
+					// The lambdas here capture a per-pass copy of the loop variable.
+					UInt32 n = i;
+					reader.AsSingle(() => _sigPdaIntensity[n], v => _sigPdaIntensity[n] = v * 1000f);
 				}
 
 				RaisePropertyChanged(nameof(PdaIntensity));
