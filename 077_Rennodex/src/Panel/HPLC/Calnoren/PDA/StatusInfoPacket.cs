@@ -624,7 +624,8 @@ namespace Rennodex.Panel.HPLC.Calnoren.PDA
         public override void Serialize(Wrapper wrapper)
         {
             // проброс на базовый класс 
-            base.Serialize(wrapper);
+            if (!(wrapper is WriterWrapper))
+                base.Serialize(wrapper);
 
             // сериализация полей по типу об
             if (wrapper is ReaderWrapper readerWrapper)
