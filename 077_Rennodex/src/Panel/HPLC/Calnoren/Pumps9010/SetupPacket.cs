@@ -47,8 +47,8 @@ namespace Rennodex.Panel.HPLC.Calnoren.Pumps9010
             // up to 36.
             wrapper.Seek(08).AsComposite(InitEvent);
             wrapper.Seek(36).AsSingle(() => MaxFlow, v => MaxFlow = v);
-            // MinFlow takes one byte at offset 40 while the other limits are four-byte singles.
-            wrapper.Seek(40).AsByte(() => MinFlow, v => MinFlow = v);
+            // MinFlow is a four-byte single at offset 40, like the other limits.
+            wrapper.Seek(40).AsSingle(() => MinFlow, v => MinFlow = v);
             wrapper.Seek(44).AsSingle(() => MaxPressure, v => MaxPressure = v);
             wrapper.Seek(48).AsSingle(() => MinPressure, v => MinPressure = v);
             wrapper.Seek(52).AsSingle(() => Pressure, v => Pressure = v);
