@@ -10,6 +10,7 @@ namespace Rennodex.Panel.HPLC.Calnoren.RID
     internal class QueueProcessor
     {
         private Action _lastAction;
+        private readonly Timer _timer;
 
         public void Process(Action action)
         {
@@ -19,9 +20,9 @@ namespace Rennodex.Panel.HPLC.Calnoren.RID
 
         public QueueProcessor(int interval)
         {
-            var timer = new Timer(Callback);
+            _timer = new Timer(Callback);
             // The first tick fires at once, then every interval milliseconds.
-            timer.Change(0, interval);
+            _timer.Change(0, interval);
         }
 
         private void Callback(object state)
