@@ -153,7 +153,7 @@ namespace Rennodex.Panel.HPLC.Calnoren.Uvd9020
                 if (confirm)
                     return SendWithConfirm(new ParametrizedPacket(_setupPacket), _selfMsgPacket);
                 
-                SendPacket(new ParametrizedPacket(_selfMsgPacket));
+                SendPacket(new ParametrizedPacket(_setupPacket));
                 return true;
             }
             finally
