@@ -848,14 +848,38 @@ namespace Rennodex.VirtualChromatograph.CALNOREN.PDA
             => _fResponseTime = responseTime;
 
         /// <summary>
-        /// The base call sets the full write code 0x29. Section write modes replace it through
-        /// Init. Any other mode, including the read modes, leaves 0x29 in place.
+        /// The base call sets the full write code 0x29. Section write modes and the read modes
+        /// replace it through Init. WriteAll leaves 0x29 in place.
         /// </summary>
         public ParametersPacket(Mode mode, ParametersPacket outer = null)
             : base(0x29, 45, "ParametersPacket")
         {
             switch (mode)
             {
+            case Mode.ReadAll:
+                Init(0x28, 45, "ParametersPacket");
+                break;
+
+            case Mode.ReadMWaves:
+                Init(0x48, 8, "ParametersPacket");
+                break;
+
+            case Mode.ReadSw1:
+                Init(0x42, 7, "ParametersPacket");
+                break;
+
+            case Mode.ReadSw2:
+                Init(0x43, 7, "ParametersPacket");
+                break;
+
+            case Mode.ReadDa1:
+                Init(0x44, 4, "ParametersPacket");
+                break;
+
+            case Mode.ReadDa2:
+                Init(0x45, 4, "ParametersPacket");
+                break;
+
             case Mode.WriteMWaves:
                 Init(0x39, 8, "ParametersPacket");
 
