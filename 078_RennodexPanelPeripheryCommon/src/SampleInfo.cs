@@ -30,7 +30,7 @@ namespace Rennodex.Panel.Periphery.Common
 
         #region saved members
 
-        private string _method = string.Empty;
+        private string _method;
 
         private string _sampleName = "#";
 
