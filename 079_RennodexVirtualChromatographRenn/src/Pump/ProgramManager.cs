@@ -96,13 +96,12 @@ namespace Rennodex.VirtualChromatograph.Rennodex.Pump
             }
             set
             {
-                // Only whole groups of five make steps. A trailing partial group still passes
-                // through the loop, and with, say, 12 values, i = 10 indexes a third step that was
-                // never added.
+                // Every group of five makes a step, and a trailing partial group makes one too,
+                // taking only the values that are present.
                 var len = value.Length;
                 
-                while (len/5 > _mode3Packets.Count) _mode3Packets.Add(new ModeIIIPacket());
-                while (len/5 < _mode3Packets.Count) _mode3Packets.RemoveAt(_mode3Packets.Count - 1);
+                while ((len + 4)/5 > _mode3Packets.Count) _mode3Packets.Add(new ModeIIIPacket());
+                while ((len + 4)/5 < _mode3Packets.Count) _mode3Packets.RemoveAt(_mode3Packets.Count - 1);
 
                 for (var i = 0; i < value.Length; i += 5)
                 {
@@ -177,8 +176,8 @@ namespace Rennodex.VirtualChromatograph.Rennodex.Pump
                 var len = value.Length;
                 // The first step's time is forced to 0. This writes into the caller's array.
                 if (len > 0 && Math.Abs(value[0] - 0d) > float.Epsilon) value[0] = 0;
-                while (len/10 > _mode1Packets.Count) _mode1Packets.Add(new ModeIPacket());
-                while (len/10 < _mode1Packets.Count) _mode1Packets.RemoveAt(_mode1Packets.Count - 1);
+                while ((len + 9)/10 > _mode1Packets.Count) _mode1Packets.Add(new ModeIPacket());
+                while ((len + 9)/10 < _mode1Packets.Count) _mode1Packets.RemoveAt(_mode1Packets.Count - 1);
 
                 for (var i = 0; i < value.Length; i += 10)
                 {
@@ -238,8 +237,8 @@ namespace Rennodex.VirtualChromatograph.Rennodex.Pump
             {
                 var len = value.Length;
                 if (len > 0 && Math.Abs(value[0] - 0d) > float.Epsilon) value[0] = 0;
-                while (len/10 > _mode1Packets.Count) _mode1Packets.Add(new ModeIPacket());
-                while (len/10 < _mode1Packets.Count) _mode1Packets.RemoveAt(_mode1Packets.Count - 1);
+                while ((len + 9)/10 > _mode1Packets.Count) _mode1Packets.Add(new ModeIPacket());
+                while ((len + 9)/10 < _mode1Packets.Count) _mode1Packets.RemoveAt(_mode1Packets.Count - 1);
 
                 for (var i = 0; i < value.Length; i += 10)
                 {
@@ -297,8 +296,8 @@ namespace Rennodex.VirtualChromatograph.Rennodex.Pump
             {
                 var len = value.Length;
                 if (len > 0 && Math.Abs(value[0] - 0d) > float.Epsilon) value[0] = 0;
-                while (len / 10 > _mode1Packets.Count) _mode1Packets.Add(new ModeIPacket());
-                while (len / 10 < _mode1Packets.Count) _mode1Packets.RemoveAt(_mode1Packets.Count - 1);
+                while ((len + 9) / 10 > _mode1Packets.Count) _mode1Packets.Add(new ModeIPacket());
+                while ((len + 9) / 10 < _mode1Packets.Count) _mode1Packets.RemoveAt(_mode1Packets.Count - 1);
 
                 for (var i = 0; i < value.Length; i += 10)
                 {
@@ -368,8 +367,8 @@ namespace Rennodex.VirtualChromatograph.Rennodex.Pump
             {
                 var len = value.Length;
                 if (len > 0 && Math.Abs(value[0] - 0d) > float.Epsilon) value[0] = 0;
-                while (len/4 > _mode2Packets.Count) _mode2Packets.Add(new ModeIIPacket());
-                while (len/4 < _mode2Packets.Count) _mode2Packets.RemoveAt(_mode2Packets.Count - 1);
+                while ((len + 3)/4 > _mode2Packets.Count) _mode2Packets.Add(new ModeIIPacket());
+                while ((len + 3)/4 < _mode2Packets.Count) _mode2Packets.RemoveAt(_mode2Packets.Count - 1);
 
                 for (var i = 0; i < value.Length; i+=4)
                 {
