@@ -41,7 +41,7 @@ namespace Rennodex.VirtualChromatograph.Rennodex.SFD
         /// <summary>
         /// Название свойства <see cref="AnalysisTime"/>
         /// </summary>
-        public const string AnalysisTimePropertyName = "AnalysisiTime";
+        public const string AnalysisTimePropertyName = "AnalysisTime";
         private ushort _analysisTime = default(ushort);
         public ushort AnalysisTime
         {
