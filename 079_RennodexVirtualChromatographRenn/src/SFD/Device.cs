@@ -78,6 +78,7 @@ namespace Rennodex.VirtualChromatograph.Rennodex.SFD
         private double _analysisTime;
         private List<float> _scanData = new List<float>();
         private readonly object _syncWrite = new object();
+        private readonly object _syncBuffer = new object();
         private readonly byte[] _writeBuffer = new byte[10 * 1024];
         private readonly ConcurrentDictionary<byte, ManualResetEvent> _responses = new ConcurrentDictionary<byte, ManualResetEvent>();
 
@@ -210,12 +211,15 @@ namespace Rennodex.VirtualChromatograph.Rennodex.SFD
         /// </summary>
         private void WritePacket(IPacket packet)
         {
-            using (var ms = new MemoryStream(_writeBuffer))
+            lock (_syncBuffer)
             {
-                _packetSerializer.Serialize(new BinaryWriter(ms), packet);
-                var data = _frameProcessor.CreatePacket(_writeBuffer.Take((int)ms.Position));
-                _connection.Write(data);
-                if (Tx != null) Tx(this, data, "");
+                using (var ms = new MemoryStream(_writeBuffer))
+                {
+                    _packetSerializer.Serialize(new BinaryWriter(ms), packet);
+                    var data = _frameProcessor.CreatePacket(_writeBuffer.Take((int)ms.Position));
+                    _connection.Write(data);
+                    if (Tx != null) Tx(this, data, "");
+                }
             }
         }
 
