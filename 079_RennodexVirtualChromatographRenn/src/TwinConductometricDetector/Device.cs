@@ -152,10 +152,10 @@ namespace Rennodex.VirtualChromatograph.Rennodex.TwinConductometricDetector
 			_mapper[_generalConfigPacket].AddMap(_deviceWrapper, nameof(DeviceWrapper.Pump), () => _generalConfigPacket.Pump, b => _generalConfigPacket.Pump = b);
 			_mapper[_generalConfigPacket].AddMap(_deviceWrapper, nameof(DeviceWrapper.LeakEnable), () => _generalConfigPacket.LeakEnable, b => _generalConfigPacket.LeakEnable = b);
 			_mapper[_generalConfigPacket].AddMap(_deviceWrapper, nameof(DeviceWrapper.EnableCells), () => _generalConfigPacket.EnableCells, b => _generalConfigPacket.EnableCells = b);
-			_mapper[_diagnosticsPacket].AddMap(_deviceWrapper, nameof(DeviceWrapper.DiagnosticsConfig_U_Plus_V), () => _diagnosticsPacket.U_Plus_V, b => { });
-			_mapper[_diagnosticsPacket].AddMap(_deviceWrapper, nameof(DeviceWrapper.DiagnosticsConfig_U_Plus_XII), () => _diagnosticsPacket.U_Plus_XII, b => { });
-			_mapper[_diagnosticsPacket].AddMap(_deviceWrapper, nameof(DeviceWrapper.DiagnosticsConfig_U_MinusXII), () => _diagnosticsPacket.U_Minus_XII, b => { });
-			_mapper[_diagnosticsPacket].AddMap(_deviceWrapper, nameof(DeviceWrapper.DiagnosticsConfigHeaterPower), () => _diagnosticsPacket.HeaterPower, b => { });
+			_mapper[_diagnosticsPacket].AddMap(_deviceWrapper, nameof(DeviceWrapper.Diagnostics_U_Plus_V), () => _diagnosticsPacket.U_Plus_V, b => { });
+			_mapper[_diagnosticsPacket].AddMap(_deviceWrapper, nameof(DeviceWrapper.Diagnostics_U_Plus_XII), () => _diagnosticsPacket.U_Plus_XII, b => { });
+			_mapper[_diagnosticsPacket].AddMap(_deviceWrapper, nameof(DeviceWrapper.Diagnostics_U_MinusXII), () => _diagnosticsPacket.U_Minus_XII, b => { });
+			_mapper[_diagnosticsPacket].AddMap(_deviceWrapper, nameof(DeviceWrapper.DiagnosticsHeaterPower), () => _diagnosticsPacket.HeaterPower, b => { });
 			_mapper[_diagnosticsPacket].AddMap(_deviceWrapper, nameof(DeviceWrapper.Diagnostics_Heater1), () => _diagnosticsPacket.Heater1, b => { });
 			_mapper[_diagnosticsPacket].AddMap(_deviceWrapper, nameof(DeviceWrapper.Diagnostics_Heater2), () => _diagnosticsPacket.Heater2, b => { });
 			_mapper[_diagnosticsPacket].AddMap(_deviceWrapper, nameof(DeviceWrapper.DiagnosticsCommon), () => _diagnosticsPacket.Common, b => { });
