@@ -41,7 +41,7 @@ namespace Rennodex.VirtualChromatograph.Rennodex.TwinConductometricDetector
             wrapper.AsByte(() => Heater2, val => Heater2 = val);
             wrapper.AsByte(() => Common, val => Common = val);
             // ErrorCode goes out as a single byte, so its values must fit in 0 to 255.
-            wrapper.AsByte(() => ErrorCode, b => ErrorCode = b);
+            wrapper.AsByte(() => (byte)ErrorCode, b => ErrorCode = (ErrorCode)b);
             //если это чтение считанного пакета, то сигнализируем об обновлении
             if (wrapper is ReaderWrapper)
             {
