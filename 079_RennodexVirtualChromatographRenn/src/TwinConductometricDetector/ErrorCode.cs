@@ -15,7 +15,7 @@ namespace Rennodex.VirtualChromatograph.Rennodex.TwinConductometricDetector
         Diagnostic = 1,
         OverheatCell1 = 2,
         OverheatCell2 = 4,
-        RangeCell1 = 5,
+        RangeCell1 = 8,
         RangeCell2 = 16,
         LeakCell1 = 32,
         LeakCell2 = 64,
