@@ -144,20 +144,20 @@ namespace Rennodex.VirtualChromatograph.Rennodex.UVD
         }
 
         /// <summary>
-        /// A zero, when asked, is sent before the wavelength change so it applies to the step that
+        /// A zero, when asked, is sent after the wavelength change so it applies to the step that
         /// starts now.
         /// </summary>
         private void OnProgramItem(ProgramItem programItem)
         {
-            if (programItem.Zero)
-            {
-                WritePacket(_zeroPacket);
-            }
             CurrentWaveLength = (short)programItem.WaveLength;
             WritePacket(new WaveLengthPacket()
             {
                 WaveLength = (short)programItem.WaveLength
             });
+            if (programItem.Zero)
+            {
+                WritePacket(_zeroPacket);
+            }
         }
 
 
@@ -631,8 +631,8 @@ namespace Rennodex.VirtualChromatograph.Rennodex.UVD
         /// <param name="packet"></param>
         private void WritePacket(IPacket packet)
         {
-            // WritePacket itself takes no lock, so calls from several threads can overwrite the
-            // shared buffer.
+            // The shared buffer is locked so calls from several threads cannot overwrite it.
+            lock (_writeBuffer)
             using (var memoryStream = new MemoryStream(_writeBuffer))
             {
                 _packetSerializer.Serialize(new BinaryWriter(memoryStream), packet, 0, -1, 0);
