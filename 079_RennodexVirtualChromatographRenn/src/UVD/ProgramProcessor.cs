@@ -30,6 +30,7 @@ namespace Rennodex.VirtualChromatograph.Rennodex.UVD
             this._program = program;
             this._stopWatch.Restart();
             this._index = -1;
+            this._started = false;
             // A null program throws here.
             if (this._program.Length < 2)
             {
