@@ -63,18 +63,18 @@ internal class ChannelConfigurationPacket : PacketBase, IExtraIdPacket
     /// </summary>
     public override void Serialize(Wrapper wrapper)
     {
-        wrapper.AsByte(() => (byte)((IsEnabled ? 0x0100 : 0) | ChannelNumber),
+        wrapper.AsByte(() => (byte)((IsEnabled ? 0b0100 : 0) | ChannelNumber),
                        i =>
                        {
                            // Only the low two bits give the channel, so the channel number ranges
                            // from 0 to 3.
                            ChannelNumber = i & 0x03;
-                           IsEnabled = (i & 0x0100) > 0;
+                           IsEnabled = (i & 0b0100) > 0;
                        });
 
         // Bit 0, 1 and 2 carry sync with channels 1, 2 and 3. For example, 0b0000_0101 means sync
         // with channels 1 and 3.
-        wrapper.AsByte(() => (SyncWithChannel1 ? 0b0000_0001 : 0) | (SyncWithChannel2 ? 0b0000_0010 : 0) | (SyncWithChannel3 ? 0b0000_0100 : 0),
+        wrapper.AsByte(() => (byte)((SyncWithChannel1 ? 0b0000_0001 : 0) | (SyncWithChannel2 ? 0b0000_0010 : 0) | (SyncWithChannel3 ? 0b0000_0100 : 0)),
                        i =>
                        {
                            SyncWithChannel1 = (i & 0b0000_0001) > 0;
@@ -229,7 +229,7 @@ internal class ChannelConfigurationPacket : PacketBase, IExtraIdPacket
         // This rewinds the read so the chosen packet's Serialize starts again at the channel byte.
         wrapper.Back(1);
 
-        return source.OfType<ChannelConfigurationPacket>().FirstOrDefault(p => p.ChannelNumber == channel);
+        return source.OfType<ChannelConfigurationPacket>().FirstOrDefault(p => p.ChannelNumber == (channel & 0x03));
     }
 
     /// <summary>
