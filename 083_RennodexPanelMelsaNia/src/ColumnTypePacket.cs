@@ -37,9 +37,9 @@ internal class ColumnTypePacket : PacketBase, IExtraIdPacket
         wrapper.AsByte(() => this.ColumnNumber, b => this.ColumnNumber = b);
         wrapper.AsByte(() => this.ColumnGroupNo, b => this.ColumnGroupNo = b);
         // Film thickness is sent as hundredths in a UInt16. Example: 0.25 is sent as 25.
-        wrapper.AsUInt16(() => this.ColumnFilmThickness * 100, d => this.ColumnFilmThickness = d / 100);
+        wrapper.AsUInt16(() => this.ColumnFilmThickness * 100, d => this.ColumnFilmThickness = d / 100.0);
         // Length is sent as thousandths in a UInt32. Example: 30 is sent as 30000.
-        wrapper.AsUInt32(() => this.ColumnLength * 1000, d => this.ColumnLength = d / 1000);
+        wrapper.AsUInt32(() => this.ColumnLength * 1000, d => this.ColumnLength = d / 1000.0);
         // ColumnId is a double property, but it is carried on the wire as a UInt32.
         wrapper.AsUInt32(() => this.ColumnId, d => this.ColumnId = d);
 
