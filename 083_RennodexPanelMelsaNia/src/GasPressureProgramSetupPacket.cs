@@ -46,7 +46,7 @@ internal class GasPressureProgramSetupPacket : PacketBase, IExtraIdPacket, IBina
         wrapper.AsByte(() => (byte)GasChannel, b => GasChannel = (GasChannel)b);
         // Rate travels in hundredths, so 1.25 goes out as 125; the UInt16 field caps it at 655.35.
         wrapper.AsUInt16(() => PressureRate * 100, d => PressureRate = (double)d / 100);
-        wrapper.AsUInt32(() => TargetPressure * 100, d => TargetPressure = d / 100);
+        wrapper.AsUInt32(() => TargetPressure * 100, d => TargetPressure = (double)d / 100);
         // Hold time travels in milliseconds of a value held in minutes, so 1.5 goes out as 90000.
         wrapper.AsUInt32(() => HoldTime * 60000, u => HoldTime = (double)u / 60000);
 
