@@ -59,7 +59,7 @@ internal class GasStatusNotificationPacket: PacketBase, IExtraIdPacket
                         wrapper.AsUInt16(() => SeptumPurge * 100, d => SeptumPurge = (double) d / 100);
                         // This padding keeps the packed layout the same length as the capillary
                         // one: one flag byte plus five 16-bit words.
-                        wrapper.Skip(2);
+                        wrapper.Skip(4);
                         break;
                     case ColumnType.CapillaryColumn:
                         // Bit 0 of this flag byte is split (set) or splitless (clear), and the
@@ -266,7 +266,7 @@ internal class GasStatusNotificationPacket: PacketBase, IExtraIdPacket
         var channel = GasChannelEx.AuxEPC1;
         // This peeks at the channel byte to route the packet to the instance for that channel.
         // Back(1) rewinds the wrapper, so Serialize reads the same byte again.
-        wrapper.AsByte(() => channel, ex => channel = ex);
+        wrapper.AsByte(() => (byte) channel, ex => channel = (GasChannelEx) ex);
         wrapper.Back(1);
         // Each channel needs its own registered instance; if none matches, null is returned.
         return source.OfType<GasStatusNotificationPacket>().FirstOrDefault(p => p.GasChannel == channel);
