@@ -1,3 +1,4 @@
+using System;
 using Rennodex.Panel.MelsaNia.Helpers;
 using Rennodex.Panel.MelsaNia.Model;
 
@@ -38,9 +39,9 @@ namespace Rennodex.Panel.MelsaNia {
 			wrapper.AsByte(() => (byte)this.FanStatus, b => this.FanStatus = (FanStatus)b);
 
             // Both temperatures travel in thousandths: 35.125 is sent as 35125.
-            wrapper.AsUInt32(() => this.TargetTemperature * 1000, d => this.TargetTemperature = d / 1000.0);
+            wrapper.AsUInt32(() => (uint)Math.Round(this.TargetTemperature * 1000), d => this.TargetTemperature = d / 1000.0);
 
-            wrapper.AsUInt32(() => this.CurrentTemperature * 1000, d => this.CurrentTemperature = d / 1000.0);
+            wrapper.AsUInt32(() => (uint)Math.Round(this.CurrentTemperature * 1000), d => this.CurrentTemperature = d / 1000.0);
 
 			// Raised only after all six fields are filled, so handlers never see a half-updated
 			// report.
