@@ -14,7 +14,8 @@ namespace Rennodex.Panel.MelsaNia.Helpers
 
         /// <summary>
         /// Walks the device object graph and creates one instrument param per property marked with
-        /// ParameterAttribute. The result is keyed by plain property name.
+        /// ParameterAttribute. The result is keyed by property name, prefixed with the path of
+        /// nested objects and collection items.
         /// </summary>
         public static Dictionary<string, ParamPropertyWrapper> GetProperties(this INamedDevice source, IInstrument instrument, Predicate<PropertyInfo> propertyFilter = null)
         {
@@ -65,14 +66,14 @@ namespace Rennodex.Panel.MelsaNia.Helpers
             var num = device?.Number ?? 1;
             var props = source.GetType().GetProperties().Where(p => p.CanRead && (propertyFilter == null || propertyFilter(p)));
 
+            var localParams = new Dictionary<string, ParamPropertyWrapper>();
             if (source is INotifyPropertyChanged notify)
             {
-                // The handler looks up the same shared dictionary, which also holds entries from
-                // other nested objects. Two properties with the same name in different objects
-                // therefore reach only the wrapper registered last.
+                // The handler looks up only the wrappers created for this source, keyed by plain
+                // property name.
                 notify.PropertyChanged += (sender, e) =>
                 {
-                    if (!dictionary.TryGetValue(e.PropertyName, out var wrapper))
+                    if (!localParams.TryGetValue(e.PropertyName, out var wrapper))
                     {
                         return;
                     }
@@ -155,7 +156,8 @@ namespace Rennodex.Panel.MelsaNia.Helpers
                         param.SetPropertyMap(propInfo.Name, nameof(param.AllowableValue));
                     }
 
-                    dictionary[propInfo.Name] = param;
+                    localParams[propInfo.Name] = param;
+                    dictionary[string.IsNullOrEmpty(namePrefix) ? propInfo.Name : namePrefix + "." + propInfo.Name] = param;
                 }
                 else
                 {
