@@ -23,7 +23,7 @@ namespace Rennodex.Panel.MelsaNia.Model
         private ColumnType _inlet1Column;
         public const string Inlet2ColumnPropertyName = "Inlet2Column";
         private ColumnType _inlet2Column;
-        public const string ValveQuantityPropertyName = "valveQuantity";
+        public const string ValveQuantityPropertyName = "ValveQuantity";
         private int _valveQuantity;
         public const string AuxEpcQuantityPropertyName = "AuxEpcQuantity";
         private int _auxEpcQuantity;
