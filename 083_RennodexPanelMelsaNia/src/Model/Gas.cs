@@ -37,11 +37,12 @@ namespace Rennodex.Panel.MelsaNia.Model
             get => _pressureUnit;
             set
             {
+                var oldUnit = _pressureUnit;
                 SetProperty(ref _pressureUnit, value);
-                // Changing the unit re-reads the last stored program packet, so the values in Iso
-                // are rebuilt in the new unit. Only that one packet's step is refreshed, and if
-                // its SerialNo is 0 the list is reset to that step alone.
-                UpdateProgram(_pressureProgramSetupPacket);
+                // Changing the unit converts every target pressure slot in Iso to the new unit,
+                // which only applies in Pressure mode.
+                if (GasMode == GasMode.Pressure && oldUnit != value)
+                    Iso = Iso.Select((v, i) => i % 3 == 0 ? UnitsConverter.Convert(v, oldUnit, value) : v).ToList();
             }
         }
 
@@ -811,13 +812,15 @@ namespace Rennodex.Panel.MelsaNia.Model
         public bool IsReady => !ColumnPressureOutOfNorm && !CapLinearSpeedOutOfNorm && !ColumnFlowOutOfNorm && !TotalFlowOutOfNorm;
         /// <summary>
         /// This switches to Flow mode with a single program step that holds CoolingFlow, with zero
-        /// hold time and a zero rate. Only the working-pattern packet is yielded, and it is not
+        /// hold time and a zero rate. Only the working-pattern packet is yielded, and it is
         /// refreshed from the model here.
         /// </summary>
         public IEnumerable<IPacket> Cooling()
         {
             GasMode = GasMode.Flow;
             Iso = new List<double>{CoolingFlow,0,0};
+            _mapper[_gasWorkingPatternPacket].ToMember();
+            _gasWorkingPatternPacket.PFS = Iso[0];
             yield return _gasWorkingPatternPacket;
         }
 
