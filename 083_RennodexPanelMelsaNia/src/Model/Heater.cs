@@ -52,7 +52,11 @@ namespace Rennodex.Panel.MelsaNia.Model
             // positive command reads back as on.
             Mapper[_workingPatternPacket].AddMap(
                 () => IsHeatingOn ? 9 : 0,
-                i => IsHeatingOn = i > 0, 
+                i =>
+                    {
+                        _isHeatingOn = i > 0;
+                        RaisePropertyChanged(IsHeatingOnPropertyName);
+                    },
                 () => _workingPatternPacket.Command,
                 i => _workingPatternPacket.Command = (byte)i);
 
