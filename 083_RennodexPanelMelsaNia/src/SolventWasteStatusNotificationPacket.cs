@@ -45,18 +45,18 @@ public class SolventWasteStatusNotificationPacket : PacketBase, IExtraIdPacket
         // packet.
         wrapper.AsByte(() => (byte)this.AutoSampler, b => this.AutoSampler = (AutoSamplerNumber)b);
         // Each level is encoded as level * 10 + 128. Example: a level of 3.5 is sent as 163, and
-        // 163 is read back as (163 - 128) / 10 = 3. On read the division is done on integers, so
-        // tenths are lost. Only levels in the range -12.8 to 12.7 fit in one byte.
-        wrapper.AsByte(() => (this.A0 * 10) + Fs, b => this.A0 = (b - Fs) / 10);
-        wrapper.AsByte(() => (this.A1 * 10) + Fs, b => this.A1 = (b - Fs) / 10);
-        wrapper.AsByte(() => (this.A2 * 10) + Fs, b => this.A2 = (b - Fs) / 10);
-        wrapper.AsByte(() => (this.B0 * 10) + Fs, b => this.B0 = (b - Fs) / 10);
-        wrapper.AsByte(() => (this.B1 * 10) + Fs, b => this.B1 = (b - Fs) / 10);
-        wrapper.AsByte(() => (this.B2 * 10) + Fs, b => this.B2 = (b - Fs) / 10);
-        wrapper.AsByte(() => (this.W0 * 10) + Fs, b => this.W0 = (b - Fs) / 10);
-        wrapper.AsByte(() => (this.W1 * 10) + Fs, b => this.W1 = (b - Fs) / 10);
-        wrapper.AsByte(() => (this.W2 * 10) + Fs, b => this.W2 = (b - Fs) / 10);
-        wrapper.AsByte(() => (this.W3 * 10) + Fs, b => this.W3 = (b - Fs) / 10);
+        // 163 is read back as (163 - 128) / 10.0 = 3.5. On read the division is done in floating
+        // point, so tenths are kept. Only levels in the range -12.8 to 12.7 fit in one byte.
+        wrapper.AsByte(() => (this.A0 * 10) + Fs, b => this.A0 = (b - Fs) / 10.0);
+        wrapper.AsByte(() => (this.A1 * 10) + Fs, b => this.A1 = (b - Fs) / 10.0);
+        wrapper.AsByte(() => (this.A2 * 10) + Fs, b => this.A2 = (b - Fs) / 10.0);
+        wrapper.AsByte(() => (this.B0 * 10) + Fs, b => this.B0 = (b - Fs) / 10.0);
+        wrapper.AsByte(() => (this.B1 * 10) + Fs, b => this.B1 = (b - Fs) / 10.0);
+        wrapper.AsByte(() => (this.B2 * 10) + Fs, b => this.B2 = (b - Fs) / 10.0);
+        wrapper.AsByte(() => (this.W0 * 10) + Fs, b => this.W0 = (b - Fs) / 10.0);
+        wrapper.AsByte(() => (this.W1 * 10) + Fs, b => this.W1 = (b - Fs) / 10.0);
+        wrapper.AsByte(() => (this.W2 * 10) + Fs, b => this.W2 = (b - Fs) / 10.0);
+        wrapper.AsByte(() => (this.W3 * 10) + Fs, b => this.W3 = (b - Fs) / 10.0);
         // One byte is skipped at the end to keep the payload length fixed.
         wrapper.Skip(1);
 
