@@ -53,7 +53,7 @@ internal class WorkingModeExtendPacket : PacketBase, IExtraIdPacket, IBinarySeri
             case InletType.Split:
                 // Split ratio travels in tenths, so 12.5 goes out as 125; the UInt16 field caps it
                 // at 6553.5.
-                wrapper.AsUInt16(() => SplitRatio * 10, obj => SplitRatio = obj / 10);
+                wrapper.AsUInt16(() => SplitRatio * 10, obj => SplitRatio = (double)obj / 10);
                 // Eight bytes pad the split layout to the same length as the splitless layout.
                 wrapper.Skip(8);
                 break;
@@ -65,7 +65,7 @@ internal class WorkingModeExtendPacket : PacketBase, IExtraIdPacket, IBinarySeri
                 // as 45000.
                 wrapper.AsUInt32(() => PurgeTime * 60000, u => PurgeTime = (double)u / 60000);
                 // Purge flow travels in hundredths, so 3.2 goes out as 320.
-                wrapper.AsUInt32(() => PurgeFlow * 100, d => PurgeFlow = d / 100);
+                wrapper.AsUInt32(() => PurgeFlow * 100, d => PurgeFlow = (double)d / 100);
                 break;
             default:
                 // Any other inlet type stops the read or write, since the layout length is
