@@ -103,7 +103,9 @@ namespace PlugIn.Connections
                    " (TransformerPlace INNER JOIN (TransformerStation INNER JOIN (SamplingReason INNER JOIN (FactorIncrease INNER JOIN (FactorDecrease INNER JOIN (TransformerCapacity INNER JOIN" +
                    " (TransformerPassportTable INNER JOIN AnalysPassportTable ON TransformerPassportTable.TransformerKey = AnalysPassportTable.TransformerKey) ON TransformerCapacity.TransformerCapacityKey = TransformerPassportTable.TransformerCapacityKey) ON FactorDecrease.FactorDecreaseKey=AnalysPassportTable.FactorDecreaseKey) ON FactorIncrease.FactorIncreaseKey=AnalysPassportTable.FactorIncreaseKey) ON SamplingReason.SamplingReasonKey = AnalysPassportTable.SamplingReasonKey) ON TransformerStation.TransformerStationKey = TransformerPassportTable.TransformerStationKey) ON TransformerPlace.TransformerPlaceKey = TransformerPassportTable.TransformerPlaceKey) ON" +
                    " SamplingOperator.SamplingOperatorKey = AnalysPassportTable.SamplingOperatorKey) ON OperatorAnalysis.OperatorAnalysisKey = AnalysPassportTable.OperatorAnalysisKey) ON AnalysOperator.AnalysOperatorKey = AnalysPassportTable.AnalysOperatorKey WHERE AnalysPassportTable.TransformerKey = " + key +
-                   " ORDER BY AnalysPassportTable.AnalysDate;";
+                   " ORDER BY (substr(AnalysPassportTable.AnalysDate, 7, 4) || '-' || substr(AnalysPassportTable.AnalysDate, 4, 2) || '-' || substr(AnalysPassportTable.AnalysDate, 1, 2) || ' ' ||" +
+                   " CASE WHEN length(AnalysPassportTable.AnalysDate)> 18 THEN substr(AnalysPassportTable.AnalysDate, 12, length(AnalysPassportTable.AnalysDate)) " +
+                   "ELSE '0' || substr(AnalysPassportTable.AnalysDate, 12, length(AnalysPassportTable.AnalysDate)) END);";
         }
 
         /// <summary>
@@ -1399,10 +1401,10 @@ namespace PlugIn.Connections
         {
             var query = "UPDATE AnalysPassportTable SET TransformerKey=" + selectedTransformerKey + ", SamplingDate='" + SqlText(analyse.SamplingDate) + "', SamplingPlace='" + SqlText(analyse.SamplingPlace) +
                         "', SamplingOperatorKey=" + CheckAvailabilityAnalyseProperty("SamplingOperator", "SamplingOperator", analyse.SamplingOperator) + ", SamplingReasonKey=" + CheckAvailabilityAnalyseProperty("SamplingReason", "SamplingReason", analyse.SamplingReason) + 
-                        ", ChargeInSampling='" + SqlText(analyse.ChargeInSampling) + "', OilTemperatureInSampling='" + SqlText(analyse.OilTemperature) + "', AnalysDate='" + SqlText(analyse.AnalyseDate) + "', AnalysOperatorKey=" + SetAnalysOperatorKey(analyse.AnalyseOperator) +
-                        ", ChromName='" + SqlText(analyse.ChromName) + "', H2='" + SqlText(analyse.H2.MeasuredValue) + "', CH4='" + SqlText(analyse.CH4.MeasuredValue) + "', C2H2='" +
-                        SqlText(analyse.C2H2.MeasuredValue) + "', C2H4='" + SqlText(analyse.C2H4.MeasuredValue) + "', C2H6='" + SqlText(analyse.C2H6.MeasuredValue) + "', CO='" + SqlText(analyse.CO.MeasuredValue) + "', CO2='" +
-                        SqlText(analyse.CO2.MeasuredValue) + "', O2='" + SqlText(analyse.O2.MeasuredValue) + "', N2='" + SqlText(analyse.N2.MeasuredValue) + "', H2O='" + SqlText(analyse.H2O.MeasuredValue) + "', Ионол='" + SqlText(analyse.Ionol.MeasuredValue) +
+                        ", ChargeInSampling='" + SqlText(analyse.ChargeInSampling) + "', OilTemperatureInSampling='" + SqlText(analyse.OilTemperature) + "', AnalysDate='" + SqlText(analyse.AnalyseDate) + "', AnalysOperatorKey=" + CheckAvailabilityAnalyseProperty("AnalysOperator", "AnalysOperator", analyse.AnalyseOperator) +
+                        ", ChromName='" + SqlText(analyse.ChromName) + "', H2='" + SqlText(analyse.H2.MeasuredValue).Replace('.', ',') + "', CH4='" + SqlText(analyse.CH4.MeasuredValue).Replace('.', ',') + "', C2H2='" +
+                        SqlText(analyse.C2H2.MeasuredValue).Replace('.', ',') + "', C2H4='" + SqlText(analyse.C2H4.MeasuredValue).Replace('.', ',') + "', C2H6='" + SqlText(analyse.C2H6.MeasuredValue).Replace('.', ',') + "', CO='" + SqlText(analyse.CO.MeasuredValue).Replace('.', ',') + "', CO2='" +
+                        SqlText(analyse.CO2.MeasuredValue).Replace('.', ',') + "', O2='" + SqlText(analyse.O2.MeasuredValue).Replace('.', ',') + "', N2='" + SqlText(analyse.N2.MeasuredValue).Replace('.', ',') + "', H2O='" + SqlText(analyse.H2O.MeasuredValue).Replace('.', ',') + "', Ионол='" + SqlText(analyse.Ionol.MeasuredValue).Replace('.', ',') +
                         "' , Volume='" + SqlText(analyse.Volume) + "', CC='" + SqlText(analyse.CC) + "', DD='" + SqlText(analyse.DD) + "', VOil='" + SqlText(analyse.VOil) + "', VGas='" + SqlText(analyse.VGas) +
                         "', DOil='" + SqlText(analyse.DOil) + "', DGas='" + SqlText(analyse.DGas) + "', DChrom='" + SqlText(analyse.DChrom) + "', Buble='" + (analyse.Buble ? 1 : 0) + "', FreeGas='" + (analyse.FreeGas ? 1 : 0) +
                         "', FactorIncreaseKey='" + GetIdByName("FactorIncrease", "FactorIncrease", analyse.FactorIncrease, "FactorIncreaseKey") + "', FactorDecreaseKey='" +
@@ -1476,7 +1478,7 @@ namespace PlugIn.Connections
             int key = 0;
             var query = "SELECT " + propertyName + "Key FROM " + tableName + " WHERE " + propertyName + "='" + SqlText(propertyValue) + "';";
             // VoltageSubclass keeps its name in the VoltageSubclassName column. The insert below
-            // still writes to a column named VoltageSubclass.
+            // writes to that column as well.
             if (propertyName.Equals("VoltageSubclass"))
                 query = "SELECT VoltageSubclassKey FROM VoltageSubclass WHERE VoltageSubclassName='" + SqlText(propertyValue) +
                         "';";
@@ -1488,7 +1490,7 @@ namespace PlugIn.Connections
             if (key == 0)
             {
                 key = (GetLastId(tableName, propertyName + "Key")) + 1;
-                var queryInsert = "INSERT INTO " + tableName + "(" + propertyName + "Key, " + propertyName + ") VALUES('" + key + "', '" + SqlText(propertyValue) + "');";
+                var queryInsert = "INSERT INTO " + tableName + "(" + propertyName + "Key, " + (propertyName.Equals("VoltageSubclass") ? "VoltageSubclassName" : propertyName) + ") VALUES('" + key + "', '" + SqlText(propertyValue) + "');";
                 NonExecuteQuery(queryInsert);
             }
 
