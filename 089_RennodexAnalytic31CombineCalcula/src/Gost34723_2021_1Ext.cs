@@ -314,7 +314,10 @@ namespace Rennodex.Analytic31.Combine.Calculations
                         continue;
 
                     coefs1 = grads[i].GradCheckComponents[j].Coeffs;
-                    coefs2 = grads[i + 1].GradCheckComponents[j].Coeffs;
+                    var next = grads[i + 1].GradCheckComponents.FirstOrDefault(c => c.Name == grads[i].GradCheckComponents[j].Name);
+                    if (next == null)
+                        continue;
+                    coefs2 = next.Coeffs;
                     if (coefs1.Count == coefs2.Count)
                     {
                         for (int k1 = 0; k1 < coefs1.Count; k1++)
@@ -1077,10 +1080,11 @@ namespace Rennodex.Analytic31.Combine.Calculations
 
                         #endregion
                     }
-                    if (peakObject.Cmid >= 1)
+                    if (peakObject.Cmid >= 1 && peakObject.MolarMassSulfar > 0 && !double.IsNaN(peakObject.Urel))
                     {
-                        // Same root-sum-square build-up for total sulfur, over all components with
-                        // Cmid ≥ 1, including those not marked as sulfur.
+                        // Same root-sum-square build-up for total sulfur, over components with
+                        // Cmid ≥ 1, a molar mass and a relative uncertainty, including those not
+                        // marked as sulfur.
                         double molSum = peakObject.Cmid*x34/peakObject.MolarMassSulfar;
                         sUabsdZnametelSum += (molSum);
                         peakObject.Uabs = peakObject.Urel * peakObject.Cmid / 100;
@@ -1969,7 +1973,7 @@ namespace Rennodex.Analytic31.Combine.Calculations
                             // Nonlinear detectors interpolate the factor from 0.80 at the lowest
                             // level to 0.65 at the highest; e.g. levels 1 and 50 at C = 25.5 give
                             // 0.725.
-                            um = ((valuese.Conc - concMin)/(concMax - concMin))*(0.80 - 0.65) + 0.65;
+                            um = 0.80 - ((valuese.Conc - concMin)/(concMax - concMin))*(0.80 - 0.65);
                         }
                         else
                         {
@@ -2130,9 +2134,7 @@ namespace Rennodex.Analytic31.Combine.Calculations
             {
                 foreach (Chromatogram chromatogram in allChroms )
                 {
-                    // A match on number or date alone is enough, so several chromatograms can
-                    // write in turn and the last match wins.
-                    if (chromatogram.Number == uPn.ChromNumber | chromatogram.AnalyseDate == uPn.ChromDate)
+                    if (chromatogram.Number == uPn.ChromNumber & chromatogram.AnalyseDate == uPn.ChromDate)
                     {
                         uPn.Extras.AddOrSet(new Extra
                                                 {
@@ -2355,7 +2357,7 @@ namespace Rennodex.Analytic31.Combine.Calculations
             {
                 foreach (Chromatogram allChrs in allChrss)
                 {
-                    if (allChrs.Number == uPf.ChromNumber | allChrs.AnalyseDate == uPf.ChromDate)
+                    if (allChrs.Number == uPf.ChromNumber & allChrs.AnalyseDate == uPf.ChromDate)
                     {
                         uPf.Extras.AddOrSet(new Extra
                                                 {
