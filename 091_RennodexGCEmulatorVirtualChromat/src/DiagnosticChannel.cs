@@ -141,7 +141,7 @@ namespace Rennodex.GCEmulator.VirtualChromatograph
             // analysis.
             if (StartChannel > 0 && bundle.Name == $"StageTime{StartChannel}")
                 _currentTime = (double)bundle.Value;
-            else if (StartChannel < 0 && bundle.Name == "SatgeTime1")
+            else if (StartChannel < 0 && bundle.Name == "StageTime1")
                 _currentTime = (double)bundle.Value;
         }
 
@@ -161,11 +161,10 @@ namespace Rennodex.GCEmulator.VirtualChromatograph
 
         private void SetMeasuredValue()
         {
-            if (_measuredParam == null)
+            if (_measuredParam == null || _prog == null)
                 return;
             _measuredParam.Measured = GetCurrentValue();
-            // _prog exists only after an isothermal parameter has been added; until then this line
-            // throws.
+            // _prog exists only after an isothermal parameter has been added.
             _measuredParam.Controlled = _prog.GetControlledTemperature(_isAnalysis?_currentTime:0);
             // Flags the channel as wrong when measured and target differ by more than 0.1.
             _measuredParam.Wrong = Math.Abs(_measuredParam.GetValue<double>(p => p.Measured) - _measuredParam.GetValue<double>(p => p.Controlled)) > 0.1;
