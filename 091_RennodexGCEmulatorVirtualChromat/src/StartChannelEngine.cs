@@ -42,11 +42,16 @@ namespace Rennodex.GCEmulator.VirtualChromatograph
         {
             foreach (var channel in _startChannels)
             {
+                if (channel == null)
+                {
+                    continue;
+                }
+
                 SetStageTime(channel.Device, channel.Stopwatch.Elapsed.TotalMinutes);
 
                 // While any parameter is Wrong and channel 1 is not running, channel 1 is held at
                 // MethodMissing and leaves it 5 s after the last such tick.
-                if (_isAnyWrongGetter() && GetStage(_startChannels[0].Device) != InstrumentStage.RunMethod)
+                if (_startChannels[0] != null && _isAnyWrongGetter() && GetStage(_startChannels[0].Device) != InstrumentStage.RunMethod)
                 {
                     SetStage(_startChannels[0].Device, InstrumentStage.MethodMissing);
                     _startChannels[0].RunMethodTimer.Change(5000, 0);
@@ -116,9 +121,9 @@ namespace Rennodex.GCEmulator.VirtualChromatograph
                     continue;
                 }
 
-                // RemoveAt shifts later entries down, so higher numbered channels no longer sit at
+                // The slot is cleared rather than removed, so higher numbered channels still sit at
                 // number-1.
-                _startChannels.RemoveAt(device.Id.Number - 1);
+                _startChannels[device.Id.Number - 1] = null;
             }
         }
 
