@@ -57,9 +57,9 @@ namespace Rennodex.GCEmulator.VirtualChromatograph.UI
 			{
 				return Binding.DoNothing;
 			}
-			// Only boxed ints survive OfType<int>; other numeric types in the stored list are
-			// dropped on write-back.
-			List<int> list = (allowableControl.Value as IEnumerable ?? new List<int>()).OfType<int>().ToList();
+			// Elements are converted with Convert.ToInt32, so other numeric types in the stored list
+			// are kept on write-back.
+			List<int> list = (allowableControl.Value as IEnumerable ?? new List<int>()).OfType<object>().Select(new Func<object, int>(System.Convert.ToInt32)).ToList();
 			bool flag = value is bool && (bool)value;
 			if (list.Contains(allowableItem.Index) && !flag)
 			{
