@@ -444,10 +444,8 @@ namespace Rennodex.GCEmulator.VirtualChromatograph.UI
                                                         catch (Exception ex)
                                                         {
                                                             Console.WriteLine(ex);
-                                                            // An import failure is rethrown on the worker
-                                                            // thread, so the restart and re-enabling below do
-                                                            // not run.
-                                                            throw;
+                                                            // An import failure is written out, and the restart
+                                                            // and re-enabling below still run.
                                                         }
                                                         CommanStarExecuted(null, null);
 
@@ -475,11 +473,11 @@ namespace Rennodex.GCEmulator.VirtualChromatograph.UI
                                             // Несколько раз, т.к. очередность выполнения CanExecuteRoutedEventHandler-ов не определена
                                             for (int i = 0; i < 1000; i++)
                                             {
-                                                foreach (var device in LsDevices.Items.OfType<Device>())
+                                                PanelThreadHelper.Invoke(() =>
                                                 {
-                                                    var d = device;
-                                                    PanelThreadHelper.Invoke(()=> Chromatograph.Instance.RemoveDevice(d, false));
-                                                }
+                                                    foreach (var device in LsDevices.Items.OfType<Device>().ToArray())
+                                                        Chromatograph.Instance.RemoveDevice(device, false);
+                                                });
                                                 Chromatograph.Instance.SendAllParams(null);
                                             }
                                         });
