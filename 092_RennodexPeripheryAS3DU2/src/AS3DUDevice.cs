@@ -318,11 +318,11 @@ namespace Rennodex.Periphery.AS3DU2
             {
                 return;
             }
-            // Assumes a stage with settings is running while the player reports stages;
-            // method.Name is read without a null check.
+            // No stage with settings runs during sample preparation, so the method name may be
+            // empty.
             var method = CurrentStage?.Settings?.Method;
             SetMainDeviceState(
-                $"{{0}}: \"{method.Name}\". {{1}}: {{2}}",
+                $"{{0}}: \"{method?.Name}\". {{1}}: {{2}}",
                 ASCommon.Properties.Resources.UpdateDeviceState_Метод,
                 ASCommon.Properties.Resources.UpdateDeviceState_Этап,
                 _stageConverter.ConvertToString((CompilerStages)stage));
@@ -777,6 +777,7 @@ namespace Rennodex.Periphery.AS3DU2
             catch (Exception e)
             {
                 LogError2File(e);
+                result = PeripheralExecutionResult.Failed;
             }
             finally
             {
