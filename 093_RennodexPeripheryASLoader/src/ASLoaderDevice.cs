@@ -242,7 +242,7 @@ namespace Rennodex.Periphery.ASLoader
         /// </summary>
         public void StopRunning()
         {
-            lock (this)
+            lock (_stopLock)
             {
                 IsStopped = true;
                 if (Player.IsPlaying)
@@ -253,6 +253,7 @@ namespace Rennodex.Periphery.ASLoader
         }
 
         int currentVial;
+        private readonly object _stopLock = new object();
         private Periphery.Connection.PanelConnectionWrapper _wrapper;
         private Player _player;
 
