@@ -79,7 +79,7 @@ namespace NISTMSCL
             {
                 // Each element entry is a two-byte short, hence the count shifted left by one; 10
                 // entries fill bytes 56 to 75.
-                result |= (NISTMSCL.NativeHelpers.String2Char((sbyte*)pconstr + 56, sconstr.num_el_list << 1, sconstr.el_list, 0, 1));
+                result |= (NISTMSCL.NativeHelpers.String2Char((sbyte*)pconstr + 56, (*((int*)pconstr + 13)) << 1, sconstr.el_list, 0, 1));
             }
             // All four arrays must be present or the composition count is forced to zero, which
             // keeps the copy below from reading a null array.
@@ -133,17 +133,17 @@ namespace NISTMSCL
             {
                 *(int*)((sbyte*)pconstr + 154) = 0;
             }
-            // The four peak copies below get the managed num_other_peaks rather than the narrowed
-            // count at byte 154, so they can be given a count above 10 or above an array's length.
+            // The four peak copies below use the narrowed count at byte 154, so none is given a
+            // count above 10 or above an array's length.
             if (*(int*)((sbyte*)pconstr + 154) > 0)
             {
                 // Each peak array holds up to 10 four-byte values: abmin at 158, abmax at 198,
                 // mass at 238, with 40 bytes apart.
-                result |= NISTMSCL.NativeHelpers.ArrULong2ULongBuf((uint*)((sbyte*)pconstr + 158), sconstr.num_other_peaks, sconstr.abmin);          /* unsigned long abmin( CONSTR ); */
-                result |= NISTMSCL.NativeHelpers.ArrULong2ULongBuf((uint*)((sbyte*)pconstr + 198), sconstr.num_other_peaks, sconstr.abmax);          /* unsigned long abmax( CONSTR ); */
-                result |= NISTMSCL.NativeHelpers.ArrULong2ULongBuf((uint*)((sbyte*)pconstr + 238), sconstr.num_other_peaks, sconstr.mass);            /* unsigned long mass( CONSTR ); */
+                result |= NISTMSCL.NativeHelpers.ArrULong2ULongBuf((uint*)((sbyte*)pconstr + 158), *(int*)((sbyte*)pconstr + 154), sconstr.abmin);          /* unsigned long abmin( CONSTR ); */
+                result |= NISTMSCL.NativeHelpers.ArrULong2ULongBuf((uint*)((sbyte*)pconstr + 198), *(int*)((sbyte*)pconstr + 154), sconstr.abmax);          /* unsigned long abmax( CONSTR ); */
+                result |= NISTMSCL.NativeHelpers.ArrULong2ULongBuf((uint*)((sbyte*)pconstr + 238), *(int*)((sbyte*)pconstr + 154), sconstr.mass);            /* unsigned long mass( CONSTR ); */
                 // Peak types take one byte each from byte 278.
-                result |= ArrWChar2Char((sbyte*)pconstr + 278, sconstr.num_other_peaks, sconstr.peak_type, 0, 1);    /* char peak_type( CONSTR ); */
+                result |= ArrWChar2Char((sbyte*)pconstr + 278, *(int*)((sbyte*)pconstr + 154), sconstr.peak_type, 0, 1);    /* char peak_type( CONSTR ); */
             }
             *((int*)pconstr + 72) = sconstr.max_misses;                                                                       /* int max_misses;  */
             *((int*)pconstr + 73) = sconstr.other_dbs;                                                           /* int other_dbs; */
