@@ -158,6 +158,13 @@ namespace Rennodex.GCEmulator.DumpForwarding
                         continue;
                     }
 
+                    // A new chunk is read only after the previous one has been taken.
+                    if (!_packetQueue.IsEmpty)
+                    {
+                        Thread.Sleep(1); //Повтор работы потока не раньше 1 мс
+                        continue;
+                    }
+
                     // Chunks are at most 150 bytes; the last one before the end of the log may be
                     // shorter.
                     var len = _stream.Read(buffer, 0, buffer.Length);
