@@ -119,6 +119,7 @@ namespace Rennodex.GCEmulator.Communication
             catch (Exception e)
             {
                 EventsLogger.Error(this, e, "{B73F66D6-03E3-4807-8DA8-B882E4211A35}");
+                return;
             }
             RaisePropertyChanged("IsWorking");
             EventsLogger.Info(this, string.Format("Server started {0}:{1}", Ip, Port));
@@ -214,7 +215,8 @@ namespace Rennodex.GCEmulator.Communication
                     EventsLogger.Info(this, string.Format("Client {0} connected.", client.Client.Client.RemoteEndPoint));
                     // Reading starts before OnClientConnected is raised, so DataReceived can fire
                     // before the connect handlers run.
-                    client.Stream.BeginRead(_readingBuffer, 0, _readingBuffer.Length, AsyncReadCallback, client);
+                    var buffer = new byte[_readingBuffer.Length];
+                    client.Stream.BeginRead(buffer, 0, buffer.Length, AsyncReadCallback, Tuple.Create(client, buffer));
                     RaiseClientConnected(client);
                 }
                 catch (SocketException ex)
@@ -237,7 +239,9 @@ namespace Rennodex.GCEmulator.Communication
         /// </summary>
         private void AsyncReadCallback(IAsyncResult ar)
         {
-            var client = (ClientStream)ar.AsyncState;
+            var state = (Tuple<ClientStream, byte[]>)ar.AsyncState;
+            var client = state.Item1;
+            var buffer = state.Item2;
             try
             {
                 int length = client.Stream.EndRead(ar);
@@ -251,12 +255,12 @@ namespace Rennodex.GCEmulator.Communication
                     return;
                 }
 
-                if (length > 4)
+                if (length > 0)
                 {
                     
                     using (var data = new MemoryStream())
                     {
-                        data.Write(_readingBuffer, 0, length);
+                        data.Write(buffer, 0, length);
                         // Rewound so handlers read from the first received byte.
                         data.Position = 0;
                         RaiseDataReceived(data, client);
@@ -268,7 +272,7 @@ namespace Rennodex.GCEmulator.Communication
                 {
                     return;
                 }
-                client.Stream.BeginRead(_readingBuffer, 0, _readingBuffer.Length, AsyncReadCallback, client);
+                client.Stream.BeginRead(buffer, 0, buffer.Length, AsyncReadCallback, state);
             }
             catch (Exception e)
             {
