@@ -76,7 +76,7 @@ namespace Rennodex.MSD.Settings
         {
             if (formatProvider.IsNull())
                 formatProvider = System.Globalization.CultureInfo.InvariantCulture;
-            switch (format.ToUpperInvariant())
+            switch ((format ?? String.Empty).ToUpperInvariant())
             {
                 case PMass:
                 case PRangeMass:
