@@ -82,7 +82,12 @@ namespace Rennodex.MSD.Settings
 		public ObservableCollection<Scan> Tik
 		{
 			get => _tik;
-			private set => _tik = value;
+			private set
+			{
+				_tik = value;
+				OnPropertyChanged("Tik");
+				OnPropertyChanged("HaveTik");
+			}
 		}
 		public bool HaveTik
 		{
