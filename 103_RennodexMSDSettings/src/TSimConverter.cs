@@ -62,14 +62,13 @@ namespace Rennodex.MSD.Settings
     {
       var check = new CheckAnalyseLength();
       // When convert is true, tSim and China settings are first expanded into segments so their
-      // length can be measured. Without segments a check object with zero lengths is returned, and
-      // because it is not null FillErrors still reports it.
+      // length can be measured. Without segments there is nothing to measure and null is returned.
       var settings = msdSettings.ScanType != ScanType.Normal && convert 
                      ? ToOriginalMSDSettings(msdSettings, config) 
                      : msdSettings;
       var segments = settings.Segments;
-      if (ReferenceEquals(segments, null)) return check;
-      if (!segments.Any()) return check;
+      if (ReferenceEquals(segments, null)) return null;
+      if (!segments.Any()) return null;
       check.AnalyseLength = settings.LengthAnalysis;
       check.SegmentsLength = settings.MaxSegmentsTime(config, false);
       if (check.AnalyseLength < check.SegmentsLength) return check;
