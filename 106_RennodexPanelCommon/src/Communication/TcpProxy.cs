@@ -106,9 +106,8 @@ namespace Rennodex.Panel.Common.Communication
         {
             Server.Close();
             Client.Close();
-            // The timer is disposed, so calling Open after Close would make Alive use a disposed
-            // timer.
-            _isAliveTimer.Dispose();
+            // The timer is only stopped, so calling Open after Close can rearm it through Alive.
+            _isAliveTimer.Change(System.Threading.Timeout.Infinite, System.Threading.Timeout.Infinite);
             IsAlive = false;
         }
 
