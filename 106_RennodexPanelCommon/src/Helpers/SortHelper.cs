@@ -27,9 +27,17 @@ namespace Rennodex.Panel.Common.Helpers
             // Переставляем элементы, чтобы порядок совпадал с отсортированным списком
             for (var i = 0; i < sorted.Count; i++)
             {
-                // IndexOf finds the first equal item, so with duplicates the item already placed
+                // The search starts at index i, so with duplicates the item already placed
                 // at an earlier index is not moved again.
-                var currentIndex = collection.IndexOf(sorted[i]);
+                var currentIndex = -1;
+                for (var j = i; j < collection.Count; j++)
+                {
+                    if (EqualityComparer<T>.Default.Equals(collection[j], sorted[i]))
+                    {
+                        currentIndex = j;
+                        break;
+                    }
+                }
                 if (currentIndex != i && currentIndex != -1)
                     collection.Move(currentIndex, i);
             }
