@@ -73,9 +73,10 @@ public class TcpProxy
                         t1.IsBackground = t2.IsBackground = true;
                         t1.Start();
                         t2.Start();
-                        // Both copy directions must finish before the streams are closed. A
-                        // direction finishes when its source reaches end of stream or throws.
+                        // When the client direction finishes, the upstream connection is closed so the
+                        // other direction ends too. A direction finishes when its source reaches end of stream or throws.
                         t1.Join();
+                        upstreamClient.Close();
                         t2.Join();
                     }
                 }
