@@ -46,9 +46,11 @@ namespace Rennodex.GlobalError.Storage
             // Named mutex serialises file access across processes; Write below reacquires the same
             // mutex, which a thread already owning it may do.
             Mutex mutex = CreateMutex();
+            bool owned = false;
             try
             {
-                if (!mutex.WaitOne(TimeSpan.FromSeconds(10)))
+                owned = mutex.WaitOne(TimeSpan.FromSeconds(10));
+                if (!owned)
                 {
                     return;
                 }
@@ -66,14 +68,18 @@ namespace Rennodex.GlobalError.Storage
 
                 Write();
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                owned |= ex is AbandonedMutexException;
             }
             finally
             {
-                // Runs even when WaitOne timed out, in which case this thread does not own the
-                // mutex and ReleaseMutex throws.
-                mutex.ReleaseMutex();
+                // Releases only when this thread owns the mutex: WaitOne succeeded or found it
+                // abandoned.
+                if (owned)
+                {
+                    mutex.ReleaseMutex();
+                }
             }
         }
 
@@ -96,9 +102,11 @@ namespace Rennodex.GlobalError.Storage
         private void Read(Action todo = null)
         {
             Mutex mutex = CreateMutex();
+            bool owned = false;
             try
             {
-                if (!mutex.WaitOne(TimeSpan.FromSeconds(10)))
+                owned = mutex.WaitOne(TimeSpan.FromSeconds(10));
+                if (!owned)
                 {
                     return;
                 }
@@ -135,19 +143,25 @@ namespace Rennodex.GlobalError.Storage
             catch (Exception ex)
             {
                 EventsLogger.Error(this, ex, "{384099F6-199B-40CE-BD14-249C393964A9}");
+                owned |= ex is AbandonedMutexException;
             }
             finally
             {
-                mutex.ReleaseMutex();
+                if (owned)
+                {
+                    mutex.ReleaseMutex();
+                }
             }
         }
 
         private void Write()
         {
             Mutex mutex = CreateMutex();
+            bool owned = false;
             try
             {
-                if (!mutex.WaitOne(TimeSpan.FromSeconds(10)))
+                owned = mutex.WaitOne(TimeSpan.FromSeconds(10));
+                if (!owned)
                 {
                     return;
                 }
@@ -168,10 +182,14 @@ namespace Rennodex.GlobalError.Storage
             catch (Exception ex)
             {
                 EventsLogger.Error(this, ex, "{BDAE28B7-A964-4DB8-A177-DA901D8F6FCF}");
+                owned |= ex is AbandonedMutexException;
             }
             finally
             {
-                mutex.ReleaseMutex();
+                if (owned)
+                {
+                    mutex.ReleaseMutex();
+                }
             }
         }
 
