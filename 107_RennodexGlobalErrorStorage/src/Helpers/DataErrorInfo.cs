@@ -16,23 +16,23 @@ namespace Rennodex.GlobalError.Storage.Helpers
         {
             // Key is property plus "." plus the unformatted message, so each message template per
             // property has its own entry.
-            property = property + Separator + message;
-            message = string.Format(message, args);
+            string key = property + Separator + message;
+            message = message == null ? null : string.Format(message, args);
             bool r = true;
             if (condition && !string.IsNullOrEmpty(message))
             {
                 string oldMessage;
-                if (_errors.TryGetValue(property, out oldMessage))
+                if (_errors.TryGetValue(key, out oldMessage))
                 {
                     // Same key with same formatted text counts as no change, so no notification is
                     // raised.
                     r = oldMessage != message;
                 }
-                _errors[property] = message;
+                _errors[key] = message;
             }
             else if (!string.IsNullOrEmpty(property))
             {
-                r = _errors.Remove(property);
+                r = _errors.Remove(key);
             }
             else
             {
