@@ -589,9 +589,10 @@ namespace Rennodex.Panel.CommonPM3
                     }
                 case DataType.Float:
                     {
-                        // Written in platform byte order while ReadValue reverses Float bytes, so
-                        // the two directions differ on the same machine.
+                        // Bytes are reversed as in ReadValue, so the frame carries the float in
+                        // the opposite byte order to the platform.
                         var buffer = BitConverter.GetBytes(Convert.ToSingle(value));
+                        Array.Reverse(buffer);
                         stream.Write(buffer, 0, buffer.Length);
                         break;
                     }
