@@ -89,9 +89,8 @@ namespace Rennodex.NaturalGas.Calculations.RFentaNix
 
 		private void CalcConcentration()
 		{
-			// Uses the parent's raw area, not the local Area, so a corrected N2 area is not
-			// reflected in this value.
-			Concentration = !Double.IsNaN(Kmid) ? Kmid * ParentComponent.Area / ParentComponent.Injection.Volume : ParentComponent.Concentration;
+			// Uses the local Area, so a corrected N2 area is reflected in this value.
+			Concentration = !Double.IsNaN(Kmid) ? Kmid * Area / ParentComponent.Injection.Volume : ParentComponent.Concentration;
 		}
 
 		public bool CorrectN2Area(double o2Area)
