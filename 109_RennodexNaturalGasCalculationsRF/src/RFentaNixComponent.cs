@@ -221,6 +221,7 @@ namespace Rennodex.NaturalGas.Calculations.RFentaNix
             Accuracy = groupComponent.Accuracy;
             Br = groupComponent.Br;
             R = groupComponent.R;
+            IsSera = groupComponent.IsSera;
         }
 
         public bool IsSera { get; private set; }
