@@ -150,8 +150,8 @@ namespace Rennodex.NaturalGas.Calculations.RFentaNix {
     /// <param name="list">Входящий список хроматограмм</param>
     private void CollectGradChroms(InjectionList list) {
       GradChroms = list;
-      // Components are collected without grouping here.
-      IEnumerable<Injection.ComponentList> componentList = GetListOfComponentList(list, false);
+      // Components are grouped within each injection before collection.
+      IEnumerable<Injection.ComponentList> componentList = GetListOfComponentList(list, true);
       CheckComponents = GetCheckComponents(componentList);
     }
 
