@@ -1,4 +1,5 @@
 using Rennodex.NaturalGas.Plugins.Utils;
+using System;
 using System.Collections.Generic;
 using System.Linq;
 
@@ -58,7 +59,7 @@ namespace Rennodex.NaturalGas.Calculations.RFentaNix
 					w += wt;
 				}
 				Concentration = zeta / w;
-				Uncertainty = Components.Count / w;
+				Uncertainty = Math.Sqrt(Components.Count / w);
 			}
 			else
 			{
