@@ -93,18 +93,23 @@ namespace Rennodex.Analytic31.CommonClasses
         {
             if (bitmap.IsNull()) return null;
 
-            // The pixels are copied as Bgr32 whatever the source PixelFormat is. The stride and
-            // buffer size come from the locked data, so a source with a different bit depth yields
-            // a distorted image. Copying finishes inside Create, which is why UnlockBits can
-            // follow it.
+            // The pixels are locked as 32bpp RGB, which matches Bgr32, whatever the source
+            // PixelFormat is. The stride and buffer size come from the locked data. Copying
+            // finishes inside Create, which is why UnlockBits can follow it.
             var x = bitmap.LockBits(new System.Drawing.Rectangle(0, 0, bitmap.Width, bitmap.Height),
-                ImageLockMode.ReadOnly, bitmap.PixelFormat);
+                ImageLockMode.ReadOnly, System.Drawing.Imaging.PixelFormat.Format32bppRgb);
 
-            var res = System.Windows.Media.Imaging.BitmapSource.Create(
-                x.Width, x.Height, bitmap.HorizontalResolution, bitmap.VerticalResolution,
-                PixelFormats.Bgr32, null, x.Scan0, x.Stride * x.Height, x.Stride);
-
-            bitmap.UnlockBits(x);
+            BitmapSource res;
+            try
+            {
+                res = System.Windows.Media.Imaging.BitmapSource.Create(
+                    x.Width, x.Height, bitmap.HorizontalResolution, bitmap.VerticalResolution,
+                    PixelFormats.Bgr32, null, x.Scan0, x.Stride * x.Height, x.Stride);
+            }
+            finally
+            {
+                bitmap.UnlockBits(x);
+            }
 
             return res;
         }
@@ -135,9 +140,9 @@ namespace Rennodex.Analytic31.CommonClasses
                     dataGrid.CancelEdit();
                     dataGrid.CancelEdit();
                     dataGrid.CancelEdit();
-                    // A direct cast is used, so a default view that is not a ListCollectionView
-                    // throws InvalidCastException. That exception is not caught by the retry loop.
-                    var collectionViewSource = (ListCollectionView)CollectionViewSource.GetDefaultView(dataGrid.ItemsSource);
+                    // A safe cast is used, so a default view that is not a ListCollectionView
+                    // is skipped here.
+                    var collectionViewSource = CollectionViewSource.GetDefaultView(dataGrid.ItemsSource) as ListCollectionView;
                     if (!collectionViewSource.IsNull())
                     {
                         if (collectionViewSource.IsEditingItem) collectionViewSource.CommitEdit();
@@ -753,8 +758,8 @@ namespace Rennodex.Analytic31.CommonClasses
         {
             get
             {
-                // Application.Current is not checked for null here, unlike TryFindResource.
-                if (_defaultProcessBrush.IsNull()) _defaultProcessBrush = Application.Current.TryFindResource("DefaultProcessIcon") as Brush ?? Brushes.Red;
+                // The lookup goes through TryFindResource, which checks Application.Current for null.
+                if (_defaultProcessBrush.IsNull()) _defaultProcessBrush = TryFindResource("DefaultProcessIcon") as Brush ?? Brushes.Red;
 				return _defaultProcessBrush;
             }
         }
@@ -824,6 +829,7 @@ namespace Rennodex.Analytic31.CommonClasses
                 if (result == null) continue;
                 if (filter.IsNull()) break;
                 if (filter(result)) break;
+                result = null;
             }
             return result;
         }
