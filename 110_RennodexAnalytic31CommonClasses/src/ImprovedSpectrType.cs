@@ -8,8 +8,10 @@ namespace Rennodex.Analytic31.CommonClasses
     [DataContract]
     public enum ImprovedSpectrType
     {
+        [EnumMember]
         Clear,
 
+        [EnumMember]
         Substraction,
     }
 }
