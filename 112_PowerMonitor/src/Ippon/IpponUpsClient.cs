@@ -78,8 +78,10 @@ namespace PowerMonitor.Ippon
                     _receiveEvent.Reset();
                     client.Write(new ArraySegment<byte>(Encoding.ASCII.GetBytes("Q1\r")));
 
-                    _receiveEvent.WaitOne(5000);
-                    ParseQ1();
+                    if (_receiveEvent.WaitOne(5000))
+                        ParseQ1();
+                    else
+                        Data.UpsPresent = false;
 
                     packetCounter = (packetCounter + 1) % 7;
                 }
@@ -152,7 +154,11 @@ namespace PowerMonitor.Ippon
                     _position = 0;
                 }
                 else
+                {
+                    if (_position >= _receiveBuffer.Length)
+                        _position = 0;
                     _receiveBuffer[_position++] = b;
+                }
             }
         }
 
