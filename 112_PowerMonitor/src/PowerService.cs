@@ -27,6 +27,7 @@ namespace PowerMonitor
             catch (Exception ex)
             {
                 EventsLogger.Error(this, ex, "{9101D08C-E564-46B1-AD9D-D9B8E274E158}");
+                throw;
             }
         }
 
