@@ -34,7 +34,7 @@ namespace Rennodex.VirtualChromatograph.EasySep.Helpers {
                     // A group must fit the 50-slot buffer, so the device rate may be at most 50
                     // times the output rate.
                     _buffer[_position++] = sample;
-                    if (_position == countReaded) {
+                    if (_position >= countReaded) {
                         InternalSamplesReaded(new[] { _buffer.Take(countReaded).Average() });
                         _position = 0;
                     }
