@@ -61,6 +61,11 @@ namespace Rennodex.VirtualChromatograph.EasySep
 
       // Any reported serial error triggers a full reconnect; an unlisted error type throws before
       // the reconnect happens.
+      if (IsActual)
+      {
+        Refresh();
+        return;
+      }
       Close();
       Open();
     }
@@ -140,6 +145,8 @@ namespace Rennodex.VirtualChromatograph.EasySep
       {
         CreateSerialPort();
         _serialPort.Open();
+        _serialPort.BaudRate = (int) BaudRate;
+        _serialPort.Handshake = HandShake;
         return true;
       }
       catch
