@@ -232,6 +232,7 @@ namespace Rennodex.VirtualChromatograph.EasySep.UVD
         /// </summary>
         private void Disconnected(object sender, EventArgs e)
         {
+            IsNotConnected = true;
             RaisePropertyChanged(nameof(IsReady), IsNotConnectedPropertyName);
             _isConnectedTimer?.Dispose();
             _isConnectedTimer = null;
@@ -250,6 +251,7 @@ namespace Rennodex.VirtualChromatograph.EasySep.UVD
                 _isConnectedTimer = new Timer(IsConnectedTimerWork);
             }
             _frameProcessor.Reset();
+            IsNotConnected = false;
             RaisePropertyChanged(IsConnectedPropertyName);
             RaisePropertyChanged(nameof(IsReady));
 
