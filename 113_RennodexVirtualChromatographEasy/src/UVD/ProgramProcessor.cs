@@ -27,6 +27,7 @@ namespace Rennodex.VirtualChromatograph.EasySep.UVD
       // With fewer than two items there is nothing timed to run, so the processor stays stopped.
       if (_program.Length < 2)
       {
+        _started = false;
         return;
       }
       _index = 1;
