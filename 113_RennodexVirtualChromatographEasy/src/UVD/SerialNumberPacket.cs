@@ -25,9 +25,9 @@ namespace Rennodex.VirtualChromatograph.EasySep.UVD
             // The field is fixed at 8 bytes; unused bytes come through as characters in the
             // decoded string.
             var bytes = new byte[8];
-            // The read callback assigns the buffer to itself, so on read the string is decoded
-            // from this zeroed buffer.
-            wrapper.AsBytes(bytes.Length, () => bytes, bytes1 => bytes = bytes);
+            // The read callback stores the buffer that was read, so on read the string is decoded
+            // from the received bytes.
+            wrapper.AsBytes(bytes.Length, () => bytes, bytes1 => bytes = bytes1);
             SerialNumber = Encoding.ASCII.GetString(bytes);
         }
 
