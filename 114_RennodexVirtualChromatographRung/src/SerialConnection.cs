@@ -92,6 +92,12 @@ namespace Rennodex.VirtualChromatograph.Runge
                     // ReadLine removes the port's NewLine terminator, so handlers get the text
                     // without it.
                     var data = System.Text.Encoding.ASCII.GetBytes(_serialPort.ReadLine());
+                    // Each further line already received is passed on as its own stream.
+                    while (_serialPort.BytesToRead > 0)
+                    {
+                        RaiseDataReceived(new MemoryStream(data));
+                        data = System.Text.Encoding.ASCII.GetBytes(_serialPort.ReadLine());
+                    }
                     stream = new MemoryStream();
                     stream.Write(data, 0, data.Length);
                 }
