@@ -72,6 +72,15 @@ namespace CommonEngineEx.Classes
       };
       worker.RunWorkerCompleted += (a, e) =>
       { 
+        if(e.Error != null)
+        {
+          Common.Progress.IsVisible = false;
+          MessageBox.Show(Application.Current.MainWindow, Resources.Calc_CalcExecuted_ + e.Error,
+            Resources.Calc_CalcExecuted_Сообщение, MessageBoxButton.OK, MessageBoxImage.Error);
+          Commands.BlockAllCommands(false);
+          CommandManager.InvalidateRequerySuggested();
+          return;
+        }
         Common.Progress.Text = Resources.Calc_Execute_Выполнение_расчёта;
         var pluginData = Common.PluginData;
         var package = pluginData.Package;
