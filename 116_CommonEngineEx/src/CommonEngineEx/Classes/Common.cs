@@ -57,9 +57,9 @@ namespace CommonEngineEx.Classes
         {
             get
             {
-                // With ProjectId still null, Path.Combine skips the null part and yields just the
-                // shared Rennodex folder, so settings would land outside any project folder.
-                return Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "Rennodex", ProjectId);
+                // With ProjectId still null, an empty part is passed and Path.Combine skips it,
+                // yielding just the shared Rennodex folder, so settings would land outside any project folder.
+                return Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "Rennodex", ProjectId ?? string.Empty);
             }
         }
 
