@@ -35,6 +35,7 @@ namespace CommonEngineEx.Classes
 			{
 				Projects.Add(new ProjectInfo());
 			}
+			OnPropertyChanged("Projects");
 		}
 
 		public string[] Ids
@@ -43,8 +44,8 @@ namespace CommonEngineEx.Classes
 			set
 			{
 				_ids = value;
-				// The notification name differs from the property name Ids.
-				OnPropertyChanged("Id");
+				// The notification name matches the property name Ids.
+				OnPropertyChanged("Ids");
 			}
 		}
 
