@@ -38,6 +38,7 @@ namespace Rennodex.Analytic31.CommonClasses
             if ((propertyIndex > -1) && string.IsNullOrEmpty(propertyName))
             {
                 var itemProperty = type.GetProperty("Item");
+                if (itemProperty == null) return null;
                 var itemValue = itemProperty.GetValue(source, new object[] { propertyIndex });
                 return propertyCount == 1 ? itemValue : GetValue(itemValue, pathArray.Skip(1));
             }
