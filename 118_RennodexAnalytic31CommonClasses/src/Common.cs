@@ -33,6 +33,7 @@ namespace Rennodex.Analytic31.CommonClasses
             if ((propertyIndex > -1) && string.IsNullOrEmpty(propertyName))
             {
                 var itemProperty = type.GetProperty("Item");
+                if (itemProperty == null) return false;
                 if (propertyCount == 1)
                 {
                     itemProperty.SetValue(source, value, new object[] { propertyIndex });
