@@ -661,6 +661,11 @@ namespace MI_01.Calc.Calculation
             __WriteGasParamRow("Объемная теплота сгорания<br>высшая, МДж/м³", gasProps.CalorificVolumeRealSuperior, 2, convergence == null ? double.NaN : convergence.CQVolumeRealSuperior, uncert == null ? double.NaN : uncert.UQVolumeRealSuperior, uncert == null ? double.NaN : uncert.UQVolumeSuperiorRealQuota);
             if (Settings.InKKAL)
             {
+                __WriteGasParamRow("Объемная теплота сгорания<br>высшая, ккал/м³", ToKKal(gasProps.CalorificVolumeRealSuperior, 1e6), 0, convergence == null ? double.NaN : ToKKal(convergence.CQVolumeRealSuperior, 1e6), uncert == null ? double.NaN : ToKKal(uncert.UQVolumeRealSuperior, 1e6), uncert == null ? double.NaN : ToKKal(uncert.UQVolumeSuperiorRealQuota, 1e6));
+            }
+            __WriteGasParamRow("Объемная теплота сгорания<br>низшая, МДж/м³", gasProps.CalorificVolumeRealInferior, 2, convergence == null ? double.NaN : convergence.CQVolumeRealInferior, uncert == null ? double.NaN : uncert.UQVolumeRealInferior, uncert == null ? double.NaN : uncert.UQVolumeInferiorRealQuota);
+            if (Settings.InKKAL)
+            {
                 __WriteGasParamRow("Объемная теплота сгорания<br>низшая, ккал/м³", ToKKal(gasProps.CalorificVolumeRealInferior, 1e6), 0, convergence == null ? double.NaN : ToKKal(convergence.CQVolumeRealInferior, 1e6), uncert == null ? double.NaN : ToKKal(uncert.UQVolumeRealInferior, 1e6), uncert == null ? double.NaN : ToKKal(uncert.UQVolumeInferiorRealQuota, 1e6));
             }
             __WriteGasParamRow("Плотность относительная", gasProps.RelativeDensityReal, 4, convergence == null ? double.NaN : convergence.CRelativeDensityReal, uncert == null ? double.NaN : uncert.URelativeDensityReal, double.NaN);
