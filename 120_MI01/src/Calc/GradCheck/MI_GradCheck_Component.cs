@@ -98,6 +98,8 @@ namespace MI_01.Calc.GradCheck
 
 			CountDifferent = 0;
 			HaveStandartSamplesRemark = false;
+			HaveGradCheckRemark = false;
+			HaveKoeffRemark = false;
 
 			IsGradOk = true;
 			foreach (var level in GradLevels)
