@@ -52,7 +52,7 @@ namespace MI_01.Calc.GradControl
 					volume = c.Injection.Volume;
 
 				ConcentrationLevels.Add(component);
-				rj.AddValue(c.Area * c.Injection.Volume / volume);
+				rj.AddValue(c.Area * volume / c.Injection.Volume);
 				// Area / (b * volume) is the concentration back-calculated from the slope; its
 				// mean is passed to each level.
 				acc.AddValue(c.Area / (component.b * c.Injection.Volume));
