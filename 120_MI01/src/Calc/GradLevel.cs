@@ -78,11 +78,11 @@ namespace MI_01.Calc
                 HaveStandartSamplesRemark |= levelUndef.Remark != StandartSamplesRemark.None;
 
                 // Areas are scaled to the first point's injection volume, e.g. area 100 at volume
-                // 2 with a first volume of 1 gives 200.
+                // 2 with a first volume of 1 gives 50.
                 if (double.IsNaN(KofAsm))
                     KofAsm = c.Injection.Volume;
 
-                double asm = c.Area * c.Injection.Volume / KofAsm;
+                double asm = c.Area * KofAsm / c.Injection.Volume;
                 Sum += asm;
                 Asms.Add(asm);
 
