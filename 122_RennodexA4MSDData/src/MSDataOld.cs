@@ -164,6 +164,8 @@ namespace Rennodex.A4MSD.Data
 
             if (bufSize > 0)
             {
+                Array.Sort(buf, 0, bufSize, comparer);
+                buf[0].NumScanInClassicMode = (short)(simNumber + 1);
                 yield return StoredSegment.Merge(buf, bufSize, totalCount, numScan, beginTime);
             }
         }
