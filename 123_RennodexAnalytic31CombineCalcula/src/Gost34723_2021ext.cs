@@ -561,7 +561,10 @@ namespace Rennodex.Analytic31.Combine.Calculations
                     {
                         // Each detected sulfur compound adds nS/M per compound; the counter is
                         // reset so the next component starts from zero.
-                        xiMercSum += xi/molarMass*numberOfS;
+                        if (numberOfS > 0)
+                        {
+                            xiMercSum += xi/molarMass*numberOfS;
+                        }
                         numberOfS = 0;
                     }
 
@@ -1813,10 +1816,13 @@ namespace Rennodex.Analytic31.Combine.Calculations
                             }
                         }
 
-                        // An empty cLNormList (all replicates zero or NaN) makes Max throw.
-                        valueMax = cLNormList.Max();
-                        valueMin = cLNormList.Min();
-                        valueSum = cLNormList.Sum()/cLNormList.Count;
+                        // An empty cLNormList (all replicates zero or NaN) leaves the spread NaN.
+                        if (cLNormList.Count > 0)
+                        {
+                            valueMax = cLNormList.Max();
+                            valueMin = cLNormList.Min();
+                            valueSum = cLNormList.Sum()/cLNormList.Count;
+                        }
 
                         val.ValuePairRkjNorm = gradientPwr*uObrAku;
                     }
@@ -1830,7 +1836,7 @@ namespace Rennodex.Analytic31.Combine.Calculations
                             // The gradient factor falls linearly from 0.8 at the lowest
                             // concentration to 0.65 at the highest. Example: with Cmin 1, Cmax 50
                             // and C 25.5, it gives 0.725.
-                            gradientPwr = (val.Conc - concMin) / (concMax - concMin) * (0.8 - 0.65) + 0.65;
+                            gradientPwr = (val.Conc - concMin) / (concMax - concMin) * (0.65 - 0.8) + 0.8;
                         }
                         else
                         {
@@ -1995,9 +2001,9 @@ namespace Rennodex.Analytic31.Combine.Calculations
             {
                 foreach (var c in allChroms)
                 {
-                    // The match uses a non-short-circuit OR, so a chromatogram with the same
-                    // number or with the same analysis date sets the volume; the last match wins.
-                    if (c.Number == uPf.ChromNumber | c.AnalyseDate == uPf.ChromDate)
+                    // A chromatogram with the same number and the same analysis date sets the
+                    // volume; the last match wins.
+                    if (c.Number == uPf.ChromNumber & c.AnalyseDate == uPf.ChromDate)
                     {
                         uPf.Extras.AddOrSet(new Extra()
                         {
@@ -2030,10 +2036,9 @@ namespace Rennodex.Analytic31.Combine.Calculations
                         }
                     }
 
-                    // If every point was skipped, vies is empty and Max throws an
-                    // InvalidOperationException.
-                    var valueMax = vies.Max();
-                    var valueMin = vies.Min();
+                    // If every point was skipped, vies is empty and the coefficient is NaN.
+                    var valueMax = vies.Count > 0 ? vies.Max() : double.NaN;
+                    var valueMin = vies.Count > 0 ? vies.Min() : double.NaN;
                     calcBAndK = vies.Sum() / vies.Count;
                     grad.Koeffs.Add(calcBAndK);
                 }
@@ -2215,7 +2220,7 @@ namespace Rennodex.Analytic31.Combine.Calculations
             {
                 foreach (var c in allChrss)
                 {
-                    if (c.Number == uPf.ChromNumber | c.AnalyseDate == uPf.ChromDate)
+                    if (c.Number == uPf.ChromNumber & c.AnalyseDate == uPf.ChromDate)
                     {
                         // The volume is stored both under the shared key and under the
                         // module-prefixed key, which Concentration's callers read.
