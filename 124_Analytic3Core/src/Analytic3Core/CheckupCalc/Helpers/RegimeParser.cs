@@ -89,11 +89,10 @@ namespace Analytic3Core.CheckupCalc.Helpers
                     // that does not parse throws, and the catch below drops the whole list.
                     var isoBarValue = Convert.ToDouble(isoBarValueAttribute.Value.Replace(",", "."), CultureInfo.InvariantCulture);
 
-                    // The format string has no placeholder, so every item gets the same literal
-                    // name and the gas name is not used.
+                    // The gas name is placed into the item name.
                     list.Add(new GasItem
                                  {
-                                     Name = string.Format("Resources.GasControl", gasName),
+                                     Name = string.Format("Resources.GasControl {0}", gasName),
                                      Pressure = isoBarValue
                                  });
                 }
@@ -203,7 +202,7 @@ namespace Analytic3Core.CheckupCalc.Helpers
                     {
                         list.Add(new GasItem
                                      {
-                                         Name = string.Format("Resources.GasControl", gasIndex + 1),
+                                         Name = string.Format("Resources.GasControl {0}", gasIndex + 1),
                                          Pressure = Convert.ToDouble(valueField.Value)
                                      });
                     }
