@@ -157,11 +157,11 @@ namespace Analytic3Core.CheckupCalc.Helpers
                     continue;
                 }
 
-                // A class-typed value also falls through to the else branch below, so it is listed
-                // twice: once wrapped and once raw.
+                // A class-typed value is listed once, wrapped in a nested TypePresenter.
                 if (val.GetType().IsClass && !(val is string))
                 {
                     list.Add(new SimplePropertyDescriptor(property.Name, new TypePresenter(val)));
+                    continue;
                 }
 
                 var enumVal = val as Enum;
