@@ -428,7 +428,7 @@ namespace Analytic3Core.CheckupCalc
                 eachother.BeginInterval = (double)i / 60 + channel.StartTime;
                 eachother.EndInterval = (double)(i + intervalLen) / 60 + channel.StartTime;
 
-                var indexofchannel = channel.TimeToIndex((double)intervalLen / 60, false);
+                var indexofchannel = channel.TimeToIndex((double)intervalLen / 60 + channel.StartTime, false);
                 var ap = new double[indexofchannel - 0];
                 Array.Copy(data, channel.TimeToIndex(eachother.BeginInterval, false), ap, 0, indexofchannel);
 
