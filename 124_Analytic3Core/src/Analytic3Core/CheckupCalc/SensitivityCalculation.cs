@@ -120,10 +120,10 @@ namespace Analytic3Core.CheckupCalc
 
         private static void GetCalcFuncs(ChromatogramWrapper chromatogram, ChromatogramPackage package, Extras processExtras, ParallelOptions parallelOptions, ILog log)
         {
-            // The clone keeps the original response types. The wrapped chromatogram itself is
+            // The wrapped chromatogram keeps the original response types. The clone is
             // switched to area response.
             var tempChromatogram = chromatogram.Chromatogram.DeepClone();
-            ChangeResponseType(chromatogram.Chromatogram, PeakResponse.Area);
+            ChangeResponseType(tempChromatogram, PeakResponse.Area);
 
             var calcPackage = package.DeepClone();
             calcPackage.Chromatogram = tempChromatogram;
