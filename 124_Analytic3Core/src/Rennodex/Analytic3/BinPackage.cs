@@ -566,7 +566,7 @@ namespace Rennodex.Analytic3
                                 Group = group,
                                 Key = key,
                                 Name = name,
-                                Value = stream.ReadByte()
+                                Value = (byte)stream.ReadByte()
                             });
                             break;
                         }
@@ -957,6 +957,10 @@ namespace Rennodex.Analytic3
                 TabularCalibrationFunction functionEx = (TabularCalibrationFunction)function;
                 stream.WriteDouble(functionEx.K);
             }
+            else
+            { // нет функции или неподдерживаемый тип
+                stream.WriteUByte((byte)TypeFunction.Null);
+            }
         }
 
         // загрузка функции калибртовки
@@ -1018,6 +1022,10 @@ namespace Rennodex.Analytic3
                                 K = stream.ReadDouble()
                             };
                         return function;
+                    }
+                case TypeFunction.Null:
+                    {
+                        return null;
                     }
                 default:
                     {
@@ -1320,6 +1328,7 @@ namespace Rennodex.Analytic3
             PiecewiseCalibrationFunction = 1,
             TabularCalibrationFunction = 2,
             AverageCalibrationFunction = 3,
+            Null = 4,
         }
 
         // тип значения
