@@ -102,6 +102,10 @@ namespace Rennodex.Analytic3
       // Success means the listener reset the event. If it is still signalled, the request was not
       // handled in time.
       Boolean result = !waitHandle.WaitOne(1);
+      if (!result) {
+        // The unhandled request is withdrawn so the listener stops seeing it.
+        waitHandle.Reset();
+      }
       waitHandle.Close();
       waitHandle.Dispose();
 
@@ -620,8 +624,8 @@ namespace Rennodex.Analytic3
 
     private void BackgroundFreeFileThread() {
       try {
-        // Loops while the event is signalled. If no handler sets Handled, the event stays set and
-        // the handler fires again at once.
+        // Loops while the event is signalled. If no handler sets Handled, the event stays set until
+        // the requester withdraws it, and the handler fires again after a short pause.
         while (_globalEventFreeFile.WaitOne()) {
           var eventArgs = new ExtCommandEventArgs();
           if (FreeFile != null) {
@@ -631,6 +635,9 @@ namespace Rennodex.Analytic3
           if (eventArgs.Handled) {
             // The reset is what WaitEvent in the requesting process detects as success.
             _globalEventFreeFile.Reset();
+          }
+          else {
+            Thread.Sleep(100);
           }
         }
       }
@@ -648,6 +655,9 @@ namespace Rennodex.Analytic3
           }
           if (eventArgs.Handled) {
             _globalEventReloadFile.Reset();
+          }
+          else {
+            Thread.Sleep(100);
           }
         }
       }
