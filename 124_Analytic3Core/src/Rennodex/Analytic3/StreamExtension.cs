@@ -16,8 +16,8 @@ namespace Rennodex.Analytic3
         #region Fields
 
         /// <summary>
-        /// One builder shared by every ReadString call, so string reads from several threads at
-        /// once would mix their characters.
+        /// One builder shared by every ReadString call; ReadString locks it while building a
+        /// string.
         /// </summary>
         private static readonly StringBuilder StringBuilder = new StringBuilder();
 
@@ -309,13 +309,16 @@ namespace Rennodex.Analytic3
             // oversized count returns null without advancing the stream.
             if (cnt >= 0 && cnt <= stream.Length - stream.Position)
             {
-                StringBuilder.Clear();
-                for (int i = 0; i < cnt; i++)
+                lock (StringBuilder)
                 {
-                    StringBuilder.Append(stream.ReadChar());
-                }
+                    StringBuilder.Clear();
+                    for (int i = 0; i < cnt; i++)
+                    {
+                        StringBuilder.Append(stream.ReadChar());
+                    }
 
-                retValue = StringBuilder.ToString();
+                    retValue = StringBuilder.ToString();
+                }
             }
 
             return retValue;
