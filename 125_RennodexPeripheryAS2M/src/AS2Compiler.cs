@@ -44,6 +44,8 @@ namespace Rennodex.Periphery.AS2M
             // Reset per call, because SetCompilerStage compares against the previous stage and a
             // value left over would remap the first washes.
             _prevStage = CompilerStages.None;
+            samplingStage = null;
+            samplingStageWithVial = null;
 
             _sampleVial = sampleVial;
             _sampleVial2 = sampleVial2;
@@ -250,7 +252,7 @@ namespace Rennodex.Periphery.AS2M
         protected virtual int GetCountInjection()
         {
             // Without an InjectionBig stage, one injection is assumed.
-            var injection = (InjectionBig)_stages.FirstOrDefault(a => a is InjectionBig);
+            var injection = (InjectionBig)_stages.FirstOrDefault(a => a is InjectionBig && a.IsActive);
 
             return (injection != null ? injection.CountInjection : 1);
         }
@@ -699,6 +701,7 @@ namespace Rennodex.Periphery.AS2M
                 var tmp = s;
                 s = d;
                 d = tmp;
+                vol = -vol;
             }
 
             // Volume is moved in full syringe loads of the critical volume, then one remainder.
