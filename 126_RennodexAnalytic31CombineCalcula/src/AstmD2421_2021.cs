@@ -34,8 +34,8 @@ namespace Rennodex.Analytic31.Combine.Calculations
         {
             public static List<string> InputDataError { get; set; }
             /// <summary>
-            /// RefError is never cleared in GetReportSection, so a message set by an earlier run is
-            /// still shown in later reports until RecalcConcs sets a new one.
+            /// RefError is cleared at the start of GetReportSection and set by RecalcConcs when
+            /// reference data is missing.
             /// </summary>
             public static string RefError { get; set; }
         }
@@ -148,6 +148,7 @@ namespace Rennodex.Analytic31.Combine.Calculations
             };
             // Создаем пустой контейнер под ошибки
             Messages.InputDataError = new List<string>();
+            Messages.RefError = null;
             // если нет выбранных хроматограмм - ничего не считается
             if (data.Package.Chromatogram.Number == 0)
                 return reportSection.ReturnEmptySection(Resources.NotSelectedChromatograms);
