@@ -63,7 +63,7 @@ namespace Rennodex.Panel.Diagnostics
         [XmlIgnore]
         public string CurrentText { get; private set; }
 
-        [Conditional("NETCORE")]
+        [System.Diagnostics.Conditional("NETCORE")]
         protected void SetCurrent(double? value = null, string state = null, string text = null)
         {
             double? v = value.HasValue && !double.IsNaN(value.Value) ? value : null;
