@@ -18,10 +18,12 @@ namespace Rennodex.Panel.Diagnostics
 
         public override bool GetIsError(IInstrument instrument, IScheduler scheduler)
         {
-            // Outside RennodexPanel this always reports a fault and leaves the current values
-            // unchanged.
+            // Outside RennodexPanel there is no scheduler, so no fault is reported.
             if (GlobalFlagsManager.Instance.AppType != AppType.RennodexPanel)
-                return true;
+            {
+                SetCurrent();
+                return false;
+            }
 
             if (scheduler == null)
                 SetCurrent();
