@@ -169,7 +169,7 @@ namespace Rennodex.UsrManagement
                 IpAddress = packet.ulStaticIP,
                 Name = packet.ucModName.Trim('\0'),
                 Port = packet.usTelnetLocalPort,
-                MacAddress = string.Join("", packet.ucUserMAC.Select(b => b.ToString("X"))),
+                MacAddress = string.Join("", packet.ucUserMAC.Select(b => b.ToString("X2"))),
             };
         }
     }

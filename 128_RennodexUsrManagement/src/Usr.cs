@@ -27,7 +27,7 @@ namespace Rennodex.UsrManagement
         }
 
         /// <summary>
-        /// MacAddress holds the hex text built from the config packet, one "X" group per byte.
+        /// MacAddress holds the hex text built from the config packet, one "X2" group per byte.
         /// </summary>
         private string _macAddress;
         public string MacAddress
