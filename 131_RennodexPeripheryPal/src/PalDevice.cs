@@ -438,12 +438,14 @@ namespace Rennodex.Periphery.Pal
             // This must be set before the check chain starts. PalCommunication reads the method to
             // validate through the GetSelectedPalMethod delegate.
             SelectedPalMethod = job.Method;
+            isValidationSuccessful = false;
+            validateMethodRE.Reset();
             SamplerCommunication.StartPalCheckCommandsChain();
             // Blocks the calling thread for up to 40 seconds until one of the validation callbacks
-            // signals. The verdict comes only from the isValidationSuccessful flag those callbacks
-            // set, not from the return value of WaitOne.
-            validateMethodRE.WaitOne(TimeSpan.FromSeconds(40), true);
-            if (!isValidationSuccessful)
+            // signals. The verdict needs both a signal within that time and the isValidationSuccessful
+            // flag those callbacks set.
+            var signalled = validateMethodRE.WaitOne(TimeSpan.FromSeconds(40), true);
+            if (!signalled || !isValidationSuccessful)
             {
                 string error = $"Vial {job.VialAdress.FullAdress} : something went wrong on sampler method checking";
                 PrintEventLogMessage(error);
