@@ -1070,11 +1070,11 @@ namespace Rennodex.Analytic31.Combine.Calculations
 
         /// <summary>
         /// Group row name by carbon count, 6 to 8. Other counts give an empty string, which matches
-        /// no table row. A peak without a formula is not handled here.
+        /// no table row. A peak without a formula also gives an empty string.
         /// </summary>
         public static string GetGroupSynonym(PeakWrapper peak)
         {
-            int carbon = peak.ChemFormula.AtomCount("C");
+            var carbon = peak?.ChemFormula?.AtomCount("C");
 
             switch(carbon)
             {
