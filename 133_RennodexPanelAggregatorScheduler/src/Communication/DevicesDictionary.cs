@@ -29,12 +29,12 @@ namespace Rennodex.Panel.Aggregator.Scheduler.Communication
             {
                 lock (_devices)
                 {
-                    var pair = _devices.FirstOrDefault(d => Equals(key, d.Key));
-                    // An existing pair whose value is null is not removed, so a key can end up
-                    // listed twice; lookups then return the first.
-                    if (pair.Value != null)
+                    var index = _devices.FindIndex(d => Equals(key, d.Key));
+                    // An existing pair for the key is removed, whatever its value, so each key is
+                    // listed at most once.
+                    if (index >= 0)
                     {
-                        _devices.Remove(pair);
+                        _devices.RemoveAt(index);
                     }
                     _devices.Add(new KeyValuePair<T, IPeripheralDevice>(key, value));
                 }                
