@@ -18,7 +18,16 @@ namespace Rennodex.Panel.Aggregator.Scheduler.Communication;
 /// </summary>
 public class DirectPeripheralManager : IPeripheralDeviceManager, IDisposable
 {
-    public IList<KeyValuePair<IPeripheralDevice, IPeripheralPlugin>> Devices => _devs;
+    public IList<KeyValuePair<IPeripheralDevice, IPeripheralPlugin>> Devices
+    {
+        get
+        {
+            lock (_devs)
+            {
+                return _devs.ToList();
+            }
+        }
+    }
 
     public event Action<IPeripheralDeviceManager>? DevicesCollectionChanged;
 
@@ -235,7 +244,11 @@ public class DirectPeripheralManager : IPeripheralDeviceManager, IDisposable
                 // fallback one.
                 if (_devices.TryGetValue(client, out var device))
                 {
-                    var plugin = _devs.FirstOrDefault(d => d.Key == device).Value as IInteractiveCheckSupportPeripheralPlugin;
+                    IInteractiveCheckSupportPeripheralPlugin? plugin;
+                    lock (_devs)
+                    {
+                        plugin = _devs.FirstOrDefault(d => d.Key == device).Value as IInteractiveCheckSupportPeripheralPlugin;
+                    }
                     SendRequest(client, plugin?.GetRequest(client.ToString()!) ?? Request);
 
                     return;
@@ -367,7 +380,10 @@ public class DirectPeripheralManager : IPeripheralDeviceManager, IDisposable
         _devices[sender] = device;
 
         EventsLogger.Debug(this, $"Добавляю подключенное периферийное устройство {configuration.ConnectionParameters}");
-        _devs.Add(new KeyValuePair<IPeripheralDevice, IPeripheralPlugin>(device, plugin));
+        lock (_devs)
+        {
+            _devs.Add(new KeyValuePair<IPeripheralDevice, IPeripheralPlugin>(device, plugin));
+        }
         RaiseDevicesCollectionChanged(this);
 
         return device;
@@ -379,7 +395,10 @@ public class DirectPeripheralManager : IPeripheralDeviceManager, IDisposable
         // same client reuses them.
         _connections.Keys.ProcessAll(c => c.Close());
 
-        _devs.Clear();
+        lock (_devs)
+        {
+            _devs.Clear();
+        }
         RaiseDevicesCollectionChanged(this);
     }
 
