@@ -50,12 +50,18 @@ namespace Rennodex.Panel.Aggregator.Scheduler.Communication
             {
                 return;
             }
-            ((InstrumentPeripheralChannel)device.Device.Communication.Channel).DeInitialize();
-            _devices.TryRemove(param.Id, out device);
-            // If no entry matches, FirstOrDefault yields a default pair whose Remove simply finds
-            // nothing.
-            var entry = _devs.FirstOrDefault(d => d.Key == device.Device);
-            _devs.Remove(entry);
+            lock (_devs)
+            {
+                if (!_devices.TryRemove(param.Id, out device))
+                {
+                    return;
+                }
+                ((InstrumentPeripheralChannel)device.Device.Communication.Channel).DeInitialize();
+                // If no entry matches, FirstOrDefault yields a default pair whose Remove simply finds
+                // nothing.
+                var entry = _devs.FirstOrDefault(d => d.Key == device.Device);
+                _devs.Remove(entry);
+            }
             RaiseDevicesCollectionChanged(this);
         }
 
@@ -68,6 +74,8 @@ namespace Rennodex.Panel.Aggregator.Scheduler.Communication
                 return;
             }
             InstrumentDeviceBundle bundle;
+            lock (_devs)
+            {
             // Data for an already known device is not routed here; this handler only creates
             // devices.
             if (_devices.TryGetValue(param.Id, out bundle))
@@ -104,6 +112,7 @@ namespace Rennodex.Panel.Aggregator.Scheduler.Communication
             ((PeripheralMaster) bundle.Device.Communication.Master).Initialize(_aggregator);
             ((InstrumentPeripheralChannel) bundle.Device.Communication.Channel).Initialize(instrument, param);
             _devs.Add(new KeyValuePair<IPeripheralDevice, IPeripheralPlugin>(bundle.Device, bundle.Plugin));
+            }
             RaiseDevicesCollectionChanged(this);
         }
 
