@@ -117,10 +117,10 @@ namespace Rennodex.Panel.Aggregator.Scheduler.Engines
 
         public void InformNewChromatogram (int chromatogramId, AnalysisTask analysisTask, IAnalysisSampleInfo sampleInfo)
         {
-            // Uses the task's StartChannel here, while registration used
-            // PeripheralSettings.StartChannel. The two must agree or the point is ignored.
-            var calibration = _calibrations[sampleInfo.Project, analysisTask.StartChannel, sampleInfo.Method];
-            if (calibration is null) return;
+            // Uses PeripheralSettings.StartChannel, the same key as registration. Stopped
+            // calibrations have no analyses and ignore the point.
+            var calibration = _calibrations[sampleInfo.Project, analysisTask.PeripheralSettings.StartChannel, sampleInfo.Method];
+            if (calibration is null || calibration.Analyses.Count == 0) return;
 
             if (calibration.IsNew)
             {
