@@ -54,7 +54,7 @@ namespace Rennodex.Panel.Aggregator.Scheduler.Engines
                 if (_scheduler.IsPaused)
                 {
                     _scheduler.IsPaused = false;
-                    _scheduler.CurrentEvent.Engine.Start();
+                    _scheduler.CurrentEvent?.Engine.Start();
                     return;
                 }
                 // An MSD tune running on any instrument blocks the start entirely; IsBusy is not
@@ -409,7 +409,7 @@ namespace Rennodex.Panel.Aggregator.Scheduler.Engines
             var paused = _scheduler.IsPaused;
             _scheduler.IsPaused = false;
             _stopPending = false;
-            if (paused)
+            if (paused && _scheduler.CurrentEvent != null)
             {
                 if (_scheduler.CurrentEvent != null)
                 {
