@@ -34,6 +34,16 @@ namespace Rennodex.Panel.Aggregator.Scheduler.Engines
         {
             _schedulerEvent.UpdateDevices();
 
+            // Resuming after a pause only restarts the processing tasks. Grouping, group actions
+            // and task reset are skipped so progress is kept.
+            if (_isPaused)
+            {
+                _isPaused = false;
+                _schedulerEvent.Tasks.Where(t => t.Status == SchedulerTaskStatus.Processing)
+                    .ProcessAll(t => t.Engine.Start());
+                return;
+            }
+
             // Each project with more than one sample gets a new shared chromatogram group, and a
             // project with a single sample gets none. Samples with an empty project are not
             // grouped.
@@ -63,16 +73,6 @@ namespace Rennodex.Panel.Aggregator.Scheduler.Engines
 
             var parentScheduler = _schedulerEvent.GetParent<Model.Scheduler>();
 
-            // Resuming after a pause only restarts the processing tasks. Grouping, group actions
-            // and task reset are skipped so progress is kept.
-            if (_isPaused)
-            {
-                _isPaused = false;
-                _schedulerEvent.Tasks.Where(t => t.Status == SchedulerTaskStatus.Processing)
-                    .ProcessAll(t => t.Engine.Start());
-                return;
-            }
-
             // Sync lines with no points would never synchronize anything, so they are dropped
             // before the run.
             _schedulerEvent.SyncLines.Where(sl => sl.SyncPoints.Count == 0).ToArray().ProcessAll(sl => _schedulerEvent.SyncLines.Remove(sl));
@@ -85,6 +85,7 @@ namespace Rennodex.Panel.Aggregator.Scheduler.Engines
                 if (result == null)
                 {
                     parentScheduler.Engine.Stop(true);
+                    return;
                 }
             }
 
