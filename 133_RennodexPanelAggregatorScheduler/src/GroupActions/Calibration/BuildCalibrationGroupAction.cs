@@ -143,7 +143,9 @@ namespace Rennodex.Panel.Aggregator.Scheduler.GroupActions.Calibration
 
             // Looks up each task's calibration by its first sample info. Only element 0 is used
             // below, and it is null if that task was not registered by BeginNewCalibration.
-            var calibrations = this.Tasks.OfType<AnalysisTask>().Select((schedulerTask, index) => scheduler.Calibrations[schedulerTask, schedulerTask.SampleInfos[0]]).ToArray();
+            var calibrations = this.Tasks.OfType<AnalysisTask>().OrderBy(t => GetIndex(t)).Where(t => t.IsActive).Select((schedulerTask, index) => scheduler.Calibrations[schedulerTask, schedulerTask.SampleInfos[0]]).ToArray();
+            if (calibrations.Length == 0 || calibrations[0] is null)
+                return result;
 
             // Only the first calibration is checked. A dynamic method id that does not parse is
             // sent as -1.
