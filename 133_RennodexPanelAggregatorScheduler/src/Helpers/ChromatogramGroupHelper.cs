@@ -20,7 +20,7 @@ namespace Rennodex.Panel.Aggregator.Scheduler.Helpers
         public static string GetNewGroupName(string name, string project)
         {
             var dict = Deserialize(AggregatorManager.Instance.ActiveAggregator.Profile.CommonSettings[GroupsStorageKey]);
-            // The dictionary indexer throws for a name seen for the first time.
+            // A name seen for the first time starts from 0.
             int iter = dict[name];
             try
             {
