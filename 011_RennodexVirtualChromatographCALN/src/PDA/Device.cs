@@ -231,6 +231,18 @@ namespace Rennodex.VirtualChromatograph.CALNOREN.PDA
             }
         }
 
+        void ParseFrame()
+        {
+            try
+            {
+                _parse();
+            }
+            catch (Exception e)
+            {
+                EventsLogger.Error(this, e, "Parse frame");
+            }
+        }
+
         protected virtual void ConnectionDataReceived(Stream inStream)
         {
             // This is the same lock that ParameterChanged and EnqueuePacket take, so parsing and
@@ -254,7 +266,7 @@ namespace Rennodex.VirtualChromatograph.CALNOREN.PDA
                             _prevBytesRead += inStream.Read(_inBuffer, _prevBytesRead, _inBuffer.Length - _prevBytesRead);
                             if (_prevBytesRead < _inBuffer.Length)
                                 return;
-                            _parse();
+                            ParseFrame();
                         }
 
                         int bytesRead;
@@ -266,7 +278,7 @@ namespace Rennodex.VirtualChromatograph.CALNOREN.PDA
                             if (_inBuffer.Length != bytesRead)
                                 break;
 
-                            _parse();
+                            ParseFrame();
                         }
 
                         // The input is cut into fixed 824-byte frames. A short read is kept at the
@@ -277,6 +289,7 @@ namespace Rennodex.VirtualChromatograph.CALNOREN.PDA
                     }
                     catch (Exception e)
                     {
+                        _prevBytesRead = 0;
                         EventsLogger.Error(this, e, "{27CC484E-C44B-48A8-A034-BCFFAC7AB3F9}");
                     }
                 }
@@ -362,6 +375,7 @@ namespace Rennodex.VirtualChromatograph.CALNOREN.PDA
         {
             // Each new connection restarts the start-up sequence from its first step.
             _isInitPacketsSent = 0;
+            _prevBytesRead = 0;
             // вызываем непрерывно
             _tmr = new Timer(OnTimer, this, 0, 1000);
         }
