@@ -660,10 +660,6 @@ namespace Rennodex.VirtualChromatograph.CALNOREN.PDA
         private void _Serialize(WriterWrapper wrapper)
         {
             var code = ((IPacket)this).Code;
-            // This is called on top of the base.Serialize already done in the public Serialize, so
-            // for a writer the header goes through base.Serialize twice before the band width and
-            // padding are added.
-            base.Serialize(wrapper);
             if (0x13 == code)
             {
                 wrapper.AsSingle(() => BandWidth, v => BandWidth = v);
