@@ -653,14 +653,12 @@ internal class StatusInfoPacket : HeaderPacket
     }
 
     /// <summary>
-    /// The code is captured before the second base.Serialize call. Serialize has already written
-    /// the header once before calling this method, so here the header is written a second time
-    /// ahead of the payload.
+    /// Serialize has already written the header before calling this method, so only the payload
+    /// and the padding follow.
     /// </summary>
     private void _Serialize(WriterWrapper wrapper)
     {
         var code = ((IPacket) this).Code;
-        base.Serialize(wrapper);
         switch (code)
         {
             case 0x13:
