@@ -110,15 +110,32 @@ namespace Rennodex.VirtualChromatograph.CALNOREN.PDA
         /// <summary>
         /// This builds a write packet for one parameter group, copying the group's configured
         /// values from outer when outer is given. The base is first set to the full write code 0x29
-        /// with 0x2d. WriteMWaves, WriteSw1, WriteSw2, WriteDa1 and WriteDa2 then re-initialise it
-        /// to their own code. Every other mode, read modes included, is left as the full write
-        /// packet.
+        /// with 0x2d. The section write modes and the read modes then re-initialise it to their own
+        /// code. WriteAll is left as the full write packet.
         /// </summary>
         public ParametersPacket(Mode mode, ParametersPacket outer = null)
             : base(0x29, 0x2d, "ParametersPacket")
         {
             switch (mode)
             {
+                case Mode.ReadAll:
+                    Init(0x28, 0x2d, "ParametersPacket");
+                    break;
+                case Mode.ReadMWaves:
+                    Init(0x48, 0x08, "ParametersPacket");
+                    break;
+                case Mode.ReadSw1:
+                    Init(0x42, 0x07, "ParametersPacket");
+                    break;
+                case Mode.ReadSw2:
+                    Init(0x43, 0x07, "ParametersPacket");
+                    break;
+                case Mode.ReadDa1:
+                    Init(0x44, 0x04, "ParametersPacket");
+                    break;
+                case Mode.ReadDa2:
+                    Init(0x45, 0x04, "ParametersPacket");
+                    break;
                 case Mode.WriteMWaves:
                     Init(0x39, 0x08, "ParametersPacket");
                     if (outer != null)
