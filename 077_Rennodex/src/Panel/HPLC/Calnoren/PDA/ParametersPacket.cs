@@ -35,8 +35,8 @@ namespace Rennodex.Panel.HPLC.Calnoren.PDA
         }
 
         /// <summary>
-        /// Only the Write* members get their own code in the constructor. Every other member leaves
-        /// the packet at code 41 with a count of 45.
+        /// Every member but WriteAll gets its own code in the constructor; WriteAll leaves the packet
+        /// at code 41 with a count of 45.
         /// </summary>
         public enum Mode { ReadAll, WriteAll, ReadMWaves, WriteMWaves, ReadSw1, WriteSw1, ReadSw2, WriteSw2, ReadDa1, WriteDa1, ReadDa2, WriteDa2 }
 
@@ -167,8 +167,8 @@ namespace Rennodex.Panel.HPLC.Calnoren.PDA
 
         /// <summary>
         /// Starts as a full write (41, count 45), and Init then replaces code and count for the
-        /// partial writes. The counts match the fields each branch sends: 8 wavelengths, 7 switch
-        /// fields and 4 analog-output fields. Only the C values are copied from outer.
+        /// reads and the partial writes. The counts match the fields each branch sends: 8
+        /// wavelengths, 7 switch fields and 4 analog-output fields. Only the C values are copied from outer.
         /// _BeforeSerialize moves them into the M fields when the packet is written, so there is no
         /// need to fill M here. A null outer sends whatever defaults these arrays hold, which is
         /// zero for new arrays.
@@ -177,6 +177,24 @@ namespace Rennodex.Panel.HPLC.Calnoren.PDA
         {
             switch (mode)
             {
+                case Mode.ReadAll:
+                    Init(40, 45, nameof(ParametersPacket));
+                    break;
+                case Mode.ReadMWaves:
+                    Init(72, 8, nameof(ParametersPacket));
+                    break;
+                case Mode.ReadSw1:
+                    Init(66, 7, nameof(ParametersPacket));
+                    break;
+                case Mode.ReadSw2:
+                    Init(67, 7, nameof(ParametersPacket));
+                    break;
+                case Mode.ReadDa1:
+                    Init(68, 4, nameof(ParametersPacket));
+                    break;
+                case Mode.ReadDa2:
+                    Init(69, 4, nameof(ParametersPacket));
+                    break;
                 case Mode.WriteMWaves:
                     // After this, the constructor reports code 57, and both _BeforeSerialize and
                     // _Serialize branch on that code.
