@@ -172,7 +172,7 @@ namespace Rennodex.Panel.HPLC.Rennodex.Pump
 
                 if (count > 0 && _mode1Packets.Count == 0) _mode1Packets.Add(new ModeIPacket());
 
-                for (var i = 0; i < value.Count; i += 4)
+                for (var i = 0; i < value.Count && i / 4 < _mode1Packets.Count; i += 4)
                 {
                     var k = i / 4;
                     if (count > i + 0) _mode1Packets[k].Time = value[i + 0];
@@ -232,7 +232,7 @@ namespace Rennodex.Panel.HPLC.Rennodex.Pump
 
                 if (count > 0 && _mode1Packets.Count == 0) _mode1Packets.Add(new ModeIPacket());
 
-                for (var i = 0; i < value.Count; i += 2)
+                for (var i = 0; i < value.Count && i / 2 < _mode1Packets.Count; i += 2)
                 {
                     var k = i / 2;
                     if (count > i + 0) _mode1Packets[k].Time = value[i + 0];
