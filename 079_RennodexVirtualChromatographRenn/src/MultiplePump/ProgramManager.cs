@@ -166,7 +166,7 @@ namespace Rennodex.VirtualChromatograph.Rennodex.MultiplePump
                     _mode1Packets2.RemoveAt(_mode1Packets2.Count - 1);
 
                 var flow = 0.0;
-                for (var i = 0; i < value.Length; i += 10)
+                for (var i = 0; i + 9 < value.Length; i += 10)
                 {
                     var j = i / 10;
                     if (count > i)
@@ -260,7 +260,7 @@ namespace Rennodex.VirtualChromatograph.Rennodex.MultiplePump
             while (count / 4 < mode2Packets.Count)
                 mode2Packets.RemoveAt(mode2Packets.Count - 1);
 
-            for (var i = 0; i < value.Length; i += 4)
+            for (var i = 0; i + 3 < value.Length; i += 4)
             {
                 var j = i / 4;
                 if (count > i)
