@@ -283,7 +283,7 @@ namespace Rennodex.VirtualChromatograph.Rennodex.Oven
             var count = program.Count / 2;
             // Byte counter and (byte) casts limit this to 255 floats; past that i wraps and the
             // loop does not end.
-            for (byte i = 0; i < program.Count; i += 2)
+            for (byte i = 0; i + 1 < program.Count; i += 2)
             {
                 lock (_syncReceive)
                 {
@@ -316,7 +316,7 @@ namespace Rennodex.VirtualChromatograph.Rennodex.Oven
         private void SendValverProgram(ValveModePacket packet, IList<float> program)
         {
             var count = program.Count / 2;
-            for (byte i = 0; i < program.Count; i += 2)
+            for (byte i = 0; i + 1 < program.Count; i += 2)
             {
                 lock (_syncReceive)
                 {
