@@ -1,8 +1,10 @@
 using System.Net;
 using System.Net.Sockets;
 using Rennodex.Panel.Common;
+using Rennodex.Panel.HPLC.Calnoren.Helpers;
 using Xunit;
 using Oven = Rennodex.Panel.HPLC.Calnoren.Oven9030;
+using Pda = Rennodex.Panel.HPLC.Calnoren.PDA;
 
 namespace Rennodex.Tests.Plugins;
 
@@ -76,6 +78,63 @@ public class CalnorenPluginTests
     }
 
     /// <summary>
+    /// The setup packet (code 0x00090002) that RunMethod sends announces every step after the
+    /// initial event: a program of two steps has one event packet, and ProgramCount is 1.
+    /// </summary>
+    [Fact]
+    public void RunMethodAnnouncesEveryProgramStep()
+    {
+        using var device = new FakeDevice();
+        var oven = (Oven.Instrument)device.Instrument;
+        oven.Program = new List<float> { 0, 40, 0, 0, 5, 50, 0, 0 };
+        // RunMethod waits for confirmations the stand-in does not send.
+        Task.Run(() => oven.RunMethod());
+
+        var setup = device.ReadFrames().First(f => BitConverter.ToUInt32(f, 8) == 0x0009_0002 && f.Length > 24);
+        Assert.Equal(1u, BitConverter.ToUInt32(setup, 24 + 4));
+    }
+
+    /// <summary>
+    /// The detector's set-bandwidth frame carries its 24-byte header once, the bandwidth right
+    /// after it, and is padded to 824 bytes.
+    /// </summary>
+    [Fact]
+    public void PdaSetBandwidthFrameHasOneHeader()
+    {
+        var stream = new MemoryStream();
+        new Pda.StatusInfoPacket(null, 5).Serialize(new WriterWrapper(new BinaryWriter(stream)));
+
+        var frame = stream.ToArray();
+        Assert.Equal(824, frame.Length);
+        Assert.Equal(5f, BitConverter.ToSingle(frame, 24));
+    }
+
+    /// <summary>
+    /// A detector status frame (code 0x26) that cannot be turned into a stage does not cost the
+    /// frame that follows it in the same read: that one, reporting a leak, sets the Error stage.
+    /// </summary>
+    [Fact]
+    public void PdaStatusFrameAfterUnreadableOneInSameReadSetsStage()
+    {
+        using var device = new FakeDevice(new Pda.Plugin());
+        device.Send(PdaStatusFrame(99).Concat(PdaStatusFrame(1)).ToArray());
+
+        var instrument = (ISingleStartInstrument)device.Instrument;
+        Assert.True(SpinWait.SpinUntil(() => instrument.InstrumentStage == Rennodex.Panel.Common.Primitives.InstrumentStage.Error, 5000));
+    }
+
+    /// <summary>
+    /// An 824-byte status frame of the detector with the fault code (a float at 92) set.
+    /// </summary>
+    private static byte[] PdaStatusFrame(float faultStatus)
+    {
+        var frame = new byte[824];
+        BitConverter.GetBytes(0x26u).CopyTo(frame, 0);
+        BitConverter.GetBytes(faultStatus).CopyTo(frame, 92);
+        return frame;
+    }
+
+    /// <summary>
     /// Header (length, device id, code, event index, slot offset, slot length; uint32 each) and the
     /// packet body.
     /// </summary>
@@ -86,17 +145,17 @@ public class CalnorenPluginTests
     }
 
     /// <summary>
-    /// Loopback stand-in for the oven, reached over TCP.
+    /// Loopback stand-in for the oven (or another device), reached over TCP.
     /// </summary>
     private sealed class FakeDevice : IDisposable
     {
         private readonly TcpListener _listener = new TcpListener(IPAddress.Loopback, 0);
         private readonly TcpClient _client;
 
-        public FakeDevice()
+        public FakeDevice(IPlugin? plugin = null)
         {
             _listener.Start();
-            Instrument = new Oven.Plugin().GetInstrument();
+            Instrument = (plugin ?? new Oven.Plugin()).GetInstrument();
             Instrument.Initialize(new InstrumentSettings());
             Instrument.Connect(new ConnectionParameters
             {

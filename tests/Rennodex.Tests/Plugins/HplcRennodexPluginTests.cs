@@ -86,6 +86,17 @@ public class HplcRennodexPluginTests
     }
 
     /// <summary>
+    /// A switch program whose last step is incomplete keeps its whole steps and drops the rest.
+    /// </summary>
+    [Fact]
+    public void ExtSwitchProgramWithPartialLastStepKeepsWholeSteps()
+    {
+        var manager = new Pump.ProgramManager { ExtSwitchProgram = new List<double> { 0, 1, 0, 1, 5, 0 } };
+
+        Assert.Equal(new List<double> { 0, 1, 0, 1 }, manager.ExtSwitchProgram);
+    }
+
+    /// <summary>
     /// Packet id, then the packet's own layout, framed as the instrument frames what it sends.
     /// </summary>
     private static byte[] Frame(byte id, IBinarySerializable packet)
