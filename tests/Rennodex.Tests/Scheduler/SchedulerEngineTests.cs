@@ -1,4 +1,6 @@
 using System.Collections.ObjectModel;
+using System.Reflection;
+using Rennodex.Panel.Common.Primitives.Helpers;
 using Rennodex.Panel.Aggregator.Scheduler.Model;
 using Rennodex.Panel.Aggregator.Scheduler.Proxy;
 using Xunit;
@@ -35,6 +37,67 @@ public class SchedulerEngineTests
         public override SchedulerTask CreateInstance() => throw new NotSupportedException();
         public override void Dispose() { }
         public override SchedulerTaskProxy GetTaskProxy() => throw new NotSupportedException();
+    }
+
+    /// <summary>
+    /// A group action whose run fails, as one that cannot set up its calibration does.
+    /// </summary>
+    private class FailingAction : SchedulerGroupAction
+    {
+        public override uint ColorId => 0;
+        public override string Name => nameof(FailingAction);
+        public override string Icon => "";
+        public override string DisabledIcon => "";
+        public override string Id => nameof(FailingAction);
+        public override SchedulerGroupAction CreateInstance() => new FailingAction();
+        public override SchedulerGroupAction Run() => null;
+        public override SchedulerGropActionCalcResult ConfirmCompletion() => new();
+        public override void LoadFromJsonString(string json) { }
+        public override string SaveToJsonString() => "";
+    }
+
+    /// <summary>
+    /// A plan; its calibration engine takes the auth and DB addresses from the command line when it
+    /// is made, and nothing answers there.
+    /// </summary>
+    private static Rennodex.Panel.Aggregator.Scheduler.Model.Scheduler NewScheduler()
+    {
+        var parameters = (Dictionary<string, string>)typeof(CommandLine)
+            .GetField("Params", BindingFlags.NonPublic | BindingFlags.Static)!.GetValue(null)!;
+        parameters.TryAdd("auth_url", "http://127.0.0.1:9");
+        parameters.TryAdd("db_url", "http://127.0.0.1:9");
+        return new Rennodex.Panel.Aggregator.Scheduler.Model.Scheduler();
+    }
+
+    [Fact]
+    public void AFailedGroupActionStopsThePlanBeforeTheEventsTasksRun()
+    {
+        var runs = 0;
+        var task = new ServiceTask(() => { Interlocked.Increment(ref runs); return true; }) { IsActive = true };
+        task.GroupActions.Add(nameof(FailingAction));
+        var schedulerEvent = new SchedulerEvent();
+        schedulerEvent.GroupActions.Add(new FailingAction());
+        schedulerEvent.Tasks.Add(task);
+        var scheduler = NewScheduler();
+        scheduler.Events.Add(schedulerEvent);
+
+        var run = Task.Run(() => schedulerEvent.Engine.Start());
+
+        Assert.True(run.Wait(TimeSpan.FromSeconds(30)), "the event engine did not return");
+        Assert.Equal(0, runs);
+        Assert.NotEqual(SchedulerTaskStatus.Finished, task.Status);
+    }
+
+    [Fact]
+    public void APlanPausedBetweenEventsResumes()
+    {
+        var scheduler = NewScheduler();
+        scheduler.IsBusy = true;
+        scheduler.IsPaused = true;
+
+        scheduler.Engine.Start();
+
+        Assert.False(scheduler.IsPaused);
     }
 
     [Fact]
