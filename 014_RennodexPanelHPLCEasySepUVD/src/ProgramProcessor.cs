@@ -28,6 +28,7 @@ namespace Rennodex.Panel.HPLC.EasySep.UVD
 			_program = program;
 			_stopWatch.Restart();
 			_index = -1;
+			_started = false;
 			if (_program.Length < 2) return;
 
 			_index = 1;
