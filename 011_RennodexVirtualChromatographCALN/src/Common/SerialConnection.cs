@@ -51,6 +51,11 @@ namespace Rennodex.VirtualChromatograph.CALNOREN.Common
                 if (_isText)
                 {
                     var bytes = System.Text.Encoding.ASCII.GetBytes(_serialPort.ReadLine());
+                    while (_serialPort.BytesToRead > 0)
+                    {
+                        RaiseDataReceived(new MemoryStream(bytes));
+                        bytes = System.Text.Encoding.ASCII.GetBytes(_serialPort.ReadLine());
+                    }
                     result = new MemoryStream();
                     result.Write(bytes, 0, bytes.Length);
                 }
