@@ -231,8 +231,7 @@ namespace Rennodex.GCEmulator.Communication
                     return;
                 }                    
                 
-                // Reads of 4 bytes or fewer are dropped without raising DataReceived.
-                if (bytesRead > 4)
+                if (bytesRead > 0)
                 {
                     // The bytes are copied into a stream positioned at 0, so handlers read from
                     // the start. The stream is disposed once the handlers return, so they must not
