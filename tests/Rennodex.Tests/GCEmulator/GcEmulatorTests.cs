@@ -157,4 +157,36 @@ public class GcEmulatorTests
         var startChannel = Assert.Single(devices);
         Assert.Equal(0.25, Convert.ToDouble(startChannel.Params["H", 1, "AnalysisTime"].Assigned));
     }
+
+    [Fact]
+    public void ServerPassesReadOfFewBytesToDataReceived()
+    {
+        var listener = new TcpListener(IPAddress.Loopback, 0);
+        listener.Start();
+        var port = ((IPEndPoint)listener.LocalEndpoint).Port;
+        listener.Stop();
+        var server = new Rennodex.GCEmulator.Communication.MultithreadedServer { Ip = IPAddress.Loopback, Port = port };
+        var received = new ConcurrentQueue<byte>();
+        server.DataReceived += (stream, _) =>
+        {
+            int b;
+            while ((b = stream.ReadByte()) >= 0)
+                received.Enqueue((byte)b);
+        };
+        server.Open();
+        try
+        {
+            using var client = new TcpClient();
+            client.Connect(IPAddress.Loopback, port);
+            // The tail of a frame (its CRC and end byte) can come in a read of its own.
+            client.GetStream().Write(new byte[] { 0x12, 0x34, 0xC1 });
+
+            Assert.True(SpinWait.SpinUntil(() => received.Count == 3, TimeSpan.FromSeconds(5)), "the three bytes did not reach DataReceived");
+            Assert.Equal(new byte[] { 0x12, 0x34, 0xC1 }, received.ToArray());
+        }
+        finally
+        {
+            server.Close();
+        }
+    }
 }

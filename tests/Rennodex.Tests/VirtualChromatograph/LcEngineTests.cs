@@ -190,5 +190,22 @@ namespace Rennodex.Tests.VirtualChromatograph
             Assert.StartsWith("LC-", Assert.Single(commands, c => c.Param.Id == "SerialNumber").Data.Item.ToString());
             Assert.Equal(4, Assert.Single(commands, c => c.Param.Id == "IPAddr").Data.Items.Count);
         }
+
+        [Fact]
+        public void SamplesProcessor_OutputRateRaisedMidGroup_KeepsAveragingSamples()
+        {
+            var averages = new List<float>();
+            // 100 Hz readings averaged to 10 Hz: groups of ten.
+            var processor = new Rennodex.VirtualChromatograph.EasySep.Helpers.SamplesProcessor(10, 100, 10) { SamplesReaded = s => averages.AddRange(s) };
+            processor.WriteSamples(new float[] { 1, 1, 1, 1, 1 });
+
+            // At 50 Hz the groups are of two readings.
+            processor.SetFrequency(50);
+            processor.WriteSamples(Enumerable.Repeat(2f, 100).ToArray());
+
+            Assert.Equal(50, averages.Count);
+            Assert.Equal(1f, averages[0]);
+            Assert.All(averages.Skip(1), a => Assert.Equal(2f, a));
+        }
     }
 }
