@@ -250,6 +250,7 @@ namespace MI_01.Calc.GradCheck
             var isNameSort = false;
             HaveRemarksStandartSamples = false;
             HaveGradCheckRemark        = false;
+            HaveKoeffRemark            = false;
             // Acceptance is the AND of all components, so an empty component list counts as
             // acceptable. The remark flags are the OR of all components.
             IsGradOk = true;
@@ -259,8 +260,6 @@ namespace MI_01.Calc.GradCheck
                 comp.Calc();
                 HaveRemarksStandartSamples |= comp.HaveStandartSamplesRemark;
                 HaveGradCheckRemark        |= comp.HaveGradCheckRemark;
-                // HaveKoeffRemark is not reset here, so it keeps any true value from an earlier
-                // call on the same instance.
                 HaveKoeffRemark |= comp.HaveKoeffRemark;
                 IsGradOk                   &= comp.IsGradOk;
                 // Sorting happens only if at least one component has a non-NaN Double0. Components
