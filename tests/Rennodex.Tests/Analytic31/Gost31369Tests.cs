@@ -46,5 +46,14 @@ namespace Rennodex.Tests.Analytic31
             Assert.Equal(0.002, methane.ConcMolar.Delta, 12);
             Assert.Equal(0.002 * (16 / (0.9 * 16 + 0.1 * 30)) / 1.0, methane.ConcMass.Delta, 12);
         }
+
+        [Fact]
+        public void DensityInPoundsPerCubicFoot_DividedBy16_018()
+        {
+            // 1 lb/ft³ is 16.018 kg/m³, so 0.7 kg/m³ is 0.0437 lb/ft³ (rounded by the 0.01 delta).
+            var param = new Gost31369Param(0.7, 0.01, "lb/ft³", Gost31369ParamsRounding.None);
+
+            Assert.Equal(0.0437, param.Result.Value, 4);
+        }
     }
 }

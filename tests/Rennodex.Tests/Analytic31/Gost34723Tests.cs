@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using Rennodex.Analytic31.Combine.Base;
 using Rennodex.Analytic31.Combine.Calculations;
 using Rennodex.Chromatogram.Model;
+using Rennodex.Chromatogram.Model.Helpers;
 using Xunit;
 using ChromatogramModel = Rennodex.Chromatogram.Model.Chromatogram;
 
@@ -63,6 +64,21 @@ namespace Rennodex.Tests.Analytic31
             // No usable point: the factor stays NaN and the equation is shown as "-".
             Assert.True(double.IsNaN(empty.Koeffs[0]));
             Assert.Equal("-", empty.Equation[0]);
+        }
+
+        [Fact]
+        public void SampleVolume_TakenFromTheRunWithSameNumberAndDate()
+        {
+            // Two runs numbered 1 on different days; the peak belongs to the second one (1 ml).
+            var other = new ChromatogramModel { Number = 1, AnalyseDate = new DateTime(2024, 5, 6, 7, 8, 9) };
+            other.Sample.Volume = new DeltaValue(0.5);
+            var own = new ChromatogramModel { Number = 1, AnalyseDate = new DateTime(2024, 5, 7, 7, 8, 9) };
+            own.Sample.Volume = new DeltaValue(1.0);
+            var peak = new PeakWrapper { Name = "сероводород", ChromNumber = 1, ChromDate = own.AnalyseDate };
+
+            Gost34723_2021ext.GetAdditionalExtrasExpressions(new List<PeakWrapper> { peak }, new List<ChromatogramModel> { own, other });
+
+            Assert.Equal(1.0, peak.Extras.GetExtraValue(Gost34723_2021ext.Id + "Volume", double.NaN));
         }
     }
 }
