@@ -59,6 +59,29 @@ namespace Rennodex.Tests.Net48.Analytic31
         }
 
         [Fact]
+        public void FastPackage_PeakWithoutCalibration_LoadsBack()
+        {
+            var package = Package(i => 1000 + i % 7, 600, 5);
+            package.Chromatogram.Channels[0].Peaks.Add(new Peak { Name = "unknown" });
+            package.Chromatogram.Channels[0].Peaks.Add(new Peak { Name = "methane", CalibrationFunc = new AverageCalibrationFunction { K = 0.075 } });
+            var file = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".chr");
+            try
+            {
+                BinPackage.SavePackageEx(package, file);
+                var loaded = BinPackage.LoadPackageEx(file);
+
+                var peaks = loaded.Chromatogram.Channels.Single().Peaks;
+                Assert.Equal(new[] { "unknown", "methane" }, peaks.Select(p => p.Name));
+                Assert.Null(peaks[0].CalibrationFunc);
+                Assert.Equal(0.075, ((AverageCalibrationFunction)peaks[1].CalibrationFunc).K);
+            }
+            finally
+            {
+                File.Delete(BinPackage.GetFastFileName(file));
+            }
+        }
+
+        [Fact]
         public void FastPackage_MissingFile_GivesNull()
         {
             Assert.Null(BinPackage.LoadPackageEx(Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".chr")));
