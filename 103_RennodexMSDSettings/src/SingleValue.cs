@@ -95,8 +95,7 @@ namespace Rennodex.MSD.Settings
         {
             if (formatProvider.IsNull())
                 formatProvider = System.Globalization.CultureInfo.InvariantCulture;
-            // A null format would throw here.
-            switch (format.ToUpperInvariant())
+            switch ((format ?? String.Empty).ToUpperInvariant())
             {
                 case PMass:
                 case PRangeMass:
