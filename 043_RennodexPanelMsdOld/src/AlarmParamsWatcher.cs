@@ -13,21 +13,29 @@ namespace Rennodex.Panel.MsdOld
 
 		public void UpdateParam(ParamPropertyWrapper param)
 		{
-			if (!_params.TryGetValue(param, out Timer prevTimer))
+			lock (_params)
 			{
-				_params[param] = prevTimer = new Timer(state =>
+				if (!_params.TryGetValue(param, out Timer prevTimer))
 				{
-					// Runs on a thread-pool thread once the timer fires; the reading leaves its
-					// owner before its dictionary entry and timer are released.
-					param.Owner.RemoveParam(param);
-					_params.TryRemove(param, out Timer timer);
-					timer?.Dispose();
-				});
-			}
+					_params[param] = prevTimer = new Timer(state =>
+					{
+						// Runs on a thread-pool thread once the timer fires; only the timer still
+						// registered for the reading removes it, its entry and itself.
+						lock (_params)
+						{
+							if (!_params.TryGetValue(param, out Timer timer) || timer != state)
+								return;
+							param.Owner.RemoveParam(param);
+							_params.TryRemove(param, out timer);
+							timer.Dispose();
+						}
+					});
+				}
 
-			// Rearms the one-shot timer on every refresh (period 0 means no repeat), so a reading
-			// is dropped 3000 ms after its last update.
-			prevTimer.Change(Interval, 0);
+				// Rearms the one-shot timer on every refresh (period 0 means no repeat), so a reading
+				// is dropped 3000 ms after its last update.
+				prevTimer.Change(Interval, 0);
+			}
 		}
 
 		public ParamPropertyWrapper[] Params => _params.Keys.ToArray();
