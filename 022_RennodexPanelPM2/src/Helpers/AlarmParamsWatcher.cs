@@ -16,11 +16,14 @@ internal class AlarmParamsWatcher
             if (!_params.TryGetValue(param, out var timer))
             {
                 // The timer callback runs on a pool thread and changes the dictionary under the same lock.
-                _params[param] = timer = new Timer(_ =>
+                _params[param] = timer = new Timer(state =>
                 {
-                    param.Owner.RemoveParam(param);
                     lock (_params)
                     {
+                        // Only the timer still registered for the parameter removes it.
+                        if (!_params.TryGetValue(param, out var t) || t != state)
+                            return;
+                        param.Owner.RemoveParam(param);
                         _params.Remove(param);
                     }
                 });
