@@ -86,5 +86,30 @@ namespace Rennodex.Tests.Net48.Msd
                 File.Delete(file);
             }
         }
+
+        [Fact]
+        public void DataWithAnAddedReferenceKeepsItsStreamUntilTheLastHolderDisposesIt()
+        {
+            var file = Path.Combine(Path.GetTempPath(), "msd-" + Guid.NewGuid().ToString("N") + MsdStorage.MSDExtension);
+            try
+            {
+                using (var writer = new MsdScanFileWriter(file, new MSDSettings { TypeRegistration = TypeRegistration.Centroid }, "method text", false))
+                {
+                    writer.Writer.WriteCentroid(60f, new[] { 1000f }, new[] { 69f }, 0, 0);
+                }
+
+                var data = MsdStorage.LoadFromFile(file);
+                data.AddReference();
+                data.Dispose();
+                Assert.False(data.IsDisposed);
+                Assert.Single(data.MsdScans.ToArray());
+                data.Dispose();
+                Assert.True(data.IsDisposed);
+            }
+            finally
+            {
+                File.Delete(file);
+            }
+        }
     }
 }

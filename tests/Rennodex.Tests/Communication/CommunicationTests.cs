@@ -172,6 +172,39 @@ public class CommunicationTests
     }
 
     [Fact]
+    public void ForwardingProxyClosesTheUpstreamConnectionWhenTheClientLeaves()
+    {
+        var upstream = new TcpListener(IPAddress.Loopback, 0);
+        upstream.Start();
+        var proxy = new global::TcpProxy(FreeTcpPort(), "127.0.0.1", ((IPEndPoint)upstream.LocalEndpoint).Port);
+        new Thread(proxy.Start) { IsBackground = true }.Start();
+        try
+        {
+            TcpClient client = null;
+            Assert.True(SpinWait.SpinUntil(() =>
+            {
+                client = new TcpClient();
+                try { client.Connect(IPAddress.Loopback, proxy.ListenPort); return true; }
+                catch (SocketException) { client.Dispose(); return false; }
+            }, 10000));
+            using var accepted = upstream.AcceptTcpClient();
+            var upstreamStream = accepted.GetStream();
+            upstreamStream.ReadTimeout = 10000;
+            client.GetStream().Write(new byte[] { 1 });
+            Assert.Equal(1, upstreamStream.ReadByte());
+
+            client.Close();
+
+            Assert.Equal(-1, upstreamStream.ReadByte());
+        }
+        finally
+        {
+            proxy.Stop();
+            upstream.Stop();
+        }
+    }
+
+    [Fact]
     public void FrameOfPayload01IsTheSchedulerProbeRequest()
     {
         // DirectPeripheralManager sends { 0xC0, 0x01, 0xF1, 0xE1, 0xC1 } as its identification request.

@@ -46,5 +46,18 @@ namespace Rennodex.Tests.PanelCommon
             Assert.Equal(commands.Select(c => c.ToString()), read.Select(c => c.ToString()));
             Assert.Equal(0, serializer.ParseErrors);
         }
+
+        [Fact]
+        public void FloatCommand_WrittenAndReadBack()
+        {
+            var serializer = new CommandSerializer();
+            var command = new Command { Device = new Device { Id = "C", Number = 1 }, Param = new Rennodex.Panel.CommonPM3.Param { Id = "Temp", Type = ParamType.Config }, Data = new Data { Type = DataType.Float, Item = 40.5 } };
+            using var stream = new MemoryStream();
+            serializer.WriteCommand(command, stream);
+
+            var read = Assert.Single(serializer.ReadCommands(stream.ToArray()));
+
+            Assert.Equal(40.5, Convert.ToDouble(read.Data.Item));
+        }
     }
 }
