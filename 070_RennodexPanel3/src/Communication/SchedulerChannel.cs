@@ -624,7 +624,7 @@ namespace Rennodex.Panel3.Communication {
         var task = GetTask<AnalysisTask>(eventId, taskId);
 				if (task == null || task.SampleInfos.Count < 2)
 					continue;
-        AnalysisSampleInfo?[]? sampleInfos = task?.SampleInfos.Where(si => sampleInfoIds.Contains(si.Id)).ToArray();
+        AnalysisSampleInfo?[]? sampleInfos = task?.SampleInfos.Where(si => sampleInfoIds.Contains(si.Id)).Take(task.SampleInfos.Count - 1).ToArray();
         foreach (AnalysisSampleInfo? item in sampleInfos!) {
           if (item == null)
             return false;
