@@ -328,6 +328,69 @@ public sealed class Panel3ServerTests : IDisposable
     }
 
     /// <summary>
+    /// The upper server lists the only diagnostic channel of a profile with one detector.
+    /// </summary>
+    [Fact]
+    public async Task Diagnostics_TheUpperServerListsTheOnlyChannelOfAProfileWithOneDetector()
+    {
+        var upper = Start("/Main", $"Port={FreePort()}", "PortRange=6000-6999", $"data_dir={Path.Combine(_dataDir, "upper")}");
+        await upper.GetString("/ServerInfo");
+        var (main, slave, _, _, _) = await StartEmulatorAndProfile(1, "/Main", $"pnl_url={upper.Url}");
+        var profileId = (await main.GetJson("/profileManager/profiles"))[0].GetProperty("id").GetString();
+        using (var request = new HttpRequestMessage(HttpMethod.Post, slave.Url + "/aggregatorRest/start?channel=0"))
+        {
+            request.Headers.TryAddWithoutValidation("Authorization", await Login("operator"));
+            Assert.Equal(HttpStatusCode.OK, (await PanelProcess.Http.SendAsync(request)).StatusCode);
+        }
+        await Task.Delay(3000);
+
+        var channels = await upper.GetJson($"/diagnostic/channels?profileId={profileId}");
+        Assert.Equal(new[] { "PM3_1_FID1S" }, channels.EnumerateArray().Select(c => c.GetProperty("id").GetString()));
+    }
+
+    /// <summary>
+    /// Filling a sample's text with increment counts on in its last number only; removing every sample of a task
+    /// keeps its last one.
+    /// </summary>
+    [Fact]
+    public async Task Scheduler_FillIncrementsTheLastNumber_AndRemovingEverySampleOfATaskKeepsOne()
+    {
+        var main = Start("/Main", $"Port={FreePort()}", "DefaultProfileIp=127.0.0.1:2010");
+        var profiles = await main.GetJson("/profileManager/profiles");
+        var slave = new PanelProcess((await main.GetString($"/profileManager/connect?profileId={profiles[0].GetProperty("id").GetString()}")).TrimEnd('/'), null);
+        await slave.WaitFor("/Signals/analyses", HttpStatusCode.OK);
+        var token = await Login("operator");
+        async Task<JsonNode> Call(string path, JsonNode body = null)
+        {
+            using var request = new HttpRequestMessage(HttpMethod.Post, slave.Url + path) { Content = new StringContent(body?.ToJsonString() ?? "", Encoding.UTF8, "application/json") };
+            request.Headers.TryAddWithoutValidation("Authorization", token);
+            var response = await PanelProcess.Http.SendAsync(request);
+            Assert.True(response.IsSuccessStatusCode, $"{path}: {response.StatusCode}\n{main.Output}");
+            var text = await response.Content.ReadAsStringAsync();
+            return text == "" ? null : JsonNode.Parse(text);
+        }
+        async Task<JsonArray> Samples(string taskId) =>
+            JsonNode.Parse(await slave.GetString("/scheduler/proxy"))["Events"].AsArray().SelectMany(e => e["Tasks"].AsArray())
+                .Single(t => (string)t["TaskId"] == taskId)["SampleInfos"].AsArray();
+
+        var eventId = (string)(await Call("/scheduler/addEvent?eventType=Ready"))["Id"];
+        var tasks = (await Call($"/scheduler/addTask?eventId={eventId}&count=2&position=-1", new JsonArray())).AsArray();
+        tasks[0]["SampleInfos"][0]["Project"] = "S1-1";
+        await Call($"/scheduler/setTask?eventId={eventId}", new JsonArray(tasks[0].DeepClone()));
+        await Call($"/scheduler/fill?eventId={eventId}&taskId={tasks[0]["TaskId"]}&propertyName=Project&increment=true");
+        var taskId = (string)tasks[1]["TaskId"];
+        Assert.Equal("S1-2", (string)(await Samples(taskId))[0]["Project"]);
+
+        var added = (await Call($"/scheduler/addSampleInfo?eventId={eventId}", new JsonArray(taskId)))[0];
+        await Call($"/scheduler/removeSampleInfo?eventId={eventId}", new JsonObject
+        {
+            ["TaskIds"] = new JsonArray(taskId),
+            ["SampleInfoIds"] = new JsonArray((string)tasks[1]["SampleInfos"][0]["Id"], (string)added["Id"]),
+        });
+        Assert.Single(await Samples(taskId));
+    }
+
+    /// <summary>
     /// The aggregator's params are read by the diagnostic writer and the aggregator hub, each under a reader that holds
     /// writers off; a reader ending while another still reads keeps them held.
     /// </summary>
