@@ -51,6 +51,52 @@ namespace Rennodex.Tests.Net48.Energy
         }
 
         [Fact]
+        public void AnalysesAreListedByDate()
+        {
+            using (var db = Database())
+            {
+                var key = db.AddTransformer(1, "ПС Северная", "Т-1", "АТ-1", VoltageClass, Sealed, new DateTime(2020, 5, 1));
+                db.Connection.InsertAnalyseToBase(new List<Analyse>
+                {
+                    EnergyDatabase.Analyse(1, "15.01.2024 10:00:00", "0.002", "0.003", "0.0001", "0.004", "0.001", "0.02", "0.3"),
+                    EnergyDatabase.Analyse(2, "02.03.2024 10:00:00", "0.004", "0.005", "0.0001", "0.006", "0.002", "0.03", "0.4")
+                }, key);
+
+                var analyses = db.Connection.GetAllAnalyses(db.Connection.GetTransformersByPlaceId(1).Single());
+                Assert.Equal(new[] { 1, 2 }, analyses.Select(a => a.Key));
+            }
+        }
+
+        [Fact]
+        public void AnEditedAnalysisIsStoredLikeANewOne()
+        {
+            using (var db = Database())
+            {
+                var key = db.AddTransformer(1, "ПС Северная", "Т-1", "АТ-1", VoltageClass, Sealed, new DateTime(2020, 5, 1));
+                db.Connection.InsertAnalyseToBase(new List<Analyse>
+                {
+                    EnergyDatabase.Analyse(1, "01.02.2024 10:00:00", "0.002", "0.003", "0.0001", "0.004", "0.001", "0.02", "0.3")
+                }, key);
+
+                db.Connection.UpdateAnalyseInBase(EnergyDatabase.Analyse(1, "01.02.2024 10:00:00", "0.002", "0.004", "0.0001", "0.004", "0.001", "0.02", "0.3"), key);
+
+                Assert.Equal("0,004", db.Connection.GetAllAnalyses(db.Connection.GetTransformersByPlaceId(1).Single()).Single().CH4.MeasuredValue);
+                Assert.Equal(0.0091, db.Connection.GetTransformerFromPlace(1).Single().ECxHy, 10);
+            }
+        }
+
+        [Fact]
+        public void EquipmentOfANewVoltageSubclassIsStored()
+        {
+            using (var db = Database())
+            {
+                db.AddTransformer(1, "ПС Северная", "Т-1", "АТ-1", VoltageClass, Sealed, new DateTime(2020, 5, 1), "Т 35 кВ");
+
+                Assert.Equal("АТ-1", db.Connection.GetTransformersByPlaceId(1).Single().TransformerName);
+            }
+        }
+
+        [Fact]
         public void OnlyEquipmentWhoseLastAnalysisExceedsALimitIsOutOfNorm()
         {
             using (var db = Database())
