@@ -26,22 +26,22 @@ namespace Rennodex.AnalogTransmitter.DataProvider.Helpers
         {
             // The key combines the property with the unformatted message, so each message template
             // is tracked separately per property.
-            property = property + Separator + message;
-            message = string.Format(message, args);
+            var key = property + Separator + message;
+            message = message == null ? null : string.Format(message, args);
             var result = true;
             if (condition && !string.IsNullOrEmpty(message))
             {
-                if (_errors.TryGetValue(property, out var err))
+                if (_errors.TryGetValue(key, out var err))
                 {
                     // Re-adding an identical message reports no change and raises no events.
                     result = (err != message);
                 }
 
-                _errors[property] = message;
+                _errors[key] = message;
             }
             else if (!string.IsNullOrEmpty(property))
             {
-                result = _errors.Remove(property);
+                result = _errors.Remove(key);
             }
             else
             {
