@@ -23,7 +23,7 @@ namespace Rennodex.GCEmulator.Communication.Helpers
             bool hasProperty = !string.IsNullOrEmpty(property);
             property += Separator + message;
 
-            message = string.Format(message, args);
+            message = message == null ? null : string.Format(message, args);
 
             bool result = true;
             // A true condition whose formatted message is empty clears the error instead of
