@@ -21,25 +21,25 @@ public abstract class DataErrorInfo : NotifyPropertyChanged, System.ComponentMod
     /// </summary>
     internal bool SetError(bool condition, string property, string message, params object[] args)
     {
-        property += Separator + message;
-        message = string.Format(message, args);
+        var key = property + Separator + message;
+        message = message == null ? null : string.Format(message, args);
         var handled = true;
         // When the condition holds it sets or overwrites the entry; an unchanged text reports
         // false.
         if (condition && !string.IsNullOrEmpty(message))
         {
-            if (_errors.TryGetValue(property, out var value))
+            if (_errors.TryGetValue(key, out var value))
                 handled = value != message;
-            _errors[property] = message;
+            _errors[key] = message;
         }
         else if (!string.IsNullOrEmpty(property))
         {
-            handled = _errors.Remove(property);
+            handled = _errors.Remove(key);
         }
 
         else
         {
-            // Reached only with an empty key; it clears every error.
+            // Reached only with an empty property; it clears every error.
             handled = _errors.Count > 0;
             _errors.Clear();
         }
