@@ -30,19 +30,19 @@ namespace Rennodex.AnalogTransmitter.Helpers
         {
             // The key uses the unformatted template; changing only the arguments replaces the text
             // under the same key.
-            property = property + Separator + message;
-            message = string.Format(message, args);
+            var key = property + Separator + message;
+            message = message == null ? null : string.Format(message, args);
             var res = true;
             // A false condition removes only that property's error for this template.
             if (condition && !string.IsNullOrEmpty(message))
             {
-                if (_errors.TryGetValue(property, out var text))
+                if (_errors.TryGetValue(key, out var text))
                     res = text != message;
-                _errors[property] = message;
+                _errors[key] = message;
             }
             else if (!string.IsNullOrEmpty(property))
             {
-                res = _errors.Remove(property);
+                res = _errors.Remove(key);
             }
             else
             {
