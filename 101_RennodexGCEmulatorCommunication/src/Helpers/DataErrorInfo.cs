@@ -20,21 +20,21 @@ namespace Rennodex.GCEmulator.Communication.Helpers
         /// </summary>
         internal bool SetError(bool condition, string property, string message, params object[] args)
         {
-            property = property + Separator + message;
-            message = string.Format(message, args);
+            string key = property + Separator + message;
+            message = message == null ? null : string.Format(message, args);
             bool changed = true;
             if (condition && !string.IsNullOrEmpty(message))
             {
                 string msg;
-                if (_errors.TryGetValue(property, out msg))
+                if (_errors.TryGetValue(key, out msg))
                 {
                     changed = msg != message;
                 }
-                _errors[property] = message;
+                _errors[key] = message;
             }
             else if(!string.IsNullOrEmpty(property))
             {
-                changed = _errors.Remove(property);
+                changed = _errors.Remove(key);
             }
             else
             {
