@@ -31,4 +31,33 @@ public class GlobalErrorsBusTests
         Assert.Equal(analytic, reader.Analytic);
         Assert.Equal(writer.AnalogTransmitter, reader.AnalogTransmitter);
     }
+
+    [Fact]
+    public void ABusIsCreatedWhileAnotherProcessHoldsTheFile()
+    {
+        using var first = CreateBus();
+        using var held = new ManualResetEventSlim();
+        using var release = new ManualResetEventSlim();
+        // Another process holding the file's mutex longer than the bus waits for it.
+        var holder = new Thread(() =>
+        {
+            using var mutex = new Mutex(false, "errors_ch" + TestChannel);
+            mutex.WaitOne();
+            held.Set();
+            release.Wait();
+            mutex.ReleaseMutex();
+        });
+        holder.Start();
+        held.Wait();
+        try
+        {
+            using var second = CreateBus();
+            Assert.Equal(TestChannel, second.Channel);
+        }
+        finally
+        {
+            release.Set();
+            holder.Join();
+        }
+    }
 }
