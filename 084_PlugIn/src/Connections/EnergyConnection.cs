@@ -1413,14 +1413,6 @@ namespace PlugIn.Connections
             NonExecuteQuery(query);
         }
         
-        private int SetAnalysOperatorKey(string analysOperator)
-        {
-
-            var key = GetLastId("AnalysOperator", "AnalysOperatorKey") + 1;
-            var query = "INSERT INTO AnalysOperator(AnalysOperatorKey, AnalysOperator) VALUES('" + key + "','" + SqlText(analysOperator) + "');";
-            NonExecuteQuery(query);
-            return key;
-        }
         /// <summary>
         /// Проверяет наличие значения в базе данных
         /// </summary>
