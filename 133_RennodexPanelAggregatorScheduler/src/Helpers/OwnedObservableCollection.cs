@@ -29,7 +29,7 @@ namespace Rennodex.Panel.Aggregator.Scheduler.Helpers
         }
       }
 
-      if (e.OldItems != null)
+      if (e.OldItems != null && e.Action != NotifyCollectionChangedAction.Move)
       {
         foreach (var item in e.OldItems.OfType<T>())
         {
