@@ -45,6 +45,10 @@ namespace Rennodex.Panel.Aggregator.Scheduler.Log
         /// </summary>
         public void CopyTo(SchedulerLog target)
         {
+            if (this.Plan == null || target.Plan == null)
+            {
+                return;
+            }
             while (target.Plan.Sequences.Count < this.Plan.Sequences.Count)
             {
                 target.Plan.Sequences.Add(new Sequence());
