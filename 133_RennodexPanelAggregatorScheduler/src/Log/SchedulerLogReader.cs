@@ -9,7 +9,7 @@ namespace Rennodex.Panel.Aggregator.Scheduler.Log
 {
     /// <summary>
     /// Top-level view over the log root folder. It keeps one SchedulerLogPlace for each subfolder
-    /// found at start.
+    /// found at start or created later.
     /// </summary>
     public class SchedulerLogReader : NotifyPropertyChanged, IDisposable
     {
@@ -33,15 +33,15 @@ namespace Rennodex.Panel.Aggregator.Scheduler.Log
                     LogPlaces.Add(new SchedulerLogPlace(tmpdir));
                 }, null);
             }
-            // This watcher has no path and EnableRaisingEvents is never set, so Changed is never
-            // raised by it.
-            _watcher = new FileSystemWatcher();
+            // This watcher reports subfolders created in or deleted from the log root folder.
+            _watcher = new FileSystemWatcher(fullName) { NotifyFilter = NotifyFilters.DirectoryName };
             _watcher.Created += Changed;
             _watcher.Deleted += Changed;
+            _watcher.EnableRaisingEvents = true;
         }
 
         /// <summary>
-        /// Meant to add a place for each created folder and drop the place for each deleted one.
+        /// Adds a place for each created folder and drops the place for each deleted one.
         /// The path match on delete is case-sensitive, unlike the file matching in
         /// SchedulerLogPlace.
         /// </summary>
