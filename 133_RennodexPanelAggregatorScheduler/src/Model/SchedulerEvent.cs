@@ -110,8 +110,8 @@ namespace Rennodex.Panel.Aggregator.Scheduler.Model
                         continue;
                     
                     // Takes the run time from the first sample's passport, falling back to 1 when
-                    // it has none; an empty SampleInfos list would throw here.
-                    tmpAnalisys.PeripheralSettings.AnalysisTime = tmpAnalisys.SampleInfos[0].Passport.analysis_time ?? 1d;
+                    // it has none or when there are no samples.
+                    tmpAnalisys.PeripheralSettings.AnalysisTime = tmpAnalisys.SampleInfos.FirstOrDefault()?.Passport.analysis_time ?? 1d;
 
                     // Only the first vial from the compiled list is sent to the device.
                     var tmpVial = Vial.Compile(tmpAnalisys.Vials).FirstOrDefault();
@@ -576,8 +576,8 @@ namespace Rennodex.Panel.Aggregator.Scheduler.Model
         public int Cycles
         {
             get { return _cycles; }
-            // Math.Min caps the value at 1, so any value above 1 is stored as 1.
-            set { SetProperty(ref _cycles, Math.Min(value, 1)); }
+            // Math.Max keeps the value at 1 or above, so any value below 1 is stored as 1.
+            set { SetProperty(ref _cycles, Math.Max(value, 1)); }
         }
 
         public string Profile
