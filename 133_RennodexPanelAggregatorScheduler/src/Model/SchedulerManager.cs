@@ -375,7 +375,7 @@
 
             public void LogMessage(string message, bool isError, string messageOwner)
             {
-                Log.NewMessage(message, isError, messageOwner);
+                _log?.NewMessage(message, isError, messageOwner);
             }
 
             /// <summary>
