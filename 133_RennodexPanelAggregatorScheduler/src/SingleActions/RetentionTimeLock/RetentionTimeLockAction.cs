@@ -68,10 +68,6 @@ namespace Rennodex.Panel.Aggregator.Scheduler.SingleActions.RetentionTimeLock
             var sampleInfo = anlTask.SampleInfos[0];
             _instrumentMethod = sampleInfo.InstrumentMethod;
             _method = sampleInfo.Method;
-            // On the first step the temp file name is still null after Initialize, so the
-            // instrument method becomes null.
-            sampleInfo.InstrumentMethod = Path.GetFileName(_tempMethodFileName);
-
             switch (stepIndex)
             {
                 // Cycle 0 creates no temporary method; cycles 1 to 4 apply +10, +20, -10 and -20
@@ -91,6 +87,9 @@ namespace Rennodex.Panel.Aggregator.Scheduler.SingleActions.RetentionTimeLock
                     CreateTempMethod(-20, anlTask);
                     break;
             }
+            // Step 0 keeps the original instrument method; later steps use the new temp file.
+            if (stepIndex != 0)
+                sampleInfo.InstrumentMethod = Path.GetFileName(_tempMethodFileName);
             return null;
         }
 
