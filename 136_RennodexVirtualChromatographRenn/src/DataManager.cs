@@ -39,6 +39,14 @@ namespace Rennodex.VirtualChromatograph.Rennodex.LiquidAutoSampler.LASDataManage
         /// act at the last position reached, or the enum default if none came first.
         /// </summary>
         private SyringeDestinationType _destination;
+        /// <summary>
+        /// Held while a method or programmed sequence runs so only one runs at a time.
+        /// </summary>
+        private readonly object _runLock = new object();
+        /// <summary>
+        /// Set when a programmed step returns false so every nesting level stops.
+        /// </summary>
+        private Boolean _progFailed;
 
         public List<IAsModeCommand> AsCommands = new List<IAsModeCommand>();
 
@@ -140,8 +148,11 @@ namespace Rennodex.VirtualChromatograph.Rennodex.LiquidAutoSampler.LASDataManage
                     {
                         // The flow state is set before PacketManager, which runs synchronously
                         // here until the method ends or a step returns false.
-                        CommandProcessor.methodState=MethodFlowState.Run;
-                        PacketManager();
+                        lock (_runLock)
+                        {
+                            CommandProcessor.methodState=MethodFlowState.Run;
+                            PacketManager();
+                        }
                         break;
                     }
                 case CommandId.Pause:
@@ -210,8 +221,11 @@ namespace Rennodex.VirtualChromatograph.Rennodex.LiquidAutoSampler.LASDataManage
                     break;
                 case CommandId.RunProgMethod:
                     {
-                        CommandProcessor.methodState = MethodFlowState.Run;
-                        ProgPacketManager();
+                        lock (_runLock)
+                        {
+                            CommandProcessor.methodState = MethodFlowState.Run;
+                            ProgPacketManager();
+                        }
                         break;
                     }
                 case CommandId.ResetCounters:
@@ -397,6 +411,7 @@ namespace Rennodex.VirtualChromatograph.Rennodex.LiquidAutoSampler.LASDataManage
             {
                 return;
             }
+            _progFailed = false;
             ModeCommandHandler(progMode.Commands);
             CommandProcessor.RestSink();
             PostMethodOperation();
@@ -409,7 +424,9 @@ namespace Rennodex.VirtualChromatograph.Rennodex.LiquidAutoSampler.LASDataManage
         private void ModeCommandHandler(AsModeCommands commands)
         {
             var tempMode = new LASMode();
-
+            var completed = false;
+            try
+            {
             for (var numberOfRepeats = 0;
                 numberOfRepeats < _cyclesNums[_incloseDeep];
                     numberOfRepeats++)
@@ -428,6 +445,8 @@ namespace Rennodex.VirtualChromatograph.Rennodex.LiquidAutoSampler.LASDataManage
                             _cyclesNums.Add(command.Cycles);
                             _incloseDeep++;
                             ModeCommandHandler(command.ModeElements);
+                            if (_progFailed)
+                                return;
                             break;
                         case AsModeCommandId.InjectionPortWashingCommand:
                             autoSamplerModel.Status.DeviceStage = MainAnalysisDeviceStage.InjectionPortWashingBeforeDose;
@@ -522,11 +541,18 @@ namespace Rennodex.VirtualChromatograph.Rennodex.LiquidAutoSampler.LASDataManage
                     }
                 }
             }
+            completed = true;
+            }
+            finally
+            {
+            if (!completed)
+                _progFailed = true;
             // The outer level is never removed, so _cyclesNums always keeps its first entry.
             if (_cyclesNums.Count > 1)
             {
                 _cyclesNums.RemoveAt(_cyclesNums.Count - 1);
                 _incloseDeep--;
+            }
             }
         }
     }
