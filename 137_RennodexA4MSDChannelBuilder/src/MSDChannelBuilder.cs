@@ -367,6 +367,7 @@ namespace Rennodex.A4MSD.ChannelBuilder
                     else
                     {
                         needValue = false;
+                        continue;
                     }
                 }
                 else
