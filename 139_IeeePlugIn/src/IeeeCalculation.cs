@@ -112,9 +112,9 @@ namespace IeeePlugIn
                 usedAnalyses.First().AnalyseDate,
                 usedAnalyses.Last().AnalyseDate,
                 list, list.First().Co2));
-            // O2, N2, H2O and the Ionol row are added only when ShowNotAnalysedComponent is false.
+            // O2, N2, H2O and the Ionol row are added only when ShowNotAnalysedComponent is true.
             // They come after CO2, so rows 0 to 5 keep the same gases either way.
-            if (!ShowNotAnalysedComponent)
+            if (ShowNotAnalysedComponent)
             {
                 calculatedAnalyses.Add(GetCalcAnalyse(
                     "O2",
