@@ -37,7 +37,7 @@ namespace CalculationPlugIn
 
         /// <summary>
         /// Gas rows in their order: H2, CH4, C2H2, C2H4, C2H6, CO, CO2 are always shown; O2, N2, H2O
-        /// and Ionol follow only when ShowNotAnalysedComponent is off.
+        /// and Ionol follow only when ShowNotAnalysedComponent is on.
         /// </summary>
         protected static readonly string[] MainGases = { "H2", "CH4", "C2H2", "C2H4", "C2H6", "CO", "CO2" };
 
@@ -83,12 +83,12 @@ namespace CalculationPlugIn
             AbsValueHeaderTwo = DateTime.Parse(last.AnalyseDate, Culture);
             IndexFreeGas = last.FreeGas ? 1 : first.FreeGas ? 2 : 0;
             freeVisibility = first.FreeGas || last.FreeGas;
-            rowVisibility = !ShowNotAnalysedComponent;
+            rowVisibility = ShowNotAnalysedComponent;
             var months = (AbsValueHeaderTwo - AbsValueHeaderOne).TotalDays / DaysInMonth;
 
             var names = ShowNotAnalysedComponent
-                ? MainGases
-                : MainGases.Concat(new[] { "O2", "N2", "H2O", Resources.Calculation_AnalysisCalculation_Ionol }).ToArray();
+                ? MainGases.Concat(new[] { "O2", "N2", "H2O", Resources.Calculation_AnalysisCalculation_Ionol }).ToArray()
+                : MainGases;
             var rows = new List<CalculationAnalyse>();
             var times = new List<double>();
             foreach (var name in names)
