@@ -562,6 +562,7 @@ namespace StoRenrilorPlugIn
             // of this method.
             SelectedAnalyse = settings.SelectedAnalyse;
             SelectedTransformer = settings.SelectedTransformer;
+            GetAttitudeAnalyses();
             UnitConcentrationTransformer = settings.UnitConcentrationForTransformer;
             UnitConcentrationEnter = settings.UnitConcentrationForEnter;
             SelectedTreeNode = settings.SelectedTreeNode;
@@ -598,9 +599,9 @@ namespace StoRenrilorPlugIn
         {
             // && binds tighter than ||, so this is true when the selected analysis is the last
             // checked one, or when it is the first analysis in the list and that one is checked.
-            // It needs non-null Analyses and SelectedAnalyse and at least one checked analysis,
-            // since Last throws on an empty sequence.
-            if (Analyses.Where(analyse => analyse.IsChecked).ToList().Last().Key.Equals(SelectedAnalyse.Key)
+            // It needs non-null Analyses and SelectedAnalyse and a non-empty Analyses list; with
+            // no checked analysis the first test is false.
+            if (Analyses.Where(analyse => analyse.IsChecked).ToList().LastOrDefault()?.Key.Equals(SelectedAnalyse.Key) == true
                 || Analyses.First().Key.Equals(SelectedAnalyse.Key)
                 && Analyses.First().IsChecked)
             {
