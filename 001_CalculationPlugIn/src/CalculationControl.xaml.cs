@@ -519,6 +519,7 @@ namespace CalculationPlugIn
             // saving it back.
             SelectedAnalyse = settings.SelectedAnalyse;
             SelectedTransformer = settings.SelectedTransformer;
+            GetAttitudeAnalyses();
             UnitConcentrationTransformer = settings.UnitConcentrationForTransformer;
             UnitConcentrationEnter = settings.UnitConcentrationForEnter;
             SelectedTreeNode = settings.SelectedTreeNode;
@@ -542,12 +543,12 @@ namespace CalculationPlugIn
         /// <summary>
         /// The result is bound to IsEnabled of the conclusion box, so true means editable. It is
         /// true only for the last checked analyse, or for the first analyse when that one is
-        /// checked. This needs at least one checked analyse and a non-null SelectedAnalyse;
-        /// otherwise Last() or the Key access throws.
+        /// checked. This needs a non-null SelectedAnalyse and a non-empty Analyses list; with no
+        /// checked analyse the first test is false.
         /// </summary>
         private bool IsEnabledConclusion()
         {
-            if (Analyses.Where(analyse => analyse.IsChecked).ToList().Last().Key.Equals(SelectedAnalyse.Key) || (Analyses.First().Key.Equals(SelectedAnalyse.Key) && Analyses.First().IsChecked))
+            if (Analyses.Where(analyse => analyse.IsChecked).ToList().LastOrDefault()?.Key.Equals(SelectedAnalyse.Key) == true || (Analyses.First().Key.Equals(SelectedAnalyse.Key) && Analyses.First().IsChecked))
                 return true;
             return false;
         }
