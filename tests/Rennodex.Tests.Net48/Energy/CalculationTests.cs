@@ -51,7 +51,7 @@ namespace Rennodex.Tests.Net48.Energy
             using (var db = new EnergyDatabase())
             {
                 var analyses = Analyses(db);
-                var calculation = new CalculationPlugIn.Calculation(false, 3, true, false);
+                var calculation = new CalculationPlugIn.Calculation(false, 3, false, false);
                 bool rowVisibility, freeVisibility;
                 ObservableCollection<Attitude> attitudes;
 
@@ -87,7 +87,7 @@ namespace Rennodex.Tests.Net48.Energy
             {
                 var analyses = Analyses(db);
                 analyses.Last().IsChecked = false;
-                var calculation = new CalculationPlugIn.Calculation(false, 3, true, false);
+                var calculation = new CalculationPlugIn.Calculation(false, 3, false, false);
                 bool rowVisibility, freeVisibility;
                 ObservableCollection<Attitude> attitudes;
 
@@ -151,6 +151,23 @@ namespace Rennodex.Tests.Net48.Energy
         }
 
         [Fact]
+        public void NotAnalysedComponentsAreListedOnlyWhenAskedFor()
+        {
+            using (var db = new EnergyDatabase())
+            {
+                var analyses = Analyses(db);
+                bool rowVisibility, freeVisibility;
+                ObservableCollection<Attitude> attitudes;
+
+                var rows = new CalculationPlugIn.Calculation(false, 3, true, false).AnalysisCalculation(Transformer(db),
+                    analyses, db.Connection.GetSetupTables(), out rowVisibility, out freeVisibility, out attitudes).ToList();
+
+                Assert.Equal(new[] { "O2", "N2", "H2O" }, rows.Skip(7).Take(3).Select(r => r.Name));
+                Assert.True(rowVisibility);
+            }
+        }
+
+        [Fact]
         public void IeeeMethodGradesLevelsAndRatios()
         {
             using (var db = new EnergyDatabase())
@@ -169,7 +186,7 @@ namespace Rennodex.Tests.Net48.Energy
                     row.Guarantee = 4;
                     db.Connection.SavingChangesVoltageClass(row);
                 }
-                var calculation = new IeeeCalculation(3, true);
+                var calculation = new IeeeCalculation(3, false);
                 ObservableCollection<Attitude> attitudes;
 
                 var rows = calculation.Calculate(analyses, db.Connection.GetSetupTables(), out attitudes).ToList();
@@ -183,6 +200,7 @@ namespace Rennodex.Tests.Net48.Energy
                 // Rogers: C2H2/C2H4 < 0.1, CH4/H2 2.3 >= 1, C2H4/C2H6 4 >= 3: thermal over 700 °C (13).
                 Assert.Equal(13, attitudes.Single().AttitudeDefect);
                 Assert.Equal("12 мес.", tdcg.MinimalTime);
+                Assert.Contains(new IeeeCalculation(3, true).Calculate(analyses, db.Connection.GetSetupTables(), out attitudes), r => r.Name == "O2");
             }
         }
     }
