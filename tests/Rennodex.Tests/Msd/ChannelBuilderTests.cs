@@ -79,6 +79,27 @@ namespace Rennodex.Tests.Msd
         }
 
         [Fact]
+        public void APointPastARangeWithoutPointsIsNotSummed()
+        {
+            var settings = MSDSettingsHelper.DefaultSettings();
+            settings.ClassicMode.Segments[0].Scans = new[]
+            {
+                new SetupScan { Type = ScanType.Range, ElementaryScans = new[] { new ElementaryScan { Mass = 10, MassOrSimWidth = 50 } } },
+            };
+            var builder = new MSDChannelBuilder();
+            builder.Init(new RulesDefinition { ClassicRules = new[] { new ClassicRuleDef
+            {
+                MainRanges = new[] { new Range(10, 50) }, AdditionRanges = new[] { new Range(20, 30) }, RangeOperation = RangeOperations.Sub
+            } } }, settings);
+
+            // 12 lies in 10-20; 60 lies past 30-50, which has no point of its own.
+            builder.Process(Scan(60, 0, new[] { 12f, 60f }, new[] { 3f, 1000f }));
+            builder.Process(Scan(120, 0, new[] { 35f }, new[] { 4f }));
+
+            Assert.Equal(new double[] { 3, 4 }, Assert.Single(builder.GetChannels(false)).Y);
+        }
+
+        [Fact]
         public void ChinaComponentChannelTakesItsMassFromScansInsideItsRetentionWindow()
         {
             var settings = MSDSettingsHelper.DefaultSettings();
