@@ -391,6 +391,32 @@ public sealed class Panel3ServerTests : IDisposable
     }
 
     /// <summary>
+    /// An event set to run three cycles keeps them.
+    /// </summary>
+    [Fact]
+    public async Task Scheduler_AnEventSetToSeveralCyclesKeepsThem()
+    {
+        var main = Start("/Main", $"Port={FreePort()}", "DefaultProfileIp=127.0.0.1:2010");
+        var profiles = await main.GetJson("/profileManager/profiles");
+        var slave = new PanelProcess((await main.GetString($"/profileManager/connect?profileId={profiles[0].GetProperty("id").GetString()}")).TrimEnd('/'), null);
+        await slave.WaitFor("/Signals/analyses", HttpStatusCode.OK);
+        var token = await Login("operator");
+        async Task<HttpResponseMessage> Post(string path, JsonNode body = null)
+        {
+            using var request = new HttpRequestMessage(HttpMethod.Post, slave.Url + path) { Content = new StringContent(body?.ToJsonString() ?? "", Encoding.UTF8, "application/json") };
+            request.Headers.TryAddWithoutValidation("Authorization", token);
+            return await PanelProcess.Http.SendAsync(request);
+        }
+
+        var schedulerEvent = JsonNode.Parse(await (await Post("/scheduler/addEvent?eventType=Ready")).Content.ReadAsStringAsync());
+        schedulerEvent["Cycles"] = 3;
+        Assert.True((await Post("/scheduler/setEvent", schedulerEvent)).IsSuccessStatusCode, main.Output);
+
+        var events = JsonNode.Parse(await slave.GetString("/scheduler/proxy"))["Events"].AsArray();
+        Assert.Equal(3, (int)events.Single(e => (string)e["Id"] == (string)schedulerEvent["Id"])["Cycles"]);
+    }
+
+    /// <summary>
     /// The aggregator's params are read by the diagnostic writer and the aggregator hub, each under a reader that holds
     /// writers off; a reader ending while another still reads keeps them held.
     /// </summary>
