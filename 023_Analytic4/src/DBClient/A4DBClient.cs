@@ -463,7 +463,7 @@ namespace Analytic4.DBClient
         {
             byte[] buf = new byte[maxDataSize];
             // Each read fills the chunk unless the stream ends first.
-            var copied = ReadFull(stream, buf);
+            var copied = stream.ReadAtLeast(buf, buf.Length, throwOnEndOfStream: false);
             Resize(ref buf, copied);
 
             // Begin is sent even for an empty stream, followed by Finish at offset 0.
@@ -473,7 +473,7 @@ namespace Analytic4.DBClient
             // full chunk skips Continue and goes straight to Finish.
             while (copied == maxDataSize)
             {
-                copied = ReadFull(stream, buf);
+                copied = stream.ReadAtLeast(buf, buf.Length, throwOnEndOfStream: false);
                 Resize(ref buf, copied);
                 if (copied > 0)
                 {
@@ -498,14 +498,14 @@ namespace Analytic4.DBClient
         public Response<Empty> UploadMsdFileFromStreamV41(string projId, int injId, Stream stream)
         {
             byte[] buf = new byte[maxDataSize];
-            var copied = ReadFull(stream, buf);
+            var copied = stream.ReadAtLeast(buf, buf.Length, throwOnEndOfStream: false);
             Resize(ref buf, copied);
 
             BeginSaveMSDDataV41(projId, injId, buf);
             var offset = buf.Length;
             while (copied == maxDataSize)
             {
-                copied = ReadFull(stream, buf);
+                copied = stream.ReadAtLeast(buf, buf.Length, throwOnEndOfStream: false);
                 Resize(ref buf, copied);
                 if (copied > 0)
                 {
@@ -528,14 +528,14 @@ namespace Analytic4.DBClient
         public Response<Empty> UploadDeviceMethodFileFromStream(string projId, int injId, Stream stream)
         {
             byte[] buf = new byte[maxDataSize];
-            var copied = ReadFull(stream, buf);
+            var copied = stream.ReadAtLeast(buf, buf.Length, throwOnEndOfStream: false);
             Resize(ref buf, copied);
 
             BeginSaveDeviceMethod(projId, injId, buf);
             var offset = buf.Length;
             while (copied == maxDataSize)
             {
-                copied = ReadFull(stream, buf);
+                copied = stream.ReadAtLeast(buf, buf.Length, throwOnEndOfStream: false);
                 Resize(ref buf, copied);
                 if (copied > 0)
                 {
@@ -555,14 +555,14 @@ namespace Analytic4.DBClient
         public Response<Empty> UploadDeviceMethodFileFromStreamV41(string projId, int injId, Stream stream)
         {
             byte[] buf = new byte[maxDataSize];
-            var copied = ReadFull(stream, buf);
+            var copied = stream.ReadAtLeast(buf, buf.Length, throwOnEndOfStream: false);
             Resize(ref buf, copied);
 
             BeginSaveDeviceMethodV41(projId, injId, buf);
             var offset = buf.Length;
             while (copied == maxDataSize)
             {
-                copied = ReadFull(stream, buf);
+                copied = stream.ReadAtLeast(buf, buf.Length, throwOnEndOfStream: false);
                 Resize(ref buf, copied);
                 if (copied > 0)
                 {

@@ -89,7 +89,7 @@ namespace Analytic4.DBClient
         public Response<MsdFileResponse> UploadMsdFileFromStream(string projId, int injId, Stream stream)
         {
             byte[] buf = new byte[maxDataSize];
-            var copied = ReadFull(stream, buf);
+            var copied = stream.ReadAtLeast(buf, buf.Length, throwOnEndOfStream: false);
             Resize(ref buf, copied);
 
             Response<MsdFileResponse> res = BeginSaveMSDData(projId, injId, buf, 0);
@@ -101,7 +101,7 @@ namespace Analytic4.DBClient
             var offset = buf.Length;
             while (copied == maxDataSize)
             {
-                copied = ReadFull(stream, buf);
+                copied = stream.ReadAtLeast(buf, buf.Length, throwOnEndOfStream: false);
                 Resize(ref buf, copied);
                 if (copied > 0)
                 {

@@ -40,24 +40,6 @@ public abstract class BaseClient
     }
 
     /// <summary>
-    /// Reads until buf is full or the stream ends; returns the number of bytes read.
-    /// </summary>
-    protected static int ReadFull(Stream stream, byte[] buf)
-    {
-        var total = 0;
-        while (total < buf.Length)
-        {
-            var read = stream.Read(buf, total, buf.Length - total);
-            if (read <= 0)
-            {
-                break;
-            }
-            total += read;
-        }
-        return total;
-    }
-
-    /// <summary>
     /// Sends without the newDb parameter or the header hook; only the instance overload adds them.
     /// </summary>
     public static Response<T> Send<T>(string url, ReqArg reqArg)
