@@ -28,11 +28,6 @@ namespace Rennodex.NaturalGas.Calculations.GOST_P_53367_2009
 
         private void AddLimitRemark(LimitRemark remark)
         {
-            // The constructor always creates this list, so this check does not drop remarks in
-            // practice.
-            if (ReferenceEquals(LimitRemarks, null))
-                return;
-
             foreach (var limitRemark in LimitRemarks)
                 if (limitRemark == remark)
                     return;
@@ -330,10 +325,9 @@ namespace Rennodex.NaturalGas.Calculations.GOST_P_53367_2009
             for (int i = 0; i <= samples.Count - width; i++)
             {
                 // From the second pass on, the buffer is shifted one step left and the next raw
-                // sample is appended. The
-                // window is read from the buffer, never from samples, because samples is
-                // overwritten in place as the loop runs. Reading from it directly would mix
-                // smoothed values into later medians.
+                // sample is appended. The window is read from the buffer, never from samples,
+                // because samples is overwritten in place as the loop runs. Reading from it
+                // directly would mix smoothed values into later medians.
                 if (i > 0)
                 {
                     Array.Copy(buffer, 1, buffer, 0, width - 1);

@@ -39,7 +39,6 @@ namespace Rennodex.Panel.SimplePM3.MSD
 								}
 							}
 						});
-					timer = _params[param];
 				}
 				// Dueтime of 3000 ms with period 0 fires once; each update pushes it back, so the
 				// parameter is dropped only after three quiet seconds.

@@ -405,8 +405,6 @@ namespace Rennodex.MSD.Settings.UI.Classes
         {
             // The XAML parser sets Path, Key or DefValue only after construction, so registration
             // in the global store happens in ProvideValue once Key is known.
-            if (!string.IsNullOrEmpty(Key))
-                Register(StorageLocations.Global);
         }
 
         public Store(string path, T defValue, string name, StorageLocations store)

@@ -26,11 +26,6 @@ namespace Rennodex.Panel.HPLC.Rennodex.ConductometricDetector
         private IPacket[] _packets;
         private readonly ConcurrentQueue<IPacket> _packetQueue = new ConcurrentQueue<IPacket>();
 
-        public Instrument()
-        {
-            // Signal updates are dropped while the instrument reports IsLocked.
-            _statePacket = _statePacket ?? new StatePacket(() => IsLocked);
-        }
         protected override string GetDeviceId()
         {
             return "ConductometricDetector";
@@ -95,8 +90,9 @@ namespace Rennodex.Panel.HPLC.Rennodex.ConductometricDetector
         {
             // The init and start-diagnostics packets are not registered, so frames with their ids
             // are returned as null on receipt.
-            if (_statePacket == null)
-                _statePacket = new StatePacket(() => IsLocked);
+            // The base constructor asks for the packets before this class's fields are set. Signal
+            // updates are dropped while the instrument reports IsLocked.
+            _statePacket ??= new StatePacket(() => IsLocked);
             return _packets = new IPacket[] { _informPacket, _configPacket, _modePacket, _statePacket, _diagnosticsPacket, _commandPacket };
         }
 

@@ -36,20 +36,21 @@ public static class AutoFillHelper
                 return emptyAction;
             if (!matches0.OfType<Match>().Last().Success)
                 return emptyAction;
-            var value = Convert.ToInt32(matches0.OfType<Match>().Last().Groups[1].Value);
+            var number = matches0.OfType<Match>().Last().Groups[1];
+            var value = Convert.ToInt32(number.Value);
             if(matches1 == null||matches1.Count==0||!matches1.OfType<Match>().Last().Success)
             {
                 return new Action<int, T>((int i, T t) =>
                 {
 
-                    setter(t, ((string)value0).Remove(matches0.OfType<Match>().Last().Groups[1].Index, matches0.OfType<Match>().Last().Groups[1].Length).Insert(matches0.OfType<Match>().Last().Groups[1].Index, (value + i)+""));
+                    setter(t, ((string)value0).Remove(number.Index, number.Length).Insert(number.Index, (value + i)+""));
                     return;
                 });
             }
             else return new Action<int, T>((int i, T t) =>
             {
 
-                setter(t, ((string)value0).Remove(matches0.OfType<Match>().Last().Groups[1].Index, matches0.OfType<Match>().Last().Groups[1].Length).Insert(matches0.OfType<Match>().Last().Groups[1].Index, (value + i) + ""));
+                setter(t, ((string)value0).Remove(number.Index, number.Length).Insert(number.Index, (value + i) + ""));
                 return;
             });
         }
