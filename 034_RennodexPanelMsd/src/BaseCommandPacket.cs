@@ -9,7 +9,7 @@ namespace Rennodex.Panel.MSD
     private const int Id = 256;
     private const int UiId = 10;
     private BaseCommand_Code _code;
-    uint IPacket<uint>.Id => 10;
+    uint IPacket<uint>.Id => UiId;
 
     public byte MaxLength => (this as IBinarySerializable).Length();
 
@@ -31,6 +31,6 @@ namespace Rennodex.Panel.MSD
 
     public event EventHandler Updated;
 
-    public int UIId { get; set; } = 10;
+    public int UIId { get; set; } = UiId;
   }
 }

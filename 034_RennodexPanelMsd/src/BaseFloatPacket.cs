@@ -10,7 +10,7 @@ namespace Rennodex.Panel.MSD
     private const int UiId = 11;
     private double _value;
     private ushort _code;
-    uint IPacket<uint>.Id => 11;
+    uint IPacket<uint>.Id => UiId;
 
     public byte MaxLength => (this as IBinarySerializable).Length();
 
@@ -39,6 +39,6 @@ namespace Rennodex.Panel.MSD
 
     public event EventHandler Updated;
 
-    public int UIId { get; set; } = 11;
+    public int UIId { get; set; } = UiId;
   }
 }

@@ -10,7 +10,7 @@ namespace Rennodex.Panel.MSD
     private const int UiId = 12;
     private Range _range = new Range();
     private ushort _code;
-    uint IPacket<uint>.Id => 12;
+    uint IPacket<uint>.Id => UiId;
 
     public byte MaxLength => (this as IBinarySerializable).Length();
 
@@ -41,6 +41,6 @@ namespace Rennodex.Panel.MSD
 
     public event EventHandler Updated;
 
-    public int UIId { get; set; } = 12;
+    public int UIId { get; set; } = UiId;
   }
 }

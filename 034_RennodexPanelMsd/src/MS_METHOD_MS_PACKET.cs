@@ -599,9 +599,9 @@ public class MethodPacket : NotifyPropertyChanged, IPacket<uint>, IBinarySeriali
 	/// The interface Id is 16, which is the same value as UiId, and IsEqualsWith compares against
 	/// it.
 	/// </summary>
-	uint IPacket<uint>.Id => 16u;
+	uint IPacket<uint>.Id => UiId;
 
-	public int UIId { get; set; } = 16;
+	public int UIId { get; set; } = UiId;
 
 
 	/// <summary>
@@ -932,9 +932,9 @@ public class CanFilterPacket : NotifyPropertyChanged, IPacket<uint>, IBinarySeri
 	/// <summary>
 	/// The interface Id is 17, which matches UiId and the default UIId.
 	/// </summary>
-	uint IPacket<uint>.Id => 17u;
+	uint IPacket<uint>.Id => UiId;
 
-	public int UIId { get; set; } = 17;
+	public int UIId { get; set; } = UiId;
 
 
 	/// <summary>
@@ -1045,9 +1045,9 @@ public class BaseStringPacket : NotifyPropertyChanged, IPacket<uint>, IBinarySer
 	/// <summary>
 	/// The interface Id is 18, which matches UiId and the default UIId.
 	/// </summary>
-	uint IPacket<uint>.Id => 18u;
+	uint IPacket<uint>.Id => UiId;
 
-	public int UIId { get; set; } = 18;
+	public int UIId { get; set; } = UiId;
 
 
 	/// <summary>
@@ -1223,9 +1223,9 @@ public class ScanPacket : NotifyPropertyChanged, IPacket<uint>, IBinarySerializa
 	/// <summary>
 	/// The interface Id is 19, which matches UiId and the default UIId.
 	/// </summary>
-	uint IPacket<uint>.Id => 19u;
+	uint IPacket<uint>.Id => UiId;
 
-	public int UIId { get; set; } = 19;
+	public int UIId { get; set; } = UiId;
 
 
 	/// <summary>

@@ -12,7 +12,7 @@ namespace Rennodex.Panel.MSD
     private bool _ignoreErrors;
     private bool _runInfinite;
     private uint[] _skips = new uint[0];
-    uint IPacket<uint>.Id => 8;
+    uint IPacket<uint>.Id => UiId;
 
     public byte MaxLength => (this as IBinarySerializable).Length();
 
@@ -65,6 +65,6 @@ namespace Rennodex.Panel.MSD
 
     public event EventHandler Updated;
 
-    public int UIId { get; set; } = 8;
+    public int UIId { get; set; } = UiId;
   }
 }

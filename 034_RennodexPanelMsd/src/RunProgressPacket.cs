@@ -12,7 +12,7 @@ namespace Rennodex.Panel.MSD
     private int _index;
     private sbyte _phase;
     private Str _result = new Str();
-    uint IPacket<uint>.Id => 9;
+    uint IPacket<uint>.Id => UiId;
 
     public byte MaxLength => (this as IBinarySerializable).Length();
 
@@ -59,6 +59,6 @@ namespace Rennodex.Panel.MSD
 
     public event EventHandler Updated;
 
-    public int UIId { get; set; } = 9;
+    public int UIId { get; set; } = UiId;
   }
 }

@@ -17,7 +17,7 @@ namespace Rennodex.Panel.MSD
     private bool _raw;
     private bool _centroids;
     private bool _labels;
-    uint IPacket<uint>.Id => 15;
+    uint IPacket<uint>.Id => UiId;
 
     public byte MaxLength => (this as IBinarySerializable).Length();
 
@@ -104,6 +104,6 @@ namespace Rennodex.Panel.MSD
 
     public event EventHandler Updated;
 
-    public int UIId { get; set; } = 15;
+    public int UIId { get; set; } = UiId;
   }
 }

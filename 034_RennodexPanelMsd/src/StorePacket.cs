@@ -11,7 +11,7 @@ namespace Rennodex.Panel.MSD
     private byte _type;
     private byte _command;
     private Str[] _args = new Str[0];
-    uint IPacket<uint>.Id => 7;
+    uint IPacket<uint>.Id => UiId;
 
     public byte MaxLength => (this as IBinarySerializable).Length();
 
@@ -56,6 +56,6 @@ namespace Rennodex.Panel.MSD
 
     public event EventHandler Updated;
 
-    public int UIId { get; set; } = 7;
+    public int UIId { get; set; } = UiId;
   }
 }

@@ -113,7 +113,7 @@ namespace Rennodex.Panel.Passive.HydrogenGeneratorUltra
         /// <summary>
         /// The stage starts as 7 (not defined) until the first working line arrives.
         /// </summary>
-        int _stage = 7;
+        int _stage = StageUnknown;
 
         int _errorOn;
 

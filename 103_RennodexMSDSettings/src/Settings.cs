@@ -1355,10 +1355,10 @@ namespace Rennodex.MSD.Settings
             // This marker byte tells Load what follows the segments: 39 means direct input only,
             // 40 means direct input plus a scan-type block.
             if (ScanType == ScanType.Normal)
-                size += Helper.WriteUByte(stream, 39);
+                size += Helper.WriteUByte(stream, VersionInputTag);
             else
             {
-                size += Helper.WriteUByte(stream, 40);
+                size += Helper.WriteUByte(stream, VersionTSim);
             }
             size += Helper.WriteBool(stream, FastScan);
 
@@ -1482,12 +1482,12 @@ namespace Rennodex.MSD.Settings
                 // The marker byte gates the optional tail: 39 and above means direct input data
                 // follows, 40 and above means a scan-type block follows as well. The value 85 is
                 // treated as carrying neither.
-                if (tmp2 >= 39 && tmp2 != 85)//Если файл содержит данные прямого ввода.
+                if (tmp2 >= VersionInputTag && tmp2 != 85)//Если файл содержит данные прямого ввода.
                 {
                     LoadDirectInput(msdSettings, stream);
                 }
 
-                if (tmp2 >= 40 && tmp2 != 85)
+                if (tmp2 >= VersionTSim && tmp2 != 85)
                 {
                     LoadTSim(msdSettings, stream);
                 }

@@ -14,13 +14,10 @@ namespace Rennodex.VirtualChromatograph.Rennodex.UVD
     /// </summary>
     internal class ConfigPacket : NotifyPropertyChanged, IPacket
     {
-        /// <summary>
-        /// Kept equal to the literal returned by IPacket.Id; change both together.
-        /// </summary>
         private const byte Id = 0x02;
 
         [IgnoreParameter]
-        byte IPacket.Id { get { return 0x02; } }
+        byte IPacket.Id { get { return Id; } }
         /// <summary>
         /// The same sequence serves both reading and writing: the wrapper either calls the getter
         /// or feeds the decoded value to the setter.

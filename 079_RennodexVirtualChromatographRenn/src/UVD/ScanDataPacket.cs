@@ -21,7 +21,7 @@ namespace Rennodex.VirtualChromatograph.Rennodex.UVD
         const float Coefficient = 450;
     
         [IgnoreParameter]
-        byte IPacket.Id { get { return 0x80; } }
+        byte IPacket.Id { get { return Id; } }
         public void Serialize(Wrapper wrapper)
         {
             wrapper.AsSingle(() => this.Abs, f => this.Abs = f * Coefficient);

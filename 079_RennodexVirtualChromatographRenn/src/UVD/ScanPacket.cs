@@ -17,7 +17,7 @@ namespace Rennodex.VirtualChromatograph.Rennodex.UVD
         private const byte Id = 0x08;
 
         [IgnoreParameter]
-        byte IPacket.Id { get { return 0x08; } }
+        byte IPacket.Id { get { return Id; } }
         /// <summary>
         /// Decoding raises no Updated event, so listeners see only the individual property changes.
         /// </summary>

@@ -20,7 +20,7 @@ namespace Rennodex.VirtualChromatograph.Rennodex.UVD
         const float Coefficient = 450;
 
         [IgnoreParameter]
-        byte IPacket.Id { get { return 0x04; } }
+        byte IPacket.Id { get { return Id; } }
         public void Serialize(Wrapper wrapper)
         {
             // The getter writes Abs unscaled, so a decode followed by an encode yields 450 times

@@ -17,7 +17,7 @@ namespace Rennodex.VirtualChromatograph.Rennodex.UVD
         private const byte Id = 0x06;
 
         [IgnoreParameter]
-        byte IPacket.Id { get { return 0x06; } }
+        byte IPacket.Id { get { return Id; } }
         public void Serialize(Wrapper wrapper)
         {
             // Written as 1 or 0; on decode any nonzero byte counts as enabled.

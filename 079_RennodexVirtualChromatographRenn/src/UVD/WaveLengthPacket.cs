@@ -17,7 +17,7 @@ namespace Rennodex.VirtualChromatograph.Rennodex.UVD
         private const byte Id = 0x03;
 
         [IgnoreParameter]
-        byte IPacket.Id { get { return 0x03; } }
+        byte IPacket.Id { get { return Id; } }
         public void Serialize(Wrapper wrapper)
         {
             wrapper.AsInt16(() => this.WaveLength, s => this.WaveLength = s);

@@ -16,7 +16,7 @@ namespace Rennodex.VirtualChromatograph.Rennodex.UVD
         private const byte Id = 0x09;
 
         [IgnoreParameter]
-        byte IPacket.Id { get { return 0x09; } }
+        byte IPacket.Id { get { return Id; } }
         public void Serialize(Wrapper wrapper)
         {
         }

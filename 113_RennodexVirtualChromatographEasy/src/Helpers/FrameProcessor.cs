@@ -37,7 +37,7 @@ namespace Rennodex.VirtualChromatograph.EasySep.Helpers
 
         switch (b)
         {
-          case 0x55:
+          case FrameStart:
             // 0x55 only starts a frame right after 0xFE while no length is pending; elsewhere it
             // is ordinary data.
             if (_isBegin && _length == 0x00)
@@ -48,7 +48,7 @@ namespace Rennodex.VirtualChromatograph.EasySep.Helpers
             }
 
             break;
-          case 0xFD:
+          case FrameEof:
             // 0xFD closes the frame only once at least length + 1 bytes (payload plus CRC) are
             // stored; an earlier 0xFD is kept as data.
             if (_length + 1 <= _position)
@@ -71,7 +71,7 @@ namespace Rennodex.VirtualChromatograph.EasySep.Helpers
             }
 
             break;
-          case 0xFE:
+          case FrameBof:
             if (_length == 0x00)
             {
               _isBegin = true;
@@ -104,7 +104,7 @@ namespace Rennodex.VirtualChromatograph.EasySep.Helpers
     public ArraySegment<byte> CreatePacket(IEnumerable<byte> source)
     {
       _sendStream.Position = 0;
-      _sendStream.WriteByte(0xFE);
+      _sendStream.WriteByte(FrameBof);
       var checkCrc = source.CalcCrc();
       foreach (var b in source)
       {
@@ -112,7 +112,7 @@ namespace Rennodex.VirtualChromatograph.EasySep.Helpers
       }
 
       _sendStream.WriteByte(checkCrc);
-      _sendStream.WriteByte(0xFD);
+      _sendStream.WriteByte(FrameEof);
       return new ArraySegment<byte>(_sendStream.GetBuffer(), 0, (int)_sendStream.Position);
     }
 

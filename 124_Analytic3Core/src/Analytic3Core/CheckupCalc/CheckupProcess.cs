@@ -16,12 +16,12 @@ namespace Analytic3Core.CheckupCalc
 
         string IPluginMetadata.Id
         {
-            get { return "Rennodex.Chromatogram.Checkup.Process"; }
+            get { return ID; }
         }
 
         int IPluginInfo.Order
         {
-            get { return -301; }
+            get { return ORDER; }
         }
 
         string IPluginInfo.Name

@@ -2,13 +2,9 @@ using Rennodex.Chromatogram.Model;
 
 namespace Analytic3Core.CheckupCalc
 {
-  [PluginExport("Rennodex.Chromatogram.Noise.Process")]
+  [PluginExport(ID)]
   public partial class NoiseProcess : IProcessPlugin, IPluginInfo, IPluginMetadata, IPluginInit
   {
-    /// <summary>
-    /// This ID must match the PluginExport attribute string, because the plugin is discovered by
-    /// that name.
-    /// </summary>
     public const string ID = "Rennodex.Chromatogram.Noise.Process";
     /// <summary>
     /// The noise process shares order -300 with the sensitivity process, one step after the checkup
@@ -20,7 +16,7 @@ namespace Analytic3Core.CheckupCalc
     {
       get
       {
-        return "Rennodex.Chromatogram.Noise.Process";
+        return ID;
       }
     }
 
@@ -28,7 +24,7 @@ namespace Analytic3Core.CheckupCalc
     {
       get
       {
-        return -300;
+        return ORDER;
       }
     }
 

@@ -4,10 +4,6 @@ namespace Analytic3Core.CheckupCalc
 {
   public partial class SensitivityProcess : IProcessPlugin, IPluginInfo, IPluginMetadata, IPluginInit
   {
-    /// <summary>
-    /// The ID and ORDER constants repeat the values the interface members return, so both must
-    /// change together.
-    /// </summary>
     public const string ID = "Rennodex.Chromatogram.Sensitivity.Process";
     /// <summary>
     /// Its order of -300 is the same as the noise process. Their relative order is not fixed by
@@ -19,7 +15,7 @@ namespace Analytic3Core.CheckupCalc
     {
       get
       {
-        return "Rennodex.Chromatogram.Sensitivity.Process";
+        return ID;
       }
     }
 
@@ -27,7 +23,7 @@ namespace Analytic3Core.CheckupCalc
     {
       get
       {
-        return -300;
+        return ORDER;
       }
     }
 
