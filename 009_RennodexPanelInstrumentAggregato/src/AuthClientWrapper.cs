@@ -101,8 +101,7 @@ namespace Rennodex.Panel.Instrument.Aggregator
                 authClient.SetupUrl(authUrl);
                 authClient.StopBackgroundWorker();
                 WaitHelper.Wait(()=>!authClient.IsRefreshActive, 1000);
-                var u = authClient.AccessEx(token);
-                return u;
+                return authClient.AccessEx(token);
             }
         }
 

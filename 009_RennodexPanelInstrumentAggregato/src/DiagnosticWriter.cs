@@ -210,8 +210,7 @@ namespace Rennodex.Panel.Instrument.Aggregator
                         return null;
                     }
                 }
-                var gzFileName = DiagnosticLog.Compress(fileName, true);
-                return gzFileName;
+                return DiagnosticLog.Compress(fileName, true);
             }
             catch (Exception)
             {

@@ -122,16 +122,14 @@ namespace Rennodex.Panel.Instrument.Aggregator
             {
                 _detectorChannels.GetOrAdd(sessionChannel.Id, s =>
                 {
-                    var writer = new DiagnosticChannelWriter(sessionChannel, DetectorFrequency, _profileDiagnosticDirectory);
-                    return writer;
+                    return new DiagnosticChannelWriter(sessionChannel, DetectorFrequency, _profileDiagnosticDirectory);
                 });
             }
             else
             {
                 _diagnosticChannels.GetOrAdd(sessionChannel.Id, s =>
                 {
-                    var writer = new DiagnosticChannelWriter(sessionChannel, DiagnosticFrequency, _profileDiagnosticDirectory);
-                    return writer;
+                    return new DiagnosticChannelWriter(sessionChannel, DiagnosticFrequency, _profileDiagnosticDirectory);
                 });
             }
         }

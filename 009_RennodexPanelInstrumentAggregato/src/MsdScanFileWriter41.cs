@@ -98,7 +98,7 @@ namespace Rennodex.Panel.Instrument.Aggregator
 
         public static A4ScanV41Serializable ToA4Scan(IScan scan)
         {
-            var a4scan = new A4ScanV41Serializable
+            return new A4ScanV41Serializable
             {
                 arX = scan.ArX.Select(d => (double) d).ToArray(),
                 arY = scan.ArY.Select(d => (double) d).ToArray(),
@@ -107,7 +107,6 @@ namespace Rennodex.Panel.Instrument.Aggregator
                 numSegment = scan.NumSegment,
                 numScanInGroup = scan.NumScanInGroup,
             };
-            return a4scan;
         }
 
         private void CreateScansFile()

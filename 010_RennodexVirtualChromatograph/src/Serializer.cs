@@ -35,8 +35,7 @@ namespace Rennodex.VirtualChromatograph
         public T Deserialize(System.IO.Stream stream)
         {
             var serializer = new XmlSerializer(typeof(T));
-            T obj = (T) serializer.Deserialize(stream);
-            return obj;
+            return (T) serializer.Deserialize(stream);
         }
     }
 }

@@ -373,9 +373,7 @@ namespace Rennodex.NaturalGas.Calculations.GOST_P_53367_2009
             // Для ДТП есть множитель 1000, поэтому нужно его проверить.
             bool isDtp = IsDtp(channel.Name);
 
-            double maxUnsignal = CalcChannelNoise(channel, data, isDtp);
-
-            return maxUnsignal;
+            return CalcChannelNoise(channel, data, isDtp);
         }
 
         private static double CalcChannelNoise(Channel channel, double[] data, bool isDtp = false)

@@ -164,8 +164,7 @@ namespace Rennodex.NaturalGas.Calculations.GOST_P_53367_2009
         /// <returns></returns>
         public static double GetResponse(Injection.Component component, Injection.ResponseType responseType)
         {
-            var result = responseType != Injection.ResponseType.Area ? component.Height : component.Area;
-            return result;
+            return responseType != Injection.ResponseType.Area ? component.Height : component.Area;
         }
 
         /// <summary> Вычисления по градуировочным точкам

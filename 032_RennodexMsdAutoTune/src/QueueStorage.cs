@@ -58,10 +58,9 @@ namespace Rennodex.Msd.AutoTune
                 }
 
                 if (!Directory.Exists(RootPath)) return Enumerable.Empty<string>();
-                var result = Directory.EnumerateFiles(RootPath, "*" + FileExtension)
+                return Directory.EnumerateFiles(RootPath, "*" + FileExtension)
                     .Select(Path.GetFileNameWithoutExtension).Where(s => !s.StartsWith("."))
                     .OrderBy(s => s);
-                return result;
             }
         }
 

@@ -1191,9 +1191,7 @@ public class Instrument : NotifyPropertyChanged, IMSDInstrument, ILicenseDepende
     {
         get
         {
-            var deviceMethod = (MsdSettings as A4MSDSettings).ToDeviceMethod();
-
-            return deviceMethod;
+            return (MsdSettings as A4MSDSettings).ToDeviceMethod();
         }
     }
 

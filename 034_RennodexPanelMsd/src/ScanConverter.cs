@@ -16,7 +16,7 @@ namespace Rennodex.Panel.MSD
         /// </summary>
         public static CentroidScan ToCentroidScan(this ScanPacket scanPacket)
         {
-            var data = new CentroidScan
+            return new CentroidScan
             {
                 Number = (int) scanPacket.Counter,
                 NumSegment = scanPacket.Segment,
@@ -27,7 +27,6 @@ namespace Rennodex.Panel.MSD
                 NumScanInClassicMode = (short)(scanPacket.Scan + 1),
                 Count = scanPacket.Centroids.Length,
             };
-            return data;
         }
 
         /// <summary>
@@ -36,7 +35,7 @@ namespace Rennodex.Panel.MSD
         /// </summary>
         public static ProfileScan ToProfileScan(this ScanPacket scanPacket)
         {
-            var data = new ProfileScan
+            return new ProfileScan
             {
                 Number = (int)scanPacket.Counter,
                 NumSegment = scanPacket.Segment,
@@ -47,7 +46,6 @@ namespace Rennodex.Panel.MSD
                 SamplesPerMass = (float)scanPacket.SamplesPerMass,
                 StartMass = (float) scanPacket.StartMass
             };
-            return data;
         }
     }
 }

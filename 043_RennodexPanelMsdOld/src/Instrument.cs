@@ -275,8 +275,7 @@ namespace Rennodex.Panel.MsdOld
                 var buf = new byte[stream.Length];
                 stream.Position = 0;
                 stream.Read(buf, 0, buf.Length);
-                var returnValue = Convert.ToBase64String(buf);
-                return returnValue;
+                return Convert.ToBase64String(buf);
             }
         }
 
@@ -542,8 +541,7 @@ namespace Rennodex.Panel.MsdOld
                     return null;
                 }
 
-                var returnValue = p.ToUiMethod(MSDType).JsonSerializeToString();
-                return returnValue;
+                return p.ToUiMethod(MSDType).JsonSerializeToString();
             }
         }
 

@@ -210,8 +210,7 @@ namespace Rennodex.Panel.MsdOld
                 memoryStream.Position = 0;
                 byte[] bytes = new byte[memoryStream.Length];
                 memoryStream.Read(bytes, 0, bytes.Length);
-                string result = System.Convert.ToBase64String(bytes);
-                return result;
+                return System.Convert.ToBase64String(bytes);
             }
         }
 
@@ -224,8 +223,7 @@ namespace Rennodex.Panel.MsdOld
                 memoryStream.Position = 0;
                 byte[] bytes = new byte[memoryStream.Length];
                 memoryStream.Read(bytes, 0, bytes.Length);
-                string result = System.Convert.ToBase64String(bytes);
-                return result;
+                return System.Convert.ToBase64String(bytes);
             }
         }
 
@@ -236,8 +234,7 @@ namespace Rennodex.Panel.MsdOld
             if (string.IsNullOrEmpty(value)) return MSDSettingsHelper.DefaultSettings();
             try
             {
-                A4MSDSettings settings = Rennodex.A4MSD.Data.StoreUtils.MSDSettingsUtils.LoadFromBinStream(new MemoryStream(System.Convert.FromBase64String(value)));
-                return settings;
+                return Rennodex.A4MSD.Data.StoreUtils.MSDSettingsUtils.LoadFromBinStream(new MemoryStream(System.Convert.FromBase64String(value)));
             }
             catch
             {
@@ -250,8 +247,7 @@ namespace Rennodex.Panel.MsdOld
             if (string.IsNullOrEmpty(value)) return MSDSettingsHelper.DefaultSettings();
             try
             {
-                A4MSDSettings settings = Rennodex.A4MSD.Data.StoreUtils.MSDSettingsUtils.LoadFromReader(new BinaryReader(new MemoryStream(System.Convert.FromBase64String(value))));
-                return settings;
+                return Rennodex.A4MSD.Data.StoreUtils.MSDSettingsUtils.LoadFromReader(new BinaryReader(new MemoryStream(System.Convert.FromBase64String(value))));
             }
             catch
             {
@@ -262,8 +258,7 @@ namespace Rennodex.Panel.MsdOld
         public string CheckMode()
         {
             _msdConfig.SessionTime = _instrument.GetAnalysisTime();
-            string message = MSDSettingsHelper.CheckDeviceMethod(_deviceMethod, _msdSettings, _msdConfig);
-            return message;
+            return MSDSettingsHelper.CheckDeviceMethod(_deviceMethod, _msdSettings, _msdConfig);
         }
 
         public string CheckMode(string mode, double analysisTime)
@@ -277,8 +272,7 @@ namespace Rennodex.Panel.MsdOld
             try
             {
                 MsdSettingsConverter.CreateMethod(settings, _msdConfig, out deviceMethod);
-                string message = MSDSettingsHelper.CheckDeviceMethod(deviceMethod, settings, _msdConfig);
-                return message;
+                return MSDSettingsHelper.CheckDeviceMethod(deviceMethod, settings, _msdConfig);
             }
             finally
             {

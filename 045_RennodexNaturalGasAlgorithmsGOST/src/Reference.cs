@@ -154,8 +154,7 @@ namespace Rennodex.NaturalGas.Algorithms.GOST31369GOST31371P7
 		{
 			// Ordinal and case-sensitive, unlike the case-insensitive lookup dictionary, so tokens
 			// differing only in case compare unequal.
-			int t = string.Compare( Token, other.Token, StringComparison.Ordinal );
-			return t;
+			return string.Compare( Token, other.Token, StringComparison.Ordinal );
 		}
 
 		public override string ToString()

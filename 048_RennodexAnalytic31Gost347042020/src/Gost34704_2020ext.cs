@@ -256,8 +256,7 @@ namespace Rennodex.Analytic31.Gost34704_2020 {
 				if(m!=mix) m.CoeffCh4Change=0;
 				else m.CoeffCh4Change= m.Mn>mnAvg ? -0.0001 : 0.0001;
 			}
-			double res = CalcMnStart(mixes);
-			return res;
+			return CalcMnStart(mixes);
 		}
 		public static Gost34704Mix[] GetMix5(ReferencePackage reference, PeakWrapper ch4, PeakWrapper co2){
 			if(ch4==null || co2==null) return null;

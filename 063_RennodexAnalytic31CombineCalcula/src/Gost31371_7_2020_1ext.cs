@@ -2293,9 +2293,8 @@ namespace Rennodex.Analytic31.Combine.Calculations
             // U = 2·√(s + (0.5·u_st)²·(c/100)²/3), where u_st is the standard's relative
             // uncertainty. For example, s = 0, u_st = 0.02 and c = 1 give 2·√(1e-4 × 1e-4 / 3) ≈
             // 1.15e-4.
-            var uncert = 2 * Math.Sqrt(s + (Math.Pow(0.5 * ust, 2) + Math.Pow(0, 2)) *
+            return 2 * Math.Sqrt(s + (Math.Pow(0.5 * ust, 2) + Math.Pow(0, 2)) *
                                        Math.Pow(conc2 / 100, 2) / 3);
-            return uncert;
         }
 
         private static double CalcPeakUncertaintyBySettings(CombineData data, PeakWrapper peak, double conc2)

@@ -1517,8 +1517,7 @@ namespace Rennodex.Analytic31.Combine.Calculations
             double partHWB = GetPartHeightWidth(peakExB, lineB, beginIndexB, endIndexB, k3, _samples);
             double partHWA = GetPartHeightWidth(peakExA, lineA, beginIndexA, endIndexA, k3, _samples);
 
-            double result = k1 * (PeakPointsB.Top.Time - PeakPointsA.Top.Time) / (partHWB + partHWA);
-            return result;
+            return k1 * (PeakPointsB.Top.Time - PeakPointsA.Top.Time) / (partHWB + partHWA);
         }
 
         /// <summary>

@@ -867,24 +867,22 @@ namespace Rennodex.MSD.Settings
 
         private static SingleValue LoadSingleValue(Stream stream)
         {
-            SingleValue result = new SingleValue
+            return new SingleValue
             {
                 Mass = Helper.ReadInt(stream),
                 ScanLength = Helper.ReadDouble(stream),
                 SimWidth = Helper.ReadDouble(stream)
             };
-            return result;
         }
 
         private static SingleValue LoadSingleDoubleValue(Stream stream)
         {
-            SingleValue result = new SingleValue
+            return new SingleValue
             {
                 Mass = Helper.ReadDouble(stream),
                 ScanLength = Helper.ReadDouble(stream),
                 SimWidth = Helper.ReadDouble(stream)
             };
-            return result;
         }
 
         private static int SaveRangeValue(Stream stream, RangeValue rangeValue)
@@ -907,24 +905,22 @@ namespace Rennodex.MSD.Settings
 
         private static RangeValue LoadRangeValue(Stream stream)
         {
-            RangeValue result = new RangeValue
+            return new RangeValue
             {
                 MinMass = Helper.ReadInt(stream),
                 MaxMass = Helper.ReadInt(stream),
                 ScanLength = Helper.ReadDouble(stream)
             };
-            return result;
         }
 
         private static RangeValue LoadRangeDoubleValue(Stream stream)
         {
-            RangeValue result = new RangeValue
+            return new RangeValue
             {
                 MinMass = Helper.ReadDouble(stream),
                 MaxMass = Helper.ReadDouble(stream),
                 ScanLength = Helper.ReadDouble(stream)
             };
-            return result;
         }
 
         /// <summary>

@@ -539,8 +539,7 @@ namespace Rennodex.MSD.Settings
         lastTime = rangeSim.Max;
       }
       if(lastTime < analyseTime) InsertZeroSegment(result, tSim, lastTime);
-      var res = result.OrderBy(a => a.BeginTime).ToList();
-      return res;
+      return result.OrderBy(a => a.BeginTime).ToList();
     }
 
     private static void InsertZeroSegment(List<Segment> list, TSim tSim, double lastTime)

@@ -62,14 +62,13 @@ namespace Rennodex.Analytic31.CommonClasses
         /// </summary>
         public static Color ToColor(this int integer)
         {
-            var col = new Color
+            return new Color
                           {
                               A = System.Convert.ToByte((integer >> 24) & 255),
                               R = System.Convert.ToByte((integer >> 16) & 255),
                               G = System.Convert.ToByte((integer >> 8) & 255),
                               B = System.Convert.ToByte(integer & 255)
                           };
-            return col;
         }
     }
 }

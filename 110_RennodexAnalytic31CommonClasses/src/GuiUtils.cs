@@ -1133,8 +1133,7 @@ namespace Rennodex.Analytic31.CommonClasses
         private static byte DecByte(byte b)
         {
             // Clamps at zero so a byte never wraps from 0 to 255.
-            var test = b > 0 ? (byte)(b - 1) : (byte)0;
-            return test;
+            return b > 0 ? (byte)(b - 1) : (byte)0;
         }
 
         public static double Contrast(Color color)
@@ -1155,11 +1154,9 @@ namespace Rennodex.Analytic31.CommonClasses
         {
             // Relative luminance uses the Rec. 709 weights, which sum to 1. The result lies
             // between 0 (black) and 1 (white).
-            var v =
-                PV(c.R) * 0.2126 +
+            return PV(c.R) * 0.2126 +
                 PV(c.G) * 0.7152 +
                 PV(c.B) * 0.0722;
-            return v;
         }
 
         private static double PV(byte b)

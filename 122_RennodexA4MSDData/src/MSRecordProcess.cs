@@ -79,8 +79,7 @@ namespace Rennodex.A4MSD.Data
         {
             if (_inStream != null)
             {
-                var msData = new MSDataRecord(_readTable, _settings, _deviceMethod, _sourceFileName, _destFileName);
-                return msData;
+                return new MSDataRecord(_readTable, _settings, _deviceMethod, _sourceFileName, _destFileName);
             }
 
             return MSDataUtils.LoadFromFile(_destFileName, null);

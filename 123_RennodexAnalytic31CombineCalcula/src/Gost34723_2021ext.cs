@@ -1317,9 +1317,7 @@ namespace Rennodex.Analytic31.Combine.Calculations
 
             // Resolution = divider·(tB − tA)/(wA + wB). Example: divider 1.177, apex gap 0.2,
             // widths 0.05 and 0.05 give 2.354.
-            var resolution = divider*(_lineParts2.Top.Time - _lineParts.Top.Time)/(partHeight + partHeight2);
-
-            return resolution;
+            return divider*(_lineParts2.Top.Time - _lineParts.Top.Time)/(partHeight + partHeight2);
         }
 
         private static double GetPartHeightWidth(PeakWrapper peakEx, Line line, int beginIndex, int endIndex,
@@ -1352,9 +1350,7 @@ namespace Rennodex.Analytic31.Combine.Calculations
                 }
             }
 
-            var value = samples.IndexToTime(endHeightIndex, false) - samples.IndexToTime(beginHeightIndex, false);
-
-            return value;
+            return samples.IndexToTime(endHeightIndex, false) - samples.IndexToTime(beginHeightIndex, false);
         }
 
         private static Line GetLine(PeakWrapper peakEx, out int beginIndex, out int endIndex, Samples _samples)
@@ -1369,8 +1365,7 @@ namespace Rennodex.Analytic31.Combine.Calculations
             // not cause out-of-range reads.
             if (endIndex >= samples.Data.Count) endIndex = samples.Data.Count - 1;
 
-            var line = new Line(beginIndex, peakEx.Points.Begin.Response, endIndex, peakEx.Points.End.Response);
-            return line;
+            return new Line(beginIndex, peakEx.Points.Begin.Response, endIndex, peakEx.Points.End.Response);
         }
 
         #endregion

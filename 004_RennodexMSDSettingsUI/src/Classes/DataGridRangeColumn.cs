@@ -53,13 +53,11 @@ namespace Rennodex.MSD.Settings.UI.Classes
 
         private BindingBase CreateCustomBinding()
         {
-            var b = new Binding(BindingPath)
+            return new Binding(BindingPath)
                         {
                             Converter = RangeToStringEx.Instance,
                             ConverterParameter = GetConverterParam()
                         };
-
-            return b;
         }
 
         /// <summary>

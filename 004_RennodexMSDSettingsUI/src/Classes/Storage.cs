@@ -436,8 +436,7 @@ namespace Rennodex.MSD.Settings.UI.Classes
                 // Without a store the default is used. The store's value, or the default, goes
                 // through Convert, so derived types can keep a simpler type on disk than the one
                 // on screen.
-                var result = converter != null ? Convert(converter(this)) : Convert(DefValue);
-                return result;
+                return converter != null ? Convert(converter(this)) : Convert(DefValue);
             }
         }
 
@@ -685,21 +684,19 @@ namespace Rennodex.MSD.Settings.UI.Classes
         {
             // A=255, R=0x10, G=0x20, B=0x30 gives 0xFF102030. An alpha of 128 or more sets the
             // sign bit, so the int is negative.
-            var integer = (color.A << 24) | (color.R << 16) | (color.G << 8) | (color.B);
-            return integer;
+            return (color.A << 24) | (color.R << 16) | (color.G << 8) | (color.B);
         }
 
         public static System.Windows.Media.Color ToColor(int integer)
         {
             // Reverses ToInt; the masks keep each byte within 0 to 255 even for negative input.
-            var color = new System.Windows.Media.Color
+            return new System.Windows.Media.Color
                             {
                                 A = Convert.ToByte(integer >> 24 & 0xFF),
                                 R = Convert.ToByte(integer >> 16 & 0xFF),
                                 G = Convert.ToByte(integer >> 8 & 0xFF),
                                 B = Convert.ToByte(integer & 0xFF),
                             };
-            return color;
         }
 
         public const char Delimiter = '\t';

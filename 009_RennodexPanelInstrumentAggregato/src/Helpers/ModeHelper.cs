@@ -99,9 +99,7 @@ public static class ModeHelper
         if (FromChromatogramModeGetter != null && modeStr.StartsWith("file:", StringComparison.InvariantCultureIgnoreCase) && File.Exists(modeStr.Substring("file:".Length)))
             modeStr = FromChromatogramModeGetter(modeStr);
 
-        var method = Serializer.DeserializeFromString<InstrumentMethod>(modeStr, null);
-
-        return method;
+        return Serializer.DeserializeFromString<InstrumentMethod>(modeStr, null);
     }
 
 

@@ -53,8 +53,7 @@ namespace Rennodex.VirtualChromatograph.Helpers
                     };
                     _writers[device] = asyncLogWriters;
                 }
-                var asyncLogWriter = asyncLogWriters[(int) diagnosticType];
-                return asyncLogWriter;
+                return asyncLogWriters[(int) diagnosticType];
             }
         }
 
@@ -62,11 +61,10 @@ namespace Rennodex.VirtualChromatograph.Helpers
         {
             // The root folder is computed once and cached. Example path:
             // CommonApplicationData\Rennodex\Logs\<entry assembly>\<device Id>\Rx.
-            var folder = Path.Combine(_logFolder
+            return Path.Combine(_logFolder
                                       ?? (_logFolder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "Rennodex", "Logs",
                                           Assembly.GetEntryAssembly().GetName().Name)),
                 device.Id, diagnosticType.ToString());
-            return folder;
         }
 
         /// <summary>

@@ -219,8 +219,7 @@ namespace Rennodex.Panel.HPLC.Rennodex.MultiplePump
 
         public string GetModeXml(ModeType modeType)
         {
-            var modes = ModeHelper.GetModeXml(modeType, (type) => ModeHelper.GetParamsForMode(Params, modeType), PluginId, "_versions.Center");
-            return modes;
+            return ModeHelper.GetModeXml(modeType, (type) => ModeHelper.GetParamsForMode(Params, modeType), PluginId, "_versions.Center");
         }
 
         public void SetModeXml(ModeType modeType, string xml)

@@ -566,7 +566,7 @@ namespace Rennodex.A4MSD.Model.Utils
         /// </summary>
         private static Segment CreateSegment(BaseSegment baseSegment, double beginTime, bool? isCatodeOn = null)
         {
-            var result = new Segment
+            return new Segment
             {
                 BeginTime = beginTime,
                 IsCatodeOn = isCatodeOn ?? baseSegment.IsCatodeOn,
@@ -576,8 +576,6 @@ namespace Rennodex.A4MSD.Model.Utils
                 Gain = baseSegment.Gain,
                 Scans = new SetupScan[0]
             };
-
-            return result;
         }
     }
 }

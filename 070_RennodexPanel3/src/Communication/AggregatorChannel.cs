@@ -323,8 +323,7 @@ namespace Rennodex.Panel3.Communication
             var instruments = AggregatorManager.Instance.ActiveAggregator.Engine.Instruments;
             var peripheralDevices =  AggregatorManager.Instance.ActiveAggregator.Scheduler.GetAllPeripheralDevices()
                 .Where(d => d.Communication.Channel is IDirectPeripheralChannel).Select(d => OperativeInstrumentInfoHelper.ToOperativeInstrumentInfo(d));
-            var cm = instruments.Select(i => OperativeInstrumentInfoHelper.ToOperativeInstrumentInfo(i)).Concat(peripheralDevices).ToArray();
-            return cm;
+            return instruments.Select(i => OperativeInstrumentInfoHelper.ToOperativeInstrumentInfo(i)).Concat(peripheralDevices).ToArray();
         }
 
         private static void InstrumentConnectedStateChanged(object sender, EventArgs e)
@@ -546,13 +545,12 @@ namespace Rennodex.Panel3.Communication
             if (aggregator == null)
                 return new ParamProxy[0];
             var params_ = aggregator.Engine.Params.ToArray();
-            var res = (from p in params_
+            return (from p in params_
                 where
                 Filter(p, paramContext, deviceContext)
                 select
                 ParamHelper.ToParamProxy(p)
                 ).ToArray();
-            return res;
         }
 
         public ParamProxy[] GetParamsDirectly(ParamProxy[] @params, bool notification)
@@ -929,8 +927,7 @@ namespace Rennodex.Panel3.Communication
         public string GetData(string key)
         {
             var profile = AggregatorManager.Instance?.ActiveAggregator?.Profile;
-            var res = profile?.ExtraSettings[key];
-            return res;
+            return profile?.ExtraSettings[key];
         }
 
         private static T[] GetAllInstruments<T>() where T : IInstrument

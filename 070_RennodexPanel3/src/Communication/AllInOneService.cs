@@ -92,7 +92,7 @@ namespace Rennodex.Panel3.Communication
         static InteractivityItem EditableItemToInteractivityItem(IEditableItem editable)
         {
             string[] enums = null;
-            var item = new InteractivityItem
+            return new InteractivityItem
             {
                 Id = editable.Name,
                 Name = editable.Name,
@@ -100,7 +100,6 @@ namespace Rennodex.Panel3.Communication
                 Type = GetValueType(editable.Value, out enums),
                 EnumNames = enums,
             };
-            return item;
         }
 
         static void InteractivityItemToEditableItem(Interactivity interactivity, IEnumerable<IEditableItem> items)

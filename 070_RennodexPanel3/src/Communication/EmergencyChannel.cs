@@ -325,8 +325,7 @@ namespace Rennodex.Panel3.Communication
             if (tunnel == null)
                 return -1;
 
-            var result = await tunnel.OpenChildTunnel(port, ports);
-            return result;
+            return await tunnel.OpenChildTunnel(port, ports);
         }
 
         public LaunchParamInfo[] GetLaunchParams()

@@ -132,13 +132,12 @@ public class MaintenanceChannel : Hub
 
     public static MaintenanceInstrumentProxy[] GetMaintenanceStatic()
     {
-        var p = _manager.Maintenances.Select(m => new MaintenanceInstrumentProxy
+        return _manager.Maintenances.Select(m => new MaintenanceInstrumentProxy
         {
             ID = AggregatorManager.Instance.ActiveAggregator?.Engine?.Instruments
                 .FirstOrDefault(i => i.Value == m.Instrument).Key?.Name ?? "",
             Operations = m.Operations.Select(o => MaintenanceOperationHelper.ToProxy(o)).ToArray()
         }).ToArray();
-        return p;
     }
 
     public void SetMaintenanceOperation(MaintenanceOperationProxy[] operations)

@@ -769,8 +769,7 @@ namespace Rennodex.Panel3.Communication {
 	    Debug(MethodBase.GetCurrentMethod()!);
 
       var device = _manager?.Devices.FirstOrDefault(d => d.Device.Id == deviceId);
-      var result = (device?.Device as ISettingsExportSupportDevice)?.GetSettings();
-      return result;
+      return (device?.Device as ISettingsExportSupportDevice)?.GetSettings();
     }
 
 		[Authorize("modify_sequence")]

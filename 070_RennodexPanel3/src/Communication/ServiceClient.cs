@@ -334,8 +334,7 @@ namespace Rennodex.Panel3.Communication
         {
             try
             {
-                bool result = Connection.InvokeAsync<bool>("WriteDiagnosticEx", profileId, metaData, fileName, data).Result;
-                return result;
+                return Connection.InvokeAsync<bool>("WriteDiagnosticEx", profileId, metaData, fileName, data).Result;
             }
             catch (Exception e)
             {
@@ -359,14 +358,12 @@ namespace Rennodex.Panel3.Communication
             {
                 return null;
             }
-            string result = await Connection.InvokeAsync<string>("Join", info);
-            return result;
+            return await Connection.InvokeAsync<string>("Join", info);
         }
 
         public async Task<int> GetClientIndex()
         {
-            int result = await Connection.InvokeAsync<int>("ClientIndex");
-            return result;
+            return await Connection.InvokeAsync<int>("ClientIndex");
         }
 
         // Возвращает true, если слот получен; false, если занят; null — если сервер не поддерживает слоты.
@@ -374,8 +371,7 @@ namespace Rennodex.Panel3.Communication
         {
             try
             {
-                bool granted = await Connection.InvokeAsync<bool>("RequestUpdateSlot");
-                return granted;
+                return await Connection.InvokeAsync<bool>("RequestUpdateSlot");
             }
             catch (HubException)
             {
@@ -422,8 +418,7 @@ namespace Rennodex.Panel3.Communication
             {
                 return null;
             }
-            byte[] result = await Connection.InvokeAsync<byte[]>("GetProfile", profileId);
-            return result;
+            return await Connection.InvokeAsync<byte[]>("GetProfile", profileId);
         }
 
         public async void SaveProfile(AggregatorProfile profile)

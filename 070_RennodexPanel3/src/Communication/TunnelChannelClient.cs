@@ -270,9 +270,7 @@ namespace Rennodex.Panel3.Communication
                 return null;
             }
 
-            var result = await Connection.InvokeAsync<TunnelChannelJoinResult>("Join", info);
-
-            return result;
+            return await Connection.InvokeAsync<TunnelChannelJoinResult>("Join", info);
         }
 
         /// <summary>

@@ -102,8 +102,7 @@ namespace Rennodex.Panel3.Controllers
 
             var proxy = _proxies.GetOrAdd($"{ip}:{port}", (s) =>
             {
-                var p = new TcpProxy(free, ip, port);
-                return p;
+                return new TcpProxy(free, ip, port);
             });
 
             if (!proxy.IsRunning)

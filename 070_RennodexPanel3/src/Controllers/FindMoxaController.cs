@@ -15,8 +15,7 @@ public class FindMoxaController : ControllerBase
     public Moxa[] Find()
     {
         var remoteAddress = RemoteAddressHelper.GetRemoteAddress(HttpContext);
-        var result = ServiceChannel.FindMoxa(remoteAddress) ?? MoxaHelper.Instance.Refresh().Moxas;
-        return result;
+        return ServiceChannel.FindMoxa(remoteAddress) ?? MoxaHelper.Instance.Refresh().Moxas;
     }
 
     [HttpPost("SetIp")]

@@ -56,9 +56,7 @@ public static class CodeGenerator
                 sb.Insert(0, GeneratePart(t));
         });
 
-        string result = sb.ToString();
-
-        return result;
+        return sb.ToString();
     }
 
     public static string Generate(params Type[] source)

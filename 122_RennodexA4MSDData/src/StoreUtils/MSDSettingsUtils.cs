@@ -143,8 +143,7 @@ namespace Rennodex.A4MSD.Data.StoreUtils
             {
                 // Any exception here, whether a bad gzip header, a marker mismatch or a version
                 // too new, is taken as a sign of the old format.
-                A4MSDSettings settings = LoadFromBinStream(stream);
-                return settings;
+                return LoadFromBinStream(stream);
             }
             catch (Exception)
             {

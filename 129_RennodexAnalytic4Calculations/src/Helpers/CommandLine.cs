@@ -88,8 +88,7 @@ namespace Rennodex.Analytic4.Calculations.Helpers
         {
             get
             {
-                var value = GetParam(MethodInfo.GetCurrentMethod());
-                return value;
+                return GetParam(MethodInfo.GetCurrentMethod());
             }
         }
     }

@@ -152,8 +152,7 @@ namespace Rennodex.Panel.Instrument.Aggregator.Nc.Channels
 					return null;
 				}
 				var segment = msdMode.MsdMethod.Segments[(int)segmentId];
-				var scanUi = segment.Scans[(int)indexOfScan];
-				return scanUi;
+				return segment.Scans[(int)indexOfScan];
 			}
 		}
 

@@ -633,7 +633,7 @@ namespace Rennodex.Panel.MSD.Model.Mode
         /// </summary>
         private static ArchiveMethodScan Clone(MethodScanUi scan, UiMsdMethod method)
         {
-            var methodScan = new ArchiveMethodScan()
+            return new ArchiveMethodScan()
             {
                 Duration10us = scan.Duration10us,
                 CollisionEnergy = scan.CollisionEnergy,
@@ -644,12 +644,11 @@ namespace Rennodex.Panel.MSD.Model.Mode
                 IsIonGuideQ2 = scan.IsIonGuideQ2,
                 TuneKey = { Bytes = Encoding.UTF8.GetBytes(!string.IsNullOrEmpty(scan.TuneKey) ? scan.TuneKey : GetTuneKey(method, scan.IonizationPolarity)) }
             };
-            return methodScan;
         }
 
         private static ArchiveMethodSegment CreateSegment(UiMsdMethod source, double beginTime, bool? isCatodeOn, bool isTriple)
         {
-            var segment = new ArchiveMethodSegment
+            return new ArchiveMethodSegment
             {
                 BeginTime10us = MsdTimeHelper.FromMinutesTo10UsTime(beginTime),
                 EmissionCurrent = source.MrmScan.EmissionCurrent ?? 0,
@@ -658,7 +657,6 @@ namespace Rennodex.Panel.MSD.Model.Mode
                 Scans = Array.Empty<ArchiveMethodScan>(),
                 ScanQ = (byte)(isTriple ? 2 : 1)
             };
-            return segment;
         }
 
         private static void AddToList(List<double> list, double value)

@@ -114,8 +114,7 @@ namespace Rennodex.ModBusServer.Model.Panel
 
         public override ModBusParamProxy ToProxy()
         {
-            var proxy = FillProxy(new ModBusStartChannelParamProxy());
-            return proxy;
+            return FillProxy(new ModBusStartChannelParamProxy());
         }
 
         public override ModBusParam FromProxy(ModBusParamProxy proxy)

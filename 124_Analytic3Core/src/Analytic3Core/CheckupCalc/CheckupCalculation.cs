@@ -438,8 +438,7 @@ namespace Analytic3Core.CheckupCalc
 
         private static IList<PeakWrapper> GetNormalPeaks(IEnumerable<PeakWrapper> peaks)
         {
-            var list = peaks.Where(p => !p.IsTimeAnormal && !p.IsAreaAnormal && !p.IsHeightAnormal).ToList();
-            return list;
+            return peaks.Where(p => !p.IsTimeAnormal && !p.IsAreaAnormal && !p.IsHeightAnormal).ToList();
         }
 
         private static void CalcAverages(IList<PeakWrapper> peaks)
@@ -603,9 +602,7 @@ namespace Analytic3Core.CheckupCalc
 
             // This is the relative spread in percent. For values 10 and 12, the mean is 11 and the
             // deviation is about 1.414, giving about 12.86. A mean of 0 gives Infinity or NaN.
-            double smdpRelative = (100 / average) * smdp;
-
-            return smdpRelative;
+            return (100 / average) * smdp;
         }
 
         private static double CalcParameterMDS(double[] values)
@@ -622,9 +619,7 @@ namespace Analytic3Core.CheckupCalc
             var sum1 = values.Sum(yi => Math.Pow(yi - average, 2));
             // This is the sample standard deviation with an n−1 denominator. For 10 and 12, the
             // squared deviations sum to 2, so the result is sqrt(2/1) ≈ 1.414.
-            var sum = Math.Sqrt(sum1 / (n - 1));
-
-            return sum;
+            return Math.Sqrt(sum1 / (n - 1));
         }
 
         private static DetectorType GetDetectorType(string detectorName)
@@ -635,8 +630,7 @@ namespace Analytic3Core.CheckupCalc
             }
             // The detector is the first enum value, in declaration order, whose display string is
             // a prefix of the channel name. If none matches, the default enum value is returned.
-            var detectorType = Enum.GetValues(typeof(DetectorType)).Cast<DetectorType>().Select(det => new { det, detName = TypeDescriptor.GetConverter(det).ConvertToString(det) }).Where(a => a.detName != null && detectorName.StartsWith(a.detName)).Select(a => a.det).FirstOrDefault();
-            return detectorType;
+            return Enum.GetValues(typeof(DetectorType)).Cast<DetectorType>().Select(det => new { det, detName = TypeDescriptor.GetConverter(det).ConvertToString(det) }).Where(a => a.detName != null && detectorName.StartsWith(a.detName)).Select(a => a.det).FirstOrDefault();
         }
 
         private static IEnumerable<ChromatogramWrapper> GetChromatogramsForCalc(ChromatogramPackage package)

@@ -388,13 +388,11 @@ namespace Analytic3Core.CheckupCalc
 
             // Chooses the first enum value, in declaration order, whose display text is a prefix
             // of the channel name. With no match this gives the default value of the enum.
-            var type = Enum.GetValues(typeof(DetectorType))
+            return Enum.GetValues(typeof(DetectorType))
                 .Cast<DetectorType>()
                 .Select(det => new { det, detName = TypeDescriptor.GetConverter(det).ConvertToString(det) })
                 .Where(a => a.detName != null && detectorName.StartsWith(a.detName))
                 .Select(a => a.det).FirstOrDefault();
-
-            return type;
         }
 
         /// <summary>

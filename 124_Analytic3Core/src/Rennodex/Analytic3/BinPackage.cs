@@ -998,30 +998,24 @@ namespace Rennodex.Analytic3
                     }
                 case TypeFunction.PiecewiseCalibrationFunction:
                     {
-                        PiecewiseCalibrationFunction function =
-                            new PiecewiseCalibrationFunction
+                        return new PiecewiseCalibrationFunction
                             {
                                 Points = LoadCalibrationPoints(stream)
                             };
-                        return function;
                     }
                 case TypeFunction.TabularCalibrationFunction:
                     {
-                        TabularCalibrationFunction function =
-                            new TabularCalibrationFunction
+                        return new TabularCalibrationFunction
                             {
                                 K = stream.ReadDouble()
                             };
-                        return function;
                     }
                 case TypeFunction.AverageCalibrationFunction:
                     {
-                        AverageCalibrationFunction function =
-                            new AverageCalibrationFunction
+                        return new AverageCalibrationFunction
                             {
                                 K = stream.ReadDouble()
                             };
-                        return function;
                     }
                 case TypeFunction.Null:
                     {

@@ -291,8 +291,7 @@ namespace Rennodex.Analytic3
       try {
         // An unboxing cast, so it only succeeds when the stored value is a boxed Int32. Any other
         // stored type falls back to DefaultColor.
-        var value = (Int32)colorExtra.Value;
-        return value;
+        return (Int32)colorExtra.Value;
       }
       catch (Exception) {
         return DefaultColor;
@@ -452,8 +451,7 @@ namespace Rennodex.Analytic3
 
         // A new stream over the stored array. Writes through this stream change the bytes kept in
         // the extra.
-        var stream = new MemoryStream(value);
-        return stream;
+        return new MemoryStream(value);
       }
       catch (Exception) {
         return result;
@@ -498,8 +496,7 @@ namespace Rennodex.Analytic3
 
         // When curFileName is given, only the file name is kept from the stored value, and it is
         // moved into curFileName's directory.
-        var result = String.IsNullOrEmpty(curFileName) ? value : Path.Combine(Path.GetDirectoryName(curFileName), Path.GetFileName(value));
-        return result;
+        return String.IsNullOrEmpty(curFileName) ? value : Path.Combine(Path.GetDirectoryName(curFileName), Path.GetFileName(value));
       }      
       catch (Exception) {
         return null;

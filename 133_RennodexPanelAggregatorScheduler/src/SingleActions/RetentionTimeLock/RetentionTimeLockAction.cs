@@ -142,8 +142,7 @@ namespace Rennodex.Panel.Aggregator.Scheduler.SingleActions.RetentionTimeLock
             if (isoPressParam == null)
                 return double.NaN;
 
-            var value = ParamValueHelper.GetValue<double>(isoPressParam, p => p.Assigned);
-            return value;
+            return ParamValueHelper.GetValue<double>(isoPressParam, p => p.Assigned);
         }
 
         private Param GetIsoPressParam(Params prms)
@@ -160,8 +159,7 @@ namespace Rennodex.Panel.Aggregator.Scheduler.SingleActions.RetentionTimeLock
 
             // Uses the first registered instrument only; an empty instrument list throws here.
             var engine = new ParamInfoEngine(schedManager.Aggregator.Instruments.FirstOrDefault().Value);
-            var modeParams = ModeHelper.RestoreParams(methodXml, infos => { }, engine, schedManager.Aggregator.Instruments.FirstOrDefault().Value);
-            return modeParams;
+            return ModeHelper.RestoreParams(methodXml, infos => { }, engine, schedManager.Aggregator.Instruments.FirstOrDefault().Value);
         }
     }
 }
