@@ -665,7 +665,7 @@ namespace SysavanPlugin
 
         private void ReportThread()
         {
-            ((IProcessPlugin)new Rennodex.Chromatogram.FReport.Process.ReportProcess()).Run(_pluginData, _extras, Messages, new ParallelOptions());
+            new Rennodex.Chromatogram.FReport.Process.ReportProcess().Run(_pluginData, _extras, Messages, new ParallelOptions());
         }
 
         /// <summary>

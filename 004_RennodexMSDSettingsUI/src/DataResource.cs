@@ -29,7 +29,7 @@ namespace Rennodex.MSD.Settings.UI
         {
             // The value lives in a dependency property, so a binding set on BindingTarget in XAML
             // supplies it even while the object sits in resources.
-            get { return (Object)GetValue(BindingTargetProperty); }
+            get { return GetValue(BindingTargetProperty); }
             set { SetValue(BindingTargetProperty, value); }
         }
 

@@ -67,7 +67,7 @@ namespace Rennodex.Panel.CLD
         {
             Param param;
 
-            param = (Param)Params[Plugin.ID, 1, "M"];
+            param = Params[Plugin.ID, 1, "M"];
 
             if (param == null)
             {

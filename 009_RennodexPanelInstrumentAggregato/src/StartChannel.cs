@@ -66,7 +66,7 @@ namespace Rennodex.Panel.Instrument.Aggregator
             _singleStartSource.ProcessAll(source =>
             {
                 source.Started += SingleStartSourceStarted;
-                ((ISingleStartInstrument)source).StageChanged += InstrumentStageChanged;
+                source.StageChanged += InstrumentStageChanged;
             });
             _singleStopSource = _instruments.ToInstruments<ISingleStopSource>().Select(i => i.Value).ToArray();
             _singleStopSource.ProcessAll(source =>
@@ -80,7 +80,7 @@ namespace Rennodex.Panel.Instrument.Aggregator
             _multipleStartSource.Take(1).ProcessAll(source =>
             {
                 source.Started += MultipleStartSourceStarted;
-                ((IMultipleStartInstrument)source).StageChanged += InstrumentStageChanged;
+                source.StageChanged += InstrumentStageChanged;
                 source.SequenceStarted += MultipleStartSourceSequenceStarted;
             });
             _multipleStopSource = _instruments.ToInstruments<IMultipleStopSource>().Select(i => i.Value).ToArray();
@@ -613,7 +613,7 @@ namespace Rennodex.Panel.Instrument.Aggregator
             _multipleStartSource?.ProcessAll(s =>
             {
                 s.Started -= MultipleStartSourceStarted;
-                ((IMultipleStartInstrument)s).StageChanged -= InstrumentStageChanged;
+                s.StageChanged -= InstrumentStageChanged;
                 s.SequenceStarted -= MultipleStartSourceSequenceStarted;
             });
             // Returning here early skips the StageChanged removals below when there are no

@@ -630,7 +630,7 @@ namespace Rennodex.VirtualChromatograph
                         (command.Data.Items.Count > 1
                          && !deviceParam.Info.Category.HasFlag(ParamCategory.Event)
                          && !deviceParam.Info.Category.HasFlag(ParamCategory.Vector))
-                          ? (object)command.Data.Items
+                          ? command.Data.Items
                           : command.Data.Item;
             switch (command.Param.Type)
             {

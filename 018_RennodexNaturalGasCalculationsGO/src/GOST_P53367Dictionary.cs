@@ -21,9 +21,9 @@ namespace Rennodex.NaturalGas.Calculations.GOST_P_53367_2009
         {
             get
             {
-                return base[(IComponentElement)searchValue] as GOST_P53367Component;
+                return base[searchValue] as GOST_P53367Component;
             }
-            set { base[(IComponentElement)searchValue] = value; }
+            set { base[searchValue] = value; }
         }
 
         #endregion Properties

@@ -36,7 +36,7 @@ namespace Rennodex.NaturalGas.Calculations.GOST_P_53367_2009
         public Gost_P53367_Settings(CalculationSetupData sdata) : base(sdata)
         {
             Pressure = DefPressure;
-            Temperature = (TemperatureToken)DefTemperature;
+            Temperature = DefTemperature;
 
             IsNeedCalcAccuracy = true;
             IsNeedCalcTry = true;

@@ -319,7 +319,7 @@ namespace Rennodex.NaturalGas.Calculations.GOST_P_53367_2009
                     var groupDic = new GroupDictionary();
                     foreach (var injection in vv.Value)
                     {
-                        ((InjectionList)groupDic[injection.Components.Find(component.Name).Uncertainty]).Add(injection);
+                        groupDic[injection.Components.Find(component.Name).Uncertainty].Add(injection);
                     }
 
                     var args = new List<object>();
@@ -330,7 +330,7 @@ namespace Rennodex.NaturalGas.Calculations.GOST_P_53367_2009
                     foreach (var v in groupDic)
                     {
                         var isNotJoin = true;
-                        foreach (var injection in ((InjectionList)v.Value))
+                        foreach (var injection in v.Value)
                         {
                             // Only the first row of each uncertainty sub-group carries the
                             // spanning uncertainty cells. Later rows add just the volume and the
@@ -345,12 +345,12 @@ namespace Rennodex.NaturalGas.Calculations.GOST_P_53367_2009
                                 args.Add(ToString(Uog, 2));
                                 // The relative uncertainty is shown in red when it exceeds the
                                 // limit.
-                                args.Add(undef.IsUndefinesAboveNormal ? Attr.Make.Rowspan(((InjectionList)v.Value).Count).Red()
-                                    : Attr.Make.Rowspan(((InjectionList)v.Value).Count));
+                                args.Add(undef.IsUndefinesAboveNormal ? Attr.Make.Rowspan(v.Value.Count).Red()
+                                    : Attr.Make.Rowspan(v.Value.Count));
                                 args.Add(ToString(Umax, 2));
-                                args.Add(Attr.Make.Rowspan(((InjectionList)v.Value).Count));
+                                args.Add(Attr.Make.Rowspan(v.Value.Count));
                                 args.Add(ToString(v.Key));
-                                args.Add(Attr.Make.Rowspan(((InjectionList)v.Value).Count));
+                                args.Add(Attr.Make.Rowspan(v.Value.Count));
                                 isNotJoin = false;
                             }
                             args.Add(ToString(injection.Volume, 0));
@@ -516,7 +516,7 @@ namespace Rennodex.NaturalGas.Calculations.GOST_P_53367_2009
                     args.Add(ToString(v.Key));
                     args.Add(Attr.Make.Rowspan(v.Value.Count));
                     var isNotFirstParam = true;
-                    foreach (var injection in ((InjectionList)v.Value))
+                    foreach (var injection in v.Value)
                     {
                         // The injection and volume are added before the component check. When the
                         // component is missing, the loop continues with those cells still in args,
@@ -532,7 +532,7 @@ namespace Rennodex.NaturalGas.Calculations.GOST_P_53367_2009
                         // they line up under the Mean/Actual/Limit columns.
                         if (isNotFirstParam)
                         {
-                            AddFlgFirstParam(args, valuePair, ((InjectionList)v.Value).Count);
+                            AddFlgFirstParam(args, valuePair, v.Value.Count);
                             isNotFirstParam = false;
                         }
 

@@ -14,7 +14,7 @@ public class AfterBlowingPacket : NotifyPropertyChanged, IPacket<byte>
     /// The length is measured once by serializing a blank instance, so adding or removing a field
     /// changes it automatically.
     /// </summary>
-    private static readonly byte MaxLength = new Lazy<byte>(() => ((IBinarySerializable)new AfterBlowingPacket()).Length()).Value;
+    private static readonly byte MaxLength = new Lazy<byte>(() => new AfterBlowingPacket().Length()).Value;
     
     private double _blowingTime;
     private double _ovenTemperature;

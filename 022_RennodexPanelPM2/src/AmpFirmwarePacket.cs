@@ -44,7 +44,7 @@ namespace Rennodex.Panel.PM2
             wrapper.AsBytes(Data.Length, () => Data, bytes => Data = bytes);
 
             // Updated fires only after a read, never after a write.
-            if ((object) wrapper is ReaderWrapper)
+            if (wrapper is ReaderWrapper)
             {
                 RaiseUpdated();
             }

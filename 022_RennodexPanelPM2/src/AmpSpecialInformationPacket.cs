@@ -212,7 +212,7 @@ namespace Rennodex.Panel.PM2
 
             // Updated is raised only after a read, so listeners see fields filled from the device
             // and not a packet that is being written out.
-            if ((object) wrapper is ReaderWrapper)
+            if (wrapper is ReaderWrapper)
             {
                 RaiseUpdated();
             }
@@ -241,7 +241,7 @@ namespace Rennodex.Panel.PM2
         {
             long startPosition = wrapper.Position;
 
-            ((IBinarySerializable) _ampHelper).Serialize(wrapper);
+            _ampHelper.Serialize(wrapper);
             var result = source.OfType<AmpSpecialInformationPacket>()
                 .FirstOrDefault(p => p.SoftAmpType == _ampHelper.SoftAmpType && p.Number == _ampHelper.Number);
 

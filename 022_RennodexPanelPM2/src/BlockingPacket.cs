@@ -9,7 +9,7 @@ namespace Rennodex.Panel.PM2;
 public class BlockingPacket : NotifyPropertyChanged, IPacket<byte>
 {
     private const int Id = 70;
-    private static readonly byte MaxLength = new Lazy<byte>(() => ((IBinarySerializable)new BlockingPacket()).Length()).Value;
+    private static readonly byte MaxLength = new Lazy<byte>(() => new BlockingPacket().Length()).Value;
     
     private readonly double[] _tempValues = new double[5];
     

@@ -9,7 +9,7 @@ namespace Rennodex.Panel.PM2;
 public class CoolingPacket : NotifyPropertyChanged, IPacket<byte>
 {
     private const int Id = 71;
-    private static readonly byte MaxLength = new Lazy<byte>(() => ((IBinarySerializable)new CoolingPacket()).Length()).Value;
+    private static readonly byte MaxLength = new Lazy<byte>(() => new CoolingPacket().Length()).Value;
     
     private readonly double[] _thermostatsValues = new double[5];
     private readonly double[] _gasValues = new double[6];

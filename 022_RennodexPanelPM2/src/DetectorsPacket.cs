@@ -177,7 +177,7 @@ namespace Rennodex.Panel.PM2
                 int ch = i;
                 // Example: Polarity 1 and Gain 3 pack to 0x13. Either value above 15 would spill
                 // into the other nibble.
-                wrapper.AsByte(() => (int)((byte)_adcs[ch].Polarity << 4 | (byte)_adcs[ch].Gain),
+                wrapper.AsByte(() => ((byte)_adcs[ch].Polarity << 4 | (byte)_adcs[ch].Gain),
                     b => {
             // On read, the low nibble becomes Gain and the high nibble becomes Polarity. This
             // mirrors the packing above.
@@ -247,7 +247,7 @@ namespace Rennodex.Panel.PM2
                 // Per-iteration copy, for the same reason as the first ADC loop.
                 int ch = i;
 
-                wrapper.AsByte(() => (int)((byte)_adcs[ch].Polarity << 4 | (byte)_adcs[ch].Gain),
+                wrapper.AsByte(() => ((byte)_adcs[ch].Polarity << 4 | (byte)_adcs[ch].Gain),
                     b => {
                         _adcs[ch].Gain = (Gain)(b & 0xF);
                         _adcs[ch].Polarity = (Polarity)(b >> 4);
@@ -261,7 +261,7 @@ namespace Rennodex.Panel.PM2
             {
                 // Per-iteration copy, for the same reason as the first ADC loop.
                 int ch = i;
-                wrapper.AsByte(() => (int)((byte)_adcs[ch].Polarity << 4 | (byte)_adcs[ch].Gain),
+                wrapper.AsByte(() => ((byte)_adcs[ch].Polarity << 4 | (byte)_adcs[ch].Gain),
                     b => {
                         _adcs[ch].Gain = (Gain)(b & 0xF);
                         _adcs[ch].Polarity = (Polarity)(b >> 4);

@@ -10,7 +10,7 @@ namespace Rennodex.Panel.PM2;
 public class DiagnosticsPacket : NotifyPropertyChanged, IPacket<byte>
 {
     private const int Id = 73;
-    private static readonly byte MaxLength = new Lazy<byte>(() => ((IBinarySerializable)new DiagnosticsPacket()).Length()).Value;
+    private static readonly byte MaxLength = new Lazy<byte>(() => new DiagnosticsPacket().Length()).Value;
     
     private DiagnosticsCode _code;
 

@@ -11,7 +11,7 @@ namespace Rennodex.Panel.PM2;
 public class ErrorPacket : NotifyPropertyChanged, IPacket<byte>
 {
     private const int Id = 73;
-    private static readonly byte MaxLength = new Lazy<byte>(() => ((IBinarySerializable)new ErrorPacket()).Length()).Value;
+    private static readonly byte MaxLength = new Lazy<byte>(() => new ErrorPacket().Length()).Value;
     
     private byte _errorCode;
     private ErrorDeviceCode _deviceCode;

@@ -42,7 +42,7 @@ internal class SectorsQueryPacket : NotifyPropertyChanged, IPacket<byte>, IVaria
     byte IPacket<byte>.MaxLength => MaxLength;
 
     private static readonly byte MaxLength =
-        new Lazy<byte>(() => ((IPacket<byte>)new SectorsQueryPacket()).Length()).Value;
+        new Lazy<byte>(() => new SectorsQueryPacket().Length()).Value;
     public event EventHandler? Updated;
     public int Length
     {

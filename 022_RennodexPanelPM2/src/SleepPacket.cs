@@ -9,7 +9,7 @@ namespace Rennodex.Panel.PM2;
 public class SleepPacket : NotifyPropertyChanged, IPacket<byte>
 {
     private const int Id = 72;
-    private static readonly byte MaxLength = new Lazy<byte>(() => ((IBinarySerializable)new SleepPacket()).Length()).Value;
+    private static readonly byte MaxLength = new Lazy<byte>(() => new SleepPacket().Length()).Value;
     
     private ushort _wakeupTime;
     private byte _methodNumber;

@@ -9,7 +9,7 @@ namespace Rennodex.Panel.PM2;
 public class TemperatureProgrammingPacket : NotifyPropertyChanged, IExtraIdPacket<byte>
 {
     private const int Id = 74;
-    private static readonly byte MaxLength = new Lazy<byte>(() => ((IBinarySerializable)new TemperatureProgrammingPacket()).Length()).Value;
+    private static readonly byte MaxLength = new Lazy<byte>(() => new TemperatureProgrammingPacket().Length()).Value;
     
     private Thermostats _heater;
     /// <summary>

@@ -477,7 +477,7 @@ namespace Rennodex.GCEmulator.VirtualChromatograph
                     continue;
                 }
 
-                var o = command.Data.Items.Count > 1 ? command.Data.Items : (object) command.Data.Item;
+                var o = command.Data.Items.Count > 1 ? command.Data.Items : command.Data.Item;
                 object oldValue = null;
 
 
@@ -547,7 +547,7 @@ namespace Rennodex.GCEmulator.VirtualChromatograph
                     DeviceNumber = command.Device.Number,
                     ParamId = command.Param.Id,
                     Type = command.Param.Type.ToString(),
-                    Value = command.Data != null ? (command.Data.Items != null && command.Data.Items.Count > 1 ? command.Data.Items : (object)command.Data.Item) : null,
+                    Value = command.Data != null ? (command.Data.Items != null && command.Data.Items.Count > 1 ? command.Data.Items : command.Data.Item) : null,
                     Applied = applied
                 });
             }

@@ -330,7 +330,7 @@ namespace Rennodex.GCEmulator.VirtualChromatograph
             {
                 _start = start;
                 // An empty range, start equal to end, clears the end.
-                _end = end > start ? end : (DateTime?)null;
+                _end = end > start ? end : null;
 
                 if (_server.Clients.Count == 0)
                     Interlocked.Exchange(ref _positionTicks, start.Ticks);

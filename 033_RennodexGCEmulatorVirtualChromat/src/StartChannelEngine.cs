@@ -44,7 +44,7 @@ namespace Rennodex.GCEmulator.VirtualChromatograph
 			EventBus.OnEvent += OnEvent;
 
 			AddStartChannels(chromatograph.Devices.ToArray());
-			((ObservableCollection<Device>)_chromatograph.Devices).CollectionChanged += DevicesCollectionChanged;
+			_chromatograph.Devices.CollectionChanged += DevicesCollectionChanged;
 
 			_updateTimer = new Timer(Update);
 			// Starts at once and repeats every 300 ms on a thread-pool thread.
@@ -340,7 +340,7 @@ namespace Rennodex.GCEmulator.VirtualChromatograph
 		public void Dispose()
 		{
 			EventBus.OnEvent -= OnEvent;
-			((ObservableCollection<Device>)_chromatograph.Devices).CollectionChanged -= DevicesCollectionChanged;
+			_chromatograph.Devices.CollectionChanged -= DevicesCollectionChanged;
 			_updateTimer.Dispose();
 		}
 

@@ -21,10 +21,10 @@ namespace Rennodex.Panel.MSD
 
     public void Serialize(Wrapper wrapper)
     {
-      wrapper.AsUInt16<BaseCommand_Code>((Func<BaseCommand_Code>) (() => Code), (Action<BaseCommand_Code>) (d => Code = d));
+      wrapper.AsUInt16<BaseCommand_Code>(() => Code, d => Code = d);
       if (!(wrapper is ReaderWrapper))
         return;
-      this.Updated?.Invoke((object) this, EventArgs.Empty);
+      this.Updated?.Invoke(this, EventArgs.Empty);
     }
 
     public bool IsEqualsWith(IPacket<uint> packet) => packet is BaseCommandPacket baseCommandPacket && packet.Id == ((IPacket<uint>) this).Id && baseCommandPacket.UIId == UIId;

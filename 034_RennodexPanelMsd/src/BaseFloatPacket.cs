@@ -28,11 +28,11 @@ namespace Rennodex.Panel.MSD
 
     public void Serialize(Wrapper wrapper)
     {
-      wrapper.AsDouble<double>((Func<double>) (() => Value), (Action<double>) (d => Value = d));
-      wrapper.AsUInt16<ushort>((Func<ushort>) (() => Code), (Action<ushort>) (d => Code = d));
+      wrapper.AsDouble<double>(() => Value, d => Value = d);
+      wrapper.AsUInt16<ushort>(() => Code, d => Code = d);
       if (!(wrapper is ReaderWrapper))
         return;
-      this.Updated?.Invoke((object) this, EventArgs.Empty);
+      this.Updated?.Invoke(this, EventArgs.Empty);
     }
 
     public bool IsEqualsWith(IPacket<uint> packet) => packet is BaseFloatPacket baseFloatPacket && packet.Id == ((IPacket<uint>) this).Id && baseFloatPacket.UIId == UIId;

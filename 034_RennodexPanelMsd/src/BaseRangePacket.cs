@@ -31,10 +31,10 @@ namespace Rennodex.Panel.MSD
       if (this.Range == null)
         this.Range = new Range();
       this.Range.Serialize(wrapper);
-      wrapper.AsUInt16<ushort>((Func<ushort>) (() => Code), (Action<ushort>) (d => Code = d));
+      wrapper.AsUInt16<ushort>(() => Code, d => Code = d);
       if (!(wrapper is ReaderWrapper))
         return;
-      this.Updated?.Invoke((object) this, EventArgs.Empty);
+      this.Updated?.Invoke(this, EventArgs.Empty);
     }
 
     public bool IsEqualsWith(IPacket<uint> packet) => packet is BaseRangePacket baseRangePacket && packet.Id == ((IPacket<uint>) this).Id && baseRangePacket.UIId == UIId;

@@ -1174,7 +1174,7 @@ public class Instrument : NotifyPropertyChanged, IMSDInstrument, ILicenseDepende
     public void SetCathodeActivity(int cathode)
     {
         // Cathode 0 sends 1 in the first byte, any other value sends 2.
-        WritePacket(new CanPacket { CanType = 206, Capacity = 4, Data = cathode == 0 ? new byte[] { 1, (byte)(0), (byte)(0), (byte)(0) } : new byte[] { 2, (byte)(0), (byte)(0), (byte)(0) } });
+        WritePacket(new CanPacket { CanType = 206, Capacity = 4, Data = cathode == 0 ? new byte[] { 1, 0, 0, (0) } : new byte[] { 2, 0, 0, (0) } });
     }
 
     public bool IsTuneRunning => _packetManager.StatePacket.Stage == 6;

@@ -21,10 +21,10 @@ namespace Rennodex.Panel.MSD
 
     public void Serialize(Wrapper wrapper)
     {
-      wrapper.AsByte<byte>((Func<byte>) (() => Code), (Action<byte>) (d => Code = d));
+      wrapper.AsByte<byte>(() => Code, d => Code = d);
       if (!(wrapper is ReaderWrapper))
         return;
-      this.Updated?.Invoke((object) this, EventArgs.Empty);
+      this.Updated?.Invoke(this, EventArgs.Empty);
     }
 
     public bool IsEqualsWith(IPacket<uint> packet) => packet is IonizationTypePacket ionizationTypePacket && packet.Id == ((IPacket<uint>) this).Id && ionizationTypePacket.UIId == UIId;

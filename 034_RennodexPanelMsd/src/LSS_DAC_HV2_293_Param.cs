@@ -11,7 +11,7 @@ namespace Rennodex.Panel.Msd
             this.Name = "LSS_DAC_HV2_293";
             // The id must match the numeric suffix of Name. Reusing an id would collide with
             // another parameter.
-            this.Id = (uint)293;
+            this.Id = 293;
             this.Formula = "X";
             this.DestFormula = "Y";
             this.Description= "MX8 PLUS (для жидкостного)";

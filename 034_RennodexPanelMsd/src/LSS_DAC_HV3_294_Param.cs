@@ -11,7 +11,7 @@ namespace Rennodex.Panel.Msd
             this.Name = "LSS_DAC_HV3_294";
             // The id must match the numeric suffix of Name. Reusing an id would collide with
             // another parameter.
-            this.Id = (uint)294;
+            this.Id = 294;
             this.Formula = "X";
             this.DestFormula = "Y";
             this.Description= "MX8 PLUS (для жидкостного)";

@@ -9,7 +9,7 @@ namespace Rennodex.Panel.Msd
         public LSS_ON_HVM_295_Param()
         {
             this.Name = "LSS_ON_HVM_295";
-            this.Id = (uint)295;
+            this.Id = 295;
             this.Formula = "";
             this.DestFormula = "";
             this.Description= "Управление питанием источников напряжения";

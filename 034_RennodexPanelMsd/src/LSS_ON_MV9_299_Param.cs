@@ -8,7 +8,7 @@ namespace Rennodex.Panel.Msd
         public LSS_ON_MV9_299_Param()
         {
             this.Name = "LSS_ON_MV9_299";
-            this.Id = (uint)299;
+            this.Id = 299;
             this.Formula = "";
             this.DestFormula = "";
             this.Description= "Управление питанием +-600V (MV9)";

@@ -9,7 +9,7 @@ namespace Rennodex.Panel.Msd
         public LSS_POL_HVM_296_Param()
         {
             this.Name = "LSS_POL_HVM_296";
-            this.Id = (uint)296;
+            this.Id = 296;
             this.Formula = "";
             this.DestFormula = "";
             this.Description= "Управление полярностью источников напряжения";

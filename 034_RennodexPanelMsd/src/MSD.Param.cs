@@ -17,7 +17,7 @@ namespace Rennodex.Panel.Msd
       Name = "VGH_TEMP_ERR_CH1_96";
       // Id is the number that also ends the class name and the Name string. Keep all three in step
       // when renumbering, because nothing in this class checks that they agree.
-      Id = (uint)96;
+      Id = 96;
       Description = "Ошибки термостата 1 канала";
       this.TransferMode = Rennodex.Panel.MSD.Model.TransferMode.TxOD;
       // Each flag reads and writes through closures over this parameter's Data, so all flags share
@@ -75,7 +75,7 @@ namespace Rennodex.Panel.Msd
     public VGH_TEMP_ERR_CH2_97_Param()
     {
       Name = "VGH_TEMP_ERR_CH2_97";
-      Id = (uint)97;
+      Id = 97;
       Description = "Ошибки термостата 2 канала";
       this.TransferMode = Rennodex.Panel.MSD.Model.TransferMode.TxOD;
       // The closures capture this instance, so flags of channel 2 never touch Data of another
@@ -127,7 +127,7 @@ namespace Rennodex.Panel.Msd
     public VGH_TEMP_ERR_CH3_98_Param()
     {
       Name = "VGH_TEMP_ERR_CH3_98";
-      Id = (uint)98;
+      Id = 98;
       Description = "Ошибки термостата 3 канала";
       this.TransferMode = Rennodex.Panel.MSD.Model.TransferMode.TxOD;
       Flags.Add(_break = new CanFlag1B(() => { return Data; }, (u) => { Data = u; })
@@ -177,7 +177,7 @@ namespace Rennodex.Panel.Msd
     public VGH_TEMP_ERR_CH4_99_Param()
     {
       Name = "VGH_TEMP_ERR_CH4_99";
-      Id = (uint)99;
+      Id = 99;
       Description = "Ошибки термостата 4 канала";
       this.TransferMode = Rennodex.Panel.MSD.Model.TransferMode.TxOD;
       Flags.Add(_break = new CanFlag1B(() => { return Data; }, (u) => { Data = u; })
@@ -227,7 +227,7 @@ namespace Rennodex.Panel.Msd
     public VGH_TEMP_ERR_CH5_100_Param()
     {
       Name = "VGH_TEMP_ERR_CH5_100";
-      Id = (uint)100;
+      Id = 100;
       Description = "Ошибки термостата 5 канала";
       this.TransferMode = Rennodex.Panel.MSD.Model.TransferMode.TxOD;
       Flags.Add(_break = new CanFlag1B(() => { return Data; }, (u) => { Data = u; })
@@ -281,7 +281,7 @@ namespace Rennodex.Panel.Msd
     public VGH_GAS_ERR_101_Param()
     {
       Name = "VGH_GAS_ERR_101";
-      Id = (uint)101;
+      Id = 101;
       Description = "Газовые ошибки";
       this.TransferMode = Rennodex.Panel.MSD.Model.TransferMode.TxOD;
       Flags.Add(NoGas1_ = new CanFlag1B(() => { return Data; }, (u) => { Data = u; })
@@ -335,7 +335,7 @@ namespace Rennodex.Panel.Msd
     public VGH_FAN_ERR_102_Param()
     {
       Name = "VGH_FAN_ERR_102";
-      Id = (uint)102;
+      Id = 102;
       Description = "Вентиляторы";
       this.TransferMode = Rennodex.Panel.MSD.Model.TransferMode.TxOD;
       Flags.Add(fan1_ = new CanFlag1B(() => { return Data; }, (u) => { Data = u; })
@@ -406,7 +406,7 @@ namespace Rennodex.Panel.Msd
     public VGH_VAC_ERR_103_Param()
     {
       Name = "VGH_VAC_ERR_103";
-      Id = (uint)103;
+      Id = 103;
       Description = "Вакуум";
       this.TransferMode = Rennodex.Panel.MSD.Model.TransferMode.TxOD;
       // Only some vacuum flags carry an operator text. Empty descriptions are stored as empty

@@ -30,12 +30,12 @@ namespace Rennodex.Panel.MSD
 
     public void Serialize(Wrapper wrapper)
     {
-      wrapper.AsByte<byte>((Func<byte>) (() => Gas), (Action<byte>) (d => Gas = d));
-      wrapper.AsByte<byte>((Func<byte>) (() => Inlet), (Action<byte>) (d => Inlet = d));
-      wrapper.AsDouble<double>((Func<double>) (() => Flow), (Action<double>) (d => Flow = d));
+      wrapper.AsByte<byte>(() => Gas, d => Gas = d);
+      wrapper.AsByte<byte>(() => Inlet, d => Inlet = d);
+      wrapper.AsDouble<double>(() => Flow, d => Flow = d);
       if (!(wrapper is ReaderWrapper))
         return;
-      this.Updated?.Invoke((object) this, EventArgs.Empty);
+      this.Updated?.Invoke(this, EventArgs.Empty);
     }
 
     public event EventHandler Updated;

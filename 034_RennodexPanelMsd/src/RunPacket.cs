@@ -45,20 +45,20 @@ namespace Rennodex.Panel.MSD
       if (Name == null)
         Name = new Str();
       Name.Serialize(wrapper);
-      wrapper.AsByte<int>((Func<int>) (() => IgnoreErrors ? 1 : 0), (Action<int>) (d => IgnoreErrors = d > 0));
-      wrapper.AsByte<int>((Func<int>) (() => RunInfinite ? 1 : 0), (Action<int>) (d => RunInfinite = d > 0));
+      wrapper.AsByte<int>(() => IgnoreErrors ? 1 : 0, d => IgnoreErrors = d > 0);
+      wrapper.AsByte<int>(() => RunInfinite ? 1 : 0, d => RunInfinite = d > 0);
       int countSkips = wrapper is ReaderWrapper ? 0 : Skips.Length;
-      wrapper.AsUInt32<int>((Func<int>) (() => countSkips), (Action<int>) (c => countSkips = c));
+      wrapper.AsUInt32<int>(() => countSkips, c => countSkips = c);
       if (wrapper is ReaderWrapper)
         Skips = new uint[countSkips];
       for (int i = 0; i < countSkips; ++i)
       {
         int i1 = i;
-        wrapper.AsUInt32<uint>((Func<uint>) (() => Skips[i1]), (Action<uint>) (d => Skips[i1] = d));
+        wrapper.AsUInt32<uint>(() => Skips[i1], d => Skips[i1] = d);
       }
       if (!(wrapper is ReaderWrapper))
         return;
-      this.Updated?.Invoke((object) this, EventArgs.Empty);
+      this.Updated?.Invoke(this, EventArgs.Empty);
     }
 
     public bool IsEqualsWith(IPacket<uint> packet) => packet is RunPacket runPacket && packet.Id == ((IPacket<uint>) this).Id && runPacket.UIId == UIId;

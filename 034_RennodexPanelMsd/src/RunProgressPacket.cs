@@ -45,14 +45,14 @@ namespace Rennodex.Panel.MSD
       if (Name == null)
         Name = new Str();
       Name.Serialize(wrapper);
-      wrapper.AsInt32<int>((Func<int>) (() => Index), (Action<int>) (d => Index = d));
-      wrapper.AsSByte<sbyte>((Func<sbyte>) (() => Phase), (Action<sbyte>) (d => Phase = d));
+      wrapper.AsInt32<int>(() => Index, d => Index = d);
+      wrapper.AsSByte<sbyte>(() => Phase, d => Phase = d);
       if (Result == null)
         Result = new Str();
       Result.Serialize(wrapper);
       if (!(wrapper is ReaderWrapper))
         return;
-      this.Updated?.Invoke((object) this, EventArgs.Empty);
+      this.Updated?.Invoke(this, EventArgs.Empty);
     }
 
     public bool IsEqualsWith(IPacket<uint> packet) => packet is RunProgressPacket progressPacket && packet.Id == ((IPacket<uint>) this).Id && progressPacket.UIId == UIId;

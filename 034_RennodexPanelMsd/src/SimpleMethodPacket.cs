@@ -78,7 +78,7 @@ namespace Rennodex.Panel.MSD
     public void Serialize(Wrapper wrapper)
     {
       int countMasses = wrapper is ReaderWrapper ? 0 : Masses.Length;
-      wrapper.AsUInt16<int>((Func<int>) (() => countMasses), (Action<int>) (c => countMasses = c));
+      wrapper.AsUInt16<int>(() => countMasses, c => countMasses = c);
       if (wrapper is ReaderWrapper)
         Masses = new Range[countMasses];
       for (int index = 0; index < countMasses; ++index)
@@ -87,17 +87,17 @@ namespace Rennodex.Panel.MSD
           Masses[index] = new Range();
         Masses[index].Serialize(wrapper);
       }
-      wrapper.AsByte<int>((Func<int>) (() => PairMasses ? 1 : 0), (Action<int>) (d => PairMasses = d > 0));
-      wrapper.AsByte<int>((Func<int>) (() => IonGuideQ1 ? 1 : 0), (Action<int>) (d => IonGuideQ1 = d > 0));
-      wrapper.AsByte<int>((Func<int>) (() => IonGuideQ2 ? 1 : 0), (Action<int>) (d => IonGuideQ2 = d > 0));
-      wrapper.AsByte<byte>((Func<byte>) (() => ScanQ), (Action<byte>) (d => ScanQ = d));
-      wrapper.AsDouble<double>((Func<double>) (() => ScanRate), (Action<double>) (d => ScanRate = d));
-      wrapper.AsByte<int>((Func<int>) (() => Raw ? 1 : 0), (Action<int>) (d => Raw = d > 0));
-      wrapper.AsByte<int>((Func<int>) (() => Centroids ? 1 : 0), (Action<int>) (d => Centroids = d > 0));
-      wrapper.AsByte<int>((Func<int>) (() => Labels ? 1 : 0), (Action<int>) (d => Labels = d > 0));
+      wrapper.AsByte<int>(() => PairMasses ? 1 : 0, d => PairMasses = d > 0);
+      wrapper.AsByte<int>(() => IonGuideQ1 ? 1 : 0, d => IonGuideQ1 = d > 0);
+      wrapper.AsByte<int>(() => IonGuideQ2 ? 1 : 0, d => IonGuideQ2 = d > 0);
+      wrapper.AsByte<byte>(() => ScanQ, d => ScanQ = d);
+      wrapper.AsDouble<double>(() => ScanRate, d => ScanRate = d);
+      wrapper.AsByte<int>(() => Raw ? 1 : 0, d => Raw = d > 0);
+      wrapper.AsByte<int>(() => Centroids ? 1 : 0, d => Centroids = d > 0);
+      wrapper.AsByte<int>(() => Labels ? 1 : 0, d => Labels = d > 0);
       if (!(wrapper is ReaderWrapper))
         return;
-      this.Updated?.Invoke((object) this, EventArgs.Empty);
+      this.Updated?.Invoke(this, EventArgs.Empty);
     }
 
     public bool IsEqualsWith(IPacket<uint> packet) => packet is SimpleMethodPacket simpleMethodPacket && packet.Id == ((IPacket<uint>) this).Id && simpleMethodPacket.UIId == UIId;

@@ -35,10 +35,10 @@ namespace Rennodex.Panel.MSD
 
     public void Serialize(Wrapper wrapper)
     {
-      wrapper.AsByte<byte>(() => Type, (Action<byte>) (d => Type = d));
-      wrapper.AsByte<byte>(() => Command, (Action<byte>) (d => Command = d));
+      wrapper.AsByte<byte>(() => Type, d => Type = d);
+      wrapper.AsByte<byte>(() => Command, d => Command = d);
       int countArgs = wrapper is ReaderWrapper ? 0 : Args.Length;
-      wrapper.AsUInt32<int>((Func<int>) (() => countArgs), (Action<int>) (c => countArgs = c));
+      wrapper.AsUInt32<int>(() => countArgs, c => countArgs = c);
       if (wrapper is ReaderWrapper)
         Args = new Str[countArgs];
       for (int index = 0; index < countArgs; ++index)
@@ -49,7 +49,7 @@ namespace Rennodex.Panel.MSD
       }
       if (!(wrapper is ReaderWrapper))
         return;
-      this.Updated?.Invoke((object) this, EventArgs.Empty);
+      this.Updated?.Invoke(this, EventArgs.Empty);
     }
 
     public bool IsEqualsWith(IPacket<uint> packet) => packet is StorePacket storePacket && packet.Id == ((IPacket<uint>) this).Id && storePacket.UIId == UIId;

@@ -11,7 +11,7 @@ namespace Rennodex.Panel.Msd
         public VGH_MASTER_REQ_302_Param() 
         {
             this.Name = "VGH_MASTER_REQ_302";
-            this.Id = (uint)302;
+            this.Id = 302;
             this.Description= "запрос заданных значений/версии";
             // RxReq is used here, unlike the Rx used by parameters 300 and 301.
             this.TransferMode=Rennodex.Panel.MSD.Model.TransferMode.RxReq;

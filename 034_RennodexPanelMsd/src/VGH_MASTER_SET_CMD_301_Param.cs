@@ -11,7 +11,7 @@ namespace Rennodex.Panel.Msd
         public VGH_MASTER_SET_CMD_301_Param() 
         {
             this.Name = "VGH_MASTER_SET_CMD_301";
-            this.Id = (uint)301;
+            this.Id = 301;
             this.Description= "команды управления";
             // Only Rx is set, the same as the mode parameter 300.
             this.TransferMode=Rennodex.Panel.MSD.Model.TransferMode.Rx;

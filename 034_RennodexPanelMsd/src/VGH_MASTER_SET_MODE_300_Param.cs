@@ -12,7 +12,7 @@ namespace Rennodex.Panel.Msd
         public VGH_MASTER_SET_MODE_300_Param() 
         {
             this.Name = "VGH_MASTER_SET_MODE_300";
-            this.Id = (uint)300;
+            this.Id = 300;
             this.Description= "Задание режимов работы";
             // Only Rx is set here, unlike the number parameters above, which also carry TxOD.
             this.TransferMode=Rennodex.Panel.MSD.Model.TransferMode.Rx;

@@ -154,7 +154,7 @@ namespace Rennodex.Panel.SimplePM3
         /// <summary>
         /// The date the time-based maintenance counts by; none while the instrument is not connected.
         /// </summary>
-        public DateTime? CurrentDate => IsConnected ? DateTime.Now : (DateTime?)null;
+        public DateTime? CurrentDate => IsConnected ? DateTime.Now : null;
 
         /// <summary>
         /// Raised for every parameter a command of the instrument has set.

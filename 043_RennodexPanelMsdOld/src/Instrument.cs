@@ -703,7 +703,7 @@ namespace Rennodex.Panel.MsdOld
         {
             return new InstrumentMaintenance
             {
-                Instrument = (Rennodex.Panel3.Maintenance.IMaintenanceSupportInstrument) this,
+                Instrument = this,
                 Operations = _maintenanceManager.MaintenanceOperations
             };
 

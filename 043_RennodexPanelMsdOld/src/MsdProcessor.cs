@@ -1075,7 +1075,7 @@ namespace Rennodex.Panel.MsdOld
             {
                 // The setpoint is shown only while a method is loaded (Method, Stopped, Scanning).
                 // During shutdown the target is 0 and otherwise there is none.
-                return IsMsdHasMethod(status.Stage) ? _msdSettings.IonSourceTemp : status.Stage == Stage.ShuttingDown ? 0 : (object)null;
+                return IsMsdHasMethod(status.Stage) ? _msdSettings.IonSourceTemp : status.Stage == Stage.ShuttingDown ? 0 : null;
             };
             // Flagged when the source stays above 120 during shutdown, or strays more than 2 from
             // the method setpoint; for example, setpoint 230 and measured 233 is flagged.
@@ -1085,7 +1085,7 @@ namespace Rennodex.Panel.MsdOld
             transferLineTemperature.MeasuredGetter = () => diagnostic.Temperatures.LinTemp;
             transferLineTemperature.ControlledGetter = () =>
             {
-                return IsMsdHasMethod(status.Stage) ? _msdSettings.TransferLineTemp : status.Stage == Stage.ShuttingDown ? 0 : (object)null;
+                return IsMsdHasMethod(status.Stage) ? _msdSettings.TransferLineTemp : status.Stage == Stage.ShuttingDown ? 0 : null;
             };
             transferLineTemperature.WrongGetter = () => (status.Stage == Stage.ShuttingDown && diagnostic.Temperatures.LinTemp > ShutDownMaxTemp) || (IsMsdHasMethod(status.Stage) && Math.Abs(diagnostic.Temperatures.LinTemp - _msdSettings.TransferLineTemp) > TemperatureTolerance);
             _diagnosticFixedParams.Add(transferLineTemperature);
@@ -1099,7 +1099,7 @@ namespace Rennodex.Panel.MsdOld
 
             var pumpRotationPercent = CreateParam("PumpRotationPercent");
             pumpRotationPercent.MeasuredGetter = () => pump.RotationPercent;
-            pumpRotationPercent.ControlledGetter = () => status.Stage == Stage.ShuttingDown ? 0 : (object)null;
+            pumpRotationPercent.ControlledGetter = () => status.Stage == Stage.ShuttingDown ? 0 : null;
             // During shutdown, any rotation above 1 % is flagged. Otherwise rotation below 80 % is
             // flagged, for example 75 %.
             pumpRotationPercent.WrongGetter = () => (status.Stage == Stage.ShuttingDown && Math.Abs(pump.RotationPercent) > 1) || (Math.Abs(pump.RotationPercent) < 80 && !(status.Stage == Stage.ShuttingDown));
@@ -1223,7 +1223,7 @@ namespace Rennodex.Panel.MsdOld
                 var value = CreateParam("DirectInputValue");
                 value.MeasuredGetter = () => directInput == null || directInput.State == null ? 0d : directInput.State.ActualValue;
                 // No target value is shown while a surge-current error is reported.
-                value.ControlledGetter = () => directInput != null && directInput.State != null && directInput.State.Error != DirectInputError.SurgeCurrent ? directInput.State.TargetValue : (object)null;
+                value.ControlledGetter = () => directInput != null && directInput.State != null && directInput.State.Error != DirectInputError.SurgeCurrent ? directInput.State.TargetValue : null;
                 _directInputFixedParams.Add(value);
 
                 var status = CreateParam("DirectInputState");

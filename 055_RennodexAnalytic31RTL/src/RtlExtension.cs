@@ -42,7 +42,7 @@ namespace Rennodex.Analytic31.RTL
             ReportResult = null;
             // The cast assumes RtlSettings derives from SelectionInfo; a settings object of
             // another type throws InvalidCastException here.
-            var chromatogramInfo = LoadChromatograms(param, ((SelectionInfo) Settings).GroupsInfo, LoadOptions.None);
+            var chromatogramInfo = LoadChromatograms(param, Settings.GroupsInfo, LoadOptions.None);
             var chromatogramPackage = AddChromatogramToPackage(chromatogramInfo.Chromatograms);
 
             Result = chromatogramPackage;

@@ -225,7 +225,7 @@ namespace Rennodex.Panel.Passive.HydrogenGeneratorUltra
                 var param = _params[deviceId, number, paramId];
                 if (param == null)
                 {
-                    param = (T)factory(deviceId, number, paramId,
+                    param = factory(deviceId, number, paramId,
                                        new ParamInfo(deviceId, paramId,
                                                      new DeviceInfo(deviceId, DeviceCategory.Controller, string.Empty)));
                     // The placeholder info built above only lets the factory construct the

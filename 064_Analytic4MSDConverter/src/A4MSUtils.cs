@@ -24,8 +24,8 @@ namespace Analytic4.MSD.Converter
                 var nscan = result.scan = new A4Scan();
                 nscan.beginTime = rscan.BeginTime;
                 // Group and segment numbers are read through the IScanDescription interface.
-                nscan.numScanInGroup = ((IScanDescription)rscan).NumScanInGroup;
-                nscan.numSegment = ((IScanDescription)rscan).NumSegment;
+                nscan.numScanInGroup = rscan.NumScanInGroup;
+                nscan.numSegment = rscan.NumSegment;
                 nscan.numScanInClassicMode = rscan.NumScanInClassicMode;
                 nscan.number = rscan.Number;
                 nscan.samplesPerMass = rscan.SamplesPerMass;

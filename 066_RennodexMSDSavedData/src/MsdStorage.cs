@@ -41,13 +41,13 @@ namespace Rennodex.MSD.SavedData
                 default:
                     // The Ex reader is used for files still being written.
                     result.MsdScans = inRecord
-                                           ? (IEnumerable<IMSDScan>)new LargeCollectionReaderEx<MSDScan>(stream)
+                                           ? new LargeCollectionReaderEx<MSDScan>(stream)
                                            : new LargeCollectionReader<MSDScan>(stream);
                     break;
 
                 case TypeRegistration.Centroid:
                     result.MsdScans = inRecord
-                                           ? (IEnumerable<IMSDScan>)new LargeCollectionReaderEx<MSDCentroidScan>(stream)
+                                           ? new LargeCollectionReaderEx<MSDCentroidScan>(stream)
                                            : new LargeCollectionReader<MSDCentroidScan>(stream);
                     break;
             }

@@ -11,22 +11,22 @@ namespace Rennodex.AnalogTransmitter
         /// <summary>
         /// Функция для получения количества входов.
         /// </summary>
-        private readonly Func<byte> _diCountGetter = () => (byte)0;
+        private readonly Func<byte> _diCountGetter = () => 0;
 
         /// <summary>
         /// Функция для получения количества выходов.
         /// </summary>
-        private readonly Func<byte> _doCountGetter = () => (byte)0;
+        private readonly Func<byte> _doCountGetter = () => 0;
 
         /// <summary>
         /// Функция для получения количества аналоговых входов.
         /// </summary>
-        private readonly Func<byte> _aiCountGetter = () => (byte)0;
+        private readonly Func<byte> _aiCountGetter = () => 0;
 
         /// <summary>
         /// Функция для получения количества аналоговых выходов.
         /// </summary>
-        private readonly Func<byte> _aoCountGetter = () => (byte)0;
+        private readonly Func<byte> _aoCountGetter = () => 0;
 
         /// <summary>
         /// Буферный объект для синхронизации потоков.

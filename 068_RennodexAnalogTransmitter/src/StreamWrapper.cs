@@ -187,7 +187,7 @@ namespace Rennodex.AnalogTransmitter
 
         public static float ReadFloat32(this Stream stream, float coef = 1)
         {
-            return ((float)ReadUInt32(stream)) / coef;
+            return (ReadUInt32(stream)) / coef;
         }
 
         public static void WriteFloat32(this Stream stream, float value, float coef = 1)

@@ -82,7 +82,7 @@ namespace Rennodex.Converter.ChromatogramManager
         private void ShowProject(string path)
         {
             selector.ProjectPath = path;
-            selector.Items.Filter = IsMethodFilterEnabled ? (Predicate<object>)(c => IsMethod((ChromatogramBase)c)) : null;
+            selector.Items.Filter = IsMethodFilterEnabled ? (c => IsMethod((ChromatogramBase)c)) : null;
             if (Directory.Exists(path)) PluginsManager.Instance.Register(new ProjectPlugin(path, ProjectTypeId));
         }
 

@@ -212,7 +212,7 @@ namespace Rennodex.Panel.Passive.Terminal
 
             if (param == null)
             {
-                param = (Param)factory(deviceId, number, paramId, new ParamInfo(deviceId, paramId, new DeviceInfo(deviceId, DeviceCategory.Unknown, string.Empty)));
+                param = factory(deviceId, number, paramId, new ParamInfo(deviceId, paramId, new DeviceInfo(deviceId, DeviceCategory.Unknown, string.Empty)));
                 param.Info = _paramInfoEngine.GetInfo(param, Params, _paramInfos, _refParamInfos, factory);
                 _params[deviceId, number, paramId] = param;
             }

@@ -667,7 +667,7 @@ namespace Rennodex.MSD.Settings
             var value = stream.ReadSByte();
             // At end of stream ReadSByte returns -1, so this gives null. Any value other than 0
             // and -1 is true.
-            return value == -1 ? (bool?)null : value != 0;
+            return value == -1 ? null : value != 0;
         }
 
         #endregion

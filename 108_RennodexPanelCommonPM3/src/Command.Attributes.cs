@@ -25,13 +25,13 @@ namespace Rennodex.Panel.CommonPM3
         /// Zero means the frame carries no kind byte at all.
         /// </summary>
         Sample = 0,
-        Config = (int) '=',
-        Regime = (int) '~',
-        Target = (int) '*',
-        Warning = (int) '!',
-        Counter = (int) '+',
-        Remove = (int) '&',
-        Info = (int) '#',
+        Config = '=',
+        Regime = '~',
+        Target = '*',
+        Warning = '!',
+        Counter = '+',
+        Remove = '&',
+        Info = '#',
         /// <summary>
         /// Names that the discovery reply and the address change give to Config (the emulators send the same
         /// SerialNumber and IPAddr commands as Config).

@@ -54,7 +54,7 @@ namespace Rennodex.NaturalGas.Calculations.RFentaNix
 
         public void Update(ComponentDictionary dic)
         {
-            foreach (var element in ((Dictionary<string, IComponentElement>)dic).Values)
+            foreach (var element in dic.Values)
             {
                 // The order matters: H2S first, then elements already known to the base
                 // dictionary. Only the rest reach the carbon-group handling.

@@ -43,7 +43,7 @@ namespace Rennodex.A4MSD.Data
         {
             // A TSimChina group holds all of its scans plus one; no id dictionary is built for
             // this mode.
-            if (_settings.ModeType == (int)ModeType.TSimChina)
+            if (_settings.ModeType == ModeType.TSimChina)
             {
                 _maxGroupSize = _settings.TSimChinaMode.Scans.Length + 1;
                 return;
@@ -110,7 +110,7 @@ namespace Rennodex.A4MSD.Data
             // The first int of the data is reserved and skipped.
             reader.ReadInt32(); //reserved
             var scans = _deviceMethod.IsCentroid ? LoadCentroidScans(reader) : LoadProfileScans(reader);
-            return (Settings.ModeType == (int)ModeType.TSimChina
+            return (Settings.ModeType == ModeType.TSimChina
                 ? CompileChinaScans(scans, Settings.TSimChinaMode.UseTik ? 1 : 0)
                 : CompileScans(scans)).ToArray();
         }

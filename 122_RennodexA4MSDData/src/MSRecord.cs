@@ -24,7 +24,7 @@ namespace Rennodex.A4MSD.Data
             // Turns every stored classic-mode number non-negative.
             foreach (var pair in _dicNumScanInClassicMode.ToArray())
             {
-                _dicNumScanInClassicMode[pair.Key] = (short)System.Math.Abs(pair.Value);
+                _dicNumScanInClassicMode[pair.Key] = System.Math.Abs(pair.Value);
             }
         }
 

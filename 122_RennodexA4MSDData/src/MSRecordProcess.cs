@@ -151,7 +151,7 @@ namespace Rennodex.A4MSD.Data
             // scan with the next sequential number.
             if (curRes.NumScanInClassicMode > 0)
             {
-                curRes = StoredSegment.Merge(_buf, _buf.Count, _buf.Sum(a => (int)a.ArY.Length), _scanNumber++,
+                curRes = StoredSegment.Merge(_buf, _buf.Count, _buf.Sum(a => a.ArY.Length), _scanNumber++,
                     _buf[0].BeginTime);
                 _buf.Clear();
                 _curRealScansCount += 1;

@@ -185,7 +185,7 @@ namespace Rennodex.MSD.Settings.UI.Classes
                 // Segment numbers in the report start at 1, while scan numbers below start at 0.
                 info += String.Format(Resources.ControlPanel_SegmentsNumber + nl, i + 1);
                 info += String.Format(Resources.ControlPanel_SegmentsBeginTime + nl, msdSettings.Segments[i].BeginTime);
-                info += String.Format(Resources.ControlPanel_SegmentsCatodeState + nl, ((BaseSegment)msdSettings.Segments[i]).IsCatodeOn ? Helper.On : Helper.Off);
+                info += String.Format(Resources.ControlPanel_SegmentsCatodeState + nl, msdSettings.Segments[i].IsCatodeOn ? Helper.On : Helper.Off);
 
                 Segment segment = msdSettings.Segments[i];
                 // Defaults fill in any gain or emission current that is left null on the segment.
@@ -194,24 +194,24 @@ namespace Rennodex.MSD.Settings.UI.Classes
                 if (isForAnalytic3)
                 {
                     info += String.Format(Resources.ControlPanel_SegmentsGain + nl,
-                                          ((BaseSegment)msdSettings.Segments[i]).Gain ?? defValues.DefGain);
+                                          msdSettings.Segments[i].Gain ?? defValues.DefGain);
 
                     info += String.Format(Resources.ControlPanel_SegmentsEmissionCurrent + nl,
-                                          ((BaseSegment)msdSettings.Segments[i]).EmissionCurrent ??
+                                          msdSettings.Segments[i].EmissionCurrent ??
                                           defValues.DefEmmissionCurrent);
                 }
                 else
                 {
                     info += String.Format(Resources.ControlPanel_SegmentsGain + nl,
-                                          ((BaseSegment)msdSettings.Segments[i]).Gain ?? defValues.DefGain);
+                                          msdSettings.Segments[i].Gain ?? defValues.DefGain);
 
                     info += String.Format(Resources.ControlPanel_MultiplierVoltage + nl, defValues.DefMultiplierVoltage);
-                    info += String.Format(Resources.ControlPanel_SegmentsEmissionCurrent + nl, ((BaseSegment)msdSettings.Segments[i]).EmissionCurrent ?? defValues.DefEmmissionCurrent);
+                    info += String.Format(Resources.ControlPanel_SegmentsEmissionCurrent + nl, msdSettings.Segments[i].EmissionCurrent ?? defValues.DefEmmissionCurrent);
                 }
 
                 // XFilter is printed with the invariant culture, so the decimal point stays "."
                 // whatever the UI culture.
-                info += String.Format(Resources.ControlPanel_SegmentsXFilter + nl, ((BaseSegment)msdSettings.Segments[i]).XFilter.HasValue ? ((BaseSegment)msdSettings.Segments[i]).XFilter.Value.ToString(CultureInfo.InvariantCulture) : Helper.Off);
+                info += String.Format(Resources.ControlPanel_SegmentsXFilter + nl, msdSettings.Segments[i].XFilter.HasValue ? msdSettings.Segments[i].XFilter.Value.ToString(CultureInfo.InvariantCulture) : Helper.Off);
                 info += String.Format(Resources.ControlPanel_SegmentsScansCount + nl, msdSettings.Segments[i].Scans.Count);
                 
                 for (int j = 0; j < msdSettings.Segments[i].Scans.Count; j++)

@@ -112,8 +112,8 @@ namespace Rennodex.MSD.Settings.UI.UserControls
         private void SubscribeSegment(Segment segment)
         {
             if (ReferenceEquals(segment, null)) return;
-            ((BaseSegment)segment).PropertyChanged -= segment_PropertyChanged;
-            ((BaseSegment)segment).PropertyChanged += segment_PropertyChanged;
+            segment.PropertyChanged -= segment_PropertyChanged;
+            segment.PropertyChanged += segment_PropertyChanged;
         }
 
         private void segment_PropertyChanged(object sender, PropertyChangedEventArgs e)

@@ -218,7 +218,7 @@ namespace Rennodex.MSD.Settings.UI.UserControls
 
         private void SetupChinaScanTime(TSimChina tSimChina)
         {
-            var range = ((TSim)tSimChina).Scans.Select(simScan => new RangeSim(simScan)).ToList();
+            var range = tSimChina.Scans.Select(simScan => new RangeSim(simScan)).ToList();
             var list = new List<RangeSim>();
             // Scans whose ranges intersect are gathered into one group so the chosen scan time is
             // split among them. Each scan joins the first group it intersects, or else starts a

@@ -186,7 +186,7 @@ public static class ModeHelper
                 }
             ).GetModeConfigEx(category);
 
-        return ((IEnumerable<KeyValuePair<InstrumentInfo, IInstrument>>)aggregator.Instruments).GetModeConfigEx(category);
+        return aggregator.Instruments.GetModeConfigEx(category);
     }
 
     private static InstrumentInfo GetInstrumentInfo(this IModeConfigParamsPeripheralDevice device)

@@ -68,7 +68,7 @@ namespace Rennodex.Panel.Instrument.Aggregator.Nc
 	    /// </summary>
 	    public static Nullable<double> ToA4Double(this double value)
 	    {
-		    return !double.IsInfinity(value) && !double.IsNaN(value) ? value : (Nullable<double>) null;
+		    return !double.IsInfinity(value) && !double.IsNaN(value) ? value : null;
 	    }
 
 	    private static A4MSIgnoreSegmentRuleDef ToA4MSIgnoreSegmentRuleDef(this IgnoreSegmentRuleDef rule)

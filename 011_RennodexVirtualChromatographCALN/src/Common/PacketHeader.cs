@@ -42,6 +42,6 @@ namespace Rennodex.VirtualChromatograph.CALNOREN.Common
 			wrapper.AsUInt32(() => SlotLength, v => SlotLength = v);
 		}
 
-		private static readonly Lazy<long> MaxLength = new Lazy<long>(() => ((IPacket) new PacketHeader()).Length());
+		private static readonly Lazy<long> MaxLength = new Lazy<long>(() => new PacketHeader().Length());
 	}
 }

@@ -196,24 +196,24 @@ namespace Rennodex.Panel.PM2.Model
 
             config.AddMap<Frequency>(frequency => Frequency = (int)frequency,
                 () => (Frequency)Frequency,
-                frequency => _configPacket.Detectors[(int)_detector.Index].Frequency = frequency,
-                () => _configPacket.Detectors[(int)_detector.Index].Frequency);
+                frequency => _configPacket.Detectors[_detector.Index].Frequency = frequency,
+                () => _configPacket.Detectors[_detector.Index].Frequency);
 
             config.AddMap<DetectorStart>(start => Start = (int)start,
                 () => (DetectorStart)Start,
-                start => _configPacket.Detectors[(int)_detector.Index].Start = start,
-                () => _configPacket.Detectors[(int)_detector.Index].Start);
+                start => _configPacket.Detectors[_detector.Index].Start = start,
+                () => _configPacket.Detectors[_detector.Index].Start);
 
             config.AddMap<DetectorThermostat>(thermostat => Thermostat = (int)thermostat,
                 () => (DetectorThermostat)Thermostat,
-                thermostat => _configPacket.Detectors[(int)_detector.Index].Thermostat = thermostat,
-                () => _configPacket.Detectors[(int)_detector.Index].Thermostat);
+                thermostat => _configPacket.Detectors[_detector.Index].Thermostat = thermostat,
+                () => _configPacket.Detectors[_detector.Index].Thermostat);
 
 
             _mapper[_methodPacket].AddMap<bool>(activity => Activity = activity,
                 () => Activity,
-                activity => _methodPacket.DetectorsActivity[(int)_detector.Index] = activity,
-                () => _methodPacket.DetectorsActivity[(int)_detector.Index]);
+                activity => _methodPacket.DetectorsActivity[_detector.Index] = activity,
+                () => _methodPacket.DetectorsActivity[_detector.Index]);
 
             var detectors = _mapper[_detectorsPacket];
             var states = _mapper[_statePacket];

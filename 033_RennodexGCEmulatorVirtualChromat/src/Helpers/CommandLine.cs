@@ -71,7 +71,7 @@ namespace Rennodex.GCEmulator.VirtualChromatograph.Helpers
                 var value = GetParam(MethodBase.GetCurrentMethod());
                 if (string.IsNullOrEmpty(value)) return null;
                 // A value that is not an integer gives null, the same as an absent option.
-                return int.TryParse(value, out var intValue) ? intValue : (int?) null;
+                return int.TryParse(value, out var intValue) ? intValue : null;
             }
         }
 

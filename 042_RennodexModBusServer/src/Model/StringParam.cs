@@ -93,7 +93,7 @@ namespace Rennodex.ModBusServer.Model
             //Сериализуем в строку
             wrapper.AsString(() => CorrectString(Value, StringLength), s => Value = s, StringLength);
             //Отдаем ошибку
-            return (byte)err;
+            return err;
         }
 
         #endregion

@@ -35,7 +35,7 @@ namespace Rennodex.Panel.HPLC.Rennodex.Helpers
         {
             var ms = new MemoryStream();
             packet.Serialize(new WriterWrapper(new BinaryWriter(ms), position, count));
-            ((IBinarySerializable) new PacketHeader {Id = packet.Id}).Serialize(new WriterWrapper(writer, 0, -1));
+            (new PacketHeader {Id = packet.Id}).Serialize(new WriterWrapper(writer, 0, -1));
 
             ms.Position = 0;
             ms.CopyTo(writer.BaseStream);

@@ -63,8 +63,8 @@ namespace Rennodex.A4MSD.Model.Utils
                 new DeviceSegment
                 {
                     BeginTime = a.BeginTime,
-                    EmissionCurrent = a.IsCustomEmissionCurrent ? (double?)a.EmissionCurrent : null,
-                    Gain = a.IsCustomGain ? (double?)a.Gain : null,
+                    EmissionCurrent = a.IsCustomEmissionCurrent ? a.EmissionCurrent : null,
+                    Gain = a.IsCustomGain ? a.Gain : null,
                     IsCatodeOn = a.IsCatodeOn,
                     Scans = ToDeviceScans(a, (ushort)numSegment)
                 })

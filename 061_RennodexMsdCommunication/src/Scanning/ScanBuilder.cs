@@ -211,7 +211,7 @@ namespace Rennodex.Msd.Communication.Scanning
 				{
 					// frame.Time is counted in units of 300 ticks on old electronics and 100 ticks
 					// otherwise.
-					_scan.Time = TimeSpan.FromTicks((long)frame.Time * (Msd.IsElectronicsOld ? 300 : 100));
+					_scan.Time = TimeSpan.FromTicks(frame.Time * (Msd.IsElectronicsOld ? 300 : 100));
 					_scan.SegmentIndex = frame.SegmentIndex;
 					_scan.ScanIndex = frame.ScanIndex;
 

@@ -133,7 +133,7 @@ namespace Rennodex.Panel3.Communication
 			try
 			{
 				object[] result = values
-					.Select(v => (object)(type == typeof(bool) ? bool.Parse(v) : Convert.ChangeType(v, type, CultureInfo.InvariantCulture)))
+					.Select(v => (type == typeof(bool) ? bool.Parse(v) : Convert.ChangeType(v, type, CultureInfo.InvariantCulture)))
 					.ToArray();
 				if (field == Controlled)
 					param.Controlled = result;

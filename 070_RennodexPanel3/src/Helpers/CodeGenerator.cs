@@ -37,7 +37,7 @@ public static class CodeGenerator
             return null;
 
         TsModule module = source.IsEnum ?
-            (TsModule)new TsEnum(source) :
+            new TsEnum(source) :
             new TsClass(source);
 
         var sb = new StringBuilder();

@@ -14,7 +14,7 @@ namespace Rennodex.Panel3.Helpers
             else
             {
                 // Raw byte 0-255, stored unscaled and unclamped.
-                Percentage = (int)source[4];
+                Percentage = source[4];
             }
         }
 

@@ -13,8 +13,8 @@ namespace Rennodex.VirtualChromatograph.Rennodex.MultiplePump
         public Connection(SinglePumpDevice[] devices)
         {
             _connections = devices.Select(d => d.Connection).OfType<ILcTcpConnection>().ToArray();
-            _connections.ProcessAll(c => ((ILcConnection)c).Connected += OnInnerConnectionConnected);
-            _connections.ProcessAll(c => ((ILcConnection)c).Disconnected += OnInnerConnectionDisconnected);
+            _connections.ProcessAll(c => c.Connected += OnInnerConnectionConnected);
+            _connections.ProcessAll(c => c.Disconnected += OnInnerConnectionDisconnected);
         }
 
         private void OnInnerConnectionDisconnected(object sender, EventArgs e)
@@ -42,7 +42,7 @@ namespace Rennodex.VirtualChromatograph.Rennodex.MultiplePump
 
         public bool Open()
         {
-            _connections.ProcessAll(c => ((ILcConnection)c).Open());
+            _connections.ProcessAll(c => c.Open());
             // Always reports success whatever each pump's Open returns.
             return true;
         }
@@ -52,7 +52,7 @@ namespace Rennodex.VirtualChromatograph.Rennodex.MultiplePump
 
         public void Close()
         {
-            _connections.ProcessAll(c => ((ILcConnection)c).Close());
+            _connections.ProcessAll(c => c.Close());
         }
 
         public event EventHandler Connected;

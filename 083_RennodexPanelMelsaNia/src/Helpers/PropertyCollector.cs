@@ -50,7 +50,7 @@ namespace Rennodex.Panel.MelsaNia.Helpers
                         continue;
                     }
 
-                    GetProperties(item, device, instrument, dictionary, $"{namePrefix}[{(char)((int)'A' + inc++)}]", propertyFilter);
+                    GetProperties(item, device, instrument, dictionary, $"{namePrefix}[{(char)('A' + inc++)}]", propertyFilter);
                 }
             }
 

@@ -587,7 +587,7 @@ namespace Rennodex.Panel.HPLC.Pm3Based.Common
 			object value = ((param.Info is ProgInfo) || ((param.Info.Category & ParamCategory.Output) == ParamCategory.Output && command.Param.Type == ParamType.Measured) ||
 						   (command.Data.Items.Count > 1 && !((param.Info.Category & ParamCategory.Table) == ParamCategory.Table) && !((param.Info.Category & ParamCategory.Panel) == ParamCategory.Panel))
 					 ? command.Data.Items
-					 : (object)command.Data.Item);
+					 : command.Data.Item);
 
 			switch (command.Param.Type)
 			{

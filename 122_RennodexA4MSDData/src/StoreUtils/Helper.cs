@@ -107,11 +107,11 @@ namespace Rennodex.A4MSD.Data.StoreUtils {
 
         public static void GetMinMax<T>(T value1, T value2, out T min, out T max) where T : IComparable<T> {
             if (value1.CompareTo(value2) > 0) {
-                min = (T) value2;
-                max = (T) value1;
+                min = value2;
+                max = value1;
             } else {
-                min = (T) value1;
-                max = (T) value2;
+                min = value1;
+                max = value2;
             }
         }
 
@@ -181,7 +181,7 @@ namespace Rennodex.A4MSD.Data.StoreUtils {
 
         public static int? ReadIntQ(this Stream stream) {
             var value = BitConverter.ToInt32(stream.Read(4), 0);
-            return value == -int.MaxValue ? null : (int?)value;
+            return value == -int.MaxValue ? null : value;
         }
 
         public static int WriteDouble(this Stream stream, double value) {
@@ -198,7 +198,7 @@ namespace Rennodex.A4MSD.Data.StoreUtils {
 
         public static double? ReadDoubleQ(this Stream stream) {
             double value = BitConverter.ToDouble(stream.Read(8), 0);
-            return double.IsNaN(value) ? null : (double?)value;
+            return double.IsNaN(value) ? null : value;
         }
 
         public static int WriteSByte(this Stream stream, sbyte value) {
@@ -264,7 +264,7 @@ namespace Rennodex.A4MSD.Data.StoreUtils {
 
         public static bool? ReadBoolQ(this Stream stream) {
             var value = stream.ReadSByte();
-            return value != -1 ? (value != 0) : (bool?)null;
+            return value != -1 ? (value != 0) : null;
         }
 
         public static int WriteFloat(this Stream stream, float value) {

@@ -100,7 +100,7 @@ namespace Rennodex.A4MSD.Data.StoreUtils
             //==============================
 
             settings.IsFastScan = binReader.ReadBoolean();
-            settings.AnalysisLengthType = (int)MSUtilsCommon.ReadEnum(binReader);
+            settings.AnalysisLengthType = MSUtilsCommon.ReadEnum(binReader);
             settings.UserAnalysisLength = binReader.ReadDouble();
 
             //16.07.18 Ионный источник, линия переноса
@@ -108,15 +108,15 @@ namespace Rennodex.A4MSD.Data.StoreUtils
             settings.TransferLineTemp = binReader.ReadDouble();
             //==============================================
             //30.11.18 Добавление настроек ионизации
-            settings.IonizationType = (int)MSUtilsCommon.ReadEnum(binReader);
+            settings.IonizationType = MSUtilsCommon.ReadEnum(binReader);
             //04.02.19 Добавление реактанта
-            settings.GasReagentType = (int)MSUtilsCommon.ReadEnum(binReader);
+            settings.GasReagentType = MSUtilsCommon.ReadEnum(binReader);
             settings.GasReagentFlow = binReader.ReadDouble();
-            settings.GasReagentInlet = (int)MSUtilsCommon.ReadEnum(binReader);
-            settings.CalibrationGasType = (int)MSUtilsCommon.ReadEnum(binReader);
+            settings.GasReagentInlet = MSUtilsCommon.ReadEnum(binReader);
+            settings.CalibrationGasType = MSUtilsCommon.ReadEnum(binReader);
             //===============================================
             //04.12.18 Добавление возможности прямого ввода
-            settings.ModeType = (int)MSUtilsCommon.ReadEnum(binReader);
+            settings.ModeType = MSUtilsCommon.ReadEnum(binReader);
             settings.DirectInput = LoadDirectInput(binReader);
             //===============================================
             settings.ClassicMode = LoadClassicMode(binReader);
@@ -295,7 +295,7 @@ namespace Rennodex.A4MSD.Data.StoreUtils
             MSUtilsCommon.CheckMark(binReader, MarkDirectInput);
             return new DirectInput
             {
-                Type = (int)MSUtilsCommon.ReadEnum(binReader),
+                Type = MSUtilsCommon.ReadEnum(binReader),
                 IsUse = binReader.ReadBoolean(),
                 Isoterms = MSUtilsCommon.ReadArray(binReader, () =>
                 {
@@ -331,7 +331,7 @@ namespace Rennodex.A4MSD.Data.StoreUtils
 
             return new ClassicMode
             {
-                RegistrationType = (int)MSUtilsCommon.ReadEnum(binReader),//25.01.20 Добавление тиков и существенных ионов
+                RegistrationType = MSUtilsCommon.ReadEnum(binReader),//25.01.20 Добавление тиков и существенных ионов
                 Segments = MSUtilsCommon.ReadArray(binReader, () =>
                 {
                     Segment seg = new Segment();
@@ -382,7 +382,7 @@ namespace Rennodex.A4MSD.Data.StoreUtils
             // Base fields (name, polarity, settings id, elementary scans) come first and Type
             // comes last, matching SaveSetupScan.
             LoadBaseSetupScan(binReader, scan);
-            scan.Type = (int)MSUtilsCommon.ReadEnum(binReader);
+            scan.Type = MSUtilsCommon.ReadEnum(binReader);
             return scan;
         }
 
@@ -395,7 +395,7 @@ namespace Rennodex.A4MSD.Data.StoreUtils
         private static void LoadBaseSetupScan(BinaryReader binReader, BaseSetupScan scan)
         {
             scan.Name = binReader.ReadString();
-            scan.PolarityType = (int)MSUtilsCommon.ReadEnum(binReader);
+            scan.PolarityType = MSUtilsCommon.ReadEnum(binReader);
             scan.SettingsId = binReader.ReadString();
             scan.ElementaryScans = LoadElementaryScans(binReader);
         }
@@ -526,7 +526,7 @@ namespace Rennodex.A4MSD.Data.StoreUtils
             retval.MinSegmentLength = binReader.ReadDouble();
             retval.SimLength = binReader.ReadDouble();
             retval.SettingsId = binReader.ReadString();
-            retval.PolarityType = (int)MSUtilsCommon.ReadEnum(binReader);
+            retval.PolarityType = MSUtilsCommon.ReadEnum(binReader);
 
             retval.Scans = MSUtilsCommon.ReadArray(binReader, () =>
             {
@@ -586,8 +586,8 @@ namespace Rennodex.A4MSD.Data.StoreUtils
             List<string> negativeElectronList = null;
             const int CI = IonizationType.CI;
 
-            var elementScanPositiveList = settings.IonizationType == (int)CI ? positiveChemicalList : positiveElectronList;
-            var elementScanNegativeList = settings.IonizationType == (int)CI ? negativeChemicalList : positiveElectronList;
+            var elementScanPositiveList = settings.IonizationType == CI ? positiveChemicalList : positiveElectronList;
+            var elementScanNegativeList = settings.IonizationType == CI ? negativeChemicalList : positiveElectronList;
 
             //Длина регистрации
             switch (settings.ModeType)

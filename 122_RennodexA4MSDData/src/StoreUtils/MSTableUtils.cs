@@ -7,7 +7,7 @@ namespace Rennodex.A4MSD.Data.StoreUtils {
         /// Stored as the int 0x534D3441. Because the writer is little-endian, the first bytes on
         /// disk are 'A','4','M','S'.
         /// </summary>
-        internal const int Header = unchecked((int) 0x534D3441); // 'A4MS'
+        internal const int Header = unchecked(0x534D3441); // 'A4MS'
         internal const ushort Version = 0x0001;
 
         public static void SaveToBinStream(this MSTable table, Stream stream) {

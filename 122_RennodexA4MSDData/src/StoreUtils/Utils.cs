@@ -75,7 +75,7 @@ namespace Rennodex.A4MSD.Data.StoreUtils {
 
         public static double? ReadDoubleQ(this BinaryReader binReader) {
             double value = binReader.ReadDouble();
-            return double.IsNaN(value) ? null : (double?) value;
+            return double.IsNaN(value) ? null : value;
         }
 
         public static void WriteCount(this BinaryWriter binWriter, int value) {

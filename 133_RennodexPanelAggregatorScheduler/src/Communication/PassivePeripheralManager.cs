@@ -31,7 +31,7 @@ namespace Rennodex.Panel.Aggregator.Scheduler.Communication
         /// </summary>
         public void Dispose()
         {
-            _devices.ProcessAll(d => ((IDisposable) d.Key).Dispose());
+            _devices.ProcessAll(d => d.Key.Dispose());
             _devices.Clear();
         }
 

@@ -403,7 +403,7 @@
                 {
                     return (ushort)(Scheduler.IsPaused ? 2 : 1);
                 }
-                return (ushort)0;
+                return 0;
             }
 
             public event Action<IAnalysisSampleInfo, int, string> ChromatogramRecordStarted;

@@ -27,7 +27,7 @@ namespace Rennodex.Panel.Aggregator.Scheduler.Model
                 var plugin =
                     PeripheralPluginManager.Instance.Plugins
                         .OfType<IPassivePeripheralPlugin>().FirstOrDefault() ??
-                    (IPeripheralPlugin)
+                    
                     PeripheralPluginManager.Instance.Plugins.FirstOrDefault();
                 // The fallback is cached only when a plugin exists, so with none loaded the getter
                 // returns null and tries again on the next read.

@@ -64,7 +64,7 @@ namespace Rennodex.NaturalGas.IO.Reporting
         {
             AddColumn(name, value == null ? typeof(string) : value.GetType());
             if (table.Rows.Count == 0) table.Rows.Add(table.NewRow());
-            table.Rows[0][name] = value ?? (object)DBNull.Value;
+            table.Rows[0][name] = value ?? DBNull.Value;
         }
 
         protected void AddRow(params object[] values)

@@ -150,7 +150,7 @@ namespace Rennodex.VirtualChromatograph.Common.Helpers
                 if (value is IEnumerable items && !(value is string))
                     data.Items = items.OfType<object>().ToList();
                 else
-                    data.Item = value ?? (data.Type == DataType.String ? "" : (object)0);
+                    data.Item = value ?? (data.Type == DataType.String ? "" : 0);
                 return new Command
                 {
                     Device = new Device { Id = _owner.DeviceId, Number = _owner.DeviceNumber },

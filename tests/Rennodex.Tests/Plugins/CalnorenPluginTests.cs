@@ -15,7 +15,7 @@ public class CalnorenPluginTests
     [Fact]
     public void OvenPluginCreatesInstrumentThatListsItsParams()
     {
-        using var instrument = ((IPlugin)new Oven.Plugin()).GetInstrument();
+        using var instrument = new Oven.Plugin().GetInstrument();
 
         Assert.Equal(Oven.Plugin.Id, instrument.PluginId);
         Assert.NotNull(instrument.Params[Device, 1, "StatePacket_Temperature"]);

@@ -11,7 +11,7 @@ public class EasySepUvdPluginTests
     [Fact]
     public void PluginCreatesInstrumentThatListsItsParams()
     {
-        using var instrument = ((IPlugin)new Uvd.Plugin()).GetInstrument();
+        using var instrument = new Uvd.Plugin().GetInstrument();
 
         Assert.Equal(Uvd.Plugin.ID, instrument.PluginId);
         Assert.NotNull(instrument.Params["Instrument", 1, "DeuteriumLamp"]);

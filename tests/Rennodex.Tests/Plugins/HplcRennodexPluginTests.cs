@@ -15,7 +15,7 @@ public class HplcRennodexPluginTests
     [Fact]
     public void PumpPluginCreatesInstrumentThatListsItsParams()
     {
-        using var instrument = ((IPlugin)new Pump.Plugin()).GetInstrument();
+        using var instrument = new Pump.Plugin().GetInstrument();
 
         Assert.Equal(Pump.Plugin.Id, instrument.PluginId);
         Assert.NotNull(instrument.Params["RennodexPump", 1, "StatePacket_Pressure"]);

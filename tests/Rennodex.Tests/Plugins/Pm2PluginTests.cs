@@ -20,7 +20,7 @@ public class Pm2PluginTests
     [Fact]
     public void PluginCreatesInstrumentThatListsItsParams()
     {
-        using var instrument = ((IPlugin)new Plugin()).GetInstrument();
+        using var instrument = new Plugin().GetInstrument();
 
         Assert.Equal("PM2", instrument.PluginId);
         Assert.Contains(instrument.Params, p => p.Id.DeviceId == "C" && p.Id.ParamId == "Pressure1");

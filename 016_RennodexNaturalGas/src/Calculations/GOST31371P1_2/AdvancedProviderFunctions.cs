@@ -174,13 +174,13 @@ namespace Rennodex.NaturalGas.Calculations.GOST31371P1_2
             {
                 String cmdstr = "UPDATE TBL_Components SET CalFuncTypeID=@CalFuncTypeID, K3=@K3, K2=@K2, K1=@K1, K0=@K0 WHERE InjectionID=@InjectionID and Name=@Name";
                 FbCommand cmd = new FbCommand(cmdstr, Transaction.Connection, Transaction);
-                cmd.Parameters.Add(new FbParameter("@CalFuncTypeID", (Object)function));
+                cmd.Parameters.Add(new FbParameter("@CalFuncTypeID", function));
                 // functionFactors must hold at least four entries, indexed K0..K3; NaN is stored
                 // as NULL, matching the NaN-for-NULL mapping used when reading.
-                cmd.Parameters.Add(new FbParameter("@K3", double.IsNaN(functionFactors[3]) ? (Object)DBNull.Value : functionFactors[3]));
-                cmd.Parameters.Add(new FbParameter("@K2", double.IsNaN(functionFactors[2]) ? (Object)DBNull.Value : functionFactors[2]));
-                cmd.Parameters.Add(new FbParameter("@K1", double.IsNaN(functionFactors[1]) ? (Object)DBNull.Value : functionFactors[1]));
-                cmd.Parameters.Add(new FbParameter("@K0", double.IsNaN(functionFactors[0]) ? (Object)DBNull.Value : functionFactors[0]));
+                cmd.Parameters.Add(new FbParameter("@K3", double.IsNaN(functionFactors[3]) ? DBNull.Value : functionFactors[3]));
+                cmd.Parameters.Add(new FbParameter("@K2", double.IsNaN(functionFactors[2]) ? DBNull.Value : functionFactors[2]));
+                cmd.Parameters.Add(new FbParameter("@K1", double.IsNaN(functionFactors[1]) ? DBNull.Value : functionFactors[1]));
+                cmd.Parameters.Add(new FbParameter("@K0", double.IsNaN(functionFactors[0]) ? DBNull.Value : functionFactors[0]));
                 cmd.Parameters.Add(new FbParameter("@InjectionID", injection.Identifier));
                 cmd.Parameters.Add(new FbParameter("@Name", name));
                 // Matching zero rows is not an error, so an unknown name still returns true.

@@ -78,13 +78,13 @@ namespace Rennodex.Panel.MSD.Model.Mode
             result.IonSourceTemperature = settings.MsdMethod.IonSourceTemperature;
             result.TransitionLineTemperature = settings.MsdMethod.TransferLineTemperature;
 
-            result.CalibrationGas = (int)settings.MsdMethod.CalGasFlow;
-            if(settings.IonizationType.Code == (byte)IonizationType.ChemicalIonization)
+            result.CalibrationGas = settings.MsdMethod.CalGasFlow;
+            if(settings.IonizationType.Code == IonizationType.ChemicalIonization)
             {
                 result.ChemicalIonization = new DeviceChemicalIonization()
                 {
-                    GasReagent = (int) settings.MsdMethod.Ci.Gas,
-                    GasReagentInlet = (int)settings.MsdMethod.Ci.Inlet,
+                    GasReagent = settings.MsdMethod.Ci.Gas,
+                    GasReagentInlet = settings.MsdMethod.Ci.Inlet,
                     GasReagentFlow = settings.MsdMethod.Ci.Flow
                 };
             }
@@ -107,7 +107,7 @@ namespace Rennodex.Panel.MSD.Model.Mode
                     scan.IsSim = s.IsSim;
                     scan.IsNegativeIons = s.IonizationPolarity == (byte)IonizationPolarity.Negative;
 
-                    scan.NumScanInClassicMode = (UInt16)1;
+                    scan.NumScanInClassicMode = 1;
                     // Position in the group is 1-based while the segment number stays 0-based.
                     scan.NumScanInGroup = (UInt16)(1 + i);
                     scan.NumSegment = (UInt16)numSegment;

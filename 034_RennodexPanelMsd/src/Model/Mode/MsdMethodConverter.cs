@@ -281,7 +281,7 @@ namespace Rennodex.Panel.MSD.Model.Mode
                                 // Scan id packs the segment index into the high 16 bits and the
                                 // scan position in the segment into the low 16 bits, e.g. segment
                                 // 3, scan 5 gives 0x00030005 (196613).
-                                uint scanId = (uint)(((uint)(segments.Count - 1) << 16) | (uint)(scans.Count - 1));
+                                uint scanId = (((uint)(segments.Count - 1) << 16) | (uint)(scans.Count - 1));
 
                                 writableComponent.Scans.Add(new MrmWritableScan()
                                 {
@@ -308,8 +308,8 @@ namespace Rennodex.Panel.MSD.Model.Mode
                     fakeScan.Duration10us = MsdTimeHelper.FromSecondsTo10UsTime(mrmScan.SIMScanDuration ?? 0);
                     scans.Add(fakeScan);
 
-                    uint scanId = (uint)(((uint)(segments.Count - 1) << 16) | (uint)(scans.Count - 1));
-                    mrmWritable.AddFakeScan((uint)scanId);
+                    uint scanId = (((uint)(segments.Count - 1) << 16) | (uint)(scans.Count - 1));
+                    mrmWritable.AddFakeScan(scanId);
                 }
 
                 segment.Scans = scans.ToArray();
@@ -849,8 +849,8 @@ namespace Rennodex.Panel.MSD.Model.Mode
             a4Method.CalibrationGasType = GetCalibrationGasType(methodUi.CalGasFlow);
 
             a4Method.GasReagentFlow = methodUi.Ci.Flow;    // type
-            a4Method.GasReagentInlet = (int)methodUi.Ci.Inlet;  // port
-            a4Method.GasReagentType = (int)methodUi.Ci.Gas;   // reagentType
+            a4Method.GasReagentInlet = methodUi.Ci.Inlet;  // port
+            a4Method.GasReagentType = methodUi.Ci.Gas;   // reagentType
 
             a4Method.IonSourceTemp = methodUi.IonSourceTemperature; //temperatures
             a4Method.TransferLineTemp = methodUi.TransferLineTemperature;
@@ -866,8 +866,8 @@ namespace Rennodex.Panel.MSD.Model.Mode
 
             a4Method
                 .ModeType = isClassic
-                    ? (int)Rennodex.A4MSD.Model.Classes.ModeType.TSim
-                    : (int)Rennodex.A4MSD.Model.Classes.ModeType.TSimChina; //if classic - default spot (sim), if not - china mode.
+                    ? Rennodex.A4MSD.Model.Classes.ModeType.TSim
+                    : Rennodex.A4MSD.Model.Classes.ModeType.TSimChina; //if classic - default spot (sim), if not - china mode.
             if (isClassic)
             {
 	            a4Method.TSimChinaMode = new TSimChinaMode()
@@ -933,7 +933,7 @@ namespace Rennodex.Panel.MSD.Model.Mode
 	        SetupScan a4Scan = new SetupScan
 	        {
 		        Type = (int)(scan.IsSim ? ScanType.sim : ScanType.range),
-		        PolarityType = (int)(scan.IonizationPolarity == 0x2d ? PolarityType.Negative : PolarityType.Positive),
+		        PolarityType = (scan.IonizationPolarity == 0x2d ? PolarityType.Negative : PolarityType.Positive),
 		        SettingsId = scan.TuneKey
 	        };
 
@@ -950,7 +950,7 @@ namespace Rennodex.Panel.MSD.Model.Mode
 			        MassOrSimWidth = scan.IsSim
 				        ? scan.MassesQ1.Max - scan.MassesQ1.Min
 				        : scan.MassesQ1.Max,
-			        ScanLength = MsdTimeHelper.ToNormalTimeSeconds((uint)scan.Duration10us)
+			        ScanLength = MsdTimeHelper.ToNormalTimeSeconds(scan.Duration10us)
 		        }
 	        };
 
@@ -994,7 +994,7 @@ namespace Rennodex.Panel.MSD.Model.Mode
             {
                 PolarityType = mrmScan.Scan.IonizationPolarity == Constants.Polarity.Negative
                     ? 0
-                    : (int) PolarityType.Positive,
+                    : PolarityType.Positive,
                 ElementaryScans = new[]
                 {
                     new ElementaryScan()
@@ -1046,10 +1046,10 @@ namespace Rennodex.Panel.MSD.Model.Mode
             {
                 case 0:
                 case 1:
-                    return (int)RegistrationType.Profile;
+                    return RegistrationType.Profile;
                 case 2:
                 case 3:
-                    return (int)RegistrationType.Centroid;
+                    return RegistrationType.Centroid;
             }
 
             return 0;
@@ -1059,9 +1059,9 @@ namespace Rennodex.Panel.MSD.Model.Mode
         {
             switch (calGasFlow)
             {
-                case 0: return (int)CalibrationGasType.Off;
-                case 1: return (int)CalibrationGasType.SmallFlow;
-                case 2: return (int)CalibrationGasType.BigFlow;
+                case 0: return CalibrationGasType.Off;
+                case 1: return CalibrationGasType.SmallFlow;
+                case 2: return CalibrationGasType.BigFlow;
             }
 
             return 0;

@@ -230,7 +230,7 @@ namespace Rennodex.ModBusServer.Model.Panel
             PanelParamValueType.Float or PanelParamValueType.FloatInverse => (ushort) (2 * ValuesCount),
             PanelParamValueType.Double or PanelParamValueType.DoubleInverse => (ushort) (4 * ValuesCount),
             PanelParamValueType.Int or PanelParamValueType.UInt => (ushort) (2 * ValuesCount),
-            PanelParamValueType.String => (ushort) (MaxStringLength / 2),
+            PanelParamValueType.String => (MaxStringLength / 2),
             _ => throw new ArgumentOutOfRangeException()
         };
 

@@ -32,10 +32,10 @@ namespace CommonEngineEx.Classes
 		/// </summary>
 		private void Subscribe(Process process, bool flg = true)
 		{
-			((NotifyPropertyChanged)process).PropertyChanged -= process_PropertyChanged;
+			process.PropertyChanged -= process_PropertyChanged;
 			if (flg)
 			{
-				((NotifyPropertyChanged)process).PropertyChanged += process_PropertyChanged;
+				process.PropertyChanged += process_PropertyChanged;
 			}
 			Subscribe(process.Extras, flg);
 		}
@@ -54,10 +54,10 @@ namespace CommonEngineEx.Classes
 		{
 			if (extras == null)
 				return;
-			((ObservableCollection<Extra>)extras).CollectionChanged -= ExtrasCollectionChanged;
+			extras.CollectionChanged -= ExtrasCollectionChanged;
 			if (flg)
 			{
-				((ObservableCollection<Extra>)extras).CollectionChanged += ExtrasCollectionChanged;
+				extras.CollectionChanged += ExtrasCollectionChanged;
 			}
 			foreach (var extra in extras)
 			{
@@ -67,10 +67,10 @@ namespace CommonEngineEx.Classes
 
 		private void Subscribe(Extra extra, bool flg = true)
 		{
-			((NotifyPropertyChanged)extra).PropertyChanged -= ExtraPropertyChanged;
+			extra.PropertyChanged -= ExtraPropertyChanged;
 			if (flg)
 			{
-				((NotifyPropertyChanged)extra).PropertyChanged += ExtraPropertyChanged;
+				extra.PropertyChanged += ExtraPropertyChanged;
 			}
 		}
 

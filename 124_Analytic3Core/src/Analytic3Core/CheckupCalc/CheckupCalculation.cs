@@ -275,7 +275,7 @@ namespace Analytic3Core.CheckupCalc
                         // chromatogram. It is NaN when no matching peak exists, and the NaN then
                         // propagates into the limit.
                         var concentrationPeak = chromatograms[0].Peaks.FirstOrDefault(p => p.IsEquals(peak));
-                        var concentration = concentrationPeak != null ? ((DeltaValue)concentrationPeak.Concentration).Value : double.NaN;
+                        var concentration = concentrationPeak != null ? concentrationPeak.Concentration.Value : double.NaN;
 
                         // Volume is divided by 1000 before use. For 500 it becomes 0.5.
                         var volume = settings.Volume/ 1000;

@@ -37,7 +37,7 @@ namespace Analytic3Core.CheckupCalc
       set
       {
         CheckupExtraHelper.SetValue<double>(this.ProcessExtras, MethodBase.GetCurrentMethod(), value);
-        this.fw.Raise((INotifyPropertyChanged) this, "BeginNoiseInterval");
+        this.fw.Raise(this, "BeginNoiseInterval");
       }
     }
 
@@ -52,7 +52,7 @@ namespace Analytic3Core.CheckupCalc
       set
       {
         CheckupExtraHelper.SetValue<double>(this.ProcessExtras, MethodBase.GetCurrentMethod(), value);
-        this.fw.Raise((INotifyPropertyChanged) this, "EndNoiseInterval");
+        this.fw.Raise(this, "EndNoiseInterval");
       }
     }
 
@@ -69,7 +69,7 @@ namespace Analytic3Core.CheckupCalc
         // triggers the clearing. The event for the other flag is raised before this one.
         if (value)
           this.FindIntervalWithMinNoise = false;
-        this.fw.Raise((INotifyPropertyChanged) this, "UseGraphicInterval");
+        this.fw.Raise(this, "UseGraphicInterval");
       }
     }
 
@@ -86,7 +86,7 @@ namespace Analytic3Core.CheckupCalc
         CheckupExtraHelper.SetValue<bool>(this.ProcessExtras, MethodBase.GetCurrentMethod(), value);
         if (value)
           this.UseGraphicInterval = false;
-        this.fw.Raise((INotifyPropertyChanged) this, "FindIntervalWithMinNoise");
+        this.fw.Raise(this, "FindIntervalWithMinNoise");
       }
     }
 
@@ -99,7 +99,7 @@ namespace Analytic3Core.CheckupCalc
       set
       {
         CheckupExtraHelper.SetValue<bool>(this.ProcessExtras, MethodBase.GetCurrentMethod(), value);
-        this.fw.Raise((INotifyPropertyChanged) this, "FindWithSatisfactoryDrift");
+        this.fw.Raise(this, "FindWithSatisfactoryDrift");
       }
     }
 
@@ -112,7 +112,7 @@ namespace Analytic3Core.CheckupCalc
       set
       {
         CheckupExtraHelper.SetValue<bool>(this.ProcessExtras, MethodBase.GetCurrentMethod(), value);
-        this.fw.Raise((INotifyPropertyChanged) this, "AllowDrift");
+        this.fw.Raise(this, "AllowDrift");
       }
     }
 
@@ -125,7 +125,7 @@ namespace Analytic3Core.CheckupCalc
       set
       {
         CheckupExtraHelper.SetValue<double>(this.ProcessExtras, MethodBase.GetCurrentMethod(), value);
-        this.fw.Raise((INotifyPropertyChanged) this, "IntervalLength");
+        this.fw.Raise(this, "IntervalLength");
       }
     }
 

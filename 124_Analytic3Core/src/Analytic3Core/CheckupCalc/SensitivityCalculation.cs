@@ -195,7 +195,7 @@ namespace Analytic3Core.CheckupCalc
                 // the peak has no standard: sensitivity = 2 * noise * concentration / height. For
                 // example, noise 0.5, concentration 10 and height 100 give 0.1. A zero height
                 // yields infinity or NaN rather than an exception.
-                peak.Sensitivity.SensitivityValue = 2 * peak.Sensitivity.SensitivityNoise * ((DeltaValue)peak.Concentration).Value / peak.Calculation.Height;
+                peak.Sensitivity.SensitivityValue = 2 * peak.Sensitivity.SensitivityNoise * peak.Concentration.Value / peak.Calculation.Height;
 
                 if (Double.IsNaN(peak.Sensitivity.SensitivityValue))
                 {

@@ -1133,8 +1133,8 @@ namespace Rennodex.Analytic3
         {
             // The delta part is written before the limits, multiplier and unit, and
             // LoadPeakConcentration reads it in the same place.
-            stream.WriteDouble(((DeltaValue)peakConcentration).Delta);
-            stream.WriteDouble(((DeltaValue)peakConcentration).Value);
+            stream.WriteDouble(peakConcentration.Delta);
+            stream.WriteDouble(peakConcentration.Value);
             stream.WriteDouble(peakConcentration.MinLimit);
             stream.WriteDouble(peakConcentration.MaxLimit);
             stream.WriteDouble(peakConcentration.Multiplier);
@@ -1144,8 +1144,8 @@ namespace Rennodex.Analytic3
         // загрузка концентрации
         private static void LoadPeakConcentration(ref PeakConcentration peakConcentration, Stream stream)
         {
-            ((DeltaValue)peakConcentration).Delta = stream.ReadDouble();
-            ((DeltaValue)peakConcentration).Value = stream.ReadDouble();
+            peakConcentration.Delta = stream.ReadDouble();
+            peakConcentration.Value = stream.ReadDouble();
             peakConcentration.MinLimit = stream.ReadDouble();
             peakConcentration.MaxLimit = stream.ReadDouble();
             peakConcentration.Multiplier = stream.ReadDouble();
@@ -1209,7 +1209,7 @@ namespace Rennodex.Analytic3
             // The base calculation block comes first, so an extended calculation starts with
             // exactly the same layout as a plain one. Its extra fields follow it.
             SaveCalculation(calculation2, stream);
-            stream.WriteDouble(((PeakCalculation)calculation2).Accuracy);
+            stream.WriteDouble(calculation2.Accuracy);
             stream.WriteDouble(calculation2.Amplitude);
             stream.WriteDouble(calculation2.AmplitudePercent);
             // Count is written as an int, while the fields around it are doubles. The loader reads
@@ -1223,7 +1223,7 @@ namespace Rennodex.Analytic3
             // This resolves to the PeakCalculation2 overload below, which reads the base fields in
             // SaveCalculation order.
             LoadCalculation(ref calculation2, stream);
-            ((PeakCalculation)calculation2).Accuracy = stream.ReadDouble();
+            calculation2.Accuracy = stream.ReadDouble();
             calculation2.Amplitude = stream.ReadDouble();
             calculation2.AmplitudePercent = stream.ReadDouble();
             calculation2.Count = stream.ReadInt();
@@ -1254,23 +1254,23 @@ namespace Rennodex.Analytic3
         // загрузка вычислений
         private static void LoadCalculation(ref PeakCalculation2 calculation, Stream stream)
         {
-            ((PeakCalculation)calculation).Accuracy = stream.ReadDouble();
-            ((PeakCalculation)calculation).AccuracyPercent = stream.ReadDouble();
-            ((PeakCalculation)calculation).Area = stream.ReadDouble();
-            ((PeakCalculation)calculation).AreaPercent = stream.ReadDouble();
-            ((PeakCalculation)calculation).Asymmetry = stream.ReadDouble();
-            DeltaValue Concentration = ((PeakCalculation)calculation).Concentration;
+            calculation.Accuracy = stream.ReadDouble();
+            calculation.AccuracyPercent = stream.ReadDouble();
+            calculation.Area = stream.ReadDouble();
+            calculation.AreaPercent = stream.ReadDouble();
+            calculation.Asymmetry = stream.ReadDouble();
+            DeltaValue Concentration = calculation.Concentration;
             LoadDeltaValue(ref Concentration, stream);
-            ((PeakCalculation)calculation).Height = stream.ReadDouble();
-            ((PeakCalculation)calculation).HeightPercent = stream.ReadDouble();
-            ((PeakCalculation)calculation).Index = stream.ReadDouble();
-            ((PeakCalculation)calculation).Plates = stream.ReadDouble();
-            ((PeakCalculation)calculation).PlatesPerMeter = stream.ReadDouble();
-            ((PeakCalculation)calculation).Resolution = stream.ReadDouble();
-            ((PeakCalculation)calculation).Time = stream.ReadDouble();
-            DeltaValue Volume = ((PeakCalculation)calculation).Volume;
+            calculation.Height = stream.ReadDouble();
+            calculation.HeightPercent = stream.ReadDouble();
+            calculation.Index = stream.ReadDouble();
+            calculation.Plates = stream.ReadDouble();
+            calculation.PlatesPerMeter = stream.ReadDouble();
+            calculation.Resolution = stream.ReadDouble();
+            calculation.Time = stream.ReadDouble();
+            DeltaValue Volume = calculation.Volume;
             LoadDeltaValue(ref Volume, stream);
-            ((PeakCalculation)calculation).Width = stream.ReadDouble();
+            calculation.Width = stream.ReadDouble();
         }
 
         // загрузка вычислений

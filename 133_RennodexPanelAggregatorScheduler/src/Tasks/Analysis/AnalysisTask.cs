@@ -578,7 +578,7 @@ namespace Rennodex.Panel.Aggregator.Scheduler.Tasks.Analysis
 				// Skipped gives null, which is a third outcome separate from failure. Missed,
 				// EquipmentFailure, Interrupted and RestartRequired all give false.
 				return result.Result == PeripheralExecutionResult.Skipped
-					? (bool?)null
+					? null
 					: result.Result == PeripheralExecutionResult.Success;
 			};
 		}

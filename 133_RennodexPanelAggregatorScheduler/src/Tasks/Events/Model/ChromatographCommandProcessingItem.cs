@@ -25,13 +25,13 @@ namespace Rennodex.Panel.Aggregator.Scheduler.Tasks.Events.Model
 			switch (Command)
 			{
 				case ChromatographCommand.RunMethod:
-					((IMultipleStartInstrument)Instrument).RunMethod(0);
+					Instrument.RunMethod(0);
 					break;
 				case ChromatographCommand.StartAnalysis:
-					((IMultipleStartInstrument)Instrument).Start(1);
+					Instrument.Start(1);
 					break;
 				case ChromatographCommand.StopAnalysis:
-					((IMultipleStartInstrument)Instrument).Stop(1);
+					Instrument.Stop(1);
 					break;
 				case ChromatographCommand.Cooling:
 					((IGcInstrument)Instrument).Cooling();

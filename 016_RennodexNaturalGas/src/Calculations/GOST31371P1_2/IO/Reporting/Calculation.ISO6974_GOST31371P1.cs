@@ -55,8 +55,8 @@ namespace Rennodex.NaturalGas.Calculations.GOST31371P1_2.IO.Reporting
 			WriteLineBreak("<p/><strong>Параметры расчета:</strong>");
 			// Options has to be a GOST31369GOST31371P7.CalculationOptions, or the cast throws. An
 			// empty path is reported as the standard reference set.
-			WriteLineBreak("Набор справочных данных: ", string.IsNullOrEmpty(((GOST31369GOST31371P7.CalculationOptions)Options).ReferenceSetPath) ?
-				"Стандартный" : Path.GetFileName(((GOST31369GOST31371P7.CalculationOptions)Options).ReferenceSetPath));
+			WriteLineBreak("Набор справочных данных: ", string.IsNullOrEmpty(Options.ReferenceSetPath) ?
+				"Стандартный" : Path.GetFileName(Options.ReferenceSetPath));
 			WriteLineBreak("Критерий проверки на выбросы: ",
 				new Rennodex.NaturalGas.Calculations.GOST31371P1_2.UI.Design.EjectCheckTypeConverter().ConvertTo(base.Options.EjectCheckGrad, typeof(string)));
 			WriteLineBreak("Доверительная вероятность: ",
@@ -167,7 +167,7 @@ namespace Rennodex.NaturalGas.Calculations.GOST31371P1_2.IO.Reporting
 								}
 								uncert = sb.ToString();
 							}
-							var gllst = new List<object>() { Double.IsNaN(gl.Concentration) ? "-" : (object)gl.Concentration, uncert};
+							var gllst = new List<object>() { Double.IsNaN(gl.Concentration) ? "-" : gl.Concentration, uncert};
 							if (this.EquallyR)
 							{
 								if (uncerAttr != null) gllst.Add(uncerAttr);
@@ -291,7 +291,7 @@ namespace Rennodex.NaturalGas.Calculations.GOST31371P1_2.IO.Reporting
 						{
 							var fac = injComp.FunctionFactors[ii];
 							// NaN coefficients print as '-'.
-							objList[2 * ii] = Double.IsNaN(fac) ? (object)'-' : fac.ToString(formatString);
+							objList[2 * ii] = Double.IsNaN(fac) ? '-' : fac.ToString(formatString);
 							objList[2 * ii + 1] = Attr.Make.Width(140);
 						}
 						
@@ -340,7 +340,7 @@ namespace Rennodex.NaturalGas.Calculations.GOST31371P1_2.IO.Reporting
 										for (int ii = 0; ii < 4; ii++)
 										{
 											var fac = gc.FindFactors[ii];
-											edObjList[2 * ii] = Double.IsNaN(fac) ? (object)'-' : fac.ToString(formatString);
+											edObjList[2 * ii] = Double.IsNaN(fac) ? '-' : fac.ToString(formatString);
 											edObjList[2 * ii + 1] = Attr.Make.Width(140);
 											//извратяемся для необычного задания атрибутов элемента. нужны атрибуты:)
 											if (gc.UnEqNumbers.Contains(ii))

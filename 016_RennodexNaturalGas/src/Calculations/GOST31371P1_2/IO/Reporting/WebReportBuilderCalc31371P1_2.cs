@@ -134,7 +134,7 @@ namespace Rennodex.NaturalGas.Calculations.GOST31371P1_2.IO.Reporting
 							}
 							uncertStr = uncertSB.ToString();
 						}
-						var values = new List<object>() { double.IsNaN(gradLevel.Concentration) ? "-" : (object)gradLevel.Concentration, uncertStr };
+						var values = new List<object>() { double.IsNaN(gradLevel.Concentration) ? "-" : gradLevel.Concentration, uncertStr };
 						// The red builder goes directly after the uncertainty string, so it marks
 						// the multi-value uncertainty cell when EquallyR is set.
 						if (EquallyR && builder != null)
@@ -242,7 +242,7 @@ namespace Rennodex.NaturalGas.Calculations.GOST31371P1_2.IO.Reporting
 					var koef = injComp.FunctionFactors[i];
 					// Four coefficients K0..K3 fill eight slots, each value followed by its width
 					// attribute, to match the four K columns of the header.
-					values[2 * i] = double.IsNaN(koef) ? (object)'-' : koef.ToString(fmt);
+					values[2 * i] = double.IsNaN(koef) ? '-' : koef.ToString(fmt);
 					values[2 * i + 1] = Attr.Make.Width(140);
 				}
 				object[] arrayToWt2 = null;
@@ -291,7 +291,7 @@ namespace Rennodex.NaturalGas.Calculations.GOST31371P1_2.IO.Reporting
 								for (int i = 0; i < 4; i++)
 								{
 									var koef = gradComp.FindFactors[i];
-									arrayToWt2[2 * i] = double.IsNaN(koef) ? (object)'-' : koef.ToString(fmt);
+									arrayToWt2[2 * i] = double.IsNaN(koef) ? '-' : koef.ToString(fmt);
 									arrayToWt2[2 * i + 1] = Attr.Make.Width(140);
 									if (gradComp.UnEqNumbers.Contains(i))
 									{
@@ -455,7 +455,7 @@ namespace Rennodex.NaturalGas.Calculations.GOST31371P1_2.IO.Reporting
 						}
 						uncertStr = uncertSB.ToString();
 					}
-					var values = new List<object>() { gradComp.Name, double.IsNaN(gradLevel.Concentration) ? "-" : (object)gradLevel.Concentration, uncertStr };
+					var values = new List<object>() { gradComp.Name, double.IsNaN(gradLevel.Concentration) ? "-" : gradLevel.Concentration, uncertStr };
 					if (EquallyRGSO && builder != null)
 						values.Add(builder);
 					if (Options.ReportShowSource)
@@ -811,7 +811,7 @@ namespace Rennodex.NaturalGas.Calculations.GOST31371P1_2.IO.Reporting
 			var comps = Calc31369.GasParts.Components;
 			for (int i = 0; i < comps.Count; i++)
 			{
-				PartsCalc.Component comp = (PartsCalc.Component)comps[i];
+				PartsCalc.Component comp = comps[i];
 				// Amounts are held in percent; for unity units they are divided by 100, so 95.2 %
 				// prints as 0.952.
 				if (_options.AmountPartUnits == PartUnits.Unity)
@@ -949,7 +949,7 @@ namespace Rennodex.NaturalGas.Calculations.GOST31371P1_2.IO.Reporting
 			WriteLineBreak("</center></h3>");
 			WriteLineBreak("<p><br><strong>Идентификация пробы:</strong>");
 			// A default SamplingDate is treated as not set and passed as null.
-			WriteLineBreak("Дата отбора пробы: ", Options.SamplingDate == default ? null : (object)Options.SamplingDate);
+			WriteLineBreak("Дата отбора пробы: ", Options.SamplingDate == default ? null : Options.SamplingDate);
 			WriteLineBreak("Точка отбора пробы: ", Options.SamplingPlace);
 			WriteLineBreak("Идентификация баллона: ", Formatter.Format(SetupData.SetupResult.InjectionsUsed, "; ", a => a.Sample, true));
 			WriteLineBreak("<p><br><strong>Параметры расчета:</strong>");

@@ -58,8 +58,8 @@ namespace Rennodex.NaturalGas.Calculations.GOST31371P1_2.IO.Reporting
 						SetupData.ProgramVersion.ToString(),
 						Options.RecentProjectPath,
 						DateTime.Now.ToString(),
-						string.IsNullOrEmpty(((CalculationOptions)this.Options).ReferenceSetPath) ?
-							"Стандартный" : System.IO.Path.GetFileName(((CalculationOptions)this.Options).ReferenceSetPath),
+						string.IsNullOrEmpty(this.Options.ReferenceSetPath) ?
+							"Стандартный" : System.IO.Path.GetFileName(this.Options.ReferenceSetPath),
 						new EjectCheckTypeConverter().ConvertTo(Options.EjectCheckGrad, typeof(string)),
 						new AlphaTypeConverter().ConvertTo(Options.AlphaSize, typeof(string)),
 						new TypeConverterBoolean().ConvertTo(Options.CorrectInAnalytic, typeof(string)),

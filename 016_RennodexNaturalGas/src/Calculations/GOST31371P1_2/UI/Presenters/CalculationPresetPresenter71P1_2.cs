@@ -186,8 +186,8 @@ namespace Rennodex.NaturalGas.Calculations.GOST31371P1_2.UI.Presenters
             // Air correction mode, group summation and concentration units live on the
             // algorithm-level CalculationOptions type, so m_options is cast to it. This cast
             // throws if the preset does not derive from that type.
-            get { return ((NGAlgGOST3736971.CalculationOptions)this.m_options).AirCorrectionMode; }
-            set { ((NGAlgGOST3736971.CalculationOptions)this.m_options).AirCorrectionMode = value; }
+            get { return this.m_options.AirCorrectionMode; }
+            set { this.m_options.AirCorrectionMode = value; }
         }
 
         /// <summary>
@@ -197,7 +197,7 @@ namespace Rennodex.NaturalGas.Calculations.GOST31371P1_2.UI.Presenters
         {
             // Both sides are cast, so the reference options must also be algorithm-level
             // CalculationOptions, or this method throws instead of returning false.
-            return !(((NGAlgGOST3736971.CalculationOptions)this.m_options).AirCorrectionMode == ((NGAlgGOST3736971.CalculationOptions)this.m_refoptions).AirCorrectionMode);
+            return !(this.m_options.AirCorrectionMode == this.m_refoptions.AirCorrectionMode);
         }      
 
         /// <summary>
@@ -210,8 +210,8 @@ namespace Rennodex.NaturalGas.Calculations.GOST31371P1_2.UI.Presenters
         [TypeConverter(typeof(TypeConverterBoolean))]
         public bool DoGroupSummation
         {
-            get { return ((NGAlgGOST3736971.CalculationOptions)this.m_options).DoGroupSummation; }
-            set { ((NGAlgGOST3736971.CalculationOptions)this.m_options).DoGroupSummation = value; }
+            get { return this.m_options.DoGroupSummation; }
+            set { this.m_options.DoGroupSummation = value; }
         }
 
         /// <summary>
@@ -221,7 +221,7 @@ namespace Rennodex.NaturalGas.Calculations.GOST31371P1_2.UI.Presenters
         {
             // Uses the same pattern as air correction: the reference object is the baseline, and
             // only a differing flag is serialized.
-            return !(((NGAlgGOST3736971.CalculationOptions)this.m_options).DoGroupSummation == ((NGAlgGOST3736971.CalculationOptions)this.m_refoptions).DoGroupSummation);
+            return !(this.m_options.DoGroupSummation == this.m_refoptions.DoGroupSummation);
         }
 
         /// <summary>
@@ -297,8 +297,8 @@ namespace Rennodex.NaturalGas.Calculations.GOST31371P1_2.UI.Presenters
         {
             // The units decide how the input concentrations are read. Changing them changes the
             // meaning of the values entered, not just how they are shown.
-            get { return ((NGAlgGOST3736971.CalculationOptions)this.m_options).AmountPartUnits; }
-            set { ((NGAlgGOST3736971.CalculationOptions)this.m_options).AmountPartUnits = value; }
+            get { return this.m_options.AmountPartUnits; }
+            set { this.m_options.AmountPartUnits = value; }
         }
 
         /// <summary>
@@ -306,7 +306,7 @@ namespace Rennodex.NaturalGas.Calculations.GOST31371P1_2.UI.Presenters
         /// </summary>
         public bool ShouldSerializeAmountPartUnits()
         {
-            return !(((NGAlgGOST3736971.CalculationOptions)this.m_options).AmountPartUnits == ((NGAlgGOST3736971.CalculationOptions)this.m_refoptions).AmountPartUnits);
+            return !(this.m_options.AmountPartUnits == this.m_refoptions.AmountPartUnits);
         }
 
         /// <summary>

@@ -293,7 +293,7 @@ namespace Rennodex.Panel.HPLC.Calnoren.Common {
         public T AddParam<T>(string deviceId, int number, string paramId, Func<string, int, string, ParamInfo, T> factory) where T : Param {
             var param = _params[deviceId, number, paramId];
             if (param == null) {
-                param = (Param)factory(deviceId, number, paramId, new ParamInfo(deviceId, paramId, new DeviceInfo(deviceId, DeviceCategory.Unknown, string.Empty)));
+                param = factory(deviceId, number, paramId, new ParamInfo(deviceId, paramId, new DeviceInfo(deviceId, DeviceCategory.Unknown, string.Empty)));
                 param.Info = _paramInfoEngine.GetInfo(param, Params, _paramInfos, _refParamInfos, factory);
                 param.Owner = this;
                 _params[deviceId, number, paramId] = param;

@@ -614,7 +614,7 @@ namespace Rennodex.Panel.HPLC.Calnoren.PDA
 
             //III. Дополняем до размера пакета  
             var padSize = (int)(824L - wrapper.Position);
-            wrapper.AsBytes((int)padSize, () => new byte[padSize], v => { });
+            wrapper.AsBytes(padSize, () => new byte[padSize], v => { });
         }
 
         /// <summary>
