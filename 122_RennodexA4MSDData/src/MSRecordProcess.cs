@@ -62,7 +62,6 @@ namespace Rennodex.A4MSD.Data
             _outStream.Flush();
             _curSegmentNumber = 1; //0 for header
             _binReader = new BinaryReader(inStream);
-            _outStream = _outStream;
             _rawScanProcessed = 0;
             _readTable = _table.Clone();
             _buf = new List<IScan>(10);

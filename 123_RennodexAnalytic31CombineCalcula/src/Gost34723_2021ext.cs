@@ -1378,20 +1378,20 @@ namespace Rennodex.Analytic31.Combine.Calculations
             if (notRound)
             round = "R";
 
-            var reporrepeaksworrequalspers = new List<ReportPeaksWrapper>();
+            var reportPeaksWrappers = new List<ReportPeaksWrapper>();
 
             foreach (var name in usedPeaksFullString)
             {
                 var inside = new List<ReportPeaksWrapperInside>();
 
-                reporrepeaksworrequalspers.Add(new ReportPeaksWrapper
+                reportPeaksWrappers.Add(new ReportPeaksWrapper
                 {
                     Name = name,
                     Values = inside
                 });
             }
 
-            foreach (var peakWrapper in reporrepeaksworrequalspers)
+            foreach (var peakWrapper in reportPeaksWrappers)
             {
                 foreach (var uPf in usedPeaksFull)
                 {
@@ -1537,7 +1537,7 @@ namespace Rennodex.Analytic31.Combine.Calculations
                     }
                 }
             }
-            foreach (var peakWrapper in reporrepeaksworrequalspers)
+            foreach (var peakWrapper in reportPeaksWrappers)
             {
                 // Rows are ordered by the concentration string, which is a text order: "10" sorts
                 // before "9".
@@ -1545,7 +1545,7 @@ namespace Rennodex.Analytic31.Combine.Calculations
             }
 
 
-            return (reporrepeaksworrequalspers);
+            return (reportPeaksWrappers);
         }
         #endregion
 

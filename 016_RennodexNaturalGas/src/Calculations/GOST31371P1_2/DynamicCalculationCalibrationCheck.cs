@@ -4,7 +4,6 @@ using Rennodex.NaturalGas.Ejection;
 using Rennodex.NaturalGas.Algorithms.GOST31369GOST31371P7;
 using Rennodex.NaturalGas.Calculations.GOST31371P7;
 using Rennodex.NaturalGas.Calculations.GOST31371P1_2.UI.Presenters;
-using static Rennodex.IO.ProjectAccess.Injection;
 
 namespace Rennodex.NaturalGas.Calculations.GOST31371P1_2
 {
