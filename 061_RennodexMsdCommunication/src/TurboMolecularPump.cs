@@ -87,16 +87,16 @@ namespace Rennodex.Msd.Communication
                     return string.Empty;
                 }
 
-                string text1 = encoding.GetString(data).TrimEnd('\r');
-                if (text1.Length < start.Length + 2 || !text1.StartsWith(start))
+                string reply = encoding.GetString(data).TrimEnd('\r');
+                if (reply.Length < start.Length + 2 || !reply.StartsWith(start))
                 {
                     return string.Empty;
                 }
 
                 // The two characters after the prefix give the value's length in decimal.
                 // Substring throws if the reply is shorter than that.
-                int count = int.Parse(text1.Substring(start.Length, 2));
-                return text1.Substring(start.Length + 2, count);
+                int count = int.Parse(reply.Substring(start.Length, 2));
+                return reply.Substring(start.Length + 2, count);
             };
 
             text = querying("0010034902=?111", "00110349");
