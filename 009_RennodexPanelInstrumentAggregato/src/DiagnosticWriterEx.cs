@@ -120,17 +120,11 @@ namespace Rennodex.Panel.Instrument.Aggregator
 
             if (sessionChannel.Info.Integrable)
             {
-                _detectorChannels.GetOrAdd(sessionChannel.Id, s =>
-                {
-                    return new DiagnosticChannelWriter(sessionChannel, DetectorFrequency, _profileDiagnosticDirectory);
-                });
+                _detectorChannels.GetOrAdd(sessionChannel.Id, s => new DiagnosticChannelWriter(sessionChannel, DetectorFrequency, _profileDiagnosticDirectory));
             }
             else
             {
-                _diagnosticChannels.GetOrAdd(sessionChannel.Id, s =>
-                {
-                    return new DiagnosticChannelWriter(sessionChannel, DiagnosticFrequency, _profileDiagnosticDirectory);
-                });
+                _diagnosticChannels.GetOrAdd(sessionChannel.Id, s => new DiagnosticChannelWriter(sessionChannel, DiagnosticFrequency, _profileDiagnosticDirectory));
             }
         }
 

@@ -100,10 +100,7 @@ namespace Rennodex.Panel3.Controllers
         {
             var free = FreePortScaner.GetFreePort(7000, 1);
 
-            var proxy = _proxies.GetOrAdd($"{ip}:{port}", (s) =>
-            {
-                return new TcpProxy(free, ip, port);
-            });
+            var proxy = _proxies.GetOrAdd($"{ip}:{port}", (s) => new TcpProxy(free, ip, port));
 
             if (!proxy.IsRunning)
                 proxy.Start();
