@@ -5,8 +5,7 @@ namespace Analytic3Core.CheckupCalc
     public partial class CheckupProcess : IProcessPlugin, IPluginInfo, IPluginMetadata, IPluginInit
     {
         /// <summary>
-        /// The checkup process has no PluginExport in this file, and its ID must stay in step with
-        /// the Id property.
+        /// The checkup process has no PluginExport in this file.
         /// </summary>
         public const string ID = "Rennodex.Chromatogram.Checkup.Process";
         /// <summary>
