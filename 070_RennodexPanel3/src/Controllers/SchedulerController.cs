@@ -1165,6 +1165,7 @@ namespace Rennodex.Panel3.Controllers
 		#region Single
 
 		[HttpGet("StartSingleAnalysis")]
+		[Helpers.Auth("modify_sequence")]
         public IActionResult StartSingleAnalysis([FromQuery] int vialNumber)
         {
             try

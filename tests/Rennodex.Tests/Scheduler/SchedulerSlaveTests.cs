@@ -87,6 +87,7 @@ public sealed class SchedulerSlaveTests : IDisposable
         await MakePlan();
 
         Assert.Equal(HttpStatusCode.Forbidden, (await Post("/scheduler/start", null, null)).StatusCode);
+        Assert.Equal(HttpStatusCode.Forbidden, (await Http.GetAsync(_url + "/scheduler/StartSingleAnalysis?vialNumber=1")).StatusCode);
         Assert.Equal(HttpStatusCode.OK, (await Post("/scheduler/start", null, Token)).StatusCode);
 
         await Task.Delay(2000);
