@@ -9,6 +9,7 @@ using Rennodex.NaturalGas.Ejection;
 using Rennodex.NaturalGas.Example;
 using Rennodex.Stubs.ProtectionDevice;
 using Xunit;
+using Gost = Rennodex.NaturalGas.Algorithms.GOST31369GOST31371P7;
 
 namespace Rennodex.Tests.Net48.NaturalGas
 {
@@ -83,6 +84,20 @@ namespace Rennodex.Tests.Net48.NaturalGas
 
             // equal weights 1/u² = 1: (1 + 2) / 2
             Assert.Equal(1.5, AnalyseOperations12.AverageUndetectSumForEqually(new AnalyseComponentMatrix12(analyses)), 12);
+        }
+
+        [Fact]
+        public void ChangeAmountPartType_MolarToMassWeighsByMolarMass()
+        {
+            AlgorithmsTests.Options();
+            var a = new Analyse12(null);
+            foreach (string name in new[] { "Метан", "Этан" })
+                a.Components.Add(new AnalyseComponent12(name, "", 50.0, double.NaN, double.NaN, double.NaN, 0, new double[0], new string[0],
+                    1.0, 0, Gost.IdentityMethod.Usual));
+
+            AnalyseOperations12.ChangeAmountPartType(a, Gost.PartType.Molar, Gost.PartType.Mass);
+
+            Assert.Equal(100 * 16.043 / (16.043 + 30.070), a.Components[0].Concentration, 9);
         }
     }
 }

@@ -152,26 +152,25 @@ namespace Rennodex.NaturalGas.Calculations.GOST31371P1_2
                     switch (dst)
                     {
                         case PartType.Molar: return amount;
-                        // The factor pairing follows the Reference properties as used here:
-                        // CompressFactor for Mass and MolarMass for Volume; each reverse case
-                        // divides by the same factor.
-                        case PartType.Mass: return amount * refd.CompressFactor;
-                        case PartType.Volume: return amount * refd.MolarMass;
+                        // Mass share is molar times MolarMass, volume share is molar times
+                        // CompressFactor; each reverse case divides by the same factor.
+                        case PartType.Mass: return amount * refd.MolarMass;
+                        case PartType.Volume: return amount * refd.CompressFactor;
                     }
                     break;
                 case PartType.Mass:
                     switch (dst)
                     {
-                        case PartType.Molar: return amount / refd.CompressFactor;
+                        case PartType.Molar: return amount / refd.MolarMass;
                         case PartType.Mass: return amount;
-                        case PartType.Volume: return amount / refd.CompressFactor * refd.MolarMass;
+                        case PartType.Volume: return amount / refd.MolarMass * refd.CompressFactor;
                     }
                     break;
                 case PartType.Volume:
                     switch (dst)
                     {
-                        case PartType.Molar: return amount / refd.MolarMass;
-                        case PartType.Mass: return amount / refd.MolarMass * refd.CompressFactor;
+                        case PartType.Molar: return amount / refd.CompressFactor;
+                        case PartType.Mass: return amount / refd.CompressFactor * refd.MolarMass;
                         case PartType.Volume: return amount;
                     }
                     break;
