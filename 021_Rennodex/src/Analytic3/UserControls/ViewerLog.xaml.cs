@@ -71,13 +71,13 @@ namespace Rennodex.Analytic3.UserControls
 		{
 			get
 			{
+				// Previous values are captured before Count is reset, so change notifications fire
+				// only when a flag actually flips.
+				var haveLogMessages = HaveLogMessages;
+				var haveCriticalMessages = HaveCriticalMessages;
 				// Count restarts from zero on every enumeration, so HaveLogMessages reflects the
 				// last full pass over the snapshot.
 				Count = 0;
-				// Previous values are captured so change notifications fire only when a flag
-				// actually flips.
-				var haveLogMessages = HaveLogMessages;
-				var haveCriticalMessages = HaveCriticalMessages;
 				HaveCriticalMessages = false;
 				foreach (var message in Snapshot)
 				{
