@@ -71,9 +71,8 @@ namespace Rennodex.Msd.AutoTune.Tunes
                                 }
                                 foreach (var writableScan in segment.Scans)
                                 {
-                                    // PrefilterOffset and EmissionCurrent set nothing here, so for
-                                    // those types the sweep sends the same scan settings each
-                                    // step.
+                                    // EmissionCurrent is set per segment above; PrefilterOffset has
+                                    // no scan setting, so each step sets its DAC.
                                     switch (Settings.Type)
                                     {
                                         case LensSettingsType.ElectronsEnergy:
@@ -94,6 +93,10 @@ namespace Rennodex.Msd.AutoTune.Tunes
 
                                         case LensSettingsType.Lens3Voltage:
                                             writableScan.Lens3 = voltage;
+                                            break;
+
+                                        case LensSettingsType.PrefilterOffset:
+                                            state.Msd.Connection.SetDac(DacChannel.Prefilter, voltage);
                                             break;
                                     }
                                 }

@@ -1,3 +1,4 @@
+using Rennodex.Msd.Communication.Frames;
 using Rennodex.Msd.Communication.Scanning;
 
 namespace Rennodex.Msd.AutoTune.Tunes
@@ -51,6 +52,7 @@ namespace Rennodex.Msd.AutoTune.Tunes
                     break;
                 case LensSettingsType.PrefilterOffset:
                     tune.PrefilterOffset = voltage;
+                    state.Msd.Connection.SetDac(DacChannel.Prefilter, voltage);
                     break;
             }
             return true;
