@@ -131,4 +131,15 @@ public class ModBusSlaveTests : IDisposable
 
         Assert.Equal(new byte[] { 0x81, 0x01 }, answer);
     }
+
+    [Fact]
+    public void ASchedulerCommandWithNoExecutorIsAnsweredWithItsError()
+    {
+        _slave.Cache.HoldingRegisters.Add(new SchedulerCommandParam { Address = 20 });
+
+        // Function 16, address 20, one register: command 1 (start) finds no executor, code 0x33.
+        var answer = Request(0x10, 0x00, 0x14, 0x00, 0x01, 0x02, 0x00, 0x01);
+
+        Assert.Equal(new byte[] { 0x90, 0x33 }, answer);
+    }
 }

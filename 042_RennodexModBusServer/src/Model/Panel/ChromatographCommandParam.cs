@@ -1,4 +1,5 @@
 using System;
+using Rennodex.ModBusServer.Helpers;
 using Rennodex.ModBusServer.Model.Proxy;
 using Rennodex.Panel.Common.Primitives.Helpers;
 
@@ -40,6 +41,13 @@ namespace Rennodex.ModBusServer.Model.Panel
             // Through this property setter the command error code is lost; only SetValue returns
             // it.
             set => SetValue(value);
+        }
+
+        public override byte Serialize(StreamWrapper wrapper)
+        {
+            byte result = 0;
+            wrapper.AsUInt16(() => Value, value => result = SetValue(value));
+            return result;
         }
 
         public override string Name

@@ -39,6 +39,13 @@ namespace Rennodex.ModBusServer.Model.Panel
 
         }
 
+        public override byte Serialize(StreamWrapper wrapper)
+        {
+            byte result = 0;
+            wrapper.AsUInt16(() => Value, value => result = SetValue(value));
+            return result;
+        }
+
         /// <summary>
         /// The low byte holds the command and the high byte the start channel, e.g. 0x0203 gives
         /// command 3 on channel 2.
