@@ -263,8 +263,7 @@ namespace Rennodex.ModBusServer.Model
 
         /// <summary>
         /// Runs once a second while connected. It registers an active slave and unregisters an
-        /// inactive one. An exception is logged and the loop goes on at once, without the
-        /// one-second wait.
+        /// inactive one. An exception is logged and the loop goes on after the same wait.
         /// </summary>
         private void GuardRegistration()
         {
@@ -288,15 +287,14 @@ namespace Rennodex.ModBusServer.Model
                         // inactive registered slave is checked.
                         IsRegistered = !UnRegisterFunc(SlaveId);
                     }
-
-                    //Ждем секунду
-                    Thread.Sleep(1000);
-
                 }
                 catch (Exception exc)
                 {
                     EventsLogger.Error(this, exc, "{D2162FDC-DFF8-4841-A836-3F51D46979F6}");
                 }
+
+                //Ждем секунду
+                Thread.Sleep(1000);
             }
         }
 

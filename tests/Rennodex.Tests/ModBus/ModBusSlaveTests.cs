@@ -142,4 +142,17 @@ public class ModBusSlaveTests : IDisposable
 
         Assert.Equal(new byte[] { 0x90, 0x33 }, answer);
     }
+
+    [Fact]
+    public void AFailingRegistrationIsTriedAgainOnlyAfterTheWait()
+    {
+        var attempts = 0;
+        var slave = new ModBusSlave { IsActive = true, RegisterFunc = _ => { Interlocked.Increment(ref attempts); throw new InvalidOperationException(); } };
+
+        slave.Connected();
+        Thread.Sleep(500);
+        slave.Disconnected();
+
+        Assert.InRange(attempts, 1, 2);
+    }
 }
