@@ -1,5 +1,6 @@
 using System;
 using System.ComponentModel;
+using System.Linq;
 using Rennodex.Panel.Common.Helpers;
 using Rennodex.Panel.Common.ParamsModelPresenter;
 
@@ -12,13 +13,15 @@ namespace Rennodex.HPLC.Common.Helpers
     public class CommonContainer : NotifyPropertyChanged
     {
         /// <summary>
-        /// The name is built as the source type name plus the property, for example "Pump_Flow",
-        /// which equals the generated name only when the source prefix is its bare type name, as
-        /// for top-level sources.
+        /// The name is built as the source prefix plus the property, for example "Pump_Flow", once
+        /// for each field holding the sender; the prefix is read from the field name,
+        /// "_source_" + prefix + "_" + type name.
         /// </summary>
         public void OnSourcePropertyChanged(object sender, PropertyChangedEventArgs e)
         {
-            RaisePropertyChanged($"{sender.GetType().Name}_{e.PropertyName}");
+            var typeSuffix = "_" + sender.GetType().Name;
+            foreach (var field in GetType().GetFields().Where(f => f.Name.StartsWith("_source_") && f.GetValue(this) == sender))
+                RaisePropertyChanged($"{field.Name.Substring(8, field.Name.Length - 8 - typeSuffix.Length)}_{e.PropertyName}");
         }
 
         public void SourceExternalUpdated(IPacket<byte> packet)
