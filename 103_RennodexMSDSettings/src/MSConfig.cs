@@ -249,14 +249,11 @@ namespace Rennodex.MSD.Settings
 
         public void FillSettings(IEnumerable<string> eiPlus, IEnumerable<string> eiMinus, IEnumerable<string> ciPlus, IEnumerable<string> ciMinus)
         {
-            // The flag is set before the collections are filled, so listeners to SettingsFilled
-            // see it before the file lists are updated.
-            SettingsFilled = true;
-            
             FillCollection(EIPlusFiles, eiPlus, SettingsType.EIPlus);
             FillCollection(EIMinusFiles, eiMinus, SettingsType.EIMinus);
             FillCollection(CIPlusFiles, ciPlus, SettingsType.CIPlus);
             FillCollection(CIMinusFiles, ciMinus, SettingsType.CIMinus);
+            SettingsFilled = true;
 
             OnSetttingsFilesUpdated();
         }

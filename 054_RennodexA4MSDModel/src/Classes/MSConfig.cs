@@ -229,8 +229,6 @@ namespace Rennodex.A4MSD.Model.Classes
       /// </summary>
       public void FillSettings(IEnumerable<string>? eiPlus, IEnumerable<string>? eiMinus, IEnumerable<string>? ciPlus, IEnumerable<string>? ciMinus)
       {
-         SettingsFilled = true;
-
          SettingsFile[] Convert(IEnumerable<string>? settings)
          {
             var settingsFiles = new List<SettingsFile>();
@@ -259,6 +257,7 @@ namespace Rennodex.A4MSD.Model.Classes
          EIMinusFiles = Convert(eiMinus);
          CIPlusFiles  = Convert(ciPlus);
          CIMinusFiles = Convert(ciMinus);
+         SettingsFilled = true;
          // Raised once after all four lists are replaced, so listeners never see a partial update.
          OnSetttingsFilesUpdated();
       }

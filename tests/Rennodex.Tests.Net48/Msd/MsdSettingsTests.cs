@@ -47,6 +47,23 @@ namespace Rennodex.Tests.Net48.Msd
         }
 
         [Fact]
+        public void SettingsFilledIsRaisedWithTheFileListsInPlace()
+        {
+            var config = new MSConfig();
+            var seen = -1;
+            config.PropertyChanged += (sender, e) =>
+            {
+                if (e.PropertyName == "SettingsFilled")
+                    seen = config.EIPlusFiles.Count;
+            };
+
+            config.FillSettings(new[] { "tune.ini" }, null, null, null);
+
+            Assert.Equal(config.EIPlusFiles.Count, seen);
+            Assert.NotEqual(0, seen);
+        }
+
+        [Fact]
         public void StreamWithoutTheSignatureIsRefusedAndLeftWhereItWas()
         {
             var stream = new MemoryStream(new byte[] { 1, 2, 3, 4, 5, 6, 7, 8 });
