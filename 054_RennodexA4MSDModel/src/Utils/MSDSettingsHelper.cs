@@ -283,7 +283,7 @@ namespace Rennodex.A4MSD.Model.Utils
                 {
                     var scanLength = ModeConverter.GetSetupScanLength(scan, settings.IsFastScan, config.ScanConverter);
                     if (Math.Abs(scanLength - settings.TSimChinaMode.SimLength) > 1e-6)
-                        return string.Format(Resources.MSDSettingsHelper_CheckChinaScanLength, segment.BeginTime, scanLength, settings.TSimChinaMode.SimLength);
+                        return string.Format(Resources.MSDSettingsHelper_CheckChinaScanLength, scan.Name ?? string.Join(", ", ((SetupScanEx)scan).OriginalScanIndexes.Select(i => settings.TSimChinaMode.Scans[i].Name)), segment.BeginTime, scanLength, settings.TSimChinaMode.SimLength);
                 }
             }
 

@@ -1,4 +1,6 @@
 using Rennodex.A4MSD.Model.Classes;
+using Rennodex.A4MSD.Model.Classes.Modes;
+using Rennodex.A4MSD.Model.Utils;
 using Xunit;
 
 namespace Rennodex.Tests.Msd;
@@ -21,4 +23,20 @@ public class MsdModelTests
         Assert.Same(config.EIPlusFiles, seen);
     }
 
+    /// <summary>
+    /// A SIM window whose scan, by the host's converter, takes longer than the mode's SIM length
+    /// is reported by the compound it belongs to.
+    /// </summary>
+    [Fact]
+    public void ChinaModeScanLongerThanSimLengthIsReportedByCompound()
+    {
+        var settings = MSDSettingsHelper.DefaultSettings();
+        settings.ModeType = 3;
+        settings.TSimChinaMode.Scans = new[] { new TSimChinaScan { Name = "Benzene", RetentionTime = 2, WindowWidth = 1, Masses = new[] { 78.0 } } };
+        var config = new MSConfig { SessionTime = 5, ScanConverter = _ => 1 };
+
+        var report = MSDSettingsHelper.CheckDeviceMethod(new DeviceMethod { Segments = new DeviceSegment[0] }, settings, config);
+
+        Assert.Contains("Benzene", report);
+    }
 }
