@@ -35,10 +35,11 @@ namespace Rennodex.ModBus.Master
 
             var data = new List<ushort>();
 
-            // i is a byte offset and each read spans bytes i and i+1 in little-endian order.
-            for (int i = 3; i < source.Length/2; i++)
+            // Each register is two bytes of the ByteCount data bytes after the header, high byte
+            // first; a short frame yields only the registers it holds.
+            for (int i = 3; i + 1 < Math.Min(source.Length, 3 + ByteCount); i += 2)
             {
-                data.Add(BitConverter.ToUInt16(source, i));
+                data.Add((ushort)(source[i] << 8 | source[i + 1]));
             }
 
             Data = data.ToArray();

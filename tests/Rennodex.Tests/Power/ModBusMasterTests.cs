@@ -29,6 +29,14 @@ public class ModBusMasterTests
     }
 
     [Fact]
+    public void RegistersReceivedPacket_ReadsEachRegisterHighByteFirst()
+    {
+        // Reply of the specification example: 3 registers, 6 data bytes, then the CRC.
+        var packet = new RegistersReceivedPacket(new byte[] { 0x11, 0x03, 0x06, 0x02, 0x2B, 0x00, 0x00, 0x00, 0x64, 0xC8, 0xBA });
+        Assert.Equal(new ushort[] { 0x022B, 0x0000, 0x0064 }, packet.Data);
+    }
+
+    [Fact]
     public void Read_ReportsABadCrcAndAnotherSlavesAnswer()
     {
         var slave = new RtuSlave { Address = 1, Spoil = frame => frame[^1] ^= 0xFF };
