@@ -67,7 +67,6 @@ namespace Rennodex.VirtualChromatograph.CALNOREN.Oven9030
         Error,
     }
 
-    [Flags]
     internal enum ErrorCode
     {
         None = 0,

@@ -95,6 +95,16 @@ public class CalnorenPluginTests
     }
 
     /// <summary>
+    /// The oven reports one error code at a time; a code off the list is shown as its number,
+    /// not as the names of codes whose bits it holds.
+    /// </summary>
+    [Fact]
+    public void OvenErrorCodeOffTheListIsShownAsItsNumber()
+    {
+        Assert.Equal("9", ((Oven.ErrorCode)9).ToString());
+    }
+
+    /// <summary>
     /// The detector's set-bandwidth frame carries its 24-byte header once, the bandwidth right
     /// after it, and is padded to 824 bytes.
     /// </summary>

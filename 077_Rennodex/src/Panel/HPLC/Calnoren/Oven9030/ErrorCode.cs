@@ -1,11 +1,7 @@
-using System;
-
 namespace Rennodex.Panel.HPLC.Calnoren.Oven9030 {
     /// <summary>
-    /// Marked as Flags although the values run 1 to 8 in sequence, so combined values are
-    /// ambiguous; for example 3 equals 1|2.
+    /// Oven error codes with sequential values, one code per report, as the pump's.
     /// </summary>
-    [Flags]
     public enum ErrorCode {
         None = 0,
         InvalidConfig = 1,

@@ -1,6 +1,6 @@
 namespace Rennodex.Panel.HPLC.Calnoren.Pumps9010 {
     /// <summary>
-    /// Pump error codes with sequential values, unlike the oven's Flags form.
+    /// Pump error codes with sequential values, as the oven's.
     /// </summary>
     public enum ErrorCode {
         None = 0,
