@@ -44,7 +44,7 @@ namespace Rennodex.Panel.Instrument.Aggregator {
 			);
 			// Scan metadata is written before any scan can be handled, since it is built here in
 			// the constructor from the original method.
-			_msdScansFileWriter.WriteMsScanData(GetMSData41());
+			_msdScansFileWriter.WriteMsScanData(GetMSData41(_originalMethod, _mrmWritable, Instrument.MSDType));
 			_chromatogramWriter.Wrapper.Chromatogram.msd_data ??= new A4MSData();
 			// Component lists are only built for "mrm" or "tsim" modes; the MRM writable takes
 			// priority, and the mode's own MRM scan is the fallback.
@@ -127,10 +127,9 @@ namespace Rennodex.Panel.Instrument.Aggregator {
 
 		public IMSDInstrument Instrument { get; }
 
-		private A4MSDataV41Ex GetMSData41() {
+		internal static A4MSDataV41Ex GetMSData41(MethodPacket method, MrmWritable mrmWritable, MSDType msdType) {
 			var data = new A4MSDataV41Ex();
 			var sources = new List<string>();
-			var method = _originalMethod;
 			// A method can hold both SIM and full scans, in which case both sources are listed.
 			if (method.Segments.SelectMany(s => s.Scans).Any(s => s.IsSim)) {
 				sources.Add("sim");
@@ -142,7 +141,7 @@ namespace Rennodex.Panel.Instrument.Aggregator {
 
 			data.sources = sources.ToArray();
 			data.isProfile = method.ScanFormat > 1;
-			data.isQ3 = _mrmWritable?.IsQ3 ?? false;
+			data.isQ3 = mrmWritable?.IsQ3 ?? false;
 
 			var scanAdds = new List<A4ScanV41Adds>();
 			// Segment numbering is shifted by one when the first segment starts after time zero;
@@ -155,7 +154,7 @@ namespace Rennodex.Panel.Instrument.Aggregator {
 					// For these MSD types the scanned quadrupole is chosen by ScanQ and the other
 					// one's range becomes the precursor range; for other types there is no
 					// precursor range.
-					var d = Instrument.MSDType is MSDType.Q1qplus or MSDType.Q1rplus;
+					var d = msdType is MSDType.Q1qplus or MSDType.Q1rplus;
 					var ranges0 = d ? (segment.ScanQ == 2 ? scan.MassesQ2 : scan.MassesQ1) : scan.MassesQ1;
 					var ranges1 = d ? (segment.ScanQ == 2 ? scan.MassesQ1 : scan.MassesQ2) : null;
 					var info = new A4ScanV41Adds {
@@ -173,8 +172,8 @@ namespace Rennodex.Panel.Instrument.Aggregator {
 					// Packs the segment into the high 16 bits and the scan into the low 16, e.g.
 					// segment 2, scan 3 gives 0x00020003.
 					var paramId = (uint)(segmentNumber << 16 | scanNumber);
-					if (_mrmWritable != null) {
-						info.components = _mrmWritable[paramId]?
+					if (mrmWritable != null) {
+						info.components = mrmWritable[paramId]?
 							.Select(c => c.Name).ToArray();
 					}
 

@@ -167,7 +167,7 @@ namespace Rennodex.Panel.Instrument.Aggregator.Nc
             _msdScansSender = new MsdScanSender(chromatogramWriter._client, _msdScansFileWriter,
                 chromatogramWriter.Project, () => chromatogramWriter.Chromatogram);
             // Scan metadata is written before the first server update, whose SendData reads it.
-            _msdScansFileWriter.WriteMsScanData(GetMSData41());
+            _msdScansFileWriter.WriteMsScanData(MsdWriteWrapper41.GetMSData41(_originalMethod, _mrmWritable, Instrument.MSDType));
 
             var analyticData = _chromatogramWriter.Wrapper.Chromatogram;
             // msd_data must exist before components are assigned to it below.
@@ -392,68 +392,6 @@ namespace Rennodex.Panel.Instrument.Aggregator.Nc
             // NumSegment indexes Segments directly.
             var shift = method.Segments.Length == 0 || method.Segments[0].BeginTime10us <= 0 ? 0 : 1;
             return method.Segments[scan.NumSegment - shift].Scans[scan.NumScanInGroup];
-        }
-
-        private A4MSDataV41Ex GetMSData41()
-        {
-            var data = new A4MSDataV41Ex();
-            var sources = new List<string>();
-            var method = _originalMethod;
-            // A method can hold both SIM and full scans, in which case both sources are listed.
-            if (method.Segments.SelectMany(s => s.Scans).Any(s => s.IsSim))
-            {
-                sources.Add("sim");
-            }
-
-            if (method.Segments.SelectMany(s => s.Scans).Any(s => !s.IsSim))
-            {
-                sources.Add("scan");
-            }
-
-            data.sources = sources.ToArray();
-            data.isProfile = method.ScanFormat > 1;
-            data.isQ3 = _mrmWritable?.IsQ3 ?? false;
-
-            var scanAdds = new List<A4ScanV41Adds>();
-            // Segment numbers get the same shift GetMethodScan takes off again.
-            var shift = method.Segments.Length == 0 || method.Segments[0].BeginTime10us <= 0 ? 0 : 1;
-            for (var segmentNumber = 0; segmentNumber < method.Segments.Length; segmentNumber++)
-            {
-                var segment = method.Segments[segmentNumber];
-                for (var scanNumber = 0; scanNumber < segment.Scans.Length; scanNumber++)
-                {
-                    var scan = segment.Scans[scanNumber];
-                    // For these MSD types ScanQ picks the scanned quadrupole and the other one's
-                    // range becomes the precursor range; other types have no precursor range.
-                    var q = Instrument.MSDType is MSDType.Q1qplus or MSDType.Q1rplus;
-                    var ranges0 = q ? (segment.ScanQ == 2 ? scan.MassesQ2 : scan.MassesQ1) : scan.MassesQ1;
-                    var ranges1 = q ? (segment.ScanQ == 2 ? scan.MassesQ1 : scan.MassesQ2) : null;
-                    var info = new A4ScanV41Adds
-                    {
-                        startMass = ranges0.Min,
-                        endMass = ranges0.Max,
-                        isSim = scan.IsSim,
-                        numSegment = segmentNumber + shift,
-                        numScanInGroup = scanNumber,
-                        preMass1 = ranges1?.Min,
-                        preMass2 = ranges1?.Max,
-                        polarity = scan.IonizationPolarity == 43 ? 1 : 2,
-                        settings = MSD.Helpers.StrBuilder.GetString(scan.TuneKey),
-                        energy = scan.CollisionEnergy
-                    };
-                    // The MRM writable is keyed by segment in the high 16 bits and scan in the low 16.
-                    if (_mrmWritable != null)
-                    {
-                        info.components = _mrmWritable[(uint)(segmentNumber << 16 | scanNumber)]?
-                            .Select(c => c.Name).ToArray();
-                    }
-
-                    scanAdds.Add(info);
-                }
-            }
-
-            data.scanAdds = scanAdds.ToArray();
-            return data;
         }
 
         private CentroidScan BuildMrm(CentroidScan scan)
