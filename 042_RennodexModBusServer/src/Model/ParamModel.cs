@@ -241,9 +241,17 @@ namespace Rennodex.ModBusServer.Model
         public override byte Serialize(StreamWrapper wrapper)
         {
             int result = 0;
-            wrapper.AsUInt16(() => Value, i => Value = i);
-            // result is never changed, so 0 is always returned.
+            wrapper.AsUInt16(() => Value, i => result = SetValue(i));
             return (byte)result;
+        }
+
+        /// <summary>
+        /// Stores a written value and answers its ModBus error code, 0 when it is taken.
+        /// </summary>
+        protected virtual byte SetValue(ushort value)
+        {
+            Value = value;
+            return 0;
         }
 
         public const string ValuePropertyName = nameof(Value);

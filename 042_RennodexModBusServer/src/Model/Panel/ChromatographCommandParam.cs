@@ -1,5 +1,4 @@
 using System;
-using Rennodex.ModBusServer.Helpers;
 using Rennodex.ModBusServer.Model.Proxy;
 using Rennodex.Panel.Common.Primitives.Helpers;
 
@@ -16,7 +15,7 @@ namespace Rennodex.ModBusServer.Model.Panel
         /// A new session id is made before the command runs, so Connect gets a fresh id. Value is
         /// stored even when the command fails, and the error code is returned to the caller.
         /// </summary>
-        protected byte SetValue(ushort value)
+        protected override byte SetValue(ushort value)
         {
             SessionId = Guid.NewGuid().ToString("B");
             var err = RunCommand((ChromatographCommand)value);
@@ -41,13 +40,6 @@ namespace Rennodex.ModBusServer.Model.Panel
             // Through this property setter the command error code is lost; only SetValue returns
             // it.
             set => SetValue(value);
-        }
-
-        public override byte Serialize(StreamWrapper wrapper)
-        {
-            byte result = 0;
-            wrapper.AsUInt16(() => Value, value => result = SetValue(value));
-            return result;
         }
 
         public override string Name

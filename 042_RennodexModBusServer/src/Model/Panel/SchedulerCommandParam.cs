@@ -39,13 +39,6 @@ namespace Rennodex.ModBusServer.Model.Panel
 
         }
 
-        public override byte Serialize(StreamWrapper wrapper)
-        {
-            byte result = 0;
-            wrapper.AsUInt16(() => Value, value => result = SetValue(value));
-            return result;
-        }
-
         /// <summary>
         /// The low byte holds the command and the high byte the start channel, e.g. 0x0203 gives
         /// command 3 on channel 2.
@@ -54,7 +47,7 @@ namespace Rennodex.ModBusServer.Model.Panel
 
         public int StartChannel => Value >> 8;
 
-        protected byte SetValue(ushort value)
+        protected override byte SetValue(ushort value)
         {
             // The raw value is stored before anything else, so it is kept even when the command
             // then fails.
