@@ -54,6 +54,11 @@ namespace Rennodex.Msd.AutoTune.Tunes
                 // include the final MaxVoltage.
                 for (var voltage = Settings.MinVoltage; voltage <= Settings.MaxVoltage; voltage += Settings.StepVoltage)
                 {
+                    // The prefilter offset has no method setting; each step sets its DAC.
+                    if (Settings.Type == LensSettingsType.PrefilterOffset)
+                    {
+                        state.Msd.Connection.SetDac(DacChannel.Prefilter, voltage);
+                    }
                     state.Msd.SendMethodAndScan(
                         scan,
                         state.Tune,
@@ -71,8 +76,8 @@ namespace Rennodex.Msd.AutoTune.Tunes
                                 }
                                 foreach (var writableScan in segment.Scans)
                                 {
-                                    // EmissionCurrent is set per segment above; PrefilterOffset has
-                                    // no scan setting, so each step sets its DAC.
+                                    // EmissionCurrent is set per segment above and PrefilterOffset
+                                    // before the step's method is sent.
                                     switch (Settings.Type)
                                     {
                                         case LensSettingsType.ElectronsEnergy:
@@ -93,10 +98,6 @@ namespace Rennodex.Msd.AutoTune.Tunes
 
                                         case LensSettingsType.Lens3Voltage:
                                             writableScan.Lens3 = voltage;
-                                            break;
-
-                                        case LensSettingsType.PrefilterOffset:
-                                            state.Msd.Connection.SetDac(DacChannel.Prefilter, voltage);
                                             break;
                                     }
                                 }
