@@ -177,10 +177,11 @@ namespace ZensaTia.Peripheral
             // bytes.Offset; it is used only for the CRC error log line.
             var hex = string.Join(" ", bytes.Array.Take(bytes.Count).Select(b => b.ToString("X2")));
 
-            // A CRC failure is only logged; the frame is still deserialized and handled below.
+            // A frame that fails the CRC check is logged and dropped, not deserialized.
             if (!Crc.CheckCrc(bytes))
             {
                 EventsLogger.Info(this, "CRC ERROR {0}", hex);
+                return;
             }
 
             using (var ms = new MemoryStream(bytes.Array, bytes.Offset, bytes.Count))

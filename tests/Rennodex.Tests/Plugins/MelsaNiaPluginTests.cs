@@ -5,6 +5,10 @@ using System.Text.Json;
 using System.Text.Json.Nodes;
 using System.Xml.Linq;
 using Rennodex.Panel.Common;
+using Rennodex.Panel.MelsaNia;
+using Rennodex.Panel.MelsaNia.Communication;
+using Rennodex.Panel.MelsaNia.Helpers;
+using Rennodex.Panel.MelsaNia.Model;
 using Rennodex.Panel.Peripheral.Common;
 using Rennodex.Stubs.MelsaNiaGc;
 using Rennodex.Tests.Panel3;
@@ -136,6 +140,26 @@ public sealed class MelsaNiaPluginTests : IDisposable
 
         Assert.ThrowsAny<Exception>(() => device.GetStages(settings).ToArray());
         Assert.Empty(communication.Sent);
+    }
+
+    /// <summary>
+    /// A status frame spoilt on the line (Ready turned into Error, the CRC no longer matching) is
+    /// dropped: the autosampler keeps the state of the last good frame.
+    /// </summary>
+    [Fact]
+    public void StatusFrameWithABadCrcIsDropped()
+    {
+        var communication = new FakePeripheralCommunication();
+        using var device = (ZensaTia.Peripheral.Device)new ZensaTia.Peripheral.Plugin().GetPeripheralDevice(communication, "AS");
+        using var payload = new MemoryStream();
+        new PacketSerializer(Array.Empty<IPacket>()).Serialize(payload, new AsStatusNotification { RunningStatus = AsRunningStatus.Ready });
+        var frame = new ProtocolEncoder().EncodePacket(new ArraySegment<byte>(payload.ToArray())).ToArray();
+
+        communication.Receive(frame);
+        frame[5] = (byte)AsRunningStatus.Error;
+        communication.Receive(frame);
+
+        Assert.Equal("Ready", device.DeviceState);
     }
 
     private IInstrument Connect()
