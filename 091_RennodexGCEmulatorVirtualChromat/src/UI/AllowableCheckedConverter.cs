@@ -58,8 +58,9 @@ namespace Rennodex.GCEmulator.VirtualChromatograph.UI
 				return Binding.DoNothing;
 			}
 			// Elements are converted with Convert.ToInt32, so other numeric types in the stored list
-			// are kept on write-back.
-			List<int> list = (allowableControl.Value as IEnumerable ?? new List<int>()).OfType<object>().Select(new Func<object, int>(System.Convert.ToInt32)).ToList();
+			// are kept on write-back. No list means no restriction (every box ticked), so the change
+			// starts from all the items' indexes.
+			List<int> list = (allowableControl.Value as IEnumerable ?? allowableControl.Items.Select((AllowableItem r) => r.Index)).OfType<object>().Select(new Func<object, int>(System.Convert.ToInt32)).ToList();
 			bool flag = value is bool && (bool)value;
 			if (list.Contains(allowableItem.Index) && !flag)
 			{
