@@ -20,13 +20,14 @@ public class AsActionNotificationPacket : PacketBase, IExtraIdPacket
     protected override byte C => 0x81;
 
     /// <summary>
-    /// No change notice is raised after a read here, unlike the other packets in this group.
+    /// A change notice is raised after a read, as in the other packets in this group.
     /// </summary>
     public override void Serialize(Wrapper wrapper)
     {
         wrapper.AsByte(() => (byte) AutoSampler, b => AutoSampler = (AutoSamplerNumber) b);
         wrapper.AsByte(() => ControlValue, b => ControlValue = b);
         wrapper.Skip(10);
+        if (wrapper is ReaderWrapper) RaiseUpdated();
     }
 
     /// <summary>

@@ -162,6 +162,21 @@ public sealed class MelsaNiaPluginTests : IDisposable
         Assert.Equal("Ready", device.DeviceState);
     }
 
+    /// <summary>
+    /// An autosampler action notification read from the GC raises Updated, as the other packets do.
+    /// </summary>
+    [Fact]
+    public void AutosamplerActionNotificationReadRaisesUpdated()
+    {
+        var packet = new Rennodex.Panel.MelsaNia.AsActionNotificationPacket();
+        var updated = false;
+        packet.Updated += (_, _) => updated = true;
+
+        packet.Serialize(new Rennodex.Panel.Common.ParamsModelPresenter.ReaderWrapper(new MemoryStream(new byte[12]), null, default));
+
+        Assert.True(updated);
+    }
+
     private IInstrument Connect()
     {
         var instrument = ((IPlugin)new MelsaNiaPlugin()).GetInstrument();
