@@ -257,7 +257,7 @@ namespace Rennodex.NaturalGas.Calculations.RFentaNix
             AddComponent("Сероуглерод").SetConcentrationRange(0.0001, 0.05).SetAvailableDetectors(fid).SetFunction(TypeFunction.Height).SetIsSera();
             AddComponent("Метилмеркаптан", "CH3SH").SetConcentrationRange(0.0001, 0.05).SetAvailableDetectors(fid).SetFunction(TypeFunction.Height).SetIsSera();
             AddComponent("Этилмеркаптан", "C2H5SH").SetConcentrationRange(0.0001, 0.05).SetAvailableDetectors(fid).SetFunction(TypeFunction.Height).SetIsSera();
-            AddComponent("Диметилсульфид", "COS").SetConcentrationRange(0.0001, 0.05).SetAvailableDetectors(fid).SetFunction(TypeFunction.Height).SetIsSera();
+            AddComponent("Карбонилсульфид", "COS").SetConcentrationRange(0.0001, 0.05).SetAvailableDetectors(fid).SetFunction(TypeFunction.Height).SetIsSera();
             AddComponent("и-Пропилмеркаптан", "Изопропилмеркаптан").SetConcentrationRange(0.0001, 0.05).SetAvailableDetectors(fid).SetFunction(TypeFunction.Height).SetIsSera();
             AddComponent("н-Пропилмеркаптан", "C3H7SH").SetConcentrationRange(0.0001, 0.05).SetAvailableDetectors(fid).SetFunction(TypeFunction.Height).SetIsSera();
             AddComponent("2-Метил-2-пропилмеркаптан", "Трет-бутилмеркаптан").SetConcentrationRange(0.0001, 0.05).SetAvailableDetectors(fid).SetFunction(TypeFunction.Height).SetIsSera();

@@ -34,5 +34,11 @@ namespace Rennodex.Tests.Net48.NaturalGas
             double ch4 = (95 / 99.0 + 96 / 99.0) / 2, c2h6 = (3 / 99.0 + 2 / 99.0) / 2, n2 = 1 / 99.0;
             Assert.Equal(ch4 * 16.043 + c2h6 * 30.070 + n2 * 28.0135, calc.Iso6976.GasProps.MolarMass, 9);
         }
+
+        [Fact]
+        public void Dictionary_CarbonylSulphideFoundByFormula()
+        {
+            Assert.Equal("Карбонилсульфид", RFentaNix.RFentaNixDictionary["COS"].Name);
+        }
     }
 }
