@@ -7,10 +7,12 @@ namespace Rennodex.NaturalGas.Calculations.RFentaNix {
     /// <summary>Сонструктор, создающий компоненты для расчета контроля градуировки, пид основе даннго проекта</summary>
     /// <param name="components">Исходные компоненты</param>
     public RFentaNixGradCheckComponents(IEnumerable<Injection.Component> components) {
-      // Builds one entry per component with no merging, so duplicate substances give separate
-      // entries.
+      // Runs of a substance already in the list join its entry, so each substance appears once.
       foreach (Injection.Component component in components) {
-        Add(new RFentaNixGradCheckComponent(component));      
+        if (!HaveThisComponent(component))
+          Add(new RFentaNixGradCheckComponent(component));
+        else
+          GetComponent(component).ProcessComponent(component);
       }
     }
 

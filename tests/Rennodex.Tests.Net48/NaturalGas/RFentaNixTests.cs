@@ -40,5 +40,12 @@ namespace Rennodex.Tests.Net48.NaturalGas
         {
             Assert.Equal("Карбонилсульфид", RFentaNix.RFentaNixDictionary["COS"].Name);
         }
+
+        [Fact]
+        public void GradCheckComponents_RunsOfOneSubstanceJoinOneEntry()
+        {
+            var runs = Enumerable.Range(1, 3).Select(i => new Injection.Component { Name = "Этан", ConcentrationPredefined = 3.0, Response = 1000.0 * i, DetectorInfo = new Injection.DetectorInfo() });
+            Assert.Equal(3, new RFentaNixGradCheckComponents(runs).Single().Count);
+        }
     }
 }
