@@ -118,7 +118,7 @@ namespace MI_01.Calc.GradCheck
 						AddRow(component.Name,
 							level.Value,
 							undefine.Value, undefine.MINormUndefinesAbs,
-							undefine.RelValue, undefine.MINormUndefinesAbs,
+							undefine.RelValue, undefine.MINormUndefinesRel,
 							Helper.ConvertToString(undefine.Remark)
 							);
 
