@@ -311,9 +311,6 @@ namespace MI_01
             UndefinesVolumeAbs = double.NaN;
             UndefinesVolumeRel = double.NaN;
 
-            // CheckMono runs before Xmid is recomputed below, so it tests the mean from the
-            // previous calculation.
-            CheckMono(round);
             var range = new RangeClass();
             var noUndefines = true;
             var u = 0.0;
@@ -340,6 +337,8 @@ namespace MI_01
             // The plain mean is set first so the range checks below work on it; the weighted mean
             // may replace it afterwards.
             Xmid = range.Xmid;
+            // CheckMono tests the mean of these points, so it runs once Xmid is set.
+            CheckMono(round);
 
             if (DicComponent.IsTrueMIComponent)
             {
