@@ -196,14 +196,16 @@ namespace SysavanPlugin.Helpers
 
             if (!isFounded)
             {
-                Connection.NonExecuteQuery(addColumnVoltageSubclassKey);
-                Connection.NonExecuteQuery(updColumnVoltageSubclassKey);
-
                 var tempConnection = new EnergyConnection();
                 // Resolved from the process working directory, not the assembly location, so the
-                // file is found only when the app starts from its own folder.
+                // file is found only when the app starts from its own folder. Without it the column
+                // is not added either, so a later start still copies the rows.
                 string newPath = Environment.CurrentDirectory + "\\temp_with_data.db";
-                tempConnection.Open(newPath, false);
+                if (!tempConnection.Open(newPath, false))
+                    return;
+
+                Connection.NonExecuteQuery(addColumnVoltageSubclassKey);
+                Connection.NonExecuteQuery(updColumnVoltageSubclassKey);
                 var setupTables = tempConnection.GetSetupTables();
                 foreach (var item in setupTables)
                 {

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using PlugIn;
 using PlugIn.Helpers;
+using SysavanPlugin.Helpers;
 using Xunit;
 
 namespace Rennodex.Tests.Net48.Energy
@@ -153,6 +154,25 @@ namespace Rennodex.Tests.Net48.Energy
                 Assert.Equal("Red", young.LastAnalyse.CO.Color);
                 Assert.Equal("Red", young.LastAnalyse.CO2.Color);
                 Assert.True(young.IsDefective);
+            }
+        }
+
+        [Fact]
+        public void SubclassLimitsAreCopiedOnAStartAfterOneWithoutTheDeliveredDatabase()
+        {
+            using (var db = Database())
+            {
+                db.Connection.NonExecuteQuery("ALTER TABLE SetupTable DROP COLUMN VoltageSubclassKey");
+                new DatabaseModificator(db.Connection).DatabaseTablesModificator();
+                // The delivered database beside the program, where the upgrade looks for it.
+                using (var delivered = new EnergyDatabase(Environment.CurrentDirectory + "\\temp_with_data.db"))
+                {
+                    delivered.Connection.SaveVoltageClass(VoltageClass, new List<SetupTable> { EnergyDatabase.Limits(0.01, 0.01, 0.001, 0.01, 0.005, 0.05, 0.6) }, true);
+                    delivered.Connection.NonExecuteQuery("UPDATE SetupTable SET Guarantee=5, VoltageSubclassKey=2");
+                    new DatabaseModificator(db.Connection).DatabaseTablesModificator();
+                }
+
+                Assert.Equal(1, Convert.ToInt32(db.Connection.ExecuteScalar("SELECT COUNT(*) FROM SetupTable WHERE Guarantee=5 AND VoltageSubclassKey=2")));
             }
         }
     }

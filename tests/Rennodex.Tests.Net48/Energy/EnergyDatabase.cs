@@ -66,9 +66,9 @@ namespace Rennodex.Tests.Net48.Energy
                 File.Copy(built, loaded);
         }
 
-        public EnergyDatabase()
+        public EnergyDatabase(string path = null)
         {
-            _path = Path.Combine(Path.GetTempPath(), "energetic3-" + Guid.NewGuid().ToString("N") + ".db");
+            _path = path ?? Path.Combine(Path.GetTempPath(), "energetic3-" + Guid.NewGuid().ToString("N") + ".db");
             Connection = new EnergyConnection();
             if (!Connection.Open(_path, true))
                 throw new InvalidOperationException("database not opened");
