@@ -60,6 +60,7 @@ namespace Rennodex.Panel.Aggregator.Scheduler.Model
 
         private void SyncPointStarted(SchedulerSyncPoint syncPoint)
         {
+            CountdownEvent countdownEvent;
             lock (this)
             {
                 // A new countdown is made only when none exists or the last round completed, so
@@ -73,10 +74,19 @@ namespace Rennodex.Panel.Aggregator.Scheduler.Model
                     // inactive or finished tasks, are excluded so waiters are not blocked by them.
                     _countdownEvent = new CountdownEvent(SyncPoints.Count(SyncPointIsSuitable));
                 }
-                _countdownEvent.Signal(1);
+                countdownEvent = _countdownEvent;
+                countdownEvent.Signal(1);
             }
-            // Waiting happens outside the lock so later arrivals can still signal.
-            _countdownEvent.Wait();
+            // Waiting happens outside the lock so later arrivals can still signal. The point waits
+            // on its own round's countdown, which a new round does not replace for it; one that
+            // Abort released and disposed meanwhile has nothing left to wait for.
+            try
+            {
+                countdownEvent.Wait();
+            }
+            catch (ObjectDisposedException)
+            {
+            }
             // An optional extra delay after release, cut short when Abort sets the aborted flag.
             if (syncPoint.WaitingTime >= double.Epsilon)
             {
@@ -142,18 +152,21 @@ namespace Rennodex.Panel.Aggregator.Scheduler.Model
             // waiter; errors from an already disposed countdown are swallowed.
             _finishedEvent.Set();
             _isAborted = true;
-            if (_countdownEvent != null)
+            lock (this)
             {
-                try
+                if (_countdownEvent != null)
                 {
-                    _countdownEvent.Signal(_countdownEvent.CurrentCount);
-                    _countdownEvent.Dispose();
+                    try
+                    {
+                        _countdownEvent.Signal(_countdownEvent.CurrentCount);
+                        _countdownEvent.Dispose();
+                    }
+                    catch { }
                 }
-                catch { }
-            }
 
-            // Cleared so the next Started call builds a fresh countdown.
-            _countdownEvent = null;
+                // Cleared so the next Started call builds a fresh countdown.
+                _countdownEvent = null;
+            }
         }
 
         public void Dispose()
