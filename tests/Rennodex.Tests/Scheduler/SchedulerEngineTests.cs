@@ -1,5 +1,7 @@
 using System.Collections.ObjectModel;
 using System.Reflection;
+using System.Xml.Serialization;
+using Rennodex.Panel.Aggregator.Scheduler.Tasks.Events.Model;
 using Rennodex.Panel.Common.Primitives.Helpers;
 using Rennodex.Panel.Aggregator.Scheduler.Model;
 using Rennodex.Panel.Aggregator.Scheduler.Proxy;
@@ -146,5 +148,23 @@ public class SchedulerEngineTests
         Assert.True(SpinWait.SpinUntil(() => Volatile.Read(ref finishes) == 2, TimeSpan.FromSeconds(20)));
         Assert.Equal(2, calls);
         Assert.True(SpinWait.SpinUntil(() => task.Status == SchedulerTaskStatus.Finished, TimeSpan.FromSeconds(5)));
+    }
+
+    [Fact]
+    public void ASectionWithACommandAParamReadAndAVacuumSummaryIsSavedAndLoadedBack()
+    {
+        var section = new ProcessingSection { Name = "s" };
+        section.Items.Add(new ChromatographCommandProcessingItem { Command = ChromatographCommand.Ignition });
+        section.Items.Add(new GetParamValueProcessingItem { VariableId = "v" });
+        section.Items.Add(new TestVacuumSummarizingProcessingItem { WorkMode = TestVacuumSummarizingWorkMode.Manual });
+        var serializer = new XmlSerializer(typeof(ProcessingSection));
+        var xml = new StringWriter();
+
+        serializer.Serialize(xml, section);
+        var loaded = (ProcessingSection)serializer.Deserialize(new StringReader(xml.ToString()))!;
+
+        Assert.Equal(ChromatographCommand.Ignition, Assert.IsType<ChromatographCommandProcessingItem>(loaded.Items[0]).Command);
+        Assert.Equal("v", Assert.IsType<GetParamValueProcessingItem>(loaded.Items[1]).VariableId);
+        Assert.Equal(TestVacuumSummarizingWorkMode.Manual, Assert.IsType<TestVacuumSummarizingProcessingItem>(loaded.Items[2]).WorkMode);
     }
 }

@@ -89,6 +89,9 @@ namespace Rennodex.Panel.Aggregator.Scheduler.Tasks.Events.Model
         [XmlArrayItem(typeof(WaitForTimeProcessingItem))]
         [XmlArrayItem(typeof(TestVacuumProcessingItem))]
         [XmlArrayItem(typeof(SetVariablesProcessingItem))]
+        [XmlArrayItem(typeof(GetParamValueProcessingItem))]
+        [XmlArrayItem(typeof(TestVacuumSummarizingProcessingItem))]
+        [XmlArrayItem(typeof(ChromatographCommandProcessingItem))]
         public ObservableCollection<ProcessingItem> Items
         {
             get { return _items; }
