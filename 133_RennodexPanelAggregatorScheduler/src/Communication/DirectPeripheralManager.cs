@@ -76,13 +76,21 @@ public class DirectPeripheralManager : IPeripheralDeviceManager, IDisposable
     {
         PanelThreadHelper.QueueUserWorkItem(() =>
         {
+            // The devices of an earlier Connect leave the list before their clients are replaced.
+            Disconnect();
+
             // Snapshot, because each entry is replaced by a new client while the dictionary is
             // being walked.
             foreach (var keyValue in _connections.ToArray())
             {
-                // The old client is dropped and a fresh one created, so each Connect opens new
-                // links rather than reusing closed ones.
-                _connections.TryRemove(keyValue.Key, out _);
+                // The old client is unsubscribed, closed and dropped, its device disposed, and a
+                // fresh client created, so each Connect opens new links rather than reusing closed
+                // ones or leaving earlier ones open.
+                RemoveClient(keyValue.Value);
+                if (_devices.TryRemove(keyValue.Key, out var device))
+                {
+                    device.Dispose();
+                }
                 var client = CreateClient(keyValue.Value)!;
                 _connections[client] = keyValue.Value;
 
@@ -392,7 +400,7 @@ public class DirectPeripheralManager : IPeripheralDeviceManager, IDisposable
     public void Disconnect()
     {
         // Devices are cleared from the list but stay in the per-client map, so a reconnect of the
-        // same client reuses them.
+        // same client reuses them; Connect, which replaces the clients, disposes them.
         _connections.Keys.ProcessAll(c => c.Close());
 
         lock (_devs)

@@ -1,6 +1,11 @@
 using System.Collections.ObjectModel;
+using System.Net;
+using System.Net.Sockets;
 using System.Reflection;
 using System.Xml.Serialization;
+using Rennodex.Panel.Common;
+using Rennodex.Panel.Instrument.Aggregator;
+using Rennodex.Panel.Aggregator.Scheduler.Communication;
 using Rennodex.Panel.Aggregator.Scheduler.Tasks.Events.Model;
 using Rennodex.Panel.Common.Primitives.Helpers;
 using Rennodex.Panel.Aggregator.Scheduler.Model;
@@ -166,5 +171,36 @@ public class SchedulerEngineTests
         Assert.Equal(ChromatographCommand.Ignition, Assert.IsType<ChromatographCommandProcessingItem>(loaded.Items[0]).Command);
         Assert.Equal("v", Assert.IsType<GetParamValueProcessingItem>(loaded.Items[1]).VariableId);
         Assert.Equal(TestVacuumSummarizingWorkMode.Manual, Assert.IsType<TestVacuumSummarizingProcessingItem>(loaded.Items[2]).WorkMode);
+    }
+
+    [Fact]
+    public void ASecondConnectClosesTheLinkTheFirstOpened()
+    {
+        var listener = new TcpListener(IPAddress.Loopback, 0);
+        listener.Start();
+        try
+        {
+            var info = new InstrumentInfo { ConnectionParameters = new ConnectionParameters
+            {
+                ConnectionType = ConnectionType.Tcp,
+                Address = BitConverter.ToUInt32(IPAddress.Loopback.GetAddressBytes()),
+                Port = ((IPEndPoint)listener.LocalEndpoint).Port
+            } };
+            using var manager = new DirectPeripheralManager(new ObservableCollection<InstrumentInfo> { info }, null!, null!);
+            manager.Connect();
+            var first = listener.AcceptTcpClientAsync();
+            Assert.True(first.Wait(TimeSpan.FromSeconds(10)));
+            manager.Connect();
+            Assert.True(listener.AcceptTcpClientAsync().Wait(TimeSpan.FromSeconds(10)));
+
+            // The first link ends after its probe; without a close the read times out.
+            var stream = first.Result.GetStream();
+            stream.ReadTimeout = 5000;
+            while (stream.Read(new byte[64]) > 0) { }
+        }
+        finally
+        {
+            listener.Stop();
+        }
     }
 }
