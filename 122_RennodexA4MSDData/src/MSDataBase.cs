@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using Rennodex.A4MSD.Data.Scans;
 using Rennodex.A4MSD.Data.StoreUtils;
 using Rennodex.A4MSD.Model.Classes;
@@ -32,8 +33,8 @@ namespace Rennodex.A4MSD.Data
 
         private string _fileName;
         /// <summary>
-        /// Non-null only in long-work mode; it is the one stream shared by all reads until
-        /// EndLongWork closes it.
+        /// Non-null only in long-work mode; it is the one stream shared by the reads of the thread
+        /// holding the lock until EndLongWork closes it.
         /// </summary>
         private Stream _tmpStream;
         private bool _isLongWork;
@@ -221,7 +222,8 @@ namespace Rennodex.A4MSD.Data
         /// <returns>Поток</returns>
         protected Stream GetStream()
         {
-            if (!_isLongWork)
+            // Long work runs under the lock, so a thread that does not hold it reads its own stream.
+            if (!_isLongWork || !Monitor.IsEntered(_lockObject))
             {
                 return CreateFileStream();
             }

@@ -1,3 +1,6 @@
+using Rennodex.A4MSD.Data;
+using Rennodex.A4MSD.Data.Scans;
+using Rennodex.A4MSD.Data.StoreUtils;
 using Rennodex.A4MSD.Model.Classes;
 using Rennodex.A4MSD.Model.Classes.Modes;
 using Rennodex.A4MSD.Model.Utils;
@@ -38,5 +41,49 @@ public class MsdModelTests
         var report = MSDSettingsHelper.CheckDeviceMethod(new DeviceMethod { Segments = new DeviceSegment[0] }, settings, config);
 
         Assert.Contains("Benzene", report);
+    }
+
+    private sealed class TwoSegmentData : MSDataBase
+    {
+        public readonly List<Stream> Reads = new();
+
+        public TwoSegmentData() : base("")
+        {
+            InitTable(new MSTable { Segments = new[] { Segment(0), Segment(2) } });
+            SetCacheSize(2);
+        }
+
+        private static DataSegment Segment(float start) => new() { StartTime = start, EndTime = start + 1, RawCount = 1, RealCount = 1 };
+
+        public override DeviceMethod DeviceMethod { get; } = new() { IsCentroid = true };
+        public override A4MSDSettings Settings => null;
+        protected override Stream CreateFileStream() => new MemoryStream();
+
+        protected override BinaryReader GetBinaryReader(Stream stream)
+        {
+            lock (Reads) Reads.Add(stream);
+            var record = new MemoryStream();
+            new BinaryWriter(record).WriteCentroid(new CentroidScan { NumScanInClassicMode = 1, Count = 1, ArX = new[] { 50f }, ArY = new[] { 1f } });
+            record.Position = 0;
+            return new BinaryReader(record);
+        }
+    }
+
+    /// <summary>
+    /// While one thread enumerates all scans, a lookup of another segment on another thread reads
+    /// its own stream, not the one the enumeration holds.
+    /// </summary>
+    [Fact]
+    public void ScanLookupOnAnotherThreadDuringEnumerationReadsItsOwnStream()
+    {
+        var data = new TwoSegmentData();
+        using var scans = data.EnumerateAllScans().GetEnumerator();
+        Assert.True(scans.MoveNext());
+
+        var lookup = new Thread(() => data.GetScanByIndex(1));
+        lookup.Start();
+        lookup.Join();
+
+        Assert.NotSame(data.Reads[0], data.Reads[1]);
     }
 }
