@@ -88,6 +88,23 @@ namespace Rennodex.Tests.Net48.Analytic31
         }
 
         [Fact]
+        public void FastPackage_DamagedFile_GivesNull_DecompressorsThrow()
+        {
+            var file = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".chr");
+            File.WriteAllBytes(BinPackage.GetFastFileName(file), new byte[] { 1, 2, 3, 4 });
+            try
+            {
+                Assert.Null(BinPackage.LoadPackageEx(file));
+                Assert.ThrowsAny<Exception>(() => Zipper.DecompressStream(new MemoryStream(new byte[] { 1, 2, 3, 4 })));
+                Assert.ThrowsAny<Exception>(() => Zipper.GzipDecompressStream(new MemoryStream(new byte[] { 1, 2, 3, 4 })));
+            }
+            finally
+            {
+                File.Delete(BinPackage.GetFastFileName(file));
+            }
+        }
+
+        [Fact]
         public void NoisePlugin_LinearDriftHasNoNoise_DriftFromEnds()
         {
             // 2 min at 10 Hz of a pure ramp 1000 + 0.5·i (mV). The interval is the whole record but the

@@ -7,8 +7,9 @@ using ComponentAce.Compression.Libs.zlib;
 namespace Rennodex.Analytic3
 {
     /// <summary>
-    /// Compress and decompress helpers; on any exception they return an empty MemoryStream instead
-    /// of throwing.
+    /// Compress and decompress helpers; on any exception the compressors return an empty MemoryStream
+    /// instead of throwing, while the decompressors let it through, so damaged data is not taken
+    /// for empty content.
     /// </summary>
     public static class Zipper
     {
@@ -55,8 +56,7 @@ namespace Rennodex.Analytic3
                 sourceStream.Close();
                 return msStream;
             }
-            catch (Exception ex) { }
-            return new MemoryStream();
+            catch (Exception ex) { throw; }
         }
 
         public static Stream CompressStream(Stream source)
@@ -93,8 +93,7 @@ namespace Rennodex.Analytic3
                     }
                 }
             }
-            catch (Exception ex) { }
-            return new MemoryStream();
+            catch (Exception ex) { throw; }
         }
 
         public static Stream GzipCompressStream(Stream stream)
