@@ -105,6 +105,16 @@ namespace Rennodex.Tests.Net48.Analytic31
         }
 
         [Fact]
+        public void CheckupSettings_ExtraNames_HoldNoResourceKey()
+        {
+            var processExtras = new Extras();
+            new CheckupSettings(processExtras, Package(i => 1000, 10, 5).Chromatogram);
+
+            Assert.NotEmpty(processExtras);
+            Assert.All(processExtras, extra => Assert.DoesNotContain("Properties.Resources", extra.Name));
+        }
+
+        [Fact]
         public void NoisePlugin_LinearDriftHasNoNoise_DriftFromEnds()
         {
             // 2 min at 10 Hz of a pure ramp 1000 + 0.5·i (mV). The interval is the whole record but the

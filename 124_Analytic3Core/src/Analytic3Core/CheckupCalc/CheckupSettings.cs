@@ -365,8 +365,8 @@ namespace Analytic3Core.CheckupCalc
             var extra = extras.Item(new Rennodex.Chromatogram.Model.Extra { Key = key, Group = extraGroup });
             if (!string.IsNullOrEmpty(extraName))
             {
-                // The suffix is the literal text in quotes, not a resource lookup.
-                extra.Name = string.Format("{0}({1})", extraName, "Properties.Resources.CheckupPlugin_Name");
+                // The suffix is the plugin's localized name from the resources.
+                extra.Name = string.Format("{0}({1})", extraName, Properties.Resources.ResourceManager.GetString("CheckupPlugin_Name", Properties.Resources.Culture));
             }
             if (!string.IsNullOrEmpty(extraName))
             {
