@@ -160,6 +160,9 @@ namespace Rennodex.Tests.Net48.Energy
         [Fact]
         public void SubclassLimitsAreCopiedOnAStartAfterOneWithoutTheDeliveredDatabase()
         {
+            // A runner thread may carry an ambient transaction that another test left; both databases would
+            // enlist in it, and the delivered one would stay locked by its own writes.
+            using (new System.Transactions.TransactionScope(System.Transactions.TransactionScopeOption.Suppress))
             using (var db = Database())
             {
                 db.Connection.NonExecuteQuery("ALTER TABLE SetupTable DROP COLUMN VoltageSubclassKey");
