@@ -44,19 +44,15 @@ namespace Rennodex.Analytic3
         /// </summary>
         public static Stream DecompressStream(Stream sourceStream)
         {
-            try
-            {
-                MemoryStream msStream = new MemoryStream();
-                ZOutputStream outZStream = new ZOutputStream(msStream);
-                Zipper.CopyStream(sourceStream, outZStream);
-                // finish flushes the data still held inside the zlib stream; without it the end of
-                // the output is lost.
-                outZStream.finish();
-                msStream.Position = 0;
-                sourceStream.Close();
-                return msStream;
-            }
-            catch (Exception ex) { throw; }
+            MemoryStream msStream = new MemoryStream();
+            ZOutputStream outZStream = new ZOutputStream(msStream);
+            Zipper.CopyStream(sourceStream, outZStream);
+            // finish flushes the data still held inside the zlib stream; without it the end of
+            // the output is lost.
+            outZStream.finish();
+            msStream.Position = 0;
+            sourceStream.Close();
+            return msStream;
         }
 
         public static Stream CompressStream(Stream source)
@@ -77,23 +73,19 @@ namespace Rennodex.Analytic3
 
         public static Stream GzipDecompressStream(Stream source)
         {
-            try
+            // Disposes source even if decompression fails, so the caller must not use it
+            // afterwards.
+            using (source)
             {
-                // Disposes source even if decompression fails, so the caller must not use it
-                // afterwards.
-                using (source)
+                source.Position = 0;
+                using (var zipStrm = new GZipStream(source, CompressionMode.Decompress))
                 {
-                    source.Position = 0;
-                    using (var zipStrm = new GZipStream(source, CompressionMode.Decompress))
-                    {
-                        var memStrm = new MemoryStream();
-                        zipStrm.CopyTo(memStrm);
-                        memStrm.Position = 0;
-                        return memStrm;
-                    }
+                    var memStrm = new MemoryStream();
+                    zipStrm.CopyTo(memStrm);
+                    memStrm.Position = 0;
+                    return memStrm;
                 }
             }
-            catch (Exception ex) { throw; }
         }
 
         public static Stream GzipCompressStream(Stream stream)
