@@ -433,6 +433,27 @@ public sealed class Panel3ServerTests : IDisposable
         Assert.True(add.Wait(5000));
     }
 
+    /// <summary>
+    /// A chromatogram whose file cannot be written (a folder stands at its name) fails its save rather than returning
+    /// the folder as saved.
+    /// </summary>
+    [Fact]
+    public void ChromatogramSave_ThatCannotWriteTheChromatogram_Throws()
+    {
+        var wrapper = new Rennodex.Panel.Instrument.Aggregator.Nc.Helpers.ChromatogramWrapper { Id = Guid.NewGuid().ToString("N") };
+        var dir = Path.Combine(Rennodex.Panel.Instrument.Aggregator.Nc.Analysing.ChromatogramUploader.ChromatogramsFolder, wrapper.Id);
+        Directory.CreateDirectory(Path.Combine(dir, Rennodex.Panel.Instrument.Aggregator.Nc.Helpers.ChromatogramWrapper.ChromatogramFileName));
+        try
+        {
+            Assert.Throws<UnauthorizedAccessException>(() => wrapper.Save());
+        }
+        finally
+        {
+            wrapper.Dispose();
+            Directory.Delete(dir, true);
+        }
+    }
+
     private const double AnalysisTime = 0.25;
 
     /// <summary>

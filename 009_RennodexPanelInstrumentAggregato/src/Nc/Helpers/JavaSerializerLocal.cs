@@ -14,8 +14,8 @@ namespace Rennodex.Panel.Instrument.Aggregator.Nc.Helpers
 		public static void SerializeToFile(object obj, string fileName, int attempts)
 		{
 			// Every call makes at least one attempt. A failure is logged and followed by a 200 ms
-			// wait before the next attempt. When all attempts fail the method returns without
-			// throwing.
+			// wait before the next attempt. When all attempts fail the last failure is thrown to
+			// the caller.
 			if (attempts < 1) attempts = 1;
 
 			var i = 0;
@@ -25,7 +25,7 @@ namespace Rennodex.Panel.Instrument.Aggregator.Nc.Helpers
 				{
 					JavaSerializer.SerializeToFile(obj, fileName);
 				}
-				catch (Exception)
+				catch (Exception) when (i <= attempts)
 				{
 					EventsLogger.Warning("JavaSerializerLocal", new Exception($"Неудачная попытка #{i} записи файла {fileName}"));
 					Thread.Sleep(200);
