@@ -45,9 +45,8 @@ namespace Rennodex.Panel.Instrument.Aggregator
             {
                 DiagnosticChannelFrequencyGenerator.Tick += Tick;
                 // The starting value comes from the current Measured, so an empty tick before any
-                // update still has something to write. An empty Measured collection makes Average
-                // throw here.
-                _lastValue = GetData(_param.Measured).Average();
+                // update still has something to write. An empty Measured collection starts from 0.
+                _lastValue = GetData(_param.Measured).DefaultIfEmpty().Average();
             }
         }
 

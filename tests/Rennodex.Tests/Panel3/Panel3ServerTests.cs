@@ -454,6 +454,27 @@ public sealed class Panel3ServerTests : IDisposable
         }
     }
 
+    /// <summary>
+    /// A diagnostic (not integrable) channel whose signal has no value yet starts recording.
+    /// </summary>
+    [Fact]
+    public void SessionChannel_NotIntegrableWithNoValueYet_Starts()
+    {
+        var instrument = new Rennodex.Tests.PanelCommon.TestInstrument { Tag = new Rennodex.Panel.Instrument.Aggregator.InstrumentInfo() };
+        var info = new Rennodex.Panel.Common.ParamInfo("D", "T", new Rennodex.Panel.Common.DeviceInfo("D", Rennodex.Panel.Common.DeviceCategory.Undefined, ""))
+        {
+            Category = Rennodex.Panel.Common.ParamCategory.Analog
+        };
+        var signal = new Rennodex.Panel.Common.Param("D", 1, "T", info, instrument) { Measured = Array.Empty<double>() };
+        var channel = new Rennodex.Panel.Instrument.Aggregator.Nc.Channels.SessionChannel(new(signal), null, null);
+        channel.UpdateChannelInfo(signal);
+
+        channel.Start(1, _dataDir);
+        channel.Stop();
+
+        Assert.True(File.Exists(((Rennodex.Panel.Instrument.Aggregator.ChannelWriter)channel.ChannelWriter).FileNameY));
+    }
+
     private const double AnalysisTime = 0.25;
 
     /// <summary>
