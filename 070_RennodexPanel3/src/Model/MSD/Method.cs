@@ -19,7 +19,7 @@ public abstract class Method
     public double calGasFlow { get; set; }
     public EIonizationTypeCode ionizationType { get; set; }
     public EMethodScanMode scanMode { get; set; }
-    private MethodCi ci { get; set; }
+    public MethodCi ci { get; set; }
 }
 
 public class MrmMethod : Method
