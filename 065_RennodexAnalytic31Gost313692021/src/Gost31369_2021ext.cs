@@ -895,10 +895,9 @@ namespace Rennodex.Analytic31.Gost31369_2021
 		public static void CalcCorellationMatrixComponents(List<PeakWrapper> allPeaks, Gost31369Settings settings)
 		{
 			if (allPeaks.Count < 1) return;
-			var firstChromId = allPeaks[0].ChromId;
-			// Only the first chromatogram's peaks are used, with any NaN Conc2 removed; the matrix
-			// order follows that list.
-			var peaks = from p in allPeaks where p.ChromId == firstChromId && !double.IsNaN(p.Conc2.Value) && !double.IsNaN(p.Conc2.Delta) select new { X = new DeltaValue { Value = p.Conc2.Value, Delta = p.Conc2.Delta }, Xn = new DeltaValue { Value = p.ConcMolar2.Value, Delta = p.ConcMolar2.Delta }, p.Name };
+			// One entry per component of every chromatogram, the first peak of each name, so the
+			// matrix rows follow the component list that SetComponents builds.
+			var peaks = from g in allPeaks.GroupBy(p => p.Name) let p = g.First() select new { X = new DeltaValue { Value = p.Conc2.Value, Delta = p.Conc2.Delta }, Xn = new DeltaValue { Value = p.ConcMolar2.Value, Delta = p.ConcMolar2.Delta }, p.Name };
 			var arrPeaks = peaks.ToArray();
 			int lenX = arrPeaks.Length;
 			var matrix = new double[lenX, lenX];

@@ -48,6 +48,28 @@ namespace Rennodex.Tests.Analytic31
         }
 
         [Fact]
+        public void CorrelationMatrix_HasARowForAComponentOfTheSecondChromatogram()
+        {
+            // Nitrogen is measured on a second run; methane is found by difference from it.
+            var methane = Peak("methane", 95, 16, 0.05);
+            var nitrogen = Peak("nitrogen", 5, 28, 0.02);
+            nitrogen.ChromId = "2";
+            var peaks = new List<PeakWrapper> { methane, nitrogen };
+            var settings = new Gost31369Settings
+            {
+                ConcType = Gost31369_2021ext.Molar, ConcUnit = ConcUnit.Percent, MeasurementTemperature = 20, Pressure = 101.325,
+                MainComponent = "methane"
+            };
+
+            Gost31369_2021ext.GetMolarMassVolumeConc(peaks, settings);
+            Gost31369_2021ext.CalcCorellationMatrixComponents(peaks, settings);
+
+            // One row per component, as SetComponents lists them; the only other component is fully anti-correlated.
+            Assert.Equal(2, settings.Rxx.GetLength(0));
+            Assert.Equal(-1, settings.Rxx[0, 1], 12);
+        }
+
+        [Fact]
         public void DensityInPoundsPerCubicFoot_DividedBy16_018()
         {
             // 1 lb/ft³ is 16.018 kg/m³, so 0.7 kg/m³ is 0.0437 lb/ft³ (rounded by the 0.01 delta).
