@@ -897,7 +897,7 @@ namespace Rennodex.Analytic31.Gost31369_2021
 			if (allPeaks.Count < 1) return;
 			// One entry per component of every chromatogram, the first peak of each name, so the
 			// matrix rows follow the component list that SetComponents builds.
-			var peaks = from g in allPeaks.GroupBy(p => p.Name) let p = g.First() select new { X = new DeltaValue { Value = p.Conc2.Value, Delta = p.Conc2.Delta }, Xn = new DeltaValue { Value = p.ConcMolar2.Value, Delta = p.ConcMolar2.Delta }, p.Name };
+			var peaks = from g in allPeaks.GroupBy(p => p.Name) let p = g.First() select new { X = new DeltaValue { Value = p.ConcMolar2.Value, Delta = p.ConcMolar2.Delta }, Xn = new DeltaValue { Value = p.Conc2.Value, Delta = p.Conc2.Delta }, p.Name };
 			var arrPeaks = peaks.ToArray();
 			int lenX = arrPeaks.Length;
 			var matrix = new double[lenX, lenX];
@@ -914,7 +914,7 @@ namespace Rennodex.Analytic31.Gost31369_2021
 			if (mainComponent != null)
 			{
 				// The main component's uncertainty is replaced with the quadrature sum of all
-				// other components' molar uncertainties, in the original units.
+				// other components' measured uncertainties, in the original units.
 				mainComponent.Xn.Delta = Math.Sqrt(Igs2);
 			}
 			if (settings.ConcUnit == ConcUnit.Percent)

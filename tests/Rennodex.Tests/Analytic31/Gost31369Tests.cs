@@ -70,6 +70,24 @@ namespace Rennodex.Tests.Analytic31
         }
 
         [Fact]
+        public void CorrelationMatrix_IdentityWhenPercentsAddUpTo100()
+        {
+            var methane = Peak("methane", 95, 16, 0.05);
+            var ethane = Peak("ethane", 5, 30, 0.1);
+            var peaks = new List<PeakWrapper> { methane, ethane };
+            var settings = new Gost31369Settings
+            {
+                ConcType = Gost31369_2021ext.Molar, ConcUnit = ConcUnit.Percent, MeasurementTemperature = 20, Pressure = 101.325
+            };
+
+            Gost31369_2021ext.GetMolarMassVolumeConc(peaks, settings);
+            Gost31369_2021ext.CalcCorellationMatrixComponents(peaks, settings);
+
+            // The measured 95 % + 5 % need no normalization, so the fractions are not correlated by it.
+            Assert.Equal(0, settings.Rxx[0, 1], 12);
+        }
+
+        [Fact]
         public void DensityInPoundsPerCubicFoot_DividedBy16_018()
         {
             // 1 lb/ft³ is 16.018 kg/m³, so 0.7 kg/m³ is 0.0437 lb/ft³ (rounded by the 0.01 delta).
