@@ -1480,8 +1480,9 @@ namespace Rennodex.Analytic31.Combine.Calculations
 
                 Samples samples = peakExA.Extras.GetExtraValue<Samples>(Gost34723_2021_1ext.Id + Gost34723_2021_1ext.Samples, _samples);
 
-                double TimeBeginA = samples.IndexToTime(endIndexA, false);
-                double TimeBeginB = samples.IndexToTime(beginIndexB, false);
+                // Signal above each peak's baseline at the point where they touch.
+                double TimeBeginA = Math.Abs(samples.Data[endIndexA] - lineA.X2Y(endIndexA));
+                double TimeBeginB = Math.Abs(samples.Data[beginIndexB] - lineB.X2Y(beginIndexB));
 
                 double TimeMean = TimeBeginA < TimeBeginB ? TimeBeginA : TimeBeginB;
 

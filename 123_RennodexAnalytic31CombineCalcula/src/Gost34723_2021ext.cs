@@ -1270,8 +1270,9 @@ namespace Rennodex.Analytic31.Combine.Calculations
             {
                 var samples = peakExA.Extras.GetExtraValue<Samples>(Id + Samples, _samples);
 
-                var timeToEndA = samples.IndexToTime(lineEndIndex, false);
-                var timeToStartB = samples.IndexToTime(lineBeginIndex2, false);
+                // Signal above each peak's baseline at the point where they touch.
+                var timeToEndA = Math.Abs(samples.Data[lineEndIndex] - _line.X2Y(lineEndIndex));
+                var timeToStartB = Math.Abs(samples.Data[lineBeginIndex2] - _line2.X2Y(lineBeginIndex2));
 
                 var timeEnd = timeToEndA < timeToStartB ? timeToEndA : timeToStartB;
 
@@ -1286,8 +1287,8 @@ namespace Rennodex.Analytic31.Combine.Calculations
 
                     var endTimeMin = Math.Min(endAA, endBB);
 
-                    // This compares a height fraction with a time value taken from the sample
-                    // axis; the branch picks 0.882 with factor 0.5, or 0.607 with factor 1.
+                    // A valley above the fraction of the lower peak's height means the peaks are
+                    // not apart there; the branch picks 0.882 with factor 0.5, or 0.607 with factor 1.
                     if (endTimeMin < timeEnd)
                     {
                         endAA = 0.607*heightA;

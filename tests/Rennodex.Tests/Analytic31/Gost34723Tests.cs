@@ -67,6 +67,34 @@ namespace Rennodex.Tests.Analytic31
         }
 
         [Fact]
+        public void Resolution_TouchingPeaksMergedAboveHalfHeight_UseWidthAt0882OfHeight()
+        {
+            // One sample a minute, baseline 0: A tops at 10 min (100), falls to a valley of 70 at 15 min where
+            // B begins; B tops at 20 min (100) and ends at 30 min. The valley is above 0.607 of both heights.
+            var data = new Doubles();
+            for (var i = 0; i <= 30; i++)
+                data.Add(i <= 10 ? 10 * i : i <= 15 ? 100 - 6 * (i - 10) : i <= 20 ? 70 + 6 * (i - 15) : 100 - 10 * (i - 20));
+            var samples = new Samples { Frequency = 1.0 / 60, Data = data };
+            PeakWrapper Peak(string name, int run, double begin, double top, double end) => new PeakWrapper
+            {
+                Name = name, ChromId = run.ToString(), ChromNumber = run, Detector = "FPD", Height = 100,
+                Points = new PeakPoints
+                {
+                    Begin = new TimeResponse { Time = begin }, Top = new TimeResponse { Time = top, Response = 100 },
+                    End = new TimeResponse { Time = end }
+                }
+            };
+            var peaks = new List<PeakWrapper> { Peak("A", 1, 0, 10, 15), Peak("B", 1, 15, 20, 30), Peak("A", 2, 0, 10, 15), Peak("B", 2, 15, 20, 30) };
+
+            var variant1 = Gost34723_2021_1ext.CreateWrappersAndFindResolution(peaks, new List<Channel> { new Channel { Name = "FPD", Samples = samples } });
+            var variant = Gost34723_2021ext.CreateWrappersAndFindResolution(peaks, samples);
+
+            // R = 0.5·(20 − 10)/(wA + wB), widths at 0.882 of the height: 2 min each.
+            Assert.Equal(1.25, variant1[0].Resolution, 9);
+            Assert.Equal(1.25, variant[0].Resolution, 9);
+        }
+
+        [Fact]
         public void SampleVolume_TakenFromTheRunWithSameNumberAndDate()
         {
             // Two runs numbered 1 on different days; the peak belongs to the second one (1 ml).
