@@ -111,8 +111,7 @@ namespace Rennodex.NaturalGas.Calculations.RFentaNix
 
         /// <summary>
         /// ReferenceSetPath, the temperatures and the OST flags are copied by the base
-        /// constructors. ReportTemplate and ProbeNumber are not copied here, so a copy gets their
-        /// default values.
+        /// constructors; the rest, ReportTemplate and ProbeNumber included, are copied here.
         /// </summary>
         public PluginFentaNixSettings(PluginFentaNixSettings settings)
             : base(settings)
@@ -123,6 +122,8 @@ namespace Rennodex.NaturalGas.Calculations.RFentaNix
             ZeroChrom = settings.ZeroChrom;
             DoCalcResolution = settings.DoCalcResolution;
             DoGroupSummation = settings.DoGroupSummation;
+            ReportTemplate = settings.ReportTemplate;
+            ProbeNumber = settings.ProbeNumber;
         }
 
         public Boolean DoGroupSummation { get; set; }
@@ -132,7 +133,7 @@ namespace Rennodex.NaturalGas.Calculations.RFentaNix
         public String ZeroChrom { get; set; }
         public Boolean DoCalcResolution { get; set; }
         /// <summary>
-        /// ReportTemplate and ProbeNumber are not set in either constructor, so a new instance
+        /// ReportTemplate and ProbeNumber are not set by the setup constructor, so a new instance
         /// starts with the enum's default and a null sample number.
         /// </summary>
         public ReportTemplate ReportTemplate { get; set; }
