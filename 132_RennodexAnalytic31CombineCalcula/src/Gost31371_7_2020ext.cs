@@ -729,7 +729,7 @@ namespace Rennodex.Analytic31.Combine.Calculations
                         // Fewer than five single or multi analyses in the package are reported
                         // when the fallback is used.
                         if (allChromatograms.Length < 5) peak.AddExtra(MsgAnalysesLess5, peak.Name);
-                        uk = CalcPeakUncertaintyBySettings(data, provider31371, peak.Name);
+                        uk = CalcPeakUncertaintyBySettings(data, provider31371, peak.Name, isControlPeaks);
                         if (double.IsNaN(uk))
                         {
                             uk = CalcPeakUncertaintyByAppA(allPeaks, peak.Name);
@@ -956,11 +956,12 @@ namespace Rennodex.Analytic31.Combine.Calculations
         /// first two. It returns NaN for "NaN", for an unknown method, or for a name missing from
         /// the table.
         /// </summary>
-        private static double CalcPeakUncertaintyBySettings(CombineData data, Gost31371DataProvider provider31371, string name)
+        private static double CalcPeakUncertaintyBySettings(CombineData data, Gost31371DataProvider provider31371, string name, bool isControlPeaks)
         {
             if (UncertOutOfRange == UncertOutOfRangeNaN) return double.NaN;
 
-            var peakFirst = provider31371.AllPeaks.FirstOrDefault(p => p.Name == name);
+            var allPeaks = isControlPeaks ? provider31371.AllControlPeaks : provider31371.AllPeaks;
+            var peakFirst = allPeaks.FirstOrDefault(p => p.Name == name);
 
             if (peakFirst == null) return double.NaN;
 

@@ -144,6 +144,27 @@ namespace Rennodex.Tests.Analytic31
         }
 
         [Fact]
+        public void ControlPeakAboveTable_ClosestLimitTakesControlConcentration()
+        {
+            // Sample ethane 4.5 % is inside table A; the control's 20 % is above its 15 %.
+            var calibration = Chrom(1, ChromatogramPurpose.Calibration, ("этан", 100, 5));
+            var analysis = Chrom(2, ChromatogramPurpose.Single, ("этан", 90, 0));
+            var control = Chrom(3, ChromatogramPurpose.Sample, ("этан", 400, 0));
+            var (data, provider) = Setup(calibration, analysis);
+            data.Package.AddChromatogram(control);
+            provider.AllControlPeaks = Wrap(control);
+            Calc.UncertOutOfRange = "ClosestLimit";
+
+            RunAorB(data, provider, calibration);
+            Calc.CalcConcentrationMethodAorB(data, provider, true);
+            Calc.CalcUncertainty(data, provider, true);
+
+            var ethane = provider.AllControlPeaks[0];
+            Assert.Equal(20, ethane.Conc2.Value, 9);
+            Assert.Equal(0.04 * 15 + 0.00026, ethane.Conc2.Delta, 9);
+        }
+
+        [Fact]
         public void MethodV_SlopeThroughOrigin_FromCalibrationLevels()
         {
             // Two levels, one run each: b = sum(A*C*V) / sum((C*V)^2) = (36*2 + 72*4) / (4 + 16) = 18.
