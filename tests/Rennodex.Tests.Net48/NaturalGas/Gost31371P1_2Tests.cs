@@ -87,6 +87,23 @@ namespace Rennodex.Tests.Net48.NaturalGas
         }
 
         [Fact]
+        public void MiddleAnalyse_ComponentMissingFromOneRun_IsReportedByName()
+        {
+            AlgorithmsTests.Options();
+            var analyses = new AnalyseList12();
+            foreach (string[] names in new[] { new[] { "Метан", "Этан" }, new[] { "Метан" } })
+            {
+                var a = new Analyse12(null);
+                foreach (string name in names)
+                    a.Components.Add(new AnalyseComponent12(name, "", 50.0, double.NaN, double.NaN, double.NaN, 0, new double[0], new string[0],
+                        1.0, 0, Gost.IdentityMethod.Usual));
+                analyses.Add(a);
+            }
+
+            Assert.Contains("Этан", Assert.Throws<Gost.AlgorithmException>(() => analyses.ToMiddleAnalyse()).Message);
+        }
+
+        [Fact]
         public void ChangeAmountPartType_MolarToMassWeighsByMolarMass()
         {
             AlgorithmsTests.Options();

@@ -15,8 +15,8 @@ namespace Rennodex.NaturalGas.Calculations.GOST31371P1_2
     {
         /// <summary>
         /// Rows are keyed by component name, case-insensitive; each row has one slot per analysis,
-        /// indexed by position in the list. A slot stays null when that analysis lacks the
-        /// component.
+        /// indexed by position in the list. An analysis that lacks a component the others have
+        /// is reported as an AlgorithmException.
         /// </summary>
         public AnalyseComponentMatrix12(AnalyseList12 analyses)
             : base(StringComparer.InvariantCultureIgnoreCase)
@@ -29,6 +29,10 @@ namespace Rennodex.NaturalGas.Calculations.GOST31371P1_2
                 foreach (AnalyseComponent12 comp in analyse.Components)
                     this.Provide(comp.Name, name => new AnalyseComponent12[analyses.Count])[colNum] = comp;
             }
+
+            foreach (KeyValuePair<string, AnalyseComponent12[]> row in this)
+                if (row.Value.Contains(null))
+                    throw new AlgorithmException("В одной из хроматограмм отсутствует компонент {0}.", row.Key);
         }
 
         public Analyse12 ToMiddleAnalyse()
@@ -37,8 +41,7 @@ namespace Rennodex.NaturalGas.Calculations.GOST31371P1_2
 
             #region Свод матриц в хроматограмму
 
-            // Every slot in a row is dereferenced, so a component missing from any run throws
-            // NullReferenceException.
+            // Every slot in a row is dereferenced; the constructor has made sure none is null.
             foreach (AnalyseComponent12[] compArray in Values)
             {
                 AnalyseComponent12 middleComp = null;
