@@ -10,6 +10,9 @@ using Rennodex.Panel.Aggregator.Scheduler.Tasks.Events.Model;
 using Rennodex.Panel.Common.Primitives.Helpers;
 using Rennodex.Panel.Aggregator.Scheduler.Model;
 using Rennodex.Panel.Aggregator.Scheduler.Proxy;
+using Rennodex.Panel.Aggregator.Scheduler.Tasks.Analysis;
+using Rennodex.Panel.Peripheral.Common;
+using Rennodex.Tests.PanelCommon;
 using Xunit;
 
 namespace Rennodex.Tests.Scheduler;
@@ -153,6 +156,48 @@ public class SchedulerEngineTests
         Assert.True(SpinWait.SpinUntil(() => Volatile.Read(ref finishes) == 2, TimeSpan.FromSeconds(20)));
         Assert.Equal(2, calls);
         Assert.True(SpinWait.SpinUntil(() => task.Status == SchedulerTaskStatus.Finished, TimeSpan.FromSeconds(5)));
+    }
+
+    /// <summary>
+    /// A chromatograph that expects a start-up blow-down on every channel.
+    /// </summary>
+    private class BlowDownInstrument : TestInstrument, IStartUpBlowingSupport
+    {
+        public ManualResetEventSlim Asked { get; } = new();
+        public bool IsBlowingExpected(int startChannel) { Asked.Set(); return true; }
+    }
+
+    private class PeripheralSettings : IPeripheralSettings
+    {
+        public string ModeState { get; set; }
+        public string AnalysisState { get; set; }
+        public int StartChannel { get; set; }
+        public int VialNumber { get; set; }
+        public double Volume { get; set; }
+        public double AnalysisTime { get; set; }
+    }
+
+    [Fact]
+    public void ThePreRunWaitsForTheBlowDownAnInstrumentExpects()
+    {
+        NewScheduler(); // sets the addresses the manager's plan takes
+        var instrument = new BlowDownInstrument();
+        var profile = new AggregatorProfile { Name = "Blow-down" };
+        // Made as the aggregator manager makes it; its instruments come from plugins, so the stand-in is added after.
+        using var aggregator = (Rennodex.Panel.Instrument.Aggregator.Aggregator)Activator.CreateInstance(
+            typeof(Rennodex.Panel.Instrument.Aggregator.Aggregator), BindingFlags.NonPublic | BindingFlags.Instance, null, new object[] { profile }, null)!;
+        aggregator.Engine.Instruments[new InstrumentInfo()] = instrument;
+        var manager = new SchedulerManager(aggregator.Engine, new ObservableCollection<InstrumentInfo>(), profile.Name, profile.Name, profile.Storage);
+        var task = new AnalysisTask { PeripheralSettings = new PeripheralSettings() };
+        manager.Scheduler.Events[0].Tasks.Add(task);
+
+        var preRun = Task.Run(() => task.PreRunMethod(false));
+
+        Assert.True(instrument.Asked.Wait(TimeSpan.FromSeconds(10)), "the instrument was not asked about blow-down");
+        // The task has no peripheral device, so its own stop handler fails once the stop is flagged.
+        Assert.Throws<NullReferenceException>(() => task.Engine.Stop());
+        Assert.True(preRun.Wait(TimeSpan.FromSeconds(10)));
+        Assert.False(preRun.Result);
     }
 
     [Fact]

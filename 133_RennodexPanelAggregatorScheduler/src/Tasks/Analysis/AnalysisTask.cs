@@ -875,7 +875,7 @@ The plan's implementation has been stopped.", Ph.P(checkResult)));
 		private bool WaitForConditions()
 		{
 			SchedulerManager scheduler = this.GetParent<SchedulerManager>();
-			var chromatographs = scheduler.Aggregator.Instruments.OfType<IStartUpBlowingSupport>();
+			var chromatographs = scheduler.Aggregator.Instruments.Values.OfType<IStartUpBlowingSupport>();
 			// When an instrument expects start-up blow-down, first waits for blow-down to begin
 			// and only then for it to end. Otherwise a blow-down that has not started yet would be
 			// missed.
