@@ -11,6 +11,7 @@ using Rennodex.Panel.Common.Primitives.Helpers;
 using Rennodex.Panel.Aggregator.Scheduler.Model;
 using Rennodex.Panel.Aggregator.Scheduler.Proxy;
 using Rennodex.Panel.Aggregator.Scheduler.Tasks.Analysis;
+using Rennodex.Panel.Aggregator.Scheduler.Tasks.MSD;
 using Rennodex.Panel.Peripheral.Common;
 using Rennodex.Tests.PanelCommon;
 using Xunit;
@@ -177,17 +178,29 @@ public class SchedulerEngineTests
         public double AnalysisTime { get; set; }
     }
 
+    /// <summary>
+    /// An aggregator made as the aggregator manager makes it; its instruments come from plugins, so
+    /// the stand-in is added after.
+    /// </summary>
+    private static Rennodex.Panel.Instrument.Aggregator.Aggregator NewAggregator(IInstrument instrument)
+    {
+        NewScheduler(); // sets the addresses the scheduler manager's plan takes
+        var aggregator = (Rennodex.Panel.Instrument.Aggregator.Aggregator)Activator.CreateInstance(
+            typeof(Rennodex.Panel.Instrument.Aggregator.Aggregator), BindingFlags.NonPublic | BindingFlags.Instance, null,
+            new object[] { new AggregatorProfile { Name = instrument.GetType().Name } }, null)!;
+        aggregator.Engine.Instruments[new InstrumentInfo()] = instrument;
+        return aggregator;
+    }
+
+    private static SchedulerManager NewManager(Rennodex.Panel.Instrument.Aggregator.Aggregator aggregator) =>
+        new(aggregator.Engine, new ObservableCollection<InstrumentInfo>(), aggregator.Profile.Name, aggregator.Profile.Name, aggregator.Profile.Storage);
+
     [Fact]
     public void ThePreRunWaitsForTheBlowDownAnInstrumentExpects()
     {
-        NewScheduler(); // sets the addresses the manager's plan takes
         var instrument = new BlowDownInstrument();
-        var profile = new AggregatorProfile { Name = "Blow-down" };
-        // Made as the aggregator manager makes it; its instruments come from plugins, so the stand-in is added after.
-        using var aggregator = (Rennodex.Panel.Instrument.Aggregator.Aggregator)Activator.CreateInstance(
-            typeof(Rennodex.Panel.Instrument.Aggregator.Aggregator), BindingFlags.NonPublic | BindingFlags.Instance, null, new object[] { profile }, null)!;
-        aggregator.Engine.Instruments[new InstrumentInfo()] = instrument;
-        var manager = new SchedulerManager(aggregator.Engine, new ObservableCollection<InstrumentInfo>(), profile.Name, profile.Name, profile.Storage);
+        using var aggregator = NewAggregator(instrument);
+        var manager = NewManager(aggregator);
         var task = new AnalysisTask { PeripheralSettings = new PeripheralSettings() };
         manager.Scheduler.Events[0].Tasks.Add(task);
 
@@ -198,6 +211,61 @@ public class SchedulerEngineTests
         Assert.Throws<NullReferenceException>(() => task.Engine.Stop());
         Assert.True(preRun.Wait(TimeSpan.FromSeconds(10)));
         Assert.False(preRun.Result);
+    }
+
+    /// <summary>
+    /// An MSD whose diagnostics report one failed item.
+    /// </summary>
+    private class FailingDiagnosticsMsd : TestInstrument, IMSDInstrument
+    {
+        public bool Cancelled { get; private set; }
+        public event Action<MsdQueueEvent> QueueProgress;
+        public void RunDiagnostics()
+        {
+            QueueProgress?.Invoke(new MsdQueueEvent(MsdQueueEventCategory.Item, "") { Item = new MsdQueueEventItem { Name = "Vacuum" } });
+            QueueProgress?.Invoke(new MsdQueueEvent(MsdQueueEventCategory.Queue, ""));
+        }
+        public void CancelQueue() => Cancelled = true;
+        public bool IsLocked { get; set; }
+        public event Action<IMSDInstrument, object> ScanBuilded;
+        public event Action<IMSDInstrument, string> MethodReceived;
+        public object MsdSettings => null;
+        public object DeviceMethod => null;
+        public MSDType MSDType => default;
+        public string GetMethod() => "";
+        public void SetMethod(string uiMethod) { }
+        public string[] GetCalibrations() => [];
+        public void StopMsd() { }
+        public KeyValuePair<string, string>[] GetQueues() => [];
+        public string GetUiMode(string source) => "";
+        public string[] GetTunes() => [];
+        public TuneDummy GetTune(string tuneName) => null;
+        public void RunQueue(string autoTune, int[] excludes = null) { }
+        public MsdQueueEventItem[] GetQueue(string name) => [];
+        public MsdConfigInfo GetConfig() => null;
+        public void StartVacuumInterlock() { }
+        public int GetCathodeActivity() => 0;
+        public void SetCathodeActivity(int cathode) { }
+        public bool IsTuneRunning => false;
+        public object MrmWritable => null;
+        public double ScanDelay => 0;
+        public object MsdMode => null;
+        public object OriginalMethod => null;
+    }
+
+    [Fact]
+    public void AFailedMsdDiagnosticsStopsThePlanWhenItsTroubleActionSaysSo()
+    {
+        var msd = new FailingDiagnosticsMsd();
+        using var aggregator = NewAggregator(msd);
+        var manager = NewManager(aggregator);
+        var task = new MsdSetupTask { SetupAction = MsdSetupAction.Diagnostics, TroubleAction = TroubleAction.StopSequence };
+        manager.Scheduler.Events[0].Tasks.Add(task);
+
+        Assert.True(task.SyncPoints.Single(p => p.Id == "{5a81026a-fa91-489b-a674-6a6d3b93f798}").Work());
+
+        // Stopping the plan stops its tasks, and the MSD task cancels the MSD's queue.
+        Assert.True(msd.Cancelled);
     }
 
     [Fact]

@@ -163,6 +163,7 @@ namespace Rennodex.Panel.Aggregator.Scheduler.Tasks.MSD
                 if (failed.Length > 0 && TroubleAction == TroubleAction.StopSequence)
                 {
                     EventsLogger.Info(this, "Останавливаем планировщик");
+                    SchedulerElementHelper.GetParent<SchedulerManager>(this).Stop();
                 }
 
                 MessageHelper.CloseInteraction(null);
