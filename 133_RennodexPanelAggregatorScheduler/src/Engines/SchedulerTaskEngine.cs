@@ -29,6 +29,8 @@ public class SchedulerTaskEngine
 
 	private double _restartDelay;
 
+	private int _run;
+
     private static readonly object[] Syncs = new object[]
     {
         new object(), new object(), new object(), new object(), new object(), new object(),
@@ -58,6 +60,7 @@ public class SchedulerTaskEngine
 
     public void Start()
     {
+        int run;
         lock(this)
         {
             bool isPaused = _isPaused;
@@ -77,6 +80,7 @@ public class SchedulerTaskEngine
                 return;
 
             _isBusy = true;
+            run = ++_run;
             RaiseOnStart(this);
             _finished.Reset();
         }
@@ -85,9 +89,9 @@ public class SchedulerTaskEngine
         // here.
         if (_engineThread != null && _engineThread.IsAlive)
             _engineThread.Interrupt();
-        _engineThread = PanelThreadHelper.StartThread(Work, nameof(SchedulerTaskEngine), true, ApartmentState.Unknown);
+        _engineThread = PanelThreadHelper.StartThread(() => Work(run), nameof(SchedulerTaskEngine), true, ApartmentState.Unknown);
     }
-	private void Work()
+	private void Work(int run)
 	{
 		bool? result = false;
 		try
@@ -130,13 +134,21 @@ public class SchedulerTaskEngine
 		}
 		finally
 		{
-			_isBusy = false;
-			_task.CurrentSyncPoint = null;
-			// Interrupted wins over any outcome. Otherwise a null or true "missed" flag gives Missed
-			// and only false gives Finished; the flag starts false, so a loop that never runs
-			// reports Finished.
-			_task.Status = ((!_stopPending) ? ((!result.HasValue) ? SchedulerTaskStatus.Missed : (result.GetValueOrDefault() ? SchedulerTaskStatus.Missed : SchedulerTaskStatus.Finished)) : SchedulerTaskStatus.Interrupted);
-			_finished.Set();
+			// A worker that a later Start has replaced leaves the busy flag, status and Finished
+			// to the new run.
+			lock (this)
+			{
+				if (run == _run)
+				{
+					_isBusy = false;
+					_task.CurrentSyncPoint = null;
+					// Interrupted wins over any outcome. Otherwise a null or true "missed" flag gives Missed
+					// and only false gives Finished; the flag starts false, so a loop that never runs
+					// reports Finished.
+					_task.Status = ((!_stopPending) ? ((!result.HasValue) ? SchedulerTaskStatus.Missed : (result.GetValueOrDefault() ? SchedulerTaskStatus.Missed : SchedulerTaskStatus.Finished)) : SchedulerTaskStatus.Interrupted);
+					_finished.Set();
+				}
+			}
 			RaiseOnFinish(this);
 			EventsLogger.Info(this, "Выполнение задачи {0} завершено", _task);
 		}

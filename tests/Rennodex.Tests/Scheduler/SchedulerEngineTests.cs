@@ -159,6 +159,38 @@ public class SchedulerEngineTests
         Assert.True(SpinWait.SpinUntil(() => task.Status == SchedulerTaskStatus.Finished, TimeSpan.FromSeconds(5)));
     }
 
+    [Fact]
+    public void AStoppedTasksOldWorkerEndingLeavesTheNewRunBusy()
+    {
+        var firstRunEntered = new ManualResetEventSlim();
+        var secondRunEntered = new ManualResetEventSlim();
+        var release = new ManualResetEventSlim();
+        var calls = 0;
+        var task = new ServiceTask(() =>
+        {
+            (Interlocked.Increment(ref calls) == 1 ? firstRunEntered : secondRunEntered).Set();
+            release.Wait();
+            return true;
+        }) { IsActive = true };
+        var finishes = 0;
+        task.Engine.OnFinish += _ => Interlocked.Increment(ref finishes);
+        task.Engine.Start();
+        Assert.True(firstRunEntered.Wait(TimeSpan.FromSeconds(10)));
+        task.Engine.Stop();
+        task.PrepareToNextAnalysis(null);
+
+        task.Engine.Start();
+
+        Assert.True(secondRunEntered.Wait(TimeSpan.FromSeconds(10)));
+        // The old worker is interrupted in its point and ends while the new run still works.
+        Assert.True(SpinWait.SpinUntil(() => Volatile.Read(ref finishes) == 1, TimeSpan.FromSeconds(10)));
+        Assert.False(task.Engine.Finished.WaitOne(0));
+        Assert.Equal(SchedulerTaskStatus.Processing, task.Status);
+        release.Set();
+        Assert.True(task.Engine.Finished.WaitOne(TimeSpan.FromSeconds(10)));
+        Assert.Equal(SchedulerTaskStatus.Finished, task.Status);
+    }
+
     /// <summary>
     /// A chromatograph that expects a start-up blow-down on every channel.
     /// </summary>
