@@ -703,7 +703,8 @@ namespace Rennodex.VirtualChromatograph
         if (device != null) return device;
         var wrapper =
           _lcDevices.FirstOrDefault(
-            d => d.LcDevice.Id + d.LcDevice.Parameters.DeviceNumber ==
+            d => d.LcDevice != null &&
+                 d.LcDevice.Id + d.LcDevice.Parameters.DeviceNumber ==
                  key);
         if (wrapper == null) return null;
         device = wrapper.LcDevice;
