@@ -50,7 +50,7 @@ namespace Rennodex.VirtualChromatograph
 
     private readonly ILcDevice[] _internalDevices;
     private readonly ObservableCollection<LcDeviceWrapper> _lcDevices;
-    private readonly Dictionary<string, ILcDevice> _deviceDictionary = new Dictionary<string, ILcDevice>( );
+    private readonly ConcurrentDictionary<string, ILcDevice> _deviceDictionary = new ConcurrentDictionary<string, ILcDevice>( );
     private Timer _standByTimer;
     private readonly Timer _stageTimer;
     private ConcurrentQueue<byte[]> _writeQueue;
@@ -717,6 +717,7 @@ namespace Rennodex.VirtualChromatograph
       object sender,
       NotifyCollectionChangedEventArgs e)
     {
+      _deviceDictionary.Clear( );
       if (e.NewItems != null)
       {
         foreach (var wrapper in e.NewItems.Cast<LcDeviceWrapper>( ))
@@ -1008,6 +1009,7 @@ namespace Rennodex.VirtualChromatograph
       object sender,
       PropertyChangedEventArgs e)
     {
+      _deviceDictionary.Clear( );
       if (e.PropertyName != "LcDevice") return;
       if (!(sender is LcDeviceWrapper device)) return;
       CorrectDeviceNumber(device);

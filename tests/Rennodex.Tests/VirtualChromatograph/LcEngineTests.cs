@@ -139,6 +139,38 @@ namespace Rennodex.Tests.VirtualChromatograph
         }
 
         [Fact]
+        public void CommandAfterDeviceReplaced_ReachesTheNewDevice()
+        {
+            var lc = new LC();
+            var first = new LcDeviceWrapper { Id = "RennodexSfd" };
+            lc.LcDevices.Add(first);
+            var port = FreeTcpPort();
+            lc.ServerPm3.Ip = IPAddress.Loopback;
+            lc.ServerPm3.Port = port;
+            lc.ServerPm3.Open();
+            try
+            {
+                using var client = new Pm3Client(port);
+                Assert.NotNull(client.WaitFor(c => c.Device.Id == "N" && c.Param.Id == "CF"));
+                client.Send("RennodexSfd", "DataType", ParamType.Config, 1);
+                client.Send("H", "RunMethod", ParamType.Config, 1);
+                Assert.NotNull(client.WaitFor(c => c.Device.Id == "RennodexSfd" && c.Param.Id == "DataType" && Convert.ToInt32(c.Data.Item) == 1));
+
+                lc.LcDevices.Remove(first);
+                lc.LcDevices.Add(new LcDeviceWrapper { Id = "RennodexSfd" });
+                client.Send("RennodexSfd", "DataType", ParamType.Config, 2);
+                client.Send("H", "RunMethod", ParamType.Config, 1);
+
+                Assert.NotNull(client.WaitFor(c => c.Device.Id == "RennodexSfd" && c.Param.Id == "DataType" && Convert.ToInt32(c.Data.Item) == 2));
+            }
+            finally
+            {
+                lc.ServerPm3.Close();
+                lc.Dispose();
+            }
+        }
+
+        [Fact]
         public void StandBy_AfterTimeoutInReady_StageGoesToStandBy()
         {
             var lc = new LC();
