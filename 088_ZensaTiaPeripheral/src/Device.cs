@@ -724,7 +724,7 @@ namespace ZensaTia.Peripheral
 
         #region Method
         /// <summary>
-        /// Every value is read with GetValue&lt;int&gt;, including the double and enum parameters.
+        /// Every value is passed as it is held; an enum goes out as its number.
         /// </summary>
         private WelnovelConfigEx GetWelnovelConfigEx(SamplerConfig config)
         {
@@ -743,7 +743,7 @@ namespace ZensaTia.Peripheral
                     Id = parameter.Id,
                     Name = parameter.Name,
                     IsEnabled = parameter.IsEnabled,
-                    Value = parameter.GetValue<int>(),
+                    Value = parameter.GetValue<object>(),
                     Type = GetWelnovelParameterType(parameter.GetType()).Name
                 };
 
@@ -904,7 +904,7 @@ namespace ZensaTia.Peripheral
                     Id = parameter.Id,
                     Name = parameter.Name,
                     IsEnabled = parameter.IsEnabled,
-                    Value = parameter.GetValue<int>(),
+                    Value = parameter.GetValue<object>(),
                     Type = GetWelnovelParameterType(parameter.GetType()).Name
                 };
 

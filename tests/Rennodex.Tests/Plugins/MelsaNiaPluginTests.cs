@@ -163,6 +163,20 @@ public sealed class MelsaNiaPluginTests : IDisposable
     }
 
     /// <summary>
+    /// A fractional solvent depth goes to the UI as it is, not rounded to a whole number.
+    /// </summary>
+    [Fact]
+    public void SettingsForUiKeepFractionalDepth()
+    {
+        using var device = (ZensaTia.Peripheral.Device)new ZensaTia.Peripheral.Plugin().GetPeripheralDevice(new FakePeripheralCommunication(), "AS");
+        device.Autosampler.SolventDepth = 12.5;
+
+        var parameters = JsonNode.Parse(device.GetSettings())!["Configuration"]!["Parameters"]!.AsArray();
+
+        Assert.Equal(12.5, parameters.Single(p => (string?)p!["Id"] == "SolventDepth")!["Value"]!.GetValue<double>());
+    }
+
+    /// <summary>
     /// An autosampler action notification read from the GC raises Updated, as the other packets do.
     /// </summary>
     [Fact]
