@@ -276,14 +276,14 @@ namespace Rennodex.Panel.Periphery.Common
         public object ChromatogramPurpose { get => _purpose; set => Purpose = (SampleInfoChromatogramPurpose)value; }
 
         /// <summary>
-        /// An empty source or text that fails to parse gives a fresh default sample with a new ID
-        /// and no Setter, so the caller's setter is dropped.
+        /// An empty source or text that fails to parse gives a fresh default sample with a new ID;
+        /// it still gets the caller's setter, so its changes are saved back.
         /// </summary>
         public static SampleInfo Deserialize(string source, Action<string> setter = null)
         {
             if (string.IsNullOrEmpty(source))
             {
-                return new SampleInfo();
+                return new SampleInfo { Setter = setter };
             }
             try
             {
@@ -295,7 +295,7 @@ namespace Rennodex.Panel.Periphery.Common
             }
             catch (Exception)
             {
-                return new SampleInfo();
+                return new SampleInfo { Setter = setter };
             }
         }
 

@@ -55,3 +55,17 @@ public class AutostartTests
         Assert.False(((IPeripheralBusyDevice)device).IsBusy);
     }
 }
+
+public class SampleInfoTests
+{
+    [Fact]
+    public void Deserialize_UnreadableText_ChangesStillSavedBack()
+    {
+        string? saved = null;
+        var sample = Rennodex.Panel.Periphery.Common.SampleInfo.Deserialize("not a sample", xml => saved = xml);
+
+        sample.SamplingPlace = "Well 7";
+
+        Assert.Contains("Well 7", saved);
+    }
+}
