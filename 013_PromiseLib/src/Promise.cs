@@ -49,6 +49,11 @@ public class Promise<Tin, Tout>: PromiseBase
         Task.Factory.StartNew(() =>
         {
             var res = Result();
+            // An aborted step aborts the next one too, so it does no work on a missing input.
+            if (IsAborted)
+            {
+                promise.Abort();
+            }
             // Passes the earlier error on, so the next step skips its own work and the last step
             // reports the error.
             promise.SetException(Exception);

@@ -42,4 +42,20 @@ public class PromiseTests
         var all = Assert.IsType<AllException>(caught);
         Assert.Equal(new[] { 1 }, all.ExceptionDic.Keys);
     }
+
+    [Fact]
+    public void AbortOfFirstStepStopsTheNextStep()
+    {
+        var gate = new ManualResetEventSlim(false);
+        var nextRan = false;
+        var first = PromiseUtils.ResolveWait(() => { gate.Wait(); return 2; });
+        var next = first.Then(x => { nextRan = true; });
+
+        next.Run();
+        first.Abort();
+        gate.Set();
+        next.WaitFinishWhile();
+
+        Assert.False(nextRan);
+    }
 }
