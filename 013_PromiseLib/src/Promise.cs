@@ -59,12 +59,13 @@ public class Promise<Tin, Tout>: PromiseBase
             promise.SetException(Exception);
             promise.SetInputArg(res);
 
-            // The last step in the chain finishes itself; middle steps only clear their own state.
+            // The last step in the chain finishes itself; middle steps only clear their own state,
+            // which Abort has already done for an aborted step.
             if (!promise._haveThen)
             {
                 FinishPromise(promise);
             }
-            else
+            else if (!IsAborted)
             {
                 CallExceptionAction();
                 CallFinallyAction();

@@ -58,4 +58,19 @@ public class PromiseTests
 
         Assert.False(nextRan);
     }
+
+    [Fact]
+    public void AbortRunsFinallyOfAStepOnce()
+    {
+        var finallies = 0;
+        var first = PromiseUtils.ResolveWait(() => 2);
+        first.Finally(() => Interlocked.Increment(ref finallies));
+        var last = first.Then(x => x + 1).Then(x => x + 1);
+
+        first.Abort();
+        last.Run().WaitFinishWhile();
+        SpinWait.SpinUntil(() => finallies > 1, 500);
+
+        Assert.Equal(1, finallies);
+    }
 }
