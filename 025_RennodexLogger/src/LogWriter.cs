@@ -219,8 +219,10 @@ namespace Rennodex.Logger
 						_builder.AppendFormat(format, arguments);
 					else
 						_builder.Append(format);
-					// Line breaks are escaped so that each entry always takes exactly one line.
-					_writer.WriteLine(_builder.Replace("\r", @"\r").Replace("\n", @"\n").ToString());
+					// Line breaks are escaped so that each entry always takes exactly one line;
+					// backslashes are escaped first, so a backslash followed by n in the text is
+					// not read back as a line break.
+					_writer.WriteLine(_builder.Replace(@"\", @"\\").Replace("\r", @"\r").Replace("\n", @"\n").ToString());
 				}
 				// Each entry is flushed at once so readers using FileShare.ReadWrite see it right
 				// away.

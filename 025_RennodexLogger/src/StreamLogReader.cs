@@ -3,6 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using System.IO.Compression;
+using System.Text.RegularExpressions;
 
 namespace Rennodex.Logger
 {
@@ -86,8 +87,8 @@ namespace Rennodex.Logger
 			if (parts.Length > 0) dateTime = parts[0];
 			if (parts.Length > 1) thread = parts[1];
 			if (parts.Length > 2) level = parts[2];
-			// Reverses the writer's escaping of line breaks.
-			if (parts.Length > 3) text = parts[3].Replace(@"\r", "\r").Replace(@"\n", "\n");
+			// Reverses the writer's escaping of backslashes and line breaks in one pass.
+			if (parts.Length > 3) text = Regex.Replace(parts[3], @"\\[\\rn]", m => m.Value == @"\r" ? "\r" : m.Value == @"\n" ? "\n" : @"\");
 			if (string.IsNullOrEmpty(level)) level = LogLevel.Error;
 			return true;
 		}

@@ -29,4 +29,22 @@ public class LogManagerTests
             Directory.Delete(Path.Combine(LogManager.RootPath, "Import" + source), true);
         }
     }
+
+    [Fact]
+    public void TextWithBackslashReadsBackUnchanged()
+    {
+        var source = "FoundationPath" + Guid.NewGuid().ToString("N");
+        var writer = LogManager.GetLogWriter(source, "night");
+        writer.Info(@"C:\new\readme.txt");
+        (writer as IDisposable)?.Dispose();
+        try
+        {
+            var entry = LogManager.GetLogEntries(new[] { source }, "night").Single(e => e.Level == LogLevel.Info);
+            Assert.Equal(@"C:\new\readme.txt", entry.Text);
+        }
+        finally
+        {
+            Directory.Delete(Path.Combine(LogManager.RootPath, source), true);
+        }
+    }
 }
