@@ -103,6 +103,9 @@ namespace Rennodex.GlobalError.Storage
         {
             Mutex mutex = CreateMutex();
             bool owned = false;
+            // Taken before the mutex, in the same order as the setters, so a read cannot come
+            // between a setter's change and its Write and bring back the old value.
+            Monitor.Enter(_sync);
             try
             {
                 owned = mutex.WaitOne(TimeSpan.FromSeconds(10));
@@ -151,6 +154,7 @@ namespace Rennodex.GlobalError.Storage
                 {
                     mutex.ReleaseMutex();
                 }
+                Monitor.Exit(_sync);
             }
         }
 
@@ -215,13 +219,16 @@ namespace Rennodex.GlobalError.Storage
             get => _panel;
             set
             {
-                uint oldValue = _panel;
-                // Only a real change logs and writes the file, so reading back an unchanged value
-                // causes no write loop.
-                if (SetProperty(ref _panel, value, PanelPropertyName))
+                lock (_sync)
                 {
-                    LogEntry(System.Reflection.MethodInfo.GetCurrentMethod(), oldValue, value);
-                    Write();
+                    uint oldValue = _panel;
+                    // Only a real change logs and writes the file, so reading back an unchanged value
+                    // causes no write loop.
+                    if (SetProperty(ref _panel, value, PanelPropertyName))
+                    {
+                        LogEntry(System.Reflection.MethodInfo.GetCurrentMethod(), oldValue, value);
+                        Write();
+                    }
                 }
             }
         }
@@ -231,11 +238,14 @@ namespace Rennodex.GlobalError.Storage
             get => _analytic;
             set
             {
-                uint oldValue = _analytic;
-                if (SetProperty(ref _analytic, value, AnalyticPropertyName))
+                lock (_sync)
                 {
-                    LogEntry(System.Reflection.MethodInfo.GetCurrentMethod(), oldValue, value);
-                    Write();
+                    uint oldValue = _analytic;
+                    if (SetProperty(ref _analytic, value, AnalyticPropertyName))
+                    {
+                        LogEntry(System.Reflection.MethodInfo.GetCurrentMethod(), oldValue, value);
+                        Write();
+                    }
                 }
             }
         }
@@ -245,11 +255,14 @@ namespace Rennodex.GlobalError.Storage
             get => _analogTransmitter;
             set
             {
-                uint oldValue = _analogTransmitter;
-                if (SetProperty(ref _analogTransmitter, value, AnalogTransmitterPropertyName))
+                lock (_sync)
                 {
-                    LogEntry(System.Reflection.MethodInfo.GetCurrentMethod(), oldValue, value);
-                    Write();
+                    uint oldValue = _analogTransmitter;
+                    if (SetProperty(ref _analogTransmitter, value, AnalogTransmitterPropertyName))
+                    {
+                        LogEntry(System.Reflection.MethodInfo.GetCurrentMethod(), oldValue, value);
+                        Write();
+                    }
                 }
             }
         }

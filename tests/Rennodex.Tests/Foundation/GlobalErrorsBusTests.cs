@@ -60,4 +60,28 @@ public class GlobalErrorsBusTests
             holder.Join();
         }
     }
+
+    [Fact]
+    public void AReadDuringASetDoesNotBringBackTheOldValue()
+    {
+        using var bus = CreateBus();
+        var panel = bus.Panel + 1;
+        var read = typeof(GlobalErrorsBus).GetMethod("Read", BindingFlags.NonPublic | BindingFlags.Instance);
+        var reader = new Thread(() => read.Invoke(bus, new object[] { null }));
+        var setter = Thread.CurrentThread;
+        // The timer's read comes while the setter has changed the value but not yet written it.
+        bus.PropertyChanged += (s, e) =>
+        {
+            if (Thread.CurrentThread == setter && reader.ThreadState == ThreadState.Unstarted)
+            {
+                reader.Start();
+                reader.Join(2000);
+            }
+        };
+
+        bus.Panel = panel;
+        reader.Join();
+
+        Assert.Equal(panel, bus.Panel);
+    }
 }
