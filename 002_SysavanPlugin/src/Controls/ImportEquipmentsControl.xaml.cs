@@ -268,98 +268,106 @@ namespace SysavanPlugin.Controls
                 if (source != null && item != null)
                 {
                     Mouse.OverrideCursor = Cursors.Wait;
-                    ImportedTransformers.Clear();
-                    // Transformer dropped on a place. item.TKey is the external transformer's key.
-                    // The target's key becomes the copy's place, and the target's parent key
-                    // becomes its station.
-                    if (item.Level == 3)
+                    try
                     {
-                        ImportedAnalyses.Clear();
-                        // temp is the node that appears under the target in the left tree.
-                        source.Children.Add(temp);
-                        var findStationId = item.TKey;
-                        var findPlaceId = source.TKey;
-                        var findTransformerId = source.Parent.TKey;
-                        var importedTransformer = ExternalConnection.LastSelectedTransformer(findStationId);
-                        var analyses = ExternalConnection.GetAllAnalyses(importedTransformer);
-                        // New keys continue after the highest key in the current database.
-                        // Example: a last analysis key of 41 and three analyses give keys 42, 43
-                        // and 44.
-                        var AnalyseId = CurrentConnection.GetLastId("AnalysPassportTable", "AnalysPassportTableKey") + 1;
-                        foreach (var analyse in analyses)
+                        ImportedTransformers.Clear();
+                        // Transformer dropped on a place. item.TKey is the external transformer's key.
+                        // The target's key becomes the copy's place, and the target's parent key
+                        // becomes its station.
+                        if (item.Level == 3)
                         {
-                            analyse.Key = AnalyseId;
-                            ImportedAnalyses.Add(analyse);
-                            AnalyseId++;
-                        }
-                        var transformerId =
-                            CurrentConnection.GetLastId("TransformerPassportTable", "TransformerKey") + 1;
-                        importedTransformer.Key = transformerId;
-                        importedTransformer.Station = findTransformerId.ToString();
-                        importedTransformer.Place = findPlaceId.ToString();
-                        ImportedTransformers.Add(importedTransformer);
-                        // The transformer row is written before its analyses, which are stored
-                        // under transformerId.
-                        CurrentConnection.AddTransformerFromExternalDb(ImportedTransformers);
-                        CurrentConnection.InsertAnalyseToBase(ImportedAnalyses, transformerId);
-                        LastTransformer = transformerId;
-                    }
-                    else if (item.Level == 2)
-                    {
-                        // Place dropped on a station. A new place row is created, then every
-                        // transformer of the external place is copied under it with its analyses.
-                        source.Children.Add(temp);
-                        var findStationId = source.TKey;
-                        var findPlaceId = item.TKey;
-                        var findTransformerId = item.Parent.TKey;
-                        // The query joins through TransformerPassportTable, so it finds the place
-                        // only if the place has at least one transformer. First() throws when the
-                        // result is empty.
-                        var importedPlace =
-                            ExternalConnection.GetPlaces(
-                                "SELECT DISTINCT TransformerPlace.TransformerPlaceKey, TransformerPlace.TransformerPlace FROM TransformerStation INNER JOIN (TransformerPlace INNER JOIN TransformerPassportTable ON TransformerPlace.TransformerPlaceKey = TransformerPassportTable.TransformerPlaceKey) ON TransformerStation.TransformerStationKey = TransformerPassportTable.TransformerStationKey WHERE TransformerPlace.TransformerPlaceKey=" +
-                                findPlaceId);
-                        var placeId =
-                            CurrentConnection.GetLastId("TransformerPlace",
-                                "TransformerPlaceKey") + 1;
-                        temp.TKey = placeId;
-                        temp.Parent = source;
-                        // Single quotes in the name are doubled so the name stays one SQL string
-                        // literal: Bay 'A' becomes 'Bay ''A'''.
-                        var executeQuery =
-                            "INSERT INTO TransformerPlace(TransformerPlaceKey, TransformerPlace) VALUES ('" +
-                            placeId + "','" + (importedPlace.First().PlaceName ?? string.Empty).Replace("'", "''") + "');";
-                        CurrentConnection.NonExecuteQuery(executeQuery);
-                        var transformerId =
-                            CurrentConnection.GetLastId("TransformerPassportTable",
-                                "TransformerKey") + 1;
-                        var importedTransofrmer = ExternalConnection.GetTransformersByPlaceId(findPlaceId);
-                        // AnalyseId is read once and keeps rising across all transformers, so keys
-                        // stay distinct within this drop. transformerId likewise rises by one per
-                        // transformer.
-                        var AnalyseId = CurrentConnection.GetLastId("AnalysPassportTable", "AnalysPassportTableKey") + 1;
-                        foreach (var transformer in importedTransofrmer)
-                        {
-                            // Cleared for each transformer so every InsertAnalyseToBase call gets
-                            // only that transformer's analyses.
                             ImportedAnalyses.Clear();
-                            var analyses = ExternalConnection.GetAllAnalyses(transformer);
-                            transformer.Key = transformerId;
-                            transformer.Station = findStationId.ToString();
-                            transformer.Place = placeId.ToString();
-                            CurrentConnection.AddTransformerFromExternalDb(new List<Transformer>(){transformer});
+                            // temp is the node that appears under the target in the left tree.
+                            source.Children.Add(temp);
+                            var findStationId = item.TKey;
+                            var findPlaceId = source.TKey;
+                            var findTransformerId = source.Parent.TKey;
+                            var importedTransformer = ExternalConnection.LastSelectedTransformer(findStationId);
+                            var analyses = ExternalConnection.GetAllAnalyses(importedTransformer);
+                            // New keys continue after the highest key in the current database.
+                            // Example: a last analysis key of 41 and three analyses give keys 42, 43
+                            // and 44.
+                            var AnalyseId = CurrentConnection.GetLastId("AnalysPassportTable", "AnalysPassportTableKey") + 1;
                             foreach (var analyse in analyses)
                             {
                                 analyse.Key = AnalyseId;
                                 ImportedAnalyses.Add(analyse);
                                 AnalyseId++;
                             }
+                            var transformerId =
+                                CurrentConnection.GetLastId("TransformerPassportTable", "TransformerKey") + 1;
+                            importedTransformer.Key = transformerId;
+                            importedTransformer.Station = findTransformerId.ToString();
+                            importedTransformer.Place = findPlaceId.ToString();
+                            ImportedTransformers.Add(importedTransformer);
+                            // The transformer row is written before its analyses, which are stored
+                            // under transformerId.
+                            CurrentConnection.AddTransformerFromExternalDb(ImportedTransformers);
                             CurrentConnection.InsertAnalyseToBase(ImportedAnalyses, transformerId);
-                            transformerId++;
+                            LastTransformer = transformerId;
                         }
+                        else if (item.Level == 2)
+                        {
+                            // Place dropped on a station. A new place row is created, then every
+                            // transformer of the external place is copied under it with its analyses.
+                            source.Children.Add(temp);
+                            var findStationId = source.TKey;
+                            var findPlaceId = item.TKey;
+                            var findTransformerId = item.Parent.TKey;
+                            // The query joins through TransformerPassportTable, so it finds the place
+                            // only if the place has at least one transformer. First() throws when the
+                            // result is empty.
+                            var importedPlace =
+                                ExternalConnection.GetPlaces(
+                                    "SELECT DISTINCT TransformerPlace.TransformerPlaceKey, TransformerPlace.TransformerPlace FROM TransformerStation INNER JOIN (TransformerPlace INNER JOIN TransformerPassportTable ON TransformerPlace.TransformerPlaceKey = TransformerPassportTable.TransformerPlaceKey) ON TransformerStation.TransformerStationKey = TransformerPassportTable.TransformerStationKey WHERE TransformerPlace.TransformerPlaceKey=" +
+                                    findPlaceId);
+                            var placeId =
+                                CurrentConnection.GetLastId("TransformerPlace",
+                                    "TransformerPlaceKey") + 1;
+                            temp.TKey = placeId;
+                            temp.Parent = source;
+                            // Single quotes in the name are doubled so the name stays one SQL string
+                            // literal: Bay 'A' becomes 'Bay ''A'''.
+                            var executeQuery =
+                                "INSERT INTO TransformerPlace(TransformerPlaceKey, TransformerPlace) VALUES ('" +
+                                placeId + "','" + (importedPlace.First().PlaceName ?? string.Empty).Replace("'", "''") + "');";
+                            CurrentConnection.NonExecuteQuery(executeQuery);
+                            var transformerId =
+                                CurrentConnection.GetLastId("TransformerPassportTable",
+                                    "TransformerKey") + 1;
+                            var importedTransofrmer = ExternalConnection.GetTransformersByPlaceId(findPlaceId);
+                            // AnalyseId is read once and keeps rising across all transformers, so keys
+                            // stay distinct within this drop. transformerId likewise rises by one per
+                            // transformer.
+                            var AnalyseId = CurrentConnection.GetLastId("AnalysPassportTable", "AnalysPassportTableKey") + 1;
+                            foreach (var transformer in importedTransofrmer)
+                            {
+                                // Cleared for each transformer so every InsertAnalyseToBase call gets
+                                // only that transformer's analyses.
+                                ImportedAnalyses.Clear();
+                                var analyses = ExternalConnection.GetAllAnalyses(transformer);
+                                transformer.Key = transformerId;
+                                transformer.Station = findStationId.ToString();
+                                transformer.Place = placeId.ToString();
+                                CurrentConnection.AddTransformerFromExternalDb(new List<Transformer>(){transformer});
+                                foreach (var analyse in analyses)
+                                {
+                                    analyse.Key = AnalyseId;
+                                    ImportedAnalyses.Add(analyse);
+                                    AnalyseId++;
+                                }
+                                CurrentConnection.InsertAnalyseToBase(ImportedAnalyses, transformerId);
+                                transformerId++;
+                            }
 
+                        }
                     }
-                    Mouse.OverrideCursor = Cursors.Arrow;
+                    finally
+                    {
+                        // Restored even when a database call throws, so the wait cursor does not
+                        // stay over the whole application.
+                        Mouse.OverrideCursor = Cursors.Arrow;
+                    }
                 }
             }
             e.Handled = true;
