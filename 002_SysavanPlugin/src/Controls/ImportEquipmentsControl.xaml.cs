@@ -114,74 +114,82 @@ namespace SysavanPlugin.Controls
                 // The wait cursor covers reading the whole station, place and transformer tree
                 // from the external file.
                 Mouse.OverrideCursor = Cursors.Wait;
-                ImportSourcePath = openFileDialog.FileName;
-                if (File.Exists(ImportSourcePath))
+                try
                 {
-                    TreeItemsSource.Clear();
-                    if (ExternalConnection.Open(ImportSourcePath, false))
+                    ImportSourcePath = openFileDialog.FileName;
+                    if (File.Exists(ImportSourcePath))
                     {
-                        // Each opened file replaces the root in TreeItemsSource, since drops read
-                        // from the latest opened file. Tree levels are 0 root, 1 station, 2 place and 3
-                        // transformer; DragOver and Drop rely on these numbers.
-                        var mainTreeNode = new TreeNode(null)
+                        TreeItemsSource.Clear();
+                        if (ExternalConnection.Open(ImportSourcePath, false))
                         {
-                            Name = SysavanPlugin.Properties.Resources.EnergyViewModel_GetBase_База_создана +
-                                   GetCreationDateDb(openFileDialog.FileName),
-                            Level = 0,
-                            IsExpanded = true,
-                            Color = "Black",
-                            IsBoldFont = true
-                        };
-                        var listOfStations = new List<Station>(ExternalConnection.GetStations(GetQueryForFiltering.GetStationsQuery(SysavanPlugin.Properties.Resources.All, 0, "")));
-                        foreach (var station in listOfStations.OrderBy(s => s.StationName))
-                        {
-                            var childStationNode = new TreeNode(mainTreeNode)
+                            // Each opened file replaces the root in TreeItemsSource, since drops read
+                            // from the latest opened file. Tree levels are 0 root, 1 station, 2 place and 3
+                            // transformer; DragOver and Drop rely on these numbers.
+                            var mainTreeNode = new TreeNode(null)
                             {
-                                Name = station.StationName,
-                                TKey = station.StationKey,
-                                Level = mainTreeNode.Level + 1,
-                                Color = "Black"
+                                Name = SysavanPlugin.Properties.Resources.EnergyViewModel_GetBase_База_создана +
+                                       GetCreationDateDb(openFileDialog.FileName),
+                                Level = 0,
+                                IsExpanded = true,
+                                Color = "Black",
+                                IsBoldFont = true
                             };
-                            var listOfPlaces = new List<Place>(ExternalConnection.GetPlaces(GetQueryForFiltering.GetPlacesQuery(SysavanPlugin.Properties.Resources.All, station.StationName, 0, "")));
-                            foreach (var place in listOfPlaces.OrderBy(p => p.PlaceName))
+                            var listOfStations = new List<Station>(ExternalConnection.GetStations(GetQueryForFiltering.GetStationsQuery(SysavanPlugin.Properties.Resources.All, 0, "")));
+                            foreach (var station in listOfStations.OrderBy(s => s.StationName))
                             {
-                                var childPlaceNode = new TreeNode(childStationNode)
+                                var childStationNode = new TreeNode(mainTreeNode)
                                 {
-                                    Name = place.PlaceName,
-                                    TKey = place.PlaceKey,
-                                    Level = childStationNode.Level + 1,
-                                    Color = "Black",
-                                    IsExpanded = false
+                                    Name = station.StationName,
+                                    TKey = station.StationKey,
+                                    Level = mainTreeNode.Level + 1,
+                                    Color = "Black"
                                 };
-                                // Each tuple holds name, colour and key, used below as Item1,
-                                // Item2 and Item3.
-                                var transformersList = new List<Tuple<string, string, int>>(ExternalConnection.GetTransformersAndColor(GetQueryForFiltering.GetEquipmentsQuery(SysavanPlugin.Properties.Resources.All, station.StationName, place.PlaceName, 0, ""), "TransformerPassportTable.TransformerName", "TransformerPassportTable.FrequentlyControlled", "TransformerPassportTable.TransformerKey"));
-                                // Ordinal comparison is case-sensitive and goes by character
-                                // codes, so "T10" sorts before "T2".
-                                transformersList.Sort((a, b) => String.Compare(a.Item1, b.Item1, StringComparison.Ordinal));
-                                foreach (var transformer in transformersList)
+                                var listOfPlaces = new List<Place>(ExternalConnection.GetPlaces(GetQueryForFiltering.GetPlacesQuery(SysavanPlugin.Properties.Resources.All, station.StationName, 0, "")));
+                                foreach (var place in listOfPlaces.OrderBy(p => p.PlaceName))
                                 {
-                                    var childTransformerNode = new TreeNode(childPlaceNode)
+                                    var childPlaceNode = new TreeNode(childStationNode)
                                     {
-                                        Name = transformer.Item1,
-                                        Level = childPlaceNode.Level + 1,
-                                        Color = transformer.Item2,
-                                        TKey = transformer.Item3,
+                                        Name = place.PlaceName,
+                                        TKey = place.PlaceKey,
+                                        Level = childStationNode.Level + 1,
+                                        Color = "Black",
                                         IsExpanded = false
                                     };
-                                    childPlaceNode.Children.Add(childTransformerNode);
+                                    // Each tuple holds name, colour and key, used below as Item1,
+                                    // Item2 and Item3.
+                                    var transformersList = new List<Tuple<string, string, int>>(ExternalConnection.GetTransformersAndColor(GetQueryForFiltering.GetEquipmentsQuery(SysavanPlugin.Properties.Resources.All, station.StationName, place.PlaceName, 0, ""), "TransformerPassportTable.TransformerName", "TransformerPassportTable.FrequentlyControlled", "TransformerPassportTable.TransformerKey"));
+                                    // Ordinal comparison is case-sensitive and goes by character
+                                    // codes, so "T10" sorts before "T2".
+                                    transformersList.Sort((a, b) => String.Compare(a.Item1, b.Item1, StringComparison.Ordinal));
+                                    foreach (var transformer in transformersList)
+                                    {
+                                        var childTransformerNode = new TreeNode(childPlaceNode)
+                                        {
+                                            Name = transformer.Item1,
+                                            Level = childPlaceNode.Level + 1,
+                                            Color = transformer.Item2,
+                                            TKey = transformer.Item3,
+                                            IsExpanded = false
+                                        };
+                                        childPlaceNode.Children.Add(childTransformerNode);
+                                    }
+
+                                    childStationNode.Children.Add(childPlaceNode);
                                 }
 
-                                childStationNode.Children.Add(childPlaceNode);
+                                mainTreeNode.Children.Add(childStationNode);
                             }
 
-                            mainTreeNode.Children.Add(childStationNode);
+                            TreeItemsSource.Add(mainTreeNode);
                         }
-
-                        TreeItemsSource.Add(mainTreeNode);
                     }
                 }
-                Mouse.OverrideCursor = Cursors.Arrow;
+                finally
+                {
+                    // Restored even when reading the file throws, so the wait cursor does not stay
+                    // over the whole application.
+                    Mouse.OverrideCursor = Cursors.Arrow;
+                }
             }
         }
 
