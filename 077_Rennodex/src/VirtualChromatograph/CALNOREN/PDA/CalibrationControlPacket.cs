@@ -12,7 +12,7 @@ namespace Rennodex.VirtualChromatograph.CALNOREN.PDA
         private readonly float[] _calibration = new float[4];
 
         public CalibrationControlPacket(float[] calibration) :
-            base(code: 0x27, length: 4, 
+            base(code: 0x27, dataSize: 4, 
                 id: nameof(CalibrationControlPacket))
         {
             // The values are copied into the packet's own array, so later changes to the caller's
@@ -27,7 +27,7 @@ namespace Rennodex.VirtualChromatograph.CALNOREN.PDA
             wrapper.AsSingle(() => _calibration[1], v => _calibration[1] = v);
             wrapper.AsSingle(() => _calibration[2], v => _calibration[2] = v);
             wrapper.AsSingle(() => _calibration[3], v => _calibration[3] = v);
-            var padSize = (int)(FrameBytesLength - wrapper.Position);
+            var padSize = (int)(FrameSize - wrapper.Position);
             wrapper.AsBytes(padSize, () => new byte[padSize], v => { });
         }
     }

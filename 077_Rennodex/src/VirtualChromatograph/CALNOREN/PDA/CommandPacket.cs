@@ -33,7 +33,7 @@ namespace Rennodex.VirtualChromatograph.CALNOREN.PDA
         private Mode _mode;
 
         public CommandPacket(Mode mode) :
-            base(code: 0x30, length: 1, 
+            base(code: 0x30, dataSize: 1, 
                 id: nameof(CommandPacket))
         {
             _mode = mode;
@@ -52,7 +52,7 @@ namespace Rennodex.VirtualChromatograph.CALNOREN.PDA
                     wrapper.AsSingle<float>(() => (int)CommandGatherData,
                                      v => CommandGatherData = (Mode)Convert.ToInt32(v));
 
-                    var padSize = (int) (FrameBytesLength - wrapper.Position);
+                    var padSize = (int) (FrameSize - wrapper.Position);
                     wrapper.AsBytes(padSize, () => new byte[padSize], v => { });
                 }
             }

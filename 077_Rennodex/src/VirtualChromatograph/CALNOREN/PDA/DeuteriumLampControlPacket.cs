@@ -12,7 +12,7 @@ namespace Rennodex.VirtualChromatograph.CALNOREN.PDA
         private uint _deuteriumLampUseTime;
         private uint _deuteriumLampTime;
 
-        public DeuteriumLampControlPacket() : base(code: 0x18, length: 2,
+        public DeuteriumLampControlPacket() : base(code: 0x18, dataSize: 2,
             id: nameof(DeuteriumLampControlPacket))
         {
             _deuteriumLampUseTime = 0;
@@ -23,7 +23,7 @@ namespace Rennodex.VirtualChromatograph.CALNOREN.PDA
         /// Only this constructor's code 0x2C makes Serialize write the two time values; the other
         /// constructors send them as padding.
         /// </summary>
-        public DeuteriumLampControlPacket(uint deuteriumLampUseTime, uint deuteriumLampTime) : base(code: 0x2C, length: 2,
+        public DeuteriumLampControlPacket(uint deuteriumLampUseTime, uint deuteriumLampTime) : base(code: 0x2C, dataSize: 2,
             id: nameof(DeuteriumLampControlPacket))
         {
             _deuteriumLampUseTime = deuteriumLampUseTime;
@@ -31,7 +31,7 @@ namespace Rennodex.VirtualChromatograph.CALNOREN.PDA
         }
 
         public DeuteriumLampControlPacket(bool isDeuteriumLampOn) : base(
-            code: (uint)(isDeuteriumLampOn ? 0x0F : 0x10), length: 0,
+            code: (uint)(isDeuteriumLampOn ? 0x0F : 0x10), dataSize: 0,
             id: nameof(DeuteriumLampControlPacket))
         {
             _deuteriumLampUseTime = 0;
@@ -49,7 +49,7 @@ namespace Rennodex.VirtualChromatograph.CALNOREN.PDA
                 wrapper.AsSingle(() => _deuteriumLampTime, v => _deuteriumLampTime = v);
             }
 
-            var padSize = (int)(FrameBytesLength - wrapper.Position);
+            var padSize = (int)(FrameSize - wrapper.Position);
             wrapper.AsBytes(padSize, () => new byte[padSize], v => { });
         }
     }

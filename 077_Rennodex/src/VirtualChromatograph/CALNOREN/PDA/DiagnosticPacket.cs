@@ -20,7 +20,7 @@ namespace Rennodex.VirtualChromatograph.CALNOREN.PDA
         private int _nWavelength;
 
         public DiagnosticPacket() :
-            base(code: 0x2E, length: 6,
+            base(code: 0x2E, dataSize: 6,
                 id: nameof(DiagnosticPacket))
         {
         }
@@ -92,7 +92,7 @@ namespace Rennodex.VirtualChromatograph.CALNOREN.PDA
                 // rest of the incoming frame unconsumed.
                 if (wrapper is WriterWrapper)
                 {
-                    var padSize = (int) (FrameBytesLength - wrapper.Position);
+                    var padSize = (int) (FrameSize - wrapper.Position);
                     wrapper.AsBytes(padSize, () => new byte[padSize], v => { });
                 }
             }

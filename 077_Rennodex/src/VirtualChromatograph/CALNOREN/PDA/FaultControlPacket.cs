@@ -11,14 +11,14 @@ namespace Rennodex.VirtualChromatograph.CALNOREN.PDA
         private bool _isFaultOn;
 
         public FaultControlPacket() : 
-            base(code: 0x58, length: 0, 
+            base(code: 0x58, dataSize: 0, 
                 id: nameof(FaultControlPacket))
         {
             _isFaultOn = false;
         }
 
         public FaultControlPacket(bool isFaultOn) :
-            base(code: 0x50, length: sizeof(bool), 
+            base(code: 0x50, dataSize: sizeof(bool), 
                 id: nameof(FaultControlPacket))
         {
             _isFaultOn = isFaultOn;
@@ -34,7 +34,7 @@ namespace Rennodex.VirtualChromatograph.CALNOREN.PDA
                 wrapper.AsSingle(() => _isFaultOn, v => _isFaultOn = v);
             }
 
-            var padSize = (int)(FrameBytesLength - wrapper.Position);
+            var padSize = (int)(FrameSize - wrapper.Position);
             wrapper.AsBytes(padSize, () => new byte[padSize], v => { });
         }
     }

@@ -9,14 +9,14 @@ namespace Rennodex.VirtualChromatograph.CALNOREN.PDA
     /// </summary>
     internal class FilterControlPacket : HeaderPacket
     {
-        public FilterControlPacket(bool isOn) : base(code: (uint)(isOn ? 0x0D : 0x0E), length: 0, id: nameof(FilterControlPacket))
+        public FilterControlPacket(bool isOn) : base(code: (uint)(isOn ? 0x0D : 0x0E), dataSize: 0, id: nameof(FilterControlPacket))
         {
         }
 
         public override void Serialize(Wrapper wrapper)
         {
             base.Serialize(wrapper);
-            var padSize = (int)(FrameBytesLength - wrapper.Position);
+            var padSize = (int)(FrameSize - wrapper.Position);
             wrapper.AsBytes(padSize, () => new byte[padSize], v => { });
         }
     }

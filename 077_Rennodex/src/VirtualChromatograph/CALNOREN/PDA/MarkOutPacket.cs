@@ -22,7 +22,7 @@ namespace Rennodex.VirtualChromatograph.CALNOREN.PDA
         private Command _cmd;
 
         public MarkOutPacket(Command cmd) :
-            base(code: 0x4F, length: 1, id: nameof(MarkOutPacket))
+            base(code: 0x4F, dataSize: 1, id: nameof(MarkOutPacket))
         {
             _cmd = cmd;
         }
@@ -57,7 +57,7 @@ namespace Rennodex.VirtualChromatograph.CALNOREN.PDA
             MarkOutC = MarkOutM;
             if (wrapper is WriterWrapper)
             {
-                var padSize = (int) (FrameBytesLength - wrapper.Position);
+                var padSize = (int) (FrameSize - wrapper.Position);
                 wrapper.AsBytes(padSize, () => new byte[padSize], v => { });
             }
         }

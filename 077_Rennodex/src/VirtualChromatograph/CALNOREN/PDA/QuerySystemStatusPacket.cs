@@ -5,11 +5,11 @@ namespace Rennodex.VirtualChromatograph.CALNOREN.PDA
 {
     /// <summary>
     /// Header-only query frame with no payload; the remainder of the frame is zero-filled so every
-    /// frame has FrameBytesLength bytes.
+    /// frame has FrameSize bytes.
     /// </summary>
     internal class QuerySystemStatusPacket: HeaderPacket
     {
-        public QuerySystemStatusPacket() : base(code: 0x26, length: 0, id: nameof(QuerySystemStatusPacket))
+        public QuerySystemStatusPacket() : base(code: 0x26, dataSize: 0, id: nameof(QuerySystemStatusPacket))
         {
         }
 
@@ -18,7 +18,7 @@ namespace Rennodex.VirtualChromatograph.CALNOREN.PDA
             base.Serialize(wrapper);
             // Padding is whatever the header left unwritten, so it adjusts if the header size
             // changes.
-            var padSize = (int)(FrameBytesLength - wrapper.Position);
+            var padSize = (int)(FrameSize - wrapper.Position);
             wrapper.AsBytes(padSize, () => new byte[padSize], v => { });
         }
     }

@@ -18,7 +18,7 @@ namespace Rennodex.VirtualChromatograph.CALNOREN.PDA
 
         public RemoteControlPacket(int markInput, int startInput, int readyInput,
                                    int markOutput, int startOutput, int readyOutput) :
-            base(code: 0x3F, length: 6,
+            base(code: 0x3F, dataSize: 6,
                 id: nameof(RemoteControlPacket))
         {
             _markInput = markInput;
@@ -41,7 +41,7 @@ namespace Rennodex.VirtualChromatograph.CALNOREN.PDA
             wrapper.AsSingle(() => _startOutput, v => _startOutput = v);
             wrapper.AsSingle(() => _readyOutput, v => _readyOutput = v);
 
-            var padSize = (int) (FrameBytesLength - wrapper.Position);
+            var padSize = (int) (FrameSize - wrapper.Position);
             wrapper.AsBytes(padSize, () => new byte[padSize], v => { });
         }
     }

@@ -9,15 +9,15 @@ namespace Rennodex.VirtualChromatograph.CALNOREN.PDA
     /// </summary>
     internal class ShutterControlPacket : HeaderPacket
     {
-        public ShutterControlPacket(bool isOn) : base(code: (uint)(isOn ? 0x0B : 0x0C), length: 0, id: nameof(ShutterControlPacket))
+        public ShutterControlPacket(bool isOn) : base(code: (uint)(isOn ? 0x0B : 0x0C), dataSize: 0, id: nameof(ShutterControlPacket))
         {
         }
 
         public override void Serialize(Wrapper wrapper)
         {
             base.Serialize(wrapper);
-            var padSize = (int)(FrameBytesLength - wrapper.Position);
-            // Zero-filled padding brings the frame up to FrameBytesLength.
+            var padSize = (int)(FrameSize - wrapper.Position);
+            // Zero-filled padding brings the frame up to FrameSize.
             wrapper.AsBytes(padSize, () => new byte[padSize], v => { });
         }
     }

@@ -12,14 +12,14 @@ namespace Rennodex.VirtualChromatograph.CALNOREN.PDA
         private uint _tungstenLampUseTime;
         private uint _tungstenLampTime;
 
-        public TungstenLampControlPacket() : base(code: 0x19, length: 2,
+        public TungstenLampControlPacket() : base(code: 0x19, dataSize: 2,
             id: nameof(TungstenLampControlPacket))
         {
             _tungstenLampUseTime = 0;
             _tungstenLampTime = 0;
         }
 
-        public TungstenLampControlPacket(uint tungstenLampUseTime, uint tungstenLampTime) : base(code: 0x3D, length: 2,
+        public TungstenLampControlPacket(uint tungstenLampUseTime, uint tungstenLampTime) : base(code: 0x3D, dataSize: 2,
             id: nameof(TungstenLampControlPacket))
         {
             _tungstenLampUseTime = tungstenLampUseTime;
@@ -27,7 +27,7 @@ namespace Rennodex.VirtualChromatograph.CALNOREN.PDA
         }
 
         public TungstenLampControlPacket(bool isTungstenLampOn) : base(
-            code: (uint)(isTungstenLampOn ? 0x11 : 0x12), length: 0,
+            code: (uint)(isTungstenLampOn ? 0x11 : 0x12), dataSize: 0,
             id: nameof(TungstenLampControlPacket))
         {
             _tungstenLampUseTime = 0;
@@ -45,7 +45,7 @@ namespace Rennodex.VirtualChromatograph.CALNOREN.PDA
                 wrapper.AsSingle(() => _tungstenLampTime, v => _tungstenLampTime = v);
             }
 
-            var padSize = (int) (FrameBytesLength - wrapper.Position);
+            var padSize = (int) (FrameSize - wrapper.Position);
             wrapper.AsBytes(padSize, () => new byte[padSize], v => { });
         }
     }
