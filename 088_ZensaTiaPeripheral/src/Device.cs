@@ -222,9 +222,9 @@ namespace ZensaTia.Peripheral
                             DeviceState = TypeDescriptor.GetConverter(typeof(AsRunningStatus)).ConvertToString(notification.RunningStatus);
                             break;
                         default:
-                            // A running status not listed above throws here, inside the receive
-                            // callback.
-                            throw new ArgumentOutOfRangeException();
+                            // A running status not listed above has no name; it is shown by its number.
+                            DeviceState = notification.RunningStatus.ToString();
+                            break;
                     }
                 }
             }

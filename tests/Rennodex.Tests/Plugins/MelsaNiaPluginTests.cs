@@ -163,6 +163,28 @@ public sealed class MelsaNiaPluginTests : IDisposable
     }
 
     /// <summary>
+    /// A running status the plugin does not list is shown by its number, and the frames after it
+    /// are still read.
+    /// </summary>
+    [Fact]
+    public void StatusFrameWithAnUnlistedRunningStatusIsShownAndReadingGoesOn()
+    {
+        var communication = new FakePeripheralCommunication();
+        using var device = (ZensaTia.Peripheral.Device)new ZensaTia.Peripheral.Plugin().GetPeripheralDevice(communication, "AS");
+        byte[] Frame(AsRunningStatus status)
+        {
+            using var payload = new MemoryStream();
+            new PacketSerializer(Array.Empty<IPacket>()).Serialize(payload, new AsStatusNotification { RunningStatus = status });
+            return new ProtocolEncoder().EncodePacket(new ArraySegment<byte>(payload.ToArray())).ToArray();
+        }
+
+        communication.Receive(Frame((AsRunningStatus)99));
+        Assert.Equal("99", device.DeviceState);
+        communication.Receive(Frame(AsRunningStatus.Ready));
+        Assert.Equal("Ready", device.DeviceState);
+    }
+
+    /// <summary>
     /// A fractional solvent depth goes to the UI as it is, not rounded to a whole number.
     /// </summary>
     [Fact]
