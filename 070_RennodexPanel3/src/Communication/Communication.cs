@@ -168,7 +168,7 @@ namespace Rennodex.Panel3.Communication
         public static ServiceClientInfo Slave(string profileId, bool isRaspBerry, int port, string userId)
         {
             var clientInfo = new ServiceClientInfo();
-            // Only the isRaspBerry flag decides between RaspBerry and Child. Both are slave
+            // Only the isRaspBerry flag decides between RaspberrySlave and Slave. Both are slave
             // categories, unlike Main and RaspberryMain.
             clientInfo.Category = isRaspBerry ? ClientCategory.RaspberrySlave : ClientCategory.Slave;
             clientInfo.ProfileId = profileId;
