@@ -151,9 +151,7 @@ public sealed class MelsaNiaPluginTests : IDisposable
     {
         var communication = new FakePeripheralCommunication();
         using var device = (ZensaTia.Peripheral.Device)new ZensaTia.Peripheral.Plugin().GetPeripheralDevice(communication, "AS");
-        using var payload = new MemoryStream();
-        new PacketSerializer(Array.Empty<IPacket>()).Serialize(payload, new AsStatusNotification { RunningStatus = AsRunningStatus.Ready });
-        var frame = new ProtocolEncoder().EncodePacket(new ArraySegment<byte>(payload.ToArray())).ToArray();
+        var frame = StatusFrame(AsRunningStatus.Ready);
 
         communication.Receive(frame);
         frame[5] = (byte)AsRunningStatus.Error;
@@ -171,16 +169,10 @@ public sealed class MelsaNiaPluginTests : IDisposable
     {
         var communication = new FakePeripheralCommunication();
         using var device = (ZensaTia.Peripheral.Device)new ZensaTia.Peripheral.Plugin().GetPeripheralDevice(communication, "AS");
-        byte[] Frame(AsRunningStatus status)
-        {
-            using var payload = new MemoryStream();
-            new PacketSerializer(Array.Empty<IPacket>()).Serialize(payload, new AsStatusNotification { RunningStatus = status });
-            return new ProtocolEncoder().EncodePacket(new ArraySegment<byte>(payload.ToArray())).ToArray();
-        }
 
-        communication.Receive(Frame((AsRunningStatus)99));
+        communication.Receive(StatusFrame((AsRunningStatus)99));
         Assert.Equal("99", device.DeviceState);
-        communication.Receive(Frame(AsRunningStatus.Ready));
+        communication.Receive(StatusFrame(AsRunningStatus.Ready));
         Assert.Equal("Ready", device.DeviceState);
     }
 
@@ -230,6 +222,14 @@ public sealed class MelsaNiaPluginTests : IDisposable
     /// <summary>
     /// The instrument adds parameters on its receiving thread, under a lock on Params.
     /// </summary>
+    /// <summary>The autosampler's status notification with this running status, framed as on the line.</summary>
+    private static byte[] StatusFrame(AsRunningStatus status)
+    {
+        using var payload = new MemoryStream();
+        new PacketSerializer(Array.Empty<IPacket>()).Serialize(payload, new AsStatusNotification { RunningStatus = status });
+        return new ProtocolEncoder().EncodePacket(new ArraySegment<byte>(payload.ToArray())).ToArray();
+    }
+
     private static Param Find(IInstrument instrument, string deviceId, int number, string paramId)
     {
         lock (instrument.Params)
